@@ -1,0 +1,15 @@
+using SolmeNex.Controls;
+using SolmeNex.Data;
+using MonitoringControls.Components.CommonGrid;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace MonitoringControls.Components.MaintenanceViewer
+{
+    public class MaintenanceViewGrid : CommonGridView
+    {
+        public MaintenanceViewGrid()
+        {
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace RegressionTool.Components.Converters
+{
+    /// <summary>
+    /// Holds no members.
+    /// </summary>
+    class Converters
+    {
+    }
+}
