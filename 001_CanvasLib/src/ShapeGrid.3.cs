@@ -8,7 +8,6 @@ using XPanels;
 using XSpreadSheet.Tests;
 using XSpreadSheet.Core;
 using XSpreadSheet.Views;
-using XSpreadSheet.Interfaces;
 using SolmeNex.Core;
 using SolmeNex.Interfaces;
 using System.Text.RegularExpressions;

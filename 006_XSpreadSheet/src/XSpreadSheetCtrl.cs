@@ -19,9 +19,6 @@ using XSpreadSheet.Controls;
 using CodeBoxControl;
 using CodeBoxControl.Decorations;
 using XSpreadSheet.Grid;
-using XSpreadSheet.Filters;
-using XSpreadSheet.Info;
-using XSpreadSheet.Interfaces;
 using XSpreadSheet.Toolbar;
 
 namespace XSpreadSheet

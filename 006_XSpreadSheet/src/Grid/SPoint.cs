@@ -1,4 +1,3 @@
-using CodeBoxControl.Syntax;
 using System.Windows;
 using System.Xaml;
 

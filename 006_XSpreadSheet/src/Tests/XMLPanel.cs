@@ -288,7 +288,7 @@ namespace XSpreadSheet.Tests
             // build attributes as items
             if (isNeedBuildAttributesAsItems && (dataType != PanelDataTypes.XRWRule))
             {
-                foreach (var aaa in n.Attributes)
+                foreach (var aaa in (IEnumerable<XAttribute>)n.Attributes)
                 {
                     var attr = (XAttribute)aaa;
 
@@ -308,7 +308,7 @@ namespace XSpreadSheet.Tests
             }
             else if (dataType == PanelDataTypes.XRWRule)
             {
-                foreach (var aaa in n.Attributes)
+                foreach (var aaa in (IEnumerable<XAttribute>)n.Attributes)
                 {
                     var attr = (XAttribute)aaa;
                     // XRW-prefixed attributes are rule metadata, not data, and get no row.
@@ -347,7 +347,7 @@ namespace XSpreadSheet.Tests
             }
             else if (dataType == PanelDataTypes.DBBind)
             {
-                foreach (var aaa in n.Attributes)
+                foreach (var aaa in (IEnumerable<XAttribute>)n.Attributes)
                 {
                     var attr = (XAttribute)aaa;
 

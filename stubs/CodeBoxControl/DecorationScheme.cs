@@ -1,0 +1,8 @@
+// Stand-in for the outside CodeBoxControl library's decoration types (how a CodeBox colours its text).
+namespace CodeBoxControl.Decorations
+{
+    public class DecorationScheme
+    {
+        public string Name { get; set; }
+    }
+}
