@@ -7,13 +7,11 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Effects;
 using System.Windows.Shapes;
-using CanvasLib.Controls;
 using CanvasLib.Controls.ScriptBar;
 using CanvasLib.Helpers;
 using CanvasLib.Objects;
 using SolmeNex.Serialization;
 using SolmeNex.Interfaces;
-using static SolmeNex.Helpers.SugiyamaLayoutManagerEngine;
 
 namespace CanvasLib
 {
@@ -172,7 +170,7 @@ namespace CanvasLib
             simple_lines.Clear();
 
             // If LinesType is neither Plain nor Flowing, nothing is drawn.
-            if ((ctx as IDrawingCanvas).LinesType == eLineType.Plain)
+            if ((ctx as IDrawingCanvas).LinesType == eLineType.xStraight)
             {
                 // Centering on half pixels keeps a thin stroke sharp instead of smeared across two
                 // pixel rows. For example, 10.3 becomes 10.5. These writes change the stored
@@ -215,7 +213,7 @@ namespace CanvasLib
                 final_line_path.MouseDown += LineClickHandler;
                 DrawHelper.AddToCanvas(ctx, final_line_path);
 
-            }else if ((ctx as IDrawingCanvas).LinesType == eLineType.Flowing)
+            }else if ((ctx as IDrawingCanvas).LinesType == eLineType.xStagger)
             {
                 // Flowing curves are routed around the rectangles of both endpoint objects.
                 connection_t con = (ctx as IDrawingCanvas).getConnection(this);

@@ -2,7 +2,6 @@ using CanvasLib.CanvasObject;
 using CanvasLib.Controls.ScriptBar;
 using CanvasLib.Objects;
 using SolmeNex.Serialization;
-using SolmeNex.VisualCollections;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

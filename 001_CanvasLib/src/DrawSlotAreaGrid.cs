@@ -15,7 +15,7 @@ namespace CanvasLib
         protected bool isConnectable;
         public double scrollTopOffset = 0;
         protected bool wasDraw = false;
-        public DrawSlotAreaGrid(Shape owner, slot_direction_e direction, string label, bool isConnectable = true, double owner_slot_height = -1)
+        public DrawSlotAreaGrid(Shape owner, slot_direction_e direction, string label = "", bool isConnectable = true, double owner_slot_height = -1)
             : base(owner, direction, label, owner_slot_height)
         {
             slot_height = BUTTON_HEIGHT;

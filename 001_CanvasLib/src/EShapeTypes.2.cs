@@ -1,4 +1,3 @@
-using EIS_InOut_Contracts;
 using System;
 using System.Collections.Generic;
 
@@ -252,6 +251,30 @@ namespace CanvasLib {
       xDataPartition = 172,
       xPythonLookup = 182,
       xFileMashup = 183,
+      xXSLTTarget = 184,
+
+      notinit = 0,
+      Unknown = -1,
+      no_type = -2,
+
+      // Kinds of the workflow diagrams that the monitoring screen (003) tells apart.
+      STask = 2001,
+      WTask,
+      WBlankTask,
+      WScheduleTask,
+      WRestartTask,
+      WSubproc,
+      WXSLTTask,
+      WXSLTExtractTask,
+      WPaceJob,
+      WStarJob,
+      WCustomTask,
+      WExtractTask,
+      WReformTask,
+      W3A1_StartEvent,
+      W3A1_EndEvent,
+      W3A1_IntermediateCatchEventTimerEvent,
+      W3A1_IntermediateThrowDataEvent,
     }
     #endregion
 

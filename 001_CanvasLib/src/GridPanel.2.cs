@@ -1,14 +1,9 @@
-using CanvasLib.Back_End.Common;
 using CanvasLib.CanvasObject;
-using CanvasLib.Constants;
 using CanvasLib.DrawingCanvasPlugins;
-using CanvasLib.Extensions;
 using CanvasLib.Objects;
 using CodeBoxControl;
 using CodeBoxControl.CodeAssistant;
 using SolmeNex.Core;
-using SolmeNex.Core.Extensions;
-using SolmeNex.SerializableSettings;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using System;

@@ -1,6 +1,5 @@
 namespace CanvasLib
 {
-    using SolmeNex;
     using SolmeNex.DataExchange;
     using SolmeNex.Serialization;
 
@@ -15,7 +14,6 @@ namespace CanvasLib
 
     using XSpreadSheet;
     using XSpreadSheet.Grid;
-    using XSpreadSheet.Settings;
     using XSpreadSheet.Tests;
     using SolmeNex.Core;
 

@@ -8,17 +8,14 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Documents;
 using System.Windows.Ink;
-using SolmeNex;
 using SolmeNex.Core;
 using SolmeNex.Interfaces; 
 using System.Security.Cryptography;
 using XSpreadSheet;
-using XSpreadSheet.API;
 using XSpreadSheet.Controls;
 using XSpreadSheet.Grid;
 using XSpreadSheet.Tests;
 using Newtonsoft.Json;
-using SolmeNex.Interfaces.SchemaRestriction;
 
 namespace CanvasLib
 {
@@ -72,7 +69,7 @@ namespace CanvasLib
             };
             (Content as XSpreadSheetCtrl).GridTabPanel.TabSelected += (s, e) =>
 			{
-                if (GetTypeWorkSheet() == WorkSheetRestriction.Overlay)
+                if (GetTypeWorkSheet() == WorkSheetRestriction.OVERLAY)
                 {
                     // Each case calls SetMatrix with the tab's counterpart Uid. This ordering is
                     // needed for SetMatrix and SelectOverlayTab to switch grids correctly, so
@@ -163,7 +160,7 @@ namespace CanvasLib
             {
                 // Overlay sheets keep no visibility cache; their sort is disabled by the filters,
                 // so there is nothing to restore.
-                if (GetTypeWorkSheet() == WorkSheetRestriction.Overlay) return;
+                if (GetTypeWorkSheet() == WorkSheetRestriction.OVERLAY) return;
                 rowVisibilityCache.Clear();
                 var matrix = (Content as XSpreadSheetCtrl).GetCellsMatrix();
                 for (int row = 0; row < matrix.Count; row++)
@@ -177,7 +174,7 @@ namespace CanvasLib
             };
             (Content as XSpreadSheetCtrl).SpreadSheet.AfterSort += (sender, e) =>
             {
-                if (GetTypeWorkSheet() == WorkSheetRestriction.Overlay) return;
+                if (GetTypeWorkSheet() == WorkSheetRestriction.OVERLAY) return;
                 // All rows are unhidden first, then only rows cached as hidden are hidden again.
                 // Rows with no cache entry default to visible, so rows added after BeforeSort stay
                 // shown.
@@ -203,7 +200,7 @@ namespace CanvasLib
 		{
 			var Tab = (Content as XSpreadSheetCtrl).GridTabPanel;
 			Tab.Children.Clear();
-			if (GetTypeWorkSheet() != WorkSheetRestriction.Overlay)
+			if (GetTypeWorkSheet() != WorkSheetRestriction.OVERLAY)
 			{
 				// The Simple tab exists only for WelriLor content and is then selected by default.
 				// Receivers get Mapped, and sources get Mapped and Unmapped.
@@ -400,7 +397,7 @@ namespace CanvasLib
 
             // On overlay sheets sorting is turned off after filtering, because the visibility
             // cache that keeps filters across a sort is skipped there.
-            if (GetTypeWorkSheet() == WorkSheetRestriction.Overlay)
+            if (GetTypeWorkSheet() == WorkSheetRestriction.OVERLAY)
             {
                 for (int c = 0; c < GetCurrentMatrix()[0].Count; c++) (Content as XSpreadSheetCtrl).SpreadSheet.DisableSort(c);
             }
@@ -409,7 +406,7 @@ namespace CanvasLib
         private void AddMaskFilter(string mask)
         {
 			if(string.IsNullOrWhiteSpace(mask)) return;
-            if (GetTypeWorkSheet() == WorkSheetRestriction.Overlay)
+            if (GetTypeWorkSheet() == WorkSheetRestriction.OVERLAY)
 			{
 				// Overlay sheets get no per-mask tabs. The current tab is relabelled and the mask
 				// is applied through SetFilterByName, which then overwrites the header with its
@@ -468,7 +465,7 @@ namespace CanvasLib
                 if (toHide)  (Content as XSpreadSheetCtrl).SpreadSheet.MetricRows.Hide(row);
             }
 
-            if (GetTypeWorkSheet() == WorkSheetRestriction.Overlay)
+            if (GetTypeWorkSheet() == WorkSheetRestriction.OVERLAY)
             {
                 for (int c = 0; c < GetCurrentMatrix()[0].Count; c++) (Content as XSpreadSheetCtrl).SpreadSheet.DisableSort(c);
             }

@@ -1,12 +1,6 @@
 using CanvasLib.CanvasObject;
-using SolmeNex;
 using SolmeNex.Controls;
-using SolmeNex.Conversions;
-using SolmeNex.Formulas;
-using SolmeNex.Functions.GDFunctions;
 using SolmeNex.Interfaces;
-using SolmeNex.Mapping;
-using SolmeNex.Xml;
 using Newtonsoft.Json;
 using System;
 using System.Collections;
@@ -18,10 +12,8 @@ using System.Xml.Linq;
 using System.Xml.XPath;
 using Xceed.Wpf.Toolkit;
 using XSpreadSheet;
-using XSpreadSheet.Controls.EditText;
 using XSpreadSheet.Grid;
 using XSpreadSheet.Tests;
-using XSpreadSheet.Xml;
 
 namespace CanvasLib
 {
@@ -457,14 +449,6 @@ namespace CanvasLib
 
 		public Dictionary<string, List<List<DataCell>>> cacheItems = new Dictionary<string, List<List<DataCell>>>();
 
-		public string ContentType
-		{
-			get
-			{
-				return _cachedContentType;
-			}
-		}
-
 		#endregion Properties
 
 		#region
@@ -487,25 +471,5 @@ namespace CanvasLib
         public event System.Windows.RoutedEventHandler OnNodeExpanded;
 
         #endregion Events
-
-        /// <summary>
-        /// Represents one of grid panel's column.
-        /// </summary>
-        private class ColumnSettings
-		{
-			/// <summary>
-			/// -1 means no width is set and SetColumns keeps the sheet default.
-			/// </summary>
-			public double Width = -1;
-			public bool IsVisible = true;
-			public bool IsEditable = true;
-			public string Caption = string.Empty;
-			/// <summary>
-			/// When false, SetColumns clears the expression highlighting for the column.
-			/// </summary>
-			public bool IsExpression = true;
-			public bool IsIntellisenseEnabled = false;
-			public bool IsComboBoxEnabled = false;
-		}
 	}
 }

@@ -1,12 +1,8 @@
 namespace CanvasLib
 {
-    using CanvasLib.Core;
     using CanvasLib.Objects;
-    using CodeBoxLib;
     using SolmeNex.Core;
     using SolmeNex.Interfaces;
-    using SolmeNex.MapMgmt;
-    using SVGCanvas;
     using System;
     using System.Collections.Generic;
     using System.Linq;
@@ -16,20 +12,15 @@ namespace CanvasLib
     using System.Windows.Input;
     using XSpreadSheet;
     using SolmeNex.DataExchange;
-    using CanvasLib.Shape;
     using System.Text.RegularExpressions;
     using static ShapeGrid;
     using System.Windows.Shapes;
     using System.Windows.Threading;
     using XSpreadSheet.Grid;
-    using SolmeNex.InfComponents;
-    using static XSpreadSheet.Commands.SvgIconCommands;
     using System.Windows.Controls.Primitives;
     using XSpreadSheet.Tests;
-    using XSpreadSheet.Cache;
     using System.Dynamic;
     using CanvasLib.CanvasObject;
-    using SolmeNex.Core.ContextMenu;
     using static XSpreadSheet.Tests.XMLPanel;
     using static XSpreadSheet.Tests.NodeElement;
     using SolmeNex.Windows;
@@ -166,7 +157,7 @@ namespace CanvasLib
         }
 
         public void RefreshGrid() {
-            var srcPanel = GetBaseData(hierarchical: true);
+            var srcPanel = GetBaseData(doExpandNodes: true);
             // The collapse cache is cleared because the rows are rebuilt from the base data and
             // the cached paths may no longer match.
             collapsedCells.Clear();

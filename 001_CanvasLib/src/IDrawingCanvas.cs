@@ -70,7 +70,7 @@ namespace CanvasLib
         /// </summary>
         /// <param name="conn"></param>
         /// <param name="caller"></param>
-        void destroyConnection(DrawLine conn, DrawObject caller);
+        void destroyConnection(DrawLine conn, DrawObject caller = null);
 
         /// <summary>
         /// Saving state

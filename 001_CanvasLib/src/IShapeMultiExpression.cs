@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Xceed.Wpf.Toolkit;
 using System.Xml.Serialization;
-using CanvasLib.Editors;
 
 namespace CanvasLib
 {

@@ -10,7 +10,6 @@ using System.Windows.Documents;
 using System.Windows.Media;
 using System.Windows.Shapes;
 using SolmeNex.Interfaces;
-using CanvasLib.Classes;
 
 using System.Windows.Media.Imaging;
 using Point = System.Windows.Point;
@@ -26,12 +25,8 @@ using System.Text.RegularExpressions;
 using SolmeNex.Profile;
 using Color = System.Windows.Media.Color;
 using Vector = System.Windows.Vector;
-using SolmeNex;
 using System.Windows.Input;
-using SolmeNex.Scripting;
-using SolmeNex.Web;
 using System.Xaml;
-using mdl2 = CanvasLib.Classes.MaterialDesignLib;
 
 using static SolmeNex.Interfaces.WorkflowPropsEnum;
 
@@ -1846,7 +1841,7 @@ namespace CanvasLib
 			object retValue = null;
 			switch (storage)
 			{
-				case StorageTypes.WrfNodeProps:
+				case StorageTypes.THIS:
 					PropertyInfo pif = GetType().GetProperty(name);
 					if (pif != null)
 					{
@@ -1854,11 +1849,11 @@ namespace CanvasLib
 					}
 					else retValue = null;
 					break;
-				case StorageTypes.WrfNodeDataStore:
+				case StorageTypes.DATASTORE:
 					if (dataStore.ContainsKey(name)) retValue = dataStore[name];
 					else retValue = "";
 					break;
-				case StorageTypes.WorkflowPropsDataStore:
+				case StorageTypes.WSDATASTORE:
 					Dictionary<string, string> wsprops = new Dictionary<string, string>();
 					// A missing or empty "wsProperties" entry reads as no properties, and the
 					// lookup then returns an empty string.
@@ -1872,7 +1867,7 @@ namespace CanvasLib
 					if (wsprops.ContainsKey(name)) retValue = wsprops[name];
 					else retValue = "";
 					break;
-				case StorageTypes.UserProfile:
+				case StorageTypes.PROFILE:
 					retValue = ProfileDataModel.Instance.GetItemProperty(this.UID, name);
 					break;
 			}
@@ -1886,7 +1881,7 @@ namespace CanvasLib
 			bool retValue = false;
 			switch (storage)
 			{
-				case StorageTypes.WrfNodeProps:
+				case StorageTypes.THIS:
 					PropertyInfo pif = GetType().GetProperty(name);
 					if (pif != null)
 					{
@@ -1898,7 +1893,7 @@ namespace CanvasLib
 						retValue = true;
 					}
 					break;
-				case StorageTypes.WrfNodeDataStore:
+				case StorageTypes.DATASTORE:
 					bool was_change = false;
 					if (!dataStore.ContainsKey(name) || !dataStore[name].Equals(value))
 					{
@@ -1917,7 +1912,7 @@ namespace CanvasLib
 						}
 					}
 					break;
-				case StorageTypes.WorkflowPropsDataStore:
+				case StorageTypes.WSDATASTORE:
 					// deserialize, modify, serialize
 					Dictionary<string, string> wsprops = new Dictionary<string, string>();
 					if (dataStore.ContainsKey("wsProperties"))
@@ -1943,7 +1938,7 @@ namespace CanvasLib
 						}
 					}
 					break;
-				case StorageTypes.UserProfile:
+				case StorageTypes.PROFILE:
 					retValue = true;
 					ProfileDataModel.Instance.SetItemProperty(this.UID, name, value as string);
 					if (WSPropertyChanged != null)

@@ -1,4 +1,3 @@
-using SolmeNex;
 using MediaColor = System.Windows.Media.Color;
 using MediaBrush = System.Windows.Media.Brush;
 using System;
@@ -11,20 +10,18 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Xml.Serialization;
 using System.Windows.Shapes;
-using SolmeNex.Windows.Controls;
 using System.Windows.Media.Imaging;
 using CanvasLib.CanvasObject;
 using CanvasLib.Controls.ScriptBar;
 using Xceed.Wpf.Toolkit;
 using SolmeNex.Core;
 using SolmeNex.Serialization;
-using SolmeNex.Windows.WorkflowsPropertiesUniform.CustomActivityGrid.ActivityGridItemWrkf;
 
 using SolmeNex.Interfaces;
-using SolmeNex.Interfaces.WorkflowPropsEnum;
 using SolmeNex.Windows.WorkflowsPropertiesUniform.CustomActivityGrid;
+using static SolmeNex.Windows.WorkflowsPropertiesUniform.CustomActivityGrid.ActivityGridItemWrkf;
+using static SolmeNex.Interfaces.WorkflowPropsEnum;
 using System.Windows.Media.Effects;
-using CanvasLib.CanvasObject.ScriptObjects;
 
 namespace CanvasLib
 {
@@ -346,23 +343,23 @@ namespace CanvasLib
             switch (processType)
             {
                 case ActivityGridItemWrkf.WrkfItemTypes.Delay:
-                    casedProps.Add(ArtifactProps.TypePropsGeneral);
-                    casedProps.Add(ArtifactProps.StartTimer);
-                    casedProps.Add(ArtifactProps.EndTimer);
+                    casedProps.Add(ArtifactProps.MISSING_FILES_ALERTS);
+                    casedProps.Add(ArtifactProps.WARNING_TIME);
+                    casedProps.Add(ArtifactProps.ERROR_TIME);
                     break;
                 case ActivityGridItemWrkf.WrkfItemTypes.Terminate:
-                    casedProps.Add(ArtifactProps.TypePropsGeneral);
+                    casedProps.Add(ArtifactProps.MISSING_FILES_ALERTS);
                     break;
                 case ActivityGridItemWrkf.WrkfItemTypes.IfElseObject:
                 case ActivityGridItemWrkf.WrkfItemTypes.ForEachObject:
-                    casedProps.Add(ArtifactProps.TypePropsGeneral);
-                    casedProps.Add(ArtifactProps.WarningTimeout);
-                    casedProps.Add(ArtifactProps.ErrorTimeout);
+                    casedProps.Add(ArtifactProps.MISSING_FILES_ALERTS);
+                    casedProps.Add(ArtifactProps.WARNINGTIMEOUT);
+                    casedProps.Add(ArtifactProps.ERRORTIMEOUT);
                     break;
                 case ActivityGridItemWrkf.WrkfItemTypes.StartOrigin:
-                    casedProps.Add(ArtifactProps.TypePropsGeneral);
-                    casedProps.Add(ArtifactProps.StartTimer);
-                    casedProps.Add(ArtifactProps.EndTimer);
+                    casedProps.Add(ArtifactProps.MISSING_FILES_ALERTS);
+                    casedProps.Add(ArtifactProps.WARNING_TIME);
+                    casedProps.Add(ArtifactProps.ERROR_TIME);
                     break;
             }
 
@@ -461,7 +458,7 @@ namespace CanvasLib
                 // Keeps the worksheet profile in step with the process type that decides which
                 // editors are shown.
                 UpdateProfileInfo(processType);
-                WorkflowProp wpCommon = SolmeNex.Interfaces.WorkflowPropsEnum.WorkflowProp.GetEnumProperties(ArtifactProps.TypePropsGeneral);
+                WorkflowProp wpCommon = SolmeNex.Interfaces.WorkflowPropsEnum.WorkflowProp.GetEnumProperties(ArtifactProps.MISSING_FILES_ALERTS);
                 foreach (ArtifactProps item in casedProps)
                 {
                     var wp = SolmeNex.Interfaces.WorkflowPropsEnum.WorkflowProp.GetEnumProperties(item);
@@ -477,7 +474,7 @@ namespace CanvasLib
 
                     switch (wp.Type)
                     {
-                        case PropertyTypes.DateTime:
+                        case PropertyTypes.xTime:
                             e = PropsHelper.GetEditableTimeBox(prop_name, curVal);
                             var date_before = curVal;
                             ((DateTimeUpDown)e[1]).Tag = wp;
@@ -508,36 +505,36 @@ namespace CanvasLib
                             // Timer editors are enabled only when the Tab "filealert" value is
                             // "1", and never in read-only mode. They follow later changes to
                             // "filealert" through WSPropertyChanged.
-                            if (item == ArtifactProps.EndTimer)
+                            if (item == ArtifactProps.ERROR_TIME)
                             {
                                 var errortime_dt = (DateTimeUpDown)e[1];
                                 if (ZenraRel.isReadOnlyModeEnabled) errortime_dt.IsEnabled = false;
-                                else errortime_dt.IsEnabled = getShapeProperty(StorageTypes.Tab, "filealert") as string == "1";
+                                else errortime_dt.IsEnabled = getShapeProperty(StorageTypes.DATASTORE, "filealert") as string == "1";
                                 // This handler does not check read-only mode, so a "filealert"
                                 // change re-enables the editor even when read-only mode is on.
                                 WSPropertyChanged += (sender, e1) =>
                                 {
                                     if (e1.PropertyName == "filealert")
                                     {
-                                        errortime_dt.IsEnabled = getShapeProperty(StorageTypes.Tab, "filealert") as string == "1";
+                                        errortime_dt.IsEnabled = getShapeProperty(StorageTypes.DATASTORE, "filealert") as string == "1";
                                     };
                                 };
                             }
-                            if (item == ArtifactProps.StartTimer)
+                            if (item == ArtifactProps.WARNING_TIME)
                             {
                                 var warningtime_dt = (DateTimeUpDown)e[1];
                                 if (ZenraRel.isReadOnlyModeEnabled) warningtime_dt.IsEnabled = false;
-                                else warningtime_dt.IsEnabled = getShapeProperty(StorageTypes.Tab, "filealert") as string == "1";
+                                else warningtime_dt.IsEnabled = getShapeProperty(StorageTypes.DATASTORE, "filealert") as string == "1";
                                 WSPropertyChanged += (sender, e1) =>
                                 {
                                     if (e1.PropertyName == "filealert")
                                     {
-                                        warningtime_dt.IsEnabled = getShapeProperty(StorageTypes.Tab, "filealert") as string == "1";
+                                        warningtime_dt.IsEnabled = getShapeProperty(StorageTypes.DATASTORE, "filealert") as string == "1";
                                     };
                                 };
                             }
                             break;
-                        case PropertyTypes.Integer:
+                        case PropertyTypes.xNumber:
                             // The metadata's MinValue and MaxValue bound the input box. The value
                             // is stored as its decimal string, or "" when cleared.
                             e = PropsHelper.GetEditableNumBox(prop_name, curVal, null, wp.MinValue, wp.MaxValue);
@@ -568,35 +565,35 @@ namespace CanvasLib
                             };
 
                             // Timeouts follow the same "filealert" rule as the timers above.
-                            if (item == ArtifactProps.WarningTimeout)
+                            if (item == ArtifactProps.WARNINGTIMEOUT)
                             {
                                 var warningtimeout_dt = (IntegerUpDown)e[1];
                                 if (ZenraRel.isReadOnlyModeEnabled) warningtimeout_dt.IsEnabled = false;
-                                else warningtimeout_dt.IsEnabled = getShapeProperty(StorageTypes.Tab, "filealert") as string == "1";
+                                else warningtimeout_dt.IsEnabled = getShapeProperty(StorageTypes.DATASTORE, "filealert") as string == "1";
 
                                 WSPropertyChanged += (sender, e1) =>
                                 {
                                     if (e1.PropertyName == "filealert")
                                     {
-                                        warningtimeout_dt.IsEnabled = getShapeProperty(StorageTypes.Tab, "filealert") as string == "1";
+                                        warningtimeout_dt.IsEnabled = getShapeProperty(StorageTypes.DATASTORE, "filealert") as string == "1";
                                     };
                                 };
                             }
-                            if (item == ArtifactProps.ErrorTimeout)
+                            if (item == ArtifactProps.ERRORTIMEOUT)
                             {
                                 var errortimeout_dt = (IntegerUpDown)e[1];
                                 if (ZenraRel.isReadOnlyModeEnabled) errortimeout_dt.IsEnabled = false;
-                                else errortimeout_dt.IsEnabled = getShapeProperty(StorageTypes.Tab, "filealert") as string == "1";
+                                else errortimeout_dt.IsEnabled = getShapeProperty(StorageTypes.DATASTORE, "filealert") as string == "1";
                                 WSPropertyChanged += (sender, e1) =>
                                 {
                                     if (e1.PropertyName == "filealert")
                                     {
-                                        errortimeout_dt.IsEnabled = getShapeProperty(StorageTypes.Tab, "filealert") as string == "1";
+                                        errortimeout_dt.IsEnabled = getShapeProperty(StorageTypes.DATASTORE, "filealert") as string == "1";
                                     };
                                 };
                             }
                             break;
-                        case PropertyTypes.Bool:
+                        case PropertyTypes.xCheckbox:
                             // The checkbox writes "1" or "" to match the bool encoding used when
                             // reading curVal.
                             e = PropsHelper.GetEditableCheckBox(prop_name, curVal);

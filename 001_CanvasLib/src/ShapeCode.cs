@@ -10,7 +10,6 @@ using System.Windows;
 using SolmeNex.Serialization;
 using CanvasLib.Controls.ScriptBar;
 using System.Windows.Media.Imaging;
-using TaskDialog;
 
 namespace CanvasLib
 {

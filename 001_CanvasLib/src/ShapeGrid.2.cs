@@ -1,7 +1,5 @@
-using SolmeNex;
 using SolmeNex.Core;
 using SolmeNex.DataExchange;
-using SolmeNex.DataProcessers;
 using SolmeNex.Interfaces;
 using SolmeNex.Serialization;
 using System;
@@ -22,6 +20,7 @@ using XSpreadSheet.Tests;
 using System.Windows.Documents;
 using CanvasLib.CanvasObject;
 using FileInfo = SolmeNex.DataExchange.FileManager.FileInfo;
+using XSpreadSheet.Grid;
 
 namespace CanvasLib
 {
@@ -214,7 +213,7 @@ namespace CanvasLib
       FileManager fm = new FileManager();
       var file_list = fm.ReadByList(new List<FileInfo>() {
           new FileInfo() { FileName = file_name }
-        }, FileManager.ProcessMode.None, false);
+        }, FileManager.ProcessMode.AUTO, false);
 
       if (file_list.Count == 0) throw new SimpleException("File not found - " + file_name);
       FileInfo fi = file_list[0];

@@ -6,15 +6,13 @@ using System.Linq;
 using TaskDialogInterop;
 using XPanels;
 using XSpreadSheet.Tests;
-using XSpreadSheet.Core;
-using XSpreadSheet.Views;
 using SolmeNex.Core;
 using SolmeNex.Interfaces;
 using System.Text.RegularExpressions;
 using SolmeNex.Serialization;
-using CanvasLib.XMLWindow;
 using System.Text;
 using System.Data;
+using XSpreadSheet.Grid;
 
 namespace CanvasLib
 {
@@ -118,7 +116,7 @@ namespace CanvasLib
                 if (expressionColIdx >= 0)
                 {
 
-                    List<List<DataCell>> dc = content.GetBaseData(-1, generateMethodSignatures: true);
+                    List<List<DataCell>> dc = content.GetBaseData(-1, doExpandNodes: true);
                     Dictionary<int, string> pathParts;
                     List<string> pathes;
                     int ii;
@@ -265,7 +263,7 @@ namespace CanvasLib
                 // then the grid is rebuilt from the cells.
                 if (systemParameters.Count > 0)
                 {
-                    List<List<DataCell>> dc = content.GetBaseData(-1, generateMethodSignatures: true);
+                    List<List<DataCell>> dc = content.GetBaseData(-1, doExpandNodes: true);
                     for (int i = 0; i < dc.Count; i++)
                         if (dc[i][0].IsParameter && systemParameters.Keys.Contains(dc[i][0].Text))
                             dc[i] = systemParameters[dc[i][0].Text];
@@ -277,7 +275,7 @@ namespace CanvasLib
 
                 if (nativeCodes.Count > 0)
                 {
-                    List<List<DataCell>> dc = content.GetBaseData(-1, generateMethodSignatures: true);
+                    List<List<DataCell>> dc = content.GetBaseData(-1, doExpandNodes: true);
 
                     switch (dataStore["formId"])
                     {
@@ -370,7 +368,7 @@ namespace CanvasLib
                                             if (nativeCodes.Keys.Any(x => (removeMsgNodeFromOld ? oldMsgReplaceRegex.Replace(x, "") : x).StartsWith(newPath)))
                                             {
                                                 content.ToggleNode(i, false);
-                                                dc = content.GetBaseData(-1, generateMethodSignatures: true);
+                                                dc = content.GetBaseData(-1, doExpandNodes: true);
                                             }
                                         }
                                         newPath = newPath == null ? addMsgNodeToNew ? newMsgReplaceRegex.Replace(dc[i][0].xsdPath, "") : dc[i][0].xsdPath : newPath;
@@ -435,7 +433,7 @@ namespace CanvasLib
                                             continue;
                                         }
 
-                                        dc = content.GetBaseData(-1, generateMethodSignatures: true);
+                                        dc = content.GetBaseData(-1, doExpandNodes: true);
 
 
                                         if (string.IsNullOrEmpty(nativeCodeRule.Value.Item2) && nativeCodeRule.Value.Item3 == "RootTag")
@@ -500,7 +498,7 @@ namespace CanvasLib
                                                     if (ip < inc && !removeProcessedNodes.Contains(dc[j][0].xsdPath))
                                                     {
                                                         content.CloneNode(j);
-                                                        dc = content.GetBaseData(-1, generateMethodSignatures: true);
+                                                        dc = content.GetBaseData(-1, doExpandNodes: true);
                                                         removeProcessedNodes.Add(dc[j][0].xsdPath);
                                                     }
                                                 }
@@ -598,7 +596,7 @@ namespace CanvasLib
                     type != EShapeTypes.SubType.xTranslatorJoinDataSet && type != EShapeTypes.SubType.xTranslatorJoinKeys &&
                     type != EShapeTypes.SubType.xTranslatorJoinResult)
             {
-                if (((IDrawingCanvas)ctx).GetWorksheet().xRestriction == SolmeNex.Interfaces.WorkSheetRestriction.Extension)
+                if (((IDrawingCanvas)ctx).GetWorksheet().xRestriction == SolmeNex.Interfaces.WorkSheetRestriction.EXTENSION)
                 {
 
                     string extensionName = null;
@@ -620,8 +618,8 @@ namespace CanvasLib
                     if (parents.Count == 1)
                     {
                         ShapeGrid parent = parents[0] as ShapeGrid;
-                        List<List<DataCell>> parentDc = parent.content.GetBaseData(-1, generateMethodSignatures: true);
-                        List<List<DataCell>> dc = content.GetBaseData(-1, generateMethodSignatures: true);
+                        List<List<DataCell>> parentDc = parent.content.GetBaseData(-1, doExpandNodes: true);
+                        List<List<DataCell>> dc = content.GetBaseData(-1, doExpandNodes: true);
 
                         substractGrids(ref dc, parentDc, extensionName, extensionRootPanel);
 
@@ -706,7 +704,7 @@ namespace CanvasLib
 
                 List<Shape> shapes = ((ws.ParentShape as ShapeGROUP).ctx is IDrawingCanvas) ? ((ws.ParentShape as ShapeGROUP).ctx as IDrawingCanvas).shapes : new List<Shape>();
                 Shape senderShape = shapes != null ? shapes.Find(d => d.type == EShapeTypes.SubType.xReceiver) : null;
-                List<List<DataCell>> dc = senderShape != null ? (senderShape as ShapeGrid).GetSpreadSheetCtrl().GetCellsMatrix(0) : content.GetBaseData(-1, generateMethodSignatures: true);
+                List<List<DataCell>> dc = senderShape != null ? (senderShape as ShapeGrid).GetSpreadSheetCtrl().GetCellsMatrix(0) : content.GetBaseData(-1, doExpandNodes: true);
 
 
                 List<List<DataCell>> newDC = new List<List<DataCell>>();
@@ -737,7 +735,7 @@ namespace CanvasLib
 
             // BaseContent is set last, so it records the final grid after every restore and
             // rebuild.
-            content.BaseContent = content.GetBaseData(-1, generateMethodSignatures: true);
+            content.BaseContent = content.GetBaseData(-1, doExpandNodes: true);
 
             ((IDrawingCanvas)ctx).SaveState();
             ((IDrawingCanvas)ctx).Refresh();

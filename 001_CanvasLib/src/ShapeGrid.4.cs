@@ -1,8 +1,4 @@
-using CanvasLib.Constructor;
-using CanvasLib.Controls;
-using CanvasLib.Controls.Properties;
 using CanvasLib.Controls.ScriptBar;
-using SolmeNex;
 using SolmeNex.Core;
 using SolmeNex.Interfaces;
 using System;
@@ -18,7 +14,6 @@ using XSpreadSheet.Tests;
 using XSpreadSheet;
 using System.Windows.Documents;
 
-using CanvasLib.Controls.SimpleExpressionEditor;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using TextBox = System.Windows.Controls.TextBox;

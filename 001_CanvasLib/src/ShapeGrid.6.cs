@@ -1,7 +1,5 @@
 using SolmeNex.Controls;
-using SolmeNex.Controls.Callbacks;
-using SolmeNex.Controls.TranslationProviders;
-using SolmeNex.Controls.XSLTObjects;
+using static SolmeNex.Controls.XSLTObjects;
 using SolmeNex.Interfaces;
 
 using System;
@@ -14,8 +12,6 @@ using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Runtime.CompilerServices;
 using Newtonsoft.Json;
-using SolmeNex.Additional.ShapeParameters;
-using SolmeNex.Shapes;
 using System.Net.Http;
 using System.Security.Principal;
 using System.Security.Policy;
@@ -23,20 +19,15 @@ using Xceed.Wpf.Toolkit;
 using System.Drawing.Imaging;
 using System.Net.Http.Headers;
 using System.Windows.Input;
-using SolmeNex.Scripting;
 using System.Windows.Controls.Ribbon;
 using CanvasLib.Controls.ScriptBar;
-using SolmeNex.Additional;
 using System.Globalization;
 using SolmeNex.Core;
-using CanvasLib.Controls.DataSourceFormBar;
-using NodeEditor.Model;
 using XPanels;
 using XSpreadSheet.Grid;
 using XSpreadSheet.Controls;
 using XSpreadSheet.Tests;
 using System.Windows.Documents;
-using XSpreadSheet.Controls.ComponentBar;
 
 
 namespace CanvasLib

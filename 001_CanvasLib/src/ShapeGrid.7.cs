@@ -9,7 +9,7 @@ namespace CanvasLib
 {
     public partial class ShapeGrid : Shape , IDataSourceFormSource
     {
-        public enum x_content_direction { IN, OUT, BOTH }
+        public enum x_content_direction { IN, OUT, BOTH, left = IN }
 
         private partial class Drawer : BaseDrawer  
         {

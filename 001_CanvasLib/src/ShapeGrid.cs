@@ -21,19 +21,11 @@ using Newtonsoft.Json.Serialization;
 using SolmeNex.Interfaces;
 using SolmeNex.Serialization;
 using SolmeNex.Core;
-using SolmeNex.Configs;
 
-using SolmeNex.Extensions.Xml;
-using SolmeNex.Extensions.Xml.XPath;
 using XSpreadSheet.Tests;
-using WorkSheet.Managers;
 
-using XPanels.Actions.Objects;
 
 using Xceed.Wpf.Toolkit;
-using Xceed.Wpf.Toolkit.PropertyGrid;
-using Xceed.Wpf.Toolkit.PropertyGrid.Attributes;
-using WorkSheet.Managers.Workspace;
 
 #endregion
 

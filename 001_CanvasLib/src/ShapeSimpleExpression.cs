@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using static CanvasLib.EShapeTypes;
-using SolmeNex;
-using prj_imm = SolmeNex.IMM;
 
 namespace CanvasLib {
     public class ShapeSimpleExpression : ShapeExpression {

@@ -10,6 +10,7 @@ using SolmeNex.Serialization;
 using SolmeNex.Core;
 using CanvasLib.Controls.ScriptBar;
 using SolmeNex.Profile;
+using XSpreadSheet.Grid;
 
 namespace CanvasLib
 {

@@ -6,9 +6,7 @@ using System.Windows;
 using System.Windows.Input;
 using System.IO;
 using SolmeNex.Core;
-using SolmeNex.Serialize;
 using SolmeNex.DataExchange;
-using SolmeNex.Enum;
 using static SolmeNex.DataExchange.WelriLorManager;
 using XSpreadSheet;
 using XSpreadSheet.Tests;
@@ -17,8 +15,6 @@ namespace CanvasLib
 {
     public partial class ShapeGrid : Shape, SolmeNex.Interfaces.IDataSourceFormSource
     {
-        public GridPanel content;
-
         public void SetExtDataSetting(string extName)
         {
             Dictionary<string, string> Settings = GetDeserializedDataSettings();
@@ -44,14 +40,14 @@ namespace CanvasLib
                 // not an exact name.
                 if (mlType == "referenceTransaction")
                 {
-                    List<string> panels = getPanelList(WelriLorBase.refTran, true);
+                    List<string> panels = getPanelList(WelriLorBase.REFERENCE, true).ToList();
                     foreach (string panel in panels)
                     {
                         // An empty destinationName is a substring of every panel, so any non-empty
                         // panel list would allow creation.
                         if (panel.ToLower().Contains(destinationName.ToLower())) return true;
                     }
-                    panels = getPanelList(WelriLorBase.custMstr, true);
+                    panels = getPanelList(WelriLorBase.SMF, true).ToList();
                     foreach (string panel in panels)
                     {
                         if (panel.ToLower().Contains(destinationName.ToLower())) return true;
@@ -60,7 +56,7 @@ namespace CanvasLib
 
                 if (mlType == "entityTransaction")
                 {
-                    List<string> panels = getPanelList(WelriLorBase.entityTran, true);
+                    List<string> panels = getPanelList(WelriLorBase.ENTITY, true).ToList();
                     foreach (string panel in panels)
                     {
                         if (panel.ToLower().Contains(destinationName.ToLower())) return true;
@@ -69,7 +65,7 @@ namespace CanvasLib
 
                 if (mlType == "warehouseTransaction")
                 {
-                    List<string> panels = getPanelList(WelriLorBase.wareTran, true);
+                    List<string> panels = getPanelList(WelriLorBase.WAREHOUSE, true).ToList();
                     foreach (string panel in panels)
                     {
                         if (panel.ToLower().Contains(destinationName.ToLower())) return true;

@@ -426,7 +426,7 @@ namespace MonitoringControls.Components {
                 list.Add(new FileManager.FileInfo { FileName = "/profile/workflows/" + FileName, FileData = data });
                 var fileManager = new FileManager();
                 try {
-                    fileManager.SaveByList(list, FileManager.ProcessMode.NotForProcessing);
+                    fileManager.SaveByList(list, FileManager.ProcessMode.AUTO);
                 }
                 catch (Exception exc) {
                     Utils.ReportException(exc, null);

@@ -75,7 +75,7 @@ namespace MonitoringControls.Components
                         };
                 try
                 {
-                    filesListToRead = fileManager.ReadByList(filesListToRead, FileManager.ProcessMode.AsText, false, false, false, false);
+                    filesListToRead = fileManager.ReadByList(filesListToRead, FileManager.ProcessMode.AUTO, false, false, false, false);
                     FileManager.FileInfo fileInfo = filesListToRead[0];
                     // The returned entry is used only when it still names the requested file.
                     if (fileInfo.FileName == Workflowml)

@@ -5,12 +5,10 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 
-using MonitoringControls.Utils;
 using SolmeNex.Profile;
 using TaskDialogInterop;
 using SolmeNex.Core;
 using SolmeNex.Windows.WorkflowsPropertiesUniform.CustomActivityGrid;
-using SolmeNex.Windows.ActivityGrid;
 using SolmeNex.DataExchange;
 
 namespace MonitoringControls.Components
@@ -103,7 +101,7 @@ namespace MonitoringControls.Components
                 try
                 {
                     FileManager fm = new FileManager();
-                    List<FileManager.FileInfo> fInfo = fm.SaveByList(fileList, FileManager.ProcessMode.OVERWRITE);
+                    List<FileManager.FileInfo> fInfo = fm.SaveByList(fileList, FileManager.ProcessMode.AUTO);
                 }
                 catch
                 {

@@ -17,7 +17,6 @@ using MonitoringControls.Data;
 using MonitoringControls.Components.StreamStatistic;
 using MonitoringControls.Components.ActivityWindow;
 using System.IO;
-using MonitoringControls.Common;
 using System.ComponentModel.Design;
 using MonitoringControls.Components.SetupControls;
 using MonitoringControls.Components.FileProcessingGrid;
@@ -562,7 +561,7 @@ namespace MonitoringControls.Components
         /// The field order mirrors the native WINDOWPOS, which PtrToStructure and StructureToPtr in
         /// WindowProc depend on.
         /// </summary>
-        internal struct WINDOWPOS
+        public struct WINDOWPOS
         {
             public IntPtr hwnd;
             public IntPtr hwndInsertAfter;

@@ -9,6 +9,7 @@ using System.Windows.Input;
 using MonitoringControls.Components.EJMComponents;
 using System.Collections.ObjectModel;
 using MonitoringControls.Data;
+using SolmeNex.Windows.WorkflowsPropertiesUniform.Data;
 using SolmeNex;
 using SolmeNex.Controls;
 using SolmeNex.Core;

@@ -41,7 +41,7 @@ namespace MonitoringControls.Components
                 };
                 try
                 {
-                    FilesInfo = fManager.ReadByList(FilesInfo, FileManager.ProcessMode.Local, false, false);
+                    FilesInfo = fManager.ReadByList(FilesInfo, FileManager.ProcessMode.MANUAL_LOCAL_MODE, false, false);
 
                     if (FilesInfo[0].FileName == profileFilePath)
                     {
@@ -192,7 +192,7 @@ namespace MonitoringControls.Components
                 }
 
             FileManager fm = new FileManager();
-            fm.SaveByList(fileList, FileManager.ProcessMode.Local);
+            fm.SaveByList(fileList, FileManager.ProcessMode.MANUAL_LOCAL_MODE);
 
             // Remembers the stored name, with its ".profile" ending, as the current profile.
             if (!string.IsNullOrEmpty(filesName[0])) profileFilePath = filesName[0];

@@ -4,14 +4,12 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using SolmeNex.Core;
-using SolmeNex.DataExchange.FileManager;
+using SolmeNex.DataExchange;
 using SolmeNex.Windows;
 using MonitoringControls.Data;
 using TaskDialogInterop;
 using SolmeNex.Windows.WorkflowsPropertiesUniform;
 using MonitoringControls.Components.ProfileControl;
-using SolmeNex.Windows.ContentProvider;
-using SolmeNex.Windows.ProfileManagerElements;
 using SolmeNex.Controls;
 
 namespace MonitoringControls.Components
@@ -528,7 +526,7 @@ namespace MonitoringControls.Components
                 }
 
             var dataManager = new FileManager();
-            dataManager.SaveByList(fi, FileManager.ProcessMode.All);
+            dataManager.SaveByList(fi, FileManager.ProcessMode.AUTO);
 
             // The event receives the name before the ".profile" normalisation and the path box
             // text from before the save.

@@ -367,7 +367,7 @@ namespace RegressionTool
                 {
                     CustomButtons = new string[] { "&OK" },
                     Content = "An error occurred while reading a ZIP archive: " + ex.Message,
-                    Owner = Utils.ActiveWindow,
+                    Owner = SolmeNex.Core.Utils.ActiveWindow,
                     Title = "Error reading ZIP archive",
                     MainIcon = VistaTaskDialogIcon.Error
                 };
@@ -396,7 +396,7 @@ namespace RegressionTool
                 {
                     CustomButtons = new string[] { "&OK" },
                     Content = "No XML or TXT files found in the ZIP archive '" + openedItem.Name + "'",
-                    Owner = Utils.ActiveWindow,
+                    Owner = SolmeNex.Core.Utils.ActiveWindow,
                     Title = "No Test Files Found in Archive",
                     MainIcon = VistaTaskDialogIcon.Warning
                 };

@@ -15,11 +15,10 @@ using RegressionTool.Components.Helpers;
 using RegressionTool.Components.Workbench;
 using SolmeNex.Core;
 using System.Windows.Controls;
-using Microsoft.Windows.Controls.Ribbon;
+using System.Windows.Controls.Ribbon;
 using System.Windows.Forms;
 using Microsoft.Win32;
 using System.ComponentModel;
-using RegressionTool.Components.MatchingComparison;
 using System.IO;
 
 namespace RegressionTool
@@ -49,7 +48,7 @@ namespace RegressionTool
                     // for one before opening the run tab.
                     if (GlobalConfigs.toolbarInfo.CurrentRegionDialog != null)
                     {
-                        GlobalConfigs.toolbarInfo.CurrentRegionDialog.OpenRunTab(null);
+                        GlobalConfigs.toolbarInfo.CurrentRegionDialog.OpenRunTab((TestNameWithType)null);
                     }
                     return;
                 }

@@ -1,21 +1,7 @@
 using SolmeNex.Core;
-using SolmeNex.Core.Forms.Docking;
-using SolmeNex.Core.Forms.Docking.SimpleControls;
-using SolmeNex.Core.ObjectLibrary;
-using SolmeNex.Core.Query.Client;
-using SolmeNex.Core.Query.Client.DataModel;
-using SolmeNex.Core.Server;
-using SolmeNex.Core.Server.Client;
-using New_UI;
 using Newtonsoft.Json;
-using RegressionTool.Components.Classes.Config.Datasets;
-using RegressionTool.Components.Classes.DataStructures;
-using RegressionTool.Components.Classes.MessageTransformModels;
 using RegressionTool.Components.Forms;
 using RegressionTool.Components.Helpers;
-using RegressionTool.Properties;
-using RegressionTool.Shared;
-using RegressionTool.Utilities.Classes.Editors;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -25,16 +11,10 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Interop;
-using Components = RegressionTool.Components.Forms.Components;
-using Element = RegressionTool.Components.Forms.Element;
 using Forms = System.Windows.Forms;
 using TaskDialogInterop;
 using WForms = System.Windows.Forms;
-using Xceed.Wpf.Toolkit.PropertyGrid.Editors;
-using RegressionTool.Explorer;
 using System.Windows.Media.Animation;
-using RegressionTool.Shared.Extensions;
-using RegressionTool.Utilities;
 namespace RegressionTool
 {
     /// <summary>
@@ -80,7 +60,7 @@ namespace RegressionTool
                     saveDialog.CheckPathExists = true;
                     saveDialog.Filter = "Dataset (*.dts)|*.dts";
 
-                    bool? result = saveDialog.ShowDialog(Core.Utils.ActiveWindow);
+                    bool? result = saveDialog.ShowDialog(SolmeNex.Core.Utils.ActiveWindow);
 
                     if (result is true)
                     {
@@ -172,7 +152,7 @@ namespace RegressionTool
                 {
                     CustomButtons = new[] { "&OK" },
                     Content = $"Dataset have been successfully exported.",
-                    Owner = Core.Utils.ActiveWindow,
+                    Owner = SolmeNex.Core.Utils.ActiveWindow,
                     Title = "Success",
                     MainIcon = VistaTaskDialogIcon.Information
                 };
@@ -186,7 +166,7 @@ namespace RegressionTool
                 {
                     CustomButtons = new[] { "&OK" },
                     Content = $"Error occurred while exporting dataset. Reason: {ex.Message}",
-                    Owner = Core.Utils.ActiveWindow,
+                    Owner = SolmeNex.Core.Utils.ActiveWindow,
                     Title = "Dataset Error",
                     MainIcon = VistaTaskDialogIcon.Error
                 };
@@ -210,7 +190,7 @@ namespace RegressionTool
                 {
                     CustomButtons = new[] { "&OK" },
                     Content = "You are not allowed to create dataset definitions",
-                    Owner = Core.Utils.ActiveWindow,
+                    Owner = SolmeNex.Core.Utils.ActiveWindow,
                     Title = "Warning",
                     MainIcon = VistaTaskDialogIcon.Warning
                 };
@@ -227,7 +207,7 @@ namespace RegressionTool
                     chooseRemoteFileDialog.Filter = "Dataset|*.dts";
                     chooseRemoteFileDialog.SupportMultiDottedExtensions = false;
 
-                    var fileRes = chooseRemoteFileDialog.ShowDialog(Core.Utils.ActiveWindow as System.Windows.Forms.IWin32Window);
+                    var fileRes = chooseRemoteFileDialog.ShowDialog(SolmeNex.Core.Utils.ActiveWindow as System.Windows.Forms.IWin32Window);
                     if (fileRes == Forms.DialogResult.OK)
                     {
 
@@ -407,7 +387,7 @@ namespace RegressionTool
                     saveDialog.CheckPathExists = true;
                     saveDialog.Filter = "Matching (*.mth)|*.mth";
 
-                    bool? result = saveDialog.ShowDialog(Core.Utils.ActiveWindow);
+                    bool? result = saveDialog.ShowDialog(SolmeNex.Core.Utils.ActiveWindow);
                     if (result is true)
                     {
                         // As with datasets, the browser closes only after a save path is chosen.

@@ -1,7 +1,7 @@
 using SolmeNex.Core;
 using SolmeNex.DataExchange;
 using Newtonsoft.Json.Linq;
-using Microsoft.Windows.Controls.Ribbon;
+using System.Windows.Controls.Ribbon;
 using Ookii.Dialogs.Wpf;
 using RegressionTool.Components.Controls.CustomWindowControl;
 using RegressionTool.Components.EditorsOfConfigFiles;

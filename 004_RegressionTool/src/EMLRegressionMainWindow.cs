@@ -21,21 +21,11 @@ using System.Windows.Interop;
 using System.Windows.Threading;
 using System.Xml;
 
-using AutoTestProject;
-using Eagle.Core.Analysis;
 using SolmeNex;
-using SolmeNex.Core.Private.InnoScripting;
-using SolmeNex.Core.Private.InnoScripting.Regression;
-using SolmeNex.DataVault;
 using SolmeNex.DataExchange;
-using SolmeNex.DataExchange.ExtensionFunctions;
-using SolmeNex.DataExchange.ScriptExtension;
-using SolmeNex.ScriptExplorer;
 using SolmeNex.Core;
 
-using Euclid.Global.Thesaurus;
 
-using InnoExecEngine;
 
 using MonitoringControls;
 
@@ -54,11 +44,9 @@ using RegressionTool.Components.View;
 using RegressionTool.Components.Forms.PublishConfigurationsForms;
 using RegressionTool;
 
-using TAEnums;
 
 using TaskDialogInterop;
 
-using SolmeNex.DataVault.Core;
 
 namespace RegressionTool
 {

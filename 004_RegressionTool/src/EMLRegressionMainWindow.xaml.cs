@@ -18,7 +18,7 @@ using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Shapes;
-using static RegressionTool.EMLRegressionMainWindow;
+using static MonitoringControls.Components.MTWindow;
 namespace RegressionTool
 {
 	public partial class EMLRegressionMainWindow : Window, IWindowCanPopupGlobalChildWindow, System.Windows.Forms.IWin32Window
@@ -774,7 +774,7 @@ namespace RegressionTool
 		{
 			if (GlobalConfigs.toolbarInfo.CurrentRegionDialog != null)
 			{
-				GlobalConfigs.toolbarInfo.CurrentRegionDialog.OpenRunTab(null);
+				GlobalConfigs.toolbarInfo.CurrentRegionDialog.OpenRunTab((TestNameWithType)null);
 			}
 			e.Handled = true;
 		}

@@ -1,28 +1,8 @@
 using Aga.Controls.Tree;
-using SolmeNex.AppEnvironment;
 using SolmeNex.Core;
 using SolmeNex.DataExchange;
-using SolmeNex.DataSet;
-using SolmeNex.Settings;
-using SolmeNex.UI.Core;
-using SolmeNex.UI.Windows;
-using SolmeNex.UI.Wizard;
 using Microsoft.Win32;
 using Newtonsoft.Json.Linq;
-using RT_LIB.ContainerData;
-using RT_LIB.UI.Windows;
-using RT_LIB.UI.Windows.Grid;
-using RT_LIB.UI.Wizard.CalibrationWizard;
-using RT_LIB.UI.Wizard.CertificateWizards;
-using RT_LIB.UI.Wizard.CorrelationWizards;
-using RT_LIB.UI.Wizard.DNCFileConverterWizard;
-using RT_LIB.UI.Wizard.EquipmentTypeWizard;
-using RT_LIB.UI.Wizard.Import;
-using RT_LIB.UI.Wizard.MethodController;
-using RT_LIB.UI.Wizard.MonitorTypeWizard;
-using RT_LIB.UI.Wizard.ReanalysisWizard;
-using RT_LIB.UI.Wizard.SupportTypeWizard;
-using RT_LIB.Workspace;
 using System;
 using System.Collections.Generic;
 using System.Dynamic;
@@ -134,7 +114,7 @@ namespace RegressionTool
                 {
                     CustomButtons = new[] { "&OK" },
                     Content = "Matching have been successfully exported.",
-                    Owner = Utils.ActiveWindow,
+                    Owner = SolmeNex.Core.Utils.ActiveWindow,
                     Title = "Success",
                     MainIcon = VistaTaskDialogIcon.Information
                 });
@@ -145,7 +125,7 @@ namespace RegressionTool
                 {
                     CustomButtons = new[] { "&OK" },
                     Content = "Error occurred while exporting matching. Reason: " + ex.Message,
-                    Owner = Utils.ActiveWindow,
+                    Owner = SolmeNex.Core.Utils.ActiveWindow,
                     Title = "Export Error",
                     MainIcon = VistaTaskDialogIcon.Error
                 });

@@ -8,12 +8,9 @@ namespace RegressionTool
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Input;
-    using EIS.Messaging;
     using SolmeNex;
-    using SolmeNex.DataExchange.FileManager;
+    using static SolmeNex.DataExchange.FileManager;
     using Ionic.Zip;
-    using EIS.Common;
-    using LogTracing = SolmeNex.LogTracing.LogTracing;
     using FileInfo = SolmeNex.DataExchange.FileManager.FileInfo;
     using RegressionTool.Editors;
     using RegressionTool.Components.Workbench;

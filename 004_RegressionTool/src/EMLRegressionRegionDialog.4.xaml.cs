@@ -3,15 +3,12 @@
 using SolmeNex.Controls;
 using SolmeNex.Core;
 using SolmeNex.DataExchange;
-using SolmeNex.Models;
 using SolmeNex.Windows;
 using Ionic.Zip;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using RegressionTool.Components.Helpers;
-using Select_the_Baseline_from_History;
 using System;
-using RegressionTool.Comparators.SLDComparer;
 using System.Collections;
 using System.Collections.Generic;
 using System.Data;
@@ -30,13 +27,9 @@ using System.Windows.Media.Animation;
 using System.Threading.Tasks;
 using RegressionTool.Editors;
 using RegressionTool.Editors.DISTestCase;
-using RegressionTool.Containers;
-using RegressionTool.Editors.DynamicProfiles;
 using TaskDialogInterop;
-using RegressionTool.Editors.TestCase;
 using wpfUI = Microsoft.Win32;
 using Ookii.Dialogs.Wpf;
-using RegressionTool.Comparators.Common;
 
 #endregion Imports
 

@@ -1,7 +1,5 @@
 using Aga.Controls.Tree;
 using SolmeNex.DataExchange;
-using SolmeNex.References;
-using SolmeNex.SharedAbstract;
 using Ionic.Zip;
 using Newtonsoft.Json.Linq;
 using RegressionTool.Components;
@@ -14,11 +12,6 @@ using RegressionTool.Editors;
 using RegressionTool.Editors.ADHOCComparisons;
 using RegressionTool.Editors.DISTestCase;
 using RegressionTool.Editors.TestSuites;
-using RegressionTool.Extensions;
-using RunJobLib;
-using RunJobLib.BusinessLogic;
-using RunJobLib.Resources;
-using RunJobLib.View;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -30,7 +23,7 @@ using System.Text;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using TableWriter;
+using static RegressionTool.TableWriter;
 
 namespace RegressionTool
 {

@@ -9,7 +9,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Diagnostics;
 using Aga.Controls.Tree;
-using MismatchesProfileParser;
+using static RegressionTool.MismatchesProfileParser;
 using System.Xml;
 using OfficeOpenXml;
 using static RegressionTool.Components.DelimitedComparisonMultiRowDialog;
@@ -608,9 +608,9 @@ namespace RegressionTool
                        testFileRow.TestObjectType = objectType;
                        TableRow executionRow = new TableRow(1);
                        executionRow.ExpandText = "Pre-comparison";
-                       TableRow comparisonStatusRow = new TableRow(1);
+                       TableRow newComparisonStatusRow = new TableRow(1);
                        testFileRow.ChildRows.Add(executionRow);
-                       testFileRow.ChildRows.Add(comparisonStatusRow);
+                       testFileRow.ChildRows.Add(newComparisonStatusRow);
                        // Three children, for DELETION through EXTRACT, shown as Preprocessing,
                        // Processing and Reporting.
                        for (int i = (int)ColumnIndex.DELETION; i <= (int)ColumnIndex.EXTRACT; i++)

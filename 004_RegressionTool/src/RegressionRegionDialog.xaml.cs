@@ -1,18 +1,11 @@
 using Aga.Controls.Tree;
 using SolmeNex.Core;
-using EMLGui_Executor;
-using EMLRegression;
 using Newtonsoft.Json.Linq;
-using RegressionTool.Attributes;
 using RegressionTool.Components;
-using RegressionTool.Components.Animations;
-using RegressionTool.Components.Extenders;
 using RegressionTool.Components.Forms;
 using RegressionTool.Components.Helpers;
 using RegressionTool.Editors;
 using RegressionTool.Editors.TestSuites;
-using RegressionTool.Models;
-using RegressionTool.ValidationRules;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -25,7 +18,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Input;
-using TableWriter;
+using static RegressionTool.TableWriter;
 
 namespace RegressionTool
 {
@@ -457,7 +450,7 @@ namespace RegressionTool
                                 correlationToEndDate.Add(niceName[0],
                                                          new KeyValuePair<DateTime, RunStatus>(
                                                              DateTime.ParseExact(niceName[1], "yyyy-MM-dd-HH-mm-ss", null),
-                                                             niceName.Length == 2 ? RunStatus.NORMAL : RunStatus.CANCELLED));
+                                                             niceName.Length == 2 ? RunStatus.COMPLETED : RunStatus.CANCELLED));
                             }
                             catch (FormatException)
                             {

@@ -17,9 +17,6 @@ using System.Windows.Media;
 using System.Collections.Concurrent;
 using System.Xaml;
 using System.Windows.Threading;
-using RegressionTool.Components.AddGitRepo;
-using EagleUtils.Utils;
-using EagleUtils.Monitoring;
 
 namespace RegressionTool {
     public class Test {

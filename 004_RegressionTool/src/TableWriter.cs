@@ -1,6 +1,6 @@
 using Aga.Controls.Tree;
 using SolmeNex.Core;
-using MismatchesProfileParser;
+using static RegressionTool.MismatchesProfileParser;
 using Newtonsoft.Json.Linq;
 using OfficeOpenXml;
 using RegressionTool.Components;
@@ -860,7 +860,7 @@ namespace RegressionTool
                 // nothing is fetched unless the table is for live monitoring.
                 if ((!comparisonResultDesc.Exists || 
                         (comparisonDetailsFile.EndsWith(".xml") && !Utils.isComparisonResultPresentsForTestCase(testCaseName, comparisonResultDesc.FullName)) ||
-                        (comparisonDetailsFile.EndsWith(".json") && Utils.getComparisonResultsDetailsObject(comparisonResultDesc.FullName, testCaseName) == null)) && 
+                        (comparisonDetailsFile.EndsWith(".json") && Utils.getComparisonResultsDetailsObject(comparisonResultDesc.FullName, testCaseName, null, null, null) == null)) && 
                         IsForLiveMonitoring)
                 {
                     fileToContentType.Add(comparisonDetailsFile, comparisonResultDesc.FullName);

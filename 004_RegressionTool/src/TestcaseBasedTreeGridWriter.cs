@@ -1,12 +1,7 @@
-using SolmeNex.Utils;
 using MonitoringControls;
 using OfficeOpenXml;
 using OfficeOpenXml.Style.XmlAccess;
 using RegressionTool.Components.Helpers;
-using RegressionTool.Components.NavigationLogic.NavigationComponents;
-using RegressionTool.Components.NavigationLogic.Tabs;
-using RegressionTool.EntitlementsApplicationAttributeParser;
-using RegressionTool.ReportingLogic;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -16,8 +11,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using System.Xml;
-using static RegressionTool.EntitlementsApplicationAttributeParser.EntitlementUtils;
-using static RegressionTool.ReportingLogic.ReportingUtil;
 using static RegressionTool.Utils;
 
 namespace RegressionTool

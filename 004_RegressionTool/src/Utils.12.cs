@@ -146,7 +146,7 @@ namespace RegressionTool
 					var fileManager = new FileManager();
 
 					// Files that come back empty are skipped rather than failing the whole lookup.
-					var mdFileInfoList = fileManager.ReadByListBackgroundSilent(matchingDefFileInfoList, FileManager.ProcessMode.PROCESS_MODE_TEXT, 600000);
+					var mdFileInfoList = fileManager.ReadByListBackgroundSilent(matchingDefFileInfoList, FileManager.ProcessMode.AUTO, 600000);
 					foreach (var md in mdFileInfoList)
 					{
 						var mdContent = md.FileData;
@@ -303,7 +303,7 @@ namespace RegressionTool
 		private static HashSet<string> HTML_ONLY_NAMES = new HashSet<string>() 
 		{"html", "br", "b", "font", "body", "head", "title", "style", "div"};
 
-		private static System.Windows.Media.Color foreground = System.Windows.Media.Colors.Black;
+		private static System.Windows.Media.Color foreground => System.Windows.Media.Colors.Black;
 
 		public class Data
 		{

@@ -90,7 +90,8 @@ namespace RegressionTool
             XMLDBAPI,
             TAGVALUE,
             DELIMITED,
-            JSON
+            JSON,
+            File
         }
 
         public enum TestPlanTypeEnum
@@ -106,6 +107,13 @@ namespace RegressionTool
 
         private sealed partial class cl
         {
+            // The values the closure captured: the test's name and kind, and the workflows it exports.
+            internal bool isTestCase;
+            internal string testName;
+            internal IEnumerable<string> workflowsNames;
+            private cl bml => this;
+            private cl bmk => this;
+
             /// <summary>
             /// Collects every remote path needed for the selected test case or suite, fetches them
             /// in one GETFILES request, unpacks the zipped reply into the temporary folder and then

@@ -11,7 +11,7 @@ namespace RegressionTool {
         /// Changed and unexpected elements get a comment before them, and missing elements are
         /// appended with a comment.
         /// </summary>
-        public static XmlDocument applyComparisonResultsToExtract(string testFileName, string extractContent, XmlDocument comparisonResultsDoc, bool renameXIds) {
+        public static XmlDocument applyComparisonResultsToExtract(string testFileName, string extractContent, XmlDocument comparisonResultsDoc, bool renameXIds = false) {
             XmlDocument extract = new XmlDocument();
             extract.LoadXml(extractContent);
             ObjectType objectType;
@@ -114,7 +114,7 @@ namespace RegressionTool {
             applyOperationOnDocument(extract, addCommentsToDOMOperation); //added -missed in extract elements
             foreach (string path in diffsByPath.Keys) {
                 DifferenceDescription difDescr = diffsByPath[path];
-                if (difDescr.differenceType != DifferenceType.MISS) continue;
+                if (difDescr.differenceType != DifferenceType.MISSING) continue;
                 XmlDocument differenceDOM = new XmlDocument();
                 differenceDOM.LoadXml(difDescr.originalElement);
                 XmlElement originalNode = differenceDOM.FirstChild as XmlElement;

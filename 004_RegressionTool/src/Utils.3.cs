@@ -13,16 +13,11 @@ namespace RegressionTool
     using System.IO;
     using System.Windows.Controls;
     using System.Windows;
-    using GUI;
 
     using SolmeNex.Core;
-    using SolmeNex.Components.MsgBox;
-    using RegressionTool.Components.Managers;
     using RegressionTool.Components.Helpers;
-    using SolmeNex.Components.Helpers;
     using System.Globalization;
     using Ookii.Dialogs.Wpf;
-    using RT.RT_COMMON.Linq;
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;
     using Newtonsoft.Json.Serialization;
@@ -1219,7 +1214,9 @@ namespace RegressionTool
                             String statusFilesPath;
                             // The status values come from the diff document for this test name.
                             // statuses must have at least three entries and colors at least three.
-                            getStatusByComparisonResults(diffDocPath, testName, true, out statuses, out colors, out statusFilesPath);
+                            XmlDocument diffDoc = new XmlDocument();
+                            diffDoc.Load(diffDocPath);
+                            getStatusByComparisonResults(getComparisonStatusForComparisonID(null, testName, diffDoc), true, out statuses, out colors, out statusFilesPath);
                             tU.updateState(testGroupId, i, new string[] { (i + 1).ToString(), testName, objectType, null,
                                 null, null, statuses[0], statuses[1],
                                 "<a href=\"file:///" + resultsFolder + testCasesAndComparisonsMessages[testName] + "\"></a>", statuses[2]},

@@ -704,5 +704,18 @@ namespace RegressionTool
                 mismatchesProfilePath = mismatchesProfilePathForComparison[0].InnerText;
             }
         }
+
+        /// <summary>
+        /// Reads the "test" element at the reader, which ends up after it, and gives its test
+        /// case (testGroupId), file name, reporting file name, comparison type and mismatches
+        /// profile path, with its status as getStatusByComparisonResults gives it.
+        /// </summary>
+        private static string[] readStatusFromComparisonResultsReader(XmlReader reader, bool advancedStatus, out string[] comparisonState, out Color[] comparisonColors)
+        {
+            XmlElement testElement = (XmlElement)new XmlDocument().ReadNode(reader);
+            getStatusByComparisonResults(testElement, advancedStatus, out comparisonState, out comparisonColors, out string mismatchesProfilePath);
+            Func<string, string> valueOf = name => testElement.GetElementsByTagName(name).Count > 0 ? testElement.GetElementsByTagName(name)[0].InnerText : string.Empty;
+            return new[] { valueOf("testGroupId"), valueOf("name"), valueOf("reportingFileName"), valueOf("comparisonType"), mismatchesProfilePath };
+        }
     }
 }

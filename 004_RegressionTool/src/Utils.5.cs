@@ -18,8 +18,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.IO.Compression;
 using RegressionTool.Components.Helpers;
-using CompilerMessage = RegressionTool.EpgUtils.CompilerMessage;
-using CDDParser;
 using SolmeNex.Core;
 using SolmeNex.DataExchange;
 using static SolmeNex.DataExchange.WSWelriLor;
@@ -373,12 +371,12 @@ namespace RegressionTool
                         Application.Current.Dispatcher.Invoke(() =>
                         {
                             fm.SaveByList(dataList,
-                                FileManager.ProcessMode.NONE, null);
+                                FileManager.ProcessMode.AUTO, null);
                         });
                     }
                     else
                     {
-                        fm.SaveByListBackground(dataList, Mode: FileManager.ProcessMode.NONE);
+                        fm.SaveByListBackground(dataList, processMode: FileManager.ProcessMode.AUTO);
                     }
                 }
                 catch (Exception ex)
@@ -763,7 +761,7 @@ namespace RegressionTool
             var file = new FileManager.FileInfo { FileFolder = remoteFolderPath, FileName = remoteFilePath };
             // Only the first returned file is used. An empty result, for example when errors are
             // suppressed, extracts nothing.
-            List<FileManager.FileInfo> listing = fm.ReadByList(new List<FileManager.FileInfo> { file }, ProcessMode.NONE, !suppressErrors, suppressErrors, false, true, null);
+            List<FileManager.FileInfo> listing = fm.ReadByList(new List<FileManager.FileInfo> { file }, ProcessMode.AUTO, !suppressErrors, suppressErrors, false, true, null);
             if (listing.Count != 0)
             {
                 var downloadedArchive = listing[0];
@@ -783,7 +781,7 @@ namespace RegressionTool
         /// <param name="remoteFolderPath">A remote folder which contain the files.</param>
         /// <param name="remoteToLocalFilePaths">A dictionary of remote file names and the local paths to save them to.</param>
         /// <param name="suppressErrors">A value indicating whether errors should be suppressed.</param>
-        public static void DownloadAndSaveFiles(string remoteFolderPath, Dictionary<string, string> remoteToLocalFilePaths, bool suppressErrors)
+        public static void DownloadAndSaveFiles(string remoteFolderPath, Dictionary<string, string> remoteToLocalFilePaths, bool suppressErrors = false)
         {
             try
             {
@@ -799,7 +797,7 @@ namespace RegressionTool
                     allFilesList.Add(new FileManager.FileInfo() { FileFolder = folderPath, FileName = remoteFilePath });
                 }
 
-                var loadedFiles = fm.ReadByList(allFilesList, ProcessMode.NONE, !suppressErrors, suppressErrors, false, true, null);
+                var loadedFiles = fm.ReadByList(allFilesList, ProcessMode.AUTO, !suppressErrors, suppressErrors, false, true, null);
                 
                 foreach (var file in loadedFiles)
                 {

@@ -1,27 +1,16 @@
-using SolmeNex.Classes;
 using Ionic.Zlib;
 using LibGit2Sharp;
 using Newtonsoft.Json.Linq;
-using PlatformInfo;
 using Ookii.Dialogs.Wpf;
 using System.Collections.Generic;
 using System.Xml;
 using System.Xml.XPath;
 using System.Windows;
 using TaskDialogWindow = TaskDialogInterop.TaskDialog;
-using System.Ext;
-using PluginExtensions;
 using System.IO.Compression;
 using Application = System.Windows.Application;
-using CanvasLib.UI.API.CommunicationModule;
 using static System.Xml.Xsl.XslCompiledTransform;
-using CanvasLib.UI.Xaml;
-using RibbonControlsLibrary;
-using CanvasLib.UI.API;
-using IndexedProperties;
 using System.Windows.Input;
-using Eagle.Core.Analysis.Logical;
-using OutputProcessor_v2;
 
 namespace RegressionTool {
     public static partial class Utils {

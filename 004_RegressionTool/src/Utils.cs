@@ -1,4 +1,3 @@
-using GarvaLin.Monitoring;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
@@ -14,7 +13,6 @@ namespace RegressionTool
 {
     public static partial class Utils
     {
-        static HashSet<string> HTML_ONLY_NAMES = new HashSet<string>(new string[] { "html", "b", "div", "br", "font", "hr", "p", "strong", "table", "td", "th", "tr", "blockquote" });
 
         
         /// <summary>

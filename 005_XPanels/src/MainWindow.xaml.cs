@@ -7,13 +7,13 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Ribbon;
 using TaskDialogInterop;
-using XPanelGrid;
-using XPanelGrid.Grid;
+using XSpreadSheet;
+using XSpreadSheet.Grid;
 using XPanels.Controls.Export_And_Import.Extensions;
 using XPanels.Controls.Export_and_Import.Profiles;
 using XPanels.Controls.Preview;
 using System.Collections.Generic;
-using XPanelGrid.Parsers;
+using XSpreadSheet.Tests;
 using System.Windows.Interop;
 using System.Runtime.InteropServices;
 using System.Linq;
@@ -23,9 +23,7 @@ using System.ComponentModel;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Input;
-using SolmeNex.Core.Factory;
 using System.Windows.Shapes;
-using SolmeNex.Localization;
 using System.Windows.Markup;
 using System.Windows.Media.Effects;
 
@@ -56,6 +54,12 @@ namespace XPanels
         private Canvas canvas = new Canvas();
         private PointCollection lst = new PointCollection();
         public string version = "";
+
+        /// <summary>
+        /// The link of the loaded panel, and the schemas whose types a panel may extend.
+        /// </summary>
+        public string PanelLookup { get { return panelWorker.url; } }
+        public System.Xml.Schema.XmlSchemaSet CurrentSchemaSet { get; } = new System.Xml.Schema.XmlSchemaSet();
 
         // Code for Window Resize
         private HwndSource hwndSource;
@@ -887,8 +891,8 @@ namespace XPanels
                 xPanel.Ext.Visibility = Visibility.Hidden;
                 xPanel.DB.Visibility = Visibility.Hidden;
                 xPanel.Prof.Visibility = Visibility.Visible;
-                // Index 3 of tabs_1 is the profile page shown for the Profiles ribbon.
-                xPanel.tabs_1.SelectedIndex = 3;
+                // The profile page is shown for the Profiles ribbon.
+                xPanel.tabs_1.SelectedItem = xPanel.Prof;
 
                 xPanel.spreadSheet.SpreadSheet.IsProfileTabSelected = true;
             }
@@ -1062,15 +1066,15 @@ namespace XPanels
                 // Preview SQL works on the selected extension tab only. Its header becomes the
                 // extension name, and its cell matrix is the source of the SQL.
                 var item = xPanel.tabControl.GetSelectedItem() as TabItem;
-                if (item == null || !(item.Content is XPanelGridCtrl))
+                if (item == null || !(item.Content is XSpreadSheetCtrl))
                 {
                     MessageBox.Show("Can't find extension tab!", "Warning", MessageBoxButton.OK, MessageBoxImage.Warning);
                     return;
                 }
 
-                SpreadSheetCanvas spreadSheet = (item.Content as XPanelGridCtrl).SpreadSheet;
+                SpreadSheetCanvas spreadSheet = (item.Content as XSpreadSheetCtrl).SpreadSheet;
 
-                XPanelGridCtrl xpanelGridCtrl = xPanel.FindParent<XPanelGridCtrl>(spreadSheet);
+                XSpreadSheetCtrl xpanelGridCtrl = xPanel.FindParent<XSpreadSheetCtrl>(spreadSheet);
 
                 string extensionName = (xpanelGridCtrl.Parent as TabItem).Header.ToString();
 

@@ -13,12 +13,11 @@ using SolmeNex.DataExchange;
 using TaskDialogInterop;
 using System.Linq;
 using System.Globalization;
-using XPanelGrid;
-using XPanelGrid.Controls;
-using XPanelGrid.Grid;
-using XPanelGrid.Parsers;
+using XSpreadSheet;
+using XSpreadSheet.Controls;
+using XSpreadSheet.Grid;
+using XSpreadSheet.Tests;
 using XPanels.Controls;
-using XPanels.Controls.ProfilesBox;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 
@@ -30,9 +29,9 @@ namespace XPanels
 		//prepare the string type from .EXT file, which is merged with base xsd file
 		public string getBaseExtension(List<List<DataCell>> items, string baseElementName, string extName, string baseGroupName, bool retMapping)
 		{
-			// The control's own Name becomes the base type of the generated xsd:extension, so the
+			// The panel name becomes the base type of the generated xsd:extension, so the
 			// panel name must match a complexType in the base schema.
-			string nameType = Name;
+			string nameType = PanelName;
 
 			string prevModel = null;
 			StringBuilder sbModels = new StringBuilder();
@@ -235,7 +234,7 @@ namespace XPanels
 			s.XML_complex = false;
 			s.XML_deep = 2;
 			// Deep 2 marks the new cell as a field row, not a model, for getBaseExtension.
-			XPanelGrid.Controls.CellXSDItem cell = new CellXSDItem(e.newValue, s);
+			XSpreadSheet.Controls.CellXSDItem cell = new CellXSDItem(e.newValue, s);
 
 			xsheet.AddToMatrix(e.Cell.column, e.Cell.row, cell);
 			xsheet.MetricCols.EnableXMLMode(0);
@@ -349,7 +348,7 @@ namespace XPanels
 		{
 			if (e.Data != null)
 			{
-				XPanelGridCtrl xGrid = sender as XPanelGridCtrl;
+				XSpreadSheetCtrl xGrid = sender as XSpreadSheetCtrl;
 
 				object o = e.Data.GetData("DragSource");
 				if (o is DBListTables)
@@ -413,7 +412,7 @@ namespace XPanels
 
 				// The list entry and include config are removed only when the delete reports
 				// success.
-				if (DeleteExtention(Name, strInfo, cat, elt, grp))
+				if (DeleteExtention(PanelName, strInfo, cat, elt, grp))
 				{
 					DeleteIncludeConfig();
 					extensionList.Children.Remove(st);
@@ -449,13 +448,13 @@ namespace XPanels
 				switch (newType)
 				{
 					case "string":
-						xsheet.AddToMatrix(XPanelGrid.Parsers.XMLPanel.COL_FIELDS, e.Point.row, new XPanelGrid.Controls.CellText("", new XPanelGrid.Grid.CellDisplaySettings()));
+						xsheet.AddToMatrix(XSpreadSheet.Tests.XMLPanel.COL_FIELDS, e.Point.row, new XSpreadSheet.Controls.CellText("", new XSpreadSheet.Grid.CellDisplaySettings()));
 						break;
 					case "date":
-						xsheet.AddToMatrix(XPanelGrid.Parsers.XMLPanel.COL_FIELDS, e.Point.row, new XPanelGrid.Controls.CellDate("", new XPanelGrid.Grid.CellDisplaySettings()));
+						xsheet.AddToMatrix(XSpreadSheet.Tests.XMLPanel.COL_FIELDS, e.Point.row, new XSpreadSheet.Controls.CellDate("", new XSpreadSheet.Grid.CellDisplaySettings()));
 						break;
 					case "decimal":
-						xsheet.AddToMatrix(XPanelGrid.Parsers.XMLPanel.COL_FIELDS, e.Point.row, new XPanelGrid.Controls.CellDecimal("", new XPanelGrid.Grid.CellDisplaySettings()));
+						xsheet.AddToMatrix(XSpreadSheet.Tests.XMLPanel.COL_FIELDS, e.Point.row, new XSpreadSheet.Controls.CellDecimal("", new XSpreadSheet.Grid.CellDisplaySettings()));
 						break;
 				}
 
@@ -464,7 +463,7 @@ namespace XPanels
 		}
 
 		//add new empty model to panel
-		public int addNewGroup(XPanelGridCtrl xGrid, string name = null)
+		public int addNewGroup(XSpreadSheetCtrl xGrid, string name = null)
 		{
 			SpreadSheetCanvas xsheet = xGrid.SpreadSheet;
 			return addNewGroup(xsheet, name);
@@ -500,7 +499,7 @@ namespace XPanels
 
 			//make the new model and fill it
 			XMLPanel panel = new XMLPanel();
-			List<List<DataCell>> items = panel.getPanel("<XRWGroup XRWMin=\"1\" XRWMax=\"1\" XRWUsed=\"1\" XRWScope=\"http://www.elderen.com/2011/WelriLor-2-0:TransactionHeader\"/>", "", XMLPanel.PanelDataTypes.Xml);
+			List<List<DataCell>> items = panel.getPanel("<XRWGroup XRWMin=\"1\" XRWMax=\"1\" XRWUsed=\"1\" XRWScope=\"http://www.elderen.com/2011/WelriLor-2-0:TransactionHeader\"/>", "", XMLPanel.PanelDataTypes.XML);
 			// A model with no name given is called "NewExtension".
 			items[0][0].Text = string.IsNullOrEmpty(name) ? "NewExtension" : name;
 
@@ -516,6 +515,16 @@ namespace XPanels
 
 			xsheet.InvalidateVisual();
 			return prevRow;
+		}
+
+		/// <summary>
+		/// Adds a model made from DB columns (ColumnSelector) below the grid's rows and closes the
+		/// selector; null rows (cancelled) add nothing.
+		/// </summary>
+		public void addGroupFromList(XSpreadSheetCtrl xGrid, List<List<DataCell>> rows)
+		{
+			popup.GlobalWindow.Close();
+			if (rows != null) xGrid.SpreadSheet.FetchXPanelRed(rows, rows[0][0].Text);
 		}
 
 		//add new empty row to panel
@@ -622,9 +631,9 @@ namespace XPanels
 		private string _getTabExtension(TabItem tab, string baseElementName, string extName, string baseGroupName, bool isMapping = false, bool isBaseExt = false)
 		{
 			// Yields null when no tab is selected or the tab holds no spreadsheet grid.
-			if (tab != null && tab.Content is XPanelGridCtrl)
+			if (tab != null && tab.Content is XSpreadSheetCtrl)
 			{
-				return doExport((tab.Content as XPanelGridCtrl).SpreadSheet, baseElementName, extName, baseGroupName, isMapping, isBaseExt);
+				return doExport((tab.Content as XSpreadSheetCtrl).SpreadSheet, baseElementName, extName, baseGroupName, isMapping, isBaseExt);
 			}
 			return null;
 		}
@@ -775,7 +784,7 @@ namespace XPanels
 				try
 				{
 					// A read failure leaves the registered panels in place with empty lists.
-					infoFiles = f.ReadByList(infoFilesPath, FileManager.ProcessMode.None, false);
+					infoFiles = f.ReadByList(infoFilesPath, FileManager.ProcessMode.AUTO, false);
 				}
 				catch
 				{

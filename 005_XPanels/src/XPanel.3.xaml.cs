@@ -273,7 +273,7 @@ namespace XPanels
 
                 try
                 {
-                    ret = fmgr.SaveByList(filesToSave, FileManager.ProcessMode.MODE_SECURED);
+                    ret = fmgr.SaveByList(filesToSave, FileManager.ProcessMode.AUTO);
                 }
                 catch
                 {
@@ -349,7 +349,7 @@ namespace XPanels
                     filesToRead.Add(new FileInfo { FileFolder = "EXPR#GetDirRoot()+'dynamic/'", FileName = PATH_TO_MAIN_FILE });
                 }
 
-                filesToGet = fmgr.ReadByList(filesToRead, FileManager.ProcessMode.MODE_SECURED, false, true, false, false);
+                filesToGet = fmgr.ReadByList(filesToRead, FileManager.ProcessMode.AUTO, false, true, false, false);
 
                 ExtensionList = parseXSDfiles(filesToGet);
 
@@ -541,7 +541,7 @@ namespace XPanels
             List<FileInfo> filesRead = new List<FileInfo>();
             try
             {
-                filesRead = fmgr.ReadByList(fileNames, FileManager.ProcessMode.MODE_SECURED, false);
+                filesRead = fmgr.ReadByList(fileNames, FileManager.ProcessMode.AUTO, false);
             }
             catch
             {

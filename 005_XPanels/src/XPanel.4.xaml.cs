@@ -10,7 +10,6 @@ using System.IO.Compression;
 
 using SolmeNex;
 using SolmeNex.Core;
-using SolmeNex.Utilities;
 using SolmeNex.DataExchange;
 
 using TaskDialogInterop;
@@ -64,7 +63,7 @@ namespace XPanels
                                                   FileName = whFilePath
                                              }
                                          },
-                                         FileManager.ProcessMode.Sequential,
+                                         FileManager.ProcessMode.AUTO,
                                          true,
                                          false, false, false);
             }
@@ -371,7 +370,7 @@ namespace XPanels
 
             try
             {
-                fileContents = fileManager.ReadByList(fileNames, FileManager.ProcessMode.Sequential, true);
+                fileContents = fileManager.ReadByList(fileNames, FileManager.ProcessMode.AUTO, true);
             }
             catch
             {

@@ -14,7 +14,7 @@ namespace XPanels
 
     using TaskDialogInterop;
 
-    using XPanelGrid.Parsers;
+    using XSpreadSheet.Tests;
 
     using XPanels.Controls;
 
@@ -115,7 +115,7 @@ namespace XPanels
                 // Warehouse groups write two kinds of output: the panel stylesheet files and an
                 // .ext file built from mapForWrhs. Other groups build the .ext file straight from
                 // the extracted data.
-                if (this.isWarehouseProcessing(baseGroup))
+                if (isWarehouseProcessing(baseGroup))
                 {
                     // save FormPanel/[BaseElement]
                     List<SolmeNex.DataExchange.FileManager.FileInfo> fl = this.GetFileDataForSavePanelExtension_WarehouseCase(data, this.name, baseElement, extension, baseGroup);
@@ -127,7 +127,7 @@ namespace XPanels
                     // save ext/[BaseElement]
                     string extData = this.GetFileDataForSavePanelExtension(extension, extension, this.mapForWrhs.ToString()); // ext for Element
                     // With a category the .ext file is named after the extension. Without one it
-                    // is named after the control's Name (not this.name) with its first letter
+                    // is named after the panel name (PanelName) with its first letter
                     // lowered, for example "Trade" gives "trade.ext".
                     if (includeCategoryName)
                     {
@@ -135,7 +135,7 @@ namespace XPanels
                     }
                     else
                     {
-                        dataOfPanelExtension = PATH_TO_BOX_EXT + this.Name[0].ToString().ToLower() + this.Name.Substring(1) + ".ext";
+                        dataOfPanelExtension = PATH_TO_BOX_EXT + this.PanelName[0].ToString().ToLower() + this.PanelName.Substring(1) + ".ext";
                     }
 
                     // An empty .ext payload is not queued, so an existing file is never
@@ -155,7 +155,7 @@ namespace XPanels
                     }
                     else
                     {
-                        dataOfPanelExtension = PATH_TO_BOX_EXT + this.Name[0].ToString().ToLower() + this.Name.Substring(1) + ".ext";
+                        dataOfPanelExtension = PATH_TO_BOX_EXT + this.PanelName[0].ToString().ToLower() + this.PanelName.Substring(1) + ".ext";
                     }
 
                     if (!string.IsNullOrEmpty(extData))
@@ -176,11 +176,11 @@ namespace XPanels
                     // The file name is "[category]_[Name]__[extension].xsd", or
                     // "[Name]__[extension].xsd" with no category. The double underscore separates
                     // the panel name from the extension name.
-                    dataOfPanelExtension = categoryName + "_" + this.Name + "__" + extension + ".xsd";
+                    dataOfPanelExtension = categoryName + "_" + this.PanelName + "__" + extension + ".xsd";
                 }
                 else
                 {
-                    dataOfPanelExtension = this.Name + "__" + extension + ".xsd";
+                    dataOfPanelExtension = this.PanelName + "__" + extension + ".xsd";
                 }
 
                 ll.Add(new SolmeNex.DataExchange.FileManager.FileInfo { FileData = extFileData, FileName = PATH_TO_EXT_SAVE + dataOfPanelExtension });
@@ -220,7 +220,7 @@ namespace XPanels
                         {
                             new SolmeNex.DataExchange.FileManager.FileInfo { FileName = "/../welrilor/schema/welrilor-custom-2-0.xsd" }
                         },
-                        SolmeNex.DataExchange.FileManager.ProcessMode.Stretch_VPN,
+                        SolmeNex.DataExchange.FileManager.ProcessMode.AUTO,
                         false,
                         false,
                         false,
@@ -420,7 +420,7 @@ namespace XPanels
                     sPky = pr[1];
             }
 
-            XPanelGrid.XPanelGridCtrl newSpreadSheet = this._x_getExtSpreadSheet(name, data);
+            XSpreadSheet.XSpreadSheetCtrl newSpreadSheet = this._x_getExtSpreadSheet(name, data);
             newSpreadSheet.HideUnhideFilterBar(Visibility.Collapsed);
 
             TabItem tabItem = new TabItem();
@@ -456,7 +456,7 @@ namespace XPanels
 
             name = char.ToLower(name[0]) + name.Substring(1);
 
-            XPanelGrid.XPanelGridCtrl newSpreadSheet = this._x_getExtSpreadSheet(name, null);
+            XSpreadSheet.XSpreadSheetCtrl newSpreadSheet = this._x_getExtSpreadSheet(name, null);
             newSpreadSheet.HideUnhideFilterBar(Visibility.Collapsed);
 
             TabItem tabItem = new TabItem();
@@ -538,11 +538,11 @@ namespace XPanels
                     if (needRefreshContext)
                     {
                         // show popup context menu only on first tab item
-                        List<XPanelGrid.Parsers.DataCell> col = null;
+                        List<XSpreadSheet.Tests.DataCell> col = null;
                         if (this.spreadSheet != null && this.spreadSheet.SharedLib != null)
                         {
                             // find event for the new rows
-                            foreach (XPanelGrid.Parsers.ResultBase detector in this.spreadSheet.SharedLib.Detectors)
+                            foreach (XSpreadSheet.Tests.ResultBase detector in this.spreadSheet.SharedLib.Detectors)
                             {
                                 // Only the detector with this fixed GuidUID supplies the rows
                                 // added to the result table; if it is absent nothing is added.
@@ -558,8 +558,8 @@ namespace XPanels
 
                         if (col != null)
                         {
-                            Dictionary<string, List<XPanelGrid.Parsers.DataCell>> colRr = new Dictionary<string, List<XPanelGrid.Parsers.DataCell>>();
-                            colRr.Add(XPanelGrid.Parsers.Consts.TABL_NAME, col);
+                            Dictionary<string, List<XSpreadSheet.Tests.DataCell>> colRr = new Dictionary<string, List<XSpreadSheet.Tests.DataCell>>();
+                            colRr.Add(XSpreadSheet.Tests.Consts.TABL_NAME, col);
                             if (this.spreadSheet != null)
                             {
                                 this.spreadSheet.AddEntityToResultTable(colRr);

@@ -11,6 +11,8 @@ using System.Threading.Tasks;
 
 using SolmeNex.Core;
 using SolmeNex.DataExchange;
+using XPanels.Controls.Export_And_Import.Extensions;
+using XSpreadSheet.Tests;
 
 namespace XPanels
 {
@@ -282,6 +284,22 @@ namespace XPanels
 			return true;
 		}
 
+		/// <summary>
+		/// The files of an extension made in a canvas grid: its rows from the fourth up to
+		/// "[New item]" hold the field name (column 0), type (4) and description (5), and each field
+		/// maps to the column of that name in tableName.
+		/// </summary>
+		public static List<FileManager.FileInfo> GetExtensionFiles(string recordName, string extName, string messageName, string tableName, List<List<DataCell>> content)
+		{
+			var rows = new List<List<DataCell>> { new List<DataCell> { new DataCell { Text = extName, Deep = 1, IsComplex = true }, new DataCell(), new DataCell(), new DataCell() } };
+			foreach (List<DataCell> row in content.Skip(3).TakeWhile(r => r[0].Text != "[New item]"))
+			{
+				string db = tableName + "." + row[0].Text;
+				rows.Add(new List<DataCell> { new DataCell { Text = row[0].Text, Deep = 2, Tag = string.IsNullOrEmpty(row[4].Text) ? "string" : row[4].Text }, new DataCell { Text = db }, new DataCell { Text = db }, new DataCell { Text = row[5].Text } });
+			}
+			return ExportAndImportWindow.BuildSaveFile(recordName, extName, messageName, rows);
+		}
+
         #endregion
 
         public void DeleteIncludeConfig()
@@ -304,7 +322,7 @@ namespace XPanels
             // extName throws before the try block.
             extName = extName[0].ToString().ToUpper() + extName.Substring(1);
             string wsReq = "&schema=WelriLor-2-0&mode=editor&gettype=http://www.elderen.com/2011/WelriLor-2-0:" + extName + "CustomExtension";
-            Task<WSWelriLor.WSWelriLorAnsw> f;
+            Task<WSWelriLorAnsw> f;
             try
             {
                 f = WSWelriLor.WSWelriLorRequest(wsReq, true);

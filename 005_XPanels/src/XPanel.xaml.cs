@@ -11,14 +11,14 @@ using System.Windows.Threading;
 using XPanels.Controls.TabControl;
 using System.Windows.Media.Animation;
 using XPanels.Controls;
-using XPanelGrid;
+using XSpreadSheet;
 using Window = System.Windows.Window;
-using XPanelGrid.Grid;
+using XSpreadSheet.Grid;
 using TaskDialogInterop;
-using XPanelGrid.Controls;
+using XSpreadSheet.Controls;
 using System.IO;
-using XPanelGrid.Parsers;
-using SolmeNex.DataExchange.FileManager;
+using XSpreadSheet.Tests;
+using SolmeNex.DataExchange;
 using FileInfo = SolmeNex.DataExchange.FileManager.FileInfo;
 using System.ComponentModel;
 using System.Windows.Controls.Ribbon;
@@ -38,7 +38,7 @@ namespace XPanels
             }
         }
         public string CurrentLink { get { return currentLink; } }
-        public string Name { get { return name; } }
+        public string PanelName { get { return name; } }
 
         private List<string> entityXrefsFields = new List<string>()
                                                      {
@@ -93,6 +93,7 @@ namespace XPanels
             rootElement = m.getRootElement();
             this.Dispatcher.BeginInvoke(new Action(delegate
             {
+                SetReductionMetrix(items);
                 var baseComplexData = XmlTools.getXElements(XmlTools.getBaseComplexTypeFromLookedUp(data, ParentControl.PanelLookup, ParentControl.CurrentSchemaSet, "http://www.elderen.com/2011/WelriLor-2-0/Panel", rootElement.label));
                 //populate extended panels
                 foreach (XElement xe in baseComplexData)
@@ -104,7 +105,7 @@ namespace XPanels
                             {
                                 if ((string)ce.Attribute("ref") != null)
                                 {
-                                    XPanelGrid.XPanelGridCtrl xGrid = _x_getExtSpreadSheet((string)ce.Attribute("ref"), null);
+                                    XSpreadSheet.XSpreadSheetCtrl xGrid = _x_getExtSpreadSheet((string)ce.Attribute("ref"), null);
                                     TabItem item = new TabItem();
                                     item.Header = (string)ce.Attribute("ref");
                                     item.Content = xGrid;
@@ -133,7 +134,7 @@ namespace XPanels
             spreadSheet.SpreadSheet.AddToMatrix(XMLPanel.COL_FIELDS, 0, new CellInfo());
             spreadSheet.SpreadSheet.MetricCells.SetCheckBoxEnableToCell(1, XMLPanel.COL_FIELDS, CellMetric.CheckBoxEnabledValues_Cell.Dependent, null, null);
         }
-        void _x_initExtSpreadSheet(XPanelGrid.XPanelGridCtrl xGrid)
+        void _x_initExtSpreadSheet(XSpreadSheet.XSpreadSheetCtrl xGrid)
         {
             xGrid.Orientation = SpreadSheetOrientation.Vertical;
             xGrid.CellEditorPlugin = new CellEditorPlugin();
@@ -142,9 +143,9 @@ namespace XPanels
             xGrid.AllowDrop = true;
             xGrid.Drop += new DragEventHandler(spreadSheet_Drop);
         }
-        private XPanelGrid.XPanelGridCtrl _x_getExtSpreadSheet(string name, string data)
+        private XSpreadSheet.XSpreadSheetCtrl _x_getExtSpreadSheet(string name, string data)
         {
-            XPanelGrid.XPanelGridCtrl xGrid = new XPanelGrid.XPanelGridCtrl();
+            XSpreadSheet.XSpreadSheetCtrl xGrid = new XSpreadSheet.XSpreadSheetCtrl();
             var xp = new XMLPanel();
             List<List<DataCell>> items = new List<List<DataCell>>();
             if (!String.IsNullOrEmpty(data))
@@ -180,7 +181,7 @@ namespace XPanels
         }
         string doExport(SpreadSheetCanvas sCanvas, string baseElementName, string extName, string baseGroupName, bool isMapping, bool isBaseObject)
         {
-            var spreadSheet = this.FindParent<XPanelGridCtrl>(sCanvas);
+            var spreadSheet = this.FindParent<XSpreadSheetCtrl>(sCanvas);
             if (spreadSheet != null)
             {
                 var tabItem = spreadSheet.Parent as TabItem;
@@ -395,7 +396,7 @@ namespace XPanels
         }
         public string getExtension(List<List<DataCell>> items, string baseElementName, string extName, string baseGroupName, bool retMapping)
         {
-            string baseType = Name;
+            string baseType = PanelName;
             string currGroup = null;
             StringBuilder lines = new StringBuilder();
             List<XSDMappingInfo> mapInfo = new List<XSDMappingInfo>();
@@ -506,7 +507,7 @@ namespace XPanels
                     {
                         var fm = new FileManager();
                         fm.CustomErrorPopupOwner = SolmeNex.Core.Utils.SubActiveWindow;
-                        fm.SaveByList(files, FileManager.ProcessMode.XSL);
+                        fm.SaveByList(files, FileManager.ProcessMode.AUTO);
                     }
                 }
                 catch (Exception e)

@@ -1,7 +1,32 @@
 namespace XPanels {
     
     
-    public partial class XPanel : System.Windows.Controls.UserControl, SolmeNex.Core.IWindowCanPopupGlobalChildWindow, System.Windows.Markup.IComponentConnector {
+    /// <summary>
+    /// The elements that InitializeComponent (xPanel.2.cs) builds by hand.
+    /// </summary>
+    public partial class XPanel : System.Windows.Controls.UserControl, SolmeNex.Core.IWindowCanPopupGlobalChildWindow {
+        private bool _contentLoaded;
+        internal System.Windows.Controls.Grid MainGrid;
+        internal System.Windows.Controls.TextBlock panelName;
+        internal System.Windows.Controls.ProgressBar pbForExportProgress;
+        internal System.Windows.Controls.TextBlock textProgress;
+        internal XSpreadSheet.XSpreadSheetCtrl spreadSheet;
+        internal System.Windows.Controls.Border shadow;
+        internal XPanels.Controls.RingProgressBar prgRing;
+        internal System.Windows.Controls.TextBlock prgBlock;
+        internal System.Windows.Controls.GridSplitter grSplitter;
+        internal XPanels.Controls.CollapsibleRowDefinition splitExt;
+        internal XPanels.Controls.CollapsibleDecorator extendedGridDecorator;
+        internal XPanels.Controls.TabControl.IDETabs tabControl;
+        internal System.Windows.Controls.TabControl tabs_1;
+        internal System.Windows.Controls.TabItem Ext;
+        internal System.Windows.Controls.TabItem DB;
+        internal System.Windows.Controls.TabItem Prof;
+        internal System.Windows.Controls.StackPanel extensionList;
+        internal System.Windows.Controls.StackPanel profilesList;
+        internal XPanels.Controls.DBListTables dBListTables1;
+        internal System.Windows.Controls.TextBox tb_extPreview;
+        internal System.Windows.Controls.Border NeedFix;
     }
 }
 

@@ -10,50 +10,23 @@ using System.Windows.Media;
 using XPanels.Controls;
 using System.Threading.Tasks;
 using TaskDialogInterop;
-using XPanelGrid.Parsers;
-using XPanelGrid.Injection;
+using XSpreadSheet.Tests;
 using System.Diagnostics;
-using XPanelGrid.Controls;
+using XSpreadSheet.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Documents;
 using XPanels.Controls.ExcelArea;
 using XPanels.Controls.TabControl;
 using System.IO.Compression;
 using System.Xml.Linq;
-using XPanels.Compare;
-using XPanels.Utils.Extension.Split;
 using log4net;
 using System.Windows.Threading;
-using XPanels.Controls.IDs;
 using System.Text.RegularExpressions;
-using XPanels.Helpers;
-using XPanels.Utils.Profile;
-using XPanels.Utils.Extension;
-using XPanels.Utils;
-using XPanels.Utils.Attributes;
-using XPanels.Utils.Grid.Metrics;
 
 namespace XPanels
 {
     public partial class XPanel : UserControl, SolmeNex.Core.IWindowCanPopupGlobalChildWindow
     {
-        /// <summary>
-        /// Holds how one schema node maps to the panel. Instances start with empty strings and
-        /// isKey false, so unset fields are "" rather than null.
-        /// </summary>
-        protected class XSDMappingInfo : Object
-        {
-            public string nodeName = "";
-            public string nodeType = "";
-            public string nodeMap = "";
-            public bool isKey = false;
-            
-            public XSDMappingInfo()
-            {
-                
-            }
-        }
-
         public static readonly String PATH_TO_EXT_SAVE = "/eis/xpanels/";
 
         public static readonly String PATH_TO_EXT_FILE_1_0 = "welrilor/schema/welrilor-custom.xsd";
@@ -191,6 +164,8 @@ namespace XPanels
             header.Children.Add(panelName);
             header.Children.Add(pbForExportProgress);
             header.Children.Add(textProgress);
+            NeedFix = new Border { Visibility = Visibility.Collapsed };
+            header.Children.Add(NeedFix);
             MainGrid.Children.Add(header);
 
             Grid workArea = new Grid();
@@ -201,7 +176,7 @@ namespace XPanels
             workArea.RowDefinitions.Add(splitExt);
             MainGrid.Children.Add(workArea);
 
-            spreadSheet = new XPanelGrid.XPanelGridCtrl();
+            spreadSheet = new XSpreadSheet.XSpreadSheetCtrl();
             spreadSheet.PreviewMouseRightButtonUp += spreadSheet_PreviewMouseRightButtonUp;
             workArea.Children.Add(spreadSheet);
 

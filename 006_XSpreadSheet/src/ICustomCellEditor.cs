@@ -19,6 +19,22 @@ namespace XSpreadSheet
         /// Buttons are not shown.
         /// </summary>
         None = 0,
+        /// <summary>
+        /// The bars stay where they are.
+        /// </summary>
+        Vertical = 3,
+        /// <summary>
+        /// The row numbers run along the top; the bars are laid out across.
+        /// </summary>
+        Horizontal = 4,
+        /// <summary>
+        /// New rows are added at the top.
+        /// </summary>
+        TopDown = 5,
+        /// <summary>
+        /// New rows are added at the bottom.
+        /// </summary>
+        BottomUp = 6,
     }
     /// <summary>
     /// Contract for a spreadsheet host that offers search, filter and a custom cell editor.

@@ -141,6 +141,10 @@ namespace XSpreadSheet
             Filter_Notmapped = 7,
             Filter_Errors = 8,
             Filter_Search = 9,
+            /// <summary>
+            /// Another name of Filter: keep the rows holding the words of the value.
+            /// </summary>
+            FilterByWords = Filter,
         };
         public class ToolBarEventArgs : EventArgs
         {

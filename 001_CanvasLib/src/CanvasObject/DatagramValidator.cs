@@ -362,7 +362,7 @@ namespace CanvasLib.CanvasObject
                         int err_level = 0;
 
                         // The connector rules apply only to workflow worksheets.
-                        if (ctx.myws != null && ctx.myws.xtype == SolmeNex.Interfaces.WorkSheetType.WorkFlow)
+                        if (ctx.myws != null && ctx.myws.xtype == SolmeNex.Interfaces.WorkSheetType.WORKFLOW)
                         {
                             // Only the first Begin box is checked; connections from any other
                             // Begin box are not inspected.
@@ -392,7 +392,7 @@ namespace CanvasLib.CanvasObject
                         int err_code = 2004;
                         int err_level = 0;
 
-                        if (ctx.myws != null && ctx.myws.xtype == SolmeNex.Interfaces.WorkSheetType.WorkFlow)
+                        if (ctx.myws != null && ctx.myws.xtype == SolmeNex.Interfaces.WorkSheetType.WORKFLOW)
                         {
                             var db_dest = ctx.shapes.OfType<ShapeWorkflow>().Where(sh => sh.type == EShapeTypes.SubType.xFileTransfer || sh.type == EShapeTypes.SubType.xFTPTransfer || sh.type == EShapeTypes.SubType.xMessagingMQ || sh.type == EShapeTypes.SubType.xMessagingJMS || sh.type == EShapeTypes.SubType.xSharedDatabase || sh.type == EShapeTypes.SubType.xSharedWebService);
 

@@ -8,17 +8,13 @@ using System.Windows.Shapes;
 using System.Linq;
 using System.Windows.Input;
 using SolmeNex.Interfaces;
-using SolmeNex;
 using SolmeNex.Core;
 using System.Windows.Controls.Primitives;
 using CanvasLib.Objects;
 using Xceed.Wpf.Toolkit;
 using TaskDialogInterop;
-using CanvasLib.Util;
 using TaskDialog = TaskDialogInterop.TaskDialog;
-using CanvasLib.ShapeProperties;
 using System.Diagnostics;
-using XSpreadSheet.EIS;
 
 namespace CanvasLib.CanvasObject
 {
@@ -166,7 +162,7 @@ namespace CanvasLib.CanvasObject
                 // On restricted sheets one grey box covers all read-only shapes. This reuses
                 // selectionZoneTL and selectionZoneBR as scratch, so after a draw they hold the
                 // read-only bounds.
-                if (myws != null && myws.xRestriction != WorkSheetRestriction._NORMAL_WORKSHEET)
+                if (myws != null && myws.xRestriction != WorkSheetRestriction.NONE)
                 {
                     //CHECK IF THERE ARE ANY READONLY COMPONENTS!
 
@@ -479,7 +475,7 @@ namespace CanvasLib.CanvasObject
         /// Highlights DrawSlotAreas for selected Dropzone area
         /// </summary>
         ///<param name="dir">Direction [IN/OUT]</param>
-        internal void GlowSlots(SolmeNex.DrawSlotArea.slot_direction_e dir)
+        internal void GlowSlots(DrawSlotArea.slot_direction_e dir)
         {
             // This assumes the selection is a DrawDropzone; any other selection yields null and
             // fails below.
@@ -498,7 +494,7 @@ namespace CanvasLib.CanvasObject
                     connection_t c = getConnection(ddz.inSlots[0]);
                     fromObj = c.fromObj;
                     idx = c.conn.fromIDX;
-                    if ((myws.xtype == WorkSheetType.xDataQuery || myws.xtype == WorkSheetType.xDataQueryService)
+                    if ((myws.xtype == WorkSheetType.DATAQUERY || myws.xtype == WorkSheetType.xDataQueryService)
                         && myws.DataQueryForm != null)
                         myws.DataQueryForm.GlowAllRightSlotPanelSlots(true);
                 }
@@ -513,7 +509,7 @@ namespace CanvasLib.CanvasObject
                     // shape's out slots are tested as the "from" side.
                     fromObj = c.toObj;
                     idx = c.conn.toIDX;
-                    if ((myws.xtype == WorkSheetType.xDataQuery || myws.xtype == WorkSheetType.xDataQueryService) 
+                    if ((myws.xtype == WorkSheetType.DATAQUERY || myws.xtype == WorkSheetType.xDataQueryService) 
                         && myws.DataQueryForm != null) 
                         myws.DataQueryForm.GlowAllLeftSlotPanelSlots(true);
                 }
@@ -550,7 +546,7 @@ namespace CanvasLib.CanvasObject
             }
 
             // This also clears the panel glow that GlowSlots sets on data query sheets.
-            if ((myws.xtype == WorkSheetType.xDataQuery || myws.xtype == WorkSheetType.xDataQueryService)
+            if ((myws.xtype == WorkSheetType.DATAQUERY || myws.xtype == WorkSheetType.xDataQueryService)
                 && myws.DataQueryForm != null)
             {
                 myws.DataQueryForm.GlowAllLeftSlotPanelSlots(false);
@@ -597,7 +593,7 @@ namespace CanvasLib.CanvasObject
 
 
 
-            if (myws != null && myws.xtype == WorkSheetType.xTranslate) //Plugin
+            if (myws != null && myws.xtype == WorkSheetType.TRANSLATOR) //Plugin
             {
                 // On translate sheets the join plugin can veto the connection after the generic
                 // rules pass; it cannot allow one that they have already rejected.

@@ -9,16 +9,14 @@ using SolmeNex.Core;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using CanvasLib.Objects;
-using SolmeNex;
 using System.Windows.Threading;
 using SolmeNex.Interfaces;
 using System.Windows.Documents;
-using CanvasLib.CanvasObjects;
 using Newtonsoft.Json;
-using CanvasLib.Objects.Maping;
 using XSpreadSheet.Tests;
 using SolmeNex.Serialization;
 using CanvasLib.DrawingCanvasPlugins;
+using XSpreadSheet.Grid;
 
 namespace CanvasLib.CanvasObject
 {

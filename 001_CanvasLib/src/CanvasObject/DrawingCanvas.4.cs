@@ -15,6 +15,7 @@ using SolmeNex.Core;
 using SolmeNex.Interfaces;
 using Microsoft.Win32;
 using TaskDialogInterop;
+using XSpreadSheet.Grid;
 
 namespace CanvasLib.CanvasObject
 {
@@ -302,7 +303,7 @@ namespace CanvasLib.CanvasObject
             {
                 // Translator worksheets open a single-format wizard and need a shape. Other
                 // worksheet types pass a possibly null shape on.
-                if (myws != null && myws.xtype == WorkSheetType.Translator)
+                if (myws != null && myws.xtype == WorkSheetType.TRANSLATOR)
                 {
                     if (shape != null)
                         SolutionManager.ShowSingleFormatWizard(shape, title);
@@ -445,7 +446,7 @@ namespace CanvasLib.CanvasObject
 
 		public void AppendIntellisenseDataToGasket(ref ScriptEditorGasket gasket)
 		{
-			if (myws != null && myws.xtype == WorkSheetType.Translator) 	// translator - exposed all vars
+			if (myws != null && myws.xtype == WorkSheetType.TRANSLATOR) 	// translator - exposed all vars
 			{
 				// Translator expressions also get the aliases read from the task source's saved
 				// XML. Elements without an XRWNodename attribute are ignored, duplicates are

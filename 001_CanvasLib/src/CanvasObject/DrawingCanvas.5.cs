@@ -7,15 +7,12 @@ using CanvasLib.Controls.ScriptBar;
 using XSpreadSheet.Tests;
 using XSpreadSheet.Grid;
 using XSpreadSheet;
-using SolmeNex;
 using SolmeNex.Interfaces;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using System.Windows.Input;
 using System.Windows;
 using CanvasLib.DrawingCanvasPlugins;
-using CanvasLib.DrawingCanvasPlugins.PlugXSLT;
-using CanvasLib.DrawingCanvasPlugins.PlugXSLTJS;
 using System.ComponentModel;
 using SolmeNex.Core;
 
@@ -748,10 +745,10 @@ namespace CanvasLib.CanvasObject
             // the shape subtype, and unlisted subtypes search as Unknown.
             if (obj is ShapeWorkflow || obj is ShapeGridLookup)
             {
-                WorkSheetType tsh = WorkSheetType.Unknown;
+                WorkSheetType tsh = WorkSheetType.UNDEFINED;
                 if (obj.type == EShapeTypes.SubType.xTask)
                 {
-                    tsh = WorkSheetType.Transform;
+                    tsh = WorkSheetType.TASK;
                 }
                 else if (obj.type == EShapeTypes.SubType.xMessageTranslator ||
                     obj.type == EShapeTypes.SubType.xQueryRule ||
@@ -759,15 +756,15 @@ namespace CanvasLib.CanvasObject
                     obj.type == EShapeTypes.SubType.xEOFP ||
                     obj.type == EShapeTypes.SubType.xGlobalVarsSource)
                 {
-                    tsh = WorkSheetType.Map;
+                    tsh = WorkSheetType.TRANSLATOR;
                 }
                 else if (obj.type == EShapeTypes.SubType.xMessageRouter)
                 {
-                    tsh = WorkSheetType.Flow;
+                    tsh = WorkSheetType.MESSAGEROUTER;
                 }
                 else if (obj.type == EShapeTypes.SubType.xInclude)
                 {
-                    tsh = WorkSheetType.PluginLogic;
+                    tsh = WorkSheetType.INCLUDE;
                 }
                 else if (obj.type == EShapeTypes.SubType.xXSLTExternalParams)
                 {

@@ -7,18 +7,12 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Shapes;
-using CanvasLib.Controls.MessageBox;
 using CanvasLib.Objects;
-using CanvasLib.Resources;
 using SolmeNex.Interfaces;
 using SolmeNex.Core;
-using CanvasLib.Controls.WorkSheet;
-using CanvasLib.Controls.XSLTSheet;
 using Newtonsoft.Json;
-using XSpreadSheet.XSpreadSheetDLL;
 using SolmeNex.Windows;
 using CanvasLib.Controls.ScriptBar;
-using CanvasLib.Controls.StepBar;
 
 namespace CanvasLib.CanvasObject
 {
@@ -242,7 +236,7 @@ namespace CanvasLib.CanvasObject
                           nw = new NewOverlayWindow();
                           nw.OnFinish += (sender1, ee)=>
                           {
-                              string currentFullList = (string)((dispatcher as MenuItem).Tag as Shape).getShapeProperty(WorkflowPropsEnum.StorageTypes.SHAPE, "Full list for overlay");
+                              string currentFullList = (string)((dispatcher as MenuItem).Tag as Shape).getShapeProperty(WorkflowPropsEnum.StorageTypes.DATASTORE, "Full list for overlay");
                               // Contains is a substring test on the comma-joined list. With
                               // "abc,def" stored, a new name "ab" is rejected as well as "abc".
                               if (!String.IsNullOrEmpty(currentFullList) && currentFullList.Contains(ee))
@@ -254,9 +248,9 @@ namespace CanvasLib.CanvasObject
                               // The new name goes to the front of the list: "b" added to "a" gives
                               // "b,a".
                               currentFullList = ee + (String.IsNullOrEmpty(currentFullList)? "" : "," + currentFullList);
-                            ((dispatcher as MenuItem).Tag as Shape).setShapeProperty(WorkflowPropsEnum.StorageTypes.SHAPE, "Using Overlay", "1");
-                              ((dispatcher as MenuItem).Tag as Shape).setShapeProperty(WorkflowPropsEnum.StorageTypes.SHAPE, "Full list for overlay", currentFullList);
-                              ((dispatcher as MenuItem).Tag as Shape).setShapeProperty(WorkflowPropsEnum.StorageTypes.SHAPE, "Overlay list", ee);
+                            ((dispatcher as MenuItem).Tag as Shape).setShapeProperty(WorkflowPropsEnum.StorageTypes.DATASTORE, "Using Overlay", "1");
+                              ((dispatcher as MenuItem).Tag as Shape).setShapeProperty(WorkflowPropsEnum.StorageTypes.DATASTORE, "Full list for overlay", currentFullList);
+                              ((dispatcher as MenuItem).Tag as Shape).setShapeProperty(WorkflowPropsEnum.StorageTypes.DATASTORE, "Overlay list", ee);
                               (((dispatcher as MenuItem).Tag as Shape).ctx as IDrawingCanvas).SaveState();
                               (((dispatcher as MenuItem).Tag as Shape).ctx as IDrawingCanvas).Refresh();
                               AddOverlayForXSLT((dispatcher as MenuItem).Tag as Shape, currentFullList);

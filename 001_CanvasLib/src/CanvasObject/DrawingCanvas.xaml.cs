@@ -1,5 +1,3 @@
-using CanvasLib.CanvasObject.Events;
-using CanvasLib.Controls.BaseControls;
 using CanvasLib.Controls.ScriptBar;
 using CanvasLib.Objects;
 using SolmeNex.Core;
@@ -642,7 +640,7 @@ namespace CanvasLib.CanvasObject
         /// Removes the line and its first connection record. It detaches the line from both ends
         /// except the caller, which clears its own slots.
         /// </summary>
-        public void destroyConnection(DrawLine conn, DrawObject caller)
+        public void destroyConnection(DrawLine conn, DrawObject caller = null)
         {
             lines.Remove(conn);
             for (int i = conns.Count - 1; i >= 0; i--)

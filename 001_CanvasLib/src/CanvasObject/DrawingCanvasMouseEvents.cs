@@ -6,16 +6,12 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
-using CanvasLib.BPInterface;
 using CanvasLib.DrawingCanvasPlugins;
-using CanvasLib.Wizards_legacy;
-using SolmeNex.Base;
 using SolmeNex.Core;
 using SolmeNex.Interfaces;
-using SolmeNex.Metadata;
-using SolmeNex.Ribbon;
 using ScriptBar = CanvasLib.Controls.ScriptBar;
 using CanvasLib.Objects;
+using XSpreadSheet.Grid;
 
 namespace CanvasLib.CanvasObject
 {

@@ -137,7 +137,7 @@ namespace CanvasLib.CanvasObject
 						continue; 
 					Shape shape = _createShapeFromSerializeInfo(s_info);
 					if (!shape.IsReadOnly && asReadOnly) shape.IsReadOnly = asReadOnly;
-                    if (myws != null && (myws.xtype == WorkSheetType.GridLib || myws.xtype== WorkSheetType.DCGrid_Horiz || myws.xtype == WorkSheetType.Translator))
+                    if (myws != null && (myws.xtype == WorkSheetType.GridLib || myws.xtype== WorkSheetType.DCGrid_Horiz || myws.xtype == WorkSheetType.TRANSLATOR))
                     {
 						shape.hideOrder = true;
 					}

@@ -360,7 +360,7 @@ namespace CanvasLib.CanvasObject
             {
               if (s1.type == EShapeTypes.SubType.xDataQuery)
               {
-                (s1 as ShapeSpecial).Id = SolmeNex.Core.DictionaryExtensions.GetDefaultedValue(info, "id", (object)"Data Query") as string;
+                (s1 as ShapeSpecial).Id = XSpreadSheet.Grid.DictionaryExtensions.GetDefaultedValue(info, "id", (object)"Data Query") as string;
                 if (info.ContainsKey("description")) s1.description = info["description"] as string;
                 if (info.ContainsKey("data"))
                   (s1 as ShapeSpecial).SerializiedSubfunction = info["data"] != null ?
@@ -409,13 +409,13 @@ namespace CanvasLib.CanvasObject
             // Existing subprocesses in Solution or parallel-process worksheets are reclassified
             // when their file contains the compilation marker. Any read failure is ignored and the
             // original subtype is kept.
-            if (fxItem.subtype == EShapeTypes.SubType.xSubProcess && fxItem.fromExisting && (draw_control.myws.xtype == SolmeNex.Interfaces.WorkSheetType.Solution || draw_control.myws.xtype == SolmeNex.Interfaces.WorkSheetType.WOParallelProccess))
+            if (fxItem.subtype == EShapeTypes.SubType.xSubProcess && fxItem.fromExisting && (draw_control.myws.xtype == SolmeNex.Interfaces.WorkSheetType.SOLUTION || draw_control.myws.xtype == SolmeNex.Interfaces.WorkSheetType.WOParallelProccess))
             {
               String sourceToAdd = fxItem.source;
               var fm = new SolmeNex.DataExchange.FileManager();
               var insertingFileInfo = new List<SolmeNex.DataExchange.FileManager.FileInfo>();
               insertingFileInfo.Add(new SolmeNex.DataExchange.FileManager.FileInfo { FileName = sourceToAdd });
-              var fileItem = fm.ReadByList(insertingFileInfo, SolmeNex.DataExchange.FileManager.ProcessMode.FileName, true, false, false, false);
+              var fileItem = fm.ReadByList(insertingFileInfo, SolmeNex.DataExchange.FileManager.ProcessMode.AUTO, true, false, false, false);
               if (fileItem.Count != 0)
               {
                 var file = fileItem[0];

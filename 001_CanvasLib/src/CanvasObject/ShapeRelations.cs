@@ -134,7 +134,7 @@ namespace CanvasLib.CanvasObject
                     res.Add(new RelationsInfo { type = EShapeTypes.Type.TRANSLATOR_OBJS, subtype = EShapeTypes.SubType.xLoopBreak });
                     break;
 
-                case WorkSheetType.XsltRule:
+                case WorkSheetType.XSLTTRANSLATOR:
                     res.Add(new RelationsInfo { type = EShapeTypes.Type.COMPOSITE_OBJECT, subtype = EShapeTypes.SubType.xChoice });
                     res.Add(new RelationsInfo { type = EShapeTypes.Type.COMPOSITE_OBJECT, subtype = EShapeTypes.SubType.xDefaultChoice });
                     res.Add(new RelationsInfo { type = EShapeTypes.Type.TRANSLATOR_OBJS, subtype = EShapeTypes.SubType.xFxExpression });
@@ -342,7 +342,7 @@ namespace CanvasLib.CanvasObject
                     res.Add(new RelationsInfo { type = EShapeTypes.Type.MSG_EXCHANGES, subtype = EShapeTypes.SubType.xFxMsgExchangeFTPS_GET });
                     break;
 
-                case WorkSheetType.XsltRule:
+                case WorkSheetType.XSLTTRANSLATOR:
                     res.Add(new RelationsInfo { type = EShapeTypes.Type.COMPOSITE_OBJECT, subtype = EShapeTypes.SubType.xChoice });
                     res.Add(new RelationsInfo { type = EShapeTypes.Type.COMPOSITE_OBJECT, subtype = EShapeTypes.SubType.xDefaultChoice });
                     res.Add(new RelationsInfo { type = EShapeTypes.Type.TRANSLATOR_OBJS, subtype = EShapeTypes.SubType.xFxExpression });

@@ -1,6 +1,7 @@
 using CanvasLib.CanvasObject;
 using CanvasLib.Controls.ScriptBar;
 using CodeBoxControl;
+using Decorations = CodeBoxControl.Decorations;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;

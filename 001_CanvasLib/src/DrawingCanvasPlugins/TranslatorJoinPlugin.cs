@@ -6,7 +6,7 @@ using System.Windows.Media;
 using System.Windows.Threading;
 using CanvasLib.CanvasObject;
 using SolmeNex.Core;
-using SolmeNex.Interface;
+using XSpreadSheet;
 using SolmeNex.Serialization;
 using XSpreadSheet.Grid;
 using XSpreadSheet.Tests;

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
-using XPanels.Converters;
 
 namespace CanvasLib.Helpers
 {

@@ -1,4 +1,3 @@
-using CanvasLib.Classes;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -18,7 +18,7 @@ namespace SolmeNex.Controls
     {
         #region Private Data Members
         VisualCollection controls;
-        TextBox textBox;
+        public TextBox textBox;
         Image image;
         Button button;
         ComboBox comboBox;
@@ -277,8 +277,12 @@ namespace SolmeNex.Controls
             this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new TextChangedCallback(this.TextChanged));
         }
 
+        /// <summary>Raised on every change of the text.</summary>
+        public event Action TextBoxChanged;
+
         private void textBox_TextChanged(object sender, TextChangedEventArgs e)
         {
+            TextBoxChanged?.Invoke();
             if (insertText)
             {
                 insertText = false;

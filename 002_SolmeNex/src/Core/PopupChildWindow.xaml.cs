@@ -531,7 +531,7 @@ namespace SolmeNex.Core
             var left = RootGrid.ActualWidth / 2 - localPopupChildWindow.Width / 2;
             var top = RootGrid.ActualHeight / 2 - localPopupChildWindow.Height / 2;
 
-            localPopupChildWindow.WindowStartupLocation = Xceed.Wpf.Toolkit.WindowStartupLocation.Center;
+            localPopupChildWindow.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             localPopupChildWindow.Left = left;
             localPopupChildWindow.Top = top;
 

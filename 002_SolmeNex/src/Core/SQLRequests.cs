@@ -68,11 +68,11 @@ namespace SolmeNex.Core
       string mssqlQuery,
       out string _exceptionText,
       MsgTypeEnum MSGTYPE = MsgTypeEnum.REGRESSION_TOOL,
-      IEnumerable<SQLBindInputParameter> inputParams = null,
+      IEnumerable<SQLBindInputParameter> bindInputParameters = null,
       BindResultFormat resultFormat = BindResultFormat.EAGLEDBML,
       bool? useBinds = null)
     {
-      string requestText = GenerateEventRequest(SUBMSGTYPE, mssqlQuery, MSGTYPE, inputParams, resultFormat, useBinds);
+      string requestText = GenerateEventRequest(SUBMSGTYPE, mssqlQuery, MSGTYPE, bindInputParameters, resultFormat, useBinds);
 
       // This is set before the try block so the out parameter is assigned on every path, including
       // a successful answer.
@@ -1453,7 +1453,8 @@ SubMsgTypeEnum.GET_CM_STREAM_NAMES);
     /// </summary>
     EAGLEDBML,
     TABLE,
-    CUSTOMXML
+    CUSTOMXML,
+    NAME_VALUE
   }
 
   #endregion

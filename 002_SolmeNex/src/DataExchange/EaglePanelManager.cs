@@ -40,11 +40,11 @@ namespace SolmeNex.DataExchange
                 {
                     // Replaces a leading "/tpe/dynamic/" with "/../", keeping the separator found
                     // in the path.
-                    realPath = new Regex("^" + delem + "tpe" + delem + "dynamic" + delem).Replace(visiblePath, delem + ".." + delem);
+                    realPath = new Regex("^" + Regex.Escape(delem) + "tpe" + Regex.Escape(delem) + "dynamic" + Regex.Escape(delem)).Replace(visiblePath, delem + ".." + delem);
                 }
                 else
                 {
-                    realPath = new Regex("^tpe" + delem + "dynamic" + delem).Replace(visiblePath, ".." + delem);
+                    realPath = new Regex("^tpe" + Regex.Escape(delem) + "dynamic" + Regex.Escape(delem)).Replace(visiblePath, ".." + delem);
                 }
             }
             return realPath;
@@ -68,11 +68,11 @@ namespace SolmeNex.DataExchange
             {
                 if (realPath.IndexOf(delem) == 0)
                 {
-                    visiblePath = new Regex("^" + delem + ".." + delem).Replace(realPath, delem + "tpe" + delem + "dynamic" + delem);
+                    visiblePath = new Regex("^" + Regex.Escape(delem) + ".." + Regex.Escape(delem)).Replace(realPath, delem + "tpe" + delem + "dynamic" + delem);
                 }
                 else
                 {
-                    visiblePath = new Regex("^.." + delem).Replace(realPath, "tpe" + delem + "dynamic" + delem);
+                    visiblePath = new Regex("^.." + Regex.Escape(delem)).Replace(realPath, "tpe" + delem + "dynamic" + delem);
                 }
             }
             return visiblePath;

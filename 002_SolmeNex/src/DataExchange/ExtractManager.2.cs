@@ -1,5 +1,4 @@
 using SolmeNex;
-using SolmeNex.Data;
 using System;
 using System.Collections.Generic;
 

@@ -10,7 +10,6 @@ using TaskDialogInterop;
 using SolmeNex.Core;
 using SolmeNex.DataExchange.REST;
 using Newtonsoft.Json.Linq;
-using SolmeNex.Configuration;
 
 namespace SolmeNex.DataExchange
 {

@@ -9,7 +9,7 @@ using Eagle.Core.Security;
 using Eagle.Core.Communication;
 using SolmeNex.DataExchange.MessageCenterControls;
 using Eagle.Core.Umgr;
-using SolmeNex.DataExchange.MessageCenterControls.MessageCenterData;
+using static SolmeNex.DataExchange.MessageCenterControls.MessageCenterData;
 using Eagle.Core.Utils;
 
 namespace SolmeNex.DataExchange

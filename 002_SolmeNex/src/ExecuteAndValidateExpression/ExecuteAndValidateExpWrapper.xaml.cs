@@ -1,8 +1,7 @@
 using CodeBoxControl.Decorations;
-using CodeBoxControl.Tools;
 using SolmeNex.ExecuteAndValidateExpression.Interop;
 using SolmeNex.Core;
-using SolmeNex.Core.ErrorsManager;
+using static SolmeNex.Core.ErrorsManager;
 using System;
 using System.Linq;
 using System.Runtime.InteropServices;

@@ -1,7 +1,7 @@
 using CodeBoxControl;
 using CodeBoxControl.CodeAssistant;
 using SolmeNex.Core;
-using SolmeNex.Core.ErrorsManager;
+using static SolmeNex.Core.ErrorsManager;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

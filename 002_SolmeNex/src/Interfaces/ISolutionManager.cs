@@ -1,5 +1,5 @@
 using SolmeNex.DataExchange;
-using SolmeNex.DataExchange.FileManager;
+using static SolmeNex.DataExchange.FileManager;
 using SolmeNex.Serialization;
 using SolmeNex.Windows.WorkflowsPropertiesUniform.CustomActivityGrid;
 using System.Collections.Generic;

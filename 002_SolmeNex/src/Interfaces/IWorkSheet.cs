@@ -1,5 +1,4 @@
-using EIS_AppContext.Models;
-using SolmeNex.Core.ErrorsManager;
+using static SolmeNex.Core.ErrorsManager;
 using SolmeNex.Windows.WorkflowsPropertiesUniform.CustomActivityGrid;
 using System.Collections.Generic;
 using System.Windows;
@@ -42,7 +41,7 @@ namespace SolmeNex.Interfaces
         IDataQueryForm DataQueryForm { get; set; }
         SolmeNex.Core.ErrorsManager.ValidationTypes GetValidationType();
         void showSubFunction(object shape);
-        void callMethod(string name, object[] args);
+        void callMethod(string name, params object[] args);
         void updateWorkSheetInfo(string infoType);
         /// <summary>
         /// Overload for updates that carry extra data with the info type.
@@ -81,7 +80,11 @@ namespace SolmeNex.Interfaces
     {
         NONE,
         EXTENSION,
-        OVERLAY
+        OVERLAY,
+        STREAM,
+        PXSLT,
+        XPath,
+        Link
     }
     public enum WorkSheetType
     {
@@ -126,19 +129,58 @@ namespace SolmeNex.Interfaces
         WORKFLOWINCLUDE=108,
         TASKSTREAMING=109,
         PYDATAQUERY=110,
-        RSWORKFLOW=111
+        RSWORKFLOW=111,
+        //Types the canvas library names
+        ApplicationProject = 200,
+        ConditionProcessorActions = 201,
+        CrossMapper = 202,
+        CrossMapperTable = 203,
+        DCGrid_Horiz = 204,
+        Extension = 205,
+        GridLib = 206,
+        IBOBuilder = 207,
+        IOTReceiver = 208,
+        JSON_TransformsLayer = 209,
+        MediatorControlMessaging = 210,
+        MediatorOrchestratorICPLayer = 211,
+        MediatorOrchestratorLayer = 212,
+        MediatorSchemaLayer = 213,
+        MediatorServicesWrappedHandler = 214,
+        NormalizationDefinition = 215,
+        NotificationLayer = 216,
+        Object_CoreTranslator = 217,
+        Object_CoreTranslator_DataFilter = 218,
+        Object_XML_Mapping = 219,
+        PluginResource = 220,
+        Python = 221,
+        QueryLayer = 222,
+        AlertLayer = 223,
+        REST_Client_Callback_Rules = 224,
+        RuleProcessorActions = 225,
+        SCHEDULE_BASED = 226,
+        WOParallelProccess = 227,
+        XML = 228,
+        Xs = 229,
+        datadictionary = 230,
+        rest_gw_rules = 231,
+        xDataQueryService = 232
     }
 
     public enum WorksheetPatterns
     {
         MC,
         EJM,
-        SOLUTION
+        SOLUTION,
+        PRF,
+        WRF,
+        PRF_WRF,
+        ScaleDaq,
+        Canvas
     }
 
     public enum eLineType
     {
-        xStraight, xStagger
+        xStraight, xStagger, Higher
     }
    
 }

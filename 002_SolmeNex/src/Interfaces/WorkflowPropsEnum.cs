@@ -145,6 +145,7 @@ namespace SolmeNex.Interfaces
             [PropertySetting("errortimeout", "Error timeout ", PropertyTypes.xNumber, StorageTypes.PROFILE)]     ERRORTIMEOUT,
             [PropertySetting("DontWaitFile", "Don't wait file", PropertyTypes.xCheckbox,StorageTypes.THIS)]      DONT_WAIT_FILE,
             [PropertySetting("BundleTrigger", "Bundle-Trigger", PropertyTypes.xCheckbox,StorageTypes.THIS)]       BUNDLE_TRIGGER,
+            [PropertySetting("errorshandling", "Errors handling", PropertyTypes.xSimpleString, StorageTypes.PROFILE)] ErrorshandlingProps,
         }
 
         /// <summary>

@@ -19,7 +19,7 @@ namespace SolmeNex.Serialization {
             settings.NullValueHandling = NullValueHandling.Ignore;
             settings.DefaultValueHandling = DefaultValueHandling.Include;
             settings.ReferenceLoopHandling = ReferenceLoopHandling.Ignore;
-            DefaultContractResolver resolver = new DefaultContractResolver(true);
+            DefaultContractResolver resolver = new DefaultContractResolver();
             resolver.IgnoreSerializableAttribute = false;
             resolver.IgnoreSerializableInterface = false;
             settings.MetadataPropertyHandling = MetadataPropertyHandling.ReadAhead;

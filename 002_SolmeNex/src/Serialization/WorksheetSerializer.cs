@@ -1,5 +1,4 @@
 using SolmeNex.Profile;
-using SolmeNex.Windows.CustomActivityGrid;
 using SolmeNex.Windows.WorkflowsPropertiesUniform;
 using SolmeNex.Windows.WorkflowsPropertiesUniform.CustomActivityGrid;
 using Newtonsoft.Json;

@@ -73,7 +73,7 @@ namespace SolmeNex.Windows
             this.resVars.SpreadSheet.MetricCols.SetCaption(0, "Name");
             this.resVars.SpreadSheet.MetricCols.SetCaption(1, "Type");
 
-            this.resVars.SpreadSheet.MetricCols.SetComboBoxEnable(1, LineMetric.ComboBoxEnabledValues_Line.Always);
+            this.resVars.SpreadSheet.MetricCols.SetComboBoxEnable(1, LineMetric.ComboBoxEnabledValues_Line.True);
             this.resVars.GetCellComboBox().VerticalContentAlignment = VerticalAlignment.Center;
             this.resVars.GetCellComboBox().Items.Clear();
             this.resVars.GetCellComboBox().Items.Add("I");
@@ -105,7 +105,7 @@ namespace SolmeNex.Windows
             this.resVars.SpreadSheet.MetricCols.SetCaption(0, "Name");
             this.resVars.SpreadSheet.MetricCols.SetCaption(1, "Type");
 
-            this.resVars.SpreadSheet.MetricCols.SetComboBoxEnable(1, LineMetric.ComboBoxEnabledValues_Line.Always);
+            this.resVars.SpreadSheet.MetricCols.SetComboBoxEnable(1, LineMetric.ComboBoxEnabledValues_Line.True);
         }
 
         /// <summary>

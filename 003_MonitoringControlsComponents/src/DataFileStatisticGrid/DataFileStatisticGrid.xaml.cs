@@ -6,7 +6,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.ComponentModel;
 using System.Collections.ObjectModel;
-using MonitoringControls.Components.FilterForm.DatePickerDateFormat;
+using static MonitoringControls.Components.FilterForm.DatePickerDateFormat;
 using System.IO;
 using Ionic.Zip;
 using System.Xml.Linq;

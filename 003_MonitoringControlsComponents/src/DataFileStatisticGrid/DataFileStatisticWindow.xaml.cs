@@ -15,7 +15,7 @@ namespace MonitoringControls.Components.DataFileStatisticGrid
             InitializeComponent();
         }
 
-        private void dataFileStatisticGrid_SelectionChanged(object sender, DataFileStatisticGridEventArgs e)
+        private void dataFileStatisticGrid_SelectionChanged(object sender, DataFileStatisticGrid.DataFileStatisticGridEventArgs e)
         {
             
         }

@@ -12,7 +12,6 @@ using System.IO;
 using MonitoringControls.Data;
 using Microsoft.Win32;
 
-using SolmeNex.Interface.Shared.EFiscoreFolder;
 using SolmeNex.Core;
 using SolmeNex.DataExchange;
 using TaskDialogInterop;

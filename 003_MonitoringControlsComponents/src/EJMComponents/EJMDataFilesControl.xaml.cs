@@ -12,7 +12,6 @@ using System.Collections.ObjectModel;
 using MonitoringControls.Data;
 using SolmeNex.Core;
 using System.ComponentModel;
-using SolmeNex.List_Viewer;
 using System.Data;
 
 namespace MonitoringControls.Components.EJMComponents

@@ -1,6 +1,5 @@
 using SolmeNex.Controls;
 using SolmeNex.Core;
-using MonitoringControls.Components.EJMComponents.EJMTaskDetailsControl;
 using MonitoringControls.Data;
 using System;
 using System.Collections.Generic;

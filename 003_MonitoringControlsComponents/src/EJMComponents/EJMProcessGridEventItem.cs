@@ -1,4 +1,3 @@
-using MonitoringControls.Controls;
 using MonitoringControls.Data;
 using System.Windows;
 using System.Windows.Controls;

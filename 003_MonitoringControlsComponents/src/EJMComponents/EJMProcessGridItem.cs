@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows.Controls;
-using MonitoringControls.Controls;
 using MonitoringControls.Data;
-using MonitoringControls.Rendering;
 
 namespace MonitoringControls.Components.EJMComponents
 {

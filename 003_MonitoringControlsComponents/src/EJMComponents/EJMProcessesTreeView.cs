@@ -1,6 +1,3 @@
-using EIS.ModelLib;
-using EIS.ModelLib.Figures;
-using MonitoringTypes;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -81,7 +78,7 @@ namespace MonitoringControls.Components.EJMComponents
 
         private double CalcMaxOffset()
         {
-            var list = this.FindTreeViewItems(recursive: true);
+            var list = this.FindTreeViewItems();
             double c = 0;
             for (int i = 0; i < list.Count; i++)
                 c = Math.Max(c, list[i].TranslatePoint(new Point(0, 0), this).X);
@@ -273,7 +270,7 @@ namespace MonitoringControls.Components.EJMComponents
         {
             if (activityItemModel == null)
                 return;
-            var list = this.FindTreeViewItems(recursive: true);
+            var list = this.FindTreeViewItems();
             double c = 0;
             for (int i = 0; i < list.Count; i++)
             {

@@ -7,7 +7,6 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using SolmeNex.Core;
-using SolmeNex.Core.Assets.ResConverter;
 using CanvasLib;
 using CanvasLib.CanvasObject;
 using CanvasLib.Objects;
@@ -45,7 +44,7 @@ namespace MonitoringControls.Components.EJMComponents
       InitializeComponent();
       // The canvas is locked and put into monitoring mode, so it only displays states and cannot
       // be edited.
-      GetDrawingCanvas().LinesType = SolmeNex.Interfaces.eLineType.cubic;
+      GetDrawingCanvas().LinesType = SolmeNex.Interfaces.eLineType.xStagger;
       GetDrawingCanvas().IsLocked = true;
       GetDrawingCanvas().IsMonitoringMode = true;
       GetDrawingCanvas().OnShapeDblClick += new DrawAreaClickHandler(WorkflowViewer_OnShapeDblClick);

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using MonitoringControls.Common;
 using System.Windows;
 using System.Windows.Controls;
 

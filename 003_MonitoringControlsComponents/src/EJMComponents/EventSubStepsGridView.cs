@@ -1,5 +1,4 @@
 using MonitoringControls.Components.CommonGrid;
-using MonitoringControls.Utils;
 
 namespace MonitoringControls.Components.EJMComponents
 {

@@ -5,12 +5,9 @@ using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
 using MonitoringControls.Components.EJMComponents;
-using MonitoringControls.Components.EJMComponents.EJMJobControl;
 using System.Xml.Linq;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
-using EIS.AppBase;
-using Utils;
 
 
 

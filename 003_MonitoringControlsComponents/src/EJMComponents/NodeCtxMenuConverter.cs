@@ -5,7 +5,6 @@ using System.Windows.Data;
 using System.Windows.Documents;
 using System.Windows.Input;
 using SolmeNex.Core;
-using MonitoringControls.Dialogs;
 using System.Globalization;
 using System.Windows.Markup;
 using System.Data;
@@ -14,7 +13,6 @@ using SolmeNex.Profile;
 using MonitoringControls.Data;
 using SolmeNex.Windows;
 using SolmeNex.DataExchange;
-using SolmeNex.Extract;
 using System.Linq;
 using SolmeNex.Windows.WorkflowsPropertiesUniform;
 using TaskDialogInterop;
@@ -414,7 +412,7 @@ namespace MonitoringControls.Components.EJMComponents
                         // Reads straight from the file system, not through RequestManager.
                         List<SolmeNex.DataExchange.FileManager.FileInfo> profileFiles =
                             fm.ReadByList(new List<string>() { "/eis/profiles/" + wrfname + ".ejmspf" },
-                                FileManager.ProcessMode.READ_FROM_FILESYSTEM);
+                                FileManager.ProcessMode.MANUAL_REMOTE_MODE);
                         if (profileFiles.Count > 0 && !String.IsNullOrEmpty(profileFiles[0].FileData))
                         {
                             var editPropertiesWindow = new SolutionPropertiesWindow(wrfname, profileFiles[0].FileData);
@@ -467,7 +465,7 @@ namespace MonitoringControls.Components.EJMComponents
                         {
                             List<SolmeNex.DataExchange.FileManager.FileInfo> profileFiles =
                                 fm.ReadByList(new List<string>() { "/profile/workflows/" + activityItem.ProfileName },
-                                    FileManager.ProcessMode.READ_FROM_FILESYSTEM);
+                                    FileManager.ProcessMode.MANUAL_REMOTE_MODE);
                             if (profileFiles.Count > 0 && !String.IsNullOrEmpty(profileFiles[0].FileData))
                             {
                                 // Profile text holds '!'-separated entries. Each entry must split

@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows.Controls;
-using MonitoringControls.Common.Columns;
 using MonitoringControls.Components.CommonGrid;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media;

@@ -1,4 +1,3 @@
-using MonitoringControls.Common.Columns;
 using MonitoringControls.Components.CommonGrid;
 
 namespace MonitoringControls.Components.EJMComponents

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using MonitoringControls.Controls;
 
 namespace MonitoringControls.Components.EJMComponents
 {

@@ -322,7 +322,7 @@ namespace MonitoringControls.Components.FileProcessingGrid
             messageLogView1.IncomingMsg.Document = null;
             messageLogView1.OutgoingMsg.Document = null;
 
-            messageDetailsGrid1.ShowDetails(e.SelectedItem.msgStatId, this.EJMDataStorage);
+            messageDetailsGrid1.ShowDetails(e.SelectedItem.msgStatId, this.EJMDataStorage, default(TimeSpan));
         }
     }
 }

@@ -1,4 +1,3 @@
-using SolmeNex.Converters;
 using System;
 using System.Collections.Generic;
 using System.Windows;

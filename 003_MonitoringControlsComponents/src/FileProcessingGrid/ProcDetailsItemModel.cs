@@ -50,7 +50,7 @@ namespace MonitoringControls.Components.FileProcessingGrid
             {
                 ProcDetailsItemModel node = nodes.Pop();
                 yield return node;
-                foreach (var n in node.Children) nodes.Push(n);
+                foreach (var n in node.Children.OfType<ProcDetailsItemModel>()) nodes.Push(n);
             }
         }
 

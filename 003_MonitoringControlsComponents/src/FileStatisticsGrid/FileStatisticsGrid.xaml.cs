@@ -3,7 +3,7 @@ using SolmeNex.Controls;
 using SolmeNex.Core;
 using SolmeNex.DataExchange;
 using MonitoringControls.Components.FilterForm;
-using MonitoringControls.Components.FilterForm.DatePickerDateFormat;
+using static MonitoringControls.Components.FilterForm.DatePickerDateFormat;
 using MonitoringControls.Data;
 using System;
 using System.Collections.Generic;
@@ -293,7 +293,7 @@ namespace MonitoringControls.Components.FileStatisticsGrid
                     var border = it as Border;
                     // Clearing stops at the first Border without a child.
                     if (border.Child == null) return;
-                    var data = border.Child as AutoCompleteTextBox;
+                    var data = border.Child as LookUpTextBox;
                     data.Text = "";
                 }
             }
@@ -560,7 +560,7 @@ namespace MonitoringControls.Components.FileStatisticsGrid
             Action<WSWelriLorAnsw, string> action = ProcessStreamsListAnswer;
             // The reply is handled in ProcessStreamsListAnswer. A negative reply leaves the
             // current list unchanged.
-            fm.SendDBRequestAsync(request, action, FileManager.ProcessMode.streams);
+            fm.SendDBRequestAsync(request, action, FileManager.ProcessMode.AUTO);
         }
         void ProcessStreamsListAnswer(WSWelriLorAnsw response, string originalRequest)
         {

@@ -7,8 +7,6 @@ using System.Windows.Ink;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
-using SolmeNex.Exceptions;
-using MonitoringControls.Controls;
 using SolmeNex;
 using SolmeNex.Core;
 using SolmeNex.Controls;

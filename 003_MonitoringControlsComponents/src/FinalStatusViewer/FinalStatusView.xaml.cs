@@ -1,4 +1,3 @@
-using SolmeNex.Utils;
 using MonitoringControls.Components.EJMComponents;
 using MonitoringControls.Data;
 using System;

@@ -386,7 +386,7 @@ namespace MonitoringControls.Components.MaintenanceViewer
                 {
                     Border b = item as Border;
                     if (b.Child == null) return;
-                    (b.Child as AutoCompleteTextBox).Text = "";
+                    (b.Child as LookUpTextBox).Text = "";
                 }
             }
         }

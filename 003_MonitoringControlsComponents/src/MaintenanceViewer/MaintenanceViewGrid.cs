@@ -1,5 +1,4 @@
 using SolmeNex.Controls;
-using SolmeNex.Data;
 using MonitoringControls.Components.CommonGrid;
 using System.Windows;
 using System.Windows.Controls;

@@ -1593,7 +1593,7 @@ namespace MonitoringControls.Components.MessageDetailsWindow
                 // Read file content
                 var fl = file_mgr.ReadByList(new List<FileManager.FileInfo>()
                                 { new FileManager.FileInfo() { FileFolder = path, FileName = fileName } },
-                                    FileManager.ProcessMode.Text, true);
+                                    FileManager.ProcessMode.AUTO, true);
                 var th = fl[0];
                 fileContent = th.FileData;
 

@@ -127,7 +127,7 @@ namespace MonitoringControls.Components.MessageDetailsWindow
                                             FileFolder = fileToFolder,
                                             FileName = pathTofolder + file.FileName
                                         });
-                        List<FileManager.FileInfo> filesInfo = fileManager.ReadByList(filesToSingLoad, FileManager.ProcessMode.ReadOnly, true, false, false, false);
+                        List<FileManager.FileInfo> filesInfo = fileManager.ReadByList(filesToSingLoad, FileManager.ProcessMode.AUTO, true, false, false, false);
                         foreach (FileManager.FileInfo info in filesInfo)
                             zipFile.AddEntry(System.IO.Path.GetFileName(info.FileName), info.BinaryFileData);
                         var sfd = new SaveFileDialog();

@@ -85,7 +85,7 @@ namespace MonitoringControls.Components.ProfileControl
             ProfileList.Items.Clear();
             processRequest = FillContentByData;
             FileManager fl = new FileManager();
-            fl.GetListFilesAsync(profileFolderPreview, processRequest, ProcessMode.Async);
+            fl.GetListFilesAsync(profileFolderPreview, processRequest, ProcessMode.AUTO);
         }
         #region File Load
         private Action<WSWelriLorAnsw, string> processRequest = null;

@@ -9,15 +9,11 @@ using System.Windows.Media.Animation;
 using System.Windows.Controls.Primitives;
 using System.Windows.Threading;
 using System.Windows.Automation.Peers;
-using Common;
 using Path = System.IO.Path;       // Resolves ambiguous reference Path from System.IO
 using DialogBox = System.Windows.MessageBox;
 using System.IO;
 using Ionic.Zip;
-using MonitoringControls.ViewModels.Setup;
 using System.Runtime.Serialization.Json;
-using MonitoringControls.Components.Setup;
-using File = Common.File;
 
 namespace MonitoringControls.Components.SetupControls
 {

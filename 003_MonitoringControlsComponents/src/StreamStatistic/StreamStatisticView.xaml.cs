@@ -1,4 +1,3 @@
-using CodeBox;
 using SolmeNex;
 using SolmeNex.Controls;
 using SolmeNex.Core;
@@ -379,7 +378,7 @@ namespace MonitoringControls.Components.StreamStatistic
                     // Clearing stops at the first Border without a child, and later Borders are
                     // left as they are.
                     if (b.Child == null) return;
-                    (b.Child as AutoCompleteTextBox).Text = "";
+                    (b.Child as LookUpTextBox).Text = "";
                 }
             }
         }

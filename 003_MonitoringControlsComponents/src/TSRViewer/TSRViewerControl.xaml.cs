@@ -12,9 +12,7 @@ using System.Xml;
 using System.Xml.Xsl;
 
 using MonitoringControls.Data;
-using MonitoringControls.Utils;
 using MonitoringControls.Components.EJMComponents;
-using MonitoringControls.Components.DrillDown;
 using SolmeNex.Profile;
 
 namespace MonitoringControls.Components.TSRViewer

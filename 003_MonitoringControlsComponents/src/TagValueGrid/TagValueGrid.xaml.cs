@@ -6,10 +6,8 @@ using System.Windows;
     using System.Windows.Controls;
 
 using MonitoringControls.Data;
-using MonitoringControls.Utils;
 using MonitoringControls.Components.CommonGrid;
 using SolmeNex.Profile;
-using SolmeNex.Profile.Model;
 
 namespace MonitoringControls.Components.TagValueGrid
 {

@@ -1,13 +1,8 @@
-using Ibis.Core;
 using Ionic.Zip;
-using MismatchesProfileParser;
+using static RegressionTool.MismatchesProfileParser;
 using Newtonsoft.Json;
-using RegressionTool.Common;
 using RegressionTool.Components.Helpers;
 using RegressionTool.Components.Parsers;
-using RegressionTool.RegressionMode.SWIFT;
-using RegressionTool.XMLCompare;
-using RegressionTool.XspreadsheetTemplates;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
@@ -16,7 +11,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Markup;
-using static RegressionTool.Components.Enums;
 
 namespace RegressionTool.Components
 {
@@ -394,8 +388,7 @@ namespace RegressionTool.Components
 
             ProfileEntry foundEntryForKey = null;
             currentProfile.ProfileEntries.TryGetValue(keyToFind, out foundEntryForKey);
-            var status = foundEntryForKey != null ? (foundEntryForKey.EntryType == EntryType.NOT_REVIEWED ? EntryType.UNEXPECTED : foundEntryForKey.EntryType) : EntryType.MISMATCH;
-            return status.ToString();
+            return foundEntryForKey != null ? (foundEntryForKey.EntryType == EntryType.NOT_REVIEWED ? "UNEXPECTED" : foundEntryForKey.EntryType.ToString()) : "MISMATCH";
         }
 
         /// <summary>

@@ -5,22 +5,14 @@ using System.Windows.Controls;
 using Microsoft.Win32;
 using System.Collections;
 using System.Linq;
-using Utils;
+using static RegressionTool.Utils;
 using System.Xml.Linq;
-using RegressionTool.Components.API;
-using RegressionTool.Components.Classes;
-using RegressionTool.Components.Classes.DataGridColumns;
-using RegressionTool.Components.Comparison;
 using RegressionTool.Components.View;
-using EIS_Utils.Utils;
 using RegressionTool.Components.Helpers;
 using RegressionTool.Components.Parsers;
-using FORMATTED_LOG;
 using RegressionTool.Components.ComparisonDialogs;
 using System.Collections.Concurrent;
-using Ookii.Dialogs.Wpf;
 using System.Windows.Documents;
-using RegressionTool.Components.View.Columns;
 
 namespace RegressionTool.Components {
     /// <summary>

@@ -8,20 +8,13 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Xml;
-using Aga.Controls.Tree;
-using SolmeNex;
-using MismatchesProfileParser;
+using static RegressionTool.MismatchesProfileParser;
 using Newtonsoft.Json.Linq;
-using RegressionTool.Components.DataLayer.Entity;
-using RegressionTool.Components.DataLayer.Model;
-using RegressionTool.Components.DataLayer.Repository;
-using RegressionTool.Components.DataLayer.Service;
 using RegressionTool.Components.Forms;
 using RegressionTool.Components.Helpers;
 using RegressionTool.Components.Parsers;
 using RegressionTool.Components.View;
 using RegressionTool.Components.ViewModel;
-using RibbonControlsLibrary;
 using System.Xml.Serialization;
 using System.Xml.Schema;
 using TaskDialogInterop;
@@ -116,7 +109,7 @@ namespace RegressionTool.Components
         private Dictionary<HeaderItem, SortedSet<int>> mismatchesToRecordIds = new Dictionary<HeaderItem, SortedSet<int>>();
         Dictionary<ComparisonDialogHelper.DataRecord, ComparisonDialogHelper.DataRecord> userCheckedOutRecords { get; set; } = new Dictionary<ComparisonDialogHelper.DataRecord, ComparisonDialogHelper.DataRecord>();
         Dictionary<ComparisonDialogHelper.DataRecord, ComparisonDialogHelper.DataRecord> otherUsersCheckedOutRecords { get; set; } = new Dictionary<ComparisonDialogHelper.DataRecord, ComparisonDialogHelper.DataRecord>();
-        Expression expression = new Expression();
+        Forms.Expression expression = new Forms.Expression();
         List<Tuple<string, HeaderItem, int?, int?>> allComments = null;
         Dictionary<int, string> allApprovalStatusRecords = null;
         Dictionary<int, string> allExceptionStatusRecords = null;
@@ -456,7 +449,7 @@ namespace RegressionTool.Components
 
             // This must run after diffsByPath and missingMismatches are filled, since it indexes
             // them by record ID.
-            getDiffsAmdMissedMismachesToResordIds();
+            getDiffsAmdMissedMismachesToResordIds(diffsByPath, missesByRow, diffsMismatchesToRecordIds, missedMismatchesToResordIds);
             // The timer is created and wired here, but no interval is set and it is not started in
             // this constructor.
             checkOutTimer = new System.Timers.Timer();

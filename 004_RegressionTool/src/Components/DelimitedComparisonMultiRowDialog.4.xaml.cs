@@ -270,7 +270,7 @@ namespace RegressionTool.Components
          rightParser = new DelimitedParser(rightFilePath, rightRecordSeparator, rightColumnSeparator);
 
          // Must run after missesByRow is filled, since it indexes those entries by column.
-         this.getDiffsAmdMissedMismachesToResordIds();
+         getDiffsAmdMissedMismachesToResordIds(diffsByPath, missesByRow, diffsMismatchesToRecordIds, missedMismatchesToResordIds);
          this.checkOutTimer = new System.Timers.Timer();
          // Elapsed runs on a thread-pool thread, not on the UI thread. The timer is not started
          // here.
@@ -282,9 +282,9 @@ namespace RegressionTool.Components
       /// mismatch. Diff keys whose first segment is not an integer are skipped. Only the second
       /// colon segment is used as the column, so for "5:Amount:x" the column is "Amount".
       /// </summary>
-      private void getDiffsAmdMissedMismachesToResordIds()
+      internal static void getDiffsAmdMissedMismachesToResordIds(Dictionary<string, Utils.DifferenceDescription> diffsByPath, Dictionary<int, List<KeyValuePair<string, Utils.DifferenceDescription>>> missesByRow, Dictionary<string, SortedSet<int>> diffsMismatchesToRecordIds, Dictionary<string, SortedSet<int>> missedMismatchesToResordIds)
       {
-         foreach (var diff in this.diffsByPath)
+         foreach (var diff in diffsByPath)
          {
             if (diff.Key.Contains(":"))
             {
@@ -296,28 +296,28 @@ namespace RegressionTool.Components
                   continue;
                }
 
-               if (!this.diffsMismatchesToRecordIds.ContainsKey(keys[1]))
+               if (!diffsMismatchesToRecordIds.ContainsKey(keys[1]))
                {
-                  this.diffsMismatchesToRecordIds.Add(keys[1], new SortedSet<int>() { recordId });
+                  diffsMismatchesToRecordIds.Add(keys[1], new SortedSet<int>() { recordId });
                }
                else
                {
-                  this.diffsMismatchesToRecordIds[keys[1]].Add(recordId);
+                  diffsMismatchesToRecordIds[keys[1]].Add(recordId);
                }
             }
          }
 
-         foreach (var row in this.missesByRow)
+         foreach (var row in missesByRow)
          {
             foreach (var missedMismatch in row.Value)
             {
-               if (!this.missedMismatchesToResordIds.ContainsKey(missedMismatch.Key))
+               if (!missedMismatchesToResordIds.ContainsKey(missedMismatch.Key))
                {
-                  this.missedMismatchesToResordIds.Add(missedMismatch.Key, new SortedSet<int>() { row.Key });
+                  missedMismatchesToResordIds.Add(missedMismatch.Key, new SortedSet<int>() { row.Key });
                }
                else
                {
-                  this.missedMismatchesToResordIds[missedMismatch.Key].Add(row.Key);
+                  missedMismatchesToResordIds[missedMismatch.Key].Add(row.Key);
                }
             }
          }

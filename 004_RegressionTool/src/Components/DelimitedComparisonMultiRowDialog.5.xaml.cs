@@ -9,15 +9,11 @@ using RegressionTool.Components.View;
 using RegressionTool.Components.Forms;
 using System.Windows.Input;
 using RegressionTool.Components.Parsers;
-using RegressionTool.Source.Components.Compare;
-using Ookii.Dialogs.Wpf;
-using GIT;
-using RegressionTool.Components.Repository;
 using System.Windows.Media;
 using RegressionTool.Components.ComparisonDialogs;
 using static RegressionTool.Components.ComparisonDialogs.ComparisonDialogHelper;
 using System.Windows.Documents;
-using static RegressionTool.Components.ViewModel.ProjectRepoViewModel;
+using ListItem = RegressionTool.Components.ComparisonDialogs.ComparisonDialogHelper.ListItem;
 
 namespace RegressionTool.Components
 {
@@ -26,7 +22,7 @@ namespace RegressionTool.Components
     /// </summary>
     public partial class DelimitedComparisonMultiRowDialog : UserControl, IMultiComparisonResultsDialog
     {
-        private Dictionary<string, List<Link>> UpdateConsolidatedCommentColumn(ListItem record)
+        internal static Dictionary<string, List<Link>> UpdateConsolidatedCommentColumn(ListItem record)
         {
             Dictionary<string, List<Link>> result = new Dictionary<string, List<Link>>();
             List<Link> ls = null;
@@ -38,7 +34,7 @@ namespace RegressionTool.Components
                 if (commentedRec != null)
                 {
                     ls = new List<Link>();
-                    result.Add(commentedRec.DisplayComment.DisplayCommentForLink(), ls);
+                    result.Add(DisplayCommentForLink(commentedRec.DisplayComment), ls);
                     ls.Add(new Link { DisplayText = "All", Header = commentedRec.Header });
                 }
             }
@@ -48,7 +44,7 @@ namespace RegressionTool.Components
                 HeaderItem header = null;
                 foreach (var strRec in record.Items.Values)
                 {
-                    if (strRec.State != ComparisonDialogHelper.ListItem.Change.NO_CHANGE)
+                    if (strRec.State != PartState.REGULAR)
                     {
                         numberOfMismatches++;
                     }
@@ -58,10 +54,10 @@ namespace RegressionTool.Components
                         // Comments are grouped by their link form, so different raw comments that
                         // share a link form are merged under one key. The header is remembered
                         // only for the first field of each group.
-                        if (!result.TryGetValue(strRec.DisplayComment.DisplayCommentForLink(), out ls))
+                        if (!result.TryGetValue(DisplayCommentForLink(strRec.DisplayComment), out ls))
                         {
                             ls = new List<Link>();
-                            result.Add(strRec.DisplayComment.DisplayCommentForLink(), ls);
+                            result.Add(DisplayCommentForLink(strRec.DisplayComment), ls);
                             header = strRec.Header;
                         }
                         ls.Add(new Link
@@ -492,13 +488,13 @@ namespace RegressionTool.Components
 
             Exception ex = null;
             string expressionString = string.Empty;
-            ObservableCollection<Condition> conditions = new ObservableCollection<Condition>();
+            ObservableCollection<Forms.Condition> conditions = new ObservableCollection<Forms.Condition>();
             foreach (var keyWithValue in itm.keyValues)
             {
                 // Produces one quoted equality per key field joined by AND. For example, keys Id=5
                 // and Code=A give "PK_Id" = "5" AND "PK_Code" = "A".
                 expressionString += (string.IsNullOrEmpty(expressionString) ? "" : " AND ") + "\"PK_" + keyWithValue.Key + "\" = \"" + keyWithValue.Value + "\"";
-                conditions.Add(new Condition { PropertyName = "PK_" + keyWithValue.Key, OperatorType = "=", ConditionType = ConditionType.AND.ToString(), Value = keyWithValue.Value });
+                conditions.Add(new Forms.Condition { PropertyName = "PK_" + keyWithValue.Key, OperatorType = "=", ConditionType = Forms.ConditionType.AND.ToString(), Value = keyWithValue.Value });
             }
             if (!Utils.ExecuteActionInBackground(() =>
             {

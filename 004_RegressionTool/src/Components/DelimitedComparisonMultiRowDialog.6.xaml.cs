@@ -1,11 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Windows;
-using RegressionTool.Om;
-using RT_LIB.Utils.DataRows;
-using RT_LIB.Utils.Exceptions;
-using Data = RT_LIB.Utils.Data;
-using Branch = RT_LIB.Utils.Data.Branch;
+using Data = RegressionTool.Utils.Data;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Globalization;
@@ -13,13 +9,9 @@ using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using System.Windows.Media.Effects;
 using System.Windows.Media;
-using MonitoringControls.Plots.PopUps;
 using System.Windows.Controls.Primitives;
-using Ookii.Dialogs.Wpf;
-using static RegressionTool.Components.Components.ReferenceComparisonDialogs.DelimitedReferenceComparisonDialog;
 using RegressionTool.Components.Helpers;
 using static RegressionTool.Components.ComparisonDialogs.ComparisonDialogHelper;
-using RT_LIB.Utils.Styles;
 
 namespace RegressionTool.Components
 {

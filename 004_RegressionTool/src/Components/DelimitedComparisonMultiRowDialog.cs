@@ -14,9 +14,7 @@ using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
 using DocumentFormat.OpenXml;
 using System.Windows.Forms;
-using Velvorio.TDM.LibStudyDef;
 using System.Windows.Data;
-using Velvorio.TDM.SDTMBrowser;
 using System.Windows.Input;
 using RegressionTool.Components.ComparisonDialogs;
 

@@ -1,27 +1,15 @@
 using System;
-using Eagle.Core;
 using RegressionTool.Components.Parsers;
-using RegressionTool.Components.Servers;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using RegressionTool.DataModel;
 using RegressionTool.Components.Helpers;
-using static RegressionTool.Constants.Constants;
-using MismatchesFileParser;
-using Tree;
-using RegressionTool.Components.Areas;
-using Aga.Controls.Tree;
 using System.Timers;
-using Excel;
-using Utils;
-using Status;
-using App = RegressionTool.Components.Application;
+using static RegressionTool.Utils;
 using System.Collections.Generic;
-using MismatchesProfileParser;
+using static RegressionTool.MismatchesProfileParser;
 using System.Windows.Markup;
 using Xceed.Wpf.Toolkit;
-using RegressionTool.Components.Utils;
 
 namespace RegressionTool.Components
 {
@@ -146,20 +134,19 @@ namespace RegressionTool.Components
             var profileEntry = new ProfileEntry(EntryType.NOT_REVIEWED, TargetType.ROW, comparisonID, lookupMap, null);
             ProfileEntry x = null;
             this.currentProfile.ProfileEntries.TryGetValue(profileEntry, out x);
-            EntryType type;
-            // A missing entry reads as NOT_REVIEWED, and a FILTERED entry is shown as UNEXPECTED.
-            // Every other type is shown as saved.
-            type = x == null ? EntryType.NOT_REVIEWED : x.EntryType == EntryType.FILTERED ? EntryType.UNEXPECTED : x.EntryType;
-            return type.ToString();
+            // A missing entry reads as NOT_REVIEWED. Every other type is shown as saved.
+            return (x == null ? EntryType.NOT_REVIEWED : x.EntryType).ToString();
         }
 
         /// <summary>
         /// Returns one tuple per filtered row, left-only rows first and then right rows, in the
         /// same order as the other column getters. Each tuple holds (approval "Y"/"N", left line or
-        /// null, right line or null), with both line numbers one-based.
+        /// null, right line or null), with both line numbers one-based. With getStatus the value is
+        /// that status of the row's key values instead (the Exception Status column).
         /// </summary>
-        List<Tuple<string, int?, int?>> GetApprovalStatusValues()
+        List<Tuple<string, int?, int?>> GetApprovalStatusValues(Func<SortedDictionary<HeaderItem, string>, string> getStatus = null)
         {
+            getStatus = getStatus ?? GetApprovalStatus;
             var headerItemList = getPKHeadersList();
             var list = new List<Tuple<string, int?, int?>>();
 
@@ -187,7 +174,7 @@ namespace RegressionTool.Components
                     }
                     headerWithPKValues.Add(headerItem, TempValue);
                 }
-                columnValue = GetApprovalStatus(headerWithPKValues);
+                columnValue = getStatus(headerWithPKValues);
                 list.Add(new Tuple<string, int?, int?>(columnValue, (recordID + 1), null));
             }
 
@@ -218,7 +205,7 @@ namespace RegressionTool.Components
                     }
                     headerWithPKValues.Add(headerItem, TempValue);
                 }
-                columnValue = GetApprovalStatus(headerWithPKValues);
+                columnValue = getStatus(headerWithPKValues);
                 // A right row carries its mapped left line, or null, together with its own
                 // one-based line.
                 list.Add(new Tuple<string, int?, int?>(columnValue, lineMapping, (i + 1)));

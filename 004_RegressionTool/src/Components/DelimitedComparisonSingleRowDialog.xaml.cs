@@ -9,15 +9,15 @@ using System.Windows.Input;
 using System.Windows.Media;
 using RegressionTool.Components.ComparisonDialogs;
 using RegressionTool.Components.ViewModel;
-using RegressionTool.Components.ComparisonDialogs.ComparisonDialogHelper;
+using static RegressionTool.Components.ComparisonDialogs.ComparisonDialogHelper;
 using System.Collections.ObjectModel;
 using SolmeNex.Core;
 using RegressionTool.Components.Helpers;
-using CommentsLibrary;
+using static RegressionTool.CommentsLibrary;
 using System.Globalization;
 using RegressionTool.Components.Controls;
 using System.Xml.Linq;
-using MismatchesProfileParser;
+using static RegressionTool.MismatchesProfileParser;
 using OfficeOpenXml;
 
 namespace RegressionTool.Components

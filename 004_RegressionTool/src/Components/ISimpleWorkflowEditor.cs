@@ -42,7 +42,7 @@ namespace RegressionTool.Components
         {
             InitializeComponent();
 
-            GetDrawingCanvas().LinesType = eLineType.Lines;
+            GetDrawingCanvas().LinesType = eLineType.xStraight;
             // Locked so the viewer only displays the diagram and reports double-clicks.
             GetDrawingCanvas().IsLocked = true;
             GetDrawingCanvas().IsMonitoringMode = false;

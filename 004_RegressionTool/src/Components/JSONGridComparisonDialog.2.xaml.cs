@@ -3,14 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using LogManager;
-using MismatchesProfileParser;
-using RegressionTool.Components.Common;
+using static RegressionTool.MismatchesProfileParser;
 using RegressionTool.Components.ComparisonDialogs;
 using RegressionTool.Components.Helpers;
 using RegressionTool.Components.Parsers;
-using RegressionTool.Components.TempFiles;
-using Utils;
+using static RegressionTool.Utils;
 
 namespace RegressionTool.Components
 {
@@ -461,7 +458,7 @@ namespace RegressionTool.Components
                         switch (partState)
                         {
                             case DelimitedComparisonMultiRowDialog.PartState.DIFFERENCE:
-                                type = MismatchesProfileParser.MismatchType.DIFFERENCE;
+                                type = MismatchesProfileParser.MismatchType.DIFF;
                                 break;
                             case DelimitedComparisonMultiRowDialog.PartState.MISSING:
                                 type = MismatchesProfileParser.MismatchType.MISSING;

@@ -7,17 +7,14 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
-using SolmeNex;
 using SolmeNex.Core;
 using TaskDialogInterop;
 using RegressionTool.Components.Helpers;
 using System.Collections.ObjectModel;
 using RegressionTool.Components.Parsers;
-using RegressionTool.Components.Persisters;
 using RegressionTool.Components.View;
 using RegressionTool.Components.ComparisonDialogs;
 using static RegressionTool.Components.Helpers.DataGridHelper;
-using System.Windows.Interactivity;
 
 namespace RegressionTool.Components
 {
@@ -265,13 +262,13 @@ namespace RegressionTool.Components
                     DelimitedComparisonMultiRowDialog.PartState status = leftRecordIdIsDuplicate ? DelimitedComparisonMultiRowDialog.PartState.DUPLICATE
                                                                              : leftRecordIdIsNonUniqueJoin ? DelimitedComparisonMultiRowDialog.PartState.NON_UNIQUE_JOIN
                                                                              : leftRecordIdIsOnly ? DelimitedComparisonMultiRowDialog.PartState.MISSING
-                                                                             : DelimitedComparisonMultiRowDialog.PartState.NONE;
+                                                                             : DelimitedComparisonMultiRowDialog.PartState.REGULAR;
 
                     // Only plain left-only records need review. Duplicates and non-unique joins
                     // don't.
                     DelimitedComparisonMultiRowDialog.PartSpecialState specialStatus = (leftRecordIdIsDuplicate || leftRecordIdIsNonUniqueJoin || !leftRecordIdIsOnly)
                                                                                        ? DelimitedComparisonMultiRowDialog.PartSpecialState.NONE
-                                                                                       : DelimitedComparisonMultiRowDialog.PartSpecialState.TO_REVIEW;
+                                                                                       : DelimitedComparisonMultiRowDialog.PartSpecialState.DIFFERENCE;
                     Utils.DifferenceDescription diffDescr = null;
                     if (!leftRecordIdIsOnly && !leftRecordIdIsDuplicate && !leftRecordIdIsNonUniqueJoin)
                     {
@@ -368,8 +365,8 @@ namespace RegressionTool.Components
                         string formattedXpath = ConvertXPathToPath(xPath);
                         // Right-only cells have no left value. Their status is DUPLICATE,
                         // NON_UNIQUE_JOIN or RIGHT, and only the RIGHT cells need review.
-                        listItem.AddItem((rightRecordIdIsDuplicate ? DelimitedComparisonMultiRowDialog.PartState.DUPLICATE : rightRecordIdIsNonUniqueJoin ? DelimitedComparisonMultiRowDialog.PartState.NON_UNIQUE_JOIN : DelimitedComparisonMultiRowDialog.PartState.RIGHT),
-                                            (rightRecordIdIsDuplicate || rightRecordIdIsNonUniqueJoin) ? DelimitedComparisonMultiRowDialog.PartSpecialState.NONE : DelimitedComparisonMultiRowDialog.PartSpecialState.TO_REVIEW, new HeaderItem(xPath, xPath, xPath, xPath, formattedXpath, formattedXpath, xPath, xPath, xPath, xPath),
+                        listItem.AddItem((rightRecordIdIsDuplicate ? DelimitedComparisonMultiRowDialog.PartState.DUPLICATE : rightRecordIdIsNonUniqueJoin ? DelimitedComparisonMultiRowDialog.PartState.NON_UNIQUE_JOIN : DelimitedComparisonMultiRowDialog.PartState.EXTRA),
+                                            (rightRecordIdIsDuplicate || rightRecordIdIsNonUniqueJoin) ? DelimitedComparisonMultiRowDialog.PartSpecialState.NONE : DelimitedComparisonMultiRowDialog.PartSpecialState.DIFFERENCE, new HeaderItem(xPath, xPath, xPath, xPath, formattedXpath, formattedXpath, xPath, xPath, xPath, xPath),
                                             string.Empty, rightRecord[xPath], false, keyTags, compareTags, showTags, true, leftDataTypes, rightDataTypes, true);
                     }
                 }

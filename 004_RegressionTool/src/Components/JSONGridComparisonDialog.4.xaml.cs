@@ -1,9 +1,7 @@
 using SolmeNex.Core;
-using SolmeNex.FileIO;
 using RegressionTool.Components.ComparisonDialogs;
 using RegressionTool.Components.Helpers;
 using RegressionTool.Components.Parsers;
-using RegressionTool.Components.Utils;
 using RegressionTool.Components.View;
 using RegressionTool.Components.ViewModel;
 using System;
@@ -15,13 +13,8 @@ using System.Windows.Input;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Runtime.CompilerServices;
-using MismatchesProfileParser;
-using RegressionTool.Components.Utils.ProfileUtils;
-using RTModules;
-using EIG_Toolbox.ActivityLogger;
-using SolmeNex.Interfaces.Configuration;
+using static RegressionTool.MismatchesProfileParser;
 using TaskDialogInterop;
-using RegressionTool.Components.Bookmarks;
 using DataGridCellInfo = System.Windows.Controls.DataGridCellInfo;
 using ListItem = RegressionTool.Components.ComparisonDialogs.ComparisonDialogHelper.ListItem;
 

@@ -1,9 +1,8 @@
-using CommentsLibrary;
+using static RegressionTool.CommentsLibrary;
 using SolmeNex.Core;
-using MismatchesProfileParser;
+using static RegressionTool.MismatchesProfileParser;
 using Newtonsoft.Json.Linq;
 using RegressionTool.Components.ComparisonDialogs;
-using RegressionTool.Components.Controls;
 using RegressionTool.Components.Helpers;
 using RegressionTool.Components.Parsers;
 using RegressionTool.Components.View;
@@ -25,6 +24,7 @@ using System.Windows.Media;
 using TaskDialogInterop;
 using ListItem = RegressionTool.Components.ComparisonDialogs.ComparisonDialogHelper.ListItem;
 using DelimitedItem = RegressionTool.Components.ComparisonDialogs.ComparisonDialogHelper.DelimitedItem;
+using static RegressionTool.Components.DelimitedComparisonMultiRowDialog;
 
 namespace RegressionTool.Components
 {
@@ -393,16 +393,7 @@ namespace RegressionTool.Components
 
         private void GetSummaryView(string summaryText)
         {
-            JObject summaryObj = JObject.Parse(summaryText);
-            JObject comparisonObject = Utils.getSummaryObjectForComparison(summaryObj, testCaseId, comparisonID, leftFileName, rightFileName);
-            JObject dashboard = (JObject)comparisonObject["dashboardMetrics"];
-            ObservableCollection<SumColumnsParameter> columnMetrics = paramsDataGrid.GetColumnsMetrics(dashboard);
-            parametersSumColumnDataGrid.ItemsSource = columnMetrics;
-            parametersSumDataGrid.ItemsSource = paramsDataGrid.getFileMetrics(comparisonObject, dashboard, leftNonUniqueJoins.Count, rightNonUniqueJoins.Count, columnMetrics[0].Unmatched);
-            // Sorting by Level and then by match percentage ascending puts the worst-matching
-            // columns first within each level.
-            parametersSumColumnDataGrid.Items.SortDescriptions.Add(new SortDescription("Level", ListSortDirection.Ascending));
-            parametersSumColumnDataGrid.Items.SortDescriptions.Add(new SortDescription("PercentMatchedFloat", ListSortDirection.Ascending));
+            StatusMetrics.ShowSummary(summaryText, testCaseId, comparisonID, leftFileName, rightFileName, leftNonUniqueJoins.Count, rightNonUniqueJoins.Count, paramsDataGrid, parametersSumColumnDataGrid, parametersSumDataGrid);
         }
 
         private void paramsDataGrid_DG_ScrollChangedEventArgs(object sender, ScrollChangedEventArgs e)
@@ -421,7 +412,7 @@ namespace RegressionTool.Components
                 // Editing is blocked for plain matched cells, for records checked out by another
                 // user, and for records that are not locked for editing. Duplicate rows and
                 // non-unique-join rows stay editable even when they match.
-                if ((item.State == DelimitedItem.StateOption.Match
+                if ((item.State == PartState.REGULAR
                     && !listItem.IsDuplicate && !listItem.IsNonUniqueJoin) || listItem.IsCheckedOutRecordByAnotherUser || !listItem.IsLockRecordForEditing)
                     e.Cancel = true;
                 return;

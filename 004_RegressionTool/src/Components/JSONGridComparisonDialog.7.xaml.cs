@@ -13,6 +13,7 @@ using RegressionTool.Components.Helpers;
 using TaskDialogInterop;
 using Grid = System.Windows.Controls.Grid;
 using static RegressionTool.Components.ComparisonDialogs.ComparisonDialogHelper;
+using static RegressionTool.Components.DelimitedComparisonMultiRowDialog;
 
 namespace RegressionTool.Components
 {
@@ -59,7 +60,7 @@ namespace RegressionTool.Components
                 {
                     // Only cells that are selected for comparison and already hold a comment are
                     // used as a source.
-                    if (item.Value.State == SelectionState.NOT_SELECTED
+                    if (item.Value.State == PartState.REGULAR
                         || string.IsNullOrEmpty(item.Value.DisplayComment)) continue;
 
                     var header = item.Key;
@@ -70,7 +71,7 @@ namespace RegressionTool.Components
                     if (!record.Items.TryGetValue(header, out destItem)) continue;
 
                     //if record header has comment then we can update destItem else we need to cleanup the comment in the destination
-                    if (destItem.State != SelectionState.NOT_SELECTED)
+                    if (destItem.State != PartState.REGULAR)
                     {
                         string destStr = destItem.DisplayComment;
 
@@ -126,7 +127,7 @@ namespace RegressionTool.Components
                               " have not been copied to the following rows: " +
                               string.Join(", ", rowIdentifiersWithTypeMismatch) +
                               " due to type mismatch",
-                    Owner = Utils.ActiveWindow,
+                    Owner = SolmeNex.Core.Utils.ActiveWindow,
                     Title = "Records Type Mismatch",
                     MainIcon = VistaTaskDialogIcon.Warning
                 });
@@ -188,7 +189,7 @@ namespace RegressionTool.Components
                 var destItem = dataContext.Items[header];
                 // Unselected cells are skipped unless the row is a duplicate or a non-unique join,
                 // where all cells can take the comment.
-                if (destItem.State == SelectionState.NOT_SELECTED && dataContext.IsDuplicate == false && dataContext.IsNonUniqueJoin == false ) continue;
+                if (destItem.State == PartState.REGULAR && dataContext.IsDuplicate == false && dataContext.IsNonUniqueJoin == false ) continue;
                 string destStr = destItem.DisplayComment;
 
                 if (destStr != null && destStr.Contains(':'))
@@ -255,7 +256,7 @@ namespace RegressionTool.Components
             {
                 // Counts the selected cells so that a comment covering all of them can be shown as
                 // "All".
-                if (item.State != SelectionState.NOT_SELECTED)
+                if (item.State != PartState.REGULAR)
                     selecteCellCount++;
 
                 if (string.IsNullOrEmpty(item.DisplayComment)) continue;

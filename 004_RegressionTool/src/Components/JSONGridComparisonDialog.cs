@@ -3,7 +3,7 @@ using RegressionTool.Components.Parsers;
 using System;
 using System.Collections.Generic;
 using System.Windows.Controls;
-using Utils;
+using static RegressionTool.Utils;
 
 namespace RegressionTool.Components
 {
@@ -140,13 +140,9 @@ namespace RegressionTool.Components
 
             MismatchesProfileParser.ProfileEntry matchedEntry = null;
             currentProfile.ProfileEntries.TryGetValue(entry, out matchedEntry);
-            // WONT_FIX is exported as EXCEPTION. A row with no saved entry is NO_EXCEPTION. Any
-            // other stored type is passed through unchanged.
-            var exceptionStatus = matchedEntry != null ? 
-                matchedEntry.EntryType == MismatchesProfileParser.EntryType.WONT_FIX ? MismatchesProfileParser.EntryType.EXCEPTION : matchedEntry.EntryType : 
-                MismatchesProfileParser.EntryType.NO_EXCEPTION;
-
-            return exceptionStatus.ToString();
+            // A row with no saved entry is NO_EXCEPTION. Any stored type is passed through
+            // unchanged.
+            return matchedEntry != null ? matchedEntry.EntryType.ToString() : "NO_EXCEPTION";
         }
 
         /// <summary>
@@ -708,7 +704,7 @@ namespace RegressionTool.Components
                 // case below.
                 DelimitedComparisonMultiRowDialog.PartState state = isDuplicate ? DelimitedComparisonMultiRowDialog.PartState.DUPLICATE :
                     isNonUnique ? DelimitedComparisonMultiRowDialog.PartState.NON_UNIQUE_JOIN :
-                    isOnlyInLeft ? DelimitedComparisonMultiRowDialog.PartState.MISSING : DelimitedComparisonMultiRowDialog.PartState.INCOMPLETE;
+                    isOnlyInLeft ? DelimitedComparisonMultiRowDialog.PartState.MISSING : DelimitedComparisonMultiRowDialog.PartState.REGULAR;
 
                 DifferenceDescription diffOut = null;
                 var headerInChildProfile = isRightHeaderInCurrentRecord ? headerItem.RightHeader : headerItem.LeftHeader;

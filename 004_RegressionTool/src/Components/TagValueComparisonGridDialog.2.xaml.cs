@@ -1,8 +1,8 @@
-using Aga.Controls.Tree;
-using CommentsLibrary;
+using static RegressionTool.CommentsLibrary;
 using Microsoft.Win32;
-using MismatchesProfileParser;
+using static RegressionTool.MismatchesProfileParser;
 using Newtonsoft.Json;
+using RegressionTool.Components.ComparisonDialogs;
 using RegressionTool.Components.Helpers;
 using RegressionTool.Components.Parsers;
 using RegressionTool.Components.View;
@@ -11,10 +11,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using Utils;
+using static RegressionTool.Utils;
 using static RegressionTool.Components.ComparisonDialogs.ComparisonDialogHelper;
 using static RegressionTool.Components.DelimitedComparisonMultiRowDialog;
-using static RegressionTool.Components.RegressionTool;
 
 namespace RegressionTool.Components
 {
@@ -655,17 +654,17 @@ namespace RegressionTool.Components
                     {
                         case PartState.DIFFERENCE:
                             {
-                                mismatchType = MismatchType.DATA_VALUE;
+                                mismatchType = MismatchType.DIFF;
                                 break;
                             }
                         case PartState.MISSING:
                             {
-                                mismatchType = MismatchType.LEFT_ONLY;
+                                mismatchType = MismatchType.MISSING;
                                 break;
                             }
                         case PartState.EXTRA:
                             {
-                                mismatchType = MismatchType.RIGHT_ONLY;
+                                mismatchType = MismatchType.EXTRA;
                                 break;
                             }
                         case PartState.DUPLICATE:
@@ -675,7 +674,7 @@ namespace RegressionTool.Components
                             }
                         default:
                             {
-                                mismatchType = MismatchType.NONUNIQUE_JOIN;
+                                mismatchType = MismatchType.NON_UNIQUE_JOIN;
                                 break;
                             }
                     }

@@ -7,19 +7,15 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Linq;
 using System.Timers;
-using Aga.Controls.Tree;
 using System.Xml.Schema;
 using System.Windows.Input;
-using static Utils;
+using static RegressionTool.Utils;
 using System.Collections.ObjectModel;
-using MismatchesProfileParser;
-using RegressionTool.Components.Models;
+using static RegressionTool.MismatchesProfileParser;
 using RegressionTool.Components.Helpers;
-using RegressionTool.Components.Service;
 using static RegressionTool.Components.ViewModel.RTViewModel;
 using static RegressionTool.Components.ComparisonDialogs.ComparisonDialogHelper;
-using static RegressionTool.Components.ComparisonDialogs.ComparisonDialogTableHelper;
-using static RegressionTool.Components.Forms.Main;
+using static RegressionTool.Components.DelimitedComparisonMultiRowDialog;
 using RegressionTool.Components.Parsers;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -54,7 +50,7 @@ namespace RegressionTool.Components
 
         private Dictionary<HeaderItem, SortedSet<int>> mismatchesToResordIds = new Dictionary<HeaderItem, SortedSet<int>>();
 
-        private Expression expression = new Expression();
+        private Forms.Expression expression = new Forms.Expression();
 
         /// <summary>
         /// In this list, for each comment I store comment string, source header and line. 
@@ -210,7 +206,7 @@ namespace RegressionTool.Components
             bool startWithMismatchesOnly, bool canUserApprove)
         {
             InitializeComponent();
-            paramsDataGrid.IncludeAdorner();
+            FillHandleAdorner.IncludeAdorner(paramsDataGrid);
             // The 'as' cast leaves dc null when the DataContext is not an RTViewModel.
             dc = this.DataContext as ViewModel.RTViewModel;
             this.startWithMismatchesOnly = startWithMismatchesOnly;
@@ -272,6 +268,121 @@ namespace RegressionTool.Components
             XmlNodeList unmatchedRecords = comparisonResult.GetElementsByTagName("unmatchedRecords");
             XmlNodeList matchedWithinToleranceRecords = comparisonResult.GetElementsByTagName("matchedWithinToleranceRecords");
 
+            readDefinitions(leftDatasetDefinitionPath, rightDatasetDefinitionPath, matchingDefinitionPath);
+
+            if(lineMappingsXmlList.Count > 0)
+            {
+                // Only the first lineMappings element is read. If it has no child, the text is
+                // empty, no pairs are added, yet lineMappingPresents is still set to true below.
+                string lineMappingsAsString = lineMappingsXmlList[0].FirstChild != null ? lineMappingsXmlList[0].FirstChild.InnerText : string.Empty;
+
+                // The format is "a:b" pairs separated by ';', for example "3:5;4:7" gives 3→5 and
+                // 4→7. Empty segments from a trailing ';' are dropped.
+                string[] mappings = lineMappingsAsString.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
+                foreach (string mapping in mappings)
+                {
+                    string[] mapp = mapping.Split(new char[] { ':' });
+
+                    // Each pair needs both numbers. A pair with no ':' leaves mapp with one
+                    // element, and mapp[1] then throws.
+                    int lineNum1 = int.Parse(mapp[0]);
+                    int lineNum2 = int.Parse(mapp[1]);
+
+                    // Add throws on a repeated first number, so each first number may appear only
+                    // once.
+                    lineMappings.Add(lineNum1, lineNum2);
+                    // The second number of each pair, not the first, goes into
+                    // mappedLeftRecordIDs.
+                    mappedLeftRecordIDs.Add(lineNum2);
+                }
+                lineMappingPresents = true;
+            }
+            if(leftDuplicateRecords.Count > 0)
+            {
+                // The record lists are comma-separated numbers, for example "2,9,14". Only the
+                // first element of each tag is read, and a repeated number is kept once by the
+                // set.
+                string records = leftDuplicateRecords[0].FirstChild != null ? leftDuplicateRecords[0].FirstChild.InnerText : string.Empty;
+                string[] recs = records.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+                foreach (string number in recs)
+                {
+                    int num = int.Parse(number);
+                    leftDuplicateRecordsIDs.Add(num);
+                }
+            }
+            if(rightDuplicateRecords.Count > 0)
+            {
+                string records = rightDuplicateRecords[0].FirstChild != null ? rightDuplicateRecords[0].FirstChild.InnerText : string.Empty;
+                string[] recs = records.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+                foreach (string number in recs)
+                {
+                    int num = int.Parse(number);
+                    rightDuplicateRecordsIDs.Add(num);
+                }
+            }
+            if(leftNonUniqueJoins.Count > 0)
+            {
+                string records = leftNonUniqueJoins[0].FirstChild != null ? leftNonUniqueJoins[0].FirstChild.InnerText : string.Empty;
+                string[] recs = records.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+                foreach (string number in recs)
+                {
+                    // this. is needed because the local XmlNodeList with the same name hides the
+                    // field.
+                    int num = int.Parse(number);
+                    this.leftNonUniqueJoins.Add(num);
+                }
+            }
+            if(rightNonUniqueJoins.Count > 0)
+            {
+                string records = rightNonUniqueJoins[0].FirstChild != null ? rightNonUniqueJoins[0].FirstChild.InnerText : string.Empty;
+                string[] recs = records.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+                foreach (string number in recs)
+                {
+                    int num = int.Parse(number);
+                    this.rightNonUniqueJoins.Add(num);
+                }
+            }
+            if (unmatchedRecords.Count > 0)
+            {
+                // The mere presence of the unmatchedRecords element switches off the old status
+                // calculation, even when its list is empty.
+                calculateStatusInOldWay = false;
+                string records = unmatchedRecords[0].FirstChild != null ? unmatchedRecords[0].FirstChild.InnerText : string.Empty;
+                string[] recs = records.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+                foreach (string number in recs)
+                {
+                    int num = int.Parse(number);
+                    this.unmatchedRecordsIDs.Add(num);
+                }
+            }
+            if (matchedWithinToleranceRecords.Count > 0)
+            {
+                string records = matchedWithinToleranceRecords[0].FirstChild != null ? matchedWithinToleranceRecords[0].FirstChild.InnerText : string.Empty;
+                string[] recs = records.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+                foreach (string number in recs)
+                {
+                    int num = int.Parse(number);
+                    this.matchedWithinToleranceRecordsIDs.Add(num);
+                }
+            }
+
+            // The parsers are built only after the separators are resolved, so they receive either
+            // the definition values or the defaults.
+            leftParser = new TagvalueParser(leftFilePath, leftRecordSeparator, leftColumnSeparator, leftTagvalueSeparator);
+            rightParser = new TagvalueParser(rightFilePath, rightRecordSeparator, rightColumnSeparator, rightTagvalueSeparator);
+
+            // This runs last, after the line mappings, duplicate, join, unmatched and tolerance
+            // sets are filled, since those feed the record-ID indexes.
+            getDiffsAmdMissedMismachesToResordIds(diffsByPath, missesByRow, diffsMismatchesToRecordIds, missedMismatchesToResordIds);
+
+            checkOutTimer = new Timer();
+            // The timer is created and given its handler here. Its interval and start are not set
+            // in this constructor.
+            checkOutTimer.Elapsed += new ElapsedEventHandler(OnTimedEvent);
+        }
+
+        private void readDefinitions(string leftDatasetDefinitionPath, string rightDatasetDefinitionPath, string matchingDefinitionPath)
+        {
             // The dataset and matching definitions are read only when all three paths are
             // non-empty. Otherwise the separators keep their defaults (":" for columns, "\n" for
             // records, "=" for tag-value), the key, compare and show tag sets stay empty, and both
@@ -415,116 +526,6 @@ namespace RegressionTool.Components
                     }
                 }
             }
-
-            if(lineMappingsXmlList.Count > 0)
-            {
-                // Only the first lineMappings element is read. If it has no child, the text is
-                // empty, no pairs are added, yet lineMappingPresents is still set to true below.
-                string lineMappingsAsString = lineMappingsXmlList[0].FirstChild != null ? lineMappingsXmlList[0].FirstChild.InnerText : string.Empty;
-
-                // The format is "a:b" pairs separated by ';', for example "3:5;4:7" gives 3→5 and
-                // 4→7. Empty segments from a trailing ';' are dropped.
-                string[] mappings = lineMappingsAsString.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries);
-                foreach (string mapping in mappings)
-                {
-                    string[] mapp = mapping.Split(new char[] { ':' });
-
-                    // Each pair needs both numbers. A pair with no ':' leaves mapp with one
-                    // element, and mapp[1] then throws.
-                    int lineNum1 = int.Parse(mapp[0]);
-                    int lineNum2 = int.Parse(mapp[1]);
-
-                    // Add throws on a repeated first number, so each first number may appear only
-                    // once.
-                    lineMappings.Add(lineNum1, lineNum2);
-                    // The second number of each pair, not the first, goes into
-                    // mappedLeftRecordIDs.
-                    mappedLeftRecordIDs.Add(lineNum2);
-                }
-                lineMappingPresents = true;
-            }
-            if(leftDuplicateRecords.Count > 0)
-            {
-                // The record lists are comma-separated numbers, for example "2,9,14". Only the
-                // first element of each tag is read, and a repeated number is kept once by the
-                // set.
-                string records = leftDuplicateRecords[0].FirstChild != null ? leftDuplicateRecords[0].FirstChild.InnerText : string.Empty;
-                string[] recs = records.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
-                foreach (string number in recs)
-                {
-                    int num = int.Parse(number);
-                    leftDuplicateRecordsIDs.Add(num);
-                }
-            }
-            if(rightDuplicateRecords.Count > 0)
-            {
-                string records = rightDuplicateRecords[0].FirstChild != null ? rightDuplicateRecords[0].FirstChild.InnerText : string.Empty;
-                string[] recs = records.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
-                foreach (string number in recs)
-                {
-                    int num = int.Parse(number);
-                    rightDuplicateRecordsIDs.Add(num);
-                }
-            }
-            if(leftNonUniqueJoins.Count > 0)
-            {
-                string records = leftNonUniqueJoins[0].FirstChild != null ? leftNonUniqueJoins[0].FirstChild.InnerText : string.Empty;
-                string[] recs = records.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
-                foreach (string number in recs)
-                {
-                    // this. is needed because the local XmlNodeList with the same name hides the
-                    // field.
-                    int num = int.Parse(number);
-                    this.leftNonUniqueJoins.Add(num);
-                }
-            }
-            if(rightNonUniqueJoins.Count > 0)
-            {
-                string records = rightNonUniqueJoins[0].FirstChild != null ? rightNonUniqueJoins[0].FirstChild.InnerText : string.Empty;
-                string[] recs = records.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
-                foreach (string number in recs)
-                {
-                    int num = int.Parse(number);
-                    this.rightNonUniqueJoins.Add(num);
-                }
-            }
-            if (unmatchedRecords.Count > 0)
-            {
-                // The mere presence of the unmatchedRecords element switches off the old status
-                // calculation, even when its list is empty.
-                calculateStatusInOldWay = false;
-                string records = unmatchedRecords[0].FirstChild != null ? unmatchedRecords[0].FirstChild.InnerText : string.Empty;
-                string[] recs = records.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
-                foreach (string number in recs)
-                {
-                    int num = int.Parse(number);
-                    this.unmatchedRecordsIDs.Add(num);
-                }
-            }
-            if (matchedWithinToleranceRecords.Count > 0)
-            {
-                string records = matchedWithinToleranceRecords[0].FirstChild != null ? matchedWithinToleranceRecords[0].FirstChild.InnerText : string.Empty;
-                string[] recs = records.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
-                foreach (string number in recs)
-                {
-                    int num = int.Parse(number);
-                    this.matchedWithinToleranceRecordsIDs.Add(num);
-                }
-            }
-
-            // The parsers are built only after the separators are resolved, so they receive either
-            // the definition values or the defaults.
-            leftParser = new TagvalueParser(leftFilePath, leftRecordSeparator, leftColumnSeparator, leftTagvalueSeparator);
-            rightParser = new TagvalueParser(rightFilePath, rightRecordSeparator, rightColumnSeparator, rightTagvalueSeparator);
-
-            // This runs last, after the line mappings, duplicate, join, unmatched and tolerance
-            // sets are filled, since those feed the record-ID indexes.
-            getDiffsAmdMissedMismachesToResordIds();
-
-            checkOutTimer = new Timer();
-            // The timer is created and given its handler here. Its interval and start are not set
-            // in this constructor.
-            checkOutTimer.Elapsed += new ElapsedEventHandler(OnTimedEvent);
         }
     }
 }

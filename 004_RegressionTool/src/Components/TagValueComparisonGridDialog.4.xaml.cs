@@ -1,13 +1,8 @@
-using SolmeNex;
 using SolmeNex.Core;
-using SolmeNex.Views.helpers;
-using MismatchesProfileParser;
-using RegressionTool.Components.Commands;
+using static RegressionTool.MismatchesProfileParser;
 using RegressionTool.Components.ComparisonDialogs;
-using RegressionTool.Components.ComparisonDialogs.HelperFunctions;
 using RegressionTool.Components.Helpers;
 using RegressionTool.Components.Parsers;
-using RegressionTool.Components.Utils;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -18,18 +13,11 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using TaskDialogInterop;
 using static RegressionTool.Components.ComparisonDialogs.ComparisonDialogHelper;
-using static RegressionTool.Components.ComparisonDialogs.DelimitedComparisonMultiRowDialog;
-using static RegressionTool.Components.Config.Configs;
-using static RegressionTool.Components.Utils.ApplicationHandler;
-using static RegressionTool.Components.Utils.DataProcessor;
-using static RegressionTool.Components.Utils.LayoutHandler;
-using XsltMessageWords = RegressionTool.Components.Utils.ApplicationConstants.XsltMessageWords;
-using Data = RegressionTool.Components.Utils.Data;
-using DataType = RegressionTool.Components.Utils.DataType;
+using static RegressionTool.Components.DelimitedComparisonMultiRowDialog;
+using Data = RegressionTool.Utils.Data;
+using DataType = RegressionTool.Utils.DataType;
 using Regex = System.Text.RegularExpressions.Regex;
 using RTViewModel = RegressionTool.Components.ViewModel.RTViewModel;
-using DatasetType = RegressionTool.Components.Config.Configs.DatasetType;
-using CommentsInfo = SolmeNex.Views.helpers.CommentsInfo;
 
 
 namespace RegressionTool.Components
@@ -60,8 +48,8 @@ namespace RegressionTool.Components
                 var hasdNonUniqueJoins = leftNonUniqueJoins.Contains(actualLeftRecordID);
                 var hasMissesInRow = missingMismatches.ContainsKey("" + actualLeftRecordID);
 
-                var listItem = new ListItem(result, displayIndex: actualLeftRecordID + 1, rightLineNom: null, true, false,
-                                            isFromDuplicatedRecords: isDuplicateRow, isNonUniqueJoins: hasdNonUniqueJoins,
+                var listItem = new ListItem(result, leftNumber: actualLeftRecordID + 1, rightNumber: null, true, false,
+                                            isDuplicate: isDuplicateRow, isNonUniqueJoin: hasdNonUniqueJoins,
                                                                                        isUnmatched: false, isMatchedWithinTolerance: false, actualLeftRecordID + 1);
                 bool f1 = GlobalConfigs.toolbarInfo.IsSupportsLiveWorksheet;
                 bool? f2 = IsContainsPKColumns;
@@ -78,9 +66,9 @@ namespace RegressionTool.Components
                 foreach (var leftKey in leftRated.Keys)
                 {
                     var item = new HeaderItem(leftKey, GetMappedElement(leftKey, leftToRightMappings, rightMappedElements), leftElementsOrder, rightElementsOrder);
-                    listItem.AddItem(isLeftPresent: hasMissesInRow ? PartState.MISMATCHED : isDuplicateRow ? PartState.DUPLICATED : hasdNonUniqueJoins ? PartState.NONUNIQUE : PartState.ALIGN,
-                                     leftSpecialState: hasMissesInRow ? PartSpecialState.MISSING : PartSpecialState.NONE, item, leftRated[leftKey], "", isCalculateDifference: false,
-                                     keyTags, compareTags, showTags, isCompareAndShowPresent, leftDataTypes, rightDataTypes, addToEDMT: false);
+                    listItem.AddItem(state: hasMissesInRow ? PartState.MISSING : isDuplicateRow ? PartState.DUPLICATE : hasdNonUniqueJoins ? PartState.NON_UNIQUE_JOIN : PartState.MISSING,
+                                     specialState: hasMissesInRow ? PartSpecialState.DIFFERENCE : PartSpecialState.NONE, item, leftRated[leftKey], "", isMatchedWithinTolerance: false,
+                                     keyTags, compareTags, showTags, isCompareAndShowPresent, leftDataTypes, rightDataTypes, addLeftAndRightOnlyMismatchesToShowAndCompare: false);
                 }
             }
 
@@ -127,8 +115,8 @@ namespace RegressionTool.Components
                     // This is the sort key. A right row with a left partner sorts at the partner's
                     // line. Any other right row sorts after every left record, at left RecordCount
                     // plus its own 1-based number.
-                    var listItem = new ListItem(result, displayIndex: leftLineNumber, rightLineNom: actualRightRecordID + 1, !hasDifference, true,
-                                                isFromDuplicatedRecords: isDuplicatedRow, isNonUniqueJoins: isNonUnique, isUnmatched: isUnmatched, isMatchedWithinTolerance: isMatchedWithinTolerance,
+                    var listItem = new ListItem(result, leftNumber: leftLineNumber, rightNumber: actualRightRecordID + 1, !hasDifference, true,
+                                                isDuplicate: isDuplicatedRow, isNonUniqueJoin: isNonUnique, isUnmatched: isUnmatched, isMatchedWithinTolerance: isMatchedWithinTolerance,
                                                 leftLineNumber.HasValue ? leftLineNumber.Value : leftParser.RecordCount + actualRightRecordID + 1);
 
                     bool f1 = GlobalConfigs.toolbarInfo.IsSupportsLiveWorksheet;
@@ -163,17 +151,17 @@ namespace RegressionTool.Components
                         // show only the right value.
                         if (isDuplicatedRow || isNonUnique)
                         {
-                            listItem.AddItem(isLeftPresent: isDuplicatedRow ? PartState.DUPLICATED : PartState.NONUNIQUE, leftSpecialState: PartSpecialState.NONE, item,
-                                             leftValue: "", rightRated[item.RightHeader], isCalculateDifference: false,
-                                             keyTags, compareTags, showTags, isCompareAndShowPresent, leftDataTypes, rightDataTypes, addToEDMT: false);
+                            listItem.AddItem(state: isDuplicatedRow ? PartState.DUPLICATE : PartState.NON_UNIQUE_JOIN, specialState: PartSpecialState.NONE, item,
+                                             originalValue: "", rightRated[item.RightHeader], isMatchedWithinTolerance: false,
+                                             keyTags, compareTags, showTags, isCompareAndShowPresent, leftDataTypes, rightDataTypes, addLeftAndRightOnlyMismatchesToShowAndCompare: false);
                         }
                         else if (hasDifference)
                         {
                             // A difference keyed by the bare record ID marks the whole record as
                             // extra on the right.
                             listItem.AddItem(PartState.EXTRA, PartSpecialState.DIFFERENCE, item, "",
-                                             rightRated[item.RightHeader], isCalculateDifference: false,
-                                             keyTags, compareTags, showTags, isCompareAndShowPresent, leftDataTypes, rightDataTypes, addToEDMT: false);
+                                             rightRated[item.RightHeader], isMatchedWithinTolerance: false,
+                                             keyTags, compareTags, showTags, isCompareAndShowPresent, leftDataTypes, rightDataTypes, addLeftAndRightOnlyMismatchesToShowAndCompare: false);
                         }
                         else if (diffsByPath.ContainsKey(actualRightRecordID + ":" + item.RightHeader))
                         {
@@ -214,9 +202,9 @@ namespace RegressionTool.Components
                                     break;
                             }
 
-                            listItem.AddItem(isLeftPresent: isPresent, leftSpecialState: specialState, item, leftValue,
-                                                      rightRated[item.RightHeader], isCalculateDifference: false,
-                                                      keyTags, compareTags, showTags, isCompareAndShowPresent, leftDataTypes, rightDataTypes, addToEDMT: false);
+                            listItem.AddItem(state: isPresent, specialState: specialState, item, leftValue,
+                                                      rightRated[item.RightHeader], isMatchedWithinTolerance: false,
+                                                      keyTags, compareTags, showTags, isCompareAndShowPresent, leftDataTypes, rightDataTypes, addLeftAndRightOnlyMismatchesToShowAndCompare: false);
 
                             continue;
                         }
@@ -229,7 +217,7 @@ namespace RegressionTool.Components
                                                           leftRated != null && item.LeftHeader != null && leftRated.ContainsKey(item.LeftHeader) ? leftRated[item.LeftHeader] : "",
                                                           rightRated != null && item.RightHeader != null && rightRated.ContainsKey(item.RightHeader) ? rightRated[item.RightHeader] : "",
                                                           isMatchedWithinTolerance,
-                                                          keyTags, compareTags, showTags, isCompareAndShowPresent, leftDataTypes, rightDataTypes, addToEDMT: false);
+                                                          keyTags, compareTags, showTags, isCompareAndShowPresent, leftDataTypes, rightDataTypes, addLeftAndRightOnlyMismatchesToShowAndCompare: false);
                         }
                     }
 
@@ -263,9 +251,9 @@ namespace RegressionTool.Components
                                     break;
                             }
 
-                            listItem.AddItem(isLeftPresent: isPresent, leftSpecialState: specialState, item, leftValue,
-                                                      "", isCalculateDifference: false,
-                                                      keyTags, compareTags, showTags, isCompareAndShowPresent, leftDataTypes, rightDataTypes, addToEDMT: false);
+                            listItem.AddItem(state: isPresent, specialState: specialState, item, leftValue,
+                                                      "", isMatchedWithinTolerance: false,
+                                                      keyTags, compareTags, showTags, isCompareAndShowPresent, leftDataTypes, rightDataTypes, addLeftAndRightOnlyMismatchesToShowAndCompare: false);
 
                         }
                     }
@@ -280,10 +268,10 @@ namespace RegressionTool.Components
                             var item = new HeaderItem(key, GetMappedElement(key, leftToRightMappings, rightMappedElements), leftElementsOrder, rightElementsOrder);
                             if (!listItem.Items.ContainsKey(item))
                             {
-                                listItem.AddItem(isLeftPresent: PartState.REGULAR, leftSpecialState: PartSpecialState.NONE, item, leftRated[key],
+                                listItem.AddItem(state: PartState.REGULAR, specialState: PartSpecialState.NONE, item, leftRated[key],
                                                              rightRated != null && item.RightHeader != null && rightRated.ContainsKey(item.RightHeader) ? rightRated[item.RightHeader] : "",
-                                                             isCalculateDifference: false,
-                                                             keyTags, compareTags, showTags, isCompareAndShowPresent, leftDataTypes, rightDataTypes, addToEDMT: false);
+                                                             isMatchedWithinTolerance: false,
+                                                             keyTags, compareTags, showTags, isCompareAndShowPresent, leftDataTypes, rightDataTypes, addLeftAndRightOnlyMismatchesToShowAndCompare: false);
                             }
                         }
                     }
@@ -301,7 +289,7 @@ namespace RegressionTool.Components
             foreach (var item1 in result)
             {
                 item1.applyMismatchesProfile(comparisonID, currentProfile);
-                item1.LinksToComment = UpdateConsolidatedCommentColumn(item1);
+                item1.LinksToComment = DelimitedComparisonMultiRowDialog.UpdateConsolidatedCommentColumn(item1);
                 ss = start + curRecordIndex;
                 mappingOfDisplayIndexes[item1.DisplayIndex] = ss;
                 // Comment mappings are grouped by key and then by display index. The first header
@@ -351,7 +339,7 @@ namespace RegressionTool.Components
                 // Filters apply only to the current page, so they are cleared before another page
                 // is built. The other navigation handlers do the same.
                 paramsDataGrid.ClearFiltersForCurrentPage(false);
-                BuildViewForPage(curPageNumber + 1, false);
+                BuildViewForPage(curPageNumber + 1);
             }
         }
 
@@ -371,21 +359,21 @@ namespace RegressionTool.Components
             else
             {
                 paramsDataGrid.ClearFiltersForCurrentPage(false);
-                BuildViewForPage(curPageNumber - 1, false);
+                BuildViewForPage(curPageNumber - 1);
             }
         }
 
         private void FirstPageClick(object sender, RoutedEventArgs e)
         {
             paramsDataGrid.ClearFiltersForCurrentPage(false);
-            BuildViewForPage(0, false);
+            BuildViewForPage(0);
         }
 
         private void LastPageClick(object sender, RoutedEventArgs e)
         {
             paramsDataGrid.ClearFiltersForCurrentPage(false);
             var pagesCount = leftPagesCount + rightPagesCount;
-            BuildViewForPage(pagesCount - 1, false);
+            BuildViewForPage(pagesCount - 1);
         }
 
         private void GoToPage_Click(object sender, RoutedEventArgs e)
@@ -410,14 +398,14 @@ namespace RegressionTool.Components
                 paramsDataGrid.ClearFiltersForCurrentPage(false);
                 // The control returns a 1-based page number, and it is converted to zero-based
                 // here.
-                BuildViewForPage(arg.ChooseNumber - 1, false);
+                BuildViewForPage(arg.ChooseNumber - 1);
             };
             PopupGlobalChildWindow.Show(GlobalConfigs.mainWindow, popupShowConfig);
         }
 
         private void paramsDataGrid_DG_OnCheckInAllCheckedOutRecords()
         {
-            CheckInRecords(isOperationAllCheckIn: true);
+            CheckInRecords(checkInInBackground: true);
         }
 
         private void paramsDataGrid_DG_PART_RestoreFileOrder_MenuItem_Click(object sender, RoutedEventArgs e)
@@ -488,7 +476,7 @@ namespace RegressionTool.Components
                     // no longer exist.
                     RECORDS_PER_PAGE = arg.ChooseNumber;
                     CalculateNumberOfPages();
-                    BuildViewForPage(0, false);
+                    BuildViewForPage(0);
                     LabelPerPage.Content = $"Per page: {arg.ChooseNumber}";
                 }
             };

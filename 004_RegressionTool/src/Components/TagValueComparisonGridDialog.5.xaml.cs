@@ -1,20 +1,9 @@
-using Aga.Controls.Tree;
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Spreadsheet;
-using EngDesk.Workflows;
-using EPICMatcher;
-using Limn.Utility;
 using Newtonsoft.Json;
 using RegressionTool.Components.ComparisonDialogs;
 using RegressionTool.Components.Helpers;
-using RegressionTool.Components.MetricsDialog;
-using RegressionTool.Workspace;
-using RibbonDialogResult;
-using RT_LIB.SupplementalFiles;
-using Shared_VS_Classes.Controls;
-using Shared_VS_Classes.Helper;
-using SpecLoadLib;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -279,7 +268,7 @@ namespace RegressionTool.Components
 										fillMappingForLinkLocation(columnHeaderItem, val, columnIndex);
 									}
 								}
-								cellValue = currentItem.GetValueFromColumn(columnHeader, columnHeaderItem);
+								cellValue = currentItem.GetValueFromColumn(columnHeader, columnHeaderItem, false);
 								System.Windows.Media.Color color = currentItem.GetColumnColor(columnHeader, columnHeaderItem);
 								// Each distinct colour gets one fill and one cell format, shared
 								// by all later cells of that colour. A transparent cell keeps

@@ -16,7 +16,6 @@ using RegressionTool.Components.Helpers;
 using RegressionTool.Components.ComparisonDialogs;
 using RegressionTool.Components.View;
 using static RegressionTool.Components.ComparisonDialogs.ComparisonDialogHelper;
-using static RegressionTool.Components.Controller.DataSourceRowChecked;
 
 using Button = System.Windows.Controls.Button;
 using CheckBox = System.Windows.Controls.CheckBox;

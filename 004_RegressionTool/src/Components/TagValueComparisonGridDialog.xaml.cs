@@ -1,5 +1,4 @@
-using Ookii.Dialogs.Wpf;
-using Utils;
+using static RegressionTool.Utils;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -152,13 +151,11 @@ namespace RegressionTool.Components
 
             currentProfile.ProfileEntries.TryGetValue(mockEntry, out entry);
 
-            var entryType = entry != null ?
+            return entry != null ?
                 (entry.EntryType == MismatchesProfileParser.EntryType.NOT_REVIEWED ?
-                    MismatchesProfileParser.EntryType.DIFF
-                    : entry.EntryType)
-                : MismatchesProfileParser.EntryType.SUCCESS;
-
-            return entryType.ToString();
+                    "DIFF"
+                    : entry.EntryType.ToString())
+                : "SUCCESS";
         }
         #endregion
         #region Approval Status

@@ -7,11 +7,8 @@ using System.Windows.Controls;
 using System.Xml.Serialization;
 using RegressionTool.Components.ComparisonDialogs;
 using RegressionTool.Components.Helpers;
-using RegressionTool.Components.Models;
 using RegressionTool.Components.Parsers;
-using Utils;
-using Utils.ComparisonDialogs;
-using Utils.CSV;
+using static RegressionTool.Utils;
 
 namespace RegressionTool.Components
 {
@@ -114,7 +111,7 @@ namespace RegressionTool.Components
 
 				// Precedence is duplicate, then non-unique join, then left only, then normal; a
 				// difference found by path can later replace only the normal state.
-				var colState = isDuplicate ? DelimitedComparisonMultiRowDialog.PartState.DUPLICATE : isNonUniqueJoin ? DelimitedComparisonMultiRowDialog.PartState.NON_UNIQUE_JOIN : missingColumn ? DelimitedComparisonMultiRowDialog.PartState.MISSING : DelimitedComparisonMultiRowDialog.PartState.NORMAL;
+				var colState = isDuplicate ? DelimitedComparisonMultiRowDialog.PartState.DUPLICATE : isNonUniqueJoin ? DelimitedComparisonMultiRowDialog.PartState.NON_UNIQUE_JOIN : missingColumn ? DelimitedComparisonMultiRowDialog.PartState.MISSING : DelimitedComparisonMultiRowDialog.PartState.REGULAR;
 				DifferenceDescription missingElem = null;
 
 				// When the right record lacks this column, the left header path is searched in
@@ -185,7 +182,7 @@ namespace RegressionTool.Components
 
 				switch (colState)
 				{
-					case DelimitedComparisonMultiRowDialog.PartState.NORMAL:
+					case DelimitedComparisonMultiRowDialog.PartState.REGULAR:
 						{
 							// A column absent from both records counts as a match rather than a
 							// difference.
@@ -349,7 +346,7 @@ namespace RegressionTool.Components
                 }
 
                 var rightHeaderExists = headerItem.RightPhysicalHeader != null && rightRecord.ContainsKey(headerItem.RightPhysicalHeader);
-                var colState = isDuplicate ? DelimitedComparisonMultiRowDialog.PartState.DUPLICATE : isNonUniqueJoin ? DelimitedComparisonMultiRowDialog.PartState.NON_UNIQUE_JOIN : missingColumn ? DelimitedComparisonMultiRowDialog.PartState.MISSING : DelimitedComparisonMultiRowDialog.PartState.NORMAL;
+                var colState = isDuplicate ? DelimitedComparisonMultiRowDialog.PartState.DUPLICATE : isNonUniqueJoin ? DelimitedComparisonMultiRowDialog.PartState.NON_UNIQUE_JOIN : missingColumn ? DelimitedComparisonMultiRowDialog.PartState.MISSING : DelimitedComparisonMultiRowDialog.PartState.REGULAR;
                 DifferenceDescription missingElem = null;
 
                 var pathInRightColumn = rightHeaderExists ? headerItem.RightHeader : headerItem.LeftHeader;

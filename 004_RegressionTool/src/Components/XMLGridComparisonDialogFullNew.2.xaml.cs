@@ -10,12 +10,10 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media.TextFormatting;
 using SolmeNex.Core;
-using MismatchesProfileParser;
-using RegressionTool.Components.Commands;
+using static RegressionTool.MismatchesProfileParser;
 using RegressionTool.Components.ComparisonDialogs;
 using RegressionTool.Components.ViewModel;
 using TaskDialogInterop;
-using SolmeNex.Components.EISLogs;
 using RegressionTool.Components.Helpers;
 using static RegressionTool.Components.ComparisonDialogs.ComparisonDialogHelper;
 using ListItem = RegressionTool.Components.ComparisonDialogs.ComparisonDialogHelper.ListItem;
@@ -79,7 +77,7 @@ namespace RegressionTool.Components
                 {
                     CustomButtons = new string[] { "&OK" },
                     Content = isForwardDirection ? "End of the list is reached" : "Start of the list is reached",
-                    Owner = Utils.ActiveWindow,
+                    Owner = SolmeNex.Core.Utils.ActiveWindow,
                     Title = "No More Mismatches Found",
                     MainIcon = VistaTaskDialogIcon.Information
                 };
@@ -102,7 +100,7 @@ namespace RegressionTool.Components
                 {
                     CustomButtons = new string[] { "&OK" },
                     Content = "Column is not visible due to visibility settings.",
-                    Owner = Utils.ActiveWindow,
+                    Owner = SolmeNex.Core.Utils.ActiveWindow,
                     Title = "Warning",
                     MainIcon = VistaTaskDialogIcon.Warning
                 };
@@ -247,11 +245,11 @@ namespace RegressionTool.Components
                 {
                     Title = "Single Row Comparison View",
                     Content = singleRowComparisonDialog,
-                    Height = Utils.ActiveWindow.ActualHeight * 0.7,
-                    Width = Utils.ActiveWindow.ActualWidth * 0.9,
+                    Height = SolmeNex.Core.Utils.ActiveWindow.ActualHeight * 0.7,
+                    Width = SolmeNex.Core.Utils.ActiveWindow.ActualWidth * 0.9,
                     MinHeight = 150,
                     MinWidth = 250,
-                    Owner = Utils.ActiveWindow,
+                    Owner = SolmeNex.Core.Utils.ActiveWindow,
                     WindowStartupLocation = WindowStartupLocation.CenterOwner,
                     Style = (Style)windowsStyle["PopupWindowStyle"]
                 };
@@ -264,7 +262,7 @@ namespace RegressionTool.Components
             {
                 // Any failure while building or showing the popup is reported rather than thrown,
                 // so the results screen stays open.
-                Utils.ReportException("Failed to open single-row view. Reason: " + ex.Message);
+                SolmeNex.Core.Utils.ReportException("Failed to open single-row view. Reason: " + ex.Message);
             }
         }
 

@@ -9,11 +9,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Media;
-using RBACDLL;
-using RegressionGUI;
 using RegressionTool.Components.ComparisonDialogs;
 using RegressionTool.Components.Helpers;
-using RegressionTool.Misc;
 using DocumentFormat.OpenXml;
 using C = DocumentFormat.OpenXml.Drawing.Charts;
 using A = DocumentFormat.OpenXml.Drawing;
@@ -23,11 +20,12 @@ using DocumentFormat.OpenXml.Packaging;
 using System.Windows.Forms;
 using Application = System.Windows.Application;
 using Color = System.Windows.Media.Color;
+using Colors = System.Windows.Media.Colors;
 using DataGrid = System.Windows.Controls.DataGrid;
 using MessageBox = System.Windows.MessageBox;
 using TextBox = System.Windows.Controls.TextBox;
 using UserControl = System.Windows.Controls.UserControl;
-using static RegressionTool.Components.Helpers.Utils;
+using static RegressionTool.Utils;
 
 namespace RegressionTool.Components
 {

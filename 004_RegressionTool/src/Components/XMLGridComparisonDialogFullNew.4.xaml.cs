@@ -1,15 +1,11 @@
-using CommentsLibrary;
-using RegressionTool.Utils;
-using Aga.Controls.Tree.NodeControls;
-using RegressionTool.WindowUtils;
+using static RegressionTool.CommentsLibrary;
+using static RegressionTool.Utils;
 using RegressionTool.Components.ComparisonDialogs;
-using RegressionTool.Components.ComparisonDialogs.ComparisonDialogHelper;
+using static RegressionTool.Components.ComparisonDialogs.ComparisonDialogHelper;
 using RegressionTool.Components.Helpers;
 using RegressionTool.Components.Parsers;
 using RegressionTool.Components.View;
-using RegressionTool.Pages;
-using MismatchesProfileParser;
-using ParamsFileParser;
+using static RegressionTool.MismatchesProfileParser;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -19,8 +15,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Documents;
+using ListItem = RegressionTool.Components.ComparisonDialogs.ComparisonDialogHelper.ListItem;
 using System.Windows.Input;
-using RegressionTool.Components.Iterators;
 
 namespace RegressionTool.Components
 {
@@ -374,7 +370,7 @@ namespace RegressionTool.Components
                     {
                         // MISSING uses the left profile path, because the field exists only on the
                         // left. Other states prefer the right path and fall back to the left one.
-                        var comment = new Comment(null, null, NamePathType.PARAM, partState == DelimitedComparisonMultiRowDialog.PartState.DIFFERENCE ? MismatchType.DIFF : partState == DelimitedComparisonMultiRowDialog.PartState.MISSING ? MismatchType.MISSING : partState == DelimitedComparisonMultiRowDialog.PartState.EXTRA ? MismatchType.EXTRA : partState == DelimitedComparisonMultiRowDialog.PartState.DUPLICATE ? MismatchType.NAME_DUPLICATE : MismatchType.DUPLICATE_KEYS, partState == DelimitedComparisonMultiRowDialog.PartState.MISSING ? headerItem.LeftHeaderForMismatchesProfile : headerItem.RightHeaderForMismatchesProfile != null ? headerItem.RightHeaderForMismatchesProfile : headerItem.LeftHeaderForMismatchesProfile, string.Empty, string.Empty, originalValue, reportingValue);
+                        var comment = new Comment(null, null, NamePathType.PATH, partState == DelimitedComparisonMultiRowDialog.PartState.DIFFERENCE ? MismatchType.DIFF : partState == DelimitedComparisonMultiRowDialog.PartState.MISSING ? MismatchType.MISSING : partState == DelimitedComparisonMultiRowDialog.PartState.EXTRA ? MismatchType.EXTRA : partState == DelimitedComparisonMultiRowDialog.PartState.DUPLICATE ? MismatchType.DUPLICATE : MismatchType.NON_UNIQUE_JOIN, partState == DelimitedComparisonMultiRowDialog.PartState.MISSING ? headerItem.LeftHeaderForMismatchesProfile : headerItem.RightHeaderForMismatchesProfile != null ? headerItem.RightHeaderForMismatchesProfile : headerItem.LeftHeaderForMismatchesProfile, string.Empty, string.Empty, originalValue, reportingValue);
                         Comment fromProfile = null;
                         if (existing.Comments.TryGetValue(comment, out fromProfile))
                         {

@@ -1,4 +1,3 @@
-using SolmeNex;
 using SolmeNex.Core;
 using RegressionTool.Components.ComparisonDialogs;
 using RegressionTool.Components.Helpers;
@@ -229,7 +228,7 @@ namespace RegressionTool.Components
 				}
 				if (unlockForEditing)
 				{
-					listItem.setLockRecordForEditing(editable: true, "");
+					listItem.setLockRecordForEditing(isCheckedOut: true, "");
 				}
 				items.Add(listItem);
 				IEnumerable<string> leftKeys = leftRecord.Keys;
@@ -284,8 +283,8 @@ namespace RegressionTool.Components
 					bool hasLeftValue = leftRecord.ContainsKey(leftPath);
 					bool hasRightValue = ((rightPath == null) ? false : rightRecord.ContainsKey(rightPath));
 					onlyWithinTolerance = false;
-					DelimitedComparisonMultiRowDialog.PartState state = isDuplicate ? DelimitedComparisonMultiRowDialog.PartState.DUPLICATE_LEFT : (isNonUniqueJoin ? DelimitedComparisonMultiRowDialog.PartState.NON_UNIQUE_JOIN_LEFT : ((!isLeftOnly) ? DelimitedComparisonMultiRowDialog.PartState.NORMAL : DelimitedComparisonMultiRowDialog.PartState.ADDED));
-					DelimitedComparisonMultiRowDialog.PartSpecialState specialState = isDuplicate || isNonUniqueJoin || !isLeftOnly ? DelimitedComparisonMultiRowDialog.PartSpecialState.NONE : DelimitedComparisonMultiRowDialog.PartSpecialState.ADDED;
+					DelimitedComparisonMultiRowDialog.PartState state = isDuplicate ? DelimitedComparisonMultiRowDialog.PartState.DUPLICATE : (isNonUniqueJoin ? DelimitedComparisonMultiRowDialog.PartState.NON_UNIQUE_JOIN : ((!isLeftOnly) ? DelimitedComparisonMultiRowDialog.PartState.REGULAR : DelimitedComparisonMultiRowDialog.PartState.MISSING));
+					DelimitedComparisonMultiRowDialog.PartSpecialState specialState = isDuplicate || isNonUniqueJoin || !isLeftOnly ? DelimitedComparisonMultiRowDialog.PartSpecialState.NONE : DelimitedComparisonMultiRowDialog.PartSpecialState.DIFFERENCE;
 					Utils.DifferenceDescription differenceDescription = null;
 					string displayPath = hasRightValue ? rightPath : leftPath;
 					if (!isLeftOnly && !isDuplicate && !isNonUniqueJoin)
@@ -362,7 +361,7 @@ namespace RegressionTool.Components
 					{
 						continue;
 					}
-					DelimitedComparisonMultiRowDialog.PartState state2 = isDuplicate ? DelimitedComparisonMultiRowDialog.PartState.DUPLICATE_LEFT : (isNonUniqueJoin ? DelimitedComparisonMultiRowDialog.PartState.NON_UNIQUE_JOIN_LEFT : DelimitedComparisonMultiRowDialog.PartState.NORMAL);
+					DelimitedComparisonMultiRowDialog.PartState state2 = isDuplicate ? DelimitedComparisonMultiRowDialog.PartState.DUPLICATE : (isNonUniqueJoin ? DelimitedComparisonMultiRowDialog.PartState.NON_UNIQUE_JOIN : DelimitedComparisonMultiRowDialog.PartState.REGULAR);
 					DelimitedComparisonMultiRowDialog.PartSpecialState specialState2 = DelimitedComparisonMultiRowDialog.PartSpecialState.NONE;
 					Utils.DifferenceDescription differenceDescription2 = null;
 					if (!isDuplicate && !isNonUniqueJoin)
@@ -444,14 +443,14 @@ namespace RegressionTool.Components
 					}
 					if (unlockForEditing2)
 					{
-						listItem2.setLockRecordForEditing(editable: true, "");
+						listItem2.setLockRecordForEditing(isCheckedOut: true, "");
 					}
 					items.Add(listItem2);
 					Dictionary<string, string> rightOnlyRecord = this.rightPagedXMLReader.GetParsedRecord(rightOnlyRecordId);
 					foreach (string key in rightOnlyRecord.Keys)
 					{
 						string path3 = convertXPathToPath(key);
-						listItem2.AddItem(isRightDuplicate ? DelimitedComparisonMultiRowDialog.PartState.DUPLICATE_LEFT : (isRightNonUniqueJoin ? DelimitedComparisonMultiRowDialog.PartState.NON_UNIQUE_JOIN_LEFT : DelimitedComparisonMultiRowDialog.PartState.REMOVED), (isRightDuplicate || isRightNonUniqueJoin) ? DelimitedComparisonMultiRowDialog.PartSpecialState.NONE : DelimitedComparisonMultiRowDialog.PartSpecialState.ADDED, new HeaderItem(key, key, key, key, "/" + this.leftMessageNodePathPrefix + "/" + path3, "/" + this.rightMessageNodePathPrefix + "/" + path3, path3, path3, key, key), string.Empty, rightOnlyRecord[key], false, this.keyTags, this.compareTags, this.showTags, true, this.leftDataTypes, this.rightDataTypes);
+						listItem2.AddItem(isRightDuplicate ? DelimitedComparisonMultiRowDialog.PartState.DUPLICATE : (isRightNonUniqueJoin ? DelimitedComparisonMultiRowDialog.PartState.NON_UNIQUE_JOIN : DelimitedComparisonMultiRowDialog.PartState.EXTRA), (isRightDuplicate || isRightNonUniqueJoin) ? DelimitedComparisonMultiRowDialog.PartSpecialState.NONE : DelimitedComparisonMultiRowDialog.PartSpecialState.DIFFERENCE, new HeaderItem(key, key, key, key, "/" + this.leftMessageNodePathPrefix + "/" + path3, "/" + this.rightMessageNodePathPrefix + "/" + path3, path3, path3, key, key), string.Empty, rightOnlyRecord[key], false, this.keyTags, this.compareTags, this.showTags, true, this.leftDataTypes, this.rightDataTypes);
 					}
 				}
 			}
@@ -464,7 +463,7 @@ namespace RegressionTool.Components
 			foreach (ComparisonDialogHelper.ListItem item in items)
 			{
 				item.applyMismatchesProfile(this.comparisonID, this.currentProfile);
-				item.LinksToComment = this.UpdateConsolidatedCommentColumn(item);
+				item.LinksToComment = DelimitedComparisonMultiRowDialog.UpdateConsolidatedCommentColumn(item);
 				displayIndex = pageOffset + rowNumber;
 				this.mappingOfDisplayIndexes[item.DisplayIndex] = displayIndex;
 				foreach (KeyValuePair<long, HeaderItem> commentHeaderItem in item.CommentsMapping)
@@ -509,7 +508,7 @@ namespace RegressionTool.Components
 
 		private void NextMismatchRowClick(object sender, RoutedEventArgs e)
 		{
-			ShowMismatchInList(this.paramsDataGrid.getSelectedIndex());
+			ShowMismatchInList(this.paramsDataGrid.getSelectedIndex(), true);
 		}
 
 		private void GoToPage_Click(object sender, RoutedEventArgs e)
@@ -530,8 +529,8 @@ namespace RegressionTool.Components
 				isMovable = false,
 				isAlwaysInCenter = true,
 				isWithScroller = false,
-				initialHeight = 170.0,
-				initialWidth = 320.0
+				initialHeight = 170,
+				initialWidth = 320
 			};
 			GoToPage.PageWasSelected += delegate(object s, GoToPageControl.RoutedEventArgsForSelPage arg)
 			{
@@ -597,8 +596,8 @@ namespace RegressionTool.Components
 				isMovable = false,
 				isAlwaysInCenter = true,
 				isWithScroller = false,
-				initialHeight = 170.0,
-				initialWidth = 320.0
+				initialHeight = 170,
+				initialWidth = 320
 			};
 			SetNumberPerPage.PageWasSelected += delegate(object s, GoToPageControl.RoutedEventArgsForSelPage arg)
 			{
@@ -729,7 +728,7 @@ namespace RegressionTool.Components
 
 		private void PrevMismatchRowClick(object sender, RoutedEventArgs e)
 		{
-			ShowMismatchInList(this.paramsDataGrid.getSelectedIndex(), next: false);
+			ShowMismatchInList(this.paramsDataGrid.getSelectedIndex(), isForwardDirection: false);
 		}
 	}
 }

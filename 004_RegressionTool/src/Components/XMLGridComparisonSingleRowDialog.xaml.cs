@@ -1,5 +1,5 @@
 using SolmeNex.Core;
-using MismatchesProfileParser;
+using static RegressionTool.MismatchesProfileParser;
 using OfficeOpenXml;
 using OfficeOpenXml.Style;
 using RegressionTool.Components.Helpers;
@@ -18,7 +18,7 @@ using System.Windows.Media;
 using static RegressionTool.XMLGridComparison.XMLGridComparisonDialogFull;
 using System.Collections.ObjectModel;
 using Eagle.Rpt;
-using CommentsLibrary;
+using static RegressionTool.CommentsLibrary;
 using System.Windows.Threading;
 
 namespace RegressionTool.Components

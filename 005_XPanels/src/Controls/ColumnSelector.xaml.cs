@@ -6,6 +6,7 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using SolmeNex.Core;
+using XSpreadSheet.Tests;
 
 namespace XPanels.Controls
 {
@@ -26,6 +27,11 @@ namespace XPanels.Controls
             get;
             set;
         }
+
+        /// <summary>
+        /// The model name given on OK; null when the dialog was cancelled.
+        /// </summary>
+        public string Mapping { get; private set; }
 
         #endregion
 
@@ -118,10 +124,30 @@ namespace XPanels.Controls
                 ret_val["name"] = tbCaption.Text.Trim();
             }
 
+            Mapping = ret_val == null ? null : (string)ret_val["name"];
             if (OnFinish != null)
             {
                 OnFinish(ret_val, new RoutedEventArgs());
             }
+        }
+
+        /// <summary>
+        /// The rows of a new model named mapping: the model, then a field a selected column, named
+        /// from the column (XPanel.makeName), typed from its data type and mapped to
+        /// "table.column"; key columns are key fields. Null when cancelled.
+        /// </summary>
+        public List<List<DataCell>> getSelectedDBfields(string table, string mapping)
+        {
+            if (mapping == null) return null;
+            var rows = new List<List<DataCell>> { new List<DataCell> { new DataCell { Text = mapping, Deep = 1, IsComplex = true } } };
+            foreach (DBColumnModel column in columnList.Where(c => c.IsSelected))
+            {
+                string type = column.field.data_type.ToLower();
+                type = type.Contains("date") || type.Contains("time") ? "date" : new[] { "int", "dec", "num", "float", "real", "money", "double" }.Any(type.Contains) ? "decimal" : "string";
+                string db = table + "." + column.field.column_name;
+                rows.Add(new List<DataCell> { new DataCell { Text = XPanel.makeName(column.field.column_name), Deep = 2, Tag = type, IsKeyField = column.field.key }, new DataCell(), new DataCell { Text = db } });
+            }
+            return rows;
         }
 
         protected void OnPropertyChanged(String propertyName)

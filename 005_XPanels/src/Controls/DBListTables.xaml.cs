@@ -11,8 +11,6 @@ using System.Windows.Media;
 using System.Windows.Controls.Primitives;
 using System.Xml.Linq;
 using System.Xml;
-using SolmeNex.Classes_XML;
-using SolmeNex.Buttons_Tools;
 using SolmeNex.Windows;
 using System.Windows.Media.Animation;
 using Microsoft.Win32;
@@ -20,6 +18,8 @@ using SolmeNex.Core;
 using XPanels.Controls;
 
 using SolmeNex.DataExchange;
+using SolmeNex.Windows.WorkflowsPropertiesUniform.CustomActivityGrid;
+using static SolmeNex.Windows.WorkflowsPropertiesUniform.CustomActivityGrid.TreeViewItemViewModel;
 
 
 

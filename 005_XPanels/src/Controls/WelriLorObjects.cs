@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
-using XPanelGrid.Parsers;
+using XSpreadSheet.Tests;
 
 namespace XPanels.Controls
 {

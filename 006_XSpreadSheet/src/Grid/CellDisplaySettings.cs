@@ -61,6 +61,14 @@ namespace XSpreadSheet.Grid
 
         public Tests.NodeElement XSD_settings = null;
 
+        /// <summary>
+        /// A member-wise copy; brushes, fonts and the XSD node are shared with this one.
+        /// </summary>
+        public T Copy<T>() where T : CellDisplaySettings
+        {
+            return (T)MemberwiseClone();
+        }
+
         public CellDisplaySettings()
         {
             FontStyle = FontStyles.Normal;

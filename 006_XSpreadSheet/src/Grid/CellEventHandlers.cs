@@ -67,6 +67,11 @@ namespace XSpreadSheet.Grid
         /// Undefined state.
         /// </summary>
         , Undefined = 0x0010
+
+        /// <summary>
+        /// Another name of Initial.
+        /// </summary>
+        , NotSorted = Initial
     }
 
     /// <summary>

@@ -16,7 +16,7 @@ using System.Xml.Linq;
 using System.Security;
 
 namespace XSpreadSheet.Grid {
-	public class SpreadSheetCanvas : Control {
+	public partial class SpreadSheetCanvas : Control {
 
 		/* CheckBox in cell*/
 		public static readonly DependencyProperty FPSProperty = DependencyProperty.Register("FPS", typeof(String), typeof(SpreadSheetCanvas), new UIPropertyMetadata("fps:"));
@@ -1415,17 +1415,22 @@ namespace XSpreadSheet.Grid {
 		/// <summary>
 		/// This shifts matrix rows and row metrics together, so per-row heights, hidden flags and
 		/// backgrounds stay with their data. The hidden cache must be rebuilt after the shift.
-		/// do_silent skips both the redraw and the OnRowInserted events.
+		/// do_silent skips both the redraw and the OnRowInserted events. Without autoTranslate only
+		/// the texts of the dataset go in, not the cell settings built from its cells; disabled rows
+		/// cannot be edited.
 		/// </summary>
-		public void InsertRow(int indexOfNewRow, List<DataCell> dataset = null, int howMany = 1, bool do_silent = false) {
+		public void InsertRow(int indexOfNewRow, List<DataCell> dataset = null, int howMany = 1, bool do_silent = false, bool autoTranslate = true, bool disabled = false) {
 			matrix.InsertRow(indexOfNewRow, howMany);
 			MetricRows.InsertItem(indexOfNewRow, howMany);
 			if (dataset != null) {
 				// The same dataset is written into each of the howMany new rows, with one element
 				// per column starting at column 0.
 				for (int j = 0; j < howMany; j++) for (int i = 0; i < dataset.Count; i++)
-						TST_AddDataCell(dataset[i], i, indexOfNewRow + j);
+						if (autoTranslate) TST_AddDataCell(dataset[i], i, indexOfNewRow + j);
+						else if (dataset[i] != null && !String.IsNullOrEmpty(dataset[i].Text)) AddToMatrix(i, indexOfNewRow + j, new CellInfo(dataset[i].Text, null));
 			}
+			if (disabled)
+				for (int j = 0; j < howMany; j++) MetricRows.DisableEdit(indexOfNewRow + j);
 			MetricRows.RefreshHiddenList();
 
 			_matrixMaxCell = matrix.GetMax();
@@ -2415,7 +2420,9 @@ namespace XSpreadSheet.Grid {
 							Text = row[i].Text,
 							IsComplex = row[i].Settings.XML_complex,
 							IsParameter = row[i].Settings.XML_isparameter,
-							Deep = row[i].Settings.XML_deep
+							Deep = row[i].Settings.XML_deep,
+							Tag = (row[i] as XSpreadSheet.Controls.CellXSDItem)?.Tag,
+							IsKeyField = (row[i] as XSpreadSheet.Controls.CellXSDItem)?.IsKeyField == true
 						};
 
 						if (row[i].Settings.XSD_settings != null) {

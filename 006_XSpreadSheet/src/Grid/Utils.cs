@@ -47,7 +47,7 @@ namespace XSpreadSheet.Grid
 
         // 3 flags for extra control of editor type
 
-        public enum ComboBoxEnabledValues_Line { Unset, True, False };
+        public enum ComboBoxEnabledValues_Line { Unset, True, False, Editable = True, Enabled = True, Always = True, WhenCellEditEnabled = True, OnlyNoneOrDisabled = False };
         /// <summary>
         /// The default is a mutable static. Changing it affects LineMetric objects created after
         /// the change and the value returned for rows or columns that have no entry.
@@ -92,7 +92,7 @@ namespace XSpreadSheet.Grid
 
         // 3 flags for extra control of editor type
 
-        public enum ComboBoxEnabledValues_Cell { Unset, GetByRowOrCol, True, False };
+        public enum ComboBoxEnabledValues_Cell { Unset, GetByRowOrCol, True, False, Always = True, Editable = True, Row = GetByRowOrCol };
         /// <summary>
         /// A cell defaults to GetByRowOrCol. This differs from LineMetric, whose Unset is the
         /// neutral value, so an untouched cell defers to its row or column setting.
@@ -100,13 +100,13 @@ namespace XSpreadSheet.Grid
         public static ComboBoxEnabledValues_Cell IsComboBoxEnabledDefault = ComboBoxEnabledValues_Cell.GetByRowOrCol;
         public ComboBoxEnabledValues_Cell IsComboBoxEnabled = IsComboBoxEnabledDefault;
 
-        public enum CheckBoxEnabledValues_Cell { Unset, GetByRowOrCol, True, False };
+        public enum CheckBoxEnabledValues_Cell { Unset, GetByRowOrCol, True, False, Dependent, On = True, Visible = True, Off = False, NotVisible = False };
         public static CheckBoxEnabledValues_Cell IsCheckBoxEnabledDefault = CheckBoxEnabledValues_Cell.GetByRowOrCol;
         public CheckBoxEnabledValues_Cell IsCheckBoxEnabled = IsCheckBoxEnabledDefault;
         public String CheckBoxCheckedValue = SpreadSheetCanvas.CheckboxInCellCheckedDefaultValue;
         public String CheckBoxUnCheckedValue = SpreadSheetCanvas.CheckboxInCellUnCheckedDefaultValue;
 
-        public enum EnumBoxEnabledValues_Cell { Unset, GetByRowOrCol, True, False };
+        public enum EnumBoxEnabledValues_Cell { Unset, GetByRowOrCol, True, False, Editable = True, Disabled = False };
         public static EnumBoxEnabledValues_Cell IsEnumBoxEnabledDefault = EnumBoxEnabledValues_Cell.GetByRowOrCol;
         public EnumBoxEnabledValues_Cell IsEnumBoxEnabled = IsEnumBoxEnabledDefault;
 
@@ -115,7 +115,7 @@ namespace XSpreadSheet.Grid
         /// The values start at 1, so default(EditDisabledValues) is 0 and matches no named value.
         /// Fields are initialised from IsEditDisabledDefault to avoid that.
         /// </summary>
-        public enum EditDisabledValues { GetByRowOrCol = 1, Disabled, Enabled }
+        public enum EditDisabledValues { GetByRowOrCol = 1, Disabled, Enabled, Column = GetByRowOrCol, Row = GetByRowOrCol, ReadOnly = Disabled, EditDisabled = Disabled }
         public static EditDisabledValues IsEditDisabledDefault = EditDisabledValues.GetByRowOrCol;
         public EditDisabledValues IsEditDisabled = IsEditDisabledDefault;
         /// <summary>
@@ -464,6 +464,12 @@ namespace XSpreadSheet.Grid
 
     public class ColumnMetrics : GenericMetrics
     {
+        /// <summary>
+        /// Row outline of a column, built from the depths of its cells when an XSD panel is
+        /// fetched; used to expand and collapse the rows under a model.
+        /// </summary>
+        public Dictionary<int, RowTreeNode> columns = new Dictionary<int, RowTreeNode>();
+
         //
         // column metric 
         // 

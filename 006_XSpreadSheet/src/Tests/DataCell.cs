@@ -27,6 +27,12 @@ namespace XSpreadSheet.Tests
 
         public NodeElement xsd_element { get; set; }
 
+        /// <summary>
+        /// XSD type name of a field row (string, decimal, date); IsKeyField marks a mandatory (key) field.
+        /// </summary>
+        public object Tag { get; set; }
+        public bool IsKeyField { get; set; }
+
         public int xsdMin { get; set; }
         public int xsdMax { get; set; }
         public int xsdUsed { get; set; }

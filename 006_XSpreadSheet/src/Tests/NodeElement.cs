@@ -44,6 +44,11 @@ namespace XSpreadSheet.Tests
 
         public String Description { get; set; }
 
+        /// <summary>
+        /// Name of the schema type the node was built from.
+        /// </summary>
+        public String label { get; set; }
+
         public Object Attributes { set; get; }
 
         public enum NodeType
@@ -60,7 +65,19 @@ namespace XSpreadSheet.Tests
             xDatepick,  // data
             xAttr,    // attribute in element
             xNodeList,  // model describe sequence of multiple elements
-            xSpecial    // special model for some elements, can change max used, by checked element under it
+            xSpecial,    // special model for some elements, can change max used, by checked element under it
+            // Kinds the panel grids of the diagram editor give their rows; saved as numbers, so new kinds go at the end.
+            ATTRIBUTE, CBOPEN, CBSIMPLE, CHECKBOX, NUMBER, RADIOBUTTON, DefaultValue, Element, element, NativeCode,
+            SCHEMA_FRAGMENT, UNKNOWN, XSD_ELEMENT, attributeNode, invalidItemNode, templateParameterNode, xAttribute
+        }
+
+        /// <summary>
+        /// Values of DataCell.xsdUsed: 0 not used, 1 used (open), 2 used through a used parent.
+        /// </summary>
+        public static class NodeUsed
+        {
+            public const int NO = 0;
+            public const int PARENT = 2;
         }
 
         public NodeElement()

@@ -14,9 +14,9 @@ namespace XSpreadSheet.Tests
     /// Builds grid rows from an XML document or XRW rule; Aliases keeps growing across calls on the
     /// same instance.
     /// </summary>
-    public class XMLPanel
+    public partial class XMLPanel
     {
-        public enum PanelDataTypes { UNDEFINED, XML, XRWRule, DBBind, EaglePanel};
+        public enum PanelDataTypes { UNDEFINED, XML, XRWRule, DBBind, EaglePanel, COMPLEX, xml_welrilorxsd, Schema, lookup, lookupExt, panel, panelExt };
 
         /// <summary>
         /// In DBBind data, an element with this local name takes its display name from the

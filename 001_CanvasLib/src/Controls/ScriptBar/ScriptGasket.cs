@@ -6,7 +6,6 @@ namespace CanvasLib.Controls.ScriptBar
     /// <summary>
     /// The two gasket events pass the gasket itself as a typed sender, so handlers need no cast.
     /// </summary>
-    public delegate void ScriptbarEventHandler(object sender, ScriptbarEventArgs e);
     public delegate void ScriptBarGasketEvent(ScriptBarGasket sender, RoutedEventArgs e);
     public delegate void ScriptGasketEvent(ScriptEditorGasket sender, RoutedEventArgs e);
 

@@ -1,7 +1,5 @@
-using SolmeNex.Constants;
 using SolmeNex.Core;
 using SolmeNex.DataExchange.REST;
-using SolmeNex.Utils;
 using Eagle.Core.Data;
 using Eagle.Core.Utils;
 using System;
@@ -55,7 +53,7 @@ namespace SolmeNex.DataExchange.MessageCenterControls
             Action<WebRequestResult> showResult = StreamInfoLoadedManually;
             // The reply arrives later in StreamInfoLoadedManually, so TestStream returns before
             // any result exists.
-            WebRequestResult wrq = wsm.WSRequestAsync(WebRequestConstructor.GetMessageCenterStreamInfo(name, false), "Update MsgStream Info", showResult);
+            wsm.WSRequestAsync(WebRequestConstructor.GetMessageCenterStreamInfo(name, false), "Update MsgStream Info", showResult, false);
         }
 
         /// <summary>
@@ -91,7 +89,7 @@ namespace SolmeNex.DataExchange.MessageCenterControls
             Action<WebRequestResult> showResult = StreamTested;
             // This is a second async call, so subscribers hear only one test event per successful
             // load.
-            WebRequestResult wrq = wsm.WSRequestAsync(WebRequestConstructor.GetTestStreamRequest(info), "Test MsgStream", showResult);
+            wsm.WSRequestAsync(WebRequestConstructor.GetTestStreamRequest(info), "Test MsgStream", showResult, false);
         }
 
         private static void StreamTested(WebRequestResult res)

@@ -8,9 +8,7 @@ using System.Windows.Input;
 using System.Diagnostics;
 using SolmeNex.Core;
 using SolmeNex.DataExchange;
-using LookbacksToolBox;
 using SolmeNex.Controls;
-using TPE_XLib_MP.Controls.MDF;
 
 namespace MonitoringControls.Components.SetupControls.HubControls
 {

@@ -34,7 +34,7 @@ namespace MonitoringControls.Components.SetupControls.SpokeControls
             String errInf = "";
             try
             {
-                String requestResult = fm.SendDBRequest(request, out errInf);
+                String requestResult = fm.SendDBRequest(request, ref errInf);
 
                 var results = WSWelriLor.ParseDBAnswerAsCursor(requestResult);
                 if (results != null && results.Count > 0)
@@ -522,7 +522,7 @@ namespace MonitoringControls.Components.SetupControls.SpokeControls
             {
                 // The include file is read as a single entry. The name check guards against the
                 // result list holding some other file.
-                fileInfos = inst.ReadByList(fileInfos, FileManager.ProcessMode.PROCESS_SIMPLE_NO_BACKUP_NO_CACHE,false,false,false,false);
+                fileInfos = inst.ReadByList(fileInfos, FileManager.ProcessMode.AUTO,false,false,false,false);
                 var customIncFile = fileInfos[0];
 
                 if (customIncFile.FileName == "/welrilor-2-0_custom_cm/w_config_custom.inc")
@@ -532,7 +532,7 @@ namespace MonitoringControls.Components.SetupControls.SpokeControls
                     // The whole file is rewritten with the updated text built from the values just
                     // read.
                     fileInfosToBeWritten.Add(new FileManager.FileInfo() { FileName = "/welrilor-2-0_custom_cm/w_config_custom.inc", FileData = UpdateUseSecurityAliasAsXREFInfo(customIncFile.FileData, usaxv, usaxvTmp)});
-                    inst.SaveByList(fileInfosToBeWritten, FileManager.ProcessMode.PROCESS_SIMPLE_NO_BACKUP_NO_CACHE);
+                    inst.SaveByList(fileInfosToBeWritten, FileManager.ProcessMode.AUTO);
                     SpokeStatus.Text = "This env is setup as Spoke";
                 }
             }
@@ -624,7 +624,7 @@ namespace MonitoringControls.Components.SetupControls.SpokeControls
 
             try
             {
-                fileInfos = inst.ReadByList(fileInfos, FileManager.ProcessMode.PROCESS_SIMPLE_NO_BACKUP_NO_CACHE, false, false, false, false);
+                fileInfos = inst.ReadByList(fileInfos, FileManager.ProcessMode.AUTO, false, false, false, false);
 
                 FileManager.FileInfo customIncFile = fileInfos[0];
                 if (customIncFile.FileName == "/welrilor-2-0_custom_cm/w_config_custom.inc")

@@ -1,5 +1,5 @@
 using SolmeNex.Core;
-using SolmeNex.DataExchange.FileManager;
+using static SolmeNex.DataExchange.FileManager;
 using Eagle.Core.Communication;
 using RegressionTool.Components.Auxiliary.Models.FlrClass;
 using RegressionTool.Components.Auxiliary.Models.FlrLists;

@@ -1,4 +1,4 @@
-using CommentsLibrary;
+using static RegressionTool.CommentsLibrary;
 using RegressionTool.Components.ComparisonDialogs;
 using RegressionTool.Components.Helpers;
 using RegressionTool.Components.ViewModel;

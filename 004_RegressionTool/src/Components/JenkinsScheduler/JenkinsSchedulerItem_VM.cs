@@ -2,22 +2,13 @@ using RegressionTool.Commands;
 using RegressionTool.Components.Controls;
 using RegressionTool.Components.Controls.CustomComboBox;
 using RegressionTool.Components.Controls.CustomContextMenu;
-using RegressionTool.Components.Db.CronEditorFramework;
-using RegressionTool.Components.Drivers.Coverity;
-using RegressionTool.Components.Drivers.ReportManager;
-using RegressionTool.Components.Drivers.ReportManager.LogTable;
 using RegressionTool.Components.Forms.DestinationManagerForms;
 using RegressionTool.Components.Forms.DestinationManagerForms.Models;
 using RegressionTool.Components.Forms.ParametersOverrideForms;
-using RegressionTool.Components.Forms.SettingsWindows.Personal;
 using RegressionTool.Components.Helpers;
-using RegressionTool.Components.Models;
 using RegressionTool.Components.NotificationProfilesForms;
 using RegressionTool.Components.NotificationProfilesForms.Models;
 using RegressionTool.Components.NotificationProfilesForms.ViewModels;
-using RegressionTool.Components.ReportDefinitions;
-using RegressionTool.Components.Requests.Reporting;
-using RegressionTool.Components.Resources.MonitoringResources;
 using RegressionTool.Editors.TestSuites;
 using System;
 using System.Collections;
@@ -35,7 +26,7 @@ namespace RegressionTool.Components.JenkinsScheduler
         public Action Close { get; set; }
         public JenkinsSchedulerItem Model { get; }
 
-        public IEnumerable<RegressionTool.Components.DB.VBScanner.RegionItem> AvailableRegionItems
+        public IEnumerable<RegionItem> AvailableRegionItems
         {
             get => Model.AvailableRegionItems;
         }

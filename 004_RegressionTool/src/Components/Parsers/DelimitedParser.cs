@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using System.Collections.Generic;
-using Utils;
+using static RegressionTool.Utils;
 
 namespace RegressionTool.Components.Parsers
 {

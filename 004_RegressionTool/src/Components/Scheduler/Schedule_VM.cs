@@ -362,12 +362,12 @@ namespace RegressionTool.Components.Scheduler {
       if (SelectedNotification is DestinationEntry) {
         DestinationEntry entry = SelectedNotification as DestinationEntry;
         switch (entry.Type) {
-          case RegressionTool.Components.Forms.DestinationManagerForms.Models.DestinationType.Email:
+          case RegressionTool.Components.Forms.DestinationManagerForms.Models.DestinationType.EMAIL:
             if (SelectedDistibutionType == DistributionType.DETAILED_REPORT) {
               throw new WarningException("'Detailed report' can not be sent to EMAIL destination.");
             }
             break;
-          case RegressionTool.Components.Forms.DestinationManagerForms.Models.DestinationType.MySite:
+          case RegressionTool.Components.Forms.DestinationManagerForms.Models.DestinationType.SFTP:
           case RegressionTool.Components.Forms.DestinationManagerForms.Models.DestinationType.FTP:
             if (SelectedDistibutionType == DistributionType.SUMMARY) {
               throw new WarningException("'Status' can not be sent to FTP/SFTP destinations.");

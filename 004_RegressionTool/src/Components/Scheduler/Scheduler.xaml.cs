@@ -674,49 +674,7 @@ namespace RegressionTool.Components.Scheduler
         /// <returns></returns>
 	    public static List<Dictionary<string, string>> ParseDBAnswerAsCursor(string DBResult)
         {
-            List<Dictionary<string, string>> parsedAsCursor = new List<Dictionary<string,string>>();
-            if (!string.IsNullOrEmpty(DBResult))
-            {
-            	try
-            	{
-                XmlDocument doc = new XmlDocument();
-                doc.LoadXml(SolmeNex.Core.Utils.ReplaceDOCTYPEinXML(DBResult));
-
-                List<string> colsIds = new List<string>();
-                var cols = doc.SelectNodes("//record/cursor/columns/col");
-                if (cols != null)
-                {
-                    for (int i = 0; i < cols.Count; i++)
-                    {
-                        XmlNode col = cols[i];
-                        if (col != null && col.Attributes != null && col.Attributes["id"] != null && !String.IsNullOrEmpty(col.Attributes["id"].Value))
-                            colsIds.Add(col.Attributes["id"].Value);
-                    }
-                }
-
-                XmlNodeList rows = doc.SelectNodes("//record/cursor/row");
-                if (rows != null)
-                {
-                    //Going through each row
-                    for (int i = 0; i < rows.Count; i++)
-                    {
-                        parsedAsCursor.Add(new Dictionary<string, string>());
-                        //Read cell by cell
-                        XmlNode row = rows[i];
-                        foreach (var id in colsIds)
-                        {
-                            XmlNode cell = row.SelectSingleNode(id);
-                            if (!parsedAsCursor[parsedAsCursor.Count - 1].ContainsKey(id))
-                            {
-                                parsedAsCursor[parsedAsCursor.Count - 1].Add(id, cell != null && !String.IsNullOrEmpty(cell.InnerText) ? cell.InnerText : "");
-                            }
-                        }
-                    }
-                }
-            	}
-            	catch {}
-            }
-            return parsedAsCursor;
+            return SolmeNex.DataExchange.WSWelriLor.ParseDBAnswerAsCursor(DBResult);
         }
 
         private static String stringWithParamsForSchedule(Schedule schedule)

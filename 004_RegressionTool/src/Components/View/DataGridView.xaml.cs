@@ -1,10 +1,7 @@
 using SolmeNex.Core;
-using SolmeNex.Excel;
-using FormulaEditorLib;
 using Newtonsoft.Json.Linq;
 using RegressionTool.Components.ComparisonDialogs;
 using RegressionTool.Components.Controls;
-using RegressionTool.Components.Definitions;
 using RegressionTool.Components.Helpers;
 using RegressionTool.Components.ViewModel;
 using System;

@@ -311,17 +311,17 @@ namespace RegressionTool.Components.Workbench
             panelMenu.Children.Clear();
             addMenuHeader("WelriLor-2-0", 5);
             addMenuHeader("Entity", 10); // INDEX-19210 
-            addMenuItems("WelriLor-2-0/Entity/", WelriLorManager.getPanelList(WelriLorManager.WelriLorBase.Entity, true), 15);
+            addMenuItems("WelriLor-2-0/Entity/", WelriLorManager.getPanelList(WelriLorManager.WelriLorBase.ENTITY, true), 15);
             addMenuHeader("Reference", 10); // INDEX-19213, INDEX-19214
-            addMenuItems("WelriLor-2-0/Reference/", WelriLorManager.getPanelList(WelriLorManager.WelriLorBase.Reference, true), 15);
+            addMenuItems("WelriLor-2-0/Reference/", WelriLorManager.getPanelList(WelriLorManager.WelriLorBase.REFERENCE, true), 15);
             addMenuHeader("SMF", 10); // INDEX-19167 
             addMenuItems("WelriLor-2-0/SMF/", WelriLorManager.getPanelList(WelriLorManager.WelriLorBase.SMF, true), 15);
             addMenuHeader("Warehouse", 10); // INDEX-18774 - Added Init method and new panels (VersionInfo, PackageInfo, LogicProgram)
-            addMenuItems("WelriLor-2-0/Warehouse/", WelriLorManager.getPanelList(WelriLorManager.WelriLorBase.Warehouse, true), 15);
+            addMenuItems("WelriLor-2-0/Warehouse/", WelriLorManager.getPanelList(WelriLorManager.WelriLorBase.WAREHOUSE, true), 15);
             addMenuHeader("CorporateActions", 10); // INDEX-19199
-            addMenuItems("WelriLor-2-0/CorporateActions/", WelriLorManager.getPanelList(WelriLorManager.WelriLorBase.CorporateActions, true), 15);
+            addMenuItems("WelriLor-2-0/CorporateActions/", WelriLorManager.getPanelList(WelriLorManager.WelriLorBase.CORPORATEACTIONS, true), 15);
             addMenuHeader("Accounting", 10);
-            addMenuItems("WelriLor-2-0/Accounting/", WelriLorManager.getPanelList(WelriLorManager.WelriLorBase.Accounting, true), 15);
+            addMenuItems("WelriLor-2-0/Accounting/", WelriLorManager.getPanelList(WelriLorManager.WelriLorBase.ACCOUNTING, true), 15);
         }
 
         private void addMenuHeader(string name, int pad, bool isForExtMenu = false)

@@ -4,7 +4,6 @@ using RegressionTool.Components.Forms;
 using RegressionTool.Components.Forms.PublishConfigurationsForms;
 using RegressionTool.Components.Helpers;
 using RegressionTool.Editors.TestSuites;
-using RegressionTool.Editors.EditorContainer.Inbox;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

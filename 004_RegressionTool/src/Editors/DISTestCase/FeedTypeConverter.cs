@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using ExcelAddInInternal;
 using RegressionTool.Components.Helpers;
 using RegressionTool.Editors.TemplatedTestCase;
-using RegressionTool.Helpers;
 
 namespace RegressionTool.Editors.DISTestCase;
 

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web.Services.Description;
-using RegressionTool.Components.ControlExtensions;
-using RegressionTool.Components.FormExtensions;
 using RegressionTool.Components.Helpers;
 
 namespace RegressionTool.Editors.PerformanceTestCase

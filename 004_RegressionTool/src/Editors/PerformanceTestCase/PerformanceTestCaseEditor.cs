@@ -8,7 +8,6 @@ using System.IO;
 using Newtonsoft.Json.Linq;
 using RegressionTool.Components.Helpers;
 using RegressionTool.Components.Controls;
-using RegressionTool.Components.Forms.Services;
 using RegressionTool.Editors.TestSuites;
 using System.Windows.Input;
 using System.Security.Policy;
@@ -21,12 +20,8 @@ using RegressionTool.Editors.DISTestCase;
 using RegressionTool.Components.Controls.Forms;
 using System.ComponentModel;
 using Microsoft.Win32;
-using RegressionTool.Editors.RestTestCase;
-using RegressionTool.Editors.DISComparisonTestCase.TestCaseData;
-using RegressionTool.Editors.Profile;
 using System.Drawing.Text;
 using System.Text.RegularExpressions;
-using RegressionTool.Editors.PatchSystemEntities;
 
 namespace RegressionTool.Editors.PerformanceTestCase
 {

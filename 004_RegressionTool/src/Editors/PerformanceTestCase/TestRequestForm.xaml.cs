@@ -1,8 +1,6 @@
 using SolmeNex;
 using SolmeNex.Core;
 using SolmeNex.DataExchange;
-using SolmeNex.Events;
-using SolmeNex.Mail;
 using RegressionTool.Components.Helpers;
 using System;
 using System.Collections.Generic;

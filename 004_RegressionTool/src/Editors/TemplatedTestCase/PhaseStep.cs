@@ -5,7 +5,6 @@ using RegressionTool.Components.Forms.DataFiles;
 using RegressionTool.Components.Forms.ParametersOverrideForms;
 using RegressionTool.Components.Helpers;
 using RegressionTool.Editors.DISTestCase;
-using RegressionTool.Editors.DISTestCase.Swagger;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

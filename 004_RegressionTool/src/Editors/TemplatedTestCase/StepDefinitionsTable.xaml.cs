@@ -1,14 +1,10 @@
 using SolmeNex;
 using SolmeNex.DataExchange;
-using SolmeNex.Events;
-using SolmeNex.InputQs;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using RegressionTool.Editors.PerformanceTestCase;
-using RegressionTool.Components.DialogForms;
 using RegressionTool.Components.Helpers;
-using RegressionTool.Components.UserControls;
 using System;
 using System.Collections.Generic;
 using System.Data;

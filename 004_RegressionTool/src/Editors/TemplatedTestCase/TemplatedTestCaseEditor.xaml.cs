@@ -1,6 +1,5 @@
 namespace RegressionTool.Editors.TemplatedTestCase
 {
-    using SolmeNex.AsyncHelpers;
     using LibGit2Sharp;
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;
@@ -138,7 +137,7 @@ namespace RegressionTool.Editors.TemplatedTestCase
                 currd = new TcLaunchParameter()
                 {
                     Name = pn + "Endpoint",
-                    AvailableValues = RegressionTool.Components.Helpers.GlobalConfigs.toolbarInfo.Details.AvailableEndpoints.Values,
+                    AvailableValues = RegressionTool.GlobalConfigs.toolbarInfo.Details.AvailableEndpoints.Values,
                     IsCustomValueAllowed = false,
                     IsEndpoint = true,
                     Description = $"Defines a name of the endpoint to be used for launching {pn} step of the test case",
@@ -195,7 +194,7 @@ namespace RegressionTool.Editors.TemplatedTestCase
                 {
                     Name = pn + "Endpoint",
                     DefaultValue = testCasePhase.Endpoint,
-                    AvailableValues = RegressionTool.Components.Helpers.GlobalConfigs.toolbarInfo.Details.AvailableEndpoints.Keys,
+                    AvailableValues = RegressionTool.GlobalConfigs.toolbarInfo.Details.AvailableEndpoints.Keys,
                     IsCustomValueAllowed = false,
                     Description = $"Defines a name of the endpoint to be used for launching {pn} step of the test case",
                 };

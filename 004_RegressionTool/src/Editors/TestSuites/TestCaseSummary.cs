@@ -4,7 +4,7 @@ using System.Globalization;
 using System.Linq;
 using System.Security.Principal;
 using SolmeNex.Core;
-using SolmeNex.DataExchange.FileManager;
+using static SolmeNex.DataExchange.FileManager;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using RegressionTool.Components.Forms;
@@ -12,14 +12,12 @@ using RegressionTool.Components.Forms.ParametersOverrideForms;
 using RegressionTool.Components.Forms.PublishConfigurationsForms;
 using RegressionTool.Components.Helpers;
 using RegressionTool.Editors.AdvancedTestSetEditor;
-using RegressionTool.Editors.Helpers;
 using RegressionTool.Editors.PerformanceExtractEditor;
 using RegressionTool.Editors.PerformanceTestCase;
 using RegressionTool.Editors.TemplatedTestCase;
 using RegressionTool.Editors.TestCaseTemplates.EBS_Holdings;
 using RegressionTool.Editors.TestCaseTemplates.JMSTemplates;
 using RegressionTool.Editors.TestCaseTemplates.PythonTransform;
-using ZMatrix;
 
 namespace RegressionTool.Editors.TestSuites
 {
@@ -214,10 +212,10 @@ namespace RegressionTool.Editors.TestSuites
 							case TestCaseModule.performance_extract:
 							case TestCaseModule.JMS_OUTBOUND:
 							case TestCaseModule.pythonTransform:
-								new_category = TestCaseCategory.PERFORMANCE;
+								new_category = TestCaseCategory.Performance;
 								break;
 							default:
-								new_category = TestCaseCategory.GENERAL;
+								new_category = TestCaseCategory.Functional;
 								break;
 						}
 

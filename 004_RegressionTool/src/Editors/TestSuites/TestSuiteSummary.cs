@@ -1,4 +1,3 @@
-using RegressionTool.Common;
 using RegressionTool.Components.Forms.PublishConfigurationsForms;
 using RegressionTool.Components.Helpers;
 using System;

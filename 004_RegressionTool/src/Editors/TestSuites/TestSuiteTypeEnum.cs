@@ -6,6 +6,7 @@ namespace RegressionTool.Editors.TestSuites
     public enum TestSuiteTypeEnum
     {
         TestSuite,
-        TestPlan
+        TestPlan,
+        Shared
     }
 }

@@ -1,8 +1,7 @@
 using System.Collections.Generic;
 using System.Text;
-using XPanelGrid.Parsers;
+using XSpreadSheet.Tests;
 using System.Windows;
-using XPanels.Parsers;
 
 
 namespace XPanels.Controls.ExcelArea

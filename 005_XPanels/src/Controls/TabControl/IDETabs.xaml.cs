@@ -83,9 +83,14 @@ namespace XPanels.Controls.TabControl
             return success;
         }
 
-        public object GetSelectedItem()
+        public TabItem GetSelectedItem()
         {
-            return tc.SelectedItem;
+            return tc.SelectedItem as TabItem;
+        }
+
+        public int SelectedIndex
+        {
+            get { return tc.SelectedIndex; }
         }
 
         public ICommand CloseCommand

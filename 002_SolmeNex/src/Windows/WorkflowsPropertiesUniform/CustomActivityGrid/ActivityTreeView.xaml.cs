@@ -1,6 +1,5 @@
 using System.Collections.ObjectModel;
 using System.Collections.Generic;
-using SolmeNex.Server.Profile;
 using System.Windows;
 using System.Windows.Controls;
 using System;

@@ -15,7 +15,7 @@ namespace SolmeNex.Windows.WorkflowsPropertiesUniform.CustomActivityGrid
         /// Passing false to the base means children are built right away here, recursing through
         /// the whole subtree.
         /// </summary>
-        public ActivityItemModel(ActivityGridItem node, ActivityItemModel parent)
+        public ActivityItemModel(ActivityGridItem node, ActivityItemModel parent = null)
             : base(parent, false)
         {
             _node = node;

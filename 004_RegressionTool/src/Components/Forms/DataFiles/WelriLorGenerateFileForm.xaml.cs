@@ -232,26 +232,26 @@ namespace RegressionTool.Components.Forms.DataFiles
             panelMenu.Children.Clear();
             addMenuHeader("WelriLor-2-0", 5);
             addMenuHeader("Entity", 10);
-            addMenuItems("WelriLor-2-0/Entity/", WelriLorManager.getPanelList(WelriLorManager.WelriLorBase.EntityTransaction, true, false), 15);
+            addMenuItems("WelriLor-2-0/Entity/", WelriLorManager.getPanelList(WelriLorManager.WelriLorBase.ENTITY, true, false), 15);
 
             // Added by hand to the Entity group with its own XSLT parameter, after the server
             // list, so an entry of the same name from the server keeps the lookup slot.
             addMenuItems("WelriLor-2-0/Entity/", new string[] { "WelriLor-2-0:DELETEACTIVITY:gettype=http://www.vendor.example/2011/WelriLor-2-0:EntityTransaction&s_entityObject=genericEntity&schema=WelriLor-2-0&xslt=transform-entity-2.xsl" }, 15);
 
             addMenuHeader("Reference", 10);
-            addMenuItems("WelriLor-2-0/Reference/", WelriLorManager.getPanelList(WelriLorManager.WelriLorBase.ReferenceTransaction, true, false), 15);
+            addMenuItems("WelriLor-2-0/Reference/", WelriLorManager.getPanelList(WelriLorManager.WelriLorBase.REFERENCE, true, false), 15);
 
             addMenuHeader("SMF", 10);
-            addMenuItems("WelriLor-2-0/SMF/", WelriLorManager.getPanelList(WelriLorManager.WelriLorBase.SMFTransaction, true, false), 15);
+            addMenuItems("WelriLor-2-0/SMF/", WelriLorManager.getPanelList(WelriLorManager.WelriLorBase.SMF, true, false), 15);
 
             addMenuHeader("Warehouse", 10);
-            addMenuItems("WelriLor-2-0/Warehouse/", WelriLorManager.getPanelList(WelriLorManager.WelriLorBase.WarehouseTransaction, true, false), 15);
+            addMenuItems("WelriLor-2-0/Warehouse/", WelriLorManager.getPanelList(WelriLorManager.WelriLorBase.WAREHOUSE, true, false), 15);
 
             addMenuHeader("CorporateActions", 10);
-            addMenuItems("WelriLor-2-0/CorporateActions/", WelriLorManager.getPanelList(WelriLorManager.WelriLorBase.CorporateActionsTransaction, true, false), 15);
+            addMenuItems("WelriLor-2-0/CorporateActions/", WelriLorManager.getPanelList(WelriLorManager.WelriLorBase.CORPORATEACTIONS, true, false), 15);
 
             addMenuHeader("Accounting", 10);
-            addMenuItems("WelriLor-2-0/Accounting/", WelriLorManager.getPanelList(WelriLorManager.WelriLorBase.AccountingTransaction, true, false), 15);
+            addMenuItems("WelriLor-2-0/Accounting/", WelriLorManager.getPanelList(WelriLorManager.WelriLorBase.ACCOUNTING, true, false), 15);
         }
 
         private void addMenuHeader(string name, int pad)

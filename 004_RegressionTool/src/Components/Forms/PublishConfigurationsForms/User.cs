@@ -36,6 +36,12 @@ namespace RegressionTool.Components.Forms.PublishConfigurationsForms
             this.EncryptedPassword = "base64aes~" + Utils.Base64EncryptDecryptDataWithEagleKey(password, true);
         }
 
+        /// <summary>Checks the credentials against the server; a plain user has no server to ask.</summary>
+        public virtual bool AuthorizationMethod()
+        {
+            return false;
+        }
+
         public static string GetBasicAuthorization(string name, string pwd)
         {
             return "Basic " + Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes(name + ":" + pwd));

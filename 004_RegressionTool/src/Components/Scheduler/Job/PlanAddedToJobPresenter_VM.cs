@@ -119,7 +119,7 @@ namespace RegressionTool.Components.Scheduler.Job
 			{
 				Model.AddRecord(record);
 			},
-		"Operation In Progress...", "Loading", isCancellationAllowed: true);
+		"Operation In Progress...", "Loading", useCancellation: true);
 		}
 		void AddNewRecord()
 		{

@@ -23,7 +23,6 @@ using SolmeNex.Core;
 using static RegressionTool.Components.Scheduler.Scheduler;
 using static SolmeNex.Core.SQLRequests;
 using RegressionTool.Parsers;
-using SQLRequest = SolmeNex.Core.SQLRequests.SQLRequest;
 
 namespace RegressionTool.Components.Scheduler.Job
 {
@@ -137,7 +136,7 @@ namespace RegressionTool.Components.Scheduler.Job
         {
             string error = string.Empty;
             string query = "SELECT COUNT(*) AS COUNT from RULES.DBO.WORKFLOW_DETAILS where INSTANCE = " + ToSqlNumber(instance);
-            string sqlAnswer = SendDBRequestBackground(SubMsgTypeEnum.CheckExistanceOfInstanceInWorkflowDetails1, query,
+            string sqlAnswer = SendDBRequestBackground(SubMsgTypeEnum.CHECK_WORKFLOW_DETAILS_RECORD_EXISTANCE, query,
                out error, bindInputParameters: new[] { new SQLBindInputParameter("instance", SQLBindInputParameter.ParameterType.Int, instance) });
 
             if (!string.IsNullOrEmpty(error))
@@ -341,7 +340,7 @@ namespace RegressionTool.Components.Scheduler.Job
             try
             {
                 var error = string.Empty;
-                string sqlAnswer = SendDBRequestBackground(SubMsgTypeEnum.GetProcessListFromPACE1,
+                string sqlAnswer = SendDBRequestBackground(SubMsgTypeEnum.LIST_PACE_JOBS,
                                                  string.Empty,
                                                  out error);
                 if (string.IsNullOrEmpty(error))
@@ -371,7 +370,7 @@ namespace RegressionTool.Components.Scheduler.Job
             string error = string.Empty;
             string query = @"SELECT INSTANCE, UPDATE_SOURCE, CONVERT(char, UPDATE_DATE, 120) AS UPDATE_DATE FROM RULES.DBO.WORKFLOW_DETAILS WHERE INSTANCE IN " +
                 "(" + string.Join(",", instances.Distinct().Select(ToSqlNumber)) + ")";
-            string sqlAnswer = SendDBRequestBackground(SubMsgTypeEnum.GetWFonPACEJobFromDB1, query,
+            string sqlAnswer = SendDBRequestBackground(SubMsgTypeEnum.GET_ALL_EXISTING_INSTANCES, query,
                out error, bindInputParameters: new[] { new SQLBindInputParameter("instances", SQLBindInputParameter.ParameterType.String, string.Join(",", instances.Distinct()))});
             if (!string.IsNullOrEmpty(error))
             {
@@ -440,7 +439,7 @@ namespace RegressionTool.Components.Scheduler.Job
             // set before AddRecord, or the subselect returns no row.
             sb.AppendLine(@"VALUES (@wf_det_instance , @wf_instance, 'R', (select INSTANCE from PACE_MASTER.DBO.EGL_SCHED_PROCESS_DEF where PACE_MASTER.DBO.EGL_SCHED_PROCESS_DEF.REFERENCE_INSTANCE = " + ToSqlNumber(_StreamId) + "), @runGroupCounter + 1, @NEXT_GROUP_SUCCESS_VAL, @NEXT_GROUP_FAIL_VAL, '" + EscapeSqlString(ZenraRel.GetUser()) + "', sysdatetime(), '1176~welrilor_autotest_workflow~1166~" + EscapeSqlString(testPlanName) + ".profile~', 1, 0, -10); ");
             sb.AppendLine(@"end;");
-            string insertEventAnswer = SendDBRequestBackground(SubMsgTypeEnum.InsertPaceEventToJob, sb.ToString(), out error,
+            string insertEventAnswer = SendDBRequestBackground(SubMsgTypeEnum.INSERT_PACE_EVENT_TO_PACE_JOB, sb.ToString(), out error,
                 bindInputParameters: new[] { new SQLBindInputParameter("jobInstance", SQLBindInputParameter.ParameterType.Int, jobInstance),
                                         new SQLBindInputParameter("setreamId", SQLBindInputParameter.ParameterType.Int, _StreamId),
                                         new SQLBindInputParameter("userName", SQLBindInputParameter.ParameterType.String, ZenraRel.GetUser()),
@@ -466,7 +465,7 @@ namespace RegressionTool.Components.Scheduler.Job
             sb.AppendLine(@"END;");
             sb.AppendLine(@"DELETE FROM RULES.DBO.WORKFLOW_DETAILS WHERE INSTANCE = " + ToSqlNumber(recordInstance) + ";");
             sb.AppendLine(@"END;");
-            string deleteEventAnswer = SendDBRequestBackground(SubMsgTypeEnum.DeleteWorkflowDetailsRecordFromDB, sb.ToString(), out error,
+            string deleteEventAnswer = SendDBRequestBackground(SubMsgTypeEnum.DELETE_WORKFLOW_DETAILS_RECORD, sb.ToString(), out error,
                bindInputParameters: new[] { new SQLBindInputParameter("recordInstance", SQLBindInputParameter.ParameterType.Int, recordInstance) });
             if (!string.IsNullOrEmpty(error))
             {
@@ -486,7 +485,7 @@ namespace RegressionTool.Components.Scheduler.Job
                              "FROM RULES.DBO.WORKFLOW_DETAILS WHERE INSTANCE = (SELECT MAX(INSTANCE) FROM RULES.DBO.WORKFLOW_DETAILS WHERE WF_INSTANCE = " +
                              "( SELECT wf.INSTANCE FROM RULES.DBO.WORKFLOW wf, PACE_MASTER.DBO.EGL_SCHED_PROCESS_DEF def where def.REFERENCE_INSTANCE = wf.INSTANCE " +
                              "and def.INSTANCE = " + ToSqlNumber(jobInstance) + " ) )";
-            string sqlAnswer = SendDBRequestBackground(SubMsgTypeEnum.GetLastAddedWorkflowDetailsRecordInstance, query, out error,
+            string sqlAnswer = SendDBRequestBackground(SubMsgTypeEnum.GET_LAST_ADDED_WORKFLOW_DETAILS_RECORD, query, out error,
                bindInputParameters: new[] { new SQLBindInputParameter("jobInstance", SQLBindInputParameter.ParameterType.Int, jobInstance) });
 
             if (!string.IsNullOrEmpty(error))

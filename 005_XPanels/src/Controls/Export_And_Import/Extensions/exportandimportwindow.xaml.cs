@@ -17,8 +17,9 @@ using XPanels.Controls.Export_And_Import.Extensions.Controls;
 using System.IO.Compression;
 using System.IO;
 using System.Text;
-using XPanels.Controls.Custom_Box;
-using XPanelGrid.Parsers;
+using SolmeNex.Windows.WorkflowsPropertiesUniform.CustomActivityGrid;
+using static SolmeNex.Windows.WorkflowsPropertiesUniform.CustomActivityGrid.TreeViewItemViewModel;
+using XSpreadSheet.Tests;
 
 namespace XPanels.Controls.Export_And_Import.Extensions
 {
@@ -61,7 +62,7 @@ namespace XPanels.Controls.Export_And_Import.Extensions
 		/// The DataTriggers in the XAML match this property by the enum member names, so renaming
 		/// an XDialogType member also means renaming the matching trigger Value.
 		/// </summary>
-		public static readonly DependencyProperty XDialogNameProperty = DependencyProperty.Register("XDialogName", typeof(XDialogType), typeof(UserControl), new UIPropertyMetadata(null));
+		public static readonly DependencyProperty XDialogNameProperty = DependencyProperty.Register("XDialogName", typeof(XDialogType), typeof(UserControl), new UIPropertyMetadata(XDialogType.EXPORT_START));
 		public XDialogType XDialogName
 		{
 			get { return (XDialogType)GetValue(XDialogNameProperty); }
@@ -417,7 +418,7 @@ namespace XPanels.Controls.Export_And_Import.Extensions
             ParsingArray(ref list, WelriLorManager.getPanelList(WelriLorManager.WelriLorBase.SMF, true), "SMF", allExtensions);
             ParsingArray(ref list, WelriLorManager.getPanelList(WelriLorManager.WelriLorBase.WAREHOUSE, true), "Warehouse", allExtensions);
             ParsingArray(ref list, WelriLorManager.getPanelList(WelriLorManager.WelriLorBase.ACCOUNTING, true), "Accounting", allExtensions);
-            ParsingArray(ref list, WelriLorManager.getPanelList(WelriLorManager.WelriLorBase.CORPORATE_ACTIONS, true), "Corporate Actions", allExtensions);
+            ParsingArray(ref list, WelriLorManager.getPanelList(WelriLorManager.WelriLorBase.CORPORATEACTIONS, true), "Corporate Actions", allExtensions);
 
             return list;
         }
@@ -702,7 +703,7 @@ namespace XPanels.Controls.Export_And_Import.Extensions
                     continue; 
                 }
                 SetTextToImportProcess("Uploading files for \"" + extName + "\": " + fn);
-                Task<SolmeNex.DataExchange.WSWelriLor.WSWelriLorAnsw> task = null;
+                Task<SolmeNex.DataExchange.WSWelriLorAnsw> task = null;
                 if (fn == "eagle-custom-2-0.xsd")
                 {                    
                     // For schema updates, FileName ends with "updatefiledata=", so appending the
@@ -751,17 +752,22 @@ namespace XPanels.Controls.Export_And_Import.Extensions
         /// </summary>
         private List<FileManager.FileInfo> BuildSaveFile(string panelName, ExtItem extension)
         {
+            XMLPanel xmlpanel = new XMLPanel();
+            return BuildSaveFile(panelName, extension.ExtName, extension.RefType, xmlpanel.getXSDPanel(extension.ExtName, extension.Content, "", XMLPanel.PanelDataTypes.xml_welrilorxsd));
+        }
+
+        /// <summary>
+        /// The files of an extension given by its rows (see Imports).
+        /// </summary>
+        internal static List<FileManager.FileInfo> BuildSaveFile(string panelName, string extName, string refType, List<List<DataCell>> cellDefs)
+        {
             List<FileManager.FileInfo> listfi = new List<FileManager.FileInfo>();
 
-            string extName = extension.ExtName;
-            string refType = extension.RefType;
             string modPanelName = Imports.GetWelriLorNameForXSD(panelName);
             // The first character is lowercased for the box file names. For example "EntityPanel"
             // becomes "entityPanel". An empty name would throw here.
             string editPanelName = modPanelName[0].ToString().ToLower() + modPanelName.Substring(1);
 
-            XMLPanel xmlpanel = new XMLPanel();
-            List<List<DataCell>> cellDefs = xmlpanel.getXSDPanel(extName, extension.Content, "", XMLPanel.PanelDataTypes.xml_welrilorxsd);
             string strGroupItem = Imports.GetExtContent(cellDefs, extName, refType, modPanelName);
 
             if (Imports.IsWarehouseType(refType))

@@ -1,4 +1,4 @@
-using SolmeNex.DataExchange.FileManager;
+using static SolmeNex.DataExchange.FileManager;
 using RegressionTool.Commands;
 using RegressionTool.Components.Controls.CustomComboBox;
 using RegressionTool.Components.Forms.DestinationManagerForms.ViewModels;

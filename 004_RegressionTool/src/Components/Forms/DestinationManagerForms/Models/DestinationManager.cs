@@ -1,4 +1,4 @@
-using SolmeNex.DataExchange.FileManager;
+using static SolmeNex.DataExchange.FileManager;
 using RegressionTool.Components.Helpers;
 using System;
 using System.Collections.Generic;
@@ -7,6 +7,7 @@ using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using System.Xml.XPath;
+using FileInfo = SolmeNex.DataExchange.FileManager.FileInfo;
 
 namespace RegressionTool.Components.Forms.DestinationManagerForms.Models {
     /// <summary>

@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Forms;
 using Ookii.Dialogs.Wpf;
 using RegressionTool.Commands;
-using RegressionTool.Components.Dialogs.AddNewRepository;
 using RegressionTool.Components.Helpers;
 
 

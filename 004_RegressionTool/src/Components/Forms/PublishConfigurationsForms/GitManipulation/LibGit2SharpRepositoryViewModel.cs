@@ -9,7 +9,6 @@ using System.Threading;
 using System.Windows;
 using RegressionTool.Commands;
 using RegressionTool.Components.Helpers;
-using RegressionTool.Dialogs;
 
 namespace RegressionTool.Components.Forms.PublishConfigurationsForms.GitManipulation
 {

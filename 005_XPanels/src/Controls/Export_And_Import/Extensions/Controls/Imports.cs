@@ -1,10 +1,10 @@
-using SolmeNex.DataExchange.FileManager;
+using FileInfo = SolmeNex.DataExchange.FileManager.FileInfo;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Xml.Linq;
-using XPanelGrid.Parsers;
+using XSpreadSheet.Tests;
 
 namespace XPanels.Controls.Export_And_Import.Extensions.Controls
 {

@@ -1,0 +1,10 @@
+namespace SolmeNex.Core
+{
+    public enum MsgTypeEnum
+    {
+        REGRESSION_TOOL,
+        DBRequest,
+        EVENT,
+        EXECUTESQL
+    }
+}

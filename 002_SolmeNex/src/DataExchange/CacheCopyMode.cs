@@ -1,0 +1,7 @@
+namespace SolmeNex.DataExchange
+{
+    public enum CacheCopyMode
+    {
+        COPYALLRECURSIVE
+    }
+}

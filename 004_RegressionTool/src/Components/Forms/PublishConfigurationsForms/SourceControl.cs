@@ -1,0 +1,7 @@
+namespace RegressionTool.Components.Forms.PublishConfigurationsForms
+{
+    public enum SourceControl
+    {
+        Git
+    }
+}

@@ -1,0 +1,7 @@
+namespace RegressionTool.Components.Helpers
+{
+    public enum DataFilesStorage
+    {
+        Artifactory
+    }
+}

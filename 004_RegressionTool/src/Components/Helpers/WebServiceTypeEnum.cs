@@ -1,0 +1,8 @@
+namespace RegressionTool.Components.Helpers
+{
+    public enum WebServiceTypeEnum
+    {
+        REST,
+        SOAP
+    }
+}

@@ -1,0 +1,271 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.ComponentModel;
+using System.IO;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using RegressionTool.Components.ComparisonDialogs;
+using RegressionTool.Components.Helpers;
+using RegressionTool.Components.Parsers;
+using RegressionTool.Components.View;
+using RegressionTool.Components.ViewModel;
+using static RegressionTool.MismatchesProfileParser;
+using static RegressionTool.CommentsLibrary;
+using ListItem = RegressionTool.Components.ComparisonDialogs.ComparisonDialogHelper.ListItem;
+
+namespace RegressionTool.Components
+{
+    /// <summary>
+    /// The state of the paged tag/value grid and the members the other pieces call on it. The
+    /// pages show the left-only records first, then every right record with its mapped left one.
+    /// </summary>
+    public partial class TagValueComparisonGridDialog
+    {
+        public event Action<string, bool> onApplyPressed;
+        public event DelimitedComparisonMultiRowDialog.ActionRef<string, MismatchesProfile> onApplyLatestProfile;
+
+        private string runCorrelationID, testCaseId, comparisonID, summaryPath, leftFileName, rightFileName;
+        private MismatchesProfile currentProfile, newMismatchesProfile;
+        private RTViewModel dc;
+        private TagvalueParser leftParser, rightParser;
+        private int curPageNumber, leftPagesCount, rightPagesCount, leftLastPageNumberOfRecords;
+        private bool? IsContainsPKColumns;
+        private System.Timers.Timer checkOutTimer;
+        private int сheckoutExpirationTime, сheckoutConfirmationTime;
+
+        /// <summary>
+        /// Opens the comparison from its details file, which holds the record mappings and the
+        /// differences; the definitions give the separators, types and key, compare and show tags.
+        /// </summary>
+        public TagValueComparisonGridDialog(string runCorrelationID, string testCaseId, string comparisonID, string leftFilePath, string rightFilePath, string summaryPath, string leftDatasetDefinitionPath, string rightDatasetDefinitionPath, string matchingDefinitionPath, string comparisonDetailsFilePath, MismatchesProfile currentProfile, MismatchesProfile newMismatchesProfile, bool startWithMismatchesOnly, bool canUserApprove)
+        {
+            InitializeComponent();
+            FillHandleAdorner.IncludeAdorner(paramsDataGrid);
+            dc = DataContext as RTViewModel;
+            calculateStatusInOldWay = false;
+            this.runCorrelationID = runCorrelationID;
+            this.testCaseId = testCaseId;
+            this.comparisonID = comparisonID;
+            this.summaryPath = summaryPath;
+            this.currentProfile = currentProfile;
+            this.newMismatchesProfile = newMismatchesProfile;
+            this.startWithMismatchesOnly = startWithMismatchesOnly;
+            leftFileName = new FileInfo(leftFilePath).Name;
+            rightFileName = new FileInfo(rightFilePath).Name;
+            paramsDataGrid.canUserApprove = canUserApprove;
+
+            Utils.getComparisonResultsDetails(comparisonDetailsFilePath, testCaseId, comparisonID, leftFileName, rightFileName, false, out lineMappings, out _, out diffsByPath, out missingMismatches, out unmatchedRecordsIDs, out matchedWithinToleranceRecordsIDs, out pathsToDifferencesWithinTolerance, out leftOnlyRecordsIDs, out rightOnlyRecordsIDs, out leftDuplicateRecordsIDs, out rightDuplicateRecordsIDs, out leftNonUniqueJoins, out rightNonUniqueJoins, out _, out _);
+            lineMappingPresents = true;
+            mappedLeftRecordIDs.UnionWith(lineMappings.Values);
+            // A missing value is keyed "record:tag", for example "12:Price".
+            foreach (var miss in missingMismatches.Where(x => x.Key.Contains(':')))
+            {
+                int separator = miss.Key.LastIndexOf(':');
+                int row = int.Parse(miss.Key.Substring(0, separator));
+                if (!missesByRow.ContainsKey(row))
+                {
+                    missesByRow[row] = new List<KeyValuePair<string, Utils.DifferenceDescription>>();
+                }
+                missesByRow[row].Add(new KeyValuePair<string, Utils.DifferenceDescription>(miss.Key.Substring(separator + 1), miss.Value));
+            }
+            readDefinitions(leftDatasetDefinitionPath, rightDatasetDefinitionPath, matchingDefinitionPath);
+            leftParser = new TagvalueParser(leftFilePath, leftRecordSeparator, leftColumnSeparator, leftTagvalueSeparator);
+            rightParser = new TagvalueParser(rightFilePath, rightRecordSeparator, rightColumnSeparator, rightTagvalueSeparator);
+            DelimitedComparisonMultiRowDialog.getDiffsAmdMissedMismachesToResordIds(diffsByPath, missesByRow, diffsMismatchesToRecordIds, missedMismatchesToResordIds);
+            checkOutTimer = new System.Timers.Timer();
+            checkOutTimer.Elapsed += OnTimedEvent;
+        }
+
+        public void loadResults()
+        {
+            onApplyLatestProfile?.Invoke(comparisonID, ref currentProfile);
+            // Without dashboard metrics the summary is hidden and the results are shown.
+            ComparisonSummary.IsChecked = StatusMetrics.ShowSummary(File.ReadAllText(summaryPath), testCaseId, comparisonID, leftFileName, rightFileName, leftNonUniqueJoins.Count, rightNonUniqueJoins.Count, paramsDataGrid, parametersSumColumnDataGrid, parametersSumDataGrid);
+            ComparisonResult.IsChecked = ComparisonSummary.IsChecked != true;
+            grid_Main.RowDefinitions[0].Height = ComparisonSummary.IsChecked == true ? GridLength.Auto : new GridLength(0);
+            leftParser.CreateRecordsMarkup();
+            rightParser.CreateRecordsMarkup();
+            // The data records between the header and the footer rows that no right record maps to.
+            for (int i = leftHeaderRowsCount; i < leftParser.RecordCount - leftFooterRowsCount; i++)
+            {
+                if (!mappedLeftRecordIDs.Contains(i))
+                {
+                    leftOnlyRecordsIDs.Add(i);
+                }
+            }
+            filteredLeftOnlyRecordIDs = new SortedSet<int>(leftOnlyRecordsIDs);
+            filteredRightRecordIDs = new SortedSet<int>(Enumerable.Range(rightHeaderRowsCount, Math.Max(0, rightParser.RecordCount - rightFooterRowsCount - rightHeaderRowsCount)));
+            filteredLeftOnlyRecordIDsList = filteredLeftOnlyRecordIDs.ToList();
+            filteredRightRecordIDsList = filteredRightRecordIDs.ToList();
+            CalculateNumberOfPages();
+            BuildViewForPage(0);
+            parametersCommentsStatus.ItemsSource = Utils.GetEmptyCommentsStatusView();
+            // The status counts read every record, so they are made in the background.
+            asyncWorker.DoWork += (sender, e) => refreshAprExcStatuses();
+            asyncWorker.RunWorkerAsync();
+        }
+
+        private void BuildViewForPage(int pageNumber)
+        {
+            curPageNumber = pageNumber;
+            ObservableCollection<ListItem> items = BuildItems(leftParser, rightParser, pageNumber);
+            ComparisonDialogHelper.GetColumnsAsView(items, Resources, leftDataTypes, rightDataTypes, out IsContainsPKColumns, out ObservableCollection<DataGridColumn> columns, leftElementsOrder, rightElementsOrder);
+            dc.DataGridMultiRowModel.ListItems = items;
+            dc.DataGridMultiRowModel.Columns = columns;
+            LabelPageNumber.Content = "Page: " + (pageNumber + 1) + " / " + (leftPagesCount + rightPagesCount);
+            paramsDataGrid.parametersDataGrid.Items.SortDescriptions.Add(new SortDescription("DisplayIndex", ListSortDirection.Ascending));
+            if (GlobalConfigs.toolbarInfo.IsSupportsLiveWorksheet && IsContainsPKColumns != false)
+            {
+                paramsDataGrid.CheckOutRecordsByOtherUsersInCurrPage(otherUsersCheckedOutRecords);
+                paramsDataGrid.CheckOutRecordsInCurrPage(userCheckedOutRecords);
+            }
+            paramsDataGrid.FitToCharacterLength();
+            paramsDataGrid.UpdateColumnsIcons();
+        }
+
+        private void CalculateNumberOfPages()
+        {
+            PageLayout.CalculateNumberOfPages(filteredLeftOnlyRecordIDs.Count, filteredRightRecordIDs.Count, RECORDS_PER_PAGE, out leftPagesCount, out rightPagesCount, out leftLastPageNumberOfRecords);
+        }
+
+        private List<HeaderItem> getPKHeadersList()
+        {
+            return PagedGrid.PKHeaders(paramsDataGrid);
+        }
+
+        public DataGridView FindDataGridView()
+        {
+            return paramsDataGrid;
+        }
+
+        public IEnumerable<string> GetAvailableValuesForColumn(string columnName, HeaderItem headerItem)
+        {
+            return GetAllPKValues(headerItem);
+        }
+
+        public void ViewChanged()
+        {
+            startWithMismatchesOnly = GlobalConfigs.toolbarInfo.IsMismatchesOnly;
+        }
+
+        private void refreshAprExcStatuses()
+        {
+            StatusMetrics.ShowStatuses(parametersExceptionStatus, parametersApprovalStatus, dpExcAprStatusWarning, ref allExceptionStatusRecords, ref allApprovalStatusRecords, GetExceptionStatusOnlyUnmatchedRecords, GetApprovalStatusValuesOnlyUnmatchedRecords);
+        }
+
+        private void refreshCommentMetrics(Dictionary<int, bool> commentedRecords)
+        {
+            StatusMetrics.ShowComments(parametersCommentsStatus, dpCommentStatusWarning, commentedRecords);
+        }
+
+        private void BtnRefreshMetrics_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            refreshAprExcStatuses();
+        }
+
+        /// <summary>
+        /// A comment edited in the single-row view makes the comment statistics outdated.
+        /// </summary>
+        public void updateCommentStatus(ListItem itm, HeaderItem header)
+        {
+            isOutdated = true;
+            dpCommentStatusWarning.Visibility = Visibility.Visible;
+        }
+
+        /// <summary>
+        /// When the check-out expires its records are checked in.
+        /// </summary>
+        private void OnTimedEvent(object source, System.Timers.ElapsedEventArgs e)
+        {
+            checkOutTimer.Stop();
+            LiveWorksheetCheckOut.Expired(expression, CheckInRecords);
+        }
+
+        private void startCheckOutTimer()
+        {
+            LiveWorksheetCheckOut.StartTimer(checkOutTimer, out сheckoutExpirationTime, out сheckoutConfirmationTime);
+        }
+
+        public bool CkeckOut(string expression, out string error)
+        {
+            return LiveWorksheetCheckOut.CheckOut(runCorrelationID, testCaseId, comparisonID, expression, userCheckedOutRecords, otherUsersCheckedOutRecords, paramsDataGrid, startCheckOutTimer, out error);
+        }
+
+        public void CheckOutSelectedRecords()
+        {
+            LiveWorksheetCheckOut.CheckOutSelectedRecords(paramsDataGrid, expression, CheckInRecords, CkeckOut);
+        }
+
+        public void checkOutRecord(ListItem itm, DataGrid dg)
+        {
+            LiveWorksheetCheckOut.CheckOutRecord(itm, dg, expression, CheckInRecords, CkeckOut);
+        }
+
+        public void CheckOutRecordsByExpressionEditor()
+        {
+            LiveWorksheetCheckOut.CheckOutByExpressionEditor(getPKHeadersList(), expression, CkeckOut, edited => expression = edited);
+        }
+
+        public void CheckInRecords(bool checkInInBackground = true)
+        {
+            LiveWorksheetCheckOut.CheckIn(runCorrelationID, testCaseId, comparisonID, checkInInBackground, checkOutTimer, expression, userCheckedOutRecords, () => BuildViewForPage(curPageNumber));
+        }
+
+        public CommentsLibraryEntry GetCurrentCommentsLibraryEntry()
+        {
+            return currentProfile.GetOrAddCurrentCommentsLibraryEntry(comparisonID);
+        }
+
+        public Dictionary<long, Dictionary<int, HeaderItem>> GetCommentsMapping()
+        {
+            return commentsMappings;
+        }
+
+        public void UpdateMappings()
+        {
+            PagedGrid.AddCommentsMappings(commentsMappings, dc.DataGridMultiRowModel.ListItems);
+        }
+
+        public void HyperlinkClick(int displayIndex, HeaderItem headerItem)
+        {
+            int row = mappingOfDisplayIndexes[displayIndex];
+            int page = (row - 1) / RECORDS_PER_PAGE;
+            if (page != curPageNumber)
+            {
+                BuildViewForPage(page);
+            }
+            ScrollIntoViewWithPagination(page, row, headerItem);
+        }
+
+        public void ApplyMismatchesProfileToAllRecords()
+        {
+            PagedGrid.ApplyProfile(dc.DataGridMultiRowModel.ListItems, comparisonID, currentProfile);
+        }
+
+        public void ApplyLatestProfile(bool reportSuccess = true)
+        {
+            onApplyLatestProfile?.Invoke(comparisonID, ref currentProfile);
+            ApplyMismatchesProfileToAllRecords();
+            if (reportSuccess)
+            {
+                DialogService.ReportSuccess("Applying latest profile successfully completed", "");
+            }
+        }
+
+        private void ApplyClick(object sender, RoutedEventArgs e)
+        {
+            onApplyClicked(true);
+        }
+
+        public void onApplyClicked(bool throwException = false)
+        {
+            if (PagedGrid.Apply(currentProfile, comparisonID, paramsDataGrid, allApprovalStatusRecords, allExceptionStatusRecords, newMismatchesProfile, throwException))
+            {
+                onApplyPressed?.Invoke(comparisonID, true);
+            }
+        }
+    }
+}

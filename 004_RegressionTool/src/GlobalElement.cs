@@ -1,0 +1,7 @@
+namespace RegressionTool
+{
+    /// <summary>A global element of a web service's schema.</summary>
+    public class GlobalElement
+    {
+    }
+}

@@ -1,0 +1,28 @@
+using System;
+using SolmeNex.Core;
+using SolmeNex.DataExchange;
+
+namespace XPanels.Controls
+{
+    public static class FileWorker
+    {
+        /// <summary>
+        /// The content of a server file: "" when it does not exist, "[ERROR]: ..." when it cannot
+        /// be read.
+        /// </summary>
+        public static string GetFileData(string path)
+        {
+            try
+            {
+                FileManager fm = new FileManager { CustomErrorPopupOwner = Utils.SubActiveWindow };
+                if (string.IsNullOrEmpty(fm.GetListFiles(path, true))) return "";
+                FileManager.FileInfo fi = fm.ReadFile(path);
+                return fi.isNegative ? "[ERROR]: " + fi.message : fi.FileData ?? "";
+            }
+            catch (Exception ex)
+            {
+                return "[ERROR]: " + ex.Message;
+            }
+        }
+    }
+}

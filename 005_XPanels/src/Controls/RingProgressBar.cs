@@ -1,0 +1,11 @@
+using SolmeNex.Controls;
+
+namespace XPanels.Controls
+{
+    /// <summary>
+    /// The running progress indicator of the panel's waiting block.
+    /// </summary>
+    public class RingProgressBar : CProgressBar
+    {
+    }
+}

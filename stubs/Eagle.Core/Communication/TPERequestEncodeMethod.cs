@@ -1,0 +1,9 @@
+// Stand-in for Eagle.Core.Communication.TPERequestEncodeMethod of the maker's core library.
+namespace Eagle.Core.Communication
+{
+    public enum TPERequestEncodeMethod
+    {
+        URL,
+        PostBody
+    }
+}
