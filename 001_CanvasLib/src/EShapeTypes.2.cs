@@ -275,6 +275,11 @@ namespace CanvasLib {
       W3A1_EndEvent,
       W3A1_IntermediateCatchEventTimerEvent,
       W3A1_IntermediateThrowDataEvent,
+
+      // Names the test workflow editor gives kinds above; GetTypeInfo names a kind by its first name.
+      ShapeTask = xTask,
+      ShapeWorkflowTask = xTask,
+      Begin_Evaluation = xWorkflowBegin,
     }
     #endregion
 

@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 using System.Text.RegularExpressions;
 
 namespace CanvasLib
@@ -24,7 +26,8 @@ namespace CanvasLib
             EShapeTypeInfo info;
             if (typeInfos.TryGetValue(type, out info)) return info;
 
-            string name = type.ToString();
+            // The first name declared for the code; other names of a kind come after it.
+            string name = typeof(SubType).GetFields(BindingFlags.Public | BindingFlags.Static).Where(f => (SubType)f.GetValue(null) == type).Select(f => f.Name).FirstOrDefault() ?? type.ToString();
             if (name.Length > 1 && name[0] == 'x' && char.IsUpper(name[1])) name = name.Substring(1);
             string title = Regex.Replace(name.Replace('_', ' '), "(?<=[a-z0-9])(?=[A-Z])|(?<=[A-Z])(?=[A-Z][a-z])", " ").Trim();
             title = Regex.Replace(title, " +", " ");

@@ -45,13 +45,16 @@ namespace CanvasLib
         }
 
         /// <summary>
-        /// The "settings" entry of the task the sheet belongs to.
+        /// The "settings" entry of the task the sheet belongs to; it is kept as "settingsFromTask" in
+        /// the data store until the shape is saved.
         /// </summary>
         public bool TryToGetSettingsFromTask(out string settings)
         {
             settings = null;
             Dictionary<string, string> ds = ctx is IDrawingCanvas ? (ctx as IDrawingCanvas).GetParentTaskDataStore() : null;
-            return ds != null && ds.TryGetValue("settings", out settings) && !string.IsNullOrEmpty(settings);
+            if (ds == null || !ds.TryGetValue("settings", out settings) || string.IsNullOrEmpty(settings)) return false;
+            dataStore["settingsFromTask"] = settings;
+            return true;
         }
 
         public bool TryToUpdateTaskSettings(string settings)
@@ -140,6 +143,12 @@ namespace CanvasLib
             get { return _visibility; }
             set
             {
+                // The size before folding is the one unfolding gives back.
+                if (value == Visibility.Collapsed && _visibility == Visibility.Visible && height > collapsed_height)
+                {
+                    expanded_height = height;
+                    expanded_width = width;
+                }
                 _visibility = value;
                 ApplySizes();
                 if (content != null) content.Visibility = value;

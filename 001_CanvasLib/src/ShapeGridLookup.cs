@@ -46,6 +46,7 @@ namespace CanvasLib
             if (info.ContainsKey("expanded_width")) expanded_width = info.GetDouble("expanded_width");
             CreateContent();
             fillGrid(info.GetObject("base_data_in"), info.GetObject("base_data_out"));
+            if (info.ContainsKey("_visibility") && !info.GetBool("_visibility")) IsVisibile = Visibility.Collapsed;
         }
 
         public ShapeGridLookup(Canvas ctx, double x, double y, EShapeTypes.SubType type)
@@ -66,6 +67,8 @@ namespace CanvasLib
             _slotareas_top_offset = _slot_height;
             width = expanded_width;
             height = expanded_height;
+            inSlotAreas.Clear();
+            outSlotAreas.Clear();
             content = new GridLookup(this, width, height - _head_height, _slot_height);
             content.OnRowClick += (s, e) => { if (OnRowClick != null) OnRowClick(this, e); };
         }

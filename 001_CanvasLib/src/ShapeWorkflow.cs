@@ -92,9 +92,54 @@ namespace CanvasLib
             return attachments.FirstOrDefault(a => a.getRect().Contains(new Point(mx, my)));
         }
 
+        /// <summary>
+        /// The workflow properties (columns of the workflow property grid) that apply to a step of
+        /// this kind: the schedule and run options of a workflow's begin, the own settings of each
+        /// kind of task, and the notification and condition options every task has.
+        /// </summary>
         public List<string> GetAvailableWorkflowPropertiesByShapeType()
         {
-            return EShapeTypes.IsWorkFlowItem(type) ? Enum.GetNames(typeof(WorkflowPropsEnum.WorkflowProps)).ToList() : new List<string>();
+            var p = new List<string>();
+            switch (type)
+            {
+                case EShapeTypes.SubType.xWorkflowBegin:
+                case EShapeTypes.SubType.xWorkflowBegin_Scheduler:
+                    p.AddRange(new[] { WorkflowPropsEnum.SCHEDULE_TYPE, WorkflowPropsEnum.SCHEDULE_INTERVAL, WorkflowPropsEnum.SCHEDULE_TIMES, WorkflowPropsEnum.SCHEDULE_DAYS,
+                        WorkflowPropsEnum.SCHEDULE_EXPRESSION, WorkflowPropsEnum.MAILS_LIST, WorkflowPropsEnum.ALLOW_MULTI_LOAD, WorkflowPropsEnum.CANCEL_JOBS,
+                        WorkflowPropsEnum.RESTART_ON_COMPLETE, WorkflowPropsEnum.AUTOPROCESS_EXTERNAL_DATA, WorkflowPropsEnum.WRF_PREFIX, WorkflowPropsEnum.SINGLE_INCOMING_FILE });
+                    return p;
+                case EShapeTypes.SubType.xPaceEvent:
+                    p.AddRange(new[] { WorkflowPropsEnum.PACE_TYPE, WorkflowPropsEnum.PACE_NAME, WorkflowPropsEnum.EVENT_EXEC_TIMEOUT });
+                    break;
+                case EShapeTypes.SubType.xStarEvent:
+                    p.AddRange(new[] { WorkflowPropsEnum.STAR_NAME, WorkflowPropsEnum.EVENT_EXEC_TIMEOUT });
+                    break;
+                case EShapeTypes.SubType.xCustomCM:
+                    p.AddRange(new[] { WorkflowPropsEnum.CM_STREAM_NAME, WorkflowPropsEnum.CM_DELIVERY_STREAM, WorkflowPropsEnum.CM_SYNC_EXECUTION,
+                        WorkflowPropsEnum.CM_COUNT, WorkflowPropsEnum.CM_CORR_ID, WorkflowPropsEnum.CUSTOM_CM_PARS });
+                    break;
+                case EShapeTypes.SubType.xTaskXSLT:
+                    p.AddRange(new[] { WorkflowPropsEnum.CUSTOM_XSLT_PATH, WorkflowPropsEnum.MANUAL_INCLUDED_TAGS, WorkflowPropsEnum.USING_OVERLAY,
+                        WorkflowPropsEnum.OVERLAY_LIST, WorkflowPropsEnum.HIDE_OVERLAY_LIST });
+                    break;
+                case EShapeTypes.SubType.xTask_Unpacker:
+                case EShapeTypes.SubType.xTask_Move:
+                    p.AddRange(new[] { WorkflowPropsEnum.DELETE_SOURCE, WorkflowPropsEnum.DESTINATION_DIRECTORY, WorkflowPropsEnum.DESTINATION_DIRECTORY_PATH, WorkflowPropsEnum.ARCHIVE_FORMAT });
+                    break;
+                case EShapeTypes.SubType.xSetParam:
+                    p.Add(WorkflowPropsEnum.SET_PARAM);
+                    break;
+                case EShapeTypes.SubType.xWorkflowInclude:
+                    p.AddRange(new[] { WorkflowPropsEnum.EXEC_WORKFLOW_NAME, WorkflowPropsEnum.INCLUDEPATH, WorkflowPropsEnum.RELATIVEPATHTYPE });
+                    break;
+                case EShapeTypes.SubType.xGatewayDecision:
+                    p.Add(WorkflowPropsEnum.CONDITION);
+                    return p;
+            }
+            if (EShapeTypes.IsWorkFlowItem(type) && type != EShapeTypes.SubType.xWorkflowEnd)
+                p.AddRange(new[] { WorkflowPropsEnum.SEND_NOTIF, WorkflowPropsEnum.DATATASK_NOTIF, WorkflowPropsEnum.RESPONSE_NOTIF, WorkflowPropsEnum.ASK_NOTIF,
+                    WorkflowPropsEnum.SERVICENOW_ALERTS_PARS, WorkflowPropsEnum.COND_TO_EXEC, WorkflowPropsEnum.OVERDETERMINED_PARAMS, WorkflowPropsEnum.SKIP_CANCEL });
+            return p;
         }
 
         /// <summary>

@@ -22,7 +22,6 @@ namespace RegressionTool
 {
 	public static partial class Utils
 	{
-		public static IUtils UtilsWrapper = new UtilsWrapper();
 		private static Random RANDOM = new Random((int)DateTime.Now.Ticks);
 
 		public static bool ExportWorkflows(IEnumerable<string> workflowNames)
@@ -293,11 +292,6 @@ namespace RegressionTool
 			}
 
 			return endpointCfgs;
-		}
-
-		public class EOFException : Exception
-		{
-			public EOFException() : base() { }
 		}
 
 		private static HashSet<string> HTML_ONLY_NAMES = new HashSet<string>() 

@@ -13,29 +13,33 @@ namespace RegressionTool
     /// </summary>
     public static partial class Utils
     {
-        public static byte[] ExecuteHTTPRequest(string url, string method, Dictionary<string, string> headers, CookieContainer cookieContainer, out HttpStatusCode responseCode, bool escapeUriString = true, bool enablelog = false)
+        public static IUtils UtilsWrapper = new UtilsWrapper();
+
+        public static byte[] ExecuteHTTPRequest(string url, string method, Dictionary<string, string> headers, CookieContainer cookieContainer, out HttpStatusCode responseCode, bool escapeUriString = true, bool enablelog = false, bool silent = false, bool showToastError = false)
         {
-            return ExecuteHTTPRequest(url, method, headers, cookieContainer, (byte[])null, out responseCode, escapeUriString, enablelog);
+            return ExecuteHTTPRequest(url, method, headers, cookieContainer, (byte[])null, out responseCode, escapeUriString, enablelog, silent, showToastError);
         }
 
-        /// <summary>With <paramref name="enablelog"/> the request and its answer's status are traced.</summary>
-        public static byte[] ExecuteHTTPRequest(string url, string method, Dictionary<string, string> headers, CookieContainer cookieContainer, byte[] requestData, out HttpStatusCode responseCode, bool escapeUriString = true, bool enablelog = false)
+        /// <summary>
+        /// With <paramref name="enablelog"/> the request and its answer's status are traced, with
+        /// <paramref name="showToastError"/> an answer that is no success is traced as an error, and
+        /// <paramref name="silent"/> traces nothing.
+        /// </summary>
+        public static byte[] ExecuteHTTPRequest(string url, string method, Dictionary<string, string> headers, CookieContainer cookieContainer, byte[] requestData, out HttpStatusCode responseCode, bool escapeUriString = true, bool enablelog = false, bool silent = false, bool showToastError = false)
         {
             byte[] result = UtilsWrapper.ExecuteHTTPRequest(url, method, headers, cookieContainer, requestData, out responseCode, escapeUriString);
-            if (enablelog)
-                Trace.WriteLine($"{method} {url}: {(int)responseCode} {responseCode}");
+            TraceHTTPRequest(method, url, responseCode, enablelog, silent, showToastError);
             return result;
         }
 
         /// <summary>The request body is written by <paramref name="writeRequest"/> straight into the request stream.</summary>
-        public static byte[] ExecuteHTTPRequest(string url, string method, Dictionary<string, string> headers, CookieContainer cookieContainer, Action<Stream> writeRequest, out HttpStatusCode responseCode, bool escapeUriString = true, bool enablelog = false)
+        public static byte[] ExecuteHTTPRequest(string url, string method, Dictionary<string, string> headers, CookieContainer cookieContainer, Action<Stream> writeRequest, out HttpStatusCode responseCode, bool escapeUriString = true, bool enablelog = false, bool silent = false, bool showToastError = false)
         {
             HttpWebRequest request = CreateHTTPRequest(escapeUriString ? Uri.EscapeUriString(url) : url, method, headers, cookieContainer);
             using (var stream = request.GetRequestStream())
                 writeRequest(stream);
             byte[] result = ReadHTTPResponse(SendHTTPRequest(request, null), out responseCode);
-            if (enablelog)
-                Trace.WriteLine($"{method} {url}: {(int)responseCode} {responseCode}");
+            TraceHTTPRequest(method, url, responseCode, enablelog, silent, showToastError);
             return result;
         }
 
@@ -60,6 +64,13 @@ namespace RegressionTool
                 token.ThrowIfCancellationRequested();
                 return SendHTTPRequest(request, requestData);
             }
+        }
+
+        private static void TraceHTTPRequest(string method, string url, HttpStatusCode responseCode, bool enablelog, bool silent, bool showToastError)
+        {
+            bool failed = (int)responseCode < 200 || (int)responseCode > 299;
+            if (!silent && (enablelog || (showToastError && failed)))
+                Trace.WriteLine($"{(failed ? "HTTP error: " : "")}{method} {url}: {(int)responseCode} {responseCode}");
         }
 
         private static HttpWebRequest CreateHTTPRequest(string url, string method, Dictionary<string, string> headers, CookieContainer cookieContainer)

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Xml;
+using System.Xml.Serialization;
 
 namespace RegressionTool
 {
@@ -41,6 +43,27 @@ namespace RegressionTool
                 string name = nameOf(child);
                 List<XmlElement> sameNamed = children.Where(c => nameOf(c) == name).ToList();
                 AddPathsInXPathForm(child, Join(path, name == null || sameNamed.Count == 1 ? name : name + "[" + sameNamed.IndexOf(child) + "]"), nameOf, paths);
+            }
+        }
+
+        /// <summary>The text of a CDATA section ("&lt;![CDATA[text]]&gt;" gives "text"); other text comes back as it is.</summary>
+        public static string CDATADecode(string data)
+        {
+            const string OPEN = "<![CDATA[", CLOSE = "]]>";
+            string trimmed = data.Trim();
+            return trimmed.StartsWith(OPEN) && trimmed.EndsWith(CLOSE) ? trimmed.Substring(OPEN.Length, trimmed.Length - OPEN.Length - CLOSE.Length) : data;
+        }
+
+        /// <summary>The object serialized as XML, without a declaration and without namespaces.</summary>
+        public static string GetRawXMLSerilizationString(object value)
+        {
+            var namespaces = new XmlSerializerNamespaces();
+            namespaces.Add(string.Empty, string.Empty);
+            using (var text = new StringWriter())
+            {
+                using (var writer = XmlWriter.Create(text, new XmlWriterSettings { OmitXmlDeclaration = true }))
+                    new XmlSerializer(value.GetType()).Serialize(writer, value, namespaces);
+                return text.ToString();
             }
         }
 

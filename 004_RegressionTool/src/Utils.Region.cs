@@ -1,8 +1,13 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Newtonsoft.Json.Linq;
+using RegressionTool.Components.Forms;
+using RegressionTool.Components.Parsers;
+using RegressionTool.Editors;
 using RegressionTool.Editors.AdvancedTestSetEditor;
+using RegressionTool.Editors.TestSuites;
 using SolmeNex.DataExchange;
 
 namespace RegressionTool
@@ -105,6 +110,37 @@ namespace RegressionTool
         {
             LoadTestCasesInfoFiles();
             return ReadTestCasesIdsList();
+        }
+
+        /// <summary>The listing of a region folder (below the region root): its file names under "files".</summary>
+        public static Dictionary<string, string[]> GetFolderListingByDirManager(string folder)
+        {
+            return new Dictionary<string, string[]> { { "files", Tester.GetFilesList(folder, "EXPR#GetDirRoot()").ToArray() } };
+        }
+
+        /// <summary>
+        /// The workflows that the editor's test case, or the test cases of its test plan, can
+        /// export with them, merged by name.
+        /// </summary>
+        public static IEnumerable<WorkflowItem> GetExportConfigurations(IEditorWindow editorWindow)
+        {
+            JObject info = LoadInfoFile(editorWindow);
+            IEnumerable<string> definitionPaths = editorWindow is IEditorTestCaseWindow
+                ? new[] { TestCaseInfo.ReadTestCaseDfinitionFilePath(info) }
+                : LoadTestCasesInfoData(new TestSuiteModel(info).IncludedTestCases.Select(x => x.ID), false).Values.Select(x => x.DefinitionFilePath);
+            return TestCaseDefinition.GetExportConfigurations(definitionPaths.Select(LoadTestCaseDefinitionFromPath).ToList());
+        }
+
+        /// <summary>
+        /// Names for the columns of a delimited file without a header row: Column1 to ColumnN,
+        /// N being the most columns of a data record (the header and footer rows left out).
+        /// </summary>
+        public static IList<string> generateDelimitedHeader(DelimitedParser parser, int headerRowsCount, int footerRowsCount, string columnSeparator)
+        {
+            int columns = 0;
+            for (int i = headerRowsCount; i < parser.RecordCount - footerRowsCount; i++)
+                columns = Math.Max(columns, parser.GetRecord(i).Count);
+            return Enumerable.Range(1, columns).Select(i => "Column" + i).ToList();
         }
 
         /// <summary>The upper-cased names of the region's test suites and plans, or of its test cases.</summary>

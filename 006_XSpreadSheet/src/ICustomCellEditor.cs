@@ -24,16 +24,11 @@ namespace XSpreadSheet
         /// </summary>
         Vertical = 3,
         /// <summary>
-        /// The row numbers run along the top; the bars are laid out across.
+        /// Layouts the panel grids ask for. Like Vertical they leave the bars where they are; as
+        /// row number orientation, neither Left nor Right, they show no row numbers.
         /// </summary>
         Horizontal = 4,
-        /// <summary>
-        /// New rows are added at the top.
-        /// </summary>
         TopDown = 5,
-        /// <summary>
-        /// New rows are added at the bottom.
-        /// </summary>
         BottomUp = 6,
     }
     /// <summary>

@@ -41,6 +41,7 @@ namespace RegressionTool.Tests
         [InlineData(SubType.xTaskXSLT, "Task XSLT", "TaskXSLT")]
         [InlineData(SubType.xFxMsgExchangeDB_SQL, "Fx Msg Exchange DB SQL", "FxMsgExchangeDBSQL")]
         [InlineData(SubType.notinit, "notinit", "notinit")]
+        [InlineData(SubType.xTask, "Task", "Task")]
         public void TypeInfoNamesAKindAfterItsSubType(SubType type, string title, string nameBase)
         {
             EShapeTypeInfo info = EShapeTypes.GetTypeInfo(type);

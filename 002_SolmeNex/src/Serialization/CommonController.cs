@@ -3,7 +3,6 @@ namespace SolmeNex.Serialization {
     using System.Collections.Generic;
     using System.IO;
     using System.Linq;
-    using AutoMapper;
     using SolmeNex.Core;
     using SolmeNex.Interfaces;
     using Newtonsoft.Json;

@@ -3,6 +3,7 @@ using SolmeNex.Core;
 using static RegressionTool.MismatchesProfileParser;
 using Newtonsoft.Json.Linq;
 using RegressionTool.Components.ComparisonDialogs;
+using RegressionTool.Components.Controls;
 using RegressionTool.Components.Helpers;
 using RegressionTool.Components.Parsers;
 using RegressionTool.Components.View;

@@ -101,6 +101,7 @@ namespace RegressionTool.Components
             filteredLeftOnlyRecordIDsList = filteredLeftOnlyRecordIDs.ToList();
             filteredRightRecordIDsList = filteredRightRecordIDs.ToList();
             CalculateNumberOfPages();
+            System.Windows.Data.BindingOperations.SetBinding(paramsDataGrid.parametersDataGrid, ItemsControl.ItemsSourceProperty, new System.Windows.Data.Binding("ListItems") { Source = dc.DataGridMultiRowModel });
             BuildViewForPage(0);
             parametersCommentsStatus.ItemsSource = Utils.GetEmptyCommentsStatusView();
             // The status counts read every record, so they are made in the background.

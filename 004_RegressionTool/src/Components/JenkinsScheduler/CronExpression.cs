@@ -84,6 +84,12 @@ namespace RegressionTool.Components.JenkinsScheduler
             return $"{Minute} {Hour} * * {dayList}";
         }
 
+        /// <summary>The cron string, as the schedule list shows it.</summary>
+        public override string ToString()
+        {
+            return BuildCronString();
+        }
+
         public object Clone()
         {
             var clone = new CronExpression { minute = minute, hour = hour };

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Windows.Controls;
 using RegressionTool.Components.ComparisonDialogs;
-using XMLGridComparisonDialogFull;
 using RegressionTool.Components.Scheduler;
 using RegressionTool.Components.Forms;
 
@@ -89,8 +88,8 @@ namespace RegressionTool.Components.ViewModel
             }
         }
 
-        private ObservableCollection<XMLGridComparisonDialogFull.ListItem> _ListItemsXml = new ObservableCollection<XMLGridComparisonDialogFull.ListItem>();
-        public ObservableCollection<XMLGridComparisonDialogFull.ListItem> ListItemsXml
+        private ObservableCollection<ComparisonDialogHelper.ListItem> _ListItemsXml = new ObservableCollection<ComparisonDialogHelper.ListItem>();
+        public ObservableCollection<ComparisonDialogHelper.ListItem> ListItemsXml
         {
             get { return _ListItemsXml; }
             set

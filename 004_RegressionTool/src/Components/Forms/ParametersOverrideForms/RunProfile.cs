@@ -170,7 +170,7 @@ namespace RegressionTool.Components.Forms.ParametersOverrideForms
                             FileData = parametersJsonArray.ToString(Formatting.Indented)
                         }
                     },
-                    SolmeNex.DataExchange.FileManager.ProcessMode.File, null);
+                    SolmeNex.DataExchange.FileManager.ProcessMode.AUTO, null);
 
                 // This path is what callers pass to Run and UpdateInfoFile.
                 return path;

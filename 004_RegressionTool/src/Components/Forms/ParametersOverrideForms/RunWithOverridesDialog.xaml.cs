@@ -1,5 +1,4 @@
 using System.Windows.Controls;
-using RegressionTool.Common.Logs;
 using RegressionTool.Components.Helpers;
 using System;
 using System.ComponentModel;

@@ -1,9 +1,8 @@
 using Newtonsoft.Json.Linq;
-using RegressionTool.Common.Logs;
 using RegressionTool.Commands;
 using RegressionTool.Components.Helpers;
 using RegressionTool.Editors;
-using RegressionTool.Managers.TCManager;
+using SolmeNex.Windows;
 using System;
 using System.Collections.Generic;
 using System.IO;
