@@ -299,68 +299,6 @@ namespace RegressionTool
 
 		private static System.Windows.Media.Color foreground => System.Windows.Media.Colors.Black;
 
-		public class Data
-		{
-			public DataType dataType;
-			public string formatDetails;
-			public Data(DataType dataType, string formatDetails)
-			{
-				this.dataType = dataType;
-				this.formatDetails = formatDetails;
-			}
-		}
-
-		public class DifferenceDescription
-		{
-			public string originalElement;
-			public string reportingElement;
-			public string comment;
-			public DifferenceType differenceType;
-			public ClassificationType classificationType;
-		}
-
-		public class PerformanceTestCaseData 
-		{
-			public string FeedType { get; set; }
-			public string Parameters { get; set; }
-			public string Users { get; set; }
-			public string Runs { get; set; }
-			public string Records { get; set; }
-			public string Rate { get; set; }
-			public string AverageResourceConsumption { get; set; }
-			public string MemoryOverall { get; set; }
-			public string MemoryPerProcess { get; set; }
-			public string CPUOverall { get; set; }
-			public string CPUPerProcess { get; set; }
-			public string URL { get; set; }
-			public string RequestFileName { get; set; }
-			public string ResultMetricsFileName { get; set; }
-			public string LogFileName { get; set; }
-			public string RequestPayload { get; set; }
-			public string RequestHeaders { get; set; }
-			public string RequestMethod { get; set; }
-			public string LSCPU { get; set; }
-			public string Mount { get; set; }
-			public string Mean { get; set; }
-			public string Mean90 { get; set; }
-			public string Deviation { get; set; }
-			public string Deviation90 { get; set; }
-			public string TotalRequests { get; set; }
-			public string FailedRequests { get; set; }
-			public string TotalRequestsProcessingTime { get; set; }
-			public string SuccessfullySentMessages { get; set; }
-			public string AcksToProcess { get; set; }
-			public string SuccessfullyProcessedACKs { get; set; }
-			public string TsrsToProcess { get; set; }
-			public string SuccessfullyProcessedTSRs { get; set; }
-			public string ExtractsToProcess { get; set; }
-			public string SuccessfullyProcessedextracts { get; set; }
-			public string ReceivedACKs { get; set; }
-			public string ReceivedTSRs { get; set; }
-			public string ReceivedExtracts { get; set; }
-			public string DetailedFileName { get; set; }
-			public bool IsUpdated { get; set; } = false;
-		}
 		public class LogEntry
 		{
 			public string message;
@@ -539,27 +477,6 @@ namespace RegressionTool
 			return false;
 		}
 
-		public static List<string> GetValuesOfXmlElementByName(XmlElement xmlElementToSearch, string nodeNameToSearch)
-		{
-			var nodeValues = new List<string>();
-			XmlNodeList elementsList = xmlElementToSearch.GetElementsByTagName(nodeNameToSearch);
-			int numberOfElements = elementsList.Count;
-			if (numberOfElements == 0)
-			{
-				// Returns null, not an empty list, when no element matches. Callers must check for
-				// null.
-				return null;
-			}
-			else
-			{
-				for (int i = 0, size = elementsList.Count; i < size; i++)
-				{
-					nodeValues.Add(elementsList.Item(i).InnerText);
-				}
-				return nodeValues;
-			}
-		}
-
 		public static string Base64Encode(string plainText)
 		{
 			var plainTextBytes = System.Text.Encoding.UTF8.GetBytes(plainText);
@@ -572,49 +489,6 @@ namespace RegressionTool
 			return System.Text.Encoding.UTF8.GetString(base64EncodedBytes);
 		}
 		
-		public static string GetBase64EncryptedPassword(string password)
-		{
-			using (MemoryStream memoryStream = new MemoryStream())
-			{
-				// The result carries the "base64aes~" marker so the decrypt method can strip it.
-				// An empty string means the encryption failed.
-				bool result = Encrypt.EncryptDataBase64(Eagle.Core.Utils.StrUtils.StringUTF8ToStream(password), memoryStream, true, Encoding.UTF8.GetBytes("ENCRYPTION_KEY_PLACEHOLDER"));
-				if (result)
-				{
-					return "base64aes~" + Eagle.Core.Utils.StrUtils.StreamToString(memoryStream);
-				}
-				return string.Empty;
-			}
-		}
-		
-		public static string GetBase64DecryptedPassword(string password)
-		{
-			using (MemoryStream memoryStream = new MemoryStream())
-			{
-				// The marker is removed wherever it occurs, so input without it is decrypted
-				// as-is. An empty result means decryption failed.
-				bool result = Encrypt.EncryptDataBase64(Eagle.Core.Utils.StrUtils.StringUTF8ToStream(password.Replace("base64aes~", "")), memoryStream, false, Encoding.UTF8.GetBytes("ENCRYPTION_KEY_PLACEHOLDER"));
-				if (result)
-				{
-					return Eagle.Core.Utils.StrUtils.StreamToString(memoryStream);
-				}
-				return string.Empty;
-			}
-		}
-
-		public static string Base64EncryptDecryptDataWithEagleKey(string data, bool isEncrypt)
-		{
-			using (MemoryStream memoryStream = new MemoryStream())
-			{
-				bool result = Encrypt.EncryptDataBase64(Eagle.Core.Utils.StrUtils.StringUTF8ToStream(data), memoryStream, isEncrypt, Encoding.UTF8.GetBytes("ENCRYPTION_KEY_PLACEHOLDER"));
-				if (result)
-				{
-					return Eagle.Core.Utils.StrUtils.StreamToString(memoryStream);
-				}
-				return string.Empty;
-			}
-		}
-
 		public static string EncodeRuleExpression(string value)
 		{
 			// The replacements must stay the mirror of those in DecodeRuleExpression. The order
@@ -669,25 +543,6 @@ namespace RegressionTool
 			
 			// Non-enum values yield an empty string.
 			return string.Empty;
-		}
-
-		public static string GetErrorDetails(Exception ex)
-		{
-			if (ex is AggregateException)
-			{
-				string retUserError = string.Empty;
-				foreach (Exception paralelEx in (ex as AggregateException).InnerExceptions)
-				{
-					retUserError += paralelEx.Message + "; ";
-				}
-				return retUserError;
-			}
-			else
-			{
-				// For non-aggregate exceptions only the inner message is returned. This is null
-				// when there is no inner exception.
-				return ex.InnerException?.Message;
-			}								
 		}
 
 		public static void CreatePriorCurrentProfiles(FileInfo profileFileInfo)

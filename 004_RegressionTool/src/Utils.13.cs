@@ -28,31 +28,6 @@ namespace RegressionTool
             NON_UNIQUE_JOIN
         }
 
-        public enum ClassificationType
-        {
-            NONE,
-            RESOLVED,
-            IGNORE,
-            KNOWN_ISSUE,
-            TRIAGE,
-            NOT_REVIEWED,
-            CRITICAL_ISSUE
-        }
-
-        public enum DataType
-        {
-            CHARACTER,
-            NUMERIC,
-            DATE
-        }
-
-        public enum DifferenceType
-        {
-            MISSING,
-            EXTRA,
-            DIFF
-        }
-
         public enum ActionType
         {
             DELETEFILES,

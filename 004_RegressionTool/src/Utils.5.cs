@@ -203,35 +203,6 @@ namespace RegressionTool
         }
 
         /// <summary>
-        /// Splits comment message (2023-04-24T18:15:14.517Z: Some message: John Doe) into parts: comment date, comment message and user
-        /// </summary>
-        public static void splitCommentMessage(string originalMessage, out string commentDate, out string commentMessage, out string commenter)
-        {
-            commentDate = null;
-            commentMessage = null;
-            commenter = null;
-
-            if (originalMessage == null)
-                return;
-
-            //New format: ISO 8601 datetime " + ":" + {user-defined message} + " + ":" + <user info>
-            int firstIndexOfColon = originalMessage.IndexOf(':');
-            int lastIndexOfColon = originalMessage.LastIndexOf(':');
-            // With no colon or only one colon, the whole text is the message, and date and
-            // commenter stay null.
-            if (firstIndexOfColon == -1 || firstIndexOfColon == lastIndexOfColon)
-            {
-                //Comment is not prefixed with date, this can be in case if imported bundle was bundled with older version
-                commentMessage = originalMessage;
-            }
-            else
-            {
-                commentDate = originalMessage.Substring(0, firstIndexOfColon);
-                commentMessage = originalMessage.Substring(firstIndexOfColon + 1, lastIndexOfColon - firstIndexOfColon - 1);
-                commenter = originalMessage.Substring(lastIndexOfColon + 1);
-            }
-        }
-        /// <summary>
         /// Converts a 1-based column number to letters in bijective base 26. For 28: (28-1)%26=1
         /// gives 'B', then (28-1)/26=1 gives 'A', so the result is "AB". 26 gives "Z". Zero or a
         /// negative number gives an empty string.

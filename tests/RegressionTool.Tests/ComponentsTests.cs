@@ -1,7 +1,17 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading.Tasks;
+using RegressionTool.Components.Helpers;
+using RegressionTool.Components.Parsers;
 using RegressionTool.Components.Controls.Forms;
 using RegressionTool.Components.Forms.ParametersOverrideForms;
+using RegressionTool.Components.Forms.PublishConfigurationsForms;
+using Newtonsoft.Json.Linq;
 using RegressionTool.Components.JenkinsScheduler;
 using Xunit;
 
@@ -100,6 +110,242 @@ namespace RegressionTool.Tests
             Assert.Contains("'Endpoint' is not one of its available values", error);
             Assert.Contains("'Users' is defined more than once", error);
             Assert.True(new TcExternalInterface(new[] { parameters[1] }).IsValid(out error));
+        }
+
+        /// <summary>
+        /// A server on this machine that answers one request with the given status and body, and
+        /// hands back what it was sent.
+        /// </summary>
+        private static (string url, Task<(string method, string path, string auth, string body)> request) ServeOnce(HttpStatusCode status, string body)
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            var listener = new HttpListener();
+            listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+            listener.Start();
+            var request = Task.Run(() =>
+            {
+                var context = listener.GetContext();
+                string sent = new StreamReader(context.Request.InputStream).ReadToEnd();
+                var result = (context.Request.HttpMethod, context.Request.RawUrl, context.Request.Headers["Authorization"], sent);
+                byte[] answer = Encoding.UTF8.GetBytes(body);
+                context.Response.StatusCode = (int)status;
+                context.Response.ContentLength64 = answer.Length;
+                context.Response.KeepAlive = false;
+                context.Response.OutputStream.Write(answer, 0, answer.Length);
+                context.Response.Close();
+                listener.Stop();
+                return result;
+            });
+            return ($"http://127.0.0.1:{port}", request);
+        }
+
+        [Fact]
+        public void Artifactory_ListsOnlyLocalRepositories()
+        {
+            var server = ServeOnce(HttpStatusCode.OK, "[{key:'libs',type:'LOCAL'},{key:'mirror',type:'remote'},{key:'data',type:'local'}]");
+
+            var repositories = ArtifactoryRestApiHelper.GetAvailableRepositories(server.url, "Basic abc");
+
+            Assert.Equal(new[] { "libs", "data" }, repositories);
+            Assert.Equal(("GET", "/api/repositories", "Basic abc", ""), server.request.Result);
+        }
+
+        [Fact]
+        public void Artifactory_ErrorStatusFailsTheListing()
+        {
+            var server = ServeOnce(HttpStatusCode.Unauthorized, "{}");
+
+            var error = Assert.Throws<Exception>(() => ArtifactoryRestApiHelper.GetAvailableRepositories(server.url, "Basic abc"));
+            Assert.Contains("Reason: Unauthorized", error.Message);
+        }
+
+        [Theory]
+        [InlineData(HttpStatusCode.Created, true)]
+        [InlineData(HttpStatusCode.OK, false)]
+        public void Artifactory_DeploySendsTheEscapedFileNameAndNeedsCreated(HttpStatusCode status, bool deployed)
+        {
+            var server = ServeOnce(status, "{}");
+
+            if (deployed)
+                Assert.True(ArtifactoryRestApiHelper.DeployArtifact(server.url, "Basic abc", "repo", "dir/a b+c.zip", Encoding.UTF8.GetBytes("content")));
+            else
+                Assert.Throws<Exception>(() => ArtifactoryRestApiHelper.DeployArtifact(server.url, "Basic abc", "repo", "dir/a b+c.zip", Encoding.UTF8.GetBytes("content")));
+            Assert.Equal(("PUT", "/repo/dir/a%20b%2Bc.zip", "Basic abc", "content"), server.request.Result);
+        }
+
+        private static string WriteTempFile(string content)
+        {
+            string path = Path.Combine(Path.GetTempPath(), "rt-parser-" + Guid.NewGuid().ToString("N") + ".txt");
+            File.WriteAllText(path, content);
+            return path;
+        }
+
+        [Fact]
+        public void DelimitedParser_SplitsQuotedAndEmptyFields()
+        {
+            var parser = new DelimitedParser(WriteTempFile("h1,h2\nc,\"d,e\"\na,\n\"x\"\"y\",z"), "\n", ",");
+            parser.CreateRecordsMarkup();
+
+            Assert.Equal(4, parser.RecordCount);
+            Assert.Equal(new[] { "h1", "h2" }, parser.GetRecord(0));
+            Assert.Equal(new[] { "c", "d,e" }, parser.GetRecord(1));
+            Assert.Equal(new[] { "a", "" }, parser.GetRecord(2));
+            Assert.Equal(new[] { "x\"y", "z" }, parser.GetRecord(3));
+        }
+
+        [Fact]
+        public void DelimitedParser_ReadsMultiCharacterSeparators()
+        {
+            var parser = new DelimitedParser(WriteTempFile("a||b\r\nc||d\r\n"), "\r\n", "||");
+            parser.CreateRecordsMarkup();
+
+            Assert.Equal(2, parser.RecordCount);
+            Assert.Equal(new[] { "c", "d" }, parser.GetRecord(1));
+        }
+
+        [Fact]
+        public void TagvalueParser_GivesEachRecordAsTagsAndValues()
+        {
+            var parser = new TagvalueParser(WriteTempFile("id=1|name=A\nid=2|name=B|extra=x"), "\n", "|", "=");
+            parser.CreateRecordsMarkup();
+
+            Assert.Equal(2, parser.RecordCount);
+            var record = parser.GetRecord(1);
+            Assert.Equal("2", record["id"]);
+            Assert.Equal("B", record["name"]);
+            Assert.Equal("x", record["extra"]);
+        }
+
+        [Fact]
+        public void JSONParser_FindsTheRecordsAtThePathAndFlattensThem()
+        {
+            var parser = new JSONParser(WriteTempFile("{\"meta\":{\"n\":2},\"items\":[{\"id\":1,\"name\":\"A\\\"q\",\"tags\":[\"t1\",\"t2\"]},{\"id\":2,\"sub\":{\"v\":true}}]}"), "/items/");
+            parser.CreatePagesMarkup();
+
+            Assert.Equal(2, parser.RecordCount);
+            var first = parser.GetParsedRecord(0);
+            var second = parser.GetParsedRecord(1);
+            Assert.Equal(new[] { "id[0]", "name[0]", "tags[0]/[0]", "tags[0]/[1]" }, first.Keys);
+            Assert.Equal("1", first["id[0]"]);
+            Assert.Equal("A\\\"q", first["name[0]"]);
+            Assert.Equal("t2", first["tags[0]/[1]"]);
+            Assert.Equal("true", second["sub[0]/v[0]"]);
+        }
+
+        [Theory]
+        [InlineData("", "https://g/r/src/dev/a/b/estar/tpe/dynamic/msgcenter/auto_tester/testcaseinfo/TC1.cfg")]
+        [InlineData("release", "https://g/r/src/release/a/b/estar/tpe/dynamic/msgcenter/auto_tester/testcaseinfo/TC1.cfg")]
+        public void SourceControlLink_PointsAtTheTestCaseFileOfTheBranch(string targetBranch, string expected)
+        {
+            var link = new SourceControlLink("https://g/r", "dev", "a\\\\b\\", targetBranch, "", "");
+
+            Assert.Equal(expected, link.GetSCMLink("TC1"));
+            Assert.Equal("https://g/r/src/dev/a/b", link.Link);
+        }
+
+        [Fact]
+        public void SourceControlLink_ReadsLegacyLinksAndWritesCredentialsOnlyWhenGiven()
+        {
+            var legacy = new SourceControlLink(JObject.Parse("{url:'https://host',repositoryOwner:'team',repository:'cfg',branch:'main',path:'p'}"));
+            Assert.True(legacy.IsLegacy);
+            Assert.Equal("https://host/team/cfg/", legacy.Url);
+
+            var written = legacy.BuildLinkObject();
+            Assert.Equal("Git", (string)written["type"]);
+            Assert.Null(written["user"]);
+            var withPassword = new SourceControlLink("u", "b", "p", "", "bob", "secret").BuildLinkObject();
+            Assert.Equal("bob", (string)withPassword["user"]);
+            Assert.Throws<ArgumentNullException>(() => new SourceControlLink(null));
+        }
+
+        [Fact]
+        public void Jenkins_RunNowAsksThePluginServerAndGivesTheBuildNumber()
+        {
+            var server = ServeOnce(HttpStatusCode.OK, "{status:'success',buildNumber:'7'}");
+
+            Assert.Equal("7", JenkinsApiHelper.RunNow(server.url, "Basic abc", "S1"));
+            Assert.Equal(("GET", "/ci-api/schedule/S1/runNow", "Basic abc", ""), server.request.Result);
+        }
+
+        [Theory]
+        [InlineData("{status:'failed',message:'busy'}", "busy")]
+        [InlineData("{status:'queued'}", "Unexpected status 'queued'")]
+        [InlineData("{}", "Status node is missing")]
+        public void Jenkins_RunNowFailsOnAnAnswerThatIsNoSuccess(string answer, string reason)
+        {
+            var server = ServeOnce(HttpStatusCode.OK, answer);
+
+            var error = Assert.Throws<Exception>(() => JenkinsApiHelper.RunNow(server.url, "Basic abc", "S1"));
+            Assert.Contains(reason, error.Message);
+        }
+
+        [Fact]
+        public void Jenkins_AddScheduleSendsNoParametersAndEmptyRegionsWhenNoneAreGiven()
+        {
+            var server = ServeOnce(HttpStatusCode.OK, "{status:'success'}");
+
+            JenkinsApiHelper.AddSchedule(server.url, "Basic abc", "S1", "P-1", "0 6 * * *", new Dictionary<string, string>(), null);
+
+            var sent = server.request.Result;
+            Assert.Equal(("POST", "/ci-api/schedule"), (sent.method, sent.path));
+            var body = JObject.Parse(sent.body);
+            Assert.Null(body["customParams"]);
+            Assert.Empty((JArray)body["regions"]);
+            Assert.Equal("0 6 * * *", (string)body["cron"]);
+        }
+
+        [Fact]
+        public void JenkinsSchedule_IsReadFromThePluginServerAndWrittenBackTheSame()
+        {
+            var read = JObject.Parse("{schName:'S1',tpName:'Plan',jiraItem:'P-1',cron:'30 6 * * 1-5',regions:['r1','r2'],customParams:[{name:'DistributionDefinition',value:'d.json'},{name:'ParameterOverridesProfilePath',value:'p.cfg'}]}");
+            var item = new JenkinsSchedulerItem(read, null);
+
+            Assert.Equal("", item.IsValid());
+            var written = item.BuildScheduleObj();
+            Assert.Equal("30 6 * * 1,2,3,4,5", (string)written["cron"]);
+            Assert.Equal("P-1", (string)written["jiraItem"]);
+            Assert.Equal(new[] { "r1", "r2" }, ((JArray)written["regions"]).Select(x => (string)x));
+            Assert.Equal(2, ((JArray)written["customParams"]).Count);
+        }
+
+        [Theory]
+        [InlineData("", "'Schedule Name' is not specified.")]
+        [InlineData("a b", "must contain only A-Z")]
+        public void JenkinsSchedule_IsValidNamesTheBrokenRules(string name, string expected)
+        {
+            var item = new JenkinsSchedulerItem((JenkinsScheduler)null) { Name = name };
+            item.Cron.IsAllDays = false;
+
+            string errors = item.IsValid();
+            Assert.Contains(expected, errors);
+            Assert.Contains("'Day of the Week' is not specified", errors);
+            Assert.Contains("Region address(es) is not specified", errors);
+            Assert.Contains("can not be longer then 100", new JenkinsSchedulerItem((JenkinsScheduler)null) { Name = new string('a', 101) }.IsValid());
+        }
+
+        [Fact]
+        public void Jira_ActualLinkTakesTheKeyAndIdTheServerReports()
+        {
+            var server = ServeOnce(HttpStatusCode.OK, "{id:'10042',key:'NEW-5'}");
+
+            var link = JIRARestApiHelper.GetActualJiraLink(server.url, "bob", "enc", "Basic abc", "OLD-5");
+
+            Assert.Equal(("GET", "/rest/api/2/issue/OLD-5?fields=key", "Basic abc", ""), server.request.Result);
+            Assert.Equal("NEW-5", link.IssueKey);
+            Assert.Equal("10042", link.IssueId);
+            Assert.Equal(server.url + "/browse/NEW-5", link.Link);
+        }
+
+        [Fact]
+        public void Jira_ActualLinkFailsOnAnErrorStatus()
+        {
+            var server = ServeOnce(HttpStatusCode.NotFound, "{errorMessages:['no issue']}");
+
+            var error = Assert.Throws<Exception>(() => JIRARestApiHelper.GetActualJiraLink(server.url, "bob", "enc", "Basic abc", "OLD-5"));
+            Assert.StartsWith("Failed to actual issue id", error.Message);
         }
     }
 }

@@ -1,5 +1,7 @@
+using System;
 using System.Linq;
 using System.Text;
+using RegressionTool.Components.Helpers;
 using RegressionTool.Editors;
 using RegressionTool.Editors.DISTestCase;
 using RegressionTool.Editors.TemplatedTestCase;
@@ -65,6 +67,162 @@ namespace RegressionTool.Tests
             Assert.Equal(extracts.OrderBy(x => x), extracts);
             Assert.Contains("FinancialEvent", FeedTypeConverter.GetFeedTypesList(null, ActionType.Load));
             Assert.Empty(FeedTypeConverter.GetFeedTypesList(null, GenerateActionType.CustomWorkflow));
+        }
+
+        [Theory]
+        [InlineData("<LOT_EGL_GEN_INTERFACE/>", "WarehouseOpenLotXMLDBAPI")]
+        [InlineData("<POS_EGL_GEN_INTERFACE/>", "WarehousePositionXMLDBAPI")]
+        [InlineData("<trades><trade><objectType> Trade </objectType></trade></trades>", "Trade")]
+        [InlineData("<trades/>", "UNKNOWN")]
+        [InlineData("not xml", "UNKNOWN")]
+        public void Test_TakesItsObjectTypeFromItsData(string data, string objectType)
+        {
+            var test = new Test(Encoding.UTF8.GetBytes(data), "t1");
+            Assert.Equal(objectType, test.getObjectType());
+            Assert.Equal(Test.TestState.INITIAL, test.getState());
+        }
+
+        [Fact]
+        public void Test_SetState_KeepsThePreviousStateAndTheTime()
+        {
+            var test = new Test("t1", "Trade", "route");
+            var time = new DateTime(2024, 1, 2, 3, 4, 5);
+            test.setState(Test.TestState.LOAD, time);
+            test.setState(Test.TestState.POST_LOAD, time.AddSeconds(1));
+            Assert.Equal(Test.TestState.POST_LOAD, test.getState());
+            Assert.Equal(Test.TestState.LOAD, test.getLastReceivedState());
+            Assert.Equal(time.AddSeconds(1), test.getLastReceivedLogTime());
+        }
+
+        [Fact]
+        public void JiraLink_ReadsABrowserLink_AndWritesCredentialsOnlyWithAPassword()
+        {
+            var link = new JiraLink("https://tracker.example/browse/P-1");
+            Assert.Equal("https://tracker.example", link.Url);
+            Assert.Equal("P-1", link.IssueKey);
+            Assert.Equal("https://tracker.example/browse/P-1", link.Link);
+            Assert.Null(link.BuildLinkObject()["user"]);
+
+            var saved = new JiraLink(new JiraLink("https://tracker.example", "P-2", "42", "bob", "secret").BuildLinkObject());
+            Assert.Equal("P-2", saved.IssueKey);
+            Assert.Equal("42", saved.IssueId);
+            Assert.Equal("bob", saved.User);
+        }
+
+        [Fact]
+        public void CommentsLibrary_ReusesFreedIDs_AndWritesCommentsInIDOrder()
+        {
+            var library = new CommentsLibrary("[{\"leftFileID\":\"f1\",\"comments\":[{\"id\":2,\"message\":\"m2\"},{\"id\":5,\"message\":\"m5\"}]}]");
+            var entry = library.GetCommentLibraryEntry("f1");
+            Assert.Equal(1, entry.GetFirstAvailableID());
+            Assert.Equal(5, entry.GetMaximalUsedID());
+
+            Assert.Equal(1, entry.AddComment("new"));
+            Assert.Null(entry.AddComment("m2"));
+            Assert.Equal(5, entry.GetIDByComment("m5"));
+
+            Assert.True(entry.DeleteComment("m2"));
+            Assert.Contains("m2", entry.DeletedComments);
+            Assert.Equal(2, entry.AddComment("again"));
+
+            Assert.Equal("[{\"leftFileID\":\"f1\",\"comments\":[{\"id\":1,\"message\":\"new\"},{\"id\":2,\"message\":\"again\"},{\"id\":5,\"message\":\"m5\"}]}]",
+                library.ToString());
+        }
+
+        private const string CellLine = "{\"entryType\":\"error\",\"target\":\"cell\",\"testCaseName\":\"tc1\",\"keyValues\":[{\"key\":\"id\",\"value\":\"7\"}]," +
+            "\"namePathType\":\"name\",\"mismatchType\":\"diff\",\"node\":\"price\",\"comment\":\"COMMENT\",\"currentCommentID\":-1}";
+
+        private static MismatchesProfileParser ParseProfile(string comment)
+        {
+            var parser = new MismatchesProfileParser();
+            parser.Parse(";tc1\r\n" + CellLine.Replace("COMMENT", comment) + "\r\n", null, null);
+            return parser;
+        }
+
+        [Fact]
+        public void MismatchesProfileParser_ReadsACellLine_AndWritesItBackWithItsLibraryID()
+        {
+            var parser = ParseProfile("hello");
+            var entry = Assert.Single(parser.Profile.ProfileEntries.Values);
+            Assert.Equal(MismatchesProfileParser.EntryType.CRITICAL_ISSUE, entry.EntryType);
+            Assert.Equal(MismatchesProfileParser.TargetType.CELL, entry.TargetType);
+
+            Assert.Equal(";tc1" + Environment.NewLine +
+                "{\"entryType\":\"error\",\"target\":\"cell\",\"testCaseName\":\"tc1\",\"keyValues\":[{\"key\":\"id\",\"value\":\"7\"}]," +
+                "\"approvalStatus\":{\"isApproved\":\"N\"},\"namePathType\":\"name\",\"mismatchType\":\"diff\",\"node\":\"price\"," +
+                "\"comment\":\"hello\",\"currentCommentID\":1}" + Environment.NewLine,
+                parser.Profile.ToString());
+            Assert.Equal("[{\"leftFileID\":\"tc1\",\"comments\":[{\"id\":1,\"message\":\"hello\"}]}]",
+                parser.Profile.CurrentCommentsLibrary.ToString());
+
+            parser.Profile.Delete("tc1");
+            Assert.Empty(parser.Profile.ProfileEntries);
+            Assert.Null(parser.Profile.CurrentCommentsLibrary.GetCommentLibraryEntry("tc1"));
+        }
+
+        [Fact]
+        public void MismatchesProfile_Merge_LetsTheLeftEntryWin_AndKeepsTheRightNumbering()
+        {
+            var left = ParseProfile("left text").Profile;
+            var right = ParseProfile("right text").Profile;
+
+            var merged = MismatchesProfileParser.MismatchesProfile.MergeProfiles(left, right, true, null);
+
+            var comment = Assert.Single(Assert.Single(merged.ProfileEntries.Values).Comments.Values);
+            Assert.Equal("left text", comment.CurrentCommentMessage);
+            Assert.Equal(2, comment.CurrentCommentMessageID);
+            Assert.Equal("[{\"leftFileID\":\"tc1\",\"comments\":[{\"id\":1,\"message\":\"right text\"},{\"id\":2,\"message\":\"left text\"}]}]",
+                merged.CurrentCommentsLibrary.ToString());
+        }
+
+        private static System.Xml.XmlElement Xml(string text)
+        {
+            var doc = new System.Xml.XmlDocument();
+            doc.LoadXml(text);
+            return doc.DocumentElement;
+        }
+
+        [Fact]
+        public void ProgressStatus_ReadsAStepReport()
+        {
+            var status = new ProgressStatus(Xml("<processing><status>success</status><updateTimestamp>10-20-30</updateTimestamp>" +
+                "<message><![CDATA[ok]]></message><startDateTime>2024-01-01-10-00-00</startDateTime><endDateTime>2024-01-01-10-00-30</endDateTime>" +
+                "<processingTime>12500</processingTime><numberOfRecords>5</numberOfRecords></processing>"));
+            Assert.Equal(ProgressStatus.StatusType.PROCESSING, status.Type);
+            Assert.Equal(ProgressStatus.State.SUCCESS, status.Status);
+            Assert.Equal("ok", status.Message);
+            Assert.Equal(TimeSpan.FromSeconds(30), status.Duration);
+            Assert.Equal("5", status.NumberOfRecords);
+            // 12.5 s rounds to even.
+            Assert.Equal("12s\ntotal records - 5", status.TimeProcessingString);
+        }
+
+        [Fact]
+        public void ProgressStatus_ReadsComparisonCounts_WithMinusOneForMissingOnes()
+        {
+            var status = new ProgressStatus(Xml("<comparison><status>warning</status><updateTimestamp>10-20-30</updateTimestamp><message/>" +
+                "<currentComparisonStatistic><totalDiffs>3</totalDiffs><totalMissed>x</totalMissed></currentComparisonStatistic>" +
+                "<currentDetailedComparisonStatistic><detailedComparisonStatistic><comparisonID>c1</comparisonID><totalExtra>4</totalExtra>" +
+                "</detailedComparisonStatistic><detailedComparisonStatistic><totalExtra>9</totalExtra></detailedComparisonStatistic>" +
+                "</currentDetailedComparisonStatistic></comparison>"));
+            Assert.Equal(ProgressStatus.State.WARNING, status.Status);
+            Assert.Equal(string.Empty, status.Message);
+            Assert.Equal(3, status.CurrentRunSummaryComparisonStatisticalData.Diffs);
+            Assert.Equal(-1, status.CurrentRunSummaryComparisonStatisticalData.LeftOnly);
+            var detailed = Assert.Single(status.CurrentRunDetailedComparisonStatisticalData);
+            Assert.Equal("c1", detailed.Key);
+            Assert.Equal(4, detailed.Value.RightOnly);
+            Assert.Null(status.PriorRunSummaryComparisonStatisticalData);
+        }
+
+        [Fact]
+        public void ProgressStatus_FindsOnlyDirectChildrenByLowercaseName_AndRejectsUnknownSteps()
+        {
+            Assert.True(ProgressStatus.containsElementForStatusType(ProgressStatus.StatusType.COMPARISON, Xml("<s><load/><comparison/></s>"), out var element));
+            Assert.Equal("comparison", element.Name);
+            Assert.False(ProgressStatus.containsElementForStatusType(ProgressStatus.StatusType.LOAD, Xml("<s><a><load/></a><Load/></s>"), out element));
+            Assert.Null(element);
+            Assert.Throws<Exception>(() => new ProgressStatus(Xml("<unpack><status>success</status></unpack>")));
         }
     }
 }

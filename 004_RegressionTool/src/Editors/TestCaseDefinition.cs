@@ -11,6 +11,7 @@ using RegressionTool.Components.Helpers;
 using RegressionTool.Editors.DISTestCase;
 using RegressionTool.Editors.TemplatedTestCase;
 using RegressionTool.Editors.TestSuites;
+using RegressionTool.Editors.TestCaseTemplates.EBS_Holdings;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -2244,7 +2245,7 @@ namespace RegressionTool.Editors
             return multiExtractParametersArray;
         }
 
-        private static JArray BuildStepsDefinitionsArray(TestCasePhase phase)
+        internal static JArray BuildStepsDefinitionsArray(TestCasePhase phase)
         {
             var stepsDefinitionsArray = new JArray();
             if (phase != null && phase.Steps.Count > 0)

@@ -58,7 +58,8 @@ namespace RegressionTool.Components.ComparisonDialogs
         /// </summary>
         public static void ShowStatuses(DataGrid exceptionGrid, DataGrid approvalGrid, UIElement warning, ref Dictionary<int, string> exceptionStatuses, ref Dictionary<int, string> approvalStatuses, Func<Dictionary<int, string>> loadExceptionStatuses, Func<Dictionary<int, string>> loadApprovalStatuses)
         {
-            if (exceptionStatuses == null || warning.Visibility == Visibility.Visible)
+            // May run off the UI thread, so the warning is read through the dispatcher.
+            if (exceptionStatuses == null || Application.Current.Dispatcher.Invoke(() => warning.Visibility == Visibility.Visible))
             {
                 exceptionStatuses = loadExceptionStatuses();
                 approvalStatuses = loadApprovalStatuses();

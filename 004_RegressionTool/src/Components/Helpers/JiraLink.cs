@@ -39,6 +39,10 @@ namespace RegressionTool.Components.Helpers
         {
         }
 
+        public JiraLink(JiraLink link) : this(link.Url, link.IssueKey, link.IssueId, link.User, link.EncryptedPassword)
+        {
+        }
+
         public JObject BuildLinkObject()
         {
             JObject obj = new JObject { { "type", "JIRA" }, { "url", Url }, { "key", IssueKey }, { "id", IssueId } };

@@ -5,15 +5,12 @@ using System.IO;
 using RegressionTool.Components.Controls.CustomComboBox;
 using RegressionTool.Components.Forms.DestinationManagerForms.Models;
 using RegressionTool.Components.Forms.ParametersOverrideForms;
-using RegressionTool.Components.Forms.ParametersOverrideForms.Models;
 using RegressionTool.Components.Helpers;
 using RegressionTool.Components.NotificationProfilesForms;
 using RegressionTool.Components.NotificationProfilesForms.Models;
 using RegressionTool.Components.NotificationProfilesForms.ViewModels;
 using RegressionTool.Commands;
-using Scheduler;
 using RegressionTool.Editors.TestSuites;
-using RegressionTool.Editors.ExecutionStatusTrackerEditor;
 using System.ComponentModel;
 
 namespace RegressionTool.Components.Scheduler {
@@ -33,7 +30,7 @@ namespace RegressionTool.Components.Scheduler {
     public Action<Action<IEnumerable<TestSuiteModel>>> RefreshAvailableTestPlans { get; set; }
 
     #region public Properties
-    public global::Scheduler.Schedule Model { get; private set; }
+    public Scheduler.Schedule Model { get; private set; }
 
     public string ScheduleName { get { return Model.ScheduleName; } set { Model.ScheduleName = value; } }
 
@@ -225,7 +222,7 @@ namespace RegressionTool.Components.Scheduler {
       }
     }
 
-    public Schedule_VM(IEnumerable<TestSuiteModel> testPlans) : this(new global::Scheduler.Schedule(), testPlans) { }
+    public Schedule_VM(IEnumerable<TestSuiteModel> testPlans) : this(new Scheduler.Schedule(), testPlans) { }
 
     #endregion
 
@@ -233,7 +230,7 @@ namespace RegressionTool.Components.Scheduler {
     /// The model must not be null. The test plans must not be null either, because line 225
     /// enumerates them.
     /// </summary>
-    public Schedule_VM(global::Scheduler.Schedule model, IEnumerable<TestSuiteModel> testPlans) {
+    public Schedule_VM(Scheduler.Schedule model, IEnumerable<TestSuiteModel> testPlans) {
       if (model == null)
         throw new System.ArgumentNullException("model");
 

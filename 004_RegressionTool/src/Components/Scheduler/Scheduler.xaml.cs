@@ -1,10 +1,7 @@
 using SolmeNex.Controls;
 using RegressionTool.Components.Controls.CustomComboBox;
-using RegressionTool.Components.Controls.EnumComboBox;
 using RegressionTool.Components.Forms.ParametersOverrideForms;
-using RegressionTool.Editors.Configuration;
 using RegressionTool.Editors.TestSuites;
-using RegressionTool.Utility;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -19,17 +16,13 @@ using System.Xml;
 using SolmeNex.Core;
 using SolmeNex.DataExchange;
 using RegressionTool.Components.Controls;
-using SolmeNex.Cache;
-using RegressionTool.Extensions;
 using static RegressionTool.Components.Scheduler.SchedulesPresenter;
 using RegressionTool.Components.Helpers;
 using Xceed.Wpf.Toolkit;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using static RegressionTool.Components.Forms.ParametersOverrideForms.RunProfileRecord;
-using RegressionTool.Components.Report.NotificationProfiles;
 using RegressionTool.Components.NotificationProfilesForms.Models;
-using RegressionTool.Editors.CircuitRunResultsViewer;
 using System.IO;
 
 namespace RegressionTool.Components.Scheduler

@@ -9,7 +9,6 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using LANRORO.Components;
 using System.Xml;
 using System.Xml.Serialization;
 using System.Xml.XPath;

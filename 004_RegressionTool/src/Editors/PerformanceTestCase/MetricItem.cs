@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web.Services.Description;
+using Newtonsoft.Json.Linq;
 using RegressionTool.Components.Helpers;
 
 namespace RegressionTool.Editors.PerformanceTestCase
@@ -92,6 +93,13 @@ namespace RegressionTool.Editors.PerformanceTestCase
         #endregion
 
         #region Services
+        /// <summary>The metric as a metrics collection lists it: its path, whether it is delegated, and its baselines.</summary>
+        public JObject BuildJSON()
+        {
+            return new JObject { ["name"] = string.IsNullOrEmpty(FullName) ? Name : FullName, ["isDelegated"] = IsDelegated,
+                ["baselines"] = new JArray((Baselines ?? new BaselineItem[0]).Select(x => x.BuildJSON())) };
+        }
+
         public MetricItem Clone()
         {
             // MemberwiseClone shares the list, the event delegate and the tolerance with the
@@ -155,8 +163,11 @@ namespace RegressionTool.Editors.PerformanceTestCase
         }
         #endregion
 
-        public string Name { get; private set; }
+        public string Name { get; set; }
         public string FullName { get; private set; }
+        /// <summary>A metric the workflow measures itself rather than the performance run.</summary>
+        public bool IsDelegated { get; set; }
+        public BaselineItem[] Baselines { get; set; }
         public int ConfigurationId { get; private set; }
         public int ElementId { get; private set; }
 

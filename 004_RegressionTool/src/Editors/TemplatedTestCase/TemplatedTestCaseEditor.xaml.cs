@@ -996,8 +996,8 @@ namespace RegressionTool.Editors.TemplatedTestCase
                         {
                             TargetFileName = fileName,
                             FileFolder = isBaseLineFile
-                                ? DataFileFolder.Baseline
-                                : DataFileFolder.Dataset,
+                                ? DataFileFolder.baseline
+                                : DataFileFolder.dataset,
                             URL = artifactoryLink.Url,
                             SourceFile = sourcePath
                         };

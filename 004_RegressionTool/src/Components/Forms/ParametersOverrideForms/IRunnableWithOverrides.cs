@@ -16,5 +16,6 @@ namespace RegressionTool.Components.Forms.ParametersOverrideForms
     public interface IRunnableWithOverridesTc : IRunnableWithOverrides
     {
         string TestCaseID { get; }
+        TcExternalInterface ExternalInterface { get; }
     }
 }

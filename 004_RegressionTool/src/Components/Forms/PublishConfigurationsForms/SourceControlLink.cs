@@ -1,5 +1,5 @@
 using Newtonsoft.Json.Linq;
-using RegressionTool.EMLRegressionTool.Utilities;
+using RegressionTool.PRIVARARegressionTool.Utilities;
 using System;
 using System.Linq;
 using System.Text.RegularExpressions;

@@ -9,6 +9,7 @@ using System.Xml.Linq;
 using RegressionTool.Commands;
 using RegressionTool.Components.Helpers;
 using RegressionTool.Editors.DISTestCase;
+using RegressionTool.Editors.TestCaseTemplates.EBS_Holdings;
 using System.IO;
 using SolmeNex.Core;
 using Microsoft.Win32;
@@ -365,7 +366,7 @@ namespace RegressionTool.Components.Forms.SampleResponceForm
                 }
 
                 // REST expects lowercase format names, while SOAP uses "JSON" or "WelriLor".
-                _ExtractParameters["OutputFormat"] = outputFormat == RegressionTool.Editors.DISTestCase.OutputFormat.JSON ? "json" : "welrilor";
+                _ExtractParameters["OutputFormat"] = outputFormat == OutputFormat.EagleJSON ? "json" : "welrilor";
             }
             else
             {
@@ -375,7 +376,7 @@ namespace RegressionTool.Components.Forms.SampleResponceForm
                 // Control-message requests get no OutputFormat key of their own.
                 if (serviceType == ServiceType.ExtractService)
                 {
-                    _ExtractParameters["OutputFormat"] = outputFormat == OutputFormat.JSON ? "JSON" : "WelriLor";
+                    _ExtractParameters["OutputFormat"] = outputFormat == OutputFormat.EagleJSON ? "JSON" : "WelriLor";
                 }
             }
 

@@ -99,7 +99,7 @@ namespace RegressionTool.Editors.TestCaseTemplates.PythonTransform
             Dictionary<string, string> workflowParameters = BuildWorkflowsParameters();
             // The incoming file is the only dataset passed to the processing workflow, and the
             // workflow parameters carry the Python module, class and optional row limit.
-            JObject processingWorkflow = TestCaseDefinition.BuildProcessingWorkflow(PROCESSING_WORKFLOW, false, new List<DataFile>() { IncomingFile }, null, false, workflowParameters, ActionType.CustomWorkflow, baselinesFilesFolderIdPrefix: null);
+            JObject processingWorkflow = TestCaseDefinition.BuildProcessingWorkflow(PROCESSING_WORKFLOW, false, new List<DataFile>() { IncomingFile }, null, false, workflowParameters, ActionType.CustomWorkflow);
             processingWorkflow.Add("runsCount", RunsCount);
             JArray metricsCollection = BuildMetricsColectionArray();
             processingWorkflow.Add("metricsCollection", metricsCollection);
