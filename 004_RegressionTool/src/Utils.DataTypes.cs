@@ -1,4 +1,5 @@
 using System;
+using System.Xml;
 
 namespace RegressionTool
 {
@@ -53,6 +54,71 @@ namespace RegressionTool
 			MISSING,
 			EXTRA,
 			DIFF
+		}
+
+		public delegate void NodeOperation(XmlNode node);
+
+		public enum RowState
+		{
+			MATCHED,
+			UNMATCHED,
+			MATCHED_WITHIN_TOLERANCE,
+			LEFT_ONLY,
+			RIGHT_ONLY,
+			DUPLICATE,
+			NON_UNIQUE_JOIN
+		}
+
+		public enum ActionType
+		{
+			DELETEFILES,
+			GETFILES,
+			LISTFILES,
+			GETFOLDERSLISTING,
+			EXECUTEDBREQUEST,
+			RUNCMDMGRCOMMAND,
+			LISTRUNS,
+			FILE_OPERATIONS,
+			MISMATCHES_PROFILES_OPERATIONS,
+			COPY_FOLDER,
+			FS_BATCH_FILE_OPERATION
+		}
+
+		public enum JMeterRequestType
+		{
+			SYNC_EXTRACT_HTTP_SAMPLER,
+			SYNC_EXTRACT_WELRILOR_API_CLIENT,
+			ASYNC_EXTRACT_WELRILOR_API_CLIENT,
+			IMPORT_SERVICE
+		}
+
+		public enum JMeterAssertionType
+		{
+			NONE,
+			EJM_STATUS_SOAP,
+			EJM_STATUS_REST_XML,
+			EJM_STATUS_REST_JSON
+		}
+
+		public enum ObjectType
+		{
+			XML,
+			XMLDBAPI,
+			TAGVALUE,
+			DELIMITED,
+			JSON,
+			File
+		}
+
+		public enum TestPlanTypeEnum
+		{
+			SIMPLE,
+			ADVANCED,
+			PERFORMANCE_EXTRACT,
+			PERFORMANCE,
+			ADHOC,
+			JMS_OUTBOUND,
+			JMS_INBOUND
 		}
 	}
 }

@@ -119,19 +119,6 @@ namespace RegressionTool
         }
 
         /// <summary>
-        /// The workflows that the editor's test case, or the test cases of its test plan, can
-        /// export with them, merged by name.
-        /// </summary>
-        public static IEnumerable<WorkflowItem> GetExportConfigurations(IEditorWindow editorWindow)
-        {
-            JObject info = LoadInfoFile(editorWindow);
-            IEnumerable<string> definitionPaths = editorWindow is IEditorTestCaseWindow
-                ? new[] { TestCaseInfo.ReadTestCaseDfinitionFilePath(info) }
-                : LoadTestCasesInfoData(new TestSuiteModel(info).IncludedTestCases.Select(x => x.ID), false).Values.Select(x => x.DefinitionFilePath);
-            return TestCaseDefinition.GetExportConfigurations(definitionPaths.Select(LoadTestCaseDefinitionFromPath).ToList());
-        }
-
-        /// <summary>
         /// Names for the columns of a delimited file without a header row: Column1 to ColumnN,
         /// N being the most columns of a data record (the header and footer rows left out).
         /// </summary>

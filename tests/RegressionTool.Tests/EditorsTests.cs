@@ -7,6 +7,7 @@ using RegressionTool.Editors.DISTestCase;
 using RegressionTool.Editors.PerformanceTestCase;
 using RegressionTool.Editors.TemplatedTestCase;
 using RegressionTool.Editors.TestCaseTemplates;
+using RegressionTool.Editors.TestCaseTemplates.JMSTemplates;
 using Xunit;
 
 namespace RegressionTool.Tests
@@ -121,6 +122,20 @@ namespace RegressionTool.Tests
             Assert.Equal("Percent", (string)json["toleranceType"]);
             Assert.Equal(20d, (double)json["rightMargin"]);
             Assert.Null(json["leftMargin"]);
+        }
+
+        [Fact]
+        public void JMSCompareRecord_KeepsADynamicBaselineThroughItsJson()
+        {
+            var record = new JMSCompareRecord { CompareType = JMSCompareType.BASELINE, BaselineFile = new DataFile("acks.xml"), MatchingDefinition = "m1" };
+
+            var read = new JMSCompareRecord(record.ToJSON());
+
+            Assert.Equal(FileType.Dynamic, read.BaselineFile.Type);
+            Assert.Equal("acks.xml", read.BaselineFile.Name);
+            Assert.Equal("m1", read.MatchingDefinition);
+            Assert.Equal("", read.IsValid());
+            Assert.NotEqual("", new JMSCompareRecord { CompareType = JMSCompareType.BASELINE }.IsValid());
         }
     }
 }

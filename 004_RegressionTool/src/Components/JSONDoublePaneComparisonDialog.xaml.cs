@@ -1,7 +1,5 @@
-using ComparisonHandoff;
 using SolmeNex;
 using SolmeNex.Core;
-using SolmeNex.Monitoring;
 using OfficeOpenXml;
 using OfficeOpenXml.Style;
 using RegressionTool.Components.Helpers;

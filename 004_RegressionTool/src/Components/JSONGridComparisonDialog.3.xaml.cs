@@ -14,6 +14,7 @@ using System.Collections.ObjectModel;
 using RegressionTool.Components.Parsers;
 using RegressionTool.Components.View;
 using RegressionTool.Components.ComparisonDialogs;
+using RegressionTool.Components.Controls;
 using static RegressionTool.Components.Helpers.DataGridHelper;
 
 namespace RegressionTool.Components

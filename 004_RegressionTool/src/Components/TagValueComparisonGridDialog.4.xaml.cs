@@ -1,6 +1,7 @@
 using SolmeNex.Core;
 using static RegressionTool.MismatchesProfileParser;
 using RegressionTool.Components.ComparisonDialogs;
+using RegressionTool.Components.Controls;
 using RegressionTool.Components.Helpers;
 using RegressionTool.Components.Parsers;
 using System;

@@ -1,5 +1,6 @@
 using SolmeNex.Core;
 using RegressionTool.Components.ComparisonDialogs;
+using RegressionTool.Components.Controls;
 using RegressionTool.Components.Helpers;
 using RegressionTool.Components.Parsers;
 using System;

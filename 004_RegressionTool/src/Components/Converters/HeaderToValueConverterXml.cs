@@ -1,6 +1,4 @@
 using RegressionTool.Components.ComparisonDialogs;
-using RegressionTool.Components.DataModel;
-using RegressionTool.Components.DataStore;
 using System;
 using System.Globalization;
 using System.Linq;
@@ -9,8 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Xml.XPath;
 using static RegressionTool.Components.ComparisonDialogs.ComparisonDialogHelper;
-using static RegressionTool.Components.DataModel.Constants;
-using static RegressionTool.Components.DataModel.ImportResults.XlsxHeaders;
 
 namespace RegressionTool.Components.Converters
 {
@@ -26,7 +22,7 @@ namespace RegressionTool.Components.Converters
             // The cell and its ContentPresenter are cast without checks, so a non-cell value or
             // other content would throw before the null check below.
             var cell = (value as DataGridCell);
-            var cellText = (cell.Content as ContentPresenter).Content as XMLGridComparisonDialogFull.ListItem;
+            var cellText = (cell.Content as ContentPresenter).Content as ComparisonDialogHelper.ListItem;
             if (cellText == null) return null;
             var linkItem = cellText.Items;
             var colName = (value as DataGridCell).Column.Header as string;
@@ -97,7 +93,7 @@ namespace RegressionTool.Components.Converters
         {
             StringBuilder tooltipText = new StringBuilder();
             var cell = (value as DataGridCell);
-            var cellText = (cell.Content as ContentPresenter).Content as XMLGridComparisonDialogFull.ListItem;
+            var cellText = (cell.Content as ContentPresenter).Content as ComparisonDialogHelper.ListItem;
             if (cellText == null) return null;
             var linkItem = cellText.Items;
             var colName = (value as DataGridCell).Column.Header as string;

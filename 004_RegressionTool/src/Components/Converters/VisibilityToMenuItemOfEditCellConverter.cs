@@ -1,8 +1,6 @@
-using BRILELIN.Controls.XmlEditorAndComparisonControl;
 using RegressionTool.Components.ComparisonDialogs;
-using RegressionTool.Components.Forms.CommentsLibraryEditor;
+using static RegressionTool.Components.Forms.CommentsLibraryEditor;
 using RegressionTool.Components.Scheduler;
-using RegressionTool.ConfigClasses;
 using System;
 using System.Globalization;
 using System.Windows;
@@ -29,7 +27,7 @@ namespace RegressionTool.Components.Converters
             {
                 return Visibility.Visible;
             }
-            else if (parameter.ToString().Equals("StatusesMenu") && value is XMLGridComparisonDialogFull.ListItem)
+            else if (parameter.ToString().Equals("StatusesMenu") && value is ComparisonDialogHelper.ListItem)
             {
                 return Visibility.Visible;
             }

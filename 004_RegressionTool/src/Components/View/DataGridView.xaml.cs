@@ -458,6 +458,7 @@ namespace RegressionTool.Components.View
                     result[unmatchedColumnsNumber].MatchWithTolerance += item.MatchWithTolerance;
                     result[unmatchedColumnsNumber].MatchWithTolerancePrecisionDiff += item.MatchWithTolerancePrecisionDiff;
                     result[unmatchedColumnsNumber].Total += item.Total;
+                    result[unmatchedColumnsNumber].SumColumnsParameterWithoutMismatch.Add(item);
 
                     result.Add(item);
                 }

@@ -1,4 +1,3 @@
-using EISiU.Helpers.Regions;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;

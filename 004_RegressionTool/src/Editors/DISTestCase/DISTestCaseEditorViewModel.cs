@@ -1,6 +1,7 @@
 using Newtonsoft.Json.Linq;
 using RegressionTool.Components.Controls.Forms;
 using RegressionTool.Components.Forms;
+using RegressionTool.Components.Forms.DataFiles;
 using RegressionTool.Components.Helpers;
 using RegressionTool.Editors.TestSuites;
 using System;

@@ -1,12 +1,8 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using RegressionTool.BackgroundWorkers;
 using RegressionTool.Components.Forms.ParametersOverrideForms;
 using RegressionTool.Components.Helpers;
-using RegressionTool.Components.Scheduler.SSHSupport;
-using RegressionTool.Editors.Documentation;
 using RegressionTool.Editors.TestSuites;
-using RegressionTool.Editors.TestSuites.Constants;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -16,13 +12,9 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using System.Windows;
-using static RegressionTool.Components.Scheduler.WelrilorHelper;
-using static RegressionTool.Components.Scheduler.SchedulerRecordPresenter;
-using static RegressionTool.Components.Scheduler.SSHSupport.WelrilorScheduler;
 using SolmeNex.Core;
 using static RegressionTool.Components.Scheduler.Scheduler;
 using static SolmeNex.Core.SQLRequests;
-using RegressionTool.Parsers;
 
 namespace RegressionTool.Components.Scheduler.Job
 {
