@@ -14,6 +14,7 @@ using RegressionTool.Components.PerformanceDashboard;
 using RegressionTool.Components.Helpers;
 using RegressionTool.Components.Workbench;
 using SolmeNex.Core;
+using SolmeNex.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Ribbon;
 using System.Windows.Forms;

@@ -1,4 +1,5 @@
 using SolmeNex.Core;
+using SolmeNex.Windows;
 using Newtonsoft.Json;
 using RegressionTool.Components.Forms;
 using RegressionTool.Components.Helpers;

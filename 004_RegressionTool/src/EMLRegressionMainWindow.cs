@@ -24,6 +24,7 @@ using System.Xml;
 using SolmeNex;
 using SolmeNex.DataExchange;
 using SolmeNex.Core;
+using SolmeNex.Windows;
 
 
 

@@ -1,4 +1,5 @@
 using Newtonsoft.Json.Linq;
+using SolmeNex.DataExchange;
 using RegressionTool.Components.Forms;
 using RegressionTool.Components.Forms.PublishConfigurationsForms;
 using RegressionTool.Components.Helpers;

@@ -9,6 +9,7 @@ namespace RegressionTool
     using System.Windows.Controls;
     using System.Windows.Input;
     using SolmeNex;
+    using SolmeNex.DataExchange;
     using static SolmeNex.DataExchange.FileManager;
     using Ionic.Zip;
     using FileInfo = SolmeNex.DataExchange.FileManager.FileInfo;

@@ -483,7 +483,7 @@ namespace RegressionTool
             SolmeNex.Windows.BrowseFileFolderWindow browseFileFolderDialog = new BrowseFileFolderWindow(
                 new Dictionary<string, string> { { ";", "Folder" } }, false, BrowseFileFolderWindow.ItemsLocations.RemoteRegion,
                 BrowseFileFolderWindow.ItemsLocations.RemoteRegion, "auto_tester/", processMode: BrowseFileFolderWindow.ProcessMode.PublishTestCase,
-                browseMode: BrowseFileFolderWindow.BrowserMode.FoldersOnly);
+                browserMode: BrowseFileFolderWindow.BrowserMode.FoldersOnly);
             browseFileFolderDialog.ItemWasSelected += (s, arg) =>
             {
                 if (!Utils.ExecuteActionInBackground(
@@ -496,7 +496,7 @@ namespace RegressionTool
                         success = PublishFunc(editorWindow, path,
                             arg.NameItem, false, allRelevantFiles, forceCopyProfile);
                     },
-                    titleBackground: "Publishing...", title: "Publish"))
+                    dialogMessage: "Publishing...", dialogCaption: "Publish"))
                 {
                     success = false;
                 }
@@ -571,7 +571,7 @@ namespace RegressionTool
             if (!Utils.ExecuteActionInBackground(
                 action: () => success = PublishFunc(editorWindow, editorWindow.SavePathInRegion, fileName,
                     saveTestPlanInNewDirect, allRelevantFiles, forceCopyProfile),
-                titleBackground: "Publishing...", title: "Publish"))
+                dialogMessage: "Publishing...", dialogCaption: "Publish"))
             {
                 success = false;
             }

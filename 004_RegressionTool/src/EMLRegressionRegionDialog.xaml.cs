@@ -405,8 +405,8 @@ namespace RegressionTool
                             CanvasLib.ImageHelper.ChangeIcon();
                         }
                     };
-                    // The selector passes the chosen plan name as arg.Arg.
-                    testPlanSelector.ItemWasSelected += (sender, arg) => open(arg.Arg);
+                    // The selector passes the chosen plan name as arg.TestPlanName.
+                    testPlanSelector.ItemWasSelected += (sender, arg) => open(arg.TestPlanName);
                     PopupGlobalChildWindow.Show(GlobalConfigs.mainWindow, sizeForm);
                     
                 }

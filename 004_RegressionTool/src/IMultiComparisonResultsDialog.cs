@@ -18,5 +18,11 @@ namespace RegressionTool
         void CheckOutRecordsByExpressionEditor();
         void CheckInRecords(bool checkInInBackground = true);
         void ApplyLatestProfile(bool reportSuccess = true);
+        CommentsLibrary.CommentsLibraryEntry GetCurrentCommentsLibraryEntry();
+        void UpdateMappings();
+        Dictionary<long, Dictionary<int, HeaderItem>> GetCommentsMapping();
+        void ApplyMismatchesProfileToAllRecords();
+        void onApplyClicked(bool throwException = false);
+        void HyperlinkClick(int displayIndex, HeaderItem headerItem);
     }
 }

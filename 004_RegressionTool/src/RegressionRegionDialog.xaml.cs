@@ -1,5 +1,6 @@
 using Aga.Controls.Tree;
 using SolmeNex.Core;
+using SolmeNex.DataExchange;
 using Newtonsoft.Json.Linq;
 using RegressionTool.Components;
 using RegressionTool.Components.Forms;

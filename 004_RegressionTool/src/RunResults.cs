@@ -86,7 +86,7 @@ namespace RegressionTool
         public void OpenMonitoring()
         {
             DateTime started = File.GetCreationTime(Utils.AddExtendedLengthPathPrefix(Folder + GlobalConfigs.PROGRESS_STATUSES_FILE_NAME)).Date;
-            GlobalConfigs.mainWindow.openMonitoring(CorrelationId, started, DateTime.Now, 0);
+            (GlobalConfigs.mainWindow as EMLRegressionMainWindow).openMonitoring(CorrelationId, started, DateTime.Now, 0);
         }
 
         public void Delete()

@@ -39,7 +39,7 @@ namespace RegressionTool
                 WSWelriLorAnsw answer;
                 if (isTestCase)
                 {
-                    var info = LoadInfoFile(bml.testName, PublishConfigurationsForms.TestEntityType.TestCase);
+                    var info = LoadInfoFile(bml.testName, Components.Forms.PublishConfigurationsForms.TestEntityType.TestCase);
                     TestCaseSummary summary = new TestCaseSummary(info);
                     files.AddRange(summary.RunProfiles.Select(x => x.Path));
                     var definition = LoadTestCaseDefinitionFromPath(summary.DefinitionFilePath);
@@ -50,7 +50,7 @@ namespace RegressionTool
                 else
                 {
                     var suiteInfo = LoadInfoFile(bml.testName,
-                        PublishConfigurationsForms.TestEntityType.TestSuite);
+                        Components.Forms.PublishConfigurationsForms.TestEntityType.TestSuite);
                     TestSuiteModel suite = new TestSuiteModel(suiteInfo);
                     files.AddRange(suite.RunProfiles.Select(x => x.Path));
                     var testCaseIds = suite.IncludedTestCases.Select(x => x.ID);

@@ -39,6 +39,17 @@ namespace Aga.Controls.Tree
             Dispatcher.Invoke(() => Items.Refresh());
         }
 
+        /// <summary>Expands the shown row whose item is content; safe to call from any thread.</summary>
+        public void ExpandNodeByContent(object content)
+        {
+            Dispatcher.Invoke(() =>
+            {
+                TreeNode node = rows.FirstOrDefault(row => Equals(row.Tag, content));
+                if (node != null)
+                    node.IsExpanded = true;
+            });
+        }
+
         internal void InsertRows(TreeNode node)
         {
             int index = rows.IndexOf(node);

@@ -347,5 +347,33 @@ namespace RegressionTool.Tests
             var error = Assert.Throws<Exception>(() => JIRARestApiHelper.GetActualJiraLink(server.url, "bob", "enc", "Basic abc", "OLD-5"));
             Assert.StartsWith("Failed to actual issue id", error.Message);
         }
+
+        [Fact]
+        public void HeaderItem_IsTheSameColumnByItsNamesAndOrdersByThem()
+        {
+            var byNames = new Dictionary<HeaderItem, string> { { new HeaderItem("Id", "ID", "a", "b", "c", "d", "e", "f", "g", "h"), "x" } };
+            Assert.Equal("x", byNames[new HeaderItem("Id", "ID", null, null)]);
+            Assert.False(byNames.ContainsKey(new HeaderItem("Id", null, null, null)));
+
+            var sorted = new SortedDictionary<HeaderItem, int> { { new HeaderItem("b", "a"), 1 }, { new HeaderItem("a", "z"), 2 }, { new HeaderItem(null, "a"), 3 } };
+            Assert.Equal(new[] { 3, 2, 1 }, sorted.Values);
+
+            var order = new Dictionary<string, int> { { "L", 4 } };
+            Assert.Equal(4, new HeaderItem("L", "R", order, new Dictionary<string, int> { { "R", 7 } }).OrderedRank);
+            Assert.Equal(7, new HeaderItem("X", "R", order, new Dictionary<string, int> { { "R", 7 } }).OrderedRank);
+        }
+
+        [Fact]
+        public void ColumnFilter_KeepsCheckedValuesOnly_AndComparesByInclusion()
+        {
+            var filter = new ColumnFilter(new List<ColumnFilterItem> { new ColumnFilterItem("A", true), new ColumnFilterItem("B", false), new ColumnFilterItem("", true) }, "Status");
+
+            Assert.Equal(new[] { "A" }, filter.FilteredValues);
+            Assert.True(filter.IsFiltered("A"));
+            Assert.False(filter.IsFiltered(null));
+            Assert.True(filter.CompareFilters(new ColumnFilter(new[] { "A", "C" }, "Status")));
+            Assert.False(new ColumnFilter(new[] { "A", "C" }, "Status").CompareFilters(filter));
+            Assert.True(new ColumnFilter(new[] { "A", "C" }, "Status").HasAllValues(new[] { "C" }));
+        }
     }
 }

@@ -36,6 +36,8 @@ namespace SolmeNex.Windows
             /// <summary>Folder and name of the file read.</summary>
             public string Name { get; set; }
             public string Content { get; set; }
+            /// <summary>Whether the file is one of the core items (the names a full browser shows in bold).</summary>
+            public bool IsBoldName { get; set; }
         }
 
         public class RoutedEventArgsForUploadItem : RoutedEventArgs
@@ -227,7 +229,7 @@ namespace SolmeNex.Windows
             {
                 try
                 {
-                    ItemWasDownloaded(this, new RoutedEventArgsForDownloadItem { Name = path, Content = Read(path) });
+                    ItemWasDownloaded(this, new RoutedEventArgsForDownloadItem { Name = path, Content = Read(path), IsBoldName = _coreItems.Contains(name) || _coreItems.Contains(FullPath(name)) });
                 }
                 catch (Exception ex)
                 {

@@ -16,6 +16,7 @@ using RegressionTool.Components.Helpers;
 using static RegressionTool.CommentsLibrary;
 using System.Globalization;
 using RegressionTool.Components.Controls;
+using RegressionTool.Components.Converters;
 using System.Xml.Linq;
 using static RegressionTool.MismatchesProfileParser;
 using OfficeOpenXml;

@@ -16,8 +16,8 @@ namespace RegressionTool.Components.Helpers
         public string RightHeaderForDataset { get; private set; }
         public string LeftHeaderForMismatchesProfile { get; private set; }
         public string RightHeaderForMismatchesProfile { get; private set; }
-        public string LeftPath { get; private set; }
-        public string RightPath { get; private set; }
+        public string LeftDisplayHeader { get; private set; }
+        public string RightDisplayHeader { get; private set; }
         public string LeftPhysicalHeader { get; private set; }
         public string RightPhysicalHeader { get; private set; }
         /// <summary>Position of the column in the grid as built.</summary>
@@ -50,7 +50,7 @@ namespace RegressionTool.Components.Helpers
         }
 
         public HeaderItem(string leftHeader, string rightHeader, string leftHeaderForDataset, string rightHeaderForDataset,
-            string leftHeaderForMismatchesProfile, string rightHeaderForMismatchesProfile, string leftPath, string rightPath,
+            string leftHeaderForMismatchesProfile, string rightHeaderForMismatchesProfile, string leftDisplayHeader, string rightDisplayHeader,
             string leftPhysicalHeader, string rightPhysicalHeader)
         {
             LeftHeader = leftHeader;
@@ -59,8 +59,8 @@ namespace RegressionTool.Components.Helpers
             RightHeaderForDataset = rightHeaderForDataset;
             LeftHeaderForMismatchesProfile = leftHeaderForMismatchesProfile;
             RightHeaderForMismatchesProfile = rightHeaderForMismatchesProfile;
-            LeftPath = leftPath;
-            RightPath = rightPath;
+            LeftDisplayHeader = leftDisplayHeader;
+            RightDisplayHeader = rightDisplayHeader;
             LeftPhysicalHeader = leftPhysicalHeader;
             RightPhysicalHeader = rightPhysicalHeader;
         }

@@ -77,8 +77,8 @@ namespace RegressionTool.Components.ViewModel
                 NotifyPropertyChanged("ListItemsSingleTagValue");
             }
         }
-        private ObservableCollection<GridElement> _ListItemsSingleXML = new ObservableCollection<GridElement>();
-        public ObservableCollection<GridElement> ListItemsSingleXML
+        private ObservableCollection<ComparisonDialogHelper.DelimitedItem> _ListItemsSingleXML = new ObservableCollection<ComparisonDialogHelper.DelimitedItem>();
+        public ObservableCollection<ComparisonDialogHelper.DelimitedItem> ListItemsSingleXML
         {
             get { return _ListItemsSingleXML; }
             set

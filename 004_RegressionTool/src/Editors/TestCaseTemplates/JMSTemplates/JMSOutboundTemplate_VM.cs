@@ -12,6 +12,7 @@ using RegressionTool.Components.Helpers;
 using System.Windows;
 using Environment = System.Environment;
 using System.Windows.Forms;
+using SolmeNex.Windows;
 using System.IO;
 using RegressionTool.Components.Forms;
 
