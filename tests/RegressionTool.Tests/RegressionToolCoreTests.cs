@@ -224,5 +224,35 @@ namespace RegressionTool.Tests
             Assert.Null(element);
             Assert.Throws<Exception>(() => new ProgressStatus(Xml("<unpack><status>success</status></unpack>")));
         }
+
+        [Fact]
+        public void Utils_GivesXPathFormPaths_NumberingOnlyRepeatedNames_AndSkippingTheWrapper()
+        {
+            var root = Xml("<WelriLor><r><a/><a><c/></a><b/></r></WelriLor>");
+            var paths = Utils.getPathsInXPathForm(root, null);
+            var r = (System.Xml.XmlElement)root.FirstChild;
+            Assert.Equal("r", paths[r]);
+            Assert.Equal("r/a[0]", paths[r.ChildNodes[0]]);
+            Assert.Equal("r/a[1]/c", paths[r.ChildNodes[1].FirstChild]);
+            Assert.Equal("r/b", paths[r.ChildNodes[2]]);
+
+            var doc = Xml("<doc><e n=\"x\"><e n=\"y\"/></e></doc>");
+            var dbPaths = Utils.getXMLDBAPIPathsInXPathForm(doc, "");
+            Assert.Equal("x/y", dbPaths[doc.FirstChild.FirstChild]);
+        }
+
+        [Fact]
+        public void Utils_SplitsCommentsAndDecodesCData()
+        {
+            Utils.splitCommentMessage("3/1/2020:ok:bob", out var date, out var message, out var commenter);
+            Assert.Equal(("3/1/2020", "ok", "bob"), (date, message, commenter));
+            Utils.splitCommentMessage("a:b", out date, out message, out commenter);
+            Assert.Equal(("a:b", null, null), (message, date, commenter));
+
+            Assert.Equal("text", Utils.CDATADecode(" <![CDATA[text]]> "));
+            Assert.Equal("plain", Utils.CDATADecode("plain"));
+            Assert.Null(Utils.GetValuesOfXmlElementByName(Xml("<a><b/></a>"), "c"));
+            Assert.Equal(new[] { "1", "2" }, Utils.GetValuesOfXmlElementByName(Xml("<a><b>1</b><c><b>2</b></c></a>"), "b"));
+        }
     }
 }

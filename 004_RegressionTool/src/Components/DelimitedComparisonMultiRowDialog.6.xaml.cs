@@ -18,7 +18,7 @@ namespace RegressionTool.Components
     /// <summary>
     /// Interaction logic for DelimitedComparisonMultiRowDialog.xaml
     /// </summary>
-    public partial class DelimitedComparisonMultiRowDialog : UserControl, IMultiComparisonResultsDialog
+    public partial class DelimitedComparisonMultiRowDialog
     {
         #region Content
 
