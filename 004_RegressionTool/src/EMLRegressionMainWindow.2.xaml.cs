@@ -201,13 +201,13 @@ namespace RegressionTool
                  GlobalConfigs.toolbarInfo.CurrentRunDialog.TabControl.SelectedContent is PerformanceDashboardDetailsForm ||
                  GlobalConfigs.toolbarInfo.CurrentRunDialog.TabControl.SelectedContent is TwoSidedXmlComparisonDialog ||
                  GlobalConfigs.toolbarInfo.CurrentRunDialog.TabControl.SelectedContent is JSONDoublePaneComparisonDialog ||
-                 GlobalConfigs.toolbarInfo.CurrentRunDialog.TabControl.SelectedContent is XMLGridComparisonDialogFull)) ||
+                 GlobalConfigs.toolbarInfo.CurrentRunDialog.TabControl.SelectedContent is XMLGridComparisonDialogFullNew)) ||
                 (GlobalConfigs.toolbarInfo.CurrentResultsViewerDialog != null &&
                 (GlobalConfigs.toolbarInfo.CurrentResultsViewerDialog.TabControl.SelectedContent is IMultiComparisonResultsDialog ||
                  GlobalConfigs.toolbarInfo.CurrentResultsViewerDialog.TabControl.SelectedContent is PerformanceDashboardDetailsForm ||
                  GlobalConfigs.toolbarInfo.CurrentResultsViewerDialog.TabControl.SelectedContent is TwoSidedXmlComparisonDialog ||
                  GlobalConfigs.toolbarInfo.CurrentResultsViewerDialog.TabControl.SelectedContent is JSONDoublePaneComparisonDialog ||
-                 GlobalConfigs.toolbarInfo.CurrentResultsViewerDialog.TabControl.SelectedContent is XMLGridComparisonDialogFull)))
+                 GlobalConfigs.toolbarInfo.CurrentResultsViewerDialog.TabControl.SelectedContent is XMLGridComparisonDialogFullNew)))
             {//new export to excel procedure
                 Microsoft.Win32.SaveFileDialog DialogSaveAs = new Microsoft.Win32.SaveFileDialog();
                 // The file dialog starts with a placeholder name; the .xlsx filter and default

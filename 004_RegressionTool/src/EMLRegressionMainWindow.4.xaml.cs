@@ -461,7 +461,7 @@ namespace RegressionTool
 			if (GlobalConfigs.toolbarInfo.CurrentEditorDialog != null && GlobalConfigs.toolbarInfo.CurrentEditorDialog.IsValid(true) &&
 				Utils.ExecuteActionInBackground(() =>
 				{
-					GlobalConfigs.toolbarInfo.CurrentRegionDialog.PublishToRegionInVersionSupportingTestSuites(skipSaving: true);
+					GlobalConfigs.toolbarInfo.CurrentRegionDialog.PublishToRegionInVersionSupportingTestSuites(skipNameCheck: true);
 				}, "Publishing to region...", "Publish", "Cancel"))
 			{
 				RunWithOverridesDialog.Show(runnableWithOverrides, (string profileFilePath) =>

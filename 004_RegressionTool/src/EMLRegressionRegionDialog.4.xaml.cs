@@ -328,7 +328,7 @@ namespace RegressionTool
                         }
 
                         // List of All testCase files
-                        var tempFiles = ListFiles(testCaseFolderInfo, testCaseFolderInfo.FullName, "/" + item.TestCaseName);
+                        var tempFiles = ListFiles(testCaseFolderInfo, testCaseFolderInfo.FullName, "/" + item.TestCaseName, null);
                         Files.AddRange(tempFiles);
 
                         // Testcase info

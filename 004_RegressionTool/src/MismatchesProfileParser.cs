@@ -12,7 +12,7 @@ namespace RegressionTool
 {
   public class MismatchesProfileParser
   {
-    public enum EntryType { CRITICAL_ISSUE, NOT_REVIEWED, TRIAGE, KNOWN_ISSUE, RESOLVED, IGNORE, COMPARISON_CONFIGURATION };
+    public enum EntryType { CRITICAL_ISSUE, NOT_REVIEWED, TRIAGE, KNOWN_ISSUE, RESOLVED, IGNORE, COMPARISON_CONFIGURATION, PREEXISTING_ERROR };
     public enum TargetType { CELL, ROW };
     public enum NamePathType { NAME, PATH };
     public enum MismatchType { DIFF, EXTRA, MISSING, DUPLICATE, NON_UNIQUE_JOIN };

@@ -1055,16 +1055,9 @@ namespace RegressionTool
                     {
                         if (isItoO)
                         {
-                            // Left-side duplicate records require the newer grid dialog; the older
-                            // full dialog is used only when none are present.
-                            if (!hasLeftDuplicateRecords)
-                            {
-                                comparisonDialog = new XMLGridComparisonDialogFull(сomparisonID, fileToCompare.FullName, new Uri(filePath).LocalPath, additionalComparisonDoc, MismatchesProfiles[testCaseName], NewMismatchesProfiles[testCaseName], GlobalConfigs.toolbarInfo.IsMismatchesOnly, totalRecordsDescFilePath, matchedRecordsDescFilePath, unmatchedRecordsDescFilePath);
-                            }
-                            else
-                            {
-                                comparisonDialog = new XMLGridComparisonDialogFullNew(RunCorrelationId, testCaseName, сomparisonID, fileToCompare.FullName, comparisonDesc.FullName, Path.Combine(Path.GetDirectoryName(comparisonDesc.FullName), "testplan-results-summary.json"), totalRecordsDescFilePath, matchedRecordsDescFilePath, unmatchedRecordsDescFilePath, comparisonMetrics, MismatchesProfiles[testCaseName], NewMismatchesProfiles[testCaseName], GlobalConfigs.toolbarInfo.IsMismatchesOnly, this.CanUserApprove);
-                            }
+                            // The older full dialog is not part of the program: the newer grid
+                            // dialog shows the records with or without left-side duplicates.
+                            comparisonDialog = new XMLGridComparisonDialogFullNew(RunCorrelationId, testCaseName, сomparisonID, fileToCompare.FullName, comparisonDesc.FullName, Path.Combine(Path.GetDirectoryName(comparisonDesc.FullName), "testplan-results-summary.json"), totalRecordsDescFilePath, matchedRecordsDescFilePath, unmatchedRecordsDescFilePath, comparisonMetrics, MismatchesProfiles[testCaseName], NewMismatchesProfiles[testCaseName], GlobalConfigs.toolbarInfo.IsMismatchesOnly, this.CanUserApprove);
                         }
                         else
                         {

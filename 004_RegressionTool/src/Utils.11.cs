@@ -758,7 +758,7 @@ namespace RegressionTool
                                                               (editorWindow as Editors.ADHOCComparisons.ComparisonDefinitions).testCaseEditor :
                                                               editorWindow;
 
-                    Editors.IEditorWindow _editorWindow = innerEditorWindow;
+                    var _editorWindow = (Editors.ILegacyExportEditor)innerEditorWindow;
                     var isTestCase = innerEditorWindow is Editors.IEditorTestCaseWindow;
                     var isSimpleTestPlan = !isTestCase && innerEditorWindow is Editors.SimpleTestSetEditor;
 
@@ -846,6 +846,7 @@ namespace RegressionTool
                                    editorWindow;
 
                     var isTestCase = editorWindow is Editors.IEditorTestCaseWindow;
+                    var legacyEditor = (Editors.ILegacyExportEditor)editorWindow;
 
                     Action export = new Action(() =>
                     {
@@ -853,13 +854,13 @@ namespace RegressionTool
 
                         var xmlns = isTestCase ? "http://testing.example/test_case/1.1" : "http://testing.example/test_plan/1.0";
                         string suiteContent;
-                        var exportAsPackage = !isTestCase && editorWindow.CarCatalog != null;
+                        var exportAsPackage = !isTestCase && legacyEditor.CarCatalog != null;
                         if (exportAsPackage)
-                            suiteContent = Editors.PackageEditor.GetData(editorWindow.CarCatalog, configs).OuterXml;
+                            suiteContent = Editors.PackageEditor.GetData(legacyEditor.CarCatalog, configs).OuterXml;
                         else
-                            suiteContent = editorWindow.GetData().OuterXml;
+                            suiteContent = legacyEditor.GetData().OuterXml;
 
-                        var comparisonJson = !isTestCase ? "" : editorWindow.GetComparisonData().OuterXml;
+                        var comparisonJson = !isTestCase ? "" : legacyEditor.GetComparisonData().OuterXml;
 
                         XmlDocument suite = new XmlDocument();
                         suite.LoadXml(suiteContent);
@@ -907,6 +908,26 @@ namespace RegressionTool
                 }
 
             }
+        }
+
+        /// <summary>
+        /// Writes one exported test case into the export folder as name.xml (the whole suite when
+        /// it is exported with its parameters), and a test case's comparisons as
+        /// name_comparison.xml. A package's cases go into its "cases" folder. The name is the
+        /// node's name attribute, else the editor's.
+        /// </summary>
+        private static void ProcessTestCase(Editors.IEditorWindow editorWindow, XmlNode testCase, XmlNamespaceManager ns, bool isPackageCase, string comparisonJson,
+                                            int extendedTestSetVersion, Configs configs, bool backedUpSuiteWithParamsProcessing = false)
+        {
+            if (testCase == null)
+                throw new Exception("The test case is not found in the exported definition");
+            string name = (testCase as XmlElement)?.GetAttribute("name");
+            if (string.IsNullOrEmpty(name))
+                name = editorWindow.CurrentName;
+            var folder = Directory.CreateDirectory(AddExtendedLengthPathPrefix(Path.Combine(GlobalConfigs.TempExportFolder, isPackageCase ? "cases" : string.Empty)));
+            File.WriteAllText(Path.Combine(folder.FullName, name + ".xml"), testCase.OuterXml);
+            if (!string.IsNullOrEmpty(comparisonJson))
+                File.WriteAllText(Path.Combine(folder.FullName, name + "_comparison.xml"), comparisonJson);
         }
 
         public static FileInfo ExportAsZip(Editors.IEditorWindow editorWindow, IEnumerable<string> workflowsNames, string archiveFullName, bool executeBackground = true)

@@ -1,3 +1,6 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Xml;
 using RegressionTool.Components.ComparisonDialogs;
 using Xunit;
 
@@ -18,6 +21,36 @@ namespace RegressionTool.Tests
             PageLayout.CalculateNumberOfPages(left, right, perPage, out int leftPagesCount, out int rightPagesCount, out int leftLastPageNumberOfRecords);
 
             Assert.Equal(new[] { leftPages, rightPages, onLastLeftPage }, new[] { leftPagesCount, rightPagesCount, leftLastPageNumberOfRecords });
+        }
+
+        [Fact]
+        public void StatusRowsCountEachExceptionStatusAndTheDoneShare()
+        {
+            var statuses = StatusMetrics.ForExceptionStatuses(new[] { "TRIAGE", "TRIAGE", "RESOLVED", "SOMETHING_ELSE" });
+            var counts = StatusMetrics.ForCounts("Approved Records", "Unapproved Records", "Percentage Approved", 2, 3, true);
+
+            Assert.Equal(new[] { "Resolved:1", "Ignore:0", "Known Issue:0", "Triage:2", "Not Reviewed:0" }, statuses.Select(x => x.NameParameter + ":" + x.ValueParameter));
+            Assert.Equal(new[] { true, false, false, true, false }, statuses.Select(x => x.IsHyperlink));
+            Assert.Equal(new[] { "2", "1", "3", "66.67 %" }, counts.Select(x => x.ValueParameter));
+            Assert.Equal("0.00 %", StatusMetrics.ForCounts("a", "b", "c", 0, 0, false)[3].ValueParameter);
+        }
+
+        [Fact]
+        public void ReadComparisonResultMapsRightToLeftAndFillsTheRecordSets()
+        {
+            var doc = new XmlDocument();
+            doc.LoadXml("<test><lineMappings>3:5;4:6;</lineMappings><leftDuplicateRecords>1,2</leftDuplicateRecords><unmatchedRecords>4</unmatchedRecords></test>");
+            var mappings = new Dictionary<int, int>();
+            var sets = Enumerable.Range(0, 6).Select(x => new HashSet<int>()).ToArray();
+
+            bool newEngine = ComparisonDefinitions.ReadComparisonResult(doc.DocumentElement, mappings, sets[0], sets[1], sets[2], sets[3], sets[4], sets[5]);
+
+            Assert.True(newEngine);
+            Assert.Equal(new Dictionary<int, int> { { 3, 5 }, { 4, 6 } }, mappings);
+            Assert.Equal(new[] { 1, 2 }, sets[0]);
+            Assert.Equal(new[] { 4 }, sets[4]);
+            doc.LoadXml("<test><lineMappings/></test>");
+            Assert.False(ComparisonDefinitions.ReadComparisonResult(doc.DocumentElement, new Dictionary<int, int>(), sets[0], sets[1], sets[2], sets[3], sets[4], sets[5]));
         }
     }
 }

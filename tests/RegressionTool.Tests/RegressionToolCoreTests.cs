@@ -254,5 +254,54 @@ namespace RegressionTool.Tests
             Assert.Null(Utils.GetValuesOfXmlElementByName(Xml("<a><b/></a>"), "c"));
             Assert.Equal(new[] { "1", "2" }, Utils.GetValuesOfXmlElementByName(Xml("<a><b>1</b><c><b>2</b></c></a>"), "b"));
         }
+        [Theory]
+        [InlineData(1, "A")]
+        [InlineData(26, "Z")]
+        [InlineData(27, "AA")]
+        [InlineData(702, "ZZ")]
+        [InlineData(703, "AAA")]
+        public void Utils_NamesExcelColumnsTheSameWayInBothHelpers(int column, string name)
+        {
+            Assert.Equal(name, Utils.FormatDimensionForExcelColumnIndex(column));
+            Assert.Equal(name, Utils.GetExcelCellReferenceByColumnNmber(column));
+        }
+
+        [Fact]
+        public void Utils_KeepsHtmlTagsOfTheReport_AndEscapesTheDataTags()
+        {
+            var doc = new System.Xml.XmlDocument();
+            doc.LoadXml("<trade id=\"1\"><price>5</price></trade>");
+            string html = Utils.transformXMLToHTML(doc, "Report");
+            Assert.Contains("<head>", html);
+            Assert.Contains("<body>", html);
+            Assert.Contains("<title>Report</title>", html);
+            Assert.DoesNotContain("<trade", html);
+            Assert.Contains("&lt;trade id=\"1\"&gt;", html);
+            Assert.Contains("&lt;/price&gt;", html);
+        }
+
+        [Theory]
+        [InlineData(@"C:\data\a.txt", @"\\?\C:\data\a.txt")]
+        [InlineData(@"\\srv\share\a.txt", @"\\?\UNC\srv\share\a.txt")]
+        [InlineData(@"\\?\C:\data", @"\\?\C:\data")]
+        public void Utils_PrefixesLongPathsOnce_AndRemovesThePrefixAgain(string path, string prefixed)
+        {
+            Assert.Equal(prefixed, Utils.AddExtendedLengthPathPrefix(path));
+            Assert.Equal(prefixed, Utils.AddExtendedLengthPathPrefix(prefixed));
+            Assert.Equal(path.StartsWith(@"\\?\") ? path.Substring(4) : path, Utils.RemoveExtendedLengthPathPrefix(prefixed));
+        }
+
+        [Fact]
+        public void Utils_RuleExpressionsRoundTrip_AndRandomIdsAvoidTakenOnes()
+        {
+            string expression = "a!b<c>'d':\"e\"";
+            string encoded = Utils.EncodeRuleExpression(expression);
+            Assert.Equal("a&amp;b&lt;c&gt;&apos;d&apos;\\\\5C3A&qout;e&qout;", encoded);
+            Assert.Equal(expression, Utils.DecodeRuleExpression(encoded));
+
+            var taken = new System.Collections.Generic.HashSet<string>(
+                "ABCDEFGHIJKLMNOPQRSTUVWXYZ012345678".Select(c => c.ToString()));
+            Assert.Equal("9", Utils.GetRandomId(1, taken));
+        }
     }
 }

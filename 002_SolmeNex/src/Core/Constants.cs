@@ -5,5 +5,7 @@ namespace SolmeNex.Core
     {
         public const string PY_CORE_RULES_PATH = "dynamic/msgcenter/python/core/";
         public const string PY_CUSTOM_RULES_PATH = "dynamic/msgcenter/python/custom/";
+        /// <summary>The busy icon shown while an editor loads.</summary>
+        public const string IMG_LOADING = "pack://application:,,,/MonitoringControls;component/Icons/wait_state.png";
     }
 }

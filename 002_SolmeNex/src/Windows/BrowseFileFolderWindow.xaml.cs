@@ -53,6 +53,8 @@ namespace SolmeNex.Windows
         public event ItemSelectedEventHandler ItemWasSelected;
         public event ItemDownloadEventHandler ItemWasDownloaded;
         public event ItemUploadEventHandler ItemReadyToUpload;
+        /// <summary>In the save modes, rewrites the name typed before the path is built from it.</summary>
+        public event Func<string, string> UpdateSelectedName;
 
         /// <summary>The server folder expression of paths that do not start with "/".</summary>
         private const string DirRootFolder = "EXPR#GetDirRoot() + ''";
@@ -220,6 +222,8 @@ namespace SolmeNex.Windows
                 tbStatus.Text = "Choose a file.";
                 return;
             }
+            if (_saving && UpdateSelectedName != null)
+                name = UpdateSelectedName(name);
             string nameItem = name.TrimEnd('/');
             string path = FullPath(name).TrimEnd('/');
             ItemWasSelected?.Invoke(this, new RoutedEventArgsForSelectItem { FullPath = path, NameItem = nameItem.Length > 0 ? nameItem : Path.GetFileName(path) });

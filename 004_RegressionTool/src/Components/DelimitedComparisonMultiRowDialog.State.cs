@@ -54,10 +54,7 @@ namespace RegressionTool.Components
         /// The right name of a left element: its mapping, else the same name unless that right
         /// element is mapped to another left one (then null).
         /// </summary>
-        internal static string GetMappedElement(string leftElement, Dictionary<string, string> leftToRightMappings, HashSet<string> rightMappedElements)
-        {
-            return leftToRightMappings.TryGetValue(leftElement, out string rightElement) ? rightElement : rightMappedElements.Contains(leftElement) ? null : leftElement;
-        }
+        internal static string GetMappedElement(string leftElement, Dictionary<string, string> leftToRightMappings, HashSet<string> rightMappedElements) => leftToRightMappings.TryGetValue(leftElement, out string rightElement) ? rightElement : rightMappedElements.Contains(leftElement) ? null : leftElement;
 
         private static PartSpecialState SpecialStateOf(Utils.DifferenceDescription diff)
         {
@@ -151,10 +148,7 @@ namespace RegressionTool.Components
             return items;
         }
 
-        private void CalculateNumberOfPages()
-        {
-            PageLayout.CalculateNumberOfPages(filteredLeftOnlyRecordIDs.Count, filteredRightRecordIDs.Count, RECORDS_PER_PAGE, out leftPagesCount, out rightPagesCount, out leftLastPageNumberOfRecords);
-        }
+        private void CalculateNumberOfPages() => PageLayout.CalculateNumberOfPages(filteredLeftOnlyRecordIDs.Count, filteredRightRecordIDs.Count, RECORDS_PER_PAGE, out leftPagesCount, out rightPagesCount, out leftLastPageNumberOfRecords);
 
         /// <summary>
         /// Without filters: every left-only record and every right data record (header and footer
@@ -274,37 +268,18 @@ namespace RegressionTool.Components
             return entry.Comments.TryGetValue(key, out Comment comment) ? comment.CurrentCommentMessage : string.Empty;
         }
 
-        private List<HeaderItem> getPKHeadersList()
-        {
-            return PagedGrid.PKHeaders(paramsDataGrid);
-        }
+        private List<HeaderItem> getPKHeadersList() => PagedGrid.PKHeaders(paramsDataGrid);
 
-        private void GetSummaryView(string summaryText)
-        {
-            StatusMetrics.ShowSummary(summaryText, testCaseId, comparisonID, leftFileName, rightFileName, leftNonUniqueJoins.Count, rightNonUniqueJoins.Count, paramsDataGrid, parametersSumColumnDataGrid, parametersSumDataGrid);
-        }
+        private void GetSummaryView(string summaryText) => PagedGrid.ShowSummary(summaryText, testCaseId, comparisonID, leftFileName, rightFileName, leftNonUniqueJoins.Count, rightNonUniqueJoins.Count, paramsDataGrid, parametersSumColumnDataGrid, parametersSumDataGrid);
 
-        public DataGridView FindDataGridView()
-        {
-            return paramsDataGrid;
-        }
+        public DataGridView FindDataGridView() => paramsDataGrid;
 
-        public IEnumerable<string> GetAvailableValuesForColumn(string columnName, HeaderItem headerItem)
-        {
-            return GetAllPKValues(headerItem);
-        }
+        public IEnumerable<string> GetAvailableValuesForColumn(string columnName, HeaderItem headerItem) => GetAllPKValues(headerItem);
 
         public void ViewChanged()
         {
             startWithMismatchesOnly = GlobalConfigs.toolbarInfo.IsMismatchesOnly;
-            if (startWithMismatchesOnly)
-            {
-                SetDefaultFilter();
-            }
-            else
-            {
-                ClearFilters();
-            }
+            (startWithMismatchesOnly ? (Action)SetDefaultFilter : ClearFilters)();
         }
 
         /// <summary>
@@ -316,45 +291,21 @@ namespace RegressionTool.Components
             LiveWorksheetCheckOut.Expired(expression, CheckInRecords);
         }
 
-        private void startCheckOutTimer()
-        {
-            LiveWorksheetCheckOut.StartTimer(checkOutTimer, out сheckoutExpirationTime, out сheckoutConfirmationTime);
-        }
+        private void startCheckOutTimer() => LiveWorksheetCheckOut.StartTimer(checkOutTimer, out сheckoutExpirationTime, out сheckoutConfirmationTime);
 
-        public bool CkeckOut(string expression, out string error)
-        {
-            return LiveWorksheetCheckOut.CheckOut(runCorrelationID, testCaseId, comparisonID, expression, userCheckedOutRecords, otherUsersCheckedOutRecords, paramsDataGrid, startCheckOutTimer, out error);
-        }
+        public bool CkeckOut(string expression, out string error) => LiveWorksheetCheckOut.CheckOut(runCorrelationID, testCaseId, comparisonID, expression, userCheckedOutRecords, otherUsersCheckedOutRecords, paramsDataGrid, startCheckOutTimer, out error);
 
-        public void CheckOutSelectedRecords()
-        {
-            LiveWorksheetCheckOut.CheckOutSelectedRecords(paramsDataGrid, expression, CheckInRecords, CkeckOut);
-        }
+        public void CheckOutSelectedRecords() => LiveWorksheetCheckOut.CheckOutSelectedRecords(paramsDataGrid, expression, CheckInRecords, CkeckOut);
 
-        public void CheckOutRecordsByExpressionEditor()
-        {
-            LiveWorksheetCheckOut.CheckOutByExpressionEditor(getPKHeadersList(), expression, CkeckOut, edited => expression = edited);
-        }
+        public void CheckOutRecordsByExpressionEditor() => LiveWorksheetCheckOut.CheckOutByExpressionEditor(getPKHeadersList(), expression, CkeckOut, edited => expression = edited);
 
-        public void CheckInRecords(bool checkInInBackground = true)
-        {
-            LiveWorksheetCheckOut.CheckIn(runCorrelationID, testCaseId, comparisonID, checkInInBackground, checkOutTimer, expression, userCheckedOutRecords, () => BuildViewForPage(curPageNumber));
-        }
+        public void CheckInRecords(bool checkInInBackground = true) => LiveWorksheetCheckOut.CheckIn(runCorrelationID, testCaseId, comparisonID, checkInInBackground, checkOutTimer, expression, userCheckedOutRecords, () => BuildViewForPage(curPageNumber));
 
-        public CommentsLibraryEntry GetCurrentCommentsLibraryEntry()
-        {
-            return currentProfile.GetOrAddCurrentCommentsLibraryEntry(comparisonID);
-        }
+        public CommentsLibraryEntry GetCurrentCommentsLibraryEntry() => currentProfile.GetOrAddCurrentCommentsLibraryEntry(comparisonID);
 
-        public Dictionary<long, Dictionary<int, HeaderItem>> GetCommentsMapping()
-        {
-            return commentsMappings;
-        }
+        public Dictionary<long, Dictionary<int, HeaderItem>> GetCommentsMapping() => commentsMappings;
 
-        public void UpdateMappings()
-        {
-            PagedGrid.AddCommentsMappings(commentsMappings, dc.DataGridMultiRowModel.ListItems);
-        }
+        public void UpdateMappings() => PagedGrid.AddCommentsMappings(commentsMappings, dc.DataGridMultiRowModel.ListItems);
 
         public void HyperlinkClick(int displayIndex, HeaderItem headerItem)
         {
@@ -363,10 +314,7 @@ namespace RegressionTool.Components
             PagedGrid.ScrollTo(paramsDataGrid, dc.DataGridMultiRowModel.ListItems, displayIndex, headerItem);
         }
 
-        public void ApplyMismatchesProfileToAllRecords()
-        {
-            PagedGrid.ApplyProfile(dc.DataGridMultiRowModel.ListItems, comparisonID, currentProfile);
-        }
+        public void ApplyMismatchesProfileToAllRecords() => PagedGrid.ApplyProfile(dc.DataGridMultiRowModel.ListItems, comparisonID, currentProfile);
 
         public void ApplyLatestProfile(bool reportSuccess = true)
         {

@@ -21,7 +21,7 @@ using SolmeNex;
 using SolmeNex.Core;
 using SolmeNex.Interfaces;
 
-using RegressionTool.Forms.Settings;
+
 
 using Shape = CanvasLib.Shape;
 using TextBlock = System.Windows.Controls.TextBlock;

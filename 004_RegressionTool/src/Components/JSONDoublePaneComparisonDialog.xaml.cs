@@ -922,7 +922,7 @@ namespace RegressionTool.Components
                 if (visibility == Visibility.Visible &&
                     part.state != PartState.REGULAR) {
                     
-                    var mismatchType = part.state == PartState.DIFFERENCE ? MismatchesProfileParser.MismatchType.DIFFERENCE : 
+                    var mismatchType = part.state == PartState.DIFFERENCE ? MismatchesProfileParser.MismatchType.DIFF : 
                                        part.state == PartState.EXTRA ? MismatchesProfileParser.MismatchType.EXTRA :
                                        MismatchesProfileParser.MismatchType.MISSING;
                     // Built only as a lookup key for the profile's entry set. How keys match is
@@ -964,7 +964,7 @@ namespace RegressionTool.Components
                         // Single throws unless the entry holds exactly one comment.
                         var comment_temp = profileEntry.Comments.Single().Value;
                         var namePathIndexType = comment_temp.NamePathType;
-                        namePathIndex = namePathIndexType == MismatchesProfileParser.NamePathType.XPATH ? 0 : 1;
+                        namePathIndex = namePathIndexType == MismatchesProfileParser.NamePathType.NAME ? 0 : 1;
                         comment = comment_temp.CurrentCommentMessage;
                     }
                 }
@@ -1124,10 +1124,10 @@ namespace RegressionTool.Components
                                       item.EntryTypeIndex == 4 ? MismatchesProfileParser.EntryType.KNOWN_ISSUE :
                                       MismatchesProfileParser.EntryType.NOT_REVIEWED;
                     
-                    var mismatchType = item.OriginatingPart.state == PartState.DIFFERENCE ? MismatchesProfileParser.MismatchType.DIFFERENCE :
+                    var mismatchType = item.OriginatingPart.state == PartState.DIFFERENCE ? MismatchesProfileParser.MismatchType.DIFF :
                                        item.OriginatingPart.state == PartState.EXTRA ? MismatchesProfileParser.MismatchType.EXTRA :
                                        MismatchesProfileParser.MismatchType.MISSING;
-                    var namePathType = item.NamePathTypeIndex == 0 ? MismatchesProfileParser.NamePathType.XPATH :
+                    var namePathType = item.NamePathTypeIndex == 0 ? MismatchesProfileParser.NamePathType.NAME :
                                                                      MismatchesProfileParser.NamePathType.PATH;
                     var newProfileEntry = new MismatchesProfileParser.ProfileEntry(commentsLibraryEntryToModify,
                                                                                    newELetType,

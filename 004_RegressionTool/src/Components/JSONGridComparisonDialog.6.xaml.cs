@@ -394,7 +394,7 @@ namespace RegressionTool.Components
 
         private void GetSummaryView(string summaryText)
         {
-            StatusMetrics.ShowSummary(summaryText, testCaseId, comparisonID, leftFileName, rightFileName, leftNonUniqueJoins.Count, rightNonUniqueJoins.Count, paramsDataGrid, parametersSumColumnDataGrid, parametersSumDataGrid);
+            PagedGrid.ShowSummary(summaryText, testCaseId, comparisonID, leftFileName, rightFileName, leftNonUniqueJoins.Count, rightNonUniqueJoins.Count, paramsDataGrid, parametersSumColumnDataGrid, parametersSumDataGrid);
         }
 
         private void paramsDataGrid_DG_ScrollChangedEventArgs(object sender, ScrollChangedEventArgs e)

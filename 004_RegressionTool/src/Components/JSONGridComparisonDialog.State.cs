@@ -108,15 +108,9 @@ namespace RegressionTool.Components
             asyncWorker.Dispose();
         }
 
-        public DataGridView FindDataGridView()
-        {
-            return paramsDataGrid;
-        }
+        public DataGridView FindDataGridView() => paramsDataGrid;
 
-        private void CalculateNumberOfPages()
-        {
-            PageLayout.CalculateNumberOfPages(filteredLeftRecordIDs.Count, filteredRightOnlyRecordIDs.Count, RECORDS_PER_PAGE, out leftPagesCount, out rightPagesCount, out leftLastPageNumberOfRecords);
-        }
+        private void CalculateNumberOfPages() => PageLayout.CalculateNumberOfPages(filteredLeftRecordIDs.Count, filteredRightOnlyRecordIDs.Count, RECORDS_PER_PAGE, out leftPagesCount, out rightPagesCount, out leftLastPageNumberOfRecords);
 
         private void BuildViewForPage(int pageNumber)
         {
@@ -143,35 +137,17 @@ namespace RegressionTool.Components
             }
         }
 
-        public void CheckInRecords(bool checkInInBackground = true)
-        {
-            LiveWorksheetCheckOut.CheckIn(runCorrelationID, testCaseId, comparisonID, checkInInBackground, checkOutTimer, expression, userCheckedOutRecords, () => BuildViewForPage(curPageNumber));
-        }
+        public void CheckInRecords(bool checkInInBackground = true) => LiveWorksheetCheckOut.CheckIn(runCorrelationID, testCaseId, comparisonID, checkInInBackground, checkOutTimer, expression, userCheckedOutRecords, () => BuildViewForPage(curPageNumber));
 
-        public void CheckOutRecordsByExpressionEditor()
-        {
-            LiveWorksheetCheckOut.CheckOutByExpressionEditor(getPKHeadersList(), expression, CkeckOut, edited => expression = edited);
-        }
+        public void CheckOutRecordsByExpressionEditor() => LiveWorksheetCheckOut.CheckOutByExpressionEditor(getPKHeadersList(), expression, CkeckOut, edited => expression = edited);
 
-        public IEnumerable<string> GetAvailableValuesForColumn(string columnName, HeaderItem headerItem)
-        {
-            return GetAllPKValues(headerItem);
-        }
+        public IEnumerable<string> GetAvailableValuesForColumn(string columnName, HeaderItem headerItem) => GetAllPKValues(headerItem);
 
-        public CommentsLibraryEntry GetCurrentCommentsLibraryEntry()
-        {
-            return currentProfile.GetOrAddCurrentCommentsLibraryEntry(comparisonID);
-        }
+        public CommentsLibraryEntry GetCurrentCommentsLibraryEntry() => currentProfile.GetOrAddCurrentCommentsLibraryEntry(comparisonID);
 
-        public Dictionary<long, Dictionary<int, HeaderItem>> GetCommentsMapping()
-        {
-            return commentsMappings;
-        }
+        public Dictionary<long, Dictionary<int, HeaderItem>> GetCommentsMapping() => commentsMappings;
 
-        public void UpdateMappings()
-        {
-            PagedGrid.AddCommentsMappings(commentsMappings, dc.DataGridMultiRowModel.ListItems);
-        }
+        public void UpdateMappings() => PagedGrid.AddCommentsMappings(commentsMappings, dc.DataGridMultiRowModel.ListItems);
 
         /// <summary>
         /// Shows the record with the given display index, on whatever page it lies, at the column of
@@ -188,10 +164,7 @@ namespace RegressionTool.Components
             ScrollIntoViewWithPagination(page, row, headerItem);
         }
 
-        public void ApplyMismatchesProfileToAllRecords()
-        {
-            PagedGrid.ApplyProfile(dc.DataGridMultiRowModel.ListItems, comparisonID, currentProfile);
-        }
+        public void ApplyMismatchesProfileToAllRecords() => PagedGrid.ApplyProfile(dc.DataGridMultiRowModel.ListItems, comparisonID, currentProfile);
 
         /// <summary>
         /// Writes the grid's statuses and comments into the profile and raises onApplyPressed; a

@@ -83,7 +83,7 @@ namespace RegressionTool.Components
         {
             onApplyLatestProfile?.Invoke(comparisonID, ref currentProfile);
             // Without dashboard metrics the summary is hidden and the results are shown.
-            ComparisonSummary.IsChecked = StatusMetrics.ShowSummary(File.ReadAllText(summaryPath), testCaseId, comparisonID, leftFileName, rightFileName, leftNonUniqueJoins.Count, rightNonUniqueJoins.Count, paramsDataGrid, parametersSumColumnDataGrid, parametersSumDataGrid);
+            ComparisonSummary.IsChecked = PagedGrid.ShowSummary(File.ReadAllText(summaryPath), testCaseId, comparisonID, leftFileName, rightFileName, leftNonUniqueJoins.Count, rightNonUniqueJoins.Count, paramsDataGrid, parametersSumColumnDataGrid, parametersSumDataGrid);
             ComparisonResult.IsChecked = ComparisonSummary.IsChecked != true;
             grid_Main.RowDefinitions[0].Height = ComparisonSummary.IsChecked == true ? GridLength.Auto : new GridLength(0);
             leftParser.CreateRecordsMarkup();
@@ -127,45 +127,21 @@ namespace RegressionTool.Components
             paramsDataGrid.UpdateColumnsIcons();
         }
 
-        private void CalculateNumberOfPages()
-        {
-            PageLayout.CalculateNumberOfPages(filteredLeftOnlyRecordIDs.Count, filteredRightRecordIDs.Count, RECORDS_PER_PAGE, out leftPagesCount, out rightPagesCount, out leftLastPageNumberOfRecords);
-        }
+        private void CalculateNumberOfPages() => PageLayout.CalculateNumberOfPages(filteredLeftOnlyRecordIDs.Count, filteredRightRecordIDs.Count, RECORDS_PER_PAGE, out leftPagesCount, out rightPagesCount, out leftLastPageNumberOfRecords);
 
-        private List<HeaderItem> getPKHeadersList()
-        {
-            return PagedGrid.PKHeaders(paramsDataGrid);
-        }
+        private List<HeaderItem> getPKHeadersList() => PagedGrid.PKHeaders(paramsDataGrid);
 
-        public DataGridView FindDataGridView()
-        {
-            return paramsDataGrid;
-        }
+        public DataGridView FindDataGridView() => paramsDataGrid;
 
-        public IEnumerable<string> GetAvailableValuesForColumn(string columnName, HeaderItem headerItem)
-        {
-            return GetAllPKValues(headerItem);
-        }
+        public IEnumerable<string> GetAvailableValuesForColumn(string columnName, HeaderItem headerItem) => GetAllPKValues(headerItem);
 
-        public void ViewChanged()
-        {
-            startWithMismatchesOnly = GlobalConfigs.toolbarInfo.IsMismatchesOnly;
-        }
+        public void ViewChanged() => startWithMismatchesOnly = GlobalConfigs.toolbarInfo.IsMismatchesOnly;
 
-        private void refreshAprExcStatuses()
-        {
-            StatusMetrics.ShowStatuses(parametersExceptionStatus, parametersApprovalStatus, dpExcAprStatusWarning, ref allExceptionStatusRecords, ref allApprovalStatusRecords, GetExceptionStatusOnlyUnmatchedRecords, GetApprovalStatusValuesOnlyUnmatchedRecords);
-        }
+        private void refreshAprExcStatuses() => PagedGrid.ShowStatuses(parametersExceptionStatus, parametersApprovalStatus, dpExcAprStatusWarning, ref allExceptionStatusRecords, ref allApprovalStatusRecords, GetExceptionStatusOnlyUnmatchedRecords, GetApprovalStatusValuesOnlyUnmatchedRecords);
 
-        private void refreshCommentMetrics(Dictionary<int, bool> commentedRecords)
-        {
-            StatusMetrics.ShowComments(parametersCommentsStatus, dpCommentStatusWarning, commentedRecords);
-        }
+        private void refreshCommentMetrics(Dictionary<int, bool> commentedRecords) => PagedGrid.ShowComments(parametersCommentsStatus, dpCommentStatusWarning, commentedRecords);
 
-        private void BtnRefreshMetrics_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
-        {
-            refreshAprExcStatuses();
-        }
+        private void BtnRefreshMetrics_MouseLeftButtonDown(object sender, MouseButtonEventArgs e) => refreshAprExcStatuses();
 
         /// <summary>
         /// A comment edited in the single-row view makes the comment statistics outdated.
@@ -185,50 +161,23 @@ namespace RegressionTool.Components
             LiveWorksheetCheckOut.Expired(expression, CheckInRecords);
         }
 
-        private void startCheckOutTimer()
-        {
-            LiveWorksheetCheckOut.StartTimer(checkOutTimer, out сheckoutExpirationTime, out сheckoutConfirmationTime);
-        }
+        private void startCheckOutTimer() => LiveWorksheetCheckOut.StartTimer(checkOutTimer, out сheckoutExpirationTime, out сheckoutConfirmationTime);
 
-        public bool CkeckOut(string expression, out string error)
-        {
-            return LiveWorksheetCheckOut.CheckOut(runCorrelationID, testCaseId, comparisonID, expression, userCheckedOutRecords, otherUsersCheckedOutRecords, paramsDataGrid, startCheckOutTimer, out error);
-        }
+        public bool CkeckOut(string expression, out string error) => LiveWorksheetCheckOut.CheckOut(runCorrelationID, testCaseId, comparisonID, expression, userCheckedOutRecords, otherUsersCheckedOutRecords, paramsDataGrid, startCheckOutTimer, out error);
 
-        public void CheckOutSelectedRecords()
-        {
-            LiveWorksheetCheckOut.CheckOutSelectedRecords(paramsDataGrid, expression, CheckInRecords, CkeckOut);
-        }
+        public void CheckOutSelectedRecords() => LiveWorksheetCheckOut.CheckOutSelectedRecords(paramsDataGrid, expression, CheckInRecords, CkeckOut);
 
-        public void checkOutRecord(ListItem itm, DataGrid dg)
-        {
-            LiveWorksheetCheckOut.CheckOutRecord(itm, dg, expression, CheckInRecords, CkeckOut);
-        }
+        public void checkOutRecord(ListItem itm, DataGrid dg) => LiveWorksheetCheckOut.CheckOutRecord(itm, dg, expression, CheckInRecords, CkeckOut);
 
-        public void CheckOutRecordsByExpressionEditor()
-        {
-            LiveWorksheetCheckOut.CheckOutByExpressionEditor(getPKHeadersList(), expression, CkeckOut, edited => expression = edited);
-        }
+        public void CheckOutRecordsByExpressionEditor() => LiveWorksheetCheckOut.CheckOutByExpressionEditor(getPKHeadersList(), expression, CkeckOut, edited => expression = edited);
 
-        public void CheckInRecords(bool checkInInBackground = true)
-        {
-            LiveWorksheetCheckOut.CheckIn(runCorrelationID, testCaseId, comparisonID, checkInInBackground, checkOutTimer, expression, userCheckedOutRecords, () => BuildViewForPage(curPageNumber));
-        }
+        public void CheckInRecords(bool checkInInBackground = true) => LiveWorksheetCheckOut.CheckIn(runCorrelationID, testCaseId, comparisonID, checkInInBackground, checkOutTimer, expression, userCheckedOutRecords, () => BuildViewForPage(curPageNumber));
 
-        public CommentsLibraryEntry GetCurrentCommentsLibraryEntry()
-        {
-            return currentProfile.GetOrAddCurrentCommentsLibraryEntry(comparisonID);
-        }
+        public CommentsLibraryEntry GetCurrentCommentsLibraryEntry() => currentProfile.GetOrAddCurrentCommentsLibraryEntry(comparisonID);
 
-        public Dictionary<long, Dictionary<int, HeaderItem>> GetCommentsMapping()
-        {
-            return commentsMappings;
-        }
+        public Dictionary<long, Dictionary<int, HeaderItem>> GetCommentsMapping() => commentsMappings;
 
-        public void UpdateMappings()
-        {
-            PagedGrid.AddCommentsMappings(commentsMappings, dc.DataGridMultiRowModel.ListItems);
-        }
+        public void UpdateMappings() => PagedGrid.AddCommentsMappings(commentsMappings, dc.DataGridMultiRowModel.ListItems);
 
         public void HyperlinkClick(int displayIndex, HeaderItem headerItem)
         {
@@ -241,10 +190,7 @@ namespace RegressionTool.Components
             ScrollIntoViewWithPagination(page, row, headerItem);
         }
 
-        public void ApplyMismatchesProfileToAllRecords()
-        {
-            PagedGrid.ApplyProfile(dc.DataGridMultiRowModel.ListItems, comparisonID, currentProfile);
-        }
+        public void ApplyMismatchesProfileToAllRecords() => PagedGrid.ApplyProfile(dc.DataGridMultiRowModel.ListItems, comparisonID, currentProfile);
 
         public void ApplyLatestProfile(bool reportSuccess = true)
         {
@@ -256,10 +202,7 @@ namespace RegressionTool.Components
             }
         }
 
-        private void ApplyClick(object sender, RoutedEventArgs e)
-        {
-            onApplyClicked(true);
-        }
+        private void ApplyClick(object sender, RoutedEventArgs e) => onApplyClicked(true);
 
         public void onApplyClicked(bool throwException = false)
         {

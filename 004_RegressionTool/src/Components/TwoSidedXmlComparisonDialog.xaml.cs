@@ -1280,7 +1280,7 @@ namespace RegressionTool.Components
                 if (visibility == Visibility.Visible && part.state != PartState.REGULAR)
                 {
                     MismatchesProfileParser.MismatchType mismatchType =
-                        part.state == PartState.DIFFERENCE ? MismatchesProfileParser.MismatchType.DIFFERENCE :
+                        part.state == PartState.DIFFERENCE ? MismatchesProfileParser.MismatchType.DIFF :
                         part.state == PartState.EXTRA ? MismatchesProfileParser.MismatchType.EXTRA :
                         MismatchesProfileParser.MismatchType.MISSING;
 
@@ -1509,7 +1509,7 @@ namespace RegressionTool.Components
                     : MismatchesProfileParser.EntryType.NOT_REVIEWED;
 
                 MismatchesProfileParser.MismatchType mismatchType =
-                    item.OriginatingPart.state == PartState.DIFFERENCE ? MismatchesProfileParser.MismatchType.DIFFERENCE :
+                    item.OriginatingPart.state == PartState.DIFFERENCE ? MismatchesProfileParser.MismatchType.DIFF :
                     item.OriginatingPart.state == PartState.EXTRA ? MismatchesProfileParser.MismatchType.EXTRA :
                     MismatchesProfileParser.MismatchType.MISSING;
 

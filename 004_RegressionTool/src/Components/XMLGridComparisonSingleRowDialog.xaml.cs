@@ -5,7 +5,6 @@ using OfficeOpenXml.Style;
 using RegressionTool.Components.Helpers;
 using RegressionTool.Components.View;
 using RegressionTool.Components.ViewModel;
-using RegressionTool.ParsedProfileEntriesModel;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -15,9 +14,9 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media;
+using RegressionTool.XMLGridComparison;
 using static RegressionTool.XMLGridComparison.XMLGridComparisonDialogFull;
 using System.Collections.ObjectModel;
-using Eagle.Rpt;
 using static RegressionTool.CommentsLibrary;
 using System.Windows.Threading;
 
@@ -180,7 +179,7 @@ namespace RegressionTool.Components
             {
                 Application.Current.Dispatcher.Invoke(new Action(() =>
                 {
-                    Utils.ReportException(new Exception("No text to search specified"), null);
+                    SolmeNex.Core.Utils.ReportException(new Exception("No text to search specified"), null);
                 }));
                 return;
             }
@@ -379,7 +378,7 @@ namespace RegressionTool.Components
             {
                 Application.Current.Dispatcher.Invoke(new Action(() =>
                 {
-                    Utils.ReportException(new Exception("No mismatches found"), null);
+                    SolmeNex.Core.Utils.ReportException(new Exception("No mismatches found"), null);
                 }));
             }
         }
@@ -604,7 +603,7 @@ namespace RegressionTool.Components
             // Runs the save dialog through the dispatcher, with the active window as owner.
             Application.Current.Dispatcher.Invoke(new Action(() =>
             {
-                result = fileDialog.ShowDialog(Utils.ActiveWindow);
+                result = fileDialog.ShowDialog(SolmeNex.Core.Utils.ActiveWindow);
             }));
             if (result == true)
             {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Xml;
 using RegressionTool.Components.Forms;
 using RegressionTool.Components.Forms.PublishConfigurationsForms;
 using RegressionTool.Components.Helpers;
@@ -38,5 +39,16 @@ namespace RegressionTool.Editors
         string DateModified { get; set; }
         string BuildTestCaseInfo();
         List<WorkflowItem> GetWorkflowItems();
+    }
+
+    /// <summary>
+    /// An editor that exports its test set as an XML document with its comparisons, or, when it
+    /// holds a package catalog, as the package of its cases.
+    /// </summary>
+    public interface ILegacyExportEditor : IEditorWindow
+    {
+        object CarCatalog { get; }
+        XmlDocument GetData();
+        XmlDocument GetComparisonData();
     }
 }

@@ -1117,7 +1117,7 @@ namespace RegressionTool.Components.ComparisonDialogs
                         // mismatch type, header and values. A MISSING cell is keyed by its left
                         // header. Others use the right header, falling back to the left. Any state
                         // not listed maps to NON_UNIQUE_JOIN.
-                        var keyComment = new MismatchesProfileParser.Comment(null, null, MismatchesProfileParser.NamePathType.NAME, item.State == PartState.DIFFERENCE ? MismatchesProfileParser.MismatchType.DIFFERENCE : item.State == PartState.MISSING ? MismatchesProfileParser.MismatchType.MISSING : item.State == PartState.EXTRA ? MismatchesProfileParser.MismatchType.EXTRA : item.State == PartState.DUPLICATE ? MismatchesProfileParser.MismatchType.DUPLICATE: MismatchesProfileParser.MismatchType.NON_UNIQUE_JOIN, item.State == PartState.MISSING ? item.Header.LeftHeaderForMismatchesProfile : item.Header.RightHeaderForMismatchesProfile ?? item.Header.LeftHeaderForMismatchesProfile, string.Empty, string.Empty, item.OriginalValue, item.ReportingValue);
+                        var keyComment = new MismatchesProfileParser.Comment(null, null, MismatchesProfileParser.NamePathType.NAME, item.State == PartState.DIFFERENCE ? MismatchesProfileParser.MismatchType.DIFF : item.State == PartState.MISSING ? MismatchesProfileParser.MismatchType.MISSING : item.State == PartState.EXTRA ? MismatchesProfileParser.MismatchType.EXTRA : item.State == PartState.DUPLICATE ? MismatchesProfileParser.MismatchType.DUPLICATE: MismatchesProfileParser.MismatchType.NON_UNIQUE_JOIN, item.State == PartState.MISSING ? item.Header.LeftHeaderForMismatchesProfile : item.Header.RightHeaderForMismatchesProfile ?? item.Header.LeftHeaderForMismatchesProfile, string.Empty, string.Empty, item.OriginalValue, item.ReportingValue);
                         MismatchesProfileParser.Comment value = null;
                         if (profileEntry.Comments.TryGetValue(keyComment, out value))
                         {
@@ -1821,7 +1821,7 @@ namespace RegressionTool.Components.ComparisonDialogs
 
                     hasComments = hasComments || !string.IsNullOrEmpty(i.DisplayComment);
 
-                    var mismatchType = (MismatchesProfileParser.MismatchType)((i.State == PartState.DIFFERENCE) ? MismatchesProfileParser.MismatchType.DIFFERENCE : (i.State == PartState.EXTRA) ? MismatchesProfileParser.MismatchType.EXTRA : (i.State == PartState.MISSING) ? MismatchesProfileParser.MismatchType.MISSING : (i.State == PartState.DUPLICATE) ? MismatchesProfileParser.MismatchType.DUPLICATE : MismatchesProfileParser.MismatchType.NON_UNIQUE_JOIN);
+                    var mismatchType = (MismatchesProfileParser.MismatchType)((i.State == PartState.DIFFERENCE) ? MismatchesProfileParser.MismatchType.DIFF : (i.State == PartState.EXTRA) ? MismatchesProfileParser.MismatchType.EXTRA : (i.State == PartState.MISSING) ? MismatchesProfileParser.MismatchType.MISSING : (i.State == PartState.DUPLICATE) ? MismatchesProfileParser.MismatchType.DUPLICATE : MismatchesProfileParser.MismatchType.NON_UNIQUE_JOIN);
                     var diffKey = (i.State == PartState.MISSING) ? i.Header.LeftHeader : (i.Header.RightHeader ?? i.Header.LeftHeader);
 
                     // On apply, the edited display comment becomes the current comment and the old

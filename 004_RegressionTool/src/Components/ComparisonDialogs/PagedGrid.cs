@@ -1,7 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.ComponentModel;
 using System.Linq;
 using System.Windows;
+using System.Windows.Controls;
+using Newtonsoft.Json.Linq;
 using RegressionTool.Components.Helpers;
 using RegressionTool.Components.View;
 using ListItem = RegressionTool.Components.ComparisonDialogs.ComparisonDialogHelper.ListItem;
@@ -9,7 +13,7 @@ using ListItem = RegressionTool.Components.ComparisonDialogs.ComparisonDialogHel
 namespace RegressionTool.Components.ComparisonDialogs
 {
     /// <summary>
-    /// Work on the rows of the page a paged grid dialog shows.
+    /// Work on the rows of the page a paged grid dialog shows, and on its summary and status grids.
     /// </summary>
     public static class PagedGrid
     {
@@ -76,5 +80,65 @@ namespace RegressionTool.Components.ComparisonDialogs
         {
             grid.parametersDataGrid.ScrollIntoView(items.FirstOrDefault(x => x.DisplayIndex == displayIndex), grid.parametersDataGrid.Columns.LastOrDefault(x => x.GetValue(DataGridHelper.Tag) as HeaderItem == headerItem));
         }
+
+        /// <summary>
+        /// Loads the statuses of the unmatched records when none are loaded or the outdated
+        /// warning shows, then fills both status grids and hides the warning.
+        /// </summary>
+        public static void ShowStatuses(DataGrid exceptionGrid, DataGrid approvalGrid, UIElement warning, ref Dictionary<int, string> exceptionStatuses, ref Dictionary<int, string> approvalStatuses, Func<Dictionary<int, string>> loadExceptionStatuses, Func<Dictionary<int, string>> loadApprovalStatuses)
+        {
+            // May run off the UI thread, so the warning is read through the dispatcher.
+            if (exceptionStatuses == null || Application.Current.Dispatcher.Invoke(() => warning.Visibility == Visibility.Visible))
+            {
+                exceptionStatuses = loadExceptionStatuses();
+                approvalStatuses = loadApprovalStatuses();
+            }
+            var exceptionItems = StatusMetrics.ForExceptionStatuses(exceptionStatuses.Values);
+            var approvalItems = StatusMetrics.ForCounts("Approved Records", "Unapproved Records", "Percentage Approved", approvalStatuses.Values.Count(x => x == "Y"), approvalStatuses.Count, true);
+            Application.Current.Dispatcher.Invoke(() =>
+            {
+                exceptionGrid.ItemsSource = exceptionItems;
+                approvalGrid.ItemsSource = approvalItems;
+                warning.Visibility = Visibility.Collapsed;
+            });
+        }
+
+        /// <summary>
+        /// Fills the comment status grid from record number to "every comment of the record is
+        /// filled in", and hides the outdated warning.
+        /// </summary>
+        public static void ShowComments(DataGrid commentsGrid, UIElement warning, Dictionary<int, bool> commentedRecords)
+        {
+            var items = StatusMetrics.ForCounts("Records Commented", "Records Uncommented", "Percentage Commented", commentedRecords.Count(x => x.Value), commentedRecords.Count, false);
+            Application.Current.Dispatcher.Invoke(() =>
+            {
+                commentsGrid.ItemsSource = items;
+                warning.Visibility = Visibility.Collapsed;
+            });
+        }
+
+        /// <summary>
+        /// Fills the summary grids from the comparison's dashboardMetrics in the run summary;
+        /// false when the summary has none.
+        /// </summary>
+        public static bool ShowSummary(string summaryText, string testCaseId, string comparisonID, string leftFileName, string rightFileName, int leftNonUniqueJoinsCount, int rightNonUniqueJoinsCount, DataGridView paramsDataGrid, DataGrid parametersSumColumnDataGrid, DataGrid parametersSumDataGrid)
+        {
+            if (!summaryText.Contains("dashboardMetrics"))
+            {
+                return false;
+            }
+            JObject summaryObj = JObject.Parse(summaryText);
+            JObject comparisonObject = Utils.getSummaryObjectForComparison(summaryObj, testCaseId, comparisonID, leftFileName, rightFileName);
+            JObject dashboard = (JObject)comparisonObject["dashboardMetrics"];
+            ObservableCollection<SumColumnsParameter> columnMetrics = paramsDataGrid.GetColumnsMetrics(dashboard);
+            parametersSumColumnDataGrid.ItemsSource = columnMetrics;
+            parametersSumDataGrid.ItemsSource = paramsDataGrid.getFileMetrics(comparisonObject, dashboard, leftNonUniqueJoinsCount, rightNonUniqueJoinsCount, columnMetrics[0].Unmatched);
+            // Sorting by Level and then by match percentage ascending puts the worst-matching
+            // columns first within each level.
+            parametersSumColumnDataGrid.Items.SortDescriptions.Add(new SortDescription("Level", ListSortDirection.Ascending));
+            parametersSumColumnDataGrid.Items.SortDescriptions.Add(new SortDescription("PercentMatchedFloat", ListSortDirection.Ascending));
+            return true;
+        }
+
     }
 }

@@ -1,4 +1,4 @@
-using RegressionTool.Components.ComparisonDialogs;
+using RegressionTool.XMLGridComparison;
 using System;
 using System.Globalization;
 using System.Linq;
@@ -6,7 +6,6 @@ using System.Text;
 using System.Windows.Controls;
 using System.Windows.Data;
 using System.Xml.XPath;
-using static RegressionTool.Components.ComparisonDialogs.ComparisonDialogHelper;
 
 namespace RegressionTool.Components.Converters
 {
@@ -22,7 +21,7 @@ namespace RegressionTool.Components.Converters
             // The cell and its ContentPresenter are cast without checks, so a non-cell value or
             // other content would throw before the null check below.
             var cell = (value as DataGridCell);
-            var cellText = (cell.Content as ContentPresenter).Content as ComparisonDialogHelper.ListItem;
+            var cellText = (cell.Content as ContentPresenter).Content as XMLGridComparisonDialogFull.ListItem;
             if (cellText == null) return null;
             var linkItem = cellText.Items;
             var colName = (value as DataGridCell).Column.Header as string;
@@ -93,7 +92,7 @@ namespace RegressionTool.Components.Converters
         {
             StringBuilder tooltipText = new StringBuilder();
             var cell = (value as DataGridCell);
-            var cellText = (cell.Content as ContentPresenter).Content as ComparisonDialogHelper.ListItem;
+            var cellText = (cell.Content as ContentPresenter).Content as XMLGridComparisonDialogFull.ListItem;
             if (cellText == null) return null;
             var linkItem = cellText.Items;
             var colName = (value as DataGridCell).Column.Header as string;

@@ -1,8 +1,6 @@
 using SolmeNex.Core;
 using static SolmeNex.DataExchange.FileManager;
 using Eagle.Core.Communication;
-using RegressionTool.Components.Auxiliary.Models.FlrClass;
-using RegressionTool.Components.Auxiliary.Models.FlrLists;
 using RegressionTool.Components.Helpers;
 using RegressionTool.Components.Model.Responses;
 using System;
@@ -52,6 +50,7 @@ namespace RegressionTool.Components.Forms {
         bool ValidateFields() {
             bool valid = true;
             string message = string.Empty;
+            CurrentConnection.DbPassword = TextBox_Password.Password;
             //name validation
             if (string.IsNullOrEmpty(CurrentConnection.Name)) {
                 message = message + "Name field can't be empty;\n";
@@ -112,7 +111,7 @@ namespace RegressionTool.Components.Forms {
             DBConnectionsMessageModel.View DbConnectionsModelv = new DBConnectionsMessageModel.View();
             Utils.ExecuteActionInBackground(new Action(() => {
                 result = InternetRequestExecutor.Execute(requestParams);
-            }), "Validating connection...", "Add New Remote DB Connection", "Cancel", false);
+            }), "Validating connection...", "Add New Remote DB Connection", "Cancel", null, false);
 
             // result is assigned inside the background action, so it can still be null here.
             if (result != null && result.Error == InternetRequestError.None) {
@@ -194,7 +193,7 @@ namespace RegressionTool.Components.Forms {
                         IsInsertConnectionSuccess = false;
                     }
                 }
-            }), "Loading existing connections...", "Existing Connections", "Cancel", false);
+            }), "Loading existing connections...", "Existing Connections", "Cancel", null, false);
 
             // A failed read clears IsInsertConnectionSuccess, which skips both the duplicate check
             // and the save. A missing or empty file skips only the duplicate check.
@@ -202,7 +201,7 @@ namespace RegressionTool.Components.Forms {
 
                 // The stored file is passed through without the flag here, and with true when it
                 // is written back below.
-                resultDBConnections = Utils.Base64EncryptDecryptDataWithEagleKey(resultDBConnections);
+                resultDBConnections = Utils.Base64EncryptDecryptDataWithEagleKey(resultDBConnections, false);
                 // deserializate responce
                 XmlSerializer umessagesSerializer = new XmlSerializer(DbConnectionsModelv.GetType());
                 using (StringReader stringReader = new StringReader(resultDBConnections)) {

@@ -1,5 +1,6 @@
 using RegressionTool.Components.Controls;
 using RegressionTool.Components.Helpers;
+using SolmeNex.Windows;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

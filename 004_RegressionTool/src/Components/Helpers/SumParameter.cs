@@ -25,5 +25,9 @@ namespace RegressionTool.Components.Helpers
             NameParameter = name;
             valueParameter = value;
         }
+
+        public SumParameter(string name, int value) : this(name, value.ToString())
+        {
+        }
     }
 }

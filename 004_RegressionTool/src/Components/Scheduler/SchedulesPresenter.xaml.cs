@@ -390,7 +390,7 @@ namespace RegressionTool.Components.Scheduler
                     {
                         TaskDialog.Show(new TaskDialogOptions()
                         {
-                            Owner = Utils.ActiveWindow,
+                            Owner = SolmeNex.Core.Utils.ActiveWindow,
                             Title = "Error",
                             Content = "Neither 'welrilor_autotest_workflow_restart' or 'welrilor_autotest_workflow_schd' streams are found. Please, check that at least 2017.06.12.1 WelriLor package or at least 1.0.0.101 ART-BackEnd package is installed on the region.",
                             AllowDialogCancellation = true,
@@ -826,7 +826,7 @@ namespace RegressionTool.Components.Scheduler
                 {
                     CustomButtons = new[] { "&OK" },
                     Content = "You are not allowed to schedule test plans execution",
-                    Owner = Utils.ActiveWindow,
+                    Owner = SolmeNex.Core.Utils.ActiveWindow,
                     Title = "Warning",
                     MainIcon = VistaTaskDialogIcon.Warning
                 });
@@ -838,7 +838,7 @@ namespace RegressionTool.Components.Scheduler
 
             var res = TaskDialog.Show(new TaskDialogOptions()
             {
-                Owner = Utils.ActiveWindow,
+                Owner = SolmeNex.Core.Utils.ActiveWindow,
                 Title = "Information",
                 Content = "Do you really want to delete the schedule: '" + currentSchedule.ScheduleName + "'?",
                 CommonButtons = TaskDialogCommonButtons.YesNo,
@@ -1082,7 +1082,7 @@ namespace RegressionTool.Components.Scheduler
                 {
                     CustomButtons = new[] { "&OK" },
                     Content = "You are not allowed to schedule test plans execution",
-                    Owner = Utils.ActiveWindow,
+                    Owner = SolmeNex.Core.Utils.ActiveWindow,
                     Title = "Warning",
                     MainIcon = VistaTaskDialogIcon.Warning
                 });

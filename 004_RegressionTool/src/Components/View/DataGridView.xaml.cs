@@ -318,7 +318,7 @@ namespace RegressionTool.Components.View
                 {
                     CustomButtons = new string[] { "&OK" },
                     Content = "Comments from a requested row #" + (indexOfRowToBeCopied + 1) + " have not been copied to the following rows: " + string.Join(", ", sameRowTypeNames) + " due to type mismatch",
-                    Owner = Utils.ActiveWindow,
+                    Owner = SolmeNex.Core.Utils.ActiveWindow,
                     Title = "Records Type Mismatch",
                     MainIcon = VistaTaskDialogIcon.Warning
                 });
@@ -1178,7 +1178,7 @@ namespace RegressionTool.Components.View
                     {
                         if (canUserApprove)
                         {
-                            item.SetApprovalStatus(false);
+                            item.SetApprovalStatus(false, true);
                         }
                         else
                         {
@@ -1222,7 +1222,7 @@ namespace RegressionTool.Components.View
                 {
                     CustomButtons = new string[] { "&OK" },
                     Content = headerMessageBox,
-                    Owner = Utils.ActiveWindow,
+                    Owner = SolmeNex.Core.Utils.ActiveWindow,
                     Title = strNotApproved,
                     MainIcon = VistaTaskDialogIcon.Warning
                 });

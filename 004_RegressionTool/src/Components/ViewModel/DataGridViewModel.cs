@@ -77,8 +77,8 @@ namespace RegressionTool.Components.ViewModel
                 NotifyPropertyChanged("ListItemsSingleTagValue");
             }
         }
-        private ObservableCollection<ComparisonDialogHelper.DelimitedItem> _ListItemsSingleXML = new ObservableCollection<ComparisonDialogHelper.DelimitedItem>();
-        public ObservableCollection<ComparisonDialogHelper.DelimitedItem> ListItemsSingleXML
+        private ObservableCollection<XMLGridComparison.XMLGridComparisonDialogFull.GridElement> _ListItemsSingleXML = new ObservableCollection<XMLGridComparison.XMLGridComparisonDialogFull.GridElement>();
+        public ObservableCollection<XMLGridComparison.XMLGridComparisonDialogFull.GridElement> ListItemsSingleXML
         {
             get { return _ListItemsSingleXML; }
             set

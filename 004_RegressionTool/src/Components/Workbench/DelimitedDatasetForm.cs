@@ -34,6 +34,14 @@ namespace RegressionTool.Components.Workbench
             return Enumerable.Range(0, count).Select(i => new KeyValuePair<string, string>(names != null && i < names.Count ? names[i] : "Column" + (i + 1), i < values.Count ? values[i] : string.Empty));
         }
 
+        /// <summary>Types each column by its sample value: a number is NUMERIC, a date DATE, anything else CHARACTER.</summary>
+        public void DetectDataTypes()
+        {
+            foreach (var element in Elements)
+                element.DataType = double.TryParse(element.Value, out _) ? DataTypeEnum.NUMERIC
+                    : System.DateTime.TryParse(element.Value, out _) ? DataTypeEnum.DATE : DataTypeEnum.CHARACTER;
+        }
+
         public override Dictionary<string, string> getData()
         {
             var data = base.getData();

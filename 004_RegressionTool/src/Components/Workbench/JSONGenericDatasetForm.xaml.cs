@@ -206,7 +206,7 @@ namespace RegressionTool.Components.Workbench {
                 // A read failure is reported and null is returned, which leaves the viewer empty.
                 fileAsText = File.ReadAllText( dlg.FileName );
             } catch {
-                Utils.ReportException( new Exception( ErrorInfo.getInstance().GetExceptionMessage( 15 ) ), null );
+                SolmeNex.Core.Utils.ReportException( new Exception( ErrorInfo.getInstance().GetExceptionMessage( 15 ) ), null );
             }
 
             return fileAsText;

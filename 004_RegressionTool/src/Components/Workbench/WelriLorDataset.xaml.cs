@@ -579,7 +579,7 @@ namespace RegressionTool.Components.Workbench
                 XmlDocument doc = new XmlDocument();
                 // The DOCTYPE is replaced before parsing; this check uses XmlDocument on that
                 // replaced text.
-                doc.LoadXml(Utils.ReplaceDOCTYPEinXML(data));
+                doc.LoadXml(SolmeNex.Core.Utils.ReplaceDOCTYPEinXML(data));
                 OK = true;
                 if (doc != null && doc.DocumentElement != null && doc.DocumentElement.Name == "XRWError")
                 {
@@ -820,7 +820,7 @@ namespace RegressionTool.Components.Workbench
 
                         // The result is only parsed as a check. If it fails, the catch discards
                         // the edit, because res is then not assigned.
-                        string test = Utils.ReplaceDOCTYPEinXML(res);
+                        string test = SolmeNex.Core.Utils.ReplaceDOCTYPEinXML(res);
                         XmlDocument doc = new XmlDocument();
                         doc.LoadXml(test);
                     }

@@ -169,7 +169,7 @@ namespace RegressionTool.Components.Forms.SampleResponceForm
                 // This id replaces the generator's id for messageId, correlationId and
                 // businessTaskId, so each send carries its own id. It also becomes the default
                 // save name.
-                string FileName = Utils.GetRandomId();
+                string FileName = Utils.GetRandomId(6);
                 const string ExtractServiceNamespace = "http://www.elderen.com/eagle_default_ruleservice";
 
                 XDocument RTRDoc;
@@ -223,7 +223,7 @@ namespace RegressionTool.Components.Forms.SampleResponceForm
             Dialog.FileName = (string.IsNullOrEmpty(_FileName) ? "Unnamed" : _FileName) + ".xml";
             Dialog.CheckPathExists = true;
             Dialog.Filter = "XML Files (*.xml)|*.xml|All Files (*.*)|*.*";
-            if (Dialog.ShowDialog(Utils.ActiveWindow) == true)
+            if (Dialog.ShowDialog(SolmeNex.Core.Utils.ActiveWindow) == true)
             {
                 File.WriteAllText(Dialog.FileName, Response);
             }
@@ -235,7 +235,7 @@ namespace RegressionTool.Components.Forms.SampleResponceForm
             Dialog.FileName = _FileName.EndsWith(".xml") ? _FileName : _FileName + ".xml";
             Dialog.CheckPathExists = true;
             Dialog.Filter = "XML Files (*.xml)|*.xml|All Files (*.*)|*.*";
-            if (Dialog.ShowDialog(Utils.ActiveWindow) == true)
+            if (Dialog.ShowDialog(SolmeNex.Core.Utils.ActiveWindow) == true)
             {
                 File.WriteAllText(Dialog.FileName, RTR);
             }
@@ -470,7 +470,7 @@ namespace RegressionTool.Components.Forms.SampleResponceForm
                 else
                 {
                     // Generate unique Id for the request.
-                    String FileName = Utils.GetRandomId();
+                    String FileName = Utils.GetRandomId(6);
 
                     // Holds the target namespace URL for the chosen service.
                     string serviceURL = "http://www.elderen.com/" + (serviceType == ServiceType.ExtractService ?
@@ -521,7 +521,7 @@ namespace RegressionTool.Components.Forms.SampleResponceForm
             Dialog.FileName = string.IsNullOrEmpty(_FileName) ? "Unnamed.xml" : (_FileName.EndsWith(".xml") ? _FileName : _FileName + ".xml");
             Dialog.CheckPathExists = true;
             Dialog.Filter = "XML Files (*.xml)|*.xml|All Files (*.*)|*.*";
-            if (Dialog.ShowDialog(Utils.ActiveWindow) == true)
+            if (Dialog.ShowDialog(SolmeNex.Core.Utils.ActiveWindow) == true)
             {
                 File.WriteAllText(Dialog.FileName, Response);
             }
@@ -548,7 +548,7 @@ namespace RegressionTool.Components.Forms.SampleResponceForm
             Dialog.FileName = _FileName.EndsWith(".xml") ? _FileName : _FileName + ".xml";
             Dialog.CheckPathExists = true;
             Dialog.Filter = "XML Files (*.xml)|*.xml|All Files (*.*)|*.*";
-            if (Dialog.ShowDialog(Utils.ActiveWindow) == true)
+            if (Dialog.ShowDialog(SolmeNex.Core.Utils.ActiveWindow) == true)
             {
                 File.WriteAllText(Dialog.FileName, rtr);
             }

@@ -1,4 +1,5 @@
 using SolmeNex.Core;
+using SolmeNex.DataExchange;
 using Newtonsoft.Json.Linq;
 using RegressionTool.Commands;
 using RegressionTool.Components.Controls.CustomComboBox;

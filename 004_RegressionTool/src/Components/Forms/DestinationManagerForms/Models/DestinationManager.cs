@@ -318,7 +318,7 @@ namespace RegressionTool.Components.Forms.DestinationManagerForms.Models {
                 Exception exceptionBuffer = null;
 
                 bool success = Utils.SaveByList(
-                    fileList: new List<FileInfo> {
+                    dataList: new List<FileInfo> {
                         new FileInfo {
                             FileData=resultConfig,
                             FileFolder=WCONFIG_CUSTOM_PATH.Substring(0,WCONFIG_CUSTOM_PATH.LastIndexOf("/")+1),
