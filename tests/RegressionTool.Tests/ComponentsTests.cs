@@ -375,5 +375,14 @@ namespace RegressionTool.Tests
             Assert.False(new ColumnFilter(new[] { "A", "C" }, "Status").CompareFilters(filter));
             Assert.True(new ColumnFilter(new[] { "A", "C" }, "Status").HasAllValues(new[] { "C" }));
         }
+
+        [Theory]
+        [InlineData("user:Fixed at 10:AM", "Fixed at 10:am")]
+        [InlineData("user:Fixed", "Fixed")]
+        [InlineData("no author", "no author")]
+        public void ComparisonDialogHelper_CommentForLinkDropsTheAuthorAndLowersTheTime(string comment, string expected)
+        {
+            Assert.Equal(expected, RegressionTool.Components.ComparisonDialogs.ComparisonDialogHelper.DisplayCommentForLink(comment));
+        }
     }
 }

@@ -137,5 +137,26 @@ namespace RegressionTool.Tests
             Assert.Equal("", read.IsValid());
             Assert.NotEqual("", new JMSCompareRecord { CompareType = JMSCompareType.BASELINE }.IsValid());
         }
+
+        [Fact]
+        public void TestSuiteEditor_FillsIncludedCasesFromTheRegionAndListsTheRestInNameOrder()
+        {
+            var model = new RegressionTool.Editors.TestSuites.TestSuiteModel(RegressionTool.Editors.TestSuites.TestSuiteTypeEnum.TestPlan);
+            model.IncludedTestCases.Add(new RegressionTool.Editors.TestSuites.TestCaseSummary { ID = "b", StopTestSuiteOnFailure = true });
+            model.IncludedTestCases.Add(new RegressionTool.Editors.TestSuites.TestCaseSummary { ID = "gone" });
+            var viewModel = new RegressionTool.Editors.TestSuites.TestSuiteEditorViewModel(model);
+
+            viewModel.SetAvailableTestCases(new[] { "a:Zeta", "b:Beta", "c:Alpha" }.Select(x => x.Split(':'))
+                .ToDictionary(x => x[0], x => new RegressionTool.Editors.TestSuites.TestCaseSummary { ID = x[0], Name = x[1] }));
+
+            Assert.Equal(new[] { "Beta", "" }, model.IncludedTestCases.Select(x => x.Name));
+            Assert.True(model.IncludedTestCases[0].StopTestSuiteOnFailure);
+            Assert.Equal(new[] { "Alpha", "Zeta" }, viewModel.AvailableTestCases.Select(x => x.Name));
+
+            viewModel.Include(viewModel.AvailableTestCases[0]);
+            viewModel.Move(model.IncludedTestCases[2], -2);
+            viewModel.Move(model.IncludedTestCases[0], -1);
+            Assert.Equal(new[] { "c", "b", "gone" }, model.IncludedTestCases.Select(x => x.ID));
+        }
     }
 }

@@ -1,6 +1,8 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Xml;
+using Newtonsoft.Json.Linq;
 using RegressionTool.Components.ComparisonDialogs;
 using Xunit;
 
@@ -51,6 +53,27 @@ namespace RegressionTool.Tests
             Assert.Equal(new[] { 4 }, sets[4]);
             doc.LoadXml("<test><lineMappings/></test>");
             Assert.False(ComparisonDefinitions.ReadComparisonResult(doc.DocumentElement, new Dictionary<int, int>(), sets[0], sets[1], sets[2], sets[3], sets[4], sets[5]));
+        }
+
+        [Fact]
+        public void DefinitionsGiveTypedColumnsAndTheCompareAndShowListsOnlyTogether()
+        {
+            string dataset = Path.GetTempFileName(), matching = Path.GetTempFileName();
+            var dataTypes = new JArray(new JObject { ["header"] = "d", ["type"] = "date", ["formatDetails"] = "yyyy" }, new JObject { ["header"] = "n", ["type"] = "Numeric" });
+            File.WriteAllText(dataset, new JObject { ["formatProperties"] = new JObject { ["xpathRecord"] = "/r", ["dataTypes"] = dataTypes.ToString() } }.ToString());
+            File.WriteAllText(matching, "{ 'leftKeys': ['id'], 'toCompare': ['n'] }");
+            var types = new Dictionary<string, Utils.Data>();
+            HashSet<string> keys = new HashSet<string>(), compared = new HashSet<string>(), shown = new HashSet<string>();
+
+            Assert.Equal("/r", (string)ComparisonDefinitions.ReadDataset(dataset, types)["xpathRecord"]);
+            ComparisonDefinitions.ReadMatching(matching, keys, compared, shown);
+            File.Delete(dataset);
+            File.Delete(matching);
+
+            Assert.Equal(new[] { "d:DATE:yyyy", "n:NUMERIC:" }, types.Select(x => x.Key + ":" + x.Value.dataType + ":" + x.Value.formatDetails));
+            Assert.Equal(new[] { "id" }, keys);
+            Assert.Empty(compared);
+            Assert.Empty(shown);
         }
     }
 }

@@ -379,7 +379,7 @@ namespace RegressionTool.Components
                 // Check-out applies to the grid inside the popup, not to this dialog's grid, so
                 // the popup's own view is located and passed.
                 singleRowComparisonDialog.onCheckedOut += (listItem) => { checkOutRecord(listItem, ((ComparisonResultsDialog)singleRowComparisonDialog).FindDataGridView().parametersDataGrid); };
-                ResourceDictionary resource = Application.LoadComponent(new Uri("/RT_LIB;component/Themes/WindowsStyle.xaml", UriKind.Relative)) as ResourceDictionary;
+                ResourceDictionary resource = Application.LoadComponent(new Uri("/RegressionTool;component/Themes/WindowsStyle.xaml", UriKind.Relative)) as ResourceDictionary;
                 Window w = new Window
                 {
                     Title = "Single Row Comparison View",

@@ -614,7 +614,7 @@ namespace RegressionTool.Components
                 singleRowDialog.onChangedComment += (listItem, headerItem) => { updateCommentStatus(listItem, headerItem); };
                 // Check-outs made in the popup run against the popup's own data grid.
                 singleRowDialog.onCheckedOut += (listItem) => { checkOutRecord(listItem, ((ComparisonResultsDialog)singleRowDialog).FindDataGridView().parametersDataGrid); };
-                ResourceDictionary resources = (ResourceDictionary)Application.LoadComponent(new Uri("/RT_LIB;component/Themes/WindowsStyle.xaml", UriKind.Relative));
+                ResourceDictionary resources = (ResourceDictionary)Application.LoadComponent(new Uri("/RegressionTool;component/Themes/WindowsStyle.xaml", UriKind.Relative));
                 Window popup = new Window()
                 {
                     Title = "Single Row View",

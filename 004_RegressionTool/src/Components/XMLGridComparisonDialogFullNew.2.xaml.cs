@@ -240,7 +240,7 @@ namespace RegressionTool.Components
                     // results grid.
                     checkOutRecord(listItem, ((ComparisonResultsDialog)singleRowComparisonDialog).FindDataGridView().parametersDataGrid);
                 };
-                ResourceDictionary windowsStyle = (ResourceDictionary)Application.LoadComponent(new Uri("/RT_LIB;component/Themes/WindowsStyle.xaml", UriKind.Relative));
+                ResourceDictionary windowsStyle = (ResourceDictionary)Application.LoadComponent(new Uri("/RegressionTool;component/Themes/WindowsStyle.xaml", UriKind.Relative));
                 Window popUp = new Window
                 {
                     Title = "Single Row Comparison View",

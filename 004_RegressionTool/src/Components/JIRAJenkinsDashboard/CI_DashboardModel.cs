@@ -550,7 +550,7 @@ namespace RegressionTool.Components.JIRAJenkinsDashboard
         public void ChangeUser()
         {
             JenkinsAuthorizationForm jenkinsAuthorizationForm = new JenkinsAuthorizationForm("http://jenkins.example:8080", CurrentUser.Name);
-            ResourceDictionary resources = (ResourceDictionary) Application.LoadComponent(new Uri("/RT_LIB;component/Themes/WindowsStyle.xaml", UriKind.Relative));
+            ResourceDictionary resources = (ResourceDictionary) Application.LoadComponent(new Uri("/RegressionTool;component/Themes/WindowsStyle.xaml", UriKind.Relative));
 
             jenkinsAuthorizationForm.OnSuccessfulAuth += (user, jobs) =>
             {

@@ -10,7 +10,7 @@ namespace RegressionTool.XMLGridComparison
     /// node, keyed by the node name and its index, such as "Price[0]"; each element keeps the part of
     /// the comparison it shows. The single-record view and the XML cell converters read it.
     /// </summary>
-    public partial class XMLGridComparisonDialogFull
+    public class XMLGridComparisonDialogFull
     {
         public enum PartState { NORMAL, DIFFERENCE, EXTRA, MISSING }
         public enum PartSpecialState { NONE, IGNORE }

@@ -85,9 +85,15 @@ namespace RegressionTool.Editors.PerformanceExtractEditor
             }
             catch (Exception ex)
             {
-                DialogService.ReportException("Failed to open performance extract test case", ex);
+                ReportOpenFailure(ex);
             }
             Dirty = false;
+        }
+
+        /// <summary>Kept apart so that reading a definition needs no WPF until a failure is shown.</summary>
+        private static void ReportOpenFailure(Exception ex)
+        {
+            DialogService.ReportException("Failed to open performance extract test case", ex);
         }
 
         #region Model

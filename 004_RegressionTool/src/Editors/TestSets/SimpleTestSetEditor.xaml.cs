@@ -52,8 +52,6 @@ namespace RegressionTool.Editors
             InitializeComponent();
         }
 
-        protected override string ContentError => Files.Count == 0 ? "The test plan has no files" : null;
-
         /// <summary>
         /// Copies the listed files into saveFolderPath (plus the name when addNamePart is set) and writes the
         /// testsuitesinfo file. With a region folder given, both are uploaded there, since publishing hands a

@@ -9,7 +9,7 @@ namespace RegressionTool.Editors
 {
     /// <summary>
     /// What the editors of the test plans kept as folders (simple and legacy advanced) share: the name, the
-    /// state of publishing, the links and the checks before publishing.
+    /// state of publishing, the links and the check of the name before publishing.
     /// </summary>
     public abstract class TestPlanEditor : UserControl, IEditorWindow
     {
@@ -48,16 +48,9 @@ namespace RegressionTool.Editors
             }
         }
 
-        /// <summary>Why the plan's content can not be published, or null.</summary>
-        protected abstract string ContentError { get; }
-
         public bool IsValid(bool checkName = true)
         {
-            string error = (checkName ? TestSuiteEditor.NameError(CurrentName) : null) ?? ContentError;
-            if (error == null)
-                return true;
-            DialogService.ReportException("Failed to publish test plan", error);
-            return false;
+            return !checkName || TestSuiteEditor.IsValidName(CurrentName, "Failed to publish test plan");
         }
 
         public abstract bool Save(string saveFolderPath, bool addNamePart = false, string folderPathInRegion = "", bool saveTestPlanInNewDirect = false);

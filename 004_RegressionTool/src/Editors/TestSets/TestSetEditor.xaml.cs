@@ -79,8 +79,6 @@ namespace RegressionTool.Editors
             set { definition["description"] = value; dirty = true; }
         }
 
-        protected override string ContentError => testCases.Count == 0 ? "The test plan has no test cases" : null;
-
         /// <summary>
         /// Copies the test case folders under saveFolderPath (plus the name when addNamePart is set), rewrites the
         /// definition file with this plan under its current name, and writes the plan to the temp testplandefs

@@ -88,16 +88,9 @@ namespace RegressionTool.Editors.TestSuites
         public ISourceControlLink SourceControlLink { get => ViewModel.Model.SourceControlLink; set => ViewModel.Model.SourceControlLink = value; }
         public IDataFilesStorageLink DataFilesStorageLink { get => ViewModel.Model.DataFilesStorageLink; set => ViewModel.Model.DataFilesStorageLink = value; }
 
-        /// <summary>Reports the first error found; a name is required only when checkName is set.</summary>
         public bool IsValid(bool checkName = true)
         {
-            string error = checkName ? NameError(CurrentName) : null;
-            if (error == null && ViewModel.Model.IncludedTestCases.Count == 0)
-                error = "No test cases are included";
-            if (error == null)
-                return true;
-            DialogService.ReportException("Failed to publish test " + (TestType == TestSuiteTypeEnum.TestPlan ? "plan" : "suite"), error);
-            return false;
+            return !checkName || IsValidName(CurrentName, "Failed to publish test " + (TestType == TestSuiteTypeEnum.TestPlan ? "plan" : "suite"));
         }
 
         /// <summary>
@@ -166,12 +159,14 @@ namespace RegressionTool.Editors.TestSuites
             return info.ToString(Formatting.None);
         }
 
-        /// <summary>The error of a test name that is empty or holds characters other than A-Z, a-z, 0-9, - and _; else null.</summary>
-        internal static string NameError(string name)
+        /// <summary>Reports a test name that is empty or holds characters other than A-Z, a-z, 0-9, - and _.</summary>
+        internal static bool IsValidName(string name, string failure)
         {
-            if (string.IsNullOrEmpty(name))
-                return "Name can not be empty";
-            return NamePattern.IsMatch(name) ? null : "Name contains forbidden characters. Allowed characters are: A-Z, a-z, 0-9, -, _";
+            string error = string.IsNullOrEmpty(name) ? "Name can not be empty" :
+                NamePattern.IsMatch(name) ? null : "Name contains forbidden characters. Allowed characters are: A-Z, a-z, 0-9, -, _";
+            if (error != null)
+                DialogService.ReportException(failure, error);
+            return error == null;
         }
 
         /// <summary>Writes an info or definition file to TempFolder\folder\NAME.cfg, where publishing reads it.</summary>

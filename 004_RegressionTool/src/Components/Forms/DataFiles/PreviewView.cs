@@ -22,7 +22,6 @@ namespace RegressionTool.Components.Forms.DataFiles
                 Text = TextToPreview,
                 AcceptsReturn = true,
                 AcceptsTab = true,
-                FontFamily = new System.Windows.Media.FontFamily("Consolas"),
                 VerticalScrollBarVisibility = ScrollBarVisibility.Auto,
                 HorizontalScrollBarVisibility = ScrollBarVisibility.Auto
             };

@@ -335,7 +335,7 @@ namespace RegressionTool.Components.Forms.PublishConfigurationsForms
 
 		private void BuildWindow()
 		{
-			var themeDictionary = (ResourceDictionary)Application.LoadComponent(new Uri("/RT_LIB;component/Themes/WindowsStyle.xaml", UriKind.Relative));
+			var themeDictionary = (ResourceDictionary)Application.LoadComponent(new Uri("/RegressionTool;component/Themes/WindowsStyle.xaml", UriKind.Relative));
 
 			var win = new Window();
 			win.Title = WindowName;
