@@ -846,9 +846,11 @@ namespace RegressionTool
                                    editorWindow;
 
                     var isTestCase = editorWindow is Editors.IEditorTestCaseWindow;
-                    var legacyEditor = (Editors.ILegacyExportEditor)editorWindow;
 
-                    Action export = new Action(() =>
+                    // Regions from revision 130 on hand out the test's published files in one request (cl.bmm);
+                    // an editor holding the legacy test-set documents exports them as before.
+                    var legacyEditor = editorWindow as Editors.ILegacyExportEditor;
+                    Action export = legacyEditor == null ? new cl { isTestCase = isTestCase, testName = testName, workflowsNames = workflowsNames }.bmm : new Action(() =>
                     {
                         var configs = GlobalConfigs.toolbarInfo.CurrentRegionDialog.Configs;
 
@@ -911,9 +913,8 @@ namespace RegressionTool
         }
 
         /// <summary>
-        /// Writes one exported test case into the export folder as name.xml (the whole suite when
-        /// it is exported with its parameters), and a test case's comparisons as
-        /// name_comparison.xml. A package's cases go into its "cases" folder. The name is the
+        /// Writes one exported test case into the export folder as name.xml, and a test case's
+        /// comparisons as name_comparison.xml. A package's cases go into its "cases" folder. The name is the
         /// node's name attribute, else the editor's.
         /// </summary>
         private static void ProcessTestCase(Editors.IEditorWindow editorWindow, XmlNode testCase, XmlNamespaceManager ns, bool isPackageCase, string comparisonJson,

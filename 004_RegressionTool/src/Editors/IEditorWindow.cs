@@ -43,7 +43,8 @@ namespace RegressionTool.Editors
 
     /// <summary>
     /// An editor that exports its test set as an XML document with its comparisons, or, when it
-    /// holds a package catalog, as the package of its cases.
+    /// holds a package catalog, as the package of its cases: the export to regions before
+    /// revision 130 (Utils.OldExport). None of the editors here holds such documents.
     /// </summary>
     public interface ILegacyExportEditor : IEditorWindow
     {
