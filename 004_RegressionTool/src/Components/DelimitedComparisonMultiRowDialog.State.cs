@@ -285,11 +285,7 @@ namespace RegressionTool.Components
         /// <summary>
         /// When the check-out expires its records are checked in.
         /// </summary>
-        private void OnTimedEvent(object source, System.Timers.ElapsedEventArgs e)
-        {
-            checkOutTimer.Stop();
-            LiveWorksheetCheckOut.Expired(expression, CheckInRecords);
-        }
+        private void OnTimedEvent(object source, System.Timers.ElapsedEventArgs e) => LiveWorksheetCheckOut.Expired(checkOutTimer, expression, CheckInRecords);
 
         private void startCheckOutTimer() => LiveWorksheetCheckOut.StartTimer(checkOutTimer, out сheckoutExpirationTime, out сheckoutConfirmationTime);
 
@@ -319,11 +315,7 @@ namespace RegressionTool.Components
         public void ApplyLatestProfile(bool reportSuccess = true)
         {
             onApplyLatestProfile?.Invoke(comparisonID, ref currentProfile);
-            ApplyMismatchesProfileToAllRecords();
-            if (reportSuccess)
-            {
-                DialogService.ReportSuccess("Applying latest profile successfully completed", "");
-            }
+            PagedGrid.ApplyLatestProfile(dc.DataGridMultiRowModel.ListItems, comparisonID, currentProfile, reportSuccess);
         }
 
         public void onApplyClicked(bool throwException = false)

@@ -115,19 +115,8 @@ namespace RegressionTool.Components
         private void BuildViewForPage(int pageNumber)
         {
             curPageNumber = pageNumber;
-            ObservableCollection<ListItem> items = BuildItems(leftJSONParser, rightJSONParser, pageNumber);
-            ComparisonDialogHelper.GetColumnsAsView(items, Resources, leftDataTypes, rightDataTypes, out IsContainsPKColumns, out ObservableCollection<DataGridColumn> columns);
-            dc.DataGridMultiRowModel.ListItems = items;
-            dc.DataGridMultiRowModel.Columns = columns;
+            IsContainsPKColumns = PagedGrid.ShowPage(dc.DataGridMultiRowModel, paramsDataGrid, BuildItems(leftJSONParser, rightJSONParser, pageNumber), Resources, leftDataTypes, rightDataTypes, null, null, userCheckedOutRecords, otherUsersCheckedOutRecords);
             LabelPageNumber.Content = "Page: " + (pageNumber + 1) + " / " + (leftPagesCount + rightPagesCount);
-            paramsDataGrid.parametersDataGrid.Items.SortDescriptions.Add(new SortDescription("DisplayIndex", ListSortDirection.Ascending));
-            if (GlobalConfigs.toolbarInfo.IsSupportsLiveWorksheet && IsContainsPKColumns != false)
-            {
-                paramsDataGrid.CheckOutRecordsByOtherUsersInCurrPage(otherUsersCheckedOutRecords);
-                paramsDataGrid.CheckOutRecordsInCurrPage(userCheckedOutRecords);
-            }
-            paramsDataGrid.FitToCharacterLength();
-            paramsDataGrid.UpdateColumnsIcons();
             // Edits made before the rebuild leave the comment statistics outdated.
             if (isDirty)
             {

@@ -112,19 +112,8 @@ namespace RegressionTool.Components
         private void BuildViewForPage(int pageNumber)
         {
             curPageNumber = pageNumber;
-            ObservableCollection<ListItem> items = BuildItems(leftParser, rightParser, pageNumber);
-            ComparisonDialogHelper.GetColumnsAsView(items, Resources, leftDataTypes, rightDataTypes, out IsContainsPKColumns, out ObservableCollection<DataGridColumn> columns, leftElementsOrder, rightElementsOrder);
-            dc.DataGridMultiRowModel.ListItems = items;
-            dc.DataGridMultiRowModel.Columns = columns;
+            IsContainsPKColumns = PagedGrid.ShowPage(dc.DataGridMultiRowModel, paramsDataGrid, BuildItems(leftParser, rightParser, pageNumber), Resources, leftDataTypes, rightDataTypes, leftElementsOrder, rightElementsOrder, userCheckedOutRecords, otherUsersCheckedOutRecords);
             LabelPageNumber.Content = "Page: " + (pageNumber + 1) + " / " + (leftPagesCount + rightPagesCount);
-            paramsDataGrid.parametersDataGrid.Items.SortDescriptions.Add(new SortDescription("DisplayIndex", ListSortDirection.Ascending));
-            if (GlobalConfigs.toolbarInfo.IsSupportsLiveWorksheet && IsContainsPKColumns != false)
-            {
-                paramsDataGrid.CheckOutRecordsByOtherUsersInCurrPage(otherUsersCheckedOutRecords);
-                paramsDataGrid.CheckOutRecordsInCurrPage(userCheckedOutRecords);
-            }
-            paramsDataGrid.FitToCharacterLength();
-            paramsDataGrid.UpdateColumnsIcons();
         }
 
         private void CalculateNumberOfPages() => PageLayout.CalculateNumberOfPages(filteredLeftOnlyRecordIDs.Count, filteredRightRecordIDs.Count, RECORDS_PER_PAGE, out leftPagesCount, out rightPagesCount, out leftLastPageNumberOfRecords);
@@ -155,11 +144,7 @@ namespace RegressionTool.Components
         /// <summary>
         /// When the check-out expires its records are checked in.
         /// </summary>
-        private void OnTimedEvent(object source, System.Timers.ElapsedEventArgs e)
-        {
-            checkOutTimer.Stop();
-            LiveWorksheetCheckOut.Expired(expression, CheckInRecords);
-        }
+        private void OnTimedEvent(object source, System.Timers.ElapsedEventArgs e) => LiveWorksheetCheckOut.Expired(checkOutTimer, expression, CheckInRecords);
 
         private void startCheckOutTimer() => LiveWorksheetCheckOut.StartTimer(checkOutTimer, out сheckoutExpirationTime, out сheckoutConfirmationTime);
 
@@ -195,11 +180,7 @@ namespace RegressionTool.Components
         public void ApplyLatestProfile(bool reportSuccess = true)
         {
             onApplyLatestProfile?.Invoke(comparisonID, ref currentProfile);
-            ApplyMismatchesProfileToAllRecords();
-            if (reportSuccess)
-            {
-                DialogService.ReportSuccess("Applying latest profile successfully completed", "");
-            }
+            PagedGrid.ApplyLatestProfile(dc.DataGridMultiRowModel.ListItems, comparisonID, currentProfile, reportSuccess);
         }
 
         private void ApplyClick(object sender, RoutedEventArgs e) => onApplyClicked(true);

@@ -248,11 +248,7 @@ namespace RegressionTool.Components
         public void ApplyLatestProfile(bool reportSuccess = true)
         {
             onApplyLatestProfile?.Invoke(comparisonID, ref currentProfile);
-            ApplyMismatchesProfileToAllRecords();
-            if (reportSuccess)
-            {
-                DialogService.ReportSuccess("Applying latest profile successfully completed", "");
-            }
+            PagedGrid.ApplyLatestProfile(dc.DataGridMultiRowModel.ListItems, comparisonID, currentProfile, reportSuccess);
         }
 
         private void ApplyClick(object sender, RoutedEventArgs e) => onApplyClicked(true);

@@ -380,10 +380,11 @@ namespace RegressionTool.Components.ComparisonDialogs
         }
 
         /// <summary>
-        /// An expired check-out is checked in on the UI thread and the user is told.
+        /// An expired check-out stops its timer, is checked in on the UI thread and the user is told.
         /// </summary>
-        public static void Expired(Forms.Expression expression, Action<bool> CheckInRecords)
+        public static void Expired(System.Timers.Timer checkOutTimer, Forms.Expression expression, Action<bool> CheckInRecords)
         {
+            checkOutTimer.Stop();
             System.Windows.Application.Current.Dispatcher.Invoke(() =>
             {
                 string expired = expression.ExpressionString;

@@ -49,6 +49,38 @@ namespace RegressionTool.Components.ComparisonDialogs
         }
 
         /// <summary>
+        /// ApplyProfile, then tells the user when reportSuccess is set.
+        /// </summary>
+        public static void ApplyLatestProfile(IEnumerable<ListItem> items, string comparisonID, MismatchesProfileParser.MismatchesProfile currentProfile, bool reportSuccess)
+        {
+            ApplyProfile(items, comparisonID, currentProfile);
+            if (reportSuccess)
+            {
+                DialogService.ReportSuccess("Applying latest profile successfully completed", "");
+            }
+        }
+
+        /// <summary>
+        /// Shows a page's rows and their columns, sorted by display index, with the records checked
+        /// out by the user and by others; returns whether the columns hold a key.
+        /// </summary>
+        internal static bool? ShowPage(ViewModel.DataGridViewModel model, DataGridView grid, ObservableCollection<ListItem> items, ResourceDictionary resources, Dictionary<string, Utils.Data> leftDataTypes, Dictionary<string, Utils.Data> rightDataTypes, Dictionary<string, int> leftElementsOrder, Dictionary<string, int> rightElementsOrder, Dictionary<ComparisonDialogHelper.DataRecord, ComparisonDialogHelper.DataRecord> userCheckedOutRecords, Dictionary<ComparisonDialogHelper.DataRecord, ComparisonDialogHelper.DataRecord> otherUsersCheckedOutRecords)
+        {
+            ComparisonDialogHelper.GetColumnsAsView(items, resources, leftDataTypes, rightDataTypes, out bool? isContainsPKColumns, out ObservableCollection<DataGridColumn> columns, leftElementsOrder, rightElementsOrder);
+            model.ListItems = items;
+            model.Columns = columns;
+            grid.parametersDataGrid.Items.SortDescriptions.Add(new SortDescription("DisplayIndex", ListSortDirection.Ascending));
+            if (GlobalConfigs.toolbarInfo.IsSupportsLiveWorksheet && isContainsPKColumns != false)
+            {
+                grid.CheckOutRecordsByOtherUsersInCurrPage(otherUsersCheckedOutRecords);
+                grid.CheckOutRecordsInCurrPage(userCheckedOutRecords);
+            }
+            grid.FitToCharacterLength();
+            grid.UpdateColumnsIcons();
+            return isContainsPKColumns;
+        }
+
+        /// <summary>
         /// Writes the rows' statuses and comments into the profile; false when the user cancels.
         /// A failure is thrown when throwException is set, otherwise reported.
         /// </summary>
