@@ -31,6 +31,7 @@ namespace RegressionTool.Components.Controls
         {
             Children.Add(comboBox);
             Children.Add(textBox);
+            textBox.SetBinding(ContextMenuProperty, new System.Windows.Data.Binding("ContextMenu") { Source = this });
             textBox.TextChanged += (s, e) =>
             {
                 Text = textBox.Text;
