@@ -242,26 +242,9 @@ namespace RegressionTool.Components.ComparisonDialogs
                             {
                                 JObject intersection = (JObject)intersections[i];
                                 JArray records = (JArray)intersection["records"];
-                                // keyValues is rebuilt for every record, because each DataRecord
-                                // keeps its own key map and is also used as its own dictionary
-                                // key.
-                                SortedDictionary<HeaderItem, string> keyValues = null;
                                 for (int j = 0; j < records.Count; j++)
                                 {
-                                    keyValues = new SortedDictionary<HeaderItem, string>();
-                                    JArray record = (JArray)records[j];
-                                    for (int k = 0; k < record.Count; k++)
-                                    {
-                                        var item = (JObject)record[k];
-                                        // Each value refers to its key definition through keyRef,
-                                        // which matches an "id" in keyIdentifiers. The key's "l"
-                                        // and "r" names form the HeaderItem used to look up the
-                                        // record.
-                                        var keyIdentifier = keyIdentifiers.Children<JObject>().FirstOrDefault(o => o["id"] != null && (int)o["id"] == (int)item["keyRef"]);
-                                        var keyObj = (JObject)keyIdentifier["key"];
-                                        keyValues[new HeaderItem((string)keyObj["l"], (string)keyObj["r"])] = (string)item["value"];
-                                    }
-                                    var dr = new ComparisonDialogHelper.DataRecord(keyValues, (string)intersection["user"]);
+                                    var dr = new ComparisonDialogHelper.DataRecord(ReadKeyValues((JArray)records[j], keyIdentifiers), (string)intersection["user"]);
                                     otherUsersCheckedOutRecords[dr] = dr;
                                 }
                                 paramsDataGrid.CheckOutRecordsByOtherUsersInCurrPage(otherUsersCheckedOutRecords);
@@ -279,21 +262,11 @@ namespace RegressionTool.Components.ComparisonDialogs
                         JObject additionalObj = (JObject)obj["additionalData"];
                         JArray keyIdentifiers = (JArray)additionalObj["keyIdentifiers"];
                         JArray records = (JArray)additionalObj["records"];
-                        SortedDictionary<HeaderItem, string> keyValues;
                         for (int i = 0; i < records.Count; i++)
                         {
-                            keyValues = new SortedDictionary<HeaderItem, string>();
-                            JArray record = (JArray)records[i];
-                            for (int j = 0; j < record.Count; j++)
-                            {
-                                var item = (JObject)record[j];
-                                var keyIdentifier = keyIdentifiers.Children<JObject>().FirstOrDefault(o => o["id"] != null && (int)o["id"] == (int)item["keyRef"]);
-                                var keyObj = (JObject)keyIdentifier["key"];
-                                keyValues[new HeaderItem((string)keyObj["l"], (string)keyObj["r"])] = (string)item["value"];
-                            }
                             // Records that are checked out successfully are attributed to the
                             // current user. The expiration timer starts only on this path.
-                            var dr = new ComparisonDialogHelper.DataRecord(keyValues, Core.ZenraRel.GetUser());
+                            var dr = new ComparisonDialogHelper.DataRecord(ReadKeyValues((JArray)records[i], keyIdentifiers), Core.ZenraRel.GetUser());
                             userCheckedOutRecords[dr] = dr;
                         }
                         paramsDataGrid.CheckOutRecordsInCurrPage(userCheckedOutRecords);
@@ -308,6 +281,25 @@ namespace RegressionTool.Components.ComparisonDialogs
                 return false;
             }
             return true;
+        }
+
+        /// <summary>
+        /// Builds a record's key map, new for each record because each DataRecord keeps its own map
+        /// and is also used as its own dictionary key. Each value refers to its key definition through
+        /// keyRef, which matches an "id" in keyIdentifiers; the key's "l" and "r" names form the
+        /// HeaderItem used to look up the record.
+        /// </summary>
+        static SortedDictionary<HeaderItem, string> ReadKeyValues(JArray record, JArray keyIdentifiers)
+        {
+            var keyValues = new SortedDictionary<HeaderItem, string>();
+            for (int k = 0; k < record.Count; k++)
+            {
+                var item = (JObject)record[k];
+                var keyIdentifier = keyIdentifiers.Children<JObject>().FirstOrDefault(o => o["id"] != null && (int)o["id"] == (int)item["keyRef"]);
+                var keyObj = (JObject)keyIdentifier["key"];
+                keyValues[new HeaderItem((string)keyObj["l"], (string)keyObj["r"])] = (string)item["value"];
+            }
+            return keyValues;
         }
 
         /// <summary>

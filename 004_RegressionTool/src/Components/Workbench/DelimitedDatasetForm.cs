@@ -21,7 +21,7 @@ namespace RegressionTool.Components.Workbench
         /// <summary>The column names (from the names row, else Column1, Column2 ...) with the values of the first data row.</summary>
         protected override IEnumerable<KeyValuePair<string, string>> ReadSample()
         {
-            var records = ParseSample(XmlViewer.Text, path =>
+            var records = MatchingDefinition.ReadThroughTempFile(XmlViewer.Text, path =>
             {
                 var parser = new DelimitedParser(path, Unescape(rSeparator.Text), Unescape(cSeparator.Text));
                 parser.CreateRecordsMarkup();

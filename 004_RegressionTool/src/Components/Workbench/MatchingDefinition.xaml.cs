@@ -96,7 +96,7 @@ namespace RegressionTool.Components.Workbench
             return dataTypes.Keys;
         }
 
-        /// <summary>Hands content to a reader of definition files (ComparisonDefinitions) through a temp file.</summary>
+        /// <summary>Hands content to a reader of files (definition readers, data parsers) through a temp file.</summary>
         internal static T ReadThroughTempFile<T>(string content, Func<string, T> read)
         {
             string path = Path.GetTempFileName();

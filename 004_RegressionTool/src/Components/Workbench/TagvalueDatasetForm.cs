@@ -19,7 +19,7 @@ namespace RegressionTool.Components.Workbench
         /// <summary>The tags of the first record after the skipped header rows, with their values.</summary>
         protected override IEnumerable<KeyValuePair<string, string>> ReadSample()
         {
-            return ParseSample(XmlViewer.Text, path =>
+            return MatchingDefinition.ReadThroughTempFile(XmlViewer.Text, path =>
             {
                 var parser = new TagvalueParser(path, Unescape(rSeparator.Text), Unescape(cSeparator.Text), Unescape(tvSeparator.Text));
                 parser.CreateRecordsMarkup();
