@@ -149,7 +149,7 @@ namespace RegressionTool.Tests
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
-            host = "localhost:" + ((IPEndPoint)probe.LocalEndpoint).Port;
+            host = "127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
             var listener = new HttpListener();
             listener.Prefixes.Add("http://" + host + "/");
@@ -160,6 +160,7 @@ namespace RegressionTool.Tests
                 string body = new StreamReader(ctx.Request.InputStream).ReadToEnd();
                 byte[] bytes = Encoding.UTF8.GetBytes(answer);
                 ctx.Response.ContentLength64 = bytes.Length;
+                ctx.Response.KeepAlive = false;
                 ctx.Response.OutputStream.Write(bytes, 0, bytes.Length);
                 ctx.Response.Close();
                 listener.Stop();
