@@ -212,6 +212,29 @@ namespace RegressionTool.Components
             FilterAcrossAllPages.ClearFilters();
         }
 
+        /// <summary>
+        /// Applies every remaining filter again, starting from all records.
+        /// </summary>
+        private void ReapplyAllFilters()
+        {
+            ResetFilteredRecords();
+            foreach (ColumnFilter filter in FilterAcrossAllPages.Filters)
+            {
+                NewApplyFilter(filter);
+            }
+            CalculateNumberOfPages();
+            BuildViewForPage(0);
+        }
+
+        public void RemoveFilterAcrossAllPages(ColumnFilterModel model) => PagedGrid.RemoveFilterAcrossAllPages(paramsDataGrid, FilterAcrossAllPages, model, ClearFilter);
+
+        public bool ClearFilter(string columnName) => PagedGrid.ClearFilter(FilterAcrossAllPages, columnName, ReapplyAllFilters, ClearFilters);
+
+        /// <summary>
+        /// A comment edited in the grid makes the comment statistics outdated.
+        /// </summary>
+        public void updateCommentStatus(ListItem itm, HeaderItem header) => PagedGrid.MarkCommentsOutdated(ref isOutdated, dpCommentStatusWarning);
+
         private List<Tuple<string, int?, int?>> GetColumnValues(string columnName, HeaderItem headerItem)
         {
             switch (columnName)

@@ -83,7 +83,7 @@ namespace RegressionTool.Components
             leftFileName = new FileInfo(leftFilePath).Name;
             rightFileName = new FileInfo(rightFilePath).Name;
             paramsDataGrid.canUserApprove = canUserApprove;
-            paramsDataGrid.DG_ApplyFilterAcrossAllPages += filter => ApplyFilterAcrossAllPages(filter);
+            paramsDataGrid.DG_ApplyFilterAcrossAllPages += AddAndApplyFilterAcrossAllPages;
 
             // Records are driven by the left file, so unmatched and within-tolerance IDs are left IDs.
             Utils.getComparisonResultsDetails(comparisonDetailsFilePath, testCaseId, comparisonID, leftFileName, rightFileName, true, out rightToLeftRecordsMapping, out leftToRightRecordsMapping, out diffsByPath, out missingMismatches, out unmatchedRecordsIDs, out matchedWithinToleranceRecordsIDs, out pathsToDifferencesWithinTolerance, out leftOnlyRecordIDs, out rightOnlyRecordIDs, out leftDuplicateRecordsIDs, out rightDuplicateRecordsIDs, out leftNonUniqueJoins, out rightNonUniqueJoins, out _, out _);

@@ -128,51 +128,14 @@ namespace RegressionTool.Components
 
         #region Filter
 
-        public void RemoveFilterAcrossAllPages(ColumnFilterModel model)
+        public void RemoveFilterAcrossAllPages(ColumnFilterModel model) => PagedGrid.RemoveFilterAcrossAllPages(paramsDataGrid, FilterAcrossAllPages, model, ClearFilter);
+
+        public bool ClearFilter(string columnName) => PagedGrid.ClearFilter(FilterAcrossAllPages, columnName, ReapplyAllFilters, () =>
         {
-            if (FilterAcrossAllPages.ContainsFilter(model.GetColumnHeader()))
-            {
-                var savedFilter = this.FilterAcrossAllPages.GetColumnFilter(model.GetColumnHeader());
-                // If the saved filter already accepts every value checked in the model, dropping
-                // it only removes the filter. Otherwise the rows must be recomputed through
-                // ClearFilter.
-                if (savedFilter.HasAllValues(model.GetCheckedValues()))
-                {
-                    paramsDataGrid.PreparationForFiltering(FilterType.None, model.Header.Column);
-                    FilterAcrossAllPages.RemoveFilter(model.GetColumnHeader());
-                }
-                else
-                {
-                    paramsDataGrid.PreparationForFiltering();
-                    ClearFilter(model.GetColumnHeader());
-                }
-
-                paramsDataGrid.ColumnsWithFilters.Remove(model.GetColumnHeader());
-            }
-        }
-
-        public bool ClearFilter(string columnName)
-        {
-            if (FilterAcrossAllPages.ContainsFilter(columnName))
-            {
-                FilterAcrossAllPages.RemoveFilter(columnName);
-
-                // Remaining filters are reapplied from scratch. When none remain, the full record
-                // set is restored and the view returns to the first page.
-                if (!FilterAcrossAllPages.IsEmpty)
-                {
-                    ReapplyAllFilters();
-                }
-                else
-                {
-                    ResetFilteredRecords();
-                    CalculateNumberOfPages();
-                    BuildViewForPage(0);
-                }
-                return true;
-            }
-            return false;
-        }
+            ResetFilteredRecords();
+            CalculateNumberOfPages();
+            BuildViewForPage(0);
+        });
 
         /// <summary>
         /// Each tuple holds the cell value, the 1-based left row number and the 1-based right row

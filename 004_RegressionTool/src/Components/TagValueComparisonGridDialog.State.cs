@@ -135,11 +135,7 @@ namespace RegressionTool.Components
         /// <summary>
         /// A comment edited in the single-row view makes the comment statistics outdated.
         /// </summary>
-        public void updateCommentStatus(ListItem itm, HeaderItem header)
-        {
-            isOutdated = true;
-            dpCommentStatusWarning.Visibility = Visibility.Visible;
-        }
+        public void updateCommentStatus(ListItem itm, HeaderItem header) => PagedGrid.MarkCommentsOutdated(ref isOutdated, dpCommentStatusWarning);
 
         /// <summary>
         /// When the check-out expires its records are checked in.

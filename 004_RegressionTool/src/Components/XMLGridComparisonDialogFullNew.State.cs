@@ -206,11 +206,11 @@ namespace RegressionTool.Components
         /// <summary>
         /// A comment edited in the single-row view makes the comment statistics outdated.
         /// </summary>
-        public void updateCommentStatus(ListItem itm, HeaderItem header)
-        {
-            isOutdated = true;
-            dpCommentStatusWarning.Visibility = Visibility.Visible;
-        }
+        public void updateCommentStatus(ListItem itm, HeaderItem header) => PagedGrid.MarkCommentsOutdated(ref isOutdated, dpCommentStatusWarning);
+
+        public void RemoveFilterAcrossAllPages(ColumnFilterModel model) => PagedGrid.RemoveFilterAcrossAllPages(paramsDataGrid, FilterAcrossAllPages, model, ClearFilter);
+
+        public bool ClearFilter(string columnName) => PagedGrid.ClearFilter(FilterAcrossAllPages, columnName, ReapplyAllFilters, ClearFilters);
 
         public void ViewChanged()
         {

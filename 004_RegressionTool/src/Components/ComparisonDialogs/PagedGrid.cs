@@ -150,6 +150,54 @@ namespace RegressionTool.Components.ComparisonDialogs
         }
 
         /// <summary>
+        /// Drops the column's filter across all pages once all its values are checked. When the
+        /// saved filter already accepts every checked value only the filter goes; otherwise the
+        /// records are computed again through clearFilter.
+        /// </summary>
+        public static void RemoveFilterAcrossAllPages(DataGridView grid, MultiColumnFilter filters, ColumnFilterModel model, Func<string, bool> clearFilter)
+        {
+            if (filters.ContainsFilter(model.GetColumnHeader()))
+            {
+                if (filters.GetColumnFilter(model.GetColumnHeader()).HasAllValues(model.GetCheckedValues()))
+                {
+                    grid.PreparationForFiltering(FilterType.None, model.Header.Column);
+                    filters.RemoveFilter(model.GetColumnHeader());
+                }
+                else
+                {
+                    grid.PreparationForFiltering();
+                    clearFilter(model.GetColumnHeader());
+                }
+                grid.ColumnsWithFilters.Remove(model.GetColumnHeader());
+            }
+        }
+
+        /// <summary>
+        /// Drops the column's filter across all pages and applies the remaining ones again from
+        /// scratch, or shows every record from the first page when none remain; false when the
+        /// column had no such filter.
+        /// </summary>
+        public static bool ClearFilter(MultiColumnFilter filters, string columnName, Action reapplyAllFilters, Action showAllRecords)
+        {
+            if (!filters.ContainsFilter(columnName))
+            {
+                return false;
+            }
+            filters.RemoveFilter(columnName);
+            (filters.IsEmpty ? showAllRecords : reapplyAllFilters)();
+            return true;
+        }
+
+        /// <summary>
+        /// A comment edited outside the grid's own count makes the comment statistics outdated.
+        /// </summary>
+        public static void MarkCommentsOutdated(ref bool isOutdated, UIElement warning)
+        {
+            isOutdated = true;
+            warning.Visibility = Visibility.Visible;
+        }
+
+        /// <summary>
         /// Fills the summary grids from the comparison's dashboardMetrics in the run summary;
         /// false when the summary has none.
         /// </summary>
