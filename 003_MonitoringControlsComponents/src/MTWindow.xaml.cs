@@ -88,9 +88,8 @@ namespace MonitoringControls.Components
             this.SourceInitialized += new EventHandler(win_SourceInitialized);
             this.SourceInitialized += new EventHandler(InitializeWindowSource);
 
-            // Handler for offline buttons
-            CommandManager.RegisterClassCommandBinding(
-                typeof(Window),
+            // Handler for offline buttons: Ctrl+F in this window only, so other windows keep their Find.
+            CommandBindings.Add(
                 new CommandBinding(ApplicationCommands.Find, new ExecutedRoutedEventHandler((x, y) => OfflineBtnHotKey())));
 
             //Subscription to <<Show Msg Detal>> stream statistic event
@@ -316,8 +315,12 @@ namespace MonitoringControls.Components
             }
         }
 
+        /// <summary>
+        /// Shows again the i2i setup button that its Cancel hides.
+        /// </summary>
         private void OfflineBtnHotKey()
         {
+            i2iSetupBtn.Visibility = Visibility.Visible;
         }
 
         #region WinFormsMax
@@ -714,6 +717,7 @@ namespace MonitoringControls.Components
                 activityGrid1.EJMDataStorage.OnRefreshProcessesRequested += EJMDataStorage_OnRefreshProcessesRequested;
                 activityGrid1.EJMDataStorage.OnShowFileStatistic += EJMDataStorage_OnShowFileStatistic;
                 fileStatisticsControl.SetDataStorage(activityGrid1.EJMDataStorage);
+                fileprocessingGrid.SetDataStorage(activityGrid1.EJMDataStorage);
             }
 
             UserRestrictionsList.ItemsSource = ZenraRel.IWSUserManager.GetMTEntitlments();

@@ -155,6 +155,12 @@ namespace MonitoringControls.Components
         void ActivityGrid_OnSelectionChanged(EJMProcessGridItem obj)
         {
             CleareWorkflowPath();
+            // A row below a root shows its path from the root above the diagram.
+            List<EJMProcessGridItem> path = new List<EJMProcessGridItem>();
+            for (EJMProcessGridItem node = obj; node != null; node = node.Parent as EJMProcessGridItem)
+                path.Insert(0, node);
+            if (path.Count > 1)
+                SetWorkflowPath(path);
             EJMProcessGridEventItem item = obj as EJMProcessGridEventItem;
 
             TaskDetailsTag.Text = "CorrelationId: " + obj.CorellationID;
@@ -375,8 +381,9 @@ namespace MonitoringControls.Components
                 }
                 else
                 {
-                    // An indeterminate checkbox (null) counts as unchecked.
-                    activityGrid.ApplyData(filterForm.onlyactive_chk.IsChecked ?? false);
+                    // An indeterminate checkbox (null) counts as unchecked, and so does a hidden one,
+                    // as in the filter form's summary.
+                    activityGrid.ApplyData(filterForm.onlyactive_chk.Visibility == Visibility.Visible && (filterForm.onlyactive_chk.IsChecked ?? false));
                     dataEventsGrid.ApplyData();
 
                     if (activityGrid.activityTree.SelectedItem != null)
@@ -984,8 +991,16 @@ namespace MonitoringControls.Components
 
 
 
+        /// <summary>
+        /// A node of the path selects its row in the process tree.
+        /// </summary>
         private void PathNode_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
+            EJMProcessGridItem node = (sender as FrameworkElement)?.DataContext as EJMProcessGridItem;
+            if (node == null)
+                return;
+            node.IsSelected = true;
+            activityGrid.activityTree.BringIntoView(node);
         }
 
         private void WPopup_OnOpened(object sender, EventArgs e)

@@ -1849,7 +1849,7 @@ namespace SolmeNex.DataExchange
             handler = (object o, DoWorkEventArgs args) =>
             {
                 bw.DoWork -= handler;
-                RunWorkflowBackground(wrfName, dict, profileName,false,guid);
+                RunWorkflowBackground(wrfName, dict, profileName, isIgnoreErrors, guid);
             };
 
             bw.DoWork += handler;
@@ -1893,6 +1893,12 @@ namespace SolmeNex.DataExchange
 
                 if (taskResponse.Result != null)
                 {
+                    // A refused run fails RunWorkflowSync unless its errors are ignored.
+                    if (taskResponse.Result.isNegative && !isIgnoreErrors)
+                    {
+                        _exceptionText += "Exception on run workflow: " + wrfName + Environment.NewLine;
+                        _exceptionText += taskResponse.Result.message + Environment.NewLine;
+                    }
                     _resultText = taskResponse.Result.message;
                 }
 

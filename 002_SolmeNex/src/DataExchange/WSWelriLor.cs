@@ -55,7 +55,8 @@ namespace SolmeNex.DataExchange
         /// <summary>
         /// Reads a WelriLor answer: a fault or an error status makes it negative with the error
         /// text; else message is the text of the data element (dataNodeName, else the element named
-        /// dataType). An answer that is no XML stays as it came.
+        /// dataType, else the "string" or "base64Binary" one the server sent). An answer that is no
+        /// XML, or has no such element, stays as it came.
         /// </summary>
         static WSWelriLorAnsw ReadAnswer(WSWelriLorAnsw answer, string dataType, string dataNodeName)
         {
@@ -73,7 +74,7 @@ namespace SolmeNex.DataExchange
                     answer.message = error?.Value ?? answer.status;
                     return answer;
                 }
-                XElement data = find(string.IsNullOrEmpty(dataNodeName) ? dataType : dataNodeName);
+                XElement data = string.IsNullOrEmpty(dataNodeName) ? find(dataType) ?? find("string") ?? find("base64Binary") : find(dataNodeName);
                 if (data != null)
                 {
                     answer.dataNodeName = data.Name.LocalName;

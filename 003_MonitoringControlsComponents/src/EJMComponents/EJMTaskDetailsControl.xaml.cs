@@ -19,9 +19,8 @@ namespace MonitoringControls.Components.EJMComponents
 
         public EJMTaskDetailsControl()
         {
+            // The steps' menu raises the storage's message events itself.
             InitializeComponent();
-            subSteps.OnShowAllRequestedForStep += id => EJMDataStorage.RiseOnShowMessageDetailsChanged(id);
-            subSteps.OnShowFailedRequestedForStep += id => EJMDataStorage.RiseOnShowFailedMessageDetailsChanged(id, null);
         }
 
         public void SetDataStorage(DataStorage storage)

@@ -3,6 +3,7 @@ using System.IO;
 using System.Text;
 using System.Text.RegularExpressions;
 using Ionic.Zip;
+using SolmeNex.Core;
 
 namespace MonitoringControls.Communications
 {
@@ -13,7 +14,7 @@ namespace MonitoringControls.Communications
     {
         /// <summary>
         /// "string": the answer as it came. "base64Binary": base64 data, unzipped when it is a zip (first
-        /// entry), read as UTF-8. "dbResponse": the same, or plain XML; an ERROR element in it is the error.
+        /// entry) or inflated when it is zlib data, read as UTF-8 without a byte order mark. "dbResponse": the same, or plain XML; an ERROR element in it is the error.
         /// error is empty on success.
         /// </summary>
         public static string ParseRequest(string raw, out string error, string baseType)
@@ -31,7 +32,11 @@ namespace MonitoringControls.Communications
             try
             {
                 byte[] data = Convert.FromBase64String(raw.Trim());
-                text = Encoding.UTF8.GetString(data.Length > 3 && data[0] == 'P' && data[1] == 'K' ? UnzipFirstEntry(data) : data);
+                if (data.Length > 3 && data[0] == 'P' && data[1] == 'K')
+                    data = UnzipFirstEntry(data);
+                else if (data.Length > 2 && data[0] == 0x78 && (data[0] * 256 + data[1]) % 31 == 0)
+                    data = Utils.UnzipToBytes(data);
+                text = Encoding.UTF8.GetString(data).TrimStart('\uFEFF');
             }
             catch (FormatException)
             {

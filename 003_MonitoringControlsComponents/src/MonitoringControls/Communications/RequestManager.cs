@@ -47,32 +47,13 @@ namespace MonitoringControls.Communications
          {
             _request_exceptionText = "";
             // Requests sent to the rules host, or whose parameters contain "(mc2)", go through
-            // WSWelriLor2. Everything else goes through WSWelriLor.
-            var resultTask = (request.Contains("<sendTo>http://www.rules-host.example/default_ruleservice</sendTo>")
-               || parameters.Contains("(mc2)")
-                  ? SolmeNex.DataExchange.EBS.WSWelriLor2.WSRequestRAW(parameters, request, "base64Binary")
-                  : SolmeNex.DataExchange.WSWelriLor.WSRequestRAW(parameters, request, "base64Binary"));
-            // Only a faulted task is reported here. The result is read only when the task did not
-            // fault.
-            if (resultTask.IsFaulted)
-            {
-               _request_exceptionText += "Exception on send request: " + actionType + Environment.NewLine;
-               _request_exceptionText += resultTask.Exception.Message + Environment.NewLine;
-            }
-            else
-            {
-               string handleException = "";
-               _request_result = MonitoringRequestParser.ParseRequest(resultTask.Result, out handleException, "base64Binary");
-               if (!string.IsNullOrEmpty(handleException))
-               {
-                  // A parser error replaces any earlier text instead of being appended to it.
-                  _request_exceptionText = handleException;
-               }
-               else
-               {
-                  _request_exceptionText = "";
-               }
-            }
+            // WSWelriLor2's service. Everything else goes through WSWelriLor's.
+            string servicePath = request.Contains("<sendTo>http://www.rules-host.example/default_ruleservice</sendTo>")
+               || parameters.Contains("(mc2)") ? SolmeNex.DataExchange.EBS.WSWelriLor2.WebService : null;
+            string handleException = "";
+            _request_result = ReadAnswer(request, parameters, "base64Binary", servicePath, out handleException);
+            // A parser error replaces any earlier text instead of being appended to it.
+            _request_exceptionText = handleException;
             // Set last so the dialog closes only after the result and error text are final.
             _request_IsDataReadCompleted = true;
          }
@@ -184,25 +165,16 @@ namespace MonitoringControls.Communications
          Task<string> task = Task.Run(() =>
          {
             {
-               // Unlike WSRequest, this path always uses WSWelriLor. The parser receives
-               // requestBaseType, but the request is sent as "base64Binary".
-               var resultTask = SolmeNex.DataExchange.WSWelriLor.WSRequestRAW(parameters, request, "base64Binary");
-               if (resultTask.IsFaulted)
+               // Unlike WSRequest, this path always uses WSWelriLor's service.
+               string handleException = "";
+               string resultInfo = ReadAnswer(request, parameters, requestBaseType, null, out handleException);
+               if (string.IsNullOrEmpty(handleException))
                {
-                  throw new Exception("Exception on " + actionType + ": " + resultTask.Exception.Message);
+                  return resultInfo;
                }
                else
                {
-                  string handleException = "";
-                  string resultInfo = MonitoringRequestParser.ParseRequest(resultTask.Result, out handleException, requestBaseType);
-                  if (string.IsNullOrEmpty(handleException))
-                  {
-                     return resultInfo;
-                  }
-                  else
-                  {
-                     throw new Exception("Exception on " + actionType + ": " + handleException);
-                  }
+                  throw new Exception("Exception on " + actionType + ": " + handleException);
                }
             }
          }, ct);
@@ -237,6 +209,21 @@ namespace MonitoringControls.Communications
             });
          }, TaskContinuationOptions.OnlyOnRanToCompletion);
       }
+      /// <summary>
+      /// Sends request to the service at servicePath (WSWelriLor's when null) and reads the data of
+      /// its answer: text the server sent in a "string" element as it came, data sent in a
+      /// "base64Binary" element as baseType asks; "dbResponse" reads either as a dbResponse. An answer
+      /// with a status and no data gives "". A failed or refused request throws with its message.
+      /// </summary>
+      public static string ReadAnswer(string request, string parameters, string baseType, string servicePath, out string error)
+      {
+         WSWelriLorAnsw answer = WSWelriLor.WSRequest(null, request, "base64Binary", 600000, false, servicePath, 1, parameters, "", true).GetAwaiter().GetResult();
+         error = "";
+         if (answer.dataNodeName == null && answer.status != "")
+            return "";
+         return MonitoringRequestParser.ParseRequest(answer.message, out error, baseType == "dbResponse" ? baseType : answer.dataNodeName ?? baseType);
+      }
+
       /// <summary>
       /// Follows InnerException to the end of the chain; ex must not be null.
       /// </summary>

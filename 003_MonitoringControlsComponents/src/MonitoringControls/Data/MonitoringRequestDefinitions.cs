@@ -75,12 +75,21 @@ namespace MonitoringControls.Data
 
         /// <summary>
         /// Runs a workflow (or a rule service) at stream with the given parameters; an empty workflow
-        /// name leaves WorkflowName to the parameters. error is empty when the request could be built.
+        /// name leaves WorkflowName to the parameters. A workflow given here is executed by the workflow
+        /// stream, as 002's WSRunWorkflow asks, unless the parameters name their own StreamName and
+        /// ActionType. error is empty when the request could be built.
         /// </summary>
         public static string GenerateRunRequest(Dictionary<string, string> pars, out string error, string stream, string workflow, bool synchronous)
         {
             error = string.IsNullOrEmpty(stream) ? "No stream given." : "";
             var all = new List<KeyValuePair<string, string>>();
+            if (!string.IsNullOrEmpty(workflow))
+            {
+                if (!pars.ContainsKey("StreamName"))
+                    all.Add(Par("StreamName", ExecWorkflowStream));
+                if (!pars.ContainsKey("ActionType"))
+                    all.Add(Par("ActionType", "EXECUTE"));
+            }
             if (!string.IsNullOrEmpty(workflow) && !pars.ContainsKey("WorkflowName"))
                 all.Add(Par("WorkflowName", workflow));
             all.AddRange(pars);
