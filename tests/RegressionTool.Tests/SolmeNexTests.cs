@@ -145,7 +145,7 @@ namespace RegressionTool.Tests
         }
 
         /// <summary>Serves one request on this machine with answer; returns the task giving the request's path, authorization and body.</summary>
-        static Task<string[]> ServeOnce(string answer, out string host)
+        internal static Task<string[]> ServeOnce(string answer, out string host)
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
@@ -168,7 +168,7 @@ namespace RegressionTool.Tests
             });
         }
 
-        static void SignIn(string host)
+        internal static void SignIn(string host)
         {
             ZenraRel.SetHost(host, "test");
             ZenraRel.SetUser("u", "test");
