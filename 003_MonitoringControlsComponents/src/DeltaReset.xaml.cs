@@ -27,7 +27,9 @@ namespace MonitoringControls.Components
         public DeltaReset()
         {
             InitializeComponent();
+            I2IProcessesControl.SetRequestManager(new MonitoringControls.Communications.RequestManager());
             I2IProcessesControl.GetDeltaModeProcesses();
+            I2IProcessesControl.Refres();
             I2IProcessesControl.SelectionChanged += I2IProcessesControl_SelectionChanged;
 
             // Must be assigned before DeltaModeInfo, which calls Clear on this list before

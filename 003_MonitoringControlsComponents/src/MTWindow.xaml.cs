@@ -1199,16 +1199,19 @@ namespace MonitoringControls.Components
 
         #region i2iSetup
 
+        /// <summary>
+        /// Opening the i2i tab shows whether this environment is a hub or a spoke.
+        /// </summary>
         private void i2iBtn_Click(object sender, RoutedEventArgs e)
         {
-
+            i2iControl.RefreshStatus();
         }
 
         private void RunDeltabtn_Click(object sender, RoutedEventArgs e)
         {
         }
 
-        private void ResetDelta_Click(object sender, RoutedEventArgs e)
+        internal void ResetDelta_Click(object sender, RoutedEventArgs e)
         {
             DeltaReset form = new DeltaReset();
             form.Owner = this;
@@ -1219,7 +1222,7 @@ namespace MonitoringControls.Components
         {
         }
 
-        private void Openbtn_Click(object sender, RoutedEventArgs e)
+        internal void Openbtn_Click(object sender, RoutedEventArgs e)
         {
             OpenProfileWindow form = new OpenProfileWindow();
             form.Owner = this;

@@ -1,7 +1,10 @@
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
+using MonitoringControls.Components.ProfileControl;
 using MonitoringControls.Data;
 
 namespace MonitoringControls.Components.ActivityWindow
@@ -39,6 +42,33 @@ namespace MonitoringControls.Components.ActivityWindow
                     foreach (string line in res.Split('\n').Select(x => x.Trim()).Where(x => x != ""))
                         gridItems.Add(new ProfileGridItem { Name = line, Folder = ProfilesFolder });
             }, "string");
+        }
+
+        /// <summary>
+        /// Opens the profile double-clicked: a run wizard profile ("120::...") in AdvancedProfileDialog,
+        /// any other in ProfilePreviewControl with its parameters. A profile saved there is listed again.
+        /// </summary>
+        private void profilesGrid_MouseDoubleClick(object sender, MouseButtonEventArgs e)
+        {
+            ProfileGridItem item = profilesGrid.SelectedItem as ProfileGridItem;
+            if (item == null)
+                return;
+            string error;
+            string content = requestManager.WSRequest(MonitoringRequestDefinitions.GenerateDownloadRequestText(item.Folder, item.Name), item.Folder + item.Name, "Download profile", out error);
+            errorBox.Visibility = error == "" ? Visibility.Collapsed : Visibility.Visible;
+            errorBox.Text = error;
+            if (error != "")
+                return;
+            if (content.StartsWith("120::"))
+            {
+                new Window { Title = item.Name, Owner = Window.GetWindow(this), Content = new AdvancedProfileDialog(item.Name, content) }.ShowDialog();
+                return;
+            }
+            ProfilePreviewControl preview = new ProfilePreviewControl { Owner = Window.GetWindow(this) };
+            preview.SetProfile(item.Name);
+            preview.sv_form.setParams(new Dictionary<string, string>(SolmeNex.Core.Utils.ParseTagValueParams(content)));
+            preview.OnProfileUpdated += (s, args) => InitData();
+            preview.ShowDialog();
         }
     }
 }

@@ -1,3 +1,5 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -14,6 +16,9 @@ using DialogBox = System.Windows.MessageBox;
 using System.IO;
 using Ionic.Zip;
 using System.Runtime.Serialization.Json;
+using SolmeNex.DataExchange;
+using MonitoringControls.Components.SetupControls.HubControls;
+using MonitoringControls.Components.SetupControls.SpokeControls;
 
 namespace MonitoringControls.Components.SetupControls
 {
@@ -27,6 +32,37 @@ namespace MonitoringControls.Components.SetupControls
             // This must run before any named element such as HubStatus is touched, since those
             // fields stay null until the XAML is loaded here.
             InitializeComponent();
+        }
+
+        /// <summary>The hub and spoke setups hosted in the tabs, made on first use.</summary>
+        SetupHubControl hubControl;
+        SetupSpokeControl spokeControl;
+
+        /// <summary>
+        /// Shows whether the config include marks this environment as hub or spoke (the markers the
+        /// hub and spoke setups write).
+        /// </summary>
+        public void RefreshStatus()
+        {
+            try
+            {
+                var files = new FileManager().ReadByList(new List<FileManager.FileInfo> { new FileManager.FileInfo { FileName = "/welrilor-2-0_custom_cm/w_config_custom.inc" } });
+                string data = files[0].FileData ?? "";
+                HubStatus.Text = data.Contains("<COL TAG=\"W_I2I_IS_HUB\" EXPRESSION=\"'YES'\"/>") ? "This env is setup as Hub"
+                    : data.Contains("<COL TAG=\"W_I2I_IS_SPOKE\" EXPRESSION=\"'YES'\"/>") ? "This env is setup as Spoke" : "This env is not setup as Hub or Spoke";
+            }
+            catch (Exception ex)
+            {
+                SolmeNex.Core.ErrorsManager.ReportException(ex, null);
+            }
+        }
+
+        /// <summary>Adds a tab holding control and selects it.</summary>
+        void Host(string header, UserControl control)
+        {
+            TabItem tab = new TabItem { Header = header, Content = control };
+            setupTabs.Items.Add(tab);
+            tab.IsSelected = true;
         }
         
         #region RunFull Click
@@ -46,21 +82,23 @@ namespace MonitoringControls.Components.SetupControls
         #region Open btn Click
         private void Openbtn_Click(object sender, RoutedEventArgs e)
         {
-            
+            // The monitoring window hosting this tab opens the profiles window.
+            (Window.GetWindow(this) as MTWindow)?.Openbtn_Click(sender, e);
         }
         #endregion
         
         #region Reset Delta Click
         private void ResetDelta_Click(object sender, RoutedEventArgs e)
         {
-            
+            // The monitoring window hosting this tab opens the delta reset dialog.
+            (Window.GetWindow(this) as MTWindow)?.ResetDelta_Click(sender, e);
         }
         #endregion
         
         #region Refersh button Click 
         private void RefreshHubStatus_Click(object sender, RoutedEventArgs e)
         {
-           
+            RefreshStatus();
         }
         #endregion
         
@@ -68,11 +106,40 @@ namespace MonitoringControls.Components.SetupControls
         /// <summary>
         /// One handler serves the Click of all five hub and spoke buttons (Make As Hub, Disable
         /// Hub, Make As Spoke, Disable Spoke, Save All), so only sender tells which button was
-        /// pressed.
+        /// pressed. Make As Hub hosts the hub setup (its spokes map) and marks the environment as
+        /// hub; Make As Spoke hosts the spoke setup; Save All saves what the hosted setups hold.
+        /// Disable Hub and Disable Spoke do nothing: no setup removes its marker.
         /// </summary>
         private void MakeAsHub_Click_1(object sender, RoutedEventArgs e)
         {
-            
+            try
+            {
+                if (sender == MakeAsHub)
+                {
+                    if (hubControl == null)
+                    {
+                        hubControl = new SetupHubControl();
+                        hubControl.SetupDone += (s, args) => RefreshStatus();
+                        Host("Hub", hubControl);
+                    }
+                    hubControl.MakeAsHub_Click_1(sender, e);
+                }
+                else if (sender == MakeAsSpoke && spokeControl == null)
+                {
+                    spokeControl = new SetupSpokeControl(true);
+                    Host("Spoke", spokeControl);
+                }
+                else if (sender == SaveAll)
+                {
+                    hubControl?.ProcessSave();
+                    spokeControl?.ProcessSaveUseSecurityAliasAsXREF();
+                    spokeControl?.ProcessSaveSaveSourceMap();
+                }
+            }
+            catch (Exception ex)
+            {
+                SolmeNex.Core.ErrorsManager.ReportException(ex, null);
+            }
         }
         #endregion
         

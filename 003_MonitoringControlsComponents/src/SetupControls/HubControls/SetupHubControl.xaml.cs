@@ -62,7 +62,7 @@ namespace MonitoringControls.Components.SetupControls.HubControls
         /// finds it and appends nothing. SetupDone is raised in every case. setupDone is true only
         /// when the file was read and the marker is present or was added.
         /// </summary>
-        private void MakeAsHub_Click_1(object sender, RoutedEventArgs e)
+        internal void MakeAsHub_Click_1(object sender, RoutedEventArgs e)
         {
             bool isDone = false;
             FileManager fileManager = new FileManager();
@@ -391,11 +391,18 @@ namespace MonitoringControls.Components.SetupControls.HubControls
             }
         }
 
+        /// <summary>
+        /// Opens the setup of the row's spoke in a new tab beside the hub's.
+        /// </summary>
         private void OpenSetupSpokeInNewTab_Click_1(object sender, RoutedEventArgs e)
         {
-            if (SpokesMapGrid.SelectedItem != null)
+            SpokeItem spoke = (sender as FrameworkElement)?.DataContext as SpokeItem;
+            System.Windows.Controls.TabControl tabs = (Parent as TabItem)?.Parent as System.Windows.Controls.TabControl;
+            if (spoke != null && tabs != null)
             {
-
+                TabItem tab = new TabItem { Header = "Spoke " + spoke.SID, Content = new SpokeControls.SetupSpokeControl(false, spoke.SID) };
+                tabs.Items.Add(tab);
+                tab.IsSelected = true;
             }
         }
         
