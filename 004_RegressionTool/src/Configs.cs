@@ -65,7 +65,11 @@ namespace RegressionTool
             return int.TryParse(backEndVersion?.Split('.').Last(), out int current) && current >= revision;
         }
 
-        public bool IsVersionSupportingTestSuites() => IsRevisionAtLeast(100);
+        // Test suites need 1.0.0.166, as the first commit's messages say ("Run of test case unsupported
+        // in RT version before 1.0.0.166"). The first commit states no revision for the other checks
+        // (it compares only Save As with 161 and the run-profile column with 123, neither a check here):
+        // 120, 130, 140, 150, 160 and 161 below have no source there.
+        public bool IsVersionSupportingTestSuites() => IsRevisionAtLeast(166);
         public bool IsVersionSupportsFileOperationsAPI() => IsRevisionAtLeast(120);
         public bool IsVersionSupportsGetFoldersListing() => IsRevisionAtLeast(120);
         public bool IsVersionSupportsSeparatePathsListForGetListingFiles() => IsRevisionAtLeast(130);

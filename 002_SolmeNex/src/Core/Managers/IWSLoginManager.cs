@@ -29,21 +29,35 @@ namespace SolmeNex.Core.Managers
                 OnLoginCancelled?.Invoke();
                 return;
             }
+            SignIn(sessionID, server, user, password).ContinueWith(t =>
+            {
+                string error = t.IsFaulted ? t.Exception.GetOriginalException().Message : "";
+                Action end = () => OnLoginEnded?.Invoke(!t.IsFaulted, error);
+                // Posted, so an exception of a handler reaches the application's handler.
+                if (Application.Current != null) Application.Current.Dispatcher.BeginInvoke(end);
+                else end();
+            });
+        }
+
+        /// <summary>True while no user is signed in to the active session: the program's start signs in first.</summary>
+        public static bool SignInNeeded => string.IsNullOrEmpty(ZenraRel.GetUser());
+
+        /// <summary>
+        /// Opens session sessionID on server (protocol://host) with the credentials and reads the
+        /// server's settings; the task fails, with the session closed, when the server refuses.
+        /// </summary>
+        public static Task SignIn(string sessionID, string server, string user, string password)
+        {
             int sep = server.IndexOf("://");
             ZenraRel.SetProtocol(sep < 0 ? "http" : server.Substring(0, sep), sessionID);
             ZenraRel.SetHost(sep < 0 ? server : server.Substring(sep + 3), sessionID);
             ZenraRel.SetUser(user, sessionID);
             ZenraRel.SetPwd(password, sessionID);
             ZenraRel.ActivateSession(sessionID);
-
-            Task.Run(() => ReadServerSettings()).ContinueWith(t =>
+            return Task.Run(() =>
             {
-                string error = t.IsFaulted ? t.Exception.GetOriginalException().Message : "";
-                if (t.IsFaulted) ZenraRel.CloseSession(sessionID);
-                Action end = () => OnLoginEnded?.Invoke(!t.IsFaulted, error);
-                // Posted, so an exception of a handler reaches the application's handler.
-                if (Application.Current != null) Application.Current.Dispatcher.BeginInvoke(end);
-                else end();
+                try { ReadServerSettings(); }
+                catch { ZenraRel.CloseSession(sessionID); throw; }
             });
         }
 
@@ -88,10 +102,10 @@ namespace SolmeNex.Core.Managers
             var zone = Ask(SubMsgTypeEnum.EAGLE_AUTH_GET_TIME_ZONE);
             ZenraRel.boxBDType = Value(zone, "dbtype");
             ZenraRel.boxOS = Value(zone, "ostype");
-            // Oracle gives "+03:00", SQL Server the offset in minutes.
+            // Oracle gives "+03:00", SQL Server the offset in minutes; without one the server keeps UTC.
             string tzo = Value(zone, "tzo");
             int minutes;
-            TimeSpan offset = int.TryParse(tzo, out minutes) ? TimeSpan.FromMinutes(minutes) : TimeSpan.Parse(tzo.TrimStart('+'), CultureInfo.InvariantCulture);
+            TimeSpan offset = tzo.Length == 0 ? TimeSpan.Zero : int.TryParse(tzo, out minutes) ? TimeSpan.FromMinutes(minutes) : TimeSpan.Parse(tzo.TrimStart('+'), CultureInfo.InvariantCulture);
             ZenraRel.serverTimeZone = (offset < TimeSpan.Zero ? "-" : "") + offset.ToString(@"hh\:mm");
             ZenraRel.serverTime = DateTime.UtcNow + offset;
 
