@@ -148,9 +148,13 @@ namespace RegressionTool
 
         private void stopTestingClick(object sender, RoutedEventArgs e)
         {
-            if (GlobalConfigs.toolbarInfo.CurrentRunDialog != null)
+            try
             {
-                GlobalConfigs.toolbarInfo.CurrentRunDialog.CancelTesting();
+                GlobalConfigs.toolbarInfo.CurrentRunDialog?.CancelTesting();
+            }
+            catch (Exception ex)
+            {
+                DialogService.ReportException("Failed to stop testing", ex);
             }
         }
 

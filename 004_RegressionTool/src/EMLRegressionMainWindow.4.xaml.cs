@@ -433,7 +433,14 @@ namespace RegressionTool
 				&& GlobalConfigs.toolbarInfo.CurrentRunDialog != null
 				&& GlobalConfigs.toolbarInfo.CurrentRunDialog.IsRunWithOverridesEnable)
 			{
-				GlobalConfigs.toolbarInfo.CurrentRunDialog.RunWithOverrides();
+				try
+				{
+					GlobalConfigs.toolbarInfo.CurrentRunDialog.RunWithOverrides();
+				}
+				catch (Exception ex)
+				{
+					Components.Helpers.DialogService.ReportException("Failed to run with overrides", ex);
+				}
 				return;
 			}
 

@@ -774,7 +774,9 @@ namespace RegressionTool
 		{
 			if (GlobalConfigs.toolbarInfo.CurrentRegionDialog != null)
 			{
-				GlobalConfigs.toolbarInfo.CurrentRegionDialog.OpenRunTab((TestNameWithType)null);
+				// The run tab runs the test open in the editor, as Run does.
+				Editors.IEditorWindow editor = GlobalConfigs.toolbarInfo.CurrentEditorDialog;
+				GlobalConfigs.toolbarInfo.CurrentRegionDialog.OpenRunTab(editor == null ? null : new TestNameWithType(editor.CurrentName));
 			}
 			e.Handled = true;
 		}

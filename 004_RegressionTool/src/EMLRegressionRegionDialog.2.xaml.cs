@@ -463,7 +463,8 @@ namespace RegressionTool
 			{
 				(tab.Content as EMLRegressionResultsViewer).DeleteResults();
 			}
-			TabControl.Items.Remove(tab);
+			// Comparison tabs opened from a result sit in the result's own tab control.
+			((tab.Parent as TabControl) ?? TabControl).Items.Remove(tab);
 		}
 
 		private void tabItemMouseMove(object sender, MouseEventArgs e)
@@ -644,7 +645,7 @@ namespace RegressionTool
 						}
 						// Builds a run dialog in RESUME mode with an empty test set for the stored
 						// plan.
-						EMLRegressionRunDialog runDialog = new EMLRegressionRunDialog(this.Configs, testPlanName, new TestSet(), EMLRegressionRunDialog.RunType.RESUME, new TestNameWithType(clickedNodeTag.TestPlanName, TestType.NONE), null);
+						EMLRegressionRunDialog runDialog = new EMLRegressionRunDialog(this.Configs, testPlanName, new TestSet(), EMLRegressionRunDialog.RunType.RESUME, new TestNameWithType(clickedNodeTag.TestPlanName, TestType.NONE), null, resultName);
 						TabItem runTabItem = new TabItem
 						{
 							Header = "Run",

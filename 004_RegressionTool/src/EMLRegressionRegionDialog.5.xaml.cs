@@ -487,12 +487,20 @@ namespace RegressionTool
 
         private void ColumnFilterDockPanel_Loaded(object sender, RoutedEventArgs e)
         {
-            if (sender is StackPanel stackPanel)
+            if (sender is StackPanel stackPanel && !(stackPanel.DataContext is ColumnFilterModel))
             {
-                // Each filter panel gets its own model when it loads; ContextMenu_Opened and the
-                // OK handler read that model back.
+                // Each filter panel gets its own model once; ContextMenu_Opened (which can come
+                // first) and the OK handler read that model back.
                 stackPanel.DataContext = new ColumnFilterModel();
             }
+        }
+
+        /// <summary>"(Select All)" checks or unchecks every value the searched text shows.</summary>
+        private void PART_SelectAll_Click(object sender, RoutedEventArgs e)
+        {
+            CheckBox selectAll = sender as CheckBox;
+            foreach (ColumnFilterItem item in (selectAll.DataContext as ColumnFilterModel).FilterItems.Where(x => x.IsVisible))
+                item.IsChecked = selectAll.IsChecked == true;
         }
 
         public void ContextMenu_Opened(object sender, RoutedEventArgs e)
@@ -505,9 +513,10 @@ namespace RegressionTool
             ListBox listBox = contextMenu.Template.FindName("PART_FilterByTestPlanName", contextMenu) as ListBox;
             CheckBox selectAllCheckBox = contextMenu.Template.FindName("PART_SelectAll", contextMenu) as CheckBox;
 
-            // The model is taken from the list box's DataContext and is assumed to be the one set
-            // on the panel, so it is cleared and refilled every time the menu opens.
-            ColumnFilterModel columnFilterModel = listBox.DataContext as ColumnFilterModel;
+            // The panel's model, made here when the menu opens before the panel has loaded, is
+            // cleared and refilled every time the menu opens.
+            ColumnFilterDockPanel_Loaded(contextMenuStackPanel, e);
+            ColumnFilterModel columnFilterModel = contextMenuStackPanel.DataContext as ColumnFilterModel;
             columnFilterModel.SearchedText = string.Empty;
             columnFilterModel.ClearItems();
 
@@ -529,6 +538,7 @@ namespace RegressionTool
                     columnFilterModel.AddFilterItem(testPlanName, true, false, -1);
                 }
             }
+            selectAllCheckBox.IsChecked = columnFilterModel.IsAllValuesChecked();
         }
 
         public void PART_OkButton_main_Click(object sender, RoutedEventArgs e)

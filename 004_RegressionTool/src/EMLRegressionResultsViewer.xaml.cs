@@ -12,15 +12,15 @@ namespace RegressionTool
 
         /// <summary>Results of a run kept on the region: its files are downloaded first.</summary>
         public EMLRegressionResultsViewer(Configs configs, string resultsName, string correlationId)
-            : this(configs, Download(resultsName, correlationId), resultsName, correlationId)
+            : this(configs, Download(configs, resultsName, correlationId), resultsName, correlationId)
         {
         }
 
         /// <summary>Downloads the run's files into a download sub-folder named after the results.</summary>
-        internal static string Download(string resultsName, string correlationId)
+        internal static string Download(Configs configs, string resultsName, string correlationId)
         {
             string folder = Path.Combine(GlobalConfigs.DownloadFolder, resultsName);
-            Utils.GetInitialFilesForRunAndSave(correlationId, folder, out string message, out string details, out int? code, throwException: true);
+            RunResults.Download(configs, resultsName, correlationId, folder);
             return folder;
         }
 
@@ -28,7 +28,7 @@ namespace RegressionTool
         {
             InitializeComponent();
             results = new RunResults(configs, resultsFolder, resultsName, correlationId);
-            results.Show(resultsTable, TabControl, false);
+            results.Show(resultsTable, plansTable, TabControl, false);
         }
 
         public bool IsTestcaseBasedTreeGridWriter() => results.Writer is TestcaseBasedTreeGridWriter;

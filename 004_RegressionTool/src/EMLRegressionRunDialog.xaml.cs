@@ -20,6 +20,7 @@ namespace RegressionTool
 
         private readonly Configs configs;
         private TestNameWithType test;
+        private readonly string resultsName;
         private string runProfilePath;
         private string correlationId;
         private RunResults results;
@@ -27,10 +28,12 @@ namespace RegressionTool
         private int logLinesShown;
         private readonly OutputWriter log;
 
-        public EMLRegressionRunDialog(Configs configs, string correlationId, TestSet testSet, RunType runType, TestNameWithType test, string runProfilePath = null)
+        /// <summary>resultsName names the run's results folder on a region without the file operations API.</summary>
+        public EMLRegressionRunDialog(Configs configs, string correlationId, TestSet testSet, RunType runType, TestNameWithType test, string runProfilePath = null, string resultsName = null)
         {
             InitializeComponent();
             this.configs = configs;
+            this.resultsName = resultsName;
             log = new OutputWriterToRichTextBox(logBox);
             this.test = test;
             this.runProfilePath = runProfilePath;
@@ -38,7 +41,7 @@ namespace RegressionTool
                 StartTesting(correlationId, testSet, runType, test, runProfilePath);
         }
 
-        private bool IsRunning => poller?.IsAlive == true;
+        private bool IsRunning => poller != null;
 
         /// <summary>A run started with a run profile can be run again with the same overrides.</summary>
         public bool IsRunWithOverridesEnable => test != null && !string.IsNullOrEmpty(runProfilePath) && !IsRunning;
@@ -85,27 +88,32 @@ namespace RegressionTool
         /// </summary>
         private void FollowRun()
         {
+            // A poller that StopTesting let go touches the tab no more.
+            Thread self = Thread.CurrentThread;
             string folder = Path.Combine(GlobalConfigs.DownloadFolder, correlationId);
             try
             {
                 do
                 {
-                    Utils.GetInitialFilesForRunAndSave(correlationId, folder, out string message, out string details, out int? code, throwException: true);
+                    RunResults.Download(configs, resultsName ?? correlationId, correlationId, folder);
                     Dispatcher.Invoke(() =>
                     {
+                        if (poller != self)
+                            return;
                         results = results ?? new RunResults(configs, folder, correlationId, correlationId);
-                        results.Show(resultsTable, TabControl, true);
+                        results.Show(resultsTable, plansTable, TabControl, true);
                         string logFile = Utils.AddExtendedLengthPathPrefix(Path.Combine(folder, GlobalConfigs.LOG_FILE_NAME));
                         string[] lines = File.Exists(logFile) ? File.ReadAllLines(logFile) : new string[0];
                         foreach (string line in lines.Skip(logLinesShown))
                             log.println(line, null, true);
                         logLinesShown = lines.Length;
                     });
-                    if (!results.IsFinished)
+                    if (poller == self && !results.IsFinished)
                         Thread.Sleep(GlobalConfigs.WAIT_BEFORE_RERUN_TIME);
                 }
-                while (!results.IsFinished);
-                log.println("The run has finished.", null);
+                while (poller == self && !results.IsFinished);
+                if (poller == self)
+                    log.println("The run has finished.", null);
             }
             catch (ThreadInterruptedException)
             {
@@ -116,21 +124,26 @@ namespace RegressionTool
             }
             finally
             {
-                Dispatcher.Invoke(() =>
+                // Posted: the UI thread may be waiting in StopTesting's caller.
+                Dispatcher.BeginInvoke(new Action(() =>
                 {
+                    if (poller != self)
+                        return;
+                    poller = null;
                     GlobalConfigs.regionControlOfRunningCycle = null;
                     UpdateToolbarStatus(null);
-                });
+                }));
             }
         }
 
-        /// <summary>Stops following the run; the run itself goes on.</summary>
+        /// <summary>Stops following the run without waiting for the poller; the run itself goes on.</summary>
         public void StopTesting()
         {
             if (IsRunning)
             {
                 poller.Interrupt();
-                poller.Join();
+                poller = null;
+                GlobalConfigs.regionControlOfRunningCycle = null;
             }
         }
 

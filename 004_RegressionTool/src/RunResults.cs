@@ -35,11 +35,27 @@ namespace RegressionTool
         }
 
         /// <summary>
-        /// Reads the folder's results into the table; the writer opens the comparison dialogs as
+        /// Downloads the run's files into folder: through GET_INITIAL_FILES_FOR_RUN where the region has
+        /// the file operations API, otherwise from the run's folder (resultsName) under the region's
+        /// results storage location.
+        /// </summary>
+        public static void Download(Configs configs, string resultsName, string correlationId, string folder)
+        {
+            if (configs.IsVersionSupportsFileOperationsAPI())
+            {
+                Utils.GetInitialFilesForRunAndSave(correlationId, folder, out string message, out string details, out int? code, throwException: true);
+                return;
+            }
+            string remoteFolder = configs.GetResultsURL(resultsName + "/", false);
+            Utils.DownloadAndSaveFiles(remoteFolder, SolmeNex.DataExchange.Tester.GetFilesList(remoteFolder, "EXPR#GetDirRoot()").ToDictionary(f => f, f => Path.Combine(folder, f)));
+        }
+
+        /// <summary>
+        /// Reads the folder's results into the table (plansTable for JMS and performance plans); the writer opens the comparison dialogs as
         /// tabs of tabControl. The progress document's root names the plan type (testPlanType)
         /// and the comparison document version (version, 1.0 when absent).
         /// </summary>
-        public void Show(TreeList table, TabControl tabControl, bool isForLiveMonitoring)
+        public void Show(TreeList table, DataGrid plansTable, TabControl tabControl, bool isForLiveMonitoring)
         {
             var progress = new XmlDocument();
             progress.Load(Utils.AddExtendedLengthPathPrefix(Folder + GlobalConfigs.PROGRESS_STATUSES_FILE_NAME));
@@ -55,7 +71,11 @@ namespace RegressionTool
                 Writer.setRunCorrId(CorrelationId);
                 Writer.setCorrId(CorrelationId);
                 Writer.setRemoteFolder(Name);
-                Writer.assignToTable(table);
+                // The JMS and performance writers fill a data grid, the others the tree.
+                bool inGrid = Writer is JMSTreeGridWriter || Writer is PerformanceTreeGridWriter;
+                plansTable.Visibility = inGrid ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
+                table.Visibility = inGrid ? System.Windows.Visibility.Collapsed : System.Windows.Visibility.Visible;
+                Writer.assignToTable(inGrid ? (Control)plansTable : table);
             }
             // Every file of the folder is offered by name to the rows that refer to one.
             Dictionary<string, string> files = new DirectoryInfo(Utils.AddExtendedLengthPathPrefix(Folder)).EnumerateFiles("*", SearchOption.AllDirectories)
@@ -82,10 +102,15 @@ namespace RegressionTool
             return true;
         }
 
-        /// <summary>Opens the monitoring tool on the run, for the day the run started until now.</summary>
+        /// <summary>
+        /// Opens the monitoring tool on the run, for the day the run started until now: the date the
+        /// results name ends with (after its last '_', as the writers read it), else the download's date.
+        /// </summary>
         public void OpenMonitoring()
         {
-            DateTime started = File.GetCreationTime(Utils.AddExtendedLengthPathPrefix(Folder + GlobalConfigs.PROGRESS_STATUSES_FILE_NAME)).Date;
+            DateTime started = DateTime.TryParseExact(Name.Split('_').Last(), new[] { "yyyy-MM-dd-HH-mm-ss", "yyyy-MM-dd" },
+                System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out DateTime stamp)
+                ? stamp.Date : File.GetCreationTime(Utils.AddExtendedLengthPathPrefix(Folder + GlobalConfigs.PROGRESS_STATUSES_FILE_NAME)).Date;
             (GlobalConfigs.mainWindow as EMLRegressionMainWindow).openMonitoring(CorrelationId, started, DateTime.Now, 0);
         }
 

@@ -588,9 +588,8 @@ namespace RegressionTool
 			// earlier download of the same correlation ID never mix with the new ones. The three
 			// out values are discarded; only the files written into the folder matter here.
 			GetInitialFilesForRunAndSaveBackground(correlationID, tempResultDir, out string _, out string _, out int? _, 300000, 1, true, "Operation in progress...", "Executing");
-			// The returned path is relative to the local application data folder and carries no
-			// extended-length prefix, unlike the folder actually created.
-			return @"\eis\regression_tool\downloaded_results" + IOPath.DirectorySeparatorChar + correlationID;
+			// The returned path is the full path of the folder, without the extended-length prefix.
+			return RemoveExtendedLengthPathPrefix(tempResultDir);
 		}
 
 		public static string DownloadAndUnpackResultLegacy(string archiveName)
@@ -613,7 +612,7 @@ namespace RegressionTool
 			// The archive is read from the results storage location of the current region, so a
 			// region dialog must be selected before this is called.
 			DownloadAndUnpackArchive("EXPR#GetDirRoot() + '" + GlobalConfigs.toolbarInfo.CurrentRegionDialog.Configs.resultsStorageLocation + "'", archiveName + ".zip", tempResultDir, false);
-			return @"\eis\regression_tool\downloaded_results" + IOPath.DirectorySeparatorChar + correlationID;
+			return RemoveExtendedLengthPathPrefix(tempResultDir);
 		}
 	}
 }

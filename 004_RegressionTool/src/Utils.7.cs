@@ -630,9 +630,13 @@ namespace RegressionTool
                 {
                     using (ZipArchive archive = new ZipArchive(pkgStream))
                     {
-                        // ExtractToDirectory throws if any extracted file already exists under
-                        // savePath, so the target should be empty or fresh.
-                        archive.ExtractToDirectory(savePath);
+                        // A run followed again is downloaded into the same folder: its files are replaced.
+                        foreach (ZipArchiveEntry entry in archive.Entries.Where(e => e.Name.Length > 0))
+                        {
+                            string path = Path.Combine(savePath, entry.FullName);
+                            Directory.CreateDirectory(Path.GetDirectoryName(path));
+                            entry.ExtractToFile(path, true);
+                        }
                     }
                 }
             }
