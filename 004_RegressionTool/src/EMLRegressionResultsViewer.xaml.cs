@@ -48,20 +48,22 @@ namespace RegressionTool
         public void markAsLastKnownGood() => MarkRun("lastKnownGood");
 
         /// <summary>
-        /// The marks are kept in the region's baselines_and_lng.cfg, a JSON object with the
-        /// correlation ids of the marked runs by mark and results name.
+        /// The marks are kept in baselines_and_lng.cfg next to the runs' results (the region's results
+        /// storage location), a JSON object with the correlation ids of the marked runs by mark and
+        /// test plan; a file that cannot be read is not replaced.
         /// </summary>
         private void MarkRun(string mark)
         {
             Utils.ExecuteActionInBackground(() =>
             {
-                string path = "dynamic/msgcenter/auto_tester/" + GlobalConfigs.BASELINES_AND_LNG_CONFIG;
-                Newtonsoft.Json.Linq.JObject marks;
-                try { marks = Newtonsoft.Json.Linq.JObject.Parse(Utils.ReadFileFromRegion(path, true)); }
-                catch (System.Exception) { marks = new Newtonsoft.Json.Linq.JObject(); }
+                string path = results.Configs.GetResultsURL(GlobalConfigs.BASELINES_AND_LNG_CONFIG, false);
+                bool exists = SolmeNex.DataExchange.Tester.GetFilesList(results.Configs.resultsStorageLocation, "EXPR#GetDirRoot()").Contains(GlobalConfigs.BASELINES_AND_LNG_CONFIG);
+                var marks = exists ? Newtonsoft.Json.Linq.JObject.Parse(Utils.ReadFileFromRegion(path, true)) : new Newtonsoft.Json.Linq.JObject();
                 if (!(marks[mark] is Newtonsoft.Json.Linq.JObject marked))
                     marks[mark] = marked = new Newtonsoft.Json.Linq.JObject();
-                marked[results.Name] = results.CorrelationId;
+                // The results are named "<test plan>_<correlation id>_...".
+                int planEnd = results.Name.IndexOf("_" + results.CorrelationId);
+                marked[planEnd > 0 ? results.Name.Substring(0, planEnd) : results.Name] = results.CorrelationId;
                 SolmeNex.DataExchange.Tester.SaveFile("EXPR#GetDirRoot()", path, System.Text.Encoding.UTF8.GetBytes(marks.ToString()));
             }, "Marking the run...", "Saving", throwException: false);
         }
