@@ -124,7 +124,7 @@ namespace RegressionTool
             }
             finally
             {
-                // Posted: the UI thread may be waiting in StopTesting's caller.
+                // Posted, so the poller never waits on the UI thread.
                 Dispatcher.BeginInvoke(new Action(() =>
                 {
                     if (poller != self)
