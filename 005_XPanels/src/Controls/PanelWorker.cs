@@ -50,7 +50,7 @@ namespace XPanels.Controls
             DescribeError = null;
             try
             {
-                FileManager.FileInfo fi = new FileManager { CustomErrorPopupOwner = Utils.SubActiveWindow }.WelriLorRequest("&schema=WelriLor-2-0&mode=editor&gettype=http://www.elderen.com/2011/WelriLor-2-0:" + name, true);
+                FileManager.FileInfo fi = new FileManager { CustomErrorPopupOwner = Utils.SubActiveWindow }.sendFullWebRequest("&schema=WelriLor-2-0&mode=editor&gettype=http://www.elderen.com/2011/WelriLor-2-0:" + name, true, true);
                 if (fi.isNegative) DescribeError = fi.message;
                 else data = fi.FileData;
                 if (string.IsNullOrEmpty(data) && DescribeError == null) DescribeError = "The panel \"" + name + "\" has no data.";

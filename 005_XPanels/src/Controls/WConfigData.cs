@@ -14,7 +14,7 @@ namespace XPanels.Controls
         {
             get
             {
-                FileManager.FileInfo fi = new FileManager().ReadFile(PATH_TO_PROFILE_VERSION);
+                FileManager.FileInfo fi = new FileManager().GetDataFromFile(new FileManager.FileInfo { FileName = PATH_TO_PROFILE_VERSION });
                 return fi.isNegative || string.IsNullOrEmpty(fi.FileData) ? "" : fi.FileData.Split('\n')[0].Trim();
             }
         }
