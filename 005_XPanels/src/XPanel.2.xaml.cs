@@ -248,7 +248,7 @@ namespace XPanels
 
 		private void SpreadSheet_OnCellRightMouseDown(object sender, CellEditEventArgs e)
 		{
-			var xsheet = spreadSheet.SpreadSheet;
+			var xsheet = (SpreadSheetCanvas)sender;
 
 			CellInfo ci = xsheet.GetCellFromMatrix(e.Point.column, e.Point.row);
 			bool flag = true;
@@ -294,7 +294,7 @@ namespace XPanels
 			menItem.Header = "Add new model";
 			menItem.Click += delegate(object o, RoutedEventArgs args)
 			{
-				addNewGroup(spreadSheet.SpreadSheet); //make new header (model)
+				addNewGroup(xsheet); //make new header (model)
 			};
 			cm.Items.Add(menItem);
 

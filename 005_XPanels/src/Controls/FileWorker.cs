@@ -16,7 +16,7 @@ namespace XPanels.Controls
             {
                 FileManager fm = new FileManager { CustomErrorPopupOwner = Utils.SubActiveWindow };
                 if (string.IsNullOrEmpty(fm.GetListFiles(path, true))) return "";
-                FileManager.FileInfo fi = fm.ReadFile(path);
+                FileManager.FileInfo fi = fm.GetDataFromFile(new FileManager.FileInfo { FileName = path });
                 return fi.isNegative ? "[ERROR]: " + fi.message : fi.FileData ?? "";
             }
             catch (Exception ex)
