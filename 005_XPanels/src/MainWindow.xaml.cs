@@ -224,7 +224,8 @@ namespace XPanels
 
         #endregion
         /// <summary>
-        /// After a successful load, Expand and Collapse are enabled and Save As stays disabled.
+        /// After a successful load, Expand and Collapse are enabled; Save As waits for a profile
+        /// to be chosen or saved.
         /// </summary>
         private void SetAnotherEnabled()
         {

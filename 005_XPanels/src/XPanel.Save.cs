@@ -630,12 +630,14 @@ namespace XPanels
                 return;
             }
 
-            // selProfName is read but not used; the profile is identified by the full file name
-            // kept in the tooltip.
+            // The profile is identified by the full file name kept in the tooltip; its short name
+            // goes to the caption, where Save and Save As read it.
             string selProfName = (sender as TextBlock).Text.ToString();
 
             // save selected profile name for Save/SaveAs Tools
             this.nameOfSelectedProfile = (string)(sender as TextBlock).ToolTip;
+            panelName.Text = "Profile name : " + selProfName;
+            ParentControl.rBtnSaveAsPanel.IsEnabled = true;
 
             this.Dispatcher.Invoke(new Action(()=> 
                 this.spreadSheet.isResultTab = false));

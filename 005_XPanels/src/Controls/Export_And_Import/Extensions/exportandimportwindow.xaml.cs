@@ -509,7 +509,7 @@ namespace XPanels.Controls.Export_And_Import.Extensions
                                 string key = type.child.ExtName + "\\" + ext.ExtName + "\\" + chExt.ExtName;
                                 // When a key is already present, the first content for it is kept.
                                 if (!pkgFiles.ContainsKey(key))
-                                    pkgFiles.Add(key, chExt.Content);
+                                    pkgFiles.Add(key, chExt.Content ?? XPanel.GetExtensionContent(chExt.ExtName));
                             }
                         }
                     }

@@ -48,8 +48,11 @@ namespace XPanels.Controls.Export_and_Import.Profiles
                 return;
             }
             worker.BuildPanel(false);
+            // The workbook is always .xlsx, and the worker takes only such a name for a file.
+            string file = path.Text.Trim();
+            if (file.Length > 0 && !file.EndsWith(".xlsx", System.StringComparison.OrdinalIgnoreCase)) file += ".xlsx";
             if (ExcelDefiner.TryCreateExcel(PriorityForOpen.NEW, type))
-                ExcelDefiner.TryFillRangeForExcel(type == ExportType.PROFILE ? worker.FiltredGridByDBMapping() : worker.grid, worker.name, worker.transactionType, path.Text, openNow.IsChecked == true);
+                ExcelDefiner.TryFillRangeForExcel(type == ExportType.PROFILE ? worker.FiltredGridByDBMapping() : worker.grid, worker.name, worker.transactionType, file, openNow.IsChecked == true);
             else
                 ExcelDefiner.TryVisibleExcel();
             main.subWindow.Close();
