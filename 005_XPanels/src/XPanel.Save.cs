@@ -499,7 +499,8 @@ namespace XPanels
                     // loads. uses_n is set only when NeedFix is visible.
                     Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                     {
-                        this.tabControl.GetSelectedItem().IsEnabled = false;
+                        // After setPanel closed the extension tabs none may be selected.
+                        if (this.tabControl.GetSelectedItem() != null) this.tabControl.GetSelectedItem().IsEnabled = false;
                         // lock usage the number. 
                         if (this.ParentControl != null)
                         {
@@ -523,7 +524,7 @@ namespace XPanels
 
                         Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                             {
-                            this.tabControl.GetSelectedItem().IsEnabled = true;
+                            if (this.tabControl.GetSelectedItem() != null) this.tabControl.GetSelectedItem().IsEnabled = true;
                                         // lock usage the number. 
                             this.ParentControl.Disabler.Visibility = Visibility.Hidden;
                                 this.spreadSheet.uses_n = false;
@@ -581,7 +582,7 @@ namespace XPanels
                             return;
                         }
 
-                        this.tabControl.GetSelectedItem().IsEnabled = true;
+                        if (this.tabControl.GetSelectedItem() != null) this.tabControl.GetSelectedItem().IsEnabled = true;
                         this.ParentControl.Disabler.Visibility = Visibility.Hidden;
                         this.spreadSheet.uses_n = false;
 
@@ -984,6 +985,9 @@ namespace XPanels
             // Listing runs off the UI thread; only the row building is dispatched back.
             await System.Threading.Tasks.Task.Factory.StartNew(() =>
             {
+                // The list shown is replaced, so a refresh or another panel lists no profile twice;
+                // the cache (every file name) keeps AddSingleProfileToList from adding a listed one.
+                this.Dispatcher.BeginInvoke((Action)(() => clearProfilesList()));
                 Dictionary<string, Dictionary<string, string>> allProfiles = GetAllProfilesForAllPanels(refreshAllList);
                 Dictionary<string, string> mapProfiles;
                 if (allProfiles.Count == 0)
@@ -992,6 +996,9 @@ namespace XPanels
                 }
             
 
+                // Profiles are grouped under the NameFeedTypes name ("Generic Entity"), found here
+                // from the panel's name ("GenericEntity") through its feed type.
+                namePanel = getPanelByFeedType(getFeedTypeForPanel(namePanel));
                 if (!allProfiles.ContainsKey(namePanel))
                 {
                     return;
@@ -1003,19 +1010,11 @@ namespace XPanels
             
                 foreach (KeyValuePair <string, string> currElem in mapProfiles)
                 {
-                    // At most 15 entries are examined for each call, and cached entries still
-                    // count toward the 15.
+                    // At most 15 entries are listed for each call.
                     if(cntr++ == 15)
                     {
                         break;
                     }
-
-                    // Because GetAllProfilesForAllPanels has just filled the cache with every file
-                    // name, an existing entry is skipped here. The same cache prevents duplicates
-                    // with AddSingleProfileToList.
-                    if (cacheProfileList.ContainsKey(currElem.Key)) continue;
-
-                    cacheProfileList.Add(currElem.Key, currElem.Value);
 
                     intersect.Add(currElem.Key, currElem.Value);
                 }
