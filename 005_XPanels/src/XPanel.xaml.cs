@@ -94,6 +94,8 @@ namespace XPanels
             this.Dispatcher.BeginInvoke(new Action(delegate
             {
                 SetReductionMetrix(items);
+                // The extension tabs of the panel loaded before are replaced by this panel's.
+                foreach (TabItem old in tabs_1.Items.OfType<TabItem>().Where(t => t != Ext && t != DB && t != Prof).ToList()) tabs_1.Items.Remove(old);
                 var baseComplexData = XmlTools.getXElements(XmlTools.getBaseComplexTypeFromLookedUp(data, ParentControl.PanelLookup, ParentControl.CurrentSchemaSet, "http://www.elderen.com/2011/WelriLor-2-0/Panel", rootElement.label));
                 //populate extended panels
                 foreach (XElement xe in baseComplexData)
@@ -105,7 +107,9 @@ namespace XPanels
                             {
                                 if ((string)ce.Attribute("ref") != null)
                                 {
-                                    XSpreadSheet.XSpreadSheetCtrl xGrid = _x_getExtSpreadSheet((string)ce.Attribute("ref"), null);
+                                    // The reference names the element "[extension]Ext"; its grid is filled from the extension's schema.
+                                    string extName = System.Text.RegularExpressions.Regex.Replace((string)ce.Attribute("ref"), "Ext$", "");
+                                    XSpreadSheet.XSpreadSheetCtrl xGrid = _x_getExtSpreadSheet(extName, OpenExtentionByName(extName));
                                     TabItem item = new TabItem();
                                     item.Header = (string)ce.Attribute("ref");
                                     item.Content = xGrid;
