@@ -42,6 +42,8 @@ namespace XPanels.Controls
             string response = new FileManager { CustomErrorPopupOwner = Utils.SubActiveWindow }.SendDBRequest(
                 @"<?xml version=""1.0"" encoding=""UTF-8""?><EagleDBMLRequest version=""2""><EVENT><MSG_TYPE>MTQUERY</MSG_TYPE><SUB_MSG_TYPE>EXEC_CUSTOM_SQL</SUB_MSG_TYPE><IMPL DRIVER=""OLEDB"" SQLTYPE=""SQL"">" + SecurityElement.Escape(sql) + @"</IMPL><IMPL DRIVER=""OCI"" SQLTYPE=""SQL"">" + sqlOracle +
                 @"</IMPL><INPUT_PAR><P n=""OWNER"">" + SecurityElement.Escape(res.Name) + "</P></INPUT_PAR><RESULT_PAR></RESULT_PAR></EVENT><REQUEST><MSG_TYPE>MTQUERY</MSG_TYPE><SUB_MSG_TYPE>EXEC_CUSTOM_SQL</SUB_MSG_TYPE><INPUT_PAR></INPUT_PAR></REQUEST><RESULTFORMAT>XML</RESULTFORMAT></EagleDBMLRequest>", ref error);
+            // FileManager hides DB errors, so they are shown here as refresh_Click does.
+            if (!string.IsNullOrEmpty(error)) MessageBox.Show(error);
             if (!string.IsNullOrEmpty(error) || string.IsNullOrEmpty(response)) return;
             foreach (XElement table in XDocument.Parse(response).Descendants("TABLES"))
                 Children.Add(new DBQueryResModel(new DBQueryRes { Name = table.Value, FWeight = FontWeights.Normal }, this, false));
