@@ -47,6 +47,7 @@ namespace XSpreadSheet
             // Both vertical bars share one handler, so scrolling from either side drives the same
             // row offset.
             ScrollerVertical_Left.Scroll += ScrollerVertical_Scroll;
+            UpdateScrollerBindings();
 
             PreviewMouseWheel += SpreadSheet_MouseWheel;
 
@@ -298,8 +299,18 @@ namespace XSpreadSheet
 
         #endregion
 
+        /// <summary>
+        /// Each scroll bar takes one axis of the canvas's viewport values, as XSpreadSheetControl
+        /// binds its bars.
+        /// </summary>
         void UpdateScrollerBindings()
         {
+            var bars = new[] { Tuple.Create(ScrollerHorizonal, SPointInfo.column), Tuple.Create(ScrollerVertical, SPointInfo.row), Tuple.Create(ScrollerVertical_Left, SPointInfo.row) };
+            var sources = new[] { Tuple.Create(RangeBase.LargeChangeProperty, SpreadSheetCanvas.ViewportSizeProperty), Tuple.Create(ScrollBar.ViewportSizeProperty, SpreadSheetCanvas.ViewportAbsoluteSizeProperty),
+                Tuple.Create(RangeBase.MaximumProperty, SpreadSheetCanvas.MaxViewportPointProperty), Tuple.Create(RangeBase.ValueProperty, SpreadSheetCanvas.ViewportPointProperty) };
+            foreach (var bar in bars)
+                foreach (var source in sources)
+                    BindingOperations.SetBinding(bar.Item1, source.Item1, new Binding() { Path = new PropertyPath(source.Item2), Source = SpreadSheet, Converter = new SingleValueFromSPointConverter(), ConverterParameter = bar.Item2, Mode = BindingMode.OneWay });
         }
 
 
