@@ -190,8 +190,9 @@ namespace XSpreadSheet.Tests
             if (prop != null)
             {
                 NodeType type;
-                // Case-insensitive, so "XTEXT" and "xText" both map to xText.
-                bool success = Enum.TryParse((prop.Value).ToString(), true, out type);
+                // The exact name first, as Element and element are two kinds; otherwise
+                // case-insensitive, so "XTEXT" and "xText" both map to xText.
+                bool success = Enum.TryParse((prop.Value).ToString(), false, out type) || Enum.TryParse((prop.Value).ToString(), true, out type);
                 if (success)
                     node.Type = type;
                 else
