@@ -29,8 +29,8 @@ namespace XSpreadSheet.Tests
         }
 
         /// <summary>
-        /// COMPLEX data is a panel schema: the complexType named after the panel (else the first
-        /// one) with its base types. In a profile the field column is left empty for the check box
+        /// COMPLEX data is a panel schema: the complexType named after the panel (no rows when it
+        /// has none) with its base types. In a profile the field column is left empty for the check box
         /// and the description column carries the DB mapping. Other types go to the XML reader.
         /// </summary>
         public List<List<DataCell>> getPanel(string data, string path, PanelDataTypes dataType, bool isNeedBuildAttributesAsItems, bool isProfile, string name)
@@ -60,7 +60,7 @@ namespace XSpreadSheet.Tests
         private List<List<DataCell>> getXSDRows(string name, string data, string path, string typeName, bool withBase, bool isProfile, bool isExtension)
         {
             XDocument doc = document = parseSchema(data);
-            XElement type = xsdDefinition(doc, "complexType", typeName) ?? (withBase ? doc.Descendants().FirstOrDefault(x => x.Name.LocalName == "complexType") : null);
+            XElement type = xsdDefinition(doc, "complexType", typeName);
             var rows = new List<List<DataCell>>();
             rootElement = new NodeElement { Name = name, label = (string)type?.Attribute("name"), Path = path, IsRoot = true, Type = NodeElement.NodeType.xContainer };
             var children = new List<NodeElement>();

@@ -52,6 +52,8 @@ namespace XSpreadSheet.Tests
 
             //1. Поиск в корневом элементе и его потомках
             rootElement = getRule(tmpDoc, path, dataType, isNeedBuildAttributesAsItems);
+            // The types the diagram editor's grids ask for (Schema and after) get the kinds they read.
+            if (dataType >= PanelDataTypes.Schema) setEditorKinds(rootElement);
             //3. Вывод результатов анализа на экран - перечисление сгрупированных элементов для отображения в таблице
 
             List<List<DataCell>> result = buildPanel();
@@ -122,14 +124,14 @@ namespace XSpreadSheet.Tests
         {
             var item = new List<DataCell>();
             bool isComplex = false;
-            if (el.Type == NodeElement.NodeType.xChItem || el.Type == NodeElement.NodeType.xChoice || el.Type == NodeElement.NodeType.xGroup || el.Type == NodeElement.NodeType.xContainer)
+            if (el.Type == NodeElement.NodeType.xChItem || el.Type == NodeElement.NodeType.xChoice || el.Type == NodeElement.NodeType.xGroup || el.Type == NodeElement.NodeType.xContainer || el.Type == NodeElement.NodeType.Element)
             {
                 isComplex = true;
             }
 
             // Depth comes from the path's slash count; the root's empty path gives 1, and "/a[1]"
             // gives 2.
-            item.Add(new DataCell() { Text = getCaption(el.Name), IsComplex = isComplex , Deep = getDeep(el.Path), xsd_element = el, xsdPath = (el == null ? null : el.Path) });
+            item.Add(new DataCell() { Text = getCaption(el.Name), IsComplex = isComplex , Deep = getDeep(el.Path), xsd_element = el, xsdType = el.Type, xsdPath = (el == null ? null : el.Path) });
             // Column order is fixed: name, expression, value, alias, data type, description.
             item.Add(new DataCell() { Text = el.Expression });
             item.Add(new DataCell() { Text = el.Value });
@@ -139,6 +141,18 @@ namespace XSpreadSheet.Tests
             items.Add(item);
         }
 
+
+        /// <summary>
+        /// A node holding elements (or a type) of its own is an Element, whose children the editor
+        /// fetches and clones; any other element is an element (optional when Min is 0); an
+        /// attribute row is an ATTRIBUTE.
+        /// </summary>
+        private static void setEditorKinds(NodeElement node)
+        {
+            bool complex = node.Type == NodeElement.NodeType.xContainer || node.Type == NodeElement.NodeType.xChoice || node.Type == NodeElement.NodeType.xChItem || node.Type == NodeElement.NodeType.xGroup;
+            node.Type = node.Type == NodeElement.NodeType.xAttr ? NodeElement.NodeType.ATTRIBUTE : complex ? NodeElement.NodeType.Element : NodeElement.NodeType.element;
+            foreach (NodeElement child in node.children) setEditorKinds(child);
+        }
 
         /// <summary>
         /// Get Max Group Rule
