@@ -107,9 +107,8 @@ namespace XPanels
                             {
                                 if ((string)ce.Attribute("ref") != null)
                                 {
-                                    // The reference names the element "[extension]Ext"; its grid is filled from the extension's schema.
-                                    string extName = System.Text.RegularExpressions.Regex.Replace((string)ce.Attribute("ref"), "Ext$", "");
-                                    XSpreadSheet.XSpreadSheetCtrl xGrid = _x_getExtSpreadSheet(extName, OpenExtentionByName(extName));
+                                    // Filled from the extension's schema, as a click on the extension list opens it.
+                                    XSpreadSheet.XSpreadSheetCtrl xGrid = _x_getExtSpreadSheet((string)ce.Attribute("ref"), OpenExtentionByName((string)ce.Attribute("ref")));
                                     TabItem item = new TabItem();
                                     item.Header = (string)ce.Attribute("ref");
                                     item.Content = xGrid;
