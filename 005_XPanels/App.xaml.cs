@@ -20,7 +20,7 @@ namespace XPanels
                 Utils.ReportException(a.Exception);
                 a.Handled = true;
             };
-            if (!string.IsNullOrEmpty(ZenraRel.user))
+            if (!IWSLoginManager.SignInNeeded)
                 return;
             StartupUri = null;
             ShutdownMode = ShutdownMode.OnExplicitShutdown;
