@@ -1,0 +1,119 @@
+// Stand-in for the product's region server (not in this repository): answers the programs' HTTP requests
+// on this machine from a folder that stands for the region's file tree. Usage:
+//   RegionServer.exe [address] [folder]   (default http://127.0.0.1:8085/ and the shipped stubs/RegionServer/region)
+// It logs one line a request.
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Reflection;
+using System.Text;
+using System.Threading;
+
+namespace RegionServer
+{
+    public static class Program
+    {
+        /// <summary>The shipped folder stubs/RegionServer/region, as the project was built.</summary>
+        public static string DefaultFolder => typeof(Program).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().First(a => a.Key == "RegionFolder").Value;
+
+        static void Main(string[] args)
+        {
+            var server = new Server(args.Length > 0 ? args[0] : "http://127.0.0.1:8085/", args.Length > 1 ? args[1] : DefaultFolder, Console.Out);
+            server.Start();
+            Console.WriteLine("Region server at " + server.Address + " serving " + server.Region.Root + " (Ctrl+C stops it)");
+            Thread.Sleep(Timeout.Infinite);
+        }
+    }
+
+    /// <summary>
+    /// The HTTP side: POST /WelriLorWebService20 carries WelriLor task messages (Tasks answers them);
+    /// GET of /eagle/v2/swagger.json and of /web_rp/PanelProcessor/?GetRequest&amp;... serve files of the folder.
+    /// </summary>
+    public class Server
+    {
+        readonly HttpListener listener = new HttpListener();
+        readonly TextWriter log;
+        readonly Tasks tasks;
+
+        public string Address { get; }
+        public Region Region { get; }
+
+        public Server(string address, string folder, TextWriter log)
+        {
+            Address = address.EndsWith("/") ? address : address + "/";
+            Region = new Region(folder);
+            tasks = new Tasks(Region);
+            this.log = TextWriter.Synchronized(log ?? TextWriter.Null);
+            listener.Prefixes.Add(Address);
+        }
+
+        public void Start()
+        {
+            listener.Start();
+            new Thread(() =>
+            {
+                while (listener.IsListening)
+                {
+                    HttpListenerContext ctx;
+                    try { ctx = listener.GetContext(); }
+                    catch (Exception) { return; }
+                    ThreadPool.QueueUserWorkItem(_ => Serve(ctx));
+                }
+            }) { IsBackground = true }.Start();
+        }
+
+        public void Stop()
+        {
+            listener.Close();
+        }
+
+        void Serve(HttpListenerContext ctx)
+        {
+            HttpListenerRequest request = ctx.Request;
+            string path = request.Url.AbsolutePath.TrimEnd('/'), what = "";
+            byte[] answer;
+            try
+            {
+                if (request.HttpMethod == "POST" && path == "/WelriLorWebService20")
+                {
+                    string body = new StreamReader(request.InputStream, Encoding.UTF8).ReadToEnd();
+                    answer = Encoding.UTF8.GetBytes(tasks.Answer(body, User(request), out what));
+                    ctx.Response.ContentType = "text/xml; charset=utf-8";
+                }
+                else if (request.HttpMethod == "GET" && path == "/web_rp/PanelProcessor")
+                {
+                    // The panel processor's answer for the type asked (gettype=namespace:Name) is the file Name.xml.
+                    string type = (request.QueryString["gettype"] ?? "").Split(':').Last();
+                    answer = File.ReadAllBytes(Region.Full("web_rp/PanelProcessor/" + type + ".xml"));
+                }
+                else if (request.HttpMethod == "GET")
+                    answer = File.ReadAllBytes(Region.Full(path));
+                else
+                    throw new FileNotFoundException("No such service: " + path);
+            }
+            catch (Exception e) when (e is FileNotFoundException || e is DirectoryNotFoundException)
+            {
+                ctx.Response.StatusCode = 404;
+                answer = Encoding.UTF8.GetBytes(e.Message);
+            }
+            log.WriteLine("{0:HH:mm:ss} {1} {2} {3} -> {4}", DateTime.Now, request.HttpMethod, request.Url.PathAndQuery, what, ctx.Response.StatusCode);
+            try
+            {
+                ctx.Response.ContentLength64 = answer.Length;
+                ctx.Response.OutputStream.Write(answer, 0, answer.Length);
+                ctx.Response.Close();
+            }
+            catch (Exception) { }
+        }
+
+        /// <summary>The user signed in by Basic authorization; any user and password are taken.</summary>
+        static string User(HttpListenerRequest request)
+        {
+            string auth = request.Headers["Authorization"];
+            if (auth == null || !auth.StartsWith("Basic ")) return "";
+            string pair = Encoding.UTF8.GetString(Convert.FromBase64String(auth.Substring(6)));
+            return pair.Split(':')[0];
+        }
+    }
+}

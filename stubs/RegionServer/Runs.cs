@@ -1,0 +1,166 @@
+// Stand-in for the region server's workflow runs: a run is recorded, not executed. It gets a folder under the
+// results named by its correlation id, test, type and start time, holding run.json (what LISTRUNS and MONITOR
+// answer) and the progress and results files prepared for its test (else those of a run that finished with
+// nothing compared). Mismatches profiles and live worksheet check-outs are kept as files in the run's folder.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Xml.Linq;
+using Newtonsoft.Json.Linq;
+
+namespace RegionServer
+{
+    public class Runs
+    {
+        public const string Results = "data/msgcenter/auto_tester/results";
+        /// <summary>The files prepared for the runs of a test, one folder a test; nothing_compared for the others.</summary>
+        public const string Prepared = "data/msgcenter/auto_tester/prepared";
+        const string Stamp = "yyyy-MM-dd-HH-mm-ss";
+
+        readonly Region region;
+
+        public Runs(Region region)
+        {
+            this.region = region;
+        }
+
+        /// <summary>The recorded runs: their folders and run.json.</summary>
+        IEnumerable<KeyValuePair<string, JObject>> All()
+        {
+            string results = region.Full(Results);
+            if (!Directory.Exists(results)) return new KeyValuePair<string, JObject>[0];
+            return Directory.GetDirectories(results).Where(d => File.Exists(Path.Combine(d, "run.json"))).OrderBy(d => d)
+                .Select(d => new KeyValuePair<string, JObject>(Results + "/" + Path.GetFileName(d), JObject.Parse(File.ReadAllText(Path.Combine(d, "run.json")))))
+                .ToList();
+        }
+
+        KeyValuePair<string, JObject> Find(string correlationId)
+        {
+            var run = All().FirstOrDefault(r => (string)r.Value["correlationID"] == correlationId);
+            if (run.Key == null) throw new ArgumentException("No run with the correlation id " + correlationId + ".");
+            return run;
+        }
+
+        void Save(string folder, JObject run, string logLine)
+        {
+            region.Write(folder + "/run.json", Encoding.UTF8.GetBytes(run.ToString()));
+            File.AppendAllText(region.Full(folder + "/run-log.log"), DateTime.Now.ToString("HH:mm:ss") + " " + logLine + Environment.NewLine);
+        }
+
+        public void Record(string correlationId, string workflow, string test, string type, string runProfilePath, string user)
+        {
+            DateTime now = DateTime.Now;
+            string folder = Results + "/" + correlationId + "_" + test + "_" + type + "_" + now.ToString(Stamp);
+            region.Copy(Prepared + "/" + (Directory.Exists(region.Full(Prepared + "/" + test)) ? test : "nothing_compared"), folder, false);
+            var run = new JObject
+            {
+                { "correlationID", correlationId }, { "testPlanName", test }, { "testType", type }, { "workflowName", workflow }, { "username", user },
+                { "startDate", now.ToString(Stamp) }, { "duration", "0" }, { "runStatus", "COMPLETED" },
+                { "runProfilePath", runProfilePath }, { "runProfileName", Path.GetFileNameWithoutExtension(runProfilePath) },
+                { "resultFolderPath", folder }, { "resultArchivePath", "" }
+            };
+            Save(folder, run, "Recorded the run of " + test + " by " + user + ": the stand-in region server does not execute it.");
+        }
+
+        /// <summary>Marks the run cancelled, or every run of the workflow when no id is given.</summary>
+        public void Cancel(string correlationId, string workflow)
+        {
+            var runs = string.IsNullOrEmpty(correlationId) ? All().Where(r => (string)r.Value["workflowName"] == workflow).ToList() : new List<KeyValuePair<string, JObject>> { Find(correlationId) };
+            foreach (var run in runs)
+            {
+                run.Value["runStatus"] = "CANCELLED";
+                Save(run.Key, run.Value, "Cancelled.");
+            }
+        }
+
+        public void Delete(string correlationId)
+        {
+            region.Delete(Find(correlationId).Key);
+        }
+
+        /// <summary>The run's files: their names below the run's folder and their paths; top level only unless recursive.</summary>
+        public IEnumerable<KeyValuePair<string, string>> Files(string correlationId, bool recursive)
+        {
+            string folder = Find(correlationId).Key;
+            return region.Files(folder, !recursive).Select(f => new KeyValuePair<string, string>(f.Substring(folder.Length + 1), f)).ToList();
+        }
+
+        /// <summary>LISTRUNS: the runs (those of the ids when given) by day, as the region dialog reads them.</summary>
+        public JArray List(IEnumerable<string> correlationIds)
+        {
+            var ids = new HashSet<string>(correlationIds);
+            return new JArray(All().Select(r => r.Value).Where(r => ids.Count == 0 || ids.Contains((string)r["correlationID"]))
+                .GroupBy(r => ((string)r["startDate"]).Substring(0, 10))
+                .Select(day => new JObject { { "runDate", day.Key }, { "runs", new JArray(day) } }));
+        }
+
+        /// <summary>MONITOR: the runs as the monitoring screen's orchestration tables.</summary>
+        public XElement Monitor()
+        {
+            Func<JObject, string> time = r => DateTime.ParseExact((string)r["startDate"], Stamp, null).ToString("yyyy-MM-dd HH:mm:ss");
+            var runs = All().Select(r => r.Value).ToList();
+            return new XElement("EJMTasks",
+                new XElement("Orchestration", runs.Select(r => new XElement("row",
+                    new XElement("correlation_id", (string)r["correlationID"]), new XElement("status", (string)r["runStatus"])))),
+                new XElement("OrchestrationDetails", runs.Select(r => new XElement("row",
+                    new XElement("CorrelationId", (string)r["correlationID"]), new XElement("WorkflowName", (string)r["workflowName"]),
+                    new XElement("BusinessTaskId", (string)r["testPlanName"]), new XElement("Status", (string)r["runStatus"]),
+                    new XElement("StartTime", time(r)), new XElement("EndTime", time(r)), new XElement("ActionType", "EXECUTE")))));
+        }
+
+        /// <summary>MISMATCHES_PROFILES_OPERATIONS: revisions 1, 2, ... of a comparison's profile, kept as files.</summary>
+        public JObject ProfileOperation(string operation, string correlationId, string testCase, string comparison, Dictionary<string, string> p)
+        {
+            string folder = Find(correlationId).Key + "/profiles/" + testCase + "/" + comparison;
+            var revisions = Directory.Exists(region.Full(folder))
+                ? Directory.GetFiles(region.Full(folder), "*.json").Select(f => int.Parse(Path.GetFileNameWithoutExtension(f))).OrderBy(n => n).ToList() : new List<int>();
+            if (operation == "GET_REVISION")
+            {
+                int revision = string.IsNullOrEmpty(p["Revision"]) ? revisions.LastOrDefault() : int.Parse(p["Revision"]);
+                if (!revisions.Contains(revision)) return new JObject();
+                string path = folder + "/" + revision + ".json";
+                JObject reply = JObject.Parse(Encoding.UTF8.GetString(region.Read(path)));
+                reply["profilePath"] = path;
+                reply["sourceTestCaseName"] = testCase;
+                reply["runSequence"] = revision;
+                return reply;
+            }
+            if (operation != "CREATE_REVISION") throw new NotSupportedException("The stand-in region server does not do the profile operation " + operation + ".");
+            var saved = new JObject { { "profile", p["Profile"] }, { "currentComments", p["CurrentComments"] }, { "priorComments", p["PriorComments"] } };
+            region.Write(folder + "/" + (revisions.LastOrDefault() + 1) + ".json", Encoding.UTF8.GetBytes(saved.ToString()));
+            return new JObject { { "requestCorrelationId", Guid.NewGuid().ToString() }, { "requestStatus", "COMPLETED" }, { "estimatedTimeout", 0 } };
+        }
+
+        /// <summary>
+        /// LIVE_WORKSHEET_OPERATIONS: the check-outs of a comparison (user and expression) kept in a file; a
+        /// check-out while another user holds one fails with reason 1. Expressions are kept, not evaluated, so
+        /// no records are named.
+        /// </summary>
+        public JObject WorksheetOperation(string operation, string correlationId, string testCase, string comparison, string expression, string user)
+        {
+            string path = Find(correlationId).Key + "/livesheet/" + testCase + "_" + comparison + ".json";
+            var checkOuts = File.Exists(region.Full(path)) ? JArray.Parse(File.ReadAllText(region.Full(path))).Cast<JObject>().ToList() : new List<JObject>();
+            var others = checkOuts.Where(c => (string)c["user"] != user).ToList();
+            Func<string, int, string, JObject, JObject> status = (s, code, reason, data) => new JObject
+            {
+                { "statusItem", new JObject { { "status", s }, { "reasonCode", code }, { "reasonDescription", reason } } }, { "additionalData", data }
+            };
+            if (operation == "CHECKOUT")
+            {
+                if (others.Count > 0)
+                    return status("FAILED", 1, "The records are checked out by another user", new JObject
+                    {
+                        { "intersections", new JArray(others.Select(o => new JObject { { "expression", o["expression"] }, { "user", o["user"] }, { "records", new JArray() } })) },
+                        { "keyIdentifiers", new JArray() }
+                    });
+                others.Add(new JObject { { "user", user }, { "expression", expression } });
+            }
+            else if (operation != "CHECKIN")
+                throw new NotSupportedException("The stand-in region server does not do the live worksheet operation " + operation + ".");
+            region.Write(path, Encoding.UTF8.GetBytes(new JArray(others).ToString()));
+            return status("SUCCESS", 0, "", new JObject { { "keyIdentifiers", new JArray() }, { "records", new JArray() } });
+        }
+    }
+}

@@ -1,0 +1,71 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using Newtonsoft.Json.Linq;
+using SolmeNex.Core;
+using SolmeNex.Core.Managers;
+using Xunit;
+
+namespace RegressionTool.Tests
+{
+    /// <summary>
+    /// The programs' own sign-in and region code against the stand-in region server (stubs/RegionServer),
+    /// started here on 127.0.0.1 and serving its shipped folder, the session pointed at it as sign-in does.
+    /// </summary>
+    public class RegionServerJobTests : IDisposable
+    {
+        readonly RegionServer.Server server;
+
+        public RegionServerJobTests()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            string host = "127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            server = new RegionServer.Server("http://" + host + "/", RegionServer.Program.DefaultFolder, null);
+            server.Start();
+            ZenraRel.SetProtocol("http", "region");
+            ZenraRel.SetHost(host, "region");
+            ZenraRel.SetUser("admin", "region");
+            ZenraRel.SetPwd("secret", "region");
+            ZenraRel.ActivateSession("region");
+        }
+
+        public void Dispose()
+        {
+            server.Stop();
+        }
+
+        [Fact]
+        public void SignInReadsTheServerSettingsOfTheRegion()
+        {
+            typeof(IWSLoginManager).GetMethod("ReadServerSettings", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+
+            Assert.Equal("ORACLE", ZenraRel.boxBDType);
+            Assert.Equal("LINUX", ZenraRel.boxOS);
+            Assert.Equal("00:00", ZenraRel.serverTimeZone);
+            Assert.Equal("15.0.0", ZenraRel.boxVersion);
+            Assert.False(ZenraRel.isReadOnlyModeEnabled);
+            Assert.False(ZenraRel.IS_RS_SETUP);
+            Assert.Equal(1.24, ZenraRel.xpanels_schema_version);
+        }
+
+        [Fact]
+        public void RegionDialogListsTheRunsOfTheRegion()
+        {
+            var configs = new Configs();
+            configs.ReadRegionConfig();
+            Assert.True(configs.IsVersionSupportsGetListingRuns());
+
+            JArray days = Utils.GetListOfRuns(null);
+
+            Assert.Equal("2026-01-01", (string)days[0]["runDate"]);
+            JObject run = (JObject)days[0]["runs"][0];
+            Assert.Equal("5b7e0c1a-2f4d-4c3b-9e61-0a8d7c5f3e21", (string)run["correlationID"]);
+            Assert.Equal("Sample_TP", (string)run["testPlanName"]);
+            Assert.Equal("COMPLETED", (string)run["runStatus"]);
+            Assert.Equal("2026-01-01-10-00-00", (string)run["startDate"]);
+        }
+    }
+}
