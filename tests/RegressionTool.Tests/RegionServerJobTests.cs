@@ -54,9 +54,8 @@ namespace RegressionTool.Tests
         [Fact]
         public void RegionDialogListsTheRunsOfTheRegion()
         {
-            var configs = new Configs();
-            configs.ReadRegionConfig();
-            Assert.True(configs.IsVersionSupportsGetListingRuns());
+            // The back-end version (Configs.ReadRegionConfig) is one that lists runs (revision 130 on).
+            Assert.Equal("1.0.0.161", Utils.GetModuleVersion(GlobalConfigs.ART_BACK_END_COMPONENT_NAME));
 
             JArray days = Utils.GetListOfRuns(null);
 
