@@ -117,22 +117,22 @@ namespace RegionServer
                 case "LIVE_WORKSHEET_OPERATIONS":
                     return Payload.Z64(runs.WorksheetOperation(Get(p, "Operation"), Get(p, "RunCorrelationID"), Get(p, "TestCaseID"), Get(p, "ComparisonID"), Get(p, "Expression"), user).ToString());
             }
-            string file = Region.Rel(Get(p, "Folder"), Get(p, "FileName"));
+            string Target() => Region.Rel(Get(p, "Folder"), Get(p, "FileName"));
             switch (actionType)
             {
                 case "DOWNLOAD":
-                    return Payload.Z64(region.Read(file));
+                    return Payload.Z64(region.Read(Target()));
                 case "UPLOAD":
-                    region.Write(file, Region.FromZ64(Get(p, "Data")));
+                    region.Write(Target(), Region.FromZ64(Get(p, "Data")));
                     return Payload.Of("");
                 case "DELETE":
-                    region.Delete(file);
+                    region.Delete(Target());
                     return Payload.Of("");
                 case "RENAME":
                     region.Copy(Get(p, "FileName"), Get(p, "NewFileName"), true);
                     return Payload.Of("");
                 case "LISTFILES":
-                    return Payload.Of(string.Join("\n", region.Names(file)));
+                    return Payload.Of(string.Join("\n", region.Names(Target())));
                 case "DOWNLOADFOLDER":
                     // Entries are named from the folder asked; "FilesOnly" leaves its subfolders out.
                     string folder = Region.Rel(Get(p, "Root"), Get(p, "FileName"));
