@@ -19,6 +19,9 @@ namespace RegionServer
             { "BrilelinPath", "dynamic/msgcenter/brilelin" }
         };
 
+        /// <summary>The folder of the user's files, where a file named without a folder is.</summary>
+        public const string UserFiles = "dynamic/msgcenter";
+
         public string Root { get; }
 
         public Region(string root)

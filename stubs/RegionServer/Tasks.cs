@@ -117,7 +117,8 @@ namespace RegionServer
                 case "LIVE_WORKSHEET_OPERATIONS":
                     return Payload.Z64(runs.WorksheetOperation(Get(p, "Operation"), Get(p, "RunCorrelationID"), Get(p, "TestCaseID"), Get(p, "ComparisonID"), Get(p, "Expression"), user).ToString());
             }
-            string Target() => Region.Rel(Get(p, "Folder"), Get(p, "FileName"));
+            // A file without a folder is one of the user's files (e.g. "/auto_tester/testcaseinfo/x.cfg").
+            string Target(string name = "FileName") => Region.Rel(Get(p, "Folder") == "" ? Region.UserFiles : Get(p, "Folder"), Get(p, name));
             switch (actionType)
             {
                 case "DOWNLOAD":
@@ -129,7 +130,7 @@ namespace RegionServer
                     region.Delete(Target());
                     return Payload.Of("");
                 case "RENAME":
-                    region.Copy(Get(p, "FileName"), Get(p, "NewFileName"), true);
+                    region.Copy(Target(), Target("NewFileName"), true);
                     return Payload.Of("");
                 case "LISTFILES":
                     return Payload.Of(string.Join("\n", region.Names(Target())));
