@@ -97,7 +97,7 @@ namespace RegionServer
                 ctx.Response.StatusCode = 404;
                 answer = Encoding.UTF8.GetBytes(e.Message);
             }
-            log.WriteLine("{0:HH:mm:ss} {1} {2} {3} -> {4}", DateTime.Now, request.HttpMethod, request.Url.PathAndQuery, what, ctx.Response.StatusCode);
+            log.WriteLine("{0:HH:mm:ss} {1} {2}{3} -> {4}", DateTime.Now, request.HttpMethod, request.Url.PathAndQuery, what == "" ? "" : " " + what, ctx.Response.StatusCode);
             try
             {
                 ctx.Response.ContentLength64 = answer.Length;
