@@ -87,12 +87,12 @@ namespace RegionServer
             return region.Files(folder, !recursive).Select(f => new KeyValuePair<string, string>(f.Substring(folder.Length + 1), f)).ToList();
         }
 
-        /// <summary>LISTRUNS: the runs (those of the ids when given) by day, as the region dialog reads them.</summary>
+        /// <summary>LISTRUNS: the runs (those of the ids when given) by day, oldest first, as the region dialog reads them.</summary>
         public JArray List(IEnumerable<string> correlationIds)
         {
             var ids = new HashSet<string>(correlationIds);
             return new JArray(All().Select(r => r.Value).Where(r => ids.Count == 0 || ids.Contains((string)r["correlationID"]))
-                .GroupBy(r => ((string)r["startDate"]).Substring(0, 10))
+                .OrderBy(r => (string)r["startDate"]).GroupBy(r => ((string)r["startDate"]).Substring(0, 10))
                 .Select(day => new JObject { { "runDate", day.Key }, { "runs", new JArray(day) } }));
         }
 
