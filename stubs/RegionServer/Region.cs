@@ -128,15 +128,15 @@ namespace RegionServer
             return memory.ToArray();
         }
 
-        /// <summary>Writes the entries of a zip archive below folder rel, over what is there.</summary>
-        public void Unzip(byte[] archive, string rel)
+        /// <summary>Writes the entries of a zip archive, named by their paths after prefix, over what is there.</summary>
+        public void Unzip(byte[] archive, string prefix)
         {
             using (var zip = new ZipArchive(new MemoryStream(archive)))
                 foreach (ZipArchiveEntry entry in zip.Entries.Where(e => e.Name != ""))
                     using (var data = new MemoryStream())
                     {
                         entry.Open().CopyTo(data);
-                        Write(Rel(rel, entry.FullName), data.ToArray());
+                        Write(entry.FullName.StartsWith(prefix) ? entry.FullName.Substring(prefix.Length) : entry.FullName, data.ToArray());
                     }
         }
 

@@ -100,8 +100,8 @@ namespace RegionServer
                     region.Delete(Get(p, "Path"));
                     return Payload.Of("");
                 case "SAVEFILES":
-                    // An archive put on the region is unpacked at the root and removed.
-                    region.Unzip(region.Read(Get(p, "FileName")), "");
+                    // An archive put on the region is unpacked and removed; its entries are "estar/tpe/" and the path.
+                    region.Unzip(region.Read(Get(p, "FileName")), "estar/tpe/");
                     region.Delete(Get(p, "FileName"));
                     return Payload.Of("");
                 case "FS_BATCH_FILE_OPERATION":
