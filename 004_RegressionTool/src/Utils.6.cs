@@ -126,7 +126,7 @@ namespace RegressionTool
 								// "x/a/b/c.cfg", the relative path is "c.cfg".
 								string extractPath = CombineEntryExtractPath(
 									FoldersNames[folderName],
-									entry.FullName.Substring(entry.FullName.IndexOf(folderName) + folderName.Length + 1));
+									entry.FullName.Substring(entry.FullName.IndexOf(folderName) + folderName.TrimEnd('/').Length + 1));
 
 								var filePath = Path.GetDirectoryName(extractPath);
 								if (!Directory.Exists(filePath)) Directory.CreateDirectory(filePath);
@@ -180,7 +180,7 @@ namespace RegressionTool
 							{
 								string extractPath = CombineEntryExtractPath(
 									FoldersNames[folderName],
-									entry.FullName.Substring(entry.FullName.IndexOf(folderName) + folderName.Length + 1));
+									entry.FullName.Substring(entry.FullName.IndexOf(folderName) + folderName.TrimEnd('/').Length + 1));
 
 								var filePath = Path.GetDirectoryName(extractPath);
 								if (!Directory.Exists(filePath)) Directory.CreateDirectory(filePath);

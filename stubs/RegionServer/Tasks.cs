@@ -135,9 +135,10 @@ namespace RegionServer
                 case "LISTFILES":
                     return Payload.Of(string.Join("\n", region.Names(Target())));
                 case "DOWNLOADFOLDER":
-                    // Entries are named from the folder asked; "FilesOnly" leaves its subfolders out.
+                    // Entries are named by the folder as asked and the path below it; "FilesOnly" leaves its subfolders out.
                     string folder = Region.Rel(Get(p, "Root"), Get(p, "FileName"));
-                    return Payload.Z64(region.Zip(region.Files(folder, Get(p, "Mode") == "FilesOnly").Select(f => Below(folder, f))));
+                    return Payload.Z64(region.Zip(region.Files(folder, Get(p, "Mode") == "FilesOnly")
+                        .Select(f => new KeyValuePair<string, string>(Get(p, "FileName").TrimEnd('/') + "/" + Below(folder, f).Key, f))));
                 case "CACHE":
                     // Entries are named by the paths asked, below the root given.
                     return Payload.Z64(region.Zip(Get(p, "FileName").Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries)

@@ -55,7 +55,7 @@ namespace RegressionTool.Tests
         public void RegionDialogListsTheRunsOfTheRegion()
         {
             // The back-end version (Configs.ReadRegionConfig) is one that lists runs (revision 130 on).
-            Assert.Equal("1.0.0.161", Utils.GetModuleVersion(GlobalConfigs.ART_BACK_END_COMPONENT_NAME));
+            Assert.Equal("1.0.0.166", Utils.GetModuleVersion(GlobalConfigs.ART_BACK_END_COMPONENT_NAME));
 
             JArray days = Utils.GetListOfRuns(null);
 

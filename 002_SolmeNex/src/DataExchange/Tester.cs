@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using SolmeNex.Core;
 
@@ -37,7 +38,15 @@ namespace SolmeNex.DataExchange
         public static void ExportFromRegion(string remotePath, string localPath)
         {
             WSWelriLorAnsw answer = Check(WSWelriLor.WSDownloadFolder(remotePath, RegionRoot, "All").Result);
-            Utils.UnzipFoldersFromBytes(Utils.UnzipToBytes(Convert.FromBase64String(answer.message)), localPath, "");
+            // The entries are named by the folder asked and the path below it.
+            string folder = remotePath.TrimEnd('/') + "/";
+            using (var zip = Ionic.Zip.ZipFile.Read(new MemoryStream(Utils.UnzipToBytes(Convert.FromBase64String(answer.message)))))
+                foreach (var entry in zip.Entries.Where(e => !e.IsDirectory))
+                {
+                    string target = Path.Combine(localPath, entry.FileName.Substring(entry.FileName.IndexOf(folder) + folder.Length));
+                    Directory.CreateDirectory(Path.GetDirectoryName(target));
+                    using (var file = File.Create(target)) entry.Extract(file);
+                }
         }
     }
 }
