@@ -349,9 +349,9 @@ namespace RegressionTool
                     if (GlobalConfigs.toolbarInfo.CurrentEditorDialog != null && GlobalConfigs.toolbarInfo.CurrentEditorDialog.Save(browseFileFolderDialog.SelectedPath))
                     {
                         GlobalConfigs.toolbarInfo.CurrentEditorDialog.Dirty = false;
-                        // The list holds one name. The cast assumes the current editor is a test
-                        // case editor.
-                        List<string> profileNames = new List<string> { (GlobalConfigs.toolbarInfo.CurrentEditorDialog as IEditorTestCaseWindow).CurrentName };
+                        // Only a test case has profiles: the list holds its name, and is empty for other editors.
+                        List<string> profileNames = GlobalConfigs.toolbarInfo.CurrentEditorDialog is IEditorTestCaseWindow testCaseEditor
+                            ? new List<string> { testCaseEditor.CurrentName } : new List<string>();
 
                         foreach (string profileName in profileNames)
                         {
@@ -434,7 +434,7 @@ namespace RegressionTool
                         }
                         // This success message is reached only when the editor saved successfully
                         // and every profile copy completed.
-                        DialogService.ReportSuccess("Failed to publish locally",
+                        DialogService.ReportSuccess("Published locally",
                             "Test " + (GlobalConfigs.toolbarInfo.CurrentEditorDialog is IEditorTestCaseWindow ? "case" : "plan") + " has been successfully published.");
                     }
                 }

@@ -141,14 +141,14 @@ namespace RegressionTool
                 }
                 else if (currentTab.Content is RegressionTool.Editors.TestSuites.TestSuiteEditor)
                 {
-                    // Only a suite of type TestPlan can be saved as, exported, published or run
-                    // with overrides. Publish-locally is off for every suite type.
+                    // Every suite is saved by publishing it; only a suite of type TestPlan can be saved as,
+                    // exported or run with overrides. Publish-locally is off for every suite type.
                     var isTestPlan =
                         (currentTab.Content as RegressionTool.Editors.TestSuites.TestSuiteEditor).TestType ==
                         RegressionTool.Editors.TestSuites.TestSuiteTypeEnum.TestPlan;
                     GlobalConfigs.toolbarInfo.IsSaveAsEnabled = isTestPlan;
                     GlobalConfigs.toolbarInfo.IsExportAndImportBtnEnabled = isTestPlan;
-                    GlobalConfigs.toolbarInfo.IsPublishEnabled = isTestPlan;
+                    GlobalConfigs.toolbarInfo.IsPublishEnabled = true;
                     GlobalConfigs.toolbarInfo.IsPublishLocallyEnabled = false;
                     GlobalConfigs.toolbarInfo.IsRunWithOverridesEnabled = isTestPlan;
                 }

@@ -90,6 +90,33 @@ namespace RegressionTool
             return new DirectoryInfo(AddExtendedLengthPathPrefix(GlobalConfigs.TempTestSuitesInfoFolder));
         }
 
+        /// <summary>
+        /// The tests that the info files of the folder name, each with its region path: a test case's folder as
+        /// the open handler takes it ("auto_tester/NAME/"), a test suite's info file. Unreadable files are skipped.
+        /// </summary>
+        public static Dictionary<string, string> ReadInfoFilesItems(DirectoryInfo folder, bool isTestCase)
+        {
+            var items = new Dictionary<string, string>();
+            foreach (FileInfo file in folder.EnumerateFiles("*.cfg"))
+            {
+                JObject info;
+                try { info = JObject.Parse(File.ReadAllText(file.FullName)); }
+                catch (Newtonsoft.Json.JsonException) { continue; }
+                string name = isTestCase ? TestCaseInfo.ReadTestCaseName(info) : TestSuiteInfo.ReadName(info);
+                if (!string.IsNullOrEmpty(name))
+                    items[name] = isTestCase ? "auto_tester" + TestCaseFolder(TestCaseInfo.ReadTestCaseDfinitionFilePath(info)) + "/" : "dynamic/msgcenter/auto_tester/testsuitesinfo/" + name + ".cfg";
+            }
+            return items;
+        }
+
+        /// <summary>The folder of a test case: the one holding the "definition" folder of its definition file.</summary>
+        private static string TestCaseFolder(string definitionFilePath)
+        {
+            string path = (definitionFilePath ?? string.Empty).Replace('\\', '/');
+            int definition = path.LastIndexOf("/definition/", StringComparison.OrdinalIgnoreCase);
+            return definition >= 0 ? path.Substring(0, definition) : Path.GetDirectoryName(path)?.Replace('\\', '/');
+        }
+
         /// <summary>The ids of the test cases whose info files were downloaded; unreadable files are skipped.</summary>
         public static HashSet<string> ReadTestCasesIdsList()
         {

@@ -329,11 +329,12 @@ namespace RegressionTool.Editors.TemplatedTestCase
 
         public TemplatedTestCaseEditor()
         {
-            // All phases start in Existing mode.
+            // Setup, Processing and Reporting start in Generate mode, as the step tables of the view edit them
+            // (and as an advancedTemplated definition without a mode reads back).
             AcquirePhase = new TestCasePhase(TestCasePhase.Phase.Acquire, TestCasePhase.ModeEnum.Existing);
-            SetupPhase = new TestCasePhase(TestCasePhase.Phase.Setup, TestCasePhase.ModeEnum.Existing);
-            ProcessingPhase = new TestCasePhase(TestCasePhase.Phase.Processing, TestCasePhase.ModeEnum.Existing);
-            ReportingPhase = new TestCasePhase(TestCasePhase.Phase.Reporting, TestCasePhase.ModeEnum.Existing);
+            SetupPhase = new TestCasePhase(TestCasePhase.Phase.Setup, TestCasePhase.ModeEnum.Generate);
+            ProcessingPhase = new TestCasePhase(TestCasePhase.Phase.Processing, TestCasePhase.ModeEnum.Generate);
+            ReportingPhase = new TestCasePhase(TestCasePhase.Phase.Reporting, TestCasePhase.ModeEnum.Generate);
             ComparePhase = new TestCasePhase(TestCasePhase.Phase.Compare, TestCasePhase.ModeEnum.Existing);
             ExternalInterface = new TcExternalInterface();
 

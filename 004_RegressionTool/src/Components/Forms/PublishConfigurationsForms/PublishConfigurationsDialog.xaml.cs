@@ -72,7 +72,8 @@ namespace RegressionTool.Components.Forms.PublishConfigurationsForms
             string pathInRepository = PathInRepositoryTextBox.Text.Trim();
             _Editor.SourceControlLink = new SourceControlLink(repository.Url, repository.MainBranch, pathInRepository, "", "", "");
             string autoTesterFolder = Path.Combine(repository.WorkingDirectory, pathInRepository.Trim('/', '\\'), REPOSITORY_AUTO_TESTER_FOLDER);
-            if (!_Editor.Save(Path.Combine(autoTesterFolder, _Editor.CurrentName), false, "/" + _Editor.CurrentName + "/"))
+            // A simple test plan uploads itself when given a region path, so it gets none here.
+            if (!_Editor.Save(Path.Combine(autoTesterFolder, _Editor.CurrentName), false, _Editor is SimpleTestSetEditor ? "" : "/" + _Editor.CurrentName + "/"))
             {
                 return false;
             }
