@@ -1,6 +1,8 @@
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
@@ -103,12 +105,26 @@ namespace RegressionTool.Components.Workbench
 
         public bool IsCore { get; set; } = false;
 
+        /// <summary>
+        /// Reads the elements of the shown sample again, keeping the types chosen for those already known. The
+        /// WelriLor preview is built from its editor (doPreview), not from a sample, so it stays as it is.
+        /// </summary>
         public void RefreshDataset()
         {
+            if (FormatIndex == 4)
+                JSONGenericDataset.UpdateDataTypes();
+            else if (FormatIndex != 3)
+                (FormatIndex == 0 ? DelimitedDataset : FormatIndex == 1 ? TagvalueDataset : (DatasetFormBase)XMLDataset).ReadElementsFromSample();
         }
 
+        /// <summary>Puts the elements back in the order they were read in.</summary>
         public void RestoreFileOrder()
         {
+            var elements = (ObservableCollection<ElementInfo>)ElementsList;
+            List<ElementInfo> ordered = elements.OrderBy(x => x.DefaultIndex).ToList();
+            elements.Clear();
+            foreach (ElementInfo element in ordered)
+                elements.Add(element);
         }
 
         /// <summary>

@@ -34,12 +34,11 @@ namespace RegressionTool.Components.Workbench
             return Enumerable.Range(0, count).Select(i => new KeyValuePair<string, string>(names != null && i < names.Count ? names[i] : "Column" + (i + 1), i < values.Count ? values[i] : string.Empty));
         }
 
-        /// <summary>Types each column by its sample value: a number is NUMERIC, a date DATE, anything else CHARACTER.</summary>
+        /// <summary>Types each column by its sample value (ElementInfo.DetectDataType).</summary>
         public void DetectDataTypes()
         {
             foreach (var element in Elements)
-                element.DataType = double.TryParse(element.Value, out _) ? DataTypeEnum.NUMERIC
-                    : System.DateTime.TryParse(element.Value, out _) ? DataTypeEnum.DATE : DataTypeEnum.CHARACTER;
+                element.DetectDataType();
         }
 
         public override Dictionary<string, string> getData()

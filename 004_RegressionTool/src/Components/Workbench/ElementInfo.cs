@@ -3,6 +3,8 @@ namespace RegressionTool.Components.Workbench
     using System.Collections.ObjectModel;
     using Helpers;
     using System;
+    using System.Globalization;
+    using System.Linq;
 
     public class ElementInfo : NotifyPropertyChangedHelper
     {
@@ -11,6 +13,7 @@ namespace RegressionTool.Components.Workbench
         private static int TOLERANCE_DEFAULT = 0;
         private static string DATE_FORMAT_DEFAULT = "yyyyMMdd";
         private static string NUMERIC_FORMAT_DEFAULT = "###.##";
+        private static readonly string[] DATE_FORMATS = { "yyyy-MM-dd", "yyyy/MM/dd", "dd.MM.yyyy", "MM/dd/yyyy", "yyyy-MM-dd HH:mm:ss", "yyyy-MM-ddTHH:mm:ss" };
         private string mappedItem;
 
         private string numericFormat;
@@ -231,6 +234,7 @@ namespace RegressionTool.Components.Workbench
                         case DataTypeEnum.NUMERIC: DataTypeIndex = 1; break;
                         default: DataTypeIndex = 2; break;
                     }
+                    NotifyPropertyChanged(nameof(DataType));
                 }
             }
         }
@@ -270,6 +274,19 @@ namespace RegressionTool.Components.Workbench
                     NotifyPropertyChanged(nameof(DataTypeIndex));
                 }
             }
+        }
+
+        /// <summary>
+        /// Types the element by its sample value, read in the invariant culture: a number is NUMERIC, a date in one
+        /// of DATE_FORMATS is DATE with that date format, anything else CHARACTER.
+        /// </summary>
+        public void DetectDataType()
+        {
+            string format = DATE_FORMATS.FirstOrDefault(x => DateTime.TryParseExact(Value, x, CultureInfo.InvariantCulture, DateTimeStyles.None, out _));
+            DataType = double.TryParse(Value, NumberStyles.Float, CultureInfo.InvariantCulture, out _) ? DataTypeEnum.NUMERIC
+                : format != null ? DataTypeEnum.DATE : DataTypeEnum.CHARACTER;
+            if (DataType == DataTypeEnum.DATE)
+                DateFormat = format;
         }
 
         public int DefaultIndex { get => _DefaultIndex; set { _DefaultIndex = value; NotifyPropertyChanged(nameof(DefaultIndex)); } }

@@ -36,7 +36,7 @@ namespace RegressionTool.Components.Workbench {
             set { _IsSource = value; }
         }
 
-        void UpdateDataTypes() {
+        internal void UpdateDataTypes() {
             WarningXMlMsg.Visibility = Visibility.Collapsed;
             try {
                 // Elements is cleared before parsing, so a failed parse leaves the list empty
