@@ -1,12 +1,9 @@
-using CanvasLib;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using RegressionTool.Components.Controls.Forms;
 using RegressionTool.Components.Forms;
 using RegressionTool.Components.Forms.DataFiles;
 using RegressionTool.Components.Helpers;
-using SolmeNex.Interfaces;
-using SolmeNex.Serialization;
+using RegressionTool.Editors.Workflows;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -83,40 +80,11 @@ namespace RegressionTool.Editors.TemplatedTestCase
             return names.Where(x => !string.IsNullOrEmpty(x)).Distinct().Select(x => new WorkflowItem(x)).ToList();
         }
 
-        /// <summary>
-        /// The workflow generated from the steps, as the canvas worksheet that publishing restores and exports
-        /// (Utils.GenerateWorkflowFiles): a Begin shape leading to one task shape a step, in step order, each task
-        /// holding its step's definition in its data store. The worksheet's data store names the phase.
-        /// </summary>
+        /// <summary>The workflow generated from the steps, as the canvas worksheet that publishing restores (ExportWorkflow.Worksheet).</summary>
         public string GenerateWorkflowJSON()
         {
-            var shapes = new SerializationObjectsList { WorkflowShape("Begin", EShapeTypes.SubType.Begin_Evaluation, 0, new Dictionary<string, string>()) };
-            var connections = new SerializationObjectsList();
             var definitions = TestCaseDefinition.BuildStepsDefinitionsArray(this);
-            for (int i = 0; i < definitions.Count; i++)
-            {
-                var store = ((JObject)definitions[i]).Properties().ToDictionary(x => x.Name, x => x.Value.Type == JTokenType.String ? (string)x.Value : x.Value.ToString(Formatting.None));
-                shapes.Add(WorkflowShape(Steps[i].Name, EShapeTypes.SubType.ShapeWorkflowTask, i + 1, store));
-                connections.Add(new CustomSerializationInfo { ["InternalType"] = "CanvasLib.Objects.serialized_connection", ["fromUID"] = shapes[i]["uid"], ["toUID"] = shapes[i + 1]["uid"], ["fromIDX"] = 0, ["toIDX"] = 0 });
-            }
-            return WorksheetSerializer.Serialize(new WorksheetObject
-            {
-                WorkSheetPattern = WorksheetPatterns.WRF,
-                mainDataStore = new Dictionary<string, string> { ["phase"] = PhaseType.ToString() },
-                shapes = shapes,
-                connections = connections
-            });
-        }
-
-        /// <summary>A workflow shape as the canvas saves one (Shape.GetObjectData): a Begin shape has no in slot.</summary>
-        private static CustomSerializationInfo WorkflowShape(string title, EShapeTypes.SubType type, int order, Dictionary<string, string> store)
-        {
-            return new CustomSerializationInfo
-            {
-                ["InternalType"] = "CanvasLib.ShapeWorkflow",
-                ["x"] = 30.0 + 120 * order, ["y"] = 45.0, ["title"] = title, ["description"] = "", ["uid"] = "FXSTEP" + order,
-                ["type"] = (int)type, ["inSlotAreas"] = order == 0 ? 0 : 1, ["outSlotAreas"] = 1, ["shape_datastore"] = store
-            };
+            return ExportWorkflow.Worksheet(PhaseType.ToString(), Steps.Select((x, i) => new KeyValuePair<string, JObject>(x.Name, (JObject)definitions[i])));
         }
 
         public void AddStep() => InsertStep(Steps.Count);
