@@ -64,6 +64,16 @@ namespace RegressionTool
                     Path.Combine((folderPath.Replace("\\", "/")) + "/"), saveTestPlanInNewDirect);
             });
 
+            // On a region without test suites a test case is listed in testplandefs as a plan of its own name,
+            // where its upload (CaseOfTestCaseUnsuppTestPlanADHOC) reads it.
+            if (!isSaveFailed && !isSupportingTestSuites && editorWindow is IEditorTestCaseWindow)
+            {
+                var planType = editorWindow is Editors.PerformanceTestCase.PerformanceTestCaseEditor ? Utils.TestPlanTypeEnum.PERFORMANCE
+                    : editorWindow is Editors.PerformanceExtractEditor.PerformanceExtractTestCaseEditor ? Utils.TestPlanTypeEnum.PERFORMANCE_EXTRACT : Utils.TestPlanTypeEnum.ADVANCED;
+                Editors.TestSuites.TestSuiteEditor.WriteInfoFile("testplandefs", editorWindow.CurrentName,
+                    new JObject { { "name", editorWindow.CurrentName }, { "type", planType.ToString() }, { "testCases", new JArray(editorWindow.CurrentName) } }.ToString(Newtonsoft.Json.Formatting.None));
+            }
+
             // Nothing is uploaded when the local save fails.
             if (isSaveFailed)
             {

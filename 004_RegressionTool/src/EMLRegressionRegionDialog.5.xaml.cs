@@ -269,11 +269,11 @@ namespace RegressionTool
                 // copy.
                 if (editorWindow is IRunnableWithOverrides) { (editorWindow as IRunnableWithOverrides).RunProfiles = Enumerable.Empty<RunProfileRecord>(); }
 
-                // Validation runs before publishing; since the result of the publish call itself
-                // is discarded, the return value only shows that the background action completed.
+                // Validation runs before publishing; the result is the publish's own.
+                bool published = false;
                 return GlobalConfigs.toolbarInfo.CurrentEditorDialog.IsValid(true)
-                    && ExecuteActionInBackground(() => { GlobalConfigs.toolbarInfo.CurrentRegionDialog.PublishToRegionInVersionSupportingTestSuites(name, true, false, skipNameCheck); },
-                    "Publishing to region...", "Publish", "Cancel", null, false);
+                    && ExecuteActionInBackground(() => { published = GlobalConfigs.toolbarInfo.CurrentRegionDialog.PublishToRegionInVersionSupportingTestSuites(name, true, false, skipNameCheck); },
+                    "Publishing to region...", "Publish", "Cancel", null, false) && published;
             }
             else if (editorWindow is TestSuiteEditor)
             {
@@ -281,9 +281,10 @@ namespace RegressionTool
                 (editorWindow as TestSuiteEditor).JiraLink = null;
                 (TabControl.SelectedItem as TabItem).Header = "Test Plan Designer";
 
+                bool published = false;
                 return GlobalConfigs.toolbarInfo.CurrentEditorDialog.IsValid(true)
-                    && ExecuteActionInBackground(() => { GlobalConfigs.toolbarInfo.CurrentRegionDialog.PublishToRegionInVersionSupportingTestSuites(name, true, false, skipNameCheck); },
-                    "Publishing to region...", "Publish", "Cancel", null, false);
+                    && ExecuteActionInBackground(() => { published = GlobalConfigs.toolbarInfo.CurrentRegionDialog.PublishToRegionInVersionSupportingTestSuites(name, true, false, skipNameCheck); },
+                    "Publishing to region...", "Publish", "Cancel", null, false) && published;
             }
 
             return false;

@@ -948,7 +948,8 @@ namespace RegressionTool
             try
             {
                 // The export only starts after publishing to the region reports success.
-                if (ExecuteActionInBackground(() => GlobalConfigs.toolbarInfo.CurrentRegionDialog.PublishToRegionInVersionSupportingTestSuites(), "Publishing to region...", "Publish", "Cancel"))
+                bool published = false;
+                if (ExecuteActionInBackground(() => published = GlobalConfigs.toolbarInfo.CurrentRegionDialog.PublishToRegionInVersionSupportingTestSuites(), "Publishing to region...", "Publish", "Cancel") && published)
                 {
                     var saveDialog = new Microsoft.Win32.SaveFileDialog
                     {

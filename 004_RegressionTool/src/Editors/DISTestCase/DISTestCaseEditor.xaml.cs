@@ -59,18 +59,7 @@ namespace RegressionTool.Editors.DISTestCase
 
         public string TestCaseID { get; set; } = string.Empty;
 
-        public List<WorkflowItem> ExportConfigurations
-        {
-            get
-            {
-                throw new NotImplementedException();
-            }
-
-            set
-            {
-                throw new NotImplementedException();
-            }
-        }
+        public List<WorkflowItem> ExportConfigurations { get; set; } = new List<WorkflowItem>();
 
         /// <summary>
         /// Starts true, so a freshly created or opened editor counts as having unsaved changes.
@@ -83,72 +72,17 @@ namespace RegressionTool.Editors.DISTestCase
 
         public string Category { get; set; } = TestCaseCategory.Functional.ToString();
 
-        public ISourceControlLink SourceControlLink
-        {
-            get
-            {
-                throw new NotImplementedException();
-            }
+        public ISourceControlLink SourceControlLink { get; set; }
 
-            set
-            {
-                throw new NotImplementedException();
-            }
-        }
+        public IDataFilesStorageLink DataFilesStorageLink { get; set; }
 
-        public IDataFilesStorageLink DataFilesStorageLink
-        {
-            get
-            {
-                throw new NotImplementedException();
-            }
-
-            set
-            {
-                throw new NotImplementedException();
-            }
-        }
-
-        public JiraLink JiraLink
-        {
-            get
-            {
-                throw new NotImplementedException();
-            }
-
-            set
-            {
-                throw new NotImplementedException();
-            }
-        }
+        public JiraLink JiraLink { get; set; }
 
         public string LinkedJIRAIssueID { get; set; } = string.Empty;
 
-        public string UserID
-        {
-            get
-            {
-                throw new NotImplementedException();
-            }
+        public string UserID { get; set; }
 
-            set
-            {
-                throw new NotImplementedException();
-            }
-        }
-
-        public string DateModified
-        {
-            get
-            {
-                throw new NotImplementedException();
-            }
-
-            set
-            {
-                throw new NotImplementedException();
-            }
-        }
+        public string DateModified { get; set; }
 
         public string SavePathInRegion { get; set; } = string.Empty;
 
@@ -210,6 +144,9 @@ namespace RegressionTool.Editors.DISTestCase
                 // region path.
                 viewModel.FolderPathInRegionForTestCase = folderPathInRegion;
                 viewModel.SaveTestCase(new DirectoryInfo(saveFolderPath));
+                // As the templated editor does, the info file that publishing uploads on regions with test suites.
+                if (GlobalConfigs.toolbarInfo.IsSupportsTestSuites)
+                    TestSuiteEditor.WriteInfoFile("testcaseinfo", CurrentName, BuildTestCaseInfo());
                 return true;
             }
             catch (Exception ex)
@@ -446,12 +383,17 @@ namespace RegressionTool.Editors.DISTestCase
         #region IEditorTestCaseWindow interface members
         public string BuildTestCaseDefinition()
         {
-            throw new NotImplementedException();
+            return viewModel.BuildTestCaseDefinition().ToString();
         }
 
+        /// <summary>The info file of the test case, stamped with the user and date as the templated editor's is.</summary>
         public string BuildTestCaseInfo()
         {
-            throw new NotImplementedException();
+            var summary = new TestCaseSummary(this);
+            summary.UpdateDateAndUser();
+            UserID = summary.UserID;
+            DateModified = summary.DateModified;
+            return summary.GetTestCaseInfoString();
         }
 
 
