@@ -709,6 +709,15 @@ namespace RegressionTool
 
                 filesList.Add(infoFile);
 
+                // An ad-hoc comparison is exported as its inner test case, from that case's info file
+                // (written by its save), so the info file goes up with it.
+                if (isSuppSuites && editorWindow is Editors.ADHOCComparisons.ComparisonDefinitions)
+                    filesList.Add(new FileInfo
+                    {
+                        FileFolder = "EXPR#GetDirRoot() + 'dynamic/msgcenter/auto_tester/testcaseinfo/'",
+                        FileName = editorWindow.CurrentName + ".cfg",
+                        FileData = File.ReadAllText(Utils.AddExtendedLengthPathPrefix(GlobalConfigs.TempFolder + "\\testcaseinfo\\" + editorWindow.CurrentName + ".cfg"))
+                    });
             }
 
             return filesList;

@@ -359,9 +359,10 @@ namespace RegressionTool.Editors.PerformanceExtractEditor
             return info.ToString(Formatting.None);
         }
 
+        /// <summary>The workflows the definition names: its acquire workflow and the JMeter workflow that processes it.</summary>
         public List<WorkflowItem> GetWorkflowItems()
         {
-            return new List<WorkflowItem>();
+            return new List<WorkflowItem> { new WorkflowItem((string)TestCaseDefinition.BuildAcquireWorkflow()["name"]), new WorkflowItem(JMETER_WORKFLOW) };
         }
 
         #endregion
