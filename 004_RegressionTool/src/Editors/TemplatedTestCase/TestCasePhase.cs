@@ -3,6 +3,7 @@ using RegressionTool.Components.Controls.Forms;
 using RegressionTool.Components.Forms;
 using RegressionTool.Components.Forms.DataFiles;
 using RegressionTool.Components.Helpers;
+using RegressionTool.Editors.Workflows;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -79,10 +80,11 @@ namespace RegressionTool.Editors.TemplatedTestCase
             return names.Where(x => !string.IsNullOrEmpty(x)).Distinct().Select(x => new WorkflowItem(x)).ToList();
         }
 
-        /// <summary>The configuration of the workflow generated from the steps: the phase and its step definitions.</summary>
+        /// <summary>The workflow generated from the steps, as the canvas worksheet that publishing restores (ExportWorkflow.Worksheet).</summary>
         public string GenerateWorkflowJSON()
         {
-            return new JObject { ["phase"] = PhaseType.ToString(), [TestCaseDefinition.STEPS_DEFS] = TestCaseDefinition.BuildStepsDefinitionsArray(this) }.ToString();
+            var definitions = TestCaseDefinition.BuildStepsDefinitionsArray(this);
+            return ExportWorkflow.Worksheet(PhaseType.ToString(), Steps.Select((x, i) => new KeyValuePair<string, JObject>(x.Name, (JObject)definitions[i])));
         }
 
         public void AddStep() => InsertStep(Steps.Count);
