@@ -35,11 +35,11 @@ namespace CanvasLib
         /// </summary>
         protected void setupGrid()
         {
-            bool isXSLT = ParentShape.GetDrawingCanvas().GetWorksheet().IsXSLT;
-            bool isPython = ParentShape.GetDrawingCanvas().GetWorksheet().IsPython;
+            bool isXSLT = ParentShape.GetDrawingCanvas().GetWorksheet()?.IsXSLT == true;
+            bool isPython = ParentShape.GetDrawingCanvas().GetWorksheet()?.IsPython == true;
             // Python worksheets are never treated as streaming here, even if the worksheet reports
             // streaming, so the Python-only menu branches below stay distinct.
-            bool isStreaming = !isPython && ParentShape.GetDrawingCanvas().GetWorksheet().IsStreaming;
+            bool isStreaming = !isPython && ParentShape.GetDrawingCanvas().GetWorksheet()?.IsStreaming == true;
             // OUT grids read top-down and IN grids bottom-up, so both sides of a connection line
             // up visually on the canvas.
             XSpreadSheetCtrl spreadSheetCtrl = new XSpreadSheetCtrl()

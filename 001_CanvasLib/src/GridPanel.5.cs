@@ -585,7 +585,7 @@ namespace CanvasLib
 
         private WorkSheetRestriction GetTypeWorkSheet()
         {
-            return (ParentShape.ctx as IDrawingCanvas).GetWorksheet().xRestriction;
+            return (ParentShape.ctx as IDrawingCanvas).GetWorksheet()?.xRestriction ?? WorkSheetRestriction.NONE;
         }
 
         public string GetOverlayName()

@@ -1702,7 +1702,7 @@ namespace CanvasLib
 			List<char> excludedChars;
 			// '@' counts as a marker only on rule or condition processor action worksheets.
 			// Everywhere else only ':' and '|' do.
-			if ((this.ctx as IDrawingCanvas).GetWorksheet().xtype != WorkSheetType.RuleProcessorActions && (this.ctx as IDrawingCanvas).GetWorksheet().xtype != WorkSheetType.ConditionProcessorActions)
+			if ((this.ctx as IDrawingCanvas).GetWorksheet()?.xtype != WorkSheetType.RuleProcessorActions && (this.ctx as IDrawingCanvas).GetWorksheet()?.xtype != WorkSheetType.ConditionProcessorActions)
 			{
 				excludedChars = new List<char>()
 				{

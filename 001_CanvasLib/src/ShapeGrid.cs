@@ -110,7 +110,7 @@ namespace CanvasLib
             // Stream worksheets with an XSLT source or receiver save a base grid plus per-overlay
             // differences instead of plain rows. The constructor tests the same condition, so the
             // two must change together.
-            bool isXSLTEJMSTR = (this.ctx as IDrawingCanvas).GetWorksheet().xRestriction == WorkSheetRestriction.STREAM && (type == EShapeTypes.SubType.xXSLTSource || type == EShapeTypes.SubType.xXSLTReceiver);
+            bool isXSLTEJMSTR = (this.ctx as IDrawingCanvas).GetWorksheet()?.xRestriction == WorkSheetRestriction.STREAM && (type == EShapeTypes.SubType.xXSLTSource || type == EShapeTypes.SubType.xXSLTReceiver);
 
             if (content != null)
             {
@@ -394,7 +394,7 @@ namespace CanvasLib
 
 
                     }
-                    if ((this.ctx as IDrawingCanvas).GetWorksheet().xRestriction == WorkSheetRestriction.STREAM && (type == EShapeTypes.SubType.xXSLTSource || type == EShapeTypes.SubType.xXSLTReceiver))
+                    if ((this.ctx as IDrawingCanvas).GetWorksheet()?.xRestriction == WorkSheetRestriction.STREAM && (type == EShapeTypes.SubType.xXSLTSource || type == EShapeTypes.SubType.xXSLTReceiver))
                     {
                         object overlays = info.GetObject<Dictionary<string, List<List<DataCell>>>>("overlay_list");
                         // An empty overlay name is looked up under "UNDEFINED". On save,

@@ -494,7 +494,7 @@ namespace CanvasLib.CanvasObject
                     connection_t c = getConnection(ddz.inSlots[0]);
                     fromObj = c.fromObj;
                     idx = c.conn.fromIDX;
-                    if ((myws.xtype == WorkSheetType.DATAQUERY || myws.xtype == WorkSheetType.xDataQueryService)
+                    if (myws != null && (myws.xtype == WorkSheetType.DATAQUERY || myws.xtype == WorkSheetType.xDataQueryService)
                         && myws.DataQueryForm != null)
                         myws.DataQueryForm.GlowAllRightSlotPanelSlots(true);
                 }
@@ -509,7 +509,7 @@ namespace CanvasLib.CanvasObject
                     // shape's out slots are tested as the "from" side.
                     fromObj = c.toObj;
                     idx = c.conn.toIDX;
-                    if ((myws.xtype == WorkSheetType.DATAQUERY || myws.xtype == WorkSheetType.xDataQueryService) 
+                    if (myws != null && (myws.xtype == WorkSheetType.DATAQUERY || myws.xtype == WorkSheetType.xDataQueryService) 
                         && myws.DataQueryForm != null) 
                         myws.DataQueryForm.GlowAllLeftSlotPanelSlots(true);
                 }
@@ -546,7 +546,7 @@ namespace CanvasLib.CanvasObject
             }
 
             // This also clears the panel glow that GlowSlots sets on data query sheets.
-            if ((myws.xtype == WorkSheetType.DATAQUERY || myws.xtype == WorkSheetType.xDataQueryService)
+            if (myws != null && (myws.xtype == WorkSheetType.DATAQUERY || myws.xtype == WorkSheetType.xDataQueryService)
                 && myws.DataQueryForm != null)
             {
                 myws.DataQueryForm.GlowAllLeftSlotPanelSlots(false);

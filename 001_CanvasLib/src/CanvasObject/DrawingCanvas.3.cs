@@ -223,7 +223,7 @@ namespace CanvasLib.CanvasObject
 				// xReceiver is exempt on Object_XML_Mapping worksheets, where several receivers
 				// are allowed.
 				if ((subtype == EShapeTypes.SubType.xSource ||
-					(subtype == EShapeTypes.SubType.xReceiver && GetWorksheet().xtype != WorkSheetType.Object_XML_Mapping) ||
+					(subtype == EShapeTypes.SubType.xReceiver && GetWorksheet()?.xtype != WorkSheetType.Object_XML_Mapping) ||
 					subtype == EShapeTypes.SubType.xXSLTSource ||
 					subtype == EShapeTypes.SubType.xXSLTReceiver ||
 					subtype == EShapeTypes.SubType.xInParams ||
@@ -241,7 +241,7 @@ namespace CanvasLib.CanvasObject
 
 					// On core translator worksheets, the join plugin must see every new source or
 					// receiver grid.
-					if (myws.xtype == WorkSheetType.Object_CoreTranslator)
+					if (myws != null && myws.xtype == WorkSheetType.Object_CoreTranslator)
 					{
 						TranslatorJoinPlugin plugin = getPlugin<TranslatorJoinPlugin>();
 						plugin.processShape(shape1);
@@ -259,7 +259,7 @@ namespace CanvasLib.CanvasObject
 					var shape1 = new ShapeGrid(this, x, y, ShapeGrid.x_content_direction.IN, subtype);
 					shapes.Add(shape1);
 
-					if (myws.xtype == WorkSheetType.Object_CoreTranslator)
+					if (myws != null && myws.xtype == WorkSheetType.Object_CoreTranslator)
 					{
 						var plugin = getPlugin<TranslatorJoinPlugin>();
 						plugin.processShape(shape1);
@@ -368,7 +368,7 @@ namespace CanvasLib.CanvasObject
 				}
 				else if (subtype == EShapeTypes.SubType.xFxExpression)
 				{
-					res = myws.xtype != WorkSheetType.Object_CoreTranslator_DataFilter ? new ShapeExpression(this, x, y) : new ShapeSimpleExpression(this, x, y);
+					res = myws == null || myws.xtype != WorkSheetType.Object_CoreTranslator_DataFilter ? new ShapeExpression(this, x, y) : new ShapeSimpleExpression(this, x, y);
 					shapes.Add(res);
 				}
 				else if (subtype == EShapeTypes.SubType.xDbCommit || subtype == EShapeTypes.SubType.xDbRollback)
@@ -815,7 +815,8 @@ namespace CanvasLib.CanvasObject
 						tmp_worksheet_object.mainDataStore = new Dictionary<string, string>(myws.mainDataStore);
 				}
 
-				tmp_worksheet_object.Warnings = myws.Warnings;
+				if (myws != null)
+					tmp_worksheet_object.Warnings = myws.Warnings;
 			}
 			catch (Exception ex)
 			{

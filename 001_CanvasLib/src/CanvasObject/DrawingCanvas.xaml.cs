@@ -196,7 +196,7 @@ namespace CanvasLib.CanvasObject
             {
                 // The script bar starts editing only when the worksheet did not handle the edit
                 // and the shape is editable.
-                if (!myws.StartShapeEdit(mySel, e) && !mySel.IsReadOnly) script_bar.StartEdit();
+                if ((myws == null || !myws.StartShapeEdit(mySel, e)) && !mySel.IsReadOnly) script_bar.StartEdit();
             }
 
             Refresh();

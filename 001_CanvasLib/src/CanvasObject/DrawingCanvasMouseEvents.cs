@@ -394,14 +394,14 @@ namespace CanvasLib.CanvasObject
                 direction = 1;
                 conn = getConnection(mySel.inSlots[0]);
                 var o = conn.fromObj as Shape;
-                objs = ShapeRelations.GetObjectsForSend(o, myws.xtype);
+                objs = ShapeRelations.GetObjectsForSend(o, myws != null ? myws.xtype : WorkSheetType.UNDEFINED);
             }
             else if (mySel.outSlots.Count > 0) // droped to right
             {
                 direction = 2;
                 conn = getConnection(mySel.outSlots[0]);
                 var o = conn.toObj as Shape;
-                objs = ShapeRelations.GetObjectsForReceive(o, myws.xtype);
+                objs = ShapeRelations.GetObjectsForReceive(o, myws != null ? myws.xtype : WorkSheetType.UNDEFINED);
             }
 
             if (objs.Count > 0 && direction != 0)

@@ -202,9 +202,7 @@ namespace CanvasLib.CanvasObject
 					if (shape is ShapeGrid)
 					{
 
-						// This reads myws without a null check, unlike the check a few lines
-						// above.
-						if (myws.xtype == WorkSheetType.Extension)
+						if (myws != null && myws.xtype == WorkSheetType.Extension)
                         {
 							this.getPlugin<TranslatorJoinPlugin>().processShape(shape);
 						}

@@ -176,13 +176,11 @@ namespace SolmeNex.Core
       StringBuilder sb = new StringBuilder();
       sb.AppendLine("<EVENTBINDS>");
 
-      // The variable content is declared outside the loop and is not reset between values. An enum
-      // value with no case here would write the previous value's template again.
-      string content = string.Empty;
-
       //перебор всех пресет запросов
       foreach (SubMsgTypeEnum s in Enum.GetValues(typeof(SubMsgTypeEnum)))
       {
+        // An enum value with no case here writes nothing.
+        string content = string.Empty;
 
         switch (s)
         {
@@ -412,6 +410,7 @@ namespace SolmeNex.Core
 
         }
 
+        if (content == string.Empty) continue;
         sb.AppendLine();
         // A blank line goes before each template only to make the file readable. It has no effect
         // on how the XML parses.

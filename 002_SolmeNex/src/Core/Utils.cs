@@ -145,7 +145,7 @@ namespace SolmeNex.Core
             return string.Format("{0:x}", rv - DateTime.Now.Ticks).ToUpper();
         }
 
-        /// <summary>Reads an object stored in the old format: the hex text of its binary serialization. Default on failure.</summary>
+        /// <summary>An object stored in the old format (the hex text of its SilverlightSerializer form), which the stand-in does not read: default.</summary>
         public static T Deserialize<T>(string hex)
         {
             try

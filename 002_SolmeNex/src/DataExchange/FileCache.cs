@@ -340,10 +340,9 @@ namespace SolmeNex.DataExchange
             try
             {
 
+                // Paths outside /eis/ are kept under the cache folder as they are, where GetFile looks.
                 if (fileName.Contains("/eis/"))
                     fileName = fileName.Replace("/eis/", "/");
-                else
-                    fileName = $"/../{Core.StringExtensions.TrimStart(fileName, "/")}";
 
 
                 fileName = $"{CacheFolder}{(fileName.StartsWith("/") ? fileName : ("/" + fileName))}";

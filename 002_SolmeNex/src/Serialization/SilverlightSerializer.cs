@@ -1,16 +1,13 @@
-// Stands in for the SilverlightSerializer library, which no registry serves: it reads back drawings
-// saved in the old binary form (the .NET binary serialization of the object, kept as hex text).
-using System.IO;
-using System.Runtime.Serialization.Formatters.Binary;
-
+// Stands in for the SilverlightSerializer library, which no registry serves. Drawings saved in its old
+// binary form cannot be read here (no writer or reader of that form exists in this code): Deserialize
+// gives nothing, so callers take their path for data that did not load.
 namespace SolmeNex.Serialization
 {
     public static class SilverlightSerializer
     {
         public static T Deserialize<T>(byte[] data)
         {
-            using (var ms = new MemoryStream(data))
-                return (T)new BinaryFormatter().Deserialize(ms);
+            return default(T);
         }
     }
 }
