@@ -230,9 +230,9 @@ namespace CanvasLib
             // On data-dictionary sheets, quotes are kept and the root info is wrapped in single
             // quotes. On XSLT sheets, every cell's quotes are stripped and the root info is left
             // bare.
-            var renameXRW = ParentShape.GetDrawingCanvas().GetWorksheet().xtype == WorkSheetType.datadictionary;
+            var renameXRW = ParentShape.GetDrawingCanvas().GetWorksheet()?.xtype == WorkSheetType.datadictionary;
 
-            if (ParentShape.GetDrawingCanvas().GetWorksheet().IsXSLT || renameXRW)
+            if (ParentShape.GetDrawingCanvas().GetWorksheet()?.IsXSLT == true || renameXRW)
             {
                 if (!renameXRW)
                     list.ForEach(row => row.ForEach(c => c.Text = c.Text == null ? null : c.Text.Trim('\'')));

@@ -596,7 +596,7 @@ namespace CanvasLib
                     type != EShapeTypes.SubType.xTranslatorJoinDataSet && type != EShapeTypes.SubType.xTranslatorJoinKeys &&
                     type != EShapeTypes.SubType.xTranslatorJoinResult)
             {
-                if (((IDrawingCanvas)ctx).GetWorksheet().xRestriction == SolmeNex.Interfaces.WorkSheetRestriction.EXTENSION)
+                if (((IDrawingCanvas)ctx).GetWorksheet()?.xRestriction == SolmeNex.Interfaces.WorkSheetRestriction.EXTENSION)
                 {
 
                     string extensionName = null;
