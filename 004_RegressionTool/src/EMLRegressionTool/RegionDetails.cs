@@ -77,6 +77,7 @@ namespace RegressionTool.EMLRegressionTool
                 IsInitialLoad_Finished = true;
                 InitialLoad_Finished?.Invoke();
             });
+            RefreshDestinationsAndNotificationProfilesInBackground();
         }
 
         /// <summary>Runs the action on a background thread; its failure leaves the lists as they were.</summary>

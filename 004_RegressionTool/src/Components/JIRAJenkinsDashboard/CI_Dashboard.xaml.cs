@@ -1,6 +1,8 @@
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Navigation;
 
 namespace RegressionTool.Components.JIRAJenkinsDashboard
 {
@@ -22,6 +24,13 @@ namespace RegressionTool.Components.JIRAJenkinsDashboard
         private void ChangeUser_Click(object sender, RoutedEventArgs e)
         {
             Model.ChangeUser();
+        }
+
+        /// <summary>Opens the JIRA issue or test case link in the default browser.</summary>
+        private void Hyperlink_RequestNavigate(object sender, RequestNavigateEventArgs e)
+        {
+            Process.Start(new ProcessStartInfo(e.Uri.AbsoluteUri));
+            e.Handled = true;
         }
     }
 }

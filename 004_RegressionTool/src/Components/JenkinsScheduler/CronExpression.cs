@@ -14,9 +14,13 @@ namespace RegressionTool.Components.JenkinsScheduler
         private readonly bool[] days = Enumerable.Repeat(true, 7).ToArray();
         private int minute;
         private int hour;
+        // A minute or hour read as something other than a number (H, */15, 1-5 ...) is kept as
+        // its text and written back unchanged until a number is set.
+        private string minuteText;
+        private string hourText;
 
-        public int Minute { get { return minute; } set { minute = value; NotifyPropertyChanged(nameof(Minute)); } }
-        public int Hour { get { return hour; } set { hour = value; NotifyPropertyChanged(nameof(Hour)); } }
+        public int Minute { get { return minute; } set { minute = value; minuteText = null; NotifyPropertyChanged(nameof(Minute)); } }
+        public int Hour { get { return hour; } set { hour = value; hourText = null; NotifyPropertyChanged(nameof(Hour)); } }
 
         public bool Sunday { get { return days[0]; } set { SetDay(0, value); } }
         public bool Monday { get { return days[1]; } set { SetDay(1, value); } }
@@ -49,8 +53,10 @@ namespace RegressionTool.Components.JenkinsScheduler
             string[] parts = (cron ?? string.Empty).Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
             if (parts.Length != 5)
                 throw new FormatException($"'{cron}' is not a cron expression of five fields.");
-            minute = int.Parse(parts[0]);
-            hour = int.Parse(parts[1]);
+            if (!int.TryParse(parts[0], out minute))
+                minuteText = parts[0];
+            if (!int.TryParse(parts[1], out hour))
+                hourText = parts[1];
             if (parts[4] == "*")
                 return;
             for (int i = 0; i < 7; i++)
@@ -81,7 +87,7 @@ namespace RegressionTool.Components.JenkinsScheduler
         public string BuildCronString()
         {
             string dayList = IsAllDays == true ? "*" : string.Join(",", Enumerable.Range(0, 7).Where(x => days[x]));
-            return $"{Minute} {Hour} * * {dayList}";
+            return $"{minuteText ?? Minute.ToString()} {hourText ?? Hour.ToString()} * * {dayList}";
         }
 
         /// <summary>The cron string, as the schedule list shows it.</summary>
@@ -92,7 +98,7 @@ namespace RegressionTool.Components.JenkinsScheduler
 
         public object Clone()
         {
-            var clone = new CronExpression { minute = minute, hour = hour };
+            var clone = new CronExpression { minute = minute, hour = hour, minuteText = minuteText, hourText = hourText };
             days.CopyTo(clone.days, 0);
             return clone;
         }

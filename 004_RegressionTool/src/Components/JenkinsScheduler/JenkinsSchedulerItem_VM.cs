@@ -302,12 +302,14 @@ namespace RegressionTool.Components.JenkinsScheduler
 
         /// <summary>
         /// The notification is resolved first because it may create and save a profile. Only
-        /// regions ticked in the editor are kept, by name.
+        /// regions ticked in the editor are kept, by name; until the regions are loaded the
+        /// stored ones stay.
         /// </summary>
         private void ApplyModel()
         {
             Model.NotificationProfilePath = GetNotificationProfilePath();
-            Model.Regions = AvailableRegions.Where(x => x.IsSelected).Select(x => x.Name);
+            if (AvailableRegions != null)
+                Model.Regions = AvailableRegions.Where(x => x.IsSelected).Select(x => x.Name);
         }
 
         private List<RegionItem_VM> BuildAvailableRegionItems()

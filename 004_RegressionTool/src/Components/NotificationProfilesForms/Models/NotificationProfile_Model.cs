@@ -443,6 +443,7 @@ namespace RegressionTool.Components.NotificationProfilesForms.Models
             set
             {
                 _ReportMode = value;
+                _ReportModeRead = null;
                 NotifyPropertyChanged(nameof(ReportMode));
             }
         }
@@ -453,6 +454,7 @@ namespace RegressionTool.Components.NotificationProfilesForms.Models
             set
             {
                 _Condition = value;
+                _ConditionRead = null;
                 NotifyPropertyChanged(nameof(Condition));
             }
         }
@@ -483,6 +485,8 @@ namespace RegressionTool.Components.NotificationProfilesForms.Models
             DistributionType = entry.DistributionType;
             ReportMode = entry.ReportMode;
             Condition = entry.Condition;
+            _ReportModeRead = entry._ReportModeRead;
+            _ConditionRead = entry._ConditionRead;
         }
 
         public String IsValid()
@@ -501,15 +505,15 @@ namespace RegressionTool.Components.NotificationProfilesForms.Models
             JObject newJson = new JObject();
             newJson.Add(DESTINATION, DestinationId);
             newJson.Add(TYPE, DistributionType.ToString());
-            newJson.Add(MODE, ReportMode.ToString());
-            newJson.Add(CONDITION, this.Condition.ToString());
+            newJson.Add(MODE, _ReportModeRead ?? ReportMode.ToString());
+            newJson.Add(CONDITION, _ConditionRead ?? this.Condition.ToString());
             return newJson;
         }
 
         /// <summary>
-        /// Missing or unrecognised enum strings fall back to the defaults SUMMARY, ALL and ALWAYS.
-        /// TryParse on failure sets the default(T) value, which is assumed to match these defaults.
-        /// A missing destination is left null.
+        /// Missing or unrecognised enum strings fall back to the defaults SUMMARY, ALL and ALWAYS;
+        /// a mode or condition that is not one of the enum's names is kept as read and written
+        /// back by BuildjObj. A missing destination is left null.
         /// </summary>
         public void ReadFromJson(JObject obj)
         {
@@ -524,11 +528,13 @@ namespace RegressionTool.Components.NotificationProfilesForms.Models
             var reportModeStr = (string)obj[MODE];
             Enum.TryParse(reportModeStr, out reportMode);
             ReportMode = reportMode;
+            if (reportModeStr != null && reportMode.ToString() != reportModeStr) _ReportModeRead = reportModeStr;
 
             var condition = ConditionToExecute.ALWAYS;
             var conditionStr = (string)obj[CONDITION];
             Enum.TryParse(conditionStr, out condition);
             Condition = condition;
+            if (conditionStr != null && condition.ToString() != conditionStr) _ConditionRead = conditionStr;
         }
 
         internal NotificationProfileEntry Clone()
@@ -563,6 +569,9 @@ namespace RegressionTool.Components.NotificationProfilesForms.Models
         private String _DestinationId;
         private ReportMode _ReportMode = ReportMode.ALL;
         private ConditionToExecute _Condition = ConditionToExecute.ALWAYS;
+        // The mode and condition as read when the enums have no member of that name.
+        private string _ReportModeRead;
+        private string _ConditionRead;
         #endregion
     }
     #endregion Main classes
