@@ -907,6 +907,42 @@ namespace RegressionTool.Components.Scheduler
 		{
             try
             {
+                string errorstr = SaveSchedule();
+                if (!string.IsNullOrEmpty(errorstr))
+                {
+                    DialogService.ShowInfo(errorstr, "");
+                    return;
+                }
+                Window.GetWindow(this).Close();
+            }
+            catch (WarningException warn)
+            {
+                DialogService.ReportWarning("Failed to save schedule", warn);
+                return;
+            }
+            catch(Exception ex)
+            {
+                DialogService.ReportException("Failed to save schedule", ex);
+                return;
+            }
+        }
+
+        /// <summary>
+        /// Saves the schedule the editor was opened with as a new one (Import), whatever name it
+        /// had; returns what the user must fix, or empty once saved.
+        /// </summary>
+        public string SaveAsNewSchedule()
+        {
+            oldScheduleName = null;
+            return SaveSchedule();
+        }
+
+        /// <summary>
+        /// Checks the schedule and creates or updates it on the region. Returns what the user must
+        /// fix, or empty once saved; a refused request or a broken rule throws.
+        /// </summary>
+        public string SaveSchedule()
+        {
                 if (IsNotAllowedSheduleName(ScheduleNameTextBox.Text))
                 {
                     throw new Exception("The specified Schedule Name is invalid.\nAllowed characters: A-Z, a-z, 0-9, _, -");
@@ -971,8 +1007,7 @@ namespace RegressionTool.Components.Scheduler
 
                 if (!string.IsNullOrEmpty(errorstr))
                 {
-                    DialogService.ShowInfo(errorstr, "");
-                    return;
+                    return errorstr;
                 }
 
                 List<FileManager.FileInfo> listing = new List<FileManager.FileInfo>();
@@ -1347,23 +1382,12 @@ namespace RegressionTool.Components.Scheduler
 
                 if (String.IsNullOrEmpty(errorMessage))
                 {
-                    Window.GetWindow(this).Close();
+                    return String.Empty;
                 }
                 else
                 {
                     throw new Exception(errorMessage);
                 }
-            }
-            catch (WarningException warn)
-            {
-                DialogService.ReportWarning("Failed to save schedule", warn);
-                return;
-            }
-            catch(Exception ex)
-            {
-                DialogService.ReportException("Failed to save schedule", ex);
-                return;
-            }
         }
 
 		private void StartTimeDateTime_ValueChanged(object sender, RoutedPropertyChangedEventArgs<object> e)

@@ -60,6 +60,8 @@ namespace RegressionTool.Components.Scheduler
             InitializeComponent();
             paramsDataGrid.parametersDataGrid.SelectionMode = System.Windows.Controls.DataGridSelectionMode.Single;
             paramsDataGrid.parametersDataGrid.CanUserAddRows = true;
+            // The grid's own add-row button style raises DG_AddNewRow_Click.
+            AddNewScheduleButton.Style = (Style)paramsDataGrid.parametersDataGrid.FindResource("AddNewRowButtonStyle");
 
             RegionConfigs = regionConfigs;
 
@@ -905,14 +907,13 @@ namespace RegressionTool.Components.Scheduler
                     String error = "";
                     fileManager = new FileManager();
                     var result = fileManager.SendDBRequest(sCmdRequest, ref error);
-                    // A DB error is only reported if SaveByList does not overwrite exc. The out
-                    // parameter replaces the value set here.
                     Exception exc = string.IsNullOrEmpty(error) ? null : new Exception(error);
-                    // The test-plan file is saved whatever the outcome of the DB request.
-                    Utils.SaveByList(outFiles, out exc, true);
+                    // The test-plan file is saved only when the region deleted the schedule.
+                    if (exc == null)
+                        Utils.SaveByList(outFiles, out exc, true);
                     if (exc != null)
                     {
-                        DialogService.ReportException(error, "", "");
+                        DialogService.ReportException(exc.Message, "", "");
                         return;
                     }
                     // The name and the row are removed only when saving succeeds.
@@ -1021,16 +1022,91 @@ namespace RegressionTool.Components.Scheduler
             return "SELECT MAX(def.SPD_INSTANCE) FROM PACE_MASTER.DBO.EGL_SCHED_DEF def where def.SCHEDULE_COMMENTS = '" + stream_name + "'";
         }
 
+        private const string SchedulesFileFilter = "Schedules (*.json)|*.json|All files (*.*)|*.*";
+
         private void ExportScheduleClick(object sender, RoutedEventArgs e)
         {
+            var schedule = (sender as FrameworkElement)?.DataContext as Schedule;
+            if (schedule != null)
+            {
+                ExportSchedules(new[] { schedule });
+            }
         }
 
         private void ExportAllSchedulesClick(object sender, RoutedEventArgs e)
         {
+            ExportSchedules(schedulesCollection);
         }
 
+        /// <summary>
+        /// Writes the schedules to a file the user picks, with the fields the editor saves; the
+        /// instance and the schedule profile belong to the region and are left out.
+        /// </summary>
+        private void ExportSchedules(IEnumerable<Schedule> schedules)
+        {
+            var dialog = new Microsoft.Win32.SaveFileDialog() { Filter = SchedulesFileFilter, FileName = "schedules.json" };
+            if (dialog.ShowDialog() != true) return;
+            try
+            {
+                ScheduleExport.Write(dialog.FileName, schedules.Select(schedule =>
+                {
+                    var item = new ScheduleExport()
+                    {
+                        RunProfilePath = schedule.RunProfile?.Path ?? string.Empty,
+                        NotificationProfileId = System.IO.Path.GetFileNameWithoutExtension(schedule.NotificationProfilePath ?? string.Empty),
+                        EveryTime = schedule.EveryTime.TimeOfDay.TotalSeconds
+                    };
+                    CopyPropertyValues(schedule, item);
+                    return item;
+                }).ToList());
+            }
+            catch (Exception ex)
+            {
+                DialogService.ReportException("Failed to export schedules", ex);
+            }
+        }
+
+        /// <summary>
+        /// Creates each schedule of the file the user picks as a new one, through the editor's
+        /// save, which refuses bad or taken names, missing test plans and users not allowed to
+        /// schedule. The schedules it refuses are listed at the end.
+        /// </summary>
         private void ImportSchedulesClick(object sender, RoutedEventArgs e)
         {
+            var dialog = new Microsoft.Win32.OpenFileDialog() { Filter = SchedulesFileFilter };
+            if (dialog.ShowDialog() != true) return;
+            var refused = new StringBuilder();
+            try
+            {
+                foreach (var item in ScheduleExport.Read(dialog.FileName))
+                {
+                    var schedule = new Schedule();
+                    CopyPropertyValues(item, schedule);
+                    schedule.EveryTime = DateTime.MinValue + TimeSpan.FromSeconds(item.EveryTime);
+                    if (!string.IsNullOrEmpty(item.RunProfilePath))
+                        schedule.RunProfile = new RunProfileRecord(item.RunProfilePath, false);
+                    var editor = new Scheduler(RegionConfigs, stream_id, spd_instatce, existingSchedulesNames, scheduleVersionUsingAC, schedule, true, availableTestPlans);
+                    editor.saveRequested += onSaveClicked;
+                    string error;
+                    try
+                    {
+                        error = editor.SaveAsNewSchedule();
+                    }
+                    catch (Exception ex)
+                    {
+                        error = ex.Message;
+                    }
+                    if (!string.IsNullOrEmpty(error))
+                        refused.AppendLine("'" + item.ScheduleName + "': " + error);
+                }
+            }
+            catch (Exception ex)
+            {
+                DialogService.ReportException("Failed to import schedules", ex);
+                return;
+            }
+            if (refused.Length > 0)
+                DialogService.ShowInfo("These schedules were not imported:" + Environment.NewLine + refused, "");
         }
 
         private void paramsDataGrid_DG_SelectedCellsChanged(object sender, SelectedCellsChangedEventArgs e)
@@ -1112,6 +1188,16 @@ namespace RegressionTool.Components.Scheduler
             view.RequireLoading = false;
 
             viewModel.RefreshAvailableRecords();
+        }
+
+        /// <summary>A schedule cell opens the schedule menu (Edit, Export) instead of the comparison-cell menu.</summary>
+        private void paramsDataGrid_DG_PreviewMouseRightButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            var cell = sender as DataGridCell;
+            if (cell?.ContextMenu != null && cell.DataContext is Schedule)
+            {
+                cell.ContextMenu.Template = (ControlTemplate)cell.FindResource("ScheduleContextMenuTemplate");
+            }
         }
 
         private void paramsDataGrid_DG_PART_SelectAllHeaderButton_PreviewMouseLeftButtonUp(object sender, RoutedEventArgs e)

@@ -169,9 +169,12 @@ namespace RegressionTool.Components.Scheduler.Job
 		{
 			try {
 				// The dialog edits a clone, so cancelling it leaves the listed record untouched.
-				var r = new PlanAddedToJob_VM(record.Model.Clone(), AvailableTestPlans);
+				var r = BuildRecord(record.Model.Clone());
+				// The edited record takes the place of the listed one: the old step is removed
+				// from the job and the edited one added.
 				r.Apply += (PlanAddedToJobRecord editedRecord) =>
 				{
+					if (RemoveRecord(record)) AddRecord(editedRecord);
 				};
 
 
@@ -218,6 +221,7 @@ namespace RegressionTool.Components.Scheduler.Job
 			{
 				return _EditRecordCmd ?? (_EditRecordCmd = new RelayCommand<PlanAddedToJob_VM>(record =>
 				{
+					EditRecord(record);
 				}));
 			}
 		}
