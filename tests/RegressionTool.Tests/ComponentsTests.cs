@@ -116,7 +116,7 @@ namespace RegressionTool.Tests
         /// A server on this machine that answers one request with the given status and body, and
         /// hands back what it was sent.
         /// </summary>
-        private static (string url, Task<(string method, string path, string auth, string body)> request) ServeOnce(HttpStatusCode status, string body)
+        internal static (string url, Task<(string method, string path, string auth, string body)> request) ServeOnce(HttpStatusCode status, string body)
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
