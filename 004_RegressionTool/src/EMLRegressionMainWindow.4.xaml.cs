@@ -476,6 +476,21 @@ namespace RegressionTool
 			CompareReleasesView.ShowDialog();
 		}
 
+		/// <summary>The local git repositories "Commit to repository" can publish to.</summary>
+		private void Repositories_MenuItem_Click(object sender, RoutedEventArgs e)
+		{
+			var view = new Components.Forms.PublishConfigurationsForms.GitManipulation.RepositoryManagerView(
+				new Components.Forms.PublishConfigurationsForms.GitManipulation.RepositoryManagerViewModel(GlobalConfigs.RepositoryManager));
+			Components.Helpers.DialogService.ShowDialog(view, new Components.Helpers.WindowOptions() { Title = "Repositories" });
+		}
+
+		/// <summary>Adds a remote DB connection to the region's db_connections.cfg.</summary>
+		private void AddDBConnection_MenuItem_Click(object sender, RoutedEventArgs e)
+		{
+			var view = new AddNewRemoteDBConnection(new Components.Model.Responses.DBConnectionsModel.DbConnection());
+			Components.Helpers.DialogService.ShowDialog(view, new Components.Helpers.WindowOptions() { Title = "Add New Remote DB Connection", SizeToContent = SizeToContent.Height });
+		}
+
 
 
         private void rBtnJenkinsScheduler_Click(object sender, RoutedEventArgs e)

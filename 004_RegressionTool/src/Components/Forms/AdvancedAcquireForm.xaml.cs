@@ -29,6 +29,16 @@ namespace RegressionTool.Components.Forms
 
         public Visibility ApplyButton_Visibility { get => ApplyButton.Visibility; set => ApplyButton.Visibility = value; }
 
+        /// <summary>An FTP record opens in the FTP file editor, which writes its fields back on Apply.</summary>
+        private void RecordsGrid_MouseDoubleClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        {
+            if (RecordsGrid.SelectedItem is ConfigRecord record && record.FileType == DataFileType.FTP)
+            {
+                RecordsGrid.CommitEdit(DataGridEditingUnit.Row, true);
+                DialogService.ShowDialog(new FTPFileEditor(record), new WindowOptions() { Title = "FTP File", SizeToContent = SizeToContent.Height });
+            }
+        }
+
         /// <summary>
         /// One line for each missing field, empty when every record is complete: each record needs its source file and
         /// target file name, an FTP record its server and user, an Artifactory record its URL.
