@@ -11,6 +11,7 @@ using OfficeOpenXml;
 using RegressionTool.Components.Dashboards.JMSDashboard;
 using RegressionTool.Components.Dashboards.JMSDashboard.JMSDashboardDetailsForm;
 using RegressionTool.Components.Helpers;
+using RegressionTool.Commands;
 using TaskDialogInterop;
 
 namespace RegressionTool.PRIVARARegressionTool
@@ -450,13 +451,51 @@ namespace RegressionTool.PRIVARARegressionTool
 
         /// <summary>
         /// Controls other than a DataGrid are ignored. Binding to the live collection lets rows
-        /// added later show up.
+        /// added later show up. A double-clicked test case opens the details of its request.
         /// </summary>
         public override void assignToTable(Control Table)
         {
             DataGrid gridView = Table as DataGrid;
             if (gridView == null) return;
             gridView.ItemsSource = rootRow.JMSRows;
+            gridView.MouseDoubleClick += (sender, e) =>
+            {
+                if (gridView.SelectedItem is JMSTableRow row && row.SentMessages != null)
+                {
+                    row.JMSDetailsRows = new ObservableCollection<JMSDetailsRow> { BuildDetailsRow(row) };
+                    PerformanceTreeGridWriter.ShowTab(tabControl, row.TestCaseName + " request", new JMSDashboardDetailsOfRequestForm(row.JMSDetailsRows[0]));
+                }
+            };
+        }
+
+        /// <summary>
+        /// The test case's request as the details form shows it, from the counts and times
+        /// updateStatus has read: each message kind shows its received count where one was
+        /// reported, else its processed count.
+        /// </summary>
+        private static JMSDetailsRow BuildDetailsRow(JMSTableRow row)
+        {
+            Func<PercentileValue, JMSDetailsRow.Status> status = value => new JMSDetailsRow.Status
+            {
+                DisplayStatus = value?.DisplayValue ?? string.Empty,
+                Background = value?.Background ?? new SolidColorBrush(Colors.Black)
+            };
+            string correlationID = row.CorrelationId;
+            return new JMSDetailsRow
+            {
+                ErrorMessage = row.ErrorMessage,
+                RequestProcessingTime = row.TotalRequestsProcessingTime,
+                CorrelationID = correlationID,
+                StatusRow = new JMSDetailsRow.Status { DisplayStatus = row.WorkflowStatus, Background = row.WorkflowStatusColor },
+                StatusInboundMessage = status(row.SentMessages),
+                StatusACK = status(row.ReceivedACK ?? row.ACKs),
+                StatusTSR = status(row.ReceivedTSR ?? row.TSRs),
+                StatusExtract = status(row.ReceivedExtract ?? row.Extracts),
+                IsInboundMessageSent = row.SentMessages.IsSuccess,
+                IsACKReceived = row.ReceivedACK != null,
+                IsTSRReceived = row.ReceivedTSR != null,
+                CopyCorrelationIDCommand = new RelayCommand(obj => Clipboard.SetText(correlationID ?? string.Empty))
+            };
         }
 
         /// <summary>

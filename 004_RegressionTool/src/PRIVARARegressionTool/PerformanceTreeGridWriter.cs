@@ -9,6 +9,7 @@ using System.Windows.Media;
 using System.Xml;
 using OfficeOpenXml;
 using RegressionTool.Components.Helpers;
+using RegressionTool.Components.PerformanceDashboard;
 
 namespace RegressionTool.PRIVARARegressionTool
 {
@@ -165,11 +166,37 @@ namespace RegressionTool.PRIVARARegressionTool
         public override void setCorrId(string correlationId) => this.correlationId = correlationId;
         public override void setRunCorrId(string correlationId) => runCorrelationId = correlationId;
 
-        /// <summary>Shows the rows in a data grid; other controls are left as they are.</summary>
+        /// <summary>
+        /// Shows the rows in a data grid; other controls are left as they are. A double-clicked
+        /// row opens its measured values as a details tab.
+        /// </summary>
         public override void assignToTable(Control table)
         {
             if (table is DataGrid grid)
+            {
                 grid.ItemsSource = rows;
+                grid.MouseDoubleClick += (sender, e) =>
+                {
+                    if (grid.SelectedItem is PerformanceTableRow row && valuesByTestCaseName.TryGetValue(row.ExpandText, out string[] values))
+                    {
+                        var details = new[] { new SumParameter("Test Case", row.ExpandText), new SumParameter("Status", row.WorkflowStatus), new SumParameter("Message", row.ErrorMessage) }
+                            .Concat(COLUMNS.Zip(values, (name, value) => new SumParameter(name, value)));
+                        ShowTab(tabControl, row.ExpandText + " details", new PerformanceDashboardDetailsForm(details));
+                    }
+                };
+            }
+        }
+
+        /// <summary>Selects the results tab of that header, or adds one holding the content.</summary>
+        public static void ShowTab(TabControl tabControl, string header, object content)
+        {
+            TabItem tab = tabControl.Items.OfType<TabItem>().FirstOrDefault(x => header.Equals(x.Header));
+            if (tab == null)
+            {
+                tab = new TabItem { Header = header, Content = content, HeaderTemplate = tabControl.TryFindResource("TabHeader") as DataTemplate };
+                tabControl.Items.Add(tab);
+            }
+            tabControl.SelectedItem = tab;
         }
 
         /// <summary>Shows only the rows whose workflow status is the given one.</summary>
