@@ -941,7 +941,7 @@ namespace RegressionTool.Components.Scheduler
         /// Checks the schedule and creates or updates it on the region. Returns what the user must
         /// fix, or empty once saved; a refused request or a broken rule throws.
         /// </summary>
-        public string SaveSchedule()
+        private string SaveSchedule()
         {
                 if (IsNotAllowedSheduleName(ScheduleNameTextBox.Text))
                 {

@@ -129,6 +129,8 @@ namespace RegressionTool.Components.NotificationProfilesForms.Models
                             Utils.ExecuteActionInBackground(() =>
                             {
                                 NotificationsModel.SaveProfile(editedProfile.Model);
+                                // A profile added in the list is saved now, as AddNotificationProfile would.
+                                IsTemp = false;
                             },
                             "Updating edited profile...");
                         }
