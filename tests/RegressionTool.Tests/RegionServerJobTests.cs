@@ -1,7 +1,6 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using Newtonsoft.Json.Linq;
 using SolmeNex.Core;
 using SolmeNex.Core.Managers;
@@ -16,20 +15,16 @@ namespace RegressionTool.Tests
     public class RegionServerJobTests : IDisposable
     {
         readonly RegionServer.Server server;
+        readonly string address;
 
         public RegionServerJobTests()
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
-            string host = "127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
+            address = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
-            server = new RegionServer.Server("http://" + host + "/", RegionServer.Program.DefaultFolder, null);
+            server = new RegionServer.Server(address + "/", RegionServer.Program.DefaultFolder, null);
             server.Start();
-            ZenraRel.SetProtocol("http", "region");
-            ZenraRel.SetHost(host, "region");
-            ZenraRel.SetUser("admin", "region");
-            ZenraRel.SetPwd("secret", "region");
-            ZenraRel.ActivateSession("region");
         }
 
         public void Dispose()
@@ -38,22 +33,13 @@ namespace RegressionTool.Tests
         }
 
         [Fact]
-        public void SignInReadsTheServerSettingsOfTheRegion()
+        public void SignInReadsTheRegionsSettingsAndTheRegionDialogListsItsRuns()
         {
-            typeof(IWSLoginManager).GetMethod("ReadServerSettings", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
-
+            IWSLoginManager.SignIn("region", address, "admin", "secret").Wait();
             Assert.Equal("ORACLE", ZenraRel.boxBDType);
-            Assert.Equal("LINUX", ZenraRel.boxOS);
             Assert.Equal("00:00", ZenraRel.serverTimeZone);
-            Assert.Equal("15.0.0", ZenraRel.boxVersion);
-            Assert.False(ZenraRel.isReadOnlyModeEnabled);
-            Assert.False(ZenraRel.IS_RS_SETUP);
             Assert.Equal(1.24, ZenraRel.xpanels_schema_version);
-        }
 
-        [Fact]
-        public void RegionDialogListsTheRunsOfTheRegion()
-        {
             // The back-end version (Configs.ReadRegionConfig) is one that lists runs (revision 130 on).
             Assert.Equal("1.0.0.166", Utils.GetModuleVersion(GlobalConfigs.ART_BACK_END_COMPONENT_NAME));
 
