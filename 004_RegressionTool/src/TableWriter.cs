@@ -1201,10 +1201,8 @@ namespace RegressionTool
                         summaryComparisonType = ((string)comparisonResultMetrics["comparisonType"]).ToLower();
                         summaryComparisonType = summaryComparisonType == "file_to_file" ? "baseline" : summaryComparisonType == "itoo" ? "dataset" : summaryComparisonType;
                     }
-                    // The branch is chosen by the summary's type but the path is built with the
-                    // comparisonType argument, which keeps its value from the caller.
                     fileToCompare = !string.IsNullOrEmpty(summaryComparisonType) ?
-                                       new FileInfo(Path.Combine(comparisonDesc.DirectoryName, comparisonType, testCaseName, leftFileID)) :
+                                       new FileInfo(Path.Combine(comparisonDesc.DirectoryName, summaryComparisonType, testCaseName, leftFileID)) :
                                        new FileInfo(Path.Combine(comparisonDesc.DirectoryName, leftFileID.Replace('/', '\\')));
                     if (!fileToCompare.Exists && IsForLiveMonitoring)
                     {
@@ -1219,7 +1217,7 @@ namespace RegressionTool
                             int? fileCount;
                             // Remote key prefix, e.g. "dataset/<test case>/" + file name, or the
                             // directory part of leftFileID when no type is given.
-                            Utils.GetFilesForRunByListAndSaveBackground(RunCorrelationId, fileToContentType.ToDictionary(kvp => (!string.IsNullOrEmpty(comparisonType) ? comparisonType + "/" + testCaseName + "/" : leftFileID.Contains('/') ? leftFileID.Substring(0, leftFileID.LastIndexOf('/') + 1) : string.Empty) + kvp.Key, fileToDownload => fileToDownload.Value), true, out locatedFolder, out errorMessage, out fileCount, 600000, 1, true);
+                            Utils.GetFilesForRunByListAndSaveBackground(RunCorrelationId, fileToContentType.ToDictionary(kvp => (!string.IsNullOrEmpty(summaryComparisonType) ? summaryComparisonType + "/" + testCaseName + "/" : leftFileID.Contains('/') ? leftFileID.Substring(0, leftFileID.LastIndexOf('/') + 1) : string.Empty) + kvp.Key, fileToDownload => fileToDownload.Value), true, out locatedFolder, out errorMessage, out fileCount, 600000, 1, true);
                         }
                         else
                         {

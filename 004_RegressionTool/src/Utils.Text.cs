@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
 using System.Xml;
 
 namespace RegressionTool
@@ -19,7 +20,10 @@ namespace RegressionTool
                 return;
 
             //New format: ISO 8601 datetime " + ":" + {user-defined message} + " + ":" + <user info>
-            int firstIndexOfColon = originalMessage.IndexOf(':');
+            // The colons of the time stand between digits, so the date ends at the first colon
+            // that does not.
+            Match dateEnd = Regex.Match(originalMessage, @"(?<!\d):|:(?!\d)");
+            int firstIndexOfColon = dateEnd.Success ? dateEnd.Index : -1;
             int lastIndexOfColon = originalMessage.LastIndexOf(':');
             // With no colon or only one colon, the whole text is the message, and date and
             // commenter stay null.

@@ -147,7 +147,7 @@ namespace RegressionTool
                 XmlNode crtChildNode = originalDocChildNodes[i];
                 // The import is shallow (false), so the recursion at the end of the loop rebuilds
                 // the children under the imported copy.
-                XmlNode importedNode = nodeInHTMLDoc.OwnerDocument.ImportNode(crtChildNode, false);
+                XmlNode importedNode = importEscaped(nodeInHTMLDoc.OwnerDocument, crtChildNode);
                 // Only comments with these prefixes count as diff markers; any other comment falls
                 // to the plain div branch below.
                 if (crtChildNode.NodeType == XmlNodeType.Comment && (crtChildNode.InnerText.StartsWith("Node is different") || crtChildNode.InnerText.StartsWith("Appeared") || 
@@ -184,20 +184,24 @@ namespace RegressionTool
                     divElem.AppendChild(fontElem);
                     nodeInHTMLDoc.AppendChild(divElem);
 
-                    divElem = nodeInHTMLDoc.OwnerDocument.CreateElement("div");
-                    fontElem = nodeInHTMLDoc.OwnerDocument.CreateElement("font");
-                    fontElem.SetAttribute("color", color);
-                    bElem = nodeInHTMLDoc.OwnerDocument.CreateElement("b");
                     // The node right after a diff comment is the compared node it describes, so it
                     // gets the same colour box; ++i below skips it in the loop, and the recursion
                     // that follows then descends into that node rather than into the comment.
-                    importedNode = nodeInHTMLDoc.OwnerDocument.ImportNode(originalDocChildNodes[i + 1], false);
-                    bElem.AppendChild(importedNode);
-                    fontElem.AppendChild(bElem);
-                    divElem.AppendChild(fontElem);
-                    nodeInHTMLDoc.AppendChild(divElem);
+                    // A comment that is the last child has no such node.
+                    if (i + 1 < _iCount)
+                    {
+                        divElem = nodeInHTMLDoc.OwnerDocument.CreateElement("div");
+                        fontElem = nodeInHTMLDoc.OwnerDocument.CreateElement("font");
+                        fontElem.SetAttribute("color", color);
+                        bElem = nodeInHTMLDoc.OwnerDocument.CreateElement("b");
+                        importedNode = importEscaped(nodeInHTMLDoc.OwnerDocument, originalDocChildNodes[i + 1]);
+                        bElem.AppendChild(importedNode);
+                        fontElem.AppendChild(bElem);
+                        divElem.AppendChild(fontElem);
+                        nodeInHTMLDoc.AppendChild(divElem);
 
-                    ++i;
+                        ++i;
+                    }
                 }
                 else if(crtChildNode.NodeType == XmlNodeType.Text)
                 {
@@ -213,6 +217,29 @@ namespace RegressionTool
                 // subtrees in the HTML.
                 transformXMLToHTMLStep(originalDocChildNodes[i], importedNode);
             }
+        }
+
+        /// <summary>
+        /// A shallow copy whose text and attribute values hold '&amp;', '&lt;', '&gt;' and '"' as
+        /// character references, so the written HTML stays well-formed; the readers only turn
+        /// "&amp;lt;" and "&amp;gt;" of the escaped data tags back.
+        /// </summary>
+        private static XmlNode importEscaped(XmlDocument htmlDoc, XmlNode node)
+        {
+            Func<string, string> escape = value => value.Replace("&", "&#38;").Replace("<", "&#60;").Replace(">", "&#62;").Replace("\"", "&#34;");
+            if (node.NodeType == XmlNodeType.Text)
+            {
+                return htmlDoc.CreateTextNode(escape(node.Value));
+            }
+            XmlNode importedNode = htmlDoc.ImportNode(node, false);
+            if (importedNode.Attributes != null)
+            {
+                foreach (XmlAttribute attribute in importedNode.Attributes)
+                {
+                    attribute.Value = escape(attribute.Value);
+                }
+            }
+            return importedNode;
         }
 
         public static XmlDocument transformHTMLToXML(XmlDocument htmlDocument)

@@ -148,6 +148,31 @@ namespace RegressionTool.Components
             return items;
         }
 
+        private void FirstPageClick(object sender, RoutedEventArgs e) => PagedGrid.GoToPage(paramsDataGrid, 0, leftPagesCount + rightPagesCount, BuildViewForPage);
+
+        private void PrevPageClick(object sender, RoutedEventArgs e) => PagedGrid.GoToPage(paramsDataGrid, curPageNumber - 1, leftPagesCount + rightPagesCount, BuildViewForPage);
+
+        private void NextPageClick(object sender, RoutedEventArgs e) => PagedGrid.GoToPage(paramsDataGrid, curPageNumber + 1, leftPagesCount + rightPagesCount, BuildViewForPage);
+
+        private void LastPageClick(object sender, RoutedEventArgs e) => PagedGrid.GoToPage(paramsDataGrid, leftPagesCount + rightPagesCount - 1, leftPagesCount + rightPagesCount, BuildViewForPage);
+
+        private void GoToPage_Click(object sender, RoutedEventArgs e) => PagedGrid.ChooseNumber(curPageNumber + 1, leftPagesCount + rightPagesCount, "PageNumber", page => PagedGrid.GoToPage(paramsDataGrid, page - 1, leftPagesCount + rightPagesCount, BuildViewForPage));
+
+        /// <summary>
+        /// A new page size counts the pages again and starts at the first page.
+        /// </summary>
+        private void DynamicPageSize_Click(object sender, RoutedEventArgs e) => PagedGrid.ChooseNumber(RECORDS_PER_PAGE, 0, "PerPage", perPage =>
+        {
+            if (DialogService.YesNoDialogResult("Changing a number of records per page can be time consuming.\nDo you want to proceed?", "Confirmation", TaskDialogInterop.VistaTaskDialogIcon.Warning))
+            {
+                paramsDataGrid.ClearFiltersForCurrentPage(false);
+                RECORDS_PER_PAGE = perPage;
+                CalculateNumberOfPages();
+                BuildViewForPage(0);
+                LabelPerPage.Content = "Per page: " + perPage;
+            }
+        });
+
         private void CalculateNumberOfPages() => PageLayout.CalculateNumberOfPages(filteredLeftOnlyRecordIDs.Count, filteredRightRecordIDs.Count, RECORDS_PER_PAGE, out leftPagesCount, out rightPagesCount, out leftLastPageNumberOfRecords);
 
         /// <summary>
@@ -181,6 +206,8 @@ namespace RegressionTool.Components
             CalculateNumberOfPages();
             BuildViewForPage(0);
         }
+
+        private void AddAndApplyFilterAcrossAllPages(ColumnFilter filter) => PagedGrid.AddAndApplyFilter(FilterAcrossAllPages, filter, ApplyFilterAcrossAllPages, ReapplyAllFilters);
 
         private void ShowAllValues(ColumnFilterModel model)
         {

@@ -76,22 +76,7 @@ namespace RegressionTool.Components
             FilterAcrossAllPages.ClearFilters();
         }
 
-        private void AddAndApplyFilterAcrossAllPages(ColumnFilter columnFilter)
-        {
-            // A new column filter can narrow the rows already filtered. Replacing a filter on a
-            // column that already has one needs every filter run again, because the old one has
-            // already removed rows.
-            if (!FilterAcrossAllPages.ContainsFilter(columnFilter.ColumnName))
-            {
-                FilterAcrossAllPages.AddFilter(columnFilter);
-                ApplyFilterAcrossAllPages(columnFilter);
-            }
-            else
-            {
-                FilterAcrossAllPages.AddFilter(columnFilter, true);
-                ReapplyAllFilters();
-            }
-        }
+        private void AddAndApplyFilterAcrossAllPages(ColumnFilter columnFilter) => PagedGrid.AddAndApplyFilter(FilterAcrossAllPages, columnFilter, filter => ApplyFilterAcrossAllPages(filter), ReapplyAllFilters);
 
         public event Action<string, bool> onApplyPressed;
 

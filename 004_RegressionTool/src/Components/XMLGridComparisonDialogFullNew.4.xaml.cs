@@ -570,22 +570,7 @@ namespace RegressionTool.Components
             FilterAcrossAllPages.ClearFilters();
         }
 
-        private void AddAndApplyFilterAcrossAllPages(ColumnFilter columnFilter)
-        {
-            if (!FilterAcrossAllPages.ContainsFilter(columnFilter.ColumnName))
-            {
-                // its a new filter on a different column
-                FilterAcrossAllPages.AddFilter(columnFilter, false);
-                ApplyFilterAcrossAllPages(columnFilter);
-            }
-            else
-            {
-                // the same column filter as seen before, replace it
-                FilterAcrossAllPages.AddFilter(columnFilter, true);
-                // reapply all filters to refilter from scratch for righ behaviour!
-                ReapplyAllFilters();
-            }
-        }
+        private void AddAndApplyFilterAcrossAllPages(ColumnFilter columnFilter) => PagedGrid.AddAndApplyFilter(FilterAcrossAllPages, columnFilter, ApplyFilterAcrossAllPages, ReapplyAllFilters);
 
         /// <summary>
         /// Clears filteredRecordIDs and fills it with all records

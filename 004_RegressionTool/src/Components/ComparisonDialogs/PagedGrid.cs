@@ -150,6 +150,25 @@ namespace RegressionTool.Components.ComparisonDialogs
         }
 
         /// <summary>
+        /// Keeps a filter picked in the grid among the filters across all pages. A filter on a new
+        /// column narrows the records already filtered; one replacing its column's earlier filter
+        /// makes every filter run again, because the old one has already removed records.
+        /// </summary>
+        public static void AddAndApplyFilter(MultiColumnFilter filters, ColumnFilter filter, Action<ColumnFilter> applyFilter, Action reapplyAllFilters)
+        {
+            bool replace = filters.ContainsFilter(filter.ColumnName);
+            filters.AddFilter(filter, replace);
+            if (replace)
+            {
+                reapplyAllFilters();
+            }
+            else
+            {
+                applyFilter(filter);
+            }
+        }
+
+        /// <summary>
         /// Drops the column's filter across all pages once all its values are checked. When the
         /// saved filter already accepts every checked value only the filter goes; otherwise the
         /// records are computed again through clearFilter.
@@ -195,6 +214,42 @@ namespace RegressionTool.Components.ComparisonDialogs
         {
             isOutdated = true;
             warning.Visibility = Visibility.Visible;
+        }
+
+        /// <summary>
+        /// Shows the given page after the page's own filters are cleared; a page before the first
+        /// or past the last is only reported.
+        /// </summary>
+        public static void GoToPage(DataGridView grid, int pageNumber, int pagesCount, Action<int> buildViewForPage)
+        {
+            if (pageNumber < 0 || pageNumber >= pagesCount)
+            {
+                DialogService.ShowInfo(pageNumber < 0 ? "First page reached" : "Last page reached");
+                return;
+            }
+            grid.ClearFiltersForCurrentPage(false);
+            buildViewForPage(pageNumber);
+        }
+
+        /// <summary>
+        /// Asks for a number in the page chooser: a page (1-based, up to maximum) in the
+        /// "PageNumber" mode, the records per page in the "PerPage" mode.
+        /// </summary>
+        public static void ChooseNumber(int currentNumber, int maximum, string mode, Action<int> chosen)
+        {
+            var control = new GoToPageControl(currentNumber, maximum, mode);
+            control.PageWasSelected += (s, arg) => chosen(arg.ChooseNumber);
+            SolmeNex.Core.PopupGlobalChildWindow.Show(GlobalConfigs.mainWindow, new SolmeNex.Core.PopupShowConfig
+            {
+                caption = mode == "PerPage" ? "Change Number of Records per Page" : "Go to Page",
+                content = control,
+                isResizable = false,
+                isMovable = false,
+                isAlwaysInCenter = true,
+                isWithScroller = false,
+                initialHeight = 170,
+                initialWidth = 320,
+            });
         }
 
         /// <summary>
