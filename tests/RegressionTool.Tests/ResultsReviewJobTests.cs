@@ -1,0 +1,62 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Xml;
+using RegressionTool.Components.ComparisonDialogs;
+using RegressionTool.Components.Helpers;
+using Xunit;
+
+namespace RegressionTool.Tests
+{
+    public class ResultsReviewJobTests
+    {
+        // The two-sided dialog opens an .html result by reading the HTML report back as
+        // FileBasedTreeGridWriter does: the escaped data tags are turned back, then the HTML
+        // wrappers dropped.
+        [Fact]
+        public void XmlDiffTurnedIntoHtmlIsReadBackWithItsDataAndATrailingComment()
+        {
+            var doc = new XmlDocument();
+            doc.LoadXml("<trades><trade name=\"A&amp;B\"><!--Node is different: price--><price>5 &lt; 6 &amp; 7</price></trade><!--Missed: trade 2--></trades>");
+
+            string html = Utils.transformXMLToHTML(doc, "Comparison results");
+            var htmlDoc = new XmlDocument();
+            htmlDoc.LoadXml(html.Replace("&lt;", "<").Replace("&gt;", ">"));
+            XmlDocument results = Utils.transformHTMLToXML(htmlDoc);
+
+            Assert.Equal("A&B", results.SelectSingleNode("/trades/trade/@name").Value);
+            Assert.Equal("5 < 6 & 7", results.SelectSingleNode("/trades/trade/price").InnerText);
+            Assert.Equal(new[] { "Node is different: price", "Missed: trade 2" }, results.SelectNodes("//comment()").Cast<XmlNode>().Select(x => x.Value));
+        }
+
+        // Delimited, JSON and XML keep a filter picked in the grid; removing it applies the
+        // remaining ones again, or shows all records when none remain.
+        [Fact]
+        public void FilterAcrossPagesIsKeptReplacedAndRemoved()
+        {
+            var filters = new MultiColumnFilter();
+            var calls = new List<string>();
+
+            PagedGrid.AddAndApplyFilter(filters, new ColumnFilter(new[] { "Unmatched" }, "Status"), filter => calls.Add("apply " + filter.ColumnName), () => calls.Add("reapply"));
+            PagedGrid.AddAndApplyFilter(filters, new ColumnFilter(new[] { "x" }, "PK_id"), filter => calls.Add("apply " + filter.ColumnName), () => calls.Add("reapply"));
+            PagedGrid.AddAndApplyFilter(filters, new ColumnFilter(new[] { "Left only" }, "Status"), filter => calls.Add("apply " + filter.ColumnName), () => calls.Add("reapply"));
+
+            Assert.Equal(new[] { "apply Status", "apply PK_id", "reapply" }, calls);
+            Assert.Equal(new[] { "Left only" }, filters.GetColumnFilter("Status").FilteredValues);
+
+            Assert.True(PagedGrid.ClearFilter(filters, "Status", () => calls.Add("reapply"), () => calls.Add("show all")));
+            Assert.False(PagedGrid.ClearFilter(filters, "Status", () => calls.Add("reapply"), () => calls.Add("show all")));
+            Assert.True(PagedGrid.ClearFilter(filters, "PK_id", () => calls.Add("reapply"), () => calls.Add("show all")));
+
+            Assert.Equal(new[] { "reapply", "show all" }, calls.Skip(3));
+            Assert.True(filters.IsEmpty);
+        }
+
+        [Fact]
+        public void CommentMessageSplitsAfterTheIsoTime()
+        {
+            Utils.splitCommentMessage("2023-04-24T18:15:14.517Z: Some message: John Doe", out string date, out string message, out string commenter);
+
+            Assert.Equal(new[] { "2023-04-24T18:15:14.517Z", " Some message", " John Doe" }, new[] { date, message, commenter });
+        }
+    }
+}
