@@ -173,6 +173,19 @@ namespace RegressionTool.Components
             }
         });
 
+        private void OpenSingleRowView(object sender, System.Windows.Input.MouseButtonEventArgs e) => PagedGrid.OpenSingleRowView(sender, e, paramsDataGrid, item => PagedGrid.OpenSingleRow(item, comparisonID, paramsDataGrid, currentProfile, onApplyClicked, updateCommentStatus, checkOutRecord));
+
+        private void paramsDataGrid_DG_OnCheckInAllCheckedOutRecords() => CheckInRecords(checkInInBackground: true);
+
+        /// <summary>
+        /// "Refresh Comparison Data" takes the latest profile and shows the page again with it.
+        /// </summary>
+        private void RefreshComparisonData()
+        {
+            onApplyLatestProfile?.Invoke(comparisonID, ref currentProfile);
+            BuildViewForPage(curPageNumber);
+        }
+
         private void CalculateNumberOfPages() => PageLayout.CalculateNumberOfPages(filteredLeftOnlyRecordIDs.Count, filteredRightRecordIDs.Count, RECORDS_PER_PAGE, out leftPagesCount, out rightPagesCount, out leftLastPageNumberOfRecords);
 
         /// <summary>
@@ -323,6 +336,8 @@ namespace RegressionTool.Components
         private void GetSummaryView(string summaryText) => PagedGrid.ShowSummary(summaryText, testCaseId, comparisonID, leftFileName, rightFileName, leftNonUniqueJoins.Count, rightNonUniqueJoins.Count, paramsDataGrid, parametersSumColumnDataGrid, parametersSumDataGrid);
 
         public DataGridView FindDataGridView() => paramsDataGrid;
+
+        private void CopyCommentAcrossColumn(object sender, RoutedEventArgs e) => PagedGrid.CopyCommentAcrossColumn(sender, paramsDataGrid);
 
         public IEnumerable<string> GetAvailableValuesForColumn(string columnName, HeaderItem headerItem) => GetAllPKValues(headerItem);
 

@@ -110,6 +110,8 @@ namespace RegressionTool.Components
 
         public DataGridView FindDataGridView() => paramsDataGrid;
 
+        private void CopyCommentAcrossColumn(object sender, RoutedEventArgs e) => PagedGrid.CopyCommentAcrossColumn(sender, paramsDataGrid);
+
         private void CalculateNumberOfPages() => PageLayout.CalculateNumberOfPages(filteredLeftRecordIDs.Count, filteredRightOnlyRecordIDs.Count, RECORDS_PER_PAGE, out leftPagesCount, out rightPagesCount, out leftLastPageNumberOfRecords);
 
         private void BuildViewForPage(int pageNumber)

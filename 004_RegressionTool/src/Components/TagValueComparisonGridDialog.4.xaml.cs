@@ -585,66 +585,10 @@ namespace RegressionTool.Components
         }
 
 
-        private void OpenSingleRowView(object sender, MouseButtonEventArgs e)
-        {
-            var cell = sender as DataGridCell;
-            // Cells being edited, the consolidated comments column and full-row selection mode do
-            // not open the single-row view.
-            if (cell.IsEditing || cell.Column.Header.Equals("Consolidated Comments") || paramsDataGrid.parametersDataGrid.SelectionUnit == DataGridSelectionUnit.FullRow) return;
-            
-            if (e.ChangedButton != System.Windows.Input.MouseButton.Left) return;
+        private void OpenSingleRowView(object sender, MouseButtonEventArgs e) => PagedGrid.OpenSingleRowView(sender, e, paramsDataGrid, OpenSinglRow);
 
-            if (!(sender is DataGridCell item)) return;
-            // The event is marked handled so the grid does not also process the double click.
-            e.Handled = true;
+        private void OpenSinglRow(ListItem clickedItem) => PagedGrid.OpenSingleRow(clickedItem, comparisonID, paramsDataGrid, currentProfile, onApplyClicked, updateCommentStatus, checkOutRecord);
 
-            // not empty cell was clicked...
-            if (!(item.DataContext is ListItem clickedItem))           
-                return;
-            OpenSinglRow(clickedItem);
-        }
-
-        private void OpenSinglRow(ListItem clickedItem)
-        {
-            try
-            {
-                // The dialog is given the grid's current items, so it can reach the other rows.
-                var singleRowDialog = new DelimitedComparisonSingleRowDialog(comparisonID, clickedItem, paramsDataGrid.parametersDataGrid.Items, currentProfile);
-                singleRowDialog.onApplyPressed += (targetFileID, reportSuccess) => { onApplyClicked(reportSuccess); };
-                singleRowDialog.onChangedComment += (listItem, headerItem) => { updateCommentStatus(listItem, headerItem); };
-                // Check-outs made in the popup run against the popup's own data grid.
-                singleRowDialog.onCheckedOut += (listItem) => { checkOutRecord(listItem, ((ComparisonResultsDialog)singleRowDialog).FindDataGridView().parametersDataGrid); };
-                ResourceDictionary resources = (ResourceDictionary)Application.LoadComponent(new Uri("/RegressionTool;component/Themes/WindowsStyle.xaml", UriKind.Relative));
-                Window popup = new Window()
-                {
-                    Title = "Single Row View",
-                    Content = singleRowDialog,
-                    Height = SolmeNex.Core.Utils.ActiveWindow.ActualHeight * 0.7,
-                    Width = SolmeNex.Core.Utils.ActiveWindow.ActualWidth * 0.9,
-                    MinHeight = 150,
-                    MinWidth = 250,
-                    Owner = SolmeNex.Core.Utils.ActiveWindow,
-                    WindowStartupLocation = WindowStartupLocation.CenterOwner,
-                    Style = (Style)resources["PopupWindowStyle"]
-                };
-                // The close command is bound explicitly because the window uses a custom style.
-                popup.CommandBindings.Add(new CommandBinding(SystemCommands.CloseWindowCommand, OnCloseWindow));
-                popup.ShowDialog();
-            }
-            catch (Exception e)
-            {
-                // Any failure while opening the view is reported and not rethrown.
-                SolmeNex.Core.Utils.ReportException("Failed to open single-row view. Reason: " + e.Message);
-            }
-        }
-
-        public void OnCloseWindow(object target, ExecutedRoutedEventArgs e)
-        {
-            var window = target as Window;
-            SystemCommands.CloseWindow(window);
-            var singleview = window.Content as DelimitedComparisonSingleRowDialog;
-            if (singleview != null)
-                FillHandleAdorner.ClearAdorner(singleview.paramsDataGrid.parametersDataGrid);
-        }
+        public void OnCloseWindow(object target, ExecutedRoutedEventArgs e) => PagedGrid.CloseSingleRow(target, e);
     }
 }

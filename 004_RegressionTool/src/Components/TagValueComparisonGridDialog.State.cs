@@ -122,6 +122,8 @@ namespace RegressionTool.Components
 
         public DataGridView FindDataGridView() => paramsDataGrid;
 
+        private void CopyCommentAcrossColumn(object sender, RoutedEventArgs e) => PagedGrid.CopyCommentAcrossColumn(sender, paramsDataGrid);
+
         public IEnumerable<string> GetAvailableValuesForColumn(string columnName, HeaderItem headerItem) => GetAllPKValues(headerItem);
 
         public void ViewChanged() => startWithMismatchesOnly = GlobalConfigs.toolbarInfo.IsMismatchesOnly;

@@ -5,6 +5,7 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using Newtonsoft.Json.Linq;
 using RegressionTool.Components.Helpers;
 using RegressionTool.Components.View;
@@ -250,6 +251,100 @@ namespace RegressionTool.Components.ComparisonDialogs
                 initialHeight = 170,
                 initialWidth = 320,
             });
+        }
+
+        /// <summary>
+        /// "Copy Comment across Column" of a comment cell: its comment goes to the same column of
+        /// every other record on the page that differs there (every record that is a duplicate or
+        /// a non-unique join); an empty comment clears theirs.
+        /// </summary>
+        public static void CopyCommentAcrossColumn(object menuItem, DataGridView grid)
+        {
+            var cell = (((FrameworkElement)menuItem).TemplatedParent as ContextMenu)?.TemplatedParent as DataGridCell;
+            var header = cell?.Column.GetValue(DataGridHelper.Tag) as HeaderItem;
+            if (!(cell?.DataContext is ListItem clickedItem) || header == null || !clickedItem.Items.ContainsKey(header))
+            {
+                return;
+            }
+            string comment = cell.Content is TextBox editor ? editor.Text : clickedItem.Items[header].GetTrimText(clickedItem.Items[header].DisplayComment);
+            foreach (ListItem item in grid.parametersDataGrid.Items.OfType<ListItem>().Where(x => x != clickedItem && x.Items.ContainsKey(header)))
+            {
+                var field = item.Items[header];
+                if (field.State == DelimitedComparisonMultiRowDialog.PartState.REGULAR && !item.IsDuplicate && !item.IsNonUniqueJoin)
+                {
+                    continue;
+                }
+                field.DisplayComment = string.IsNullOrEmpty(comment) ? string.Empty : string.Join(":", DateTime.Now.ToString("M/d/yyyy", System.Globalization.CultureInfo.InvariantCulture), comment, SolmeNex.Core.ZenraRel.GetUser());
+                grid.updateCommentStatistic(item, header);
+            }
+        }
+
+        /// <summary>
+        /// A left double-click on a cell opens the single-row view of its record, unless the cell
+        /// is being edited, is in the consolidated comments column or the grid selects full rows.
+        /// </summary>
+        public static void OpenSingleRowView(object sender, MouseButtonEventArgs e, DataGridView grid, Action<ListItem> openSingleRow)
+        {
+            var cell = sender as DataGridCell;
+            if (cell.IsEditing || cell.Column.Header.Equals("Consolidated Comments") || grid.parametersDataGrid.SelectionUnit == DataGridSelectionUnit.FullRow) return;
+
+            if (e.ChangedButton != MouseButton.Left) return;
+
+            if (!(sender is DataGridCell item)) return;
+            // The event is marked handled so the grid does not also process the double click.
+            e.Handled = true;
+
+            // not empty cell was clicked...
+            if (!(item.DataContext is ListItem clickedItem))
+                return;
+            openSingleRow(clickedItem);
+        }
+
+        /// <summary>
+        /// Shows the record in the single-row view, a popup whose Apply, comment edits and
+        /// check-outs go to the paged dialog.
+        /// </summary>
+        public static void OpenSingleRow(ListItem clickedItem, string comparisonID, DataGridView grid, MismatchesProfileParser.MismatchesProfile currentProfile, Action<bool> onApplyClicked, Action<ListItem, HeaderItem> updateCommentStatus, Action<ListItem, DataGrid> checkOutRecord)
+        {
+            try
+            {
+                // The dialog is given the grid's current items, so it can reach the other rows.
+                var singleRowDialog = new DelimitedComparisonSingleRowDialog(comparisonID, clickedItem, grid.parametersDataGrid.Items, currentProfile);
+                singleRowDialog.onApplyPressed += (targetFileID, reportSuccess) => { onApplyClicked(reportSuccess); };
+                singleRowDialog.onChangedComment += (listItem, headerItem) => { updateCommentStatus(listItem, headerItem); };
+                // Check-outs made in the popup run against the popup's own data grid.
+                singleRowDialog.onCheckedOut += (listItem) => { checkOutRecord(listItem, ((ComparisonResultsDialog)singleRowDialog).FindDataGridView().parametersDataGrid); };
+                ResourceDictionary resources = (ResourceDictionary)Application.LoadComponent(new Uri("/RegressionTool;component/Themes/WindowsStyle.xaml", UriKind.Relative));
+                Window popup = new Window()
+                {
+                    Title = "Single Row View",
+                    Content = singleRowDialog,
+                    Height = SolmeNex.Core.Utils.ActiveWindow.ActualHeight * 0.7,
+                    Width = SolmeNex.Core.Utils.ActiveWindow.ActualWidth * 0.9,
+                    MinHeight = 150,
+                    MinWidth = 250,
+                    Owner = SolmeNex.Core.Utils.ActiveWindow,
+                    WindowStartupLocation = WindowStartupLocation.CenterOwner,
+                    Style = (Style)resources["PopupWindowStyle"]
+                };
+                // The close command is bound explicitly because the window uses a custom style.
+                popup.CommandBindings.Add(new CommandBinding(SystemCommands.CloseWindowCommand, CloseSingleRow));
+                popup.ShowDialog();
+            }
+            catch (Exception e)
+            {
+                // Any failure while opening the view is reported and not rethrown.
+                SolmeNex.Core.Utils.ReportException("Failed to open single-row view. Reason: " + e.Message);
+            }
+        }
+
+        public static void CloseSingleRow(object target, ExecutedRoutedEventArgs e)
+        {
+            var window = target as Window;
+            SystemCommands.CloseWindow(window);
+            var singleview = window.Content as DelimitedComparisonSingleRowDialog;
+            if (singleview != null)
+                FillHandleAdorner.ClearAdorner(singleview.paramsDataGrid.parametersDataGrid);
         }
 
         /// <summary>
