@@ -433,67 +433,7 @@ namespace RegressionTool.Components
       }
 
 
-      private void Hyperlink_Click(object sender, RoutedEventArgs e)
-      {
-
-         Hyperlink link = sender as Hyperlink;
-         if (link == null) return;
-         var tag = link.Tag as HeaderItem;
-         ContentPresenter parent = link.TemplatedParent as ContentPresenter;
-         DependencyObject target = parent;
-
-         // Walks up to the ItemsPresenter of the row whose DataContext is a ListItem, then up
-         // again to its popup or context menu so it can be closed before scrolling.
-         while (target != null && VisualTreeHelper.GetParent(target) != null)
-         {
-            target = VisualTreeHelper.GetParent(target);
-            if (target is ItemsPresenter && (target as ItemsPresenter).DataContext is ListItem)
-            {
-               break;
-            }
-         }
-
-         ItemsPresenter itemsPresenter = target as ItemsPresenter;
-
-         if (itemsPresenter == null) return;
-
-         DependencyObject contentPresenter = itemsPresenter.Parent as Border;
-
-         while (contentPresenter != null && VisualTreeHelper.GetParent(contentPresenter) != null)
-         {
-            contentPresenter = VisualTreeHelper.GetParent(contentPresenter);
-
-            if (contentPresenter is ContentPresenter || contentPresenter is System.Windows.Controls.ContextMenu)
-            {
-               break;
-            }
-         }
-
-         if (contentPresenter is System.Windows.Controls.ContextMenu)
-         {
-            (contentPresenter as System.Windows.Controls.ContextMenu).IsOpen = false;
-         }
-         else
-         {
-            ContentPresenter current = contentPresenter as ContentPresenter;
-            if (current != null)
-            {
-               Popup popup = current.Parent as Popup;
-               if (popup != null)
-               {
-                  // The presenter is hidden while the popup closes and then shown again.
-                  itemsPresenter.Visibility = Visibility.Hidden;
-                  popup.IsOpen = false;
-               }
-            }
-
-            itemsPresenter.Visibility = Visibility.Visible;
-         }
-
-         // Last() throws if no column carries the clicked tag. When duplicate tags exist, the last
-         // matching column is used.
-         paramsDataGrid.parametersDataGrid.ScrollIntoView(itemsPresenter.DataContext as ListItem, paramsDataGrid.parametersDataGrid.Columns.Where(x => x.GetValue(DataGridHelper.Tag) as HeaderItem == tag).Last());
-      }
+      private void Hyperlink_Click(object sender, RoutedEventArgs e) => PagedGrid.CommentLinkClick(sender, paramsDataGrid);
       #endregion
 
 

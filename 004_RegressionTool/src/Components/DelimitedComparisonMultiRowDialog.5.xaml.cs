@@ -132,25 +132,7 @@ namespace RegressionTool.Components
                 }
             }
 
-            var totalRecords = new Dictionary<int, bool>();
-            foreach (var x in allComments)
-            {
-                // Gives every record one key across both files. Left numbers are used as-is, and
-                // right-only numbers are shifted past the left file. For example, with RecordCount
-                // 50 and right number 3, the key is 53.
-                var id = x.Item3.HasValue ? x.Item3.Value : leftParser.RecordCount + x.Item4.Value;
-
-                if (totalRecords.ContainsKey(id))
-                {
-                    // A record counts as commented only if every comment entry for it is
-                    // non-empty. One empty entry makes the whole record uncommented.
-                    totalRecords[id] = totalRecords[id] && !string.IsNullOrEmpty(x.Item1);
-                }
-                else
-                {
-                    totalRecords[id] = !string.IsNullOrEmpty(x.Item1);
-                }
-            }
+            var totalRecords = StatusMetrics.CommentedRecords(allComments, leftParser.RecordCount);
 
             this.refreshCommentMetrics(totalRecords);
         }

@@ -278,8 +278,9 @@ namespace RegressionTool.Components
 
             }
 
-            // Comments currently shown in the grid replace the collected ones
-            foreach (var data in ((paramsDataGrid.parametersDataGrid.ItemsSource as IEnumerable<ListItem>)))
+            // Comments currently shown in the grid replace the collected ones; the grid is read
+            // through the dispatcher, as this may run in the background.
+            foreach (var data in System.Windows.Application.Current.Dispatcher.Invoke(() => paramsDataGrid.parametersDataGrid.ItemsSource as IEnumerable<ListItem>))
             {
                 foreach (var item in data.Items.Values.ToList())
                 {
@@ -370,7 +371,7 @@ namespace RegressionTool.Components
                     {
                         // MISSING uses the left profile path, because the field exists only on the
                         // left. Other states prefer the right path and fall back to the left one.
-                        var comment = new Comment(null, null, NamePathType.PATH, partState == DelimitedComparisonMultiRowDialog.PartState.DIFFERENCE ? MismatchType.DIFF : partState == DelimitedComparisonMultiRowDialog.PartState.MISSING ? MismatchType.MISSING : partState == DelimitedComparisonMultiRowDialog.PartState.EXTRA ? MismatchType.EXTRA : partState == DelimitedComparisonMultiRowDialog.PartState.DUPLICATE ? MismatchType.DUPLICATE : MismatchType.NON_UNIQUE_JOIN, partState == DelimitedComparisonMultiRowDialog.PartState.MISSING ? headerItem.LeftHeaderForMismatchesProfile : headerItem.RightHeaderForMismatchesProfile != null ? headerItem.RightHeaderForMismatchesProfile : headerItem.LeftHeaderForMismatchesProfile, string.Empty, string.Empty, originalValue, reportingValue);
+                        var comment = new Comment(null, null, NamePathType.NAME, partState == DelimitedComparisonMultiRowDialog.PartState.DIFFERENCE ? MismatchType.DIFF : partState == DelimitedComparisonMultiRowDialog.PartState.MISSING ? MismatchType.MISSING : partState == DelimitedComparisonMultiRowDialog.PartState.EXTRA ? MismatchType.EXTRA : partState == DelimitedComparisonMultiRowDialog.PartState.DUPLICATE ? MismatchType.DUPLICATE : MismatchType.NON_UNIQUE_JOIN, partState == DelimitedComparisonMultiRowDialog.PartState.MISSING ? headerItem.LeftHeaderForMismatchesProfile : headerItem.RightHeaderForMismatchesProfile != null ? headerItem.RightHeaderForMismatchesProfile : headerItem.LeftHeaderForMismatchesProfile, string.Empty, string.Empty, originalValue, reportingValue);
                         Comment fromProfile = null;
                         if (existing.Comments.TryGetValue(comment, out fromProfile))
                         {

@@ -165,7 +165,11 @@ namespace RegressionTool.Components
             }
             parametersCommentsStatus.ItemsSource = Utils.GetEmptyCommentsStatusView();
             // The status counts read every record, so they are made in the background.
-            asyncWorker.DoWork += (sender, e) => refreshAprExcStatuses();
+            asyncWorker.DoWork += (sender, e) =>
+            {
+                refreshAprExcStatuses();
+                refreshCommentMetrics();
+            };
             asyncWorker.RunWorkerAsync();
         }
 
@@ -204,6 +208,15 @@ namespace RegressionTool.Components
         private void refreshCommentMetrics(Dictionary<int, bool> commentedRecords) => PagedGrid.ShowComments(parametersCommentsStatus, dpCommentStatusWarning, commentedRecords);
 
         private void BtnRefreshMetrics_MouseLeftButtonDown(object sender, MouseButtonEventArgs e) => refreshAprExcStatuses();
+
+        /// <summary>
+        /// Counts the commented records from every comment of the comparison.
+        /// </summary>
+        private void refreshCommentMetrics() => refreshCommentMetrics(StatusMetrics.CommentedRecords(GetAllCommentValues(out _, out _), leftPagedXMLReader.RecordCount));
+
+        private void BtnRefreshCommentMetrics_MouseLeftButtonDown(object sender, MouseButtonEventArgs e) => refreshCommentMetrics();
+
+        private void Hyperlink_Click(object sender, RoutedEventArgs e) => PagedGrid.CommentLinkClick(sender, paramsDataGrid);
 
         /// <summary>
         /// A comment edited in the single-row view makes the comment statistics outdated.

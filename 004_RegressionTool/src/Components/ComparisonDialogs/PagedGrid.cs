@@ -6,6 +6,9 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using System.Windows.Media;
+using System.Windows.Documents;
+using System.Windows.Controls.Primitives;
 using Newtonsoft.Json.Linq;
 using RegressionTool.Components.Helpers;
 using RegressionTool.Components.View;
@@ -277,6 +280,71 @@ namespace RegressionTool.Components.ComparisonDialogs
                 field.DisplayComment = string.IsNullOrEmpty(comment) ? string.Empty : string.Join(":", DateTime.Now.ToString("M/d/yyyy", System.Globalization.CultureInfo.InvariantCulture), comment, SolmeNex.Core.ZenraRel.GetUser());
                 grid.updateCommentStatistic(item, header);
             }
+        }
+
+        /// <summary>
+        /// A comment link of the consolidated comments column closes the menu or popup that holds
+        /// it and scrolls the grid to the linked field of its record.
+        /// </summary>
+        public static void CommentLinkClick(object sender, DataGridView paramsDataGrid)
+        {
+            Hyperlink link = sender as Hyperlink;
+            if (link == null) return;
+            var tag = link.Tag as HeaderItem;
+            ContentPresenter parent = link.TemplatedParent as ContentPresenter;
+            DependencyObject target = parent;
+
+            // Walks up to the ItemsPresenter of the row whose DataContext is a ListItem, then up
+            // again to its popup or context menu so it can be closed before scrolling.
+            while (target != null && VisualTreeHelper.GetParent(target) != null)
+            {
+                target = VisualTreeHelper.GetParent(target);
+                if (target is ItemsPresenter && (target as ItemsPresenter).DataContext is ListItem)
+                {
+                    break;
+                }
+            }
+
+            ItemsPresenter itemsPresenter = target as ItemsPresenter;
+
+            if (itemsPresenter == null) return;
+
+            DependencyObject contentPresenter = itemsPresenter.Parent as Border;
+
+            while (contentPresenter != null && VisualTreeHelper.GetParent(contentPresenter) != null)
+            {
+                contentPresenter = VisualTreeHelper.GetParent(contentPresenter);
+
+                if (contentPresenter is ContentPresenter || contentPresenter is System.Windows.Controls.ContextMenu)
+                {
+                    break;
+                }
+            }
+
+            if (contentPresenter is System.Windows.Controls.ContextMenu)
+            {
+                (contentPresenter as System.Windows.Controls.ContextMenu).IsOpen = false;
+            }
+            else
+            {
+                ContentPresenter current = contentPresenter as ContentPresenter;
+                if (current != null)
+                {
+                    Popup popup = current.Parent as Popup;
+                    if (popup != null)
+                    {
+                        // The presenter is hidden while the popup closes and then shown again.
+                        itemsPresenter.Visibility = Visibility.Hidden;
+                        popup.IsOpen = false;
+                    }
+                }
+
+                itemsPresenter.Visibility = Visibility.Visible;
+            }
+
+            // Last() throws if no column carries the clicked tag. When duplicate tags exist, the last
+            // matching column is used.
+            paramsDataGrid.parametersDataGrid.ScrollIntoView(itemsPresenter.DataContext as ListItem, paramsDataGrid.parametersDataGrid.Columns.Where(x => x.GetValue(DataGridHelper.Tag) as HeaderItem == tag).Last());
         }
 
         /// <summary>

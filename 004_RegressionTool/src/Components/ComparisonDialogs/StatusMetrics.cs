@@ -46,5 +46,33 @@ namespace RegressionTool.Components.ComparisonDialogs
                 new SumParameter(percentageName, string.Format("{0:0.00}", total == 0 ? 0.0 : (double)done / total * 100).Replace(",", ".") + " %")
             };
         }
+
+        /// <summary>
+        /// Record number to "every comment of the record is filled in", from the comments with
+        /// their left and right line numbers.
+        /// </summary>
+        public static Dictionary<int, bool> CommentedRecords(IEnumerable<Tuple<string, HeaderItem, int?, int?>> allComments, int leftRecordCount)
+        {
+            var totalRecords = new Dictionary<int, bool>();
+            foreach (var x in allComments)
+            {
+                // Gives every record one key across both files. Left numbers are used as-is, and
+                // right-only numbers are shifted past the left file. For example, with RecordCount
+                // 50 and right number 3, the key is 53.
+                var id = x.Item3.HasValue ? x.Item3.Value : leftRecordCount + x.Item4.Value;
+
+                if (totalRecords.ContainsKey(id))
+                {
+                    // A record counts as commented only if every comment entry for it is
+                    // non-empty. One empty entry makes the whole record uncommented.
+                    totalRecords[id] = totalRecords[id] && !string.IsNullOrEmpty(x.Item1);
+                }
+                else
+                {
+                    totalRecords[id] = !string.IsNullOrEmpty(x.Item1);
+                }
+            }
+            return totalRecords;
+        }
     }
 }

@@ -118,6 +118,11 @@ namespace RegressionTool.Components.Forms
             dc.DataGridComments.Columns.Clear();
             getColumnsAsView();
             paramsDataGrid.parametersDataGrid.SelectionUnit = DataGridSelectionUnit.FullRow;
+            // The cells' menu is the grid's ScheduleContextMenuTemplate, whose "Delete Comments"
+            // deletes the selected rows.
+            var cellStyle = new Style(typeof(DataGridCell), paramsDataGrid.parametersDataGrid.CellStyle);
+            cellStyle.Setters.Add(new Setter(ContextMenuProperty, new ContextMenu { Template = (ControlTemplate)paramsDataGrid.FindResource("ScheduleContextMenuTemplate") }));
+            paramsDataGrid.parametersDataGrid.CellStyle = cellStyle;
             DataGridBehavior.SetDisplayRowNumber(paramsDataGrid.parametersDataGrid, true);
         }
 
