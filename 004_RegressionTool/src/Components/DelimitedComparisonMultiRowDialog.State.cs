@@ -347,10 +347,7 @@ namespace RegressionTool.Components
             (startWithMismatchesOnly ? (Action)SetDefaultFilter : ClearFilters)();
         }
 
-        /// <summary>
-        /// When the check-out expires its records are checked in.
-        /// </summary>
-        private void OnTimedEvent(object source, System.Timers.ElapsedEventArgs e) => LiveWorksheetCheckOut.Expired(checkOutTimer, expression, CheckInRecords);
+        private void OnTimedEvent(object source, System.Timers.ElapsedEventArgs e) => LiveWorksheetCheckOut.Expired(checkOutTimer, expression, сheckoutExpirationTime, сheckoutConfirmationTime, startCheckOutTimer, CheckInRecords);
 
         private void startCheckOutTimer() => LiveWorksheetCheckOut.StartTimer(checkOutTimer, out сheckoutExpirationTime, out сheckoutConfirmationTime);
 

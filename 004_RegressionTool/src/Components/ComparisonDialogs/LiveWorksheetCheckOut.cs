@@ -372,17 +372,99 @@ namespace RegressionTool.Components.ComparisonDialogs
         }
 
         /// <summary>
-        /// An expired check-out stops its timer, is checked in on the UI thread and the user is told.
+        /// System.Timers.Timer raises this on a thread-pool thread. The timer is stopped first so
+        /// it can't fire again while the prompt is open, and the dialog is shown on the UI thread
+        /// through the dispatcher. The user may extend the check-out or check in now; without an
+        /// answer the records are checked in when the confirmation time runs out.
         /// </summary>
-        public static void Expired(System.Timers.Timer checkOutTimer, Forms.Expression expression, Action<bool> CheckInRecords)
+        public static void Expired(System.Timers.Timer checkOutTimer, Forms.Expression expression, int сheckoutExpirationTime, int сheckoutConfirmationTime, Action startCheckOutTimer, Action<bool> CheckInRecords)
         {
             checkOutTimer.Stop();
-            System.Windows.Application.Current.Dispatcher.Invoke(() =>
+            string path = expression.ExpressionString;
+            System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
             {
-                string expired = expression.ExpressionString;
-                CheckInRecords(false);
-                DialogService.ReportWarning("The check-out on expression '" + expired + "' has expired", "");
-            });
+                TaskDialogInterop.TaskDialogResult tdResult;
+                TaskDialogInterop.TaskDialogOptions options = new TaskDialogInterop.TaskDialogOptions
+                {
+                    Owner = Core.Utils.ActiveWindow,
+                    Title = "Warning",
+                    MainInstruction = "Checkout Expiration",
+                    Content = "The check-out on expression '" + path + "' will expire in "
+                                + (сheckoutConfirmationTime / 1000)
+                                + " seconds.\nClick Extend Checkout to continue editing for "
+                                + (сheckoutExpirationTime / 1000.0) + " additional secondes.\nClick Check In to perform a check-in now.",
+                    CustomButtons = new[] { "  Extend Checkout  ", "Check-In" },
+                    AllowDialogCancellation = false,
+                    MainIcon = TaskDialogInterop.VistaTaskDialogIcon.Warning,
+                    Callback = (dialog, args, callbackData) => taskDialog_Callback(dialog, args, expression, сheckoutExpirationTime, сheckoutConfirmationTime, CheckInRecords),
+                    EnableCallbackTimer = true
+                };
+
+                tdResult = TaskDialogInterop.TaskDialog.Show(options);
+
+                // Custom button indexes follow the CustomButtons array: 0 is Extend Checkout and 1
+                // is Check-In. Any other result leaves the check-out alone.
+                if (tdResult.CustomButtonResult == 0)
+                {
+                    try
+                    {
+                        startCheckOutTimer();
+                    }
+                    catch (Exception exception)
+                    {
+                        DialogService.ReportException("Failed to extend check-out", exception);
+                    }
+                }
+
+                else if (tdResult.CustomButtonResult == 1)
+                {
+                    CheckInRecords(true);
+                }
+            }));
+        }
+
+        /// <summary>
+        /// Runs on every task dialog notification. With EnableCallbackTimer set, Timer
+        /// notifications arrive repeatedly so the countdown text can be refreshed.
+        /// </summary>
+        private static bool taskDialog_Callback(TaskDialogInterop.IActiveTaskDialog dialog, TaskDialogInterop.VistaTaskDialogNotificationArgs args, Forms.Expression expression, int сheckoutExpirationTime, int сheckoutConfirmationTime, Action<bool> CheckInRecords)
+        {
+            bool shouldCancel
+                = false;   // Don't cancel the dialog when the timer gets to zero.
+            switch (args.Notification)
+            {
+                case TaskDialogInterop.VistaTaskDialogNotification.Timer:
+                    // Whole seconds left. For example, with a confirmation time of 30000 ms and 12
+                    // s elapsed, 30 - 12 = 18.
+                    int remainingTime = сheckoutConfirmationTime / 1000 - TimeSpan.FromMilliseconds(args.TimerTickCount).Seconds;
+                    // When one second is left, the dialog is closed through button 1, the records
+                    // are checked in with false, and an expiry warning is shown.
+                    if (remainingTime == 1)
+                    {
+                        System.Windows.Application.Current.Dispatcher.Invoke(new Action(() =>
+                        {
+                            string path = expression.ExpressionString;
+                            ((TaskDialogInterop.TaskDialogViewModel)dialog).NormalButtonCommand.Execute(1);
+                            CheckInRecords(false);
+                            DialogService.ReportWarning("The check-out on expression '" + path + "' has expired", "");
+
+                        }));
+                        // Returning true here, unlike the false default, ends handling for this
+                        // tick once the check-in has been queued.
+                        return true;
+                    }
+                    else
+                        dialog.SetContent(
+                            string.Format("The check-out on expression '" + expression.ExpressionString + "' will expire in "
+                                            + (remainingTime) + " seconds.\nClick Extend Checkout to continue editing for "
+                                            + (сheckoutExpirationTime / 1000.0) + " additional seconds.\nClick Check In to perform a check-in now.")
+                        );
+                    break;
+                default:
+                    // Do nothing
+                    break;
+            }
+            return shouldCancel;
         }
     }
 }
