@@ -206,9 +206,7 @@ namespace RegressionTool.Components
         /// </summary>
         private void NewApplyFilter(ColumnFilter filter)
         {
-            var values = GetColumnValues(filter.ColumnName, filter.ColumnHeaderItem).Where(x => filter.IsFiltered(x.Item1)).ToList();
-            filteredRightRecordIDs = new SortedSet<int>(values.Where(x => x.Item3.HasValue).Select(x => x.Item3.Value - 1));
-            filteredLeftOnlyRecordIDs = new SortedSet<int>(values.Where(x => !x.Item3.HasValue && x.Item2.HasValue).Select(x => x.Item2.Value - 1));
+            PagedGrid.FilterRecords(GetColumnValues(filter.ColumnName, filter.ColumnHeaderItem), filter, out filteredRightRecordIDs, out filteredLeftOnlyRecordIDs);
             filteredLeftOnlyRecordIDsList = filteredLeftOnlyRecordIDs.ToList();
             filteredRightRecordIDsList = filteredRightRecordIDs.ToList();
         }
@@ -222,27 +220,9 @@ namespace RegressionTool.Components
 
         private void AddAndApplyFilterAcrossAllPages(ColumnFilter filter) => PagedGrid.AddAndApplyFilter(FilterAcrossAllPages, filter, ApplyFilterAcrossAllPages, ReapplyAllFilters);
 
-        private void ShowAllValues(ColumnFilterModel model)
-        {
-            ColumnFilter filter = FilterAcrossAllPages.GetColumnFilter(model.GetColumnHeader());
-            foreach (string value in GetColumnValues(model.GetColumnHeader(), model.GetHeaderItem())?.Select(x => x.Item1).Distinct() ?? Enumerable.Empty<string>())
-            {
-                model.AddFilterItem(value, filter == null || filter.FilteredValues.Contains(value), false);
-            }
-        }
+        private void ShowAllValues(ColumnFilterModel model) => PagedGrid.ShowAllValues(FilterAcrossAllPages, model, GetColumnValues(model.GetColumnHeader(), model.GetHeaderItem()));
 
-        /// <summary>
-        /// Shows only the records that need review.
-        /// </summary>
-        private void SetDefaultFilter()
-        {
-            var onlyMismatches = new ColumnFilter(new[] { "Duplicate", "Non-unique join", "Left only", "Right only", "Unmatched", "Matched within tolerance" }, "Status");
-            FilterAcrossAllPages.ClearFilters();
-            paramsDataGrid.PreparationForFiltering();
-            paramsDataGrid.ColumnsWithFilters["Status"] = FilterType.AcrossAllPages;
-            FilterAcrossAllPages.AddFilter(onlyMismatches);
-            ApplyFilterAcrossAllPages(onlyMismatches);
-        }
+        private void SetDefaultFilter() => PagedGrid.SetDefaultFilter(paramsDataGrid, FilterAcrossAllPages, ApplyFilterAcrossAllPages);
 
         public void ClearFilters()
         {
@@ -344,6 +324,8 @@ namespace RegressionTool.Components
         public void ViewChanged()
         {
             startWithMismatchesOnly = GlobalConfigs.toolbarInfo.IsMismatchesOnly;
+            // The default filter reads the statuses of all records.
+            ResetFilteredRecords();
             (startWithMismatchesOnly ? (Action)SetDefaultFilter : ClearFilters)();
         }
 

@@ -96,13 +96,9 @@ namespace RegressionTool.Components
                     leftOnlyRecordsIDs.Add(i);
                 }
             }
-            filteredLeftOnlyRecordIDs = new SortedSet<int>(leftOnlyRecordsIDs);
-            filteredRightRecordIDs = new SortedSet<int>(Enumerable.Range(rightHeaderRowsCount, Math.Max(0, rightParser.RecordCount - rightFooterRowsCount - rightHeaderRowsCount)));
-            filteredLeftOnlyRecordIDsList = filteredLeftOnlyRecordIDs.ToList();
-            filteredRightRecordIDsList = filteredRightRecordIDs.ToList();
-            CalculateNumberOfPages();
             System.Windows.Data.BindingOperations.SetBinding(paramsDataGrid.parametersDataGrid, ItemsControl.ItemsSourceProperty, new System.Windows.Data.Binding("ListItems") { Source = dc.DataGridMultiRowModel });
-            BuildViewForPage(0);
+            // Mismatches Only starts with the default filter, Full with every record.
+            ViewChanged(startWithMismatchesOnly);
             parametersCommentsStatus.ItemsSource = Utils.GetEmptyCommentsStatusView();
             // The status counts read every record, so they are made in the background.
             asyncWorker.DoWork += (sender, e) =>
@@ -130,7 +126,106 @@ namespace RegressionTool.Components
 
         public IEnumerable<string> GetAvailableValuesForColumn(string columnName, HeaderItem headerItem) => GetAllPKValues(headerItem);
 
-        public void ViewChanged() => startWithMismatchesOnly = GlobalConfigs.toolbarInfo.IsMismatchesOnly;
+        public void ViewChanged() => ViewChanged(GlobalConfigs.toolbarInfo.IsMismatchesOnly);
+
+        private void ViewChanged(bool mismatchesOnly)
+        {
+            startWithMismatchesOnly = mismatchesOnly;
+            // The default filter reads the statuses of all records.
+            ResetFilteredRecords();
+            (startWithMismatchesOnly ? (Action)SetDefaultFilter : ClearFilters)();
+        }
+
+        /// <summary>
+        /// Without filters: every left-only record and every right data record (header and footer
+        /// rows excluded).
+        /// </summary>
+        private void ResetFilteredRecords()
+        {
+            filteredLeftOnlyRecordIDs = new SortedSet<int>(leftOnlyRecordsIDs);
+            filteredRightRecordIDs = new SortedSet<int>(Enumerable.Range(rightHeaderRowsCount, Math.Max(0, rightParser.RecordCount - rightFooterRowsCount - rightHeaderRowsCount)));
+            filteredLeftOnlyRecordIDsList = filteredLeftOnlyRecordIDs.ToList();
+            filteredRightRecordIDsList = filteredRightRecordIDs.ToList();
+        }
+
+        private void NewApplyFilter(ColumnFilter filter)
+        {
+            PagedGrid.FilterRecords(GetColumnValues(filter.ColumnName, filter.ColumnHeaderItem), filter, out filteredRightRecordIDs, out filteredLeftOnlyRecordIDs);
+            filteredLeftOnlyRecordIDsList = filteredLeftOnlyRecordIDs.ToList();
+            filteredRightRecordIDsList = filteredRightRecordIDs.ToList();
+        }
+
+        private void ApplyFilterAcrossAllPages(ColumnFilter filter)
+        {
+            NewApplyFilter(filter);
+            CalculateNumberOfPages();
+            BuildViewForPage(0);
+        }
+
+        private void AddAndApplyFilterAcrossAllPages(ColumnFilter filter) => PagedGrid.AddAndApplyFilter(FilterAcrossAllPages, filter, ApplyFilterAcrossAllPages, ReapplyAllFilters);
+
+        private void ShowAllValues(ColumnFilterModel model) => PagedGrid.ShowAllValues(FilterAcrossAllPages, model, GetColumnValues(model.GetColumnHeader(), model.GetHeaderItem()));
+
+        private void SetDefaultFilter() => PagedGrid.SetDefaultFilter(paramsDataGrid, FilterAcrossAllPages, ApplyFilterAcrossAllPages);
+
+        public void ClearFilters()
+        {
+            ResetFilteredRecords();
+            CalculateNumberOfPages();
+            BuildViewForPage(0);
+            FilterAcrossAllPages.ClearFilters();
+        }
+
+        /// <summary>
+        /// Applies every remaining filter again, starting from all records.
+        /// </summary>
+        private void ReapplyAllFilters()
+        {
+            ResetFilteredRecords();
+            foreach (ColumnFilter filter in FilterAcrossAllPages.Filters)
+            {
+                NewApplyFilter(filter);
+            }
+            CalculateNumberOfPages();
+            BuildViewForPage(0);
+        }
+
+        public void RemoveFilterAcrossAllPages(ColumnFilterModel model) => PagedGrid.RemoveFilterAcrossAllPages(paramsDataGrid, FilterAcrossAllPages, model, ClearFilter);
+
+        public bool ClearFilter(string columnName) => PagedGrid.ClearFilter(FilterAcrossAllPages, columnName, ReapplyAllFilters, ClearFilters);
+
+        private List<Tuple<string, int?, int?>> GetColumnValues(string columnName, HeaderItem headerItem)
+        {
+            switch (columnName)
+            {
+                case "Status": return GetStatusValues();
+                case "L Row#": return GetLeftRowValues();
+                case "R Row#": return GetRightRowValues();
+                case "Exception Status": return GetApprovalStatusValues(GetExceptionStatus);
+                case "Approval Status": return GetApprovalStatusValues();
+            }
+            return columnName.StartsWith("LEFT") ? GetLeftValues(headerItem) : columnName.StartsWith("RIGHT") ? GetRightValues(headerItem)
+                : columnName.StartsWith("DIFF") ? GetDiffValues(headerItem) : columnName.StartsWith("Comment") ? GetCommentValues(headerItem)
+                : columnName.StartsWith("PK") ? GetPKValues(headerItem) : null;
+        }
+
+        /// <summary>
+        /// The Status column of every filtered record, as BuildItems gives it: a right record with
+        /// a difference of the whole record is right only.
+        /// </summary>
+        private List<Tuple<string, int?, int?>> GetStatusValues()
+        {
+            var list = filteredLeftOnlyRecordIDsList.Select(id => Tuple.Create(leftDuplicateRecordsIDs.Contains(id) ? "Duplicate" : leftNonUniqueJoins.Contains(id) ? "Non-unique join" : "Left only", (int?)(id + 1), (int?)null)).ToList();
+            foreach (int id in filteredRightRecordIDsList)
+            {
+                bool hasDifference = diffsByPath.ContainsKey(id.ToString());
+                int? leftLine = !hasDifference && lineMappingPresents && lineMappings.ContainsKey(id) ? (int?)(lineMappings[id] + 1) : null;
+                string status = rightDuplicateRecordsIDs.Contains(id) ? "Duplicate" : rightNonUniqueJoins.Contains(id) ? "Non-unique join" : hasDifference ? "Right only"
+                    : !calculateStatusInOldWay && unmatchedRecordsIDs.Contains(id) ? "Unmatched" : !calculateStatusInOldWay && matchedWithinToleranceRecordsIDs.Contains(id) ? "Matched within tolerance" : "Matched";
+                list.Add(Tuple.Create(status, leftLine, (int?)(id + 1)));
+            }
+            return list;
+        }
 
         private void refreshAprExcStatuses() => PagedGrid.ShowStatuses(parametersExceptionStatus, parametersApprovalStatus, dpExcAprStatusWarning, ref allExceptionStatusRecords, ref allApprovalStatusRecords, GetExceptionStatusOnlyUnmatchedRecords, GetApprovalStatusValuesOnlyUnmatchedRecords);
 

@@ -160,8 +160,9 @@ namespace RegressionTool.Components
         #endregion
         #region Approval Status
         //Approval Status as multiple key for pks
-        private List<Tuple<string, int?, int?>> GetApprovalStatusValues()
+        private List<Tuple<string, int?, int?>> GetApprovalStatusValues(Func<SortedDictionary<HeaderItem, string>, string> getStatus = null)
         {
+            getStatus = getStatus ?? GetApprovalStatus;
             List<HeaderItem> headerItems = getPKHeadersList();
             List<Tuple<string, int?, int?>> approvalStatusValues = new List<Tuple<string, int?, int?>>();
             string value = string.Empty;
@@ -186,7 +187,7 @@ namespace RegressionTool.Components
                     headerValueDictionary.Add(leftHeader, value);
                 }
 
-                approvalStatus = GetApprovalStatus(headerValueDictionary);
+                approvalStatus = getStatus(headerValueDictionary);
                 approvalStatusValues.Add(new Tuple<string, int?, int?>(approvalStatus, leftIndex + 1, null));
             }
 
@@ -217,7 +218,7 @@ namespace RegressionTool.Components
                     headerValueDictionary.Add(headerItem, value);
                 }
 
-                approvalStatus = GetApprovalStatus(headerValueDictionary);
+                approvalStatus = getStatus(headerValueDictionary);
                 approvalStatusValues.Add(new Tuple<string, int?, int?>(approvalStatus, mappedLeftRecordIndex, rightIndex + 1));
 
             }

@@ -173,6 +173,43 @@ namespace RegressionTool.Components.ComparisonDialogs
         }
 
         /// <summary>
+        /// The records whose value in the filter's column passes it: a right record by its right
+        /// line, a left-only record by its left line (values hold the value, left and right line).
+        /// </summary>
+        public static void FilterRecords(IEnumerable<Tuple<string, int?, int?>> values, ColumnFilter filter, out SortedSet<int> rightRecordIDs, out SortedSet<int> leftOnlyRecordIDs)
+        {
+            var passed = values.Where(x => filter.IsFiltered(x.Item1)).ToList();
+            rightRecordIDs = new SortedSet<int>(passed.Where(x => x.Item3.HasValue).Select(x => x.Item3.Value - 1));
+            leftOnlyRecordIDs = new SortedSet<int>(passed.Where(x => !x.Item3.HasValue && x.Item2.HasValue).Select(x => x.Item2.Value - 1));
+        }
+
+        /// <summary>
+        /// Offers every value of the column across all pages, checked when the column's filter
+        /// keeps it or the column has none.
+        /// </summary>
+        public static void ShowAllValues(MultiColumnFilter filters, ColumnFilterModel model, IEnumerable<Tuple<string, int?, int?>> values)
+        {
+            ColumnFilter filter = filters.GetColumnFilter(model.GetColumnHeader());
+            foreach (string value in values?.Select(x => x.Item1).Distinct() ?? Enumerable.Empty<string>())
+            {
+                model.AddFilterItem(value, filter == null || filter.FilteredValues.Contains(value), false);
+            }
+        }
+
+        /// <summary>
+        /// Shows only the records that need review, through a Status filter across all pages.
+        /// </summary>
+        public static void SetDefaultFilter(DataGridView grid, MultiColumnFilter filters, Action<ColumnFilter> applyFilter)
+        {
+            var onlyMismatches = new ColumnFilter(new[] { "Duplicate", "Non-unique join", "Left only", "Right only", "Unmatched", "Matched within tolerance" }, "Status");
+            filters.ClearFilters();
+            grid.PreparationForFiltering();
+            grid.ColumnsWithFilters["Status"] = FilterType.AcrossAllPages;
+            filters.AddFilter(onlyMismatches);
+            applyFilter(onlyMismatches);
+        }
+
+        /// <summary>
         /// Drops the column's filter across all pages once all its values are checked. When the
         /// saved filter already accepts every checked value only the filter goes; otherwise the
         /// records are computed again through clearFilter.
