@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml;
@@ -49,6 +50,20 @@ namespace RegressionTool.Tests
 
             Assert.Equal(new[] { "reapply", "show all" }, calls.Skip(3));
             Assert.True(filters.IsEmpty);
+        }
+
+        // The comment statistics of the paged dialogs: a record counts as commented only when
+        // every comment of it is filled in; a right-only record is numbered after the left file.
+        [Fact]
+        public void CommentStatisticsCountARecordOnlyWhenAllItsCommentsAreFilledIn()
+        {
+            var comments = new[]
+            {
+                Tuple.Create("checked", (HeaderItem)null, (int?)1, (int?)null), Tuple.Create("", (HeaderItem)null, (int?)1, (int?)null),
+                Tuple.Create("checked", (HeaderItem)null, (int?)2, (int?)5), Tuple.Create("checked", (HeaderItem)null, (int?)null, (int?)3)
+            };
+
+            Assert.Equal(new Dictionary<int, bool> { { 1, false }, { 2, true }, { 13, true } }, StatusMetrics.CommentedRecords(comments, 10));
         }
 
         [Fact]
