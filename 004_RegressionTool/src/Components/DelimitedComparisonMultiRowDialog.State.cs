@@ -148,6 +148,44 @@ namespace RegressionTool.Components
             return items;
         }
 
+        private void FirstPageClick(object sender, RoutedEventArgs e) => PagedGrid.GoToPage(paramsDataGrid, 0, leftPagesCount + rightPagesCount, BuildViewForPage);
+
+        private void PrevPageClick(object sender, RoutedEventArgs e) => PagedGrid.GoToPage(paramsDataGrid, curPageNumber - 1, leftPagesCount + rightPagesCount, BuildViewForPage);
+
+        private void NextPageClick(object sender, RoutedEventArgs e) => PagedGrid.GoToPage(paramsDataGrid, curPageNumber + 1, leftPagesCount + rightPagesCount, BuildViewForPage);
+
+        private void LastPageClick(object sender, RoutedEventArgs e) => PagedGrid.GoToPage(paramsDataGrid, leftPagesCount + rightPagesCount - 1, leftPagesCount + rightPagesCount, BuildViewForPage);
+
+        private void GoToPage_Click(object sender, RoutedEventArgs e) => PagedGrid.ChooseNumber(curPageNumber + 1, leftPagesCount + rightPagesCount, "PageNumber", page => PagedGrid.GoToPage(paramsDataGrid, page - 1, leftPagesCount + rightPagesCount, BuildViewForPage));
+
+        /// <summary>
+        /// A new page size counts the pages again and starts at the first page.
+        /// </summary>
+        private void DynamicPageSize_Click(object sender, RoutedEventArgs e) => PagedGrid.ChooseNumber(RECORDS_PER_PAGE, 0, "PerPage", perPage =>
+        {
+            if (DialogService.YesNoDialogResult("Changing a number of records per page can be time consuming.\nDo you want to proceed?", "Confirmation", TaskDialogInterop.VistaTaskDialogIcon.Warning))
+            {
+                paramsDataGrid.ClearFiltersForCurrentPage(false);
+                RECORDS_PER_PAGE = perPage;
+                CalculateNumberOfPages();
+                BuildViewForPage(0);
+                LabelPerPage.Content = "Per page: " + perPage;
+            }
+        });
+
+        private void OpenSingleRowView(object sender, System.Windows.Input.MouseButtonEventArgs e) => PagedGrid.OpenSingleRowView(sender, e, paramsDataGrid, item => PagedGrid.OpenSingleRow(item, comparisonID, paramsDataGrid, currentProfile, onApplyClicked, updateCommentStatus, checkOutRecord));
+
+        private void paramsDataGrid_DG_OnCheckInAllCheckedOutRecords() => CheckInRecords(checkInInBackground: true);
+
+        /// <summary>
+        /// "Refresh Comparison Data" takes the latest profile and shows the page again with it.
+        /// </summary>
+        private void RefreshComparisonData()
+        {
+            onApplyLatestProfile?.Invoke(comparisonID, ref currentProfile);
+            BuildViewForPage(curPageNumber);
+        }
+
         private void CalculateNumberOfPages() => PageLayout.CalculateNumberOfPages(filteredLeftOnlyRecordIDs.Count, filteredRightRecordIDs.Count, RECORDS_PER_PAGE, out leftPagesCount, out rightPagesCount, out leftLastPageNumberOfRecords);
 
         /// <summary>
@@ -168,9 +206,7 @@ namespace RegressionTool.Components
         /// </summary>
         private void NewApplyFilter(ColumnFilter filter)
         {
-            var values = GetColumnValues(filter.ColumnName, filter.ColumnHeaderItem).Where(x => filter.IsFiltered(x.Item1)).ToList();
-            filteredRightRecordIDs = new SortedSet<int>(values.Where(x => x.Item3.HasValue).Select(x => x.Item3.Value - 1));
-            filteredLeftOnlyRecordIDs = new SortedSet<int>(values.Where(x => !x.Item3.HasValue && x.Item2.HasValue).Select(x => x.Item2.Value - 1));
+            PagedGrid.FilterRecords(GetColumnValues(filter.ColumnName, filter.ColumnHeaderItem), filter, out filteredRightRecordIDs, out filteredLeftOnlyRecordIDs);
             filteredLeftOnlyRecordIDsList = filteredLeftOnlyRecordIDs.ToList();
             filteredRightRecordIDsList = filteredRightRecordIDs.ToList();
         }
@@ -182,27 +218,11 @@ namespace RegressionTool.Components
             BuildViewForPage(0);
         }
 
-        private void ShowAllValues(ColumnFilterModel model)
-        {
-            ColumnFilter filter = FilterAcrossAllPages.GetColumnFilter(model.GetColumnHeader());
-            foreach (string value in GetColumnValues(model.GetColumnHeader(), model.GetHeaderItem())?.Select(x => x.Item1).Distinct() ?? Enumerable.Empty<string>())
-            {
-                model.AddFilterItem(value, filter == null || filter.FilteredValues.Contains(value), false);
-            }
-        }
+        private void AddAndApplyFilterAcrossAllPages(ColumnFilter filter) => PagedGrid.AddAndApplyFilter(FilterAcrossAllPages, filter, ApplyFilterAcrossAllPages, ReapplyAllFilters);
 
-        /// <summary>
-        /// Shows only the records that need review.
-        /// </summary>
-        private void SetDefaultFilter()
-        {
-            var onlyMismatches = new ColumnFilter(new[] { "Duplicate", "Non-unique join", "Left only", "Right only", "Unmatched", "Matched within tolerance" }, "Status");
-            FilterAcrossAllPages.ClearFilters();
-            paramsDataGrid.PreparationForFiltering();
-            paramsDataGrid.ColumnsWithFilters["Status"] = FilterType.AcrossAllPages;
-            FilterAcrossAllPages.AddFilter(onlyMismatches);
-            ApplyFilterAcrossAllPages(onlyMismatches);
-        }
+        private void ShowAllValues(ColumnFilterModel model) => PagedGrid.ShowAllValues(FilterAcrossAllPages, model, GetColumnValues(model.GetColumnHeader(), model.GetHeaderItem()));
+
+        private void SetDefaultFilter() => PagedGrid.SetDefaultFilter(paramsDataGrid, FilterAcrossAllPages, ApplyFilterAcrossAllPages);
 
         public void ClearFilters()
         {
@@ -297,18 +317,19 @@ namespace RegressionTool.Components
 
         public DataGridView FindDataGridView() => paramsDataGrid;
 
+        private void CopyCommentAcrossColumn(object sender, RoutedEventArgs e) => PagedGrid.CopyCommentAcrossColumn(sender, paramsDataGrid);
+
         public IEnumerable<string> GetAvailableValuesForColumn(string columnName, HeaderItem headerItem) => GetAllPKValues(headerItem);
 
         public void ViewChanged()
         {
             startWithMismatchesOnly = GlobalConfigs.toolbarInfo.IsMismatchesOnly;
+            // The default filter reads the statuses of all records.
+            ResetFilteredRecords();
             (startWithMismatchesOnly ? (Action)SetDefaultFilter : ClearFilters)();
         }
 
-        /// <summary>
-        /// When the check-out expires its records are checked in.
-        /// </summary>
-        private void OnTimedEvent(object source, System.Timers.ElapsedEventArgs e) => LiveWorksheetCheckOut.Expired(checkOutTimer, expression, CheckInRecords);
+        private void OnTimedEvent(object source, System.Timers.ElapsedEventArgs e) => LiveWorksheetCheckOut.Expired(checkOutTimer, expression, сheckoutExpirationTime, сheckoutConfirmationTime, startCheckOutTimer, CheckInRecords);
 
         private void startCheckOutTimer() => LiveWorksheetCheckOut.StartTimer(checkOutTimer, out сheckoutExpirationTime, out сheckoutConfirmationTime);
 

@@ -96,16 +96,16 @@ namespace RegressionTool.Components
                     leftOnlyRecordsIDs.Add(i);
                 }
             }
-            filteredLeftOnlyRecordIDs = new SortedSet<int>(leftOnlyRecordsIDs);
-            filteredRightRecordIDs = new SortedSet<int>(Enumerable.Range(rightHeaderRowsCount, Math.Max(0, rightParser.RecordCount - rightFooterRowsCount - rightHeaderRowsCount)));
-            filteredLeftOnlyRecordIDsList = filteredLeftOnlyRecordIDs.ToList();
-            filteredRightRecordIDsList = filteredRightRecordIDs.ToList();
-            CalculateNumberOfPages();
             System.Windows.Data.BindingOperations.SetBinding(paramsDataGrid.parametersDataGrid, ItemsControl.ItemsSourceProperty, new System.Windows.Data.Binding("ListItems") { Source = dc.DataGridMultiRowModel });
-            BuildViewForPage(0);
+            // Mismatches Only starts with the default filter, Full with every record.
+            ViewChanged(startWithMismatchesOnly);
             parametersCommentsStatus.ItemsSource = Utils.GetEmptyCommentsStatusView();
             // The status counts read every record, so they are made in the background.
-            asyncWorker.DoWork += (sender, e) => refreshAprExcStatuses();
+            asyncWorker.DoWork += (sender, e) =>
+            {
+                refreshAprExcStatuses();
+                refreshCommentMetrics();
+            };
             asyncWorker.RunWorkerAsync();
         }
 
@@ -122,9 +122,110 @@ namespace RegressionTool.Components
 
         public DataGridView FindDataGridView() => paramsDataGrid;
 
+        private void CopyCommentAcrossColumn(object sender, RoutedEventArgs e) => PagedGrid.CopyCommentAcrossColumn(sender, paramsDataGrid);
+
         public IEnumerable<string> GetAvailableValuesForColumn(string columnName, HeaderItem headerItem) => GetAllPKValues(headerItem);
 
-        public void ViewChanged() => startWithMismatchesOnly = GlobalConfigs.toolbarInfo.IsMismatchesOnly;
+        public void ViewChanged() => ViewChanged(GlobalConfigs.toolbarInfo.IsMismatchesOnly);
+
+        private void ViewChanged(bool mismatchesOnly)
+        {
+            startWithMismatchesOnly = mismatchesOnly;
+            // The default filter reads the statuses of all records.
+            ResetFilteredRecords();
+            (startWithMismatchesOnly ? (Action)SetDefaultFilter : ClearFilters)();
+        }
+
+        /// <summary>
+        /// Without filters: every left-only record and every right data record (header and footer
+        /// rows excluded).
+        /// </summary>
+        private void ResetFilteredRecords()
+        {
+            filteredLeftOnlyRecordIDs = new SortedSet<int>(leftOnlyRecordsIDs);
+            filteredRightRecordIDs = new SortedSet<int>(Enumerable.Range(rightHeaderRowsCount, Math.Max(0, rightParser.RecordCount - rightFooterRowsCount - rightHeaderRowsCount)));
+            filteredLeftOnlyRecordIDsList = filteredLeftOnlyRecordIDs.ToList();
+            filteredRightRecordIDsList = filteredRightRecordIDs.ToList();
+        }
+
+        private void NewApplyFilter(ColumnFilter filter)
+        {
+            PagedGrid.FilterRecords(GetColumnValues(filter.ColumnName, filter.ColumnHeaderItem), filter, out filteredRightRecordIDs, out filteredLeftOnlyRecordIDs);
+            filteredLeftOnlyRecordIDsList = filteredLeftOnlyRecordIDs.ToList();
+            filteredRightRecordIDsList = filteredRightRecordIDs.ToList();
+        }
+
+        private void ApplyFilterAcrossAllPages(ColumnFilter filter)
+        {
+            NewApplyFilter(filter);
+            CalculateNumberOfPages();
+            BuildViewForPage(0);
+        }
+
+        private void AddAndApplyFilterAcrossAllPages(ColumnFilter filter) => PagedGrid.AddAndApplyFilter(FilterAcrossAllPages, filter, ApplyFilterAcrossAllPages, ReapplyAllFilters);
+
+        private void ShowAllValues(ColumnFilterModel model) => PagedGrid.ShowAllValues(FilterAcrossAllPages, model, GetColumnValues(model.GetColumnHeader(), model.GetHeaderItem()));
+
+        private void SetDefaultFilter() => PagedGrid.SetDefaultFilter(paramsDataGrid, FilterAcrossAllPages, ApplyFilterAcrossAllPages);
+
+        public void ClearFilters()
+        {
+            ResetFilteredRecords();
+            CalculateNumberOfPages();
+            BuildViewForPage(0);
+            FilterAcrossAllPages.ClearFilters();
+        }
+
+        /// <summary>
+        /// Applies every remaining filter again, starting from all records.
+        /// </summary>
+        private void ReapplyAllFilters()
+        {
+            ResetFilteredRecords();
+            foreach (ColumnFilter filter in FilterAcrossAllPages.Filters)
+            {
+                NewApplyFilter(filter);
+            }
+            CalculateNumberOfPages();
+            BuildViewForPage(0);
+        }
+
+        public void RemoveFilterAcrossAllPages(ColumnFilterModel model) => PagedGrid.RemoveFilterAcrossAllPages(paramsDataGrid, FilterAcrossAllPages, model, ClearFilter);
+
+        public bool ClearFilter(string columnName) => PagedGrid.ClearFilter(FilterAcrossAllPages, columnName, ReapplyAllFilters, ClearFilters);
+
+        private List<Tuple<string, int?, int?>> GetColumnValues(string columnName, HeaderItem headerItem)
+        {
+            switch (columnName)
+            {
+                case "Status": return GetStatusValues();
+                case "L Row#": return GetLeftRowValues();
+                case "R Row#": return GetRightRowValues();
+                case "Exception Status": return GetApprovalStatusValues(GetExceptionStatus);
+                case "Approval Status": return GetApprovalStatusValues();
+            }
+            return columnName.StartsWith("LEFT") ? GetLeftValues(headerItem) : columnName.StartsWith("RIGHT") ? GetRightValues(headerItem)
+                : columnName.StartsWith("DIFF") ? GetDiffValues(headerItem) : columnName.StartsWith("Comment") ? GetCommentValues(headerItem)
+                : columnName.StartsWith("PK") ? GetPKValues(headerItem) : null;
+        }
+
+        /// <summary>
+        /// The Status column of every filtered record, as BuildItems gives it: a right record with
+        /// a difference of the whole record is right only.
+        /// </summary>
+        private List<Tuple<string, int?, int?>> GetStatusValues()
+        {
+            var list = filteredLeftOnlyRecordIDsList.Select(id => Tuple.Create(leftDuplicateRecordsIDs.Contains(id) ? "Duplicate" : leftNonUniqueJoins.Contains(id) ? "Non-unique join" : "Left only", (int?)(id + 1), (int?)null)).ToList();
+            foreach (int id in filteredRightRecordIDsList)
+            {
+                bool hasDifference = diffsByPath.ContainsKey(id.ToString());
+                int? leftLine = !hasDifference && lineMappingPresents && lineMappings.ContainsKey(id) ? (int?)(lineMappings[id] + 1) : null;
+                string status = rightDuplicateRecordsIDs.Contains(id) ? "Duplicate" : rightNonUniqueJoins.Contains(id) ? "Non-unique join" : hasDifference ? "Right only"
+                    : !calculateStatusInOldWay && unmatchedRecordsIDs.Contains(id) ? "Unmatched" : !calculateStatusInOldWay && matchedWithinToleranceRecordsIDs.Contains(id) ? "Matched within tolerance" : "Matched";
+                list.Add(Tuple.Create(status, leftLine, (int?)(id + 1)));
+            }
+            return list;
+        }
 
         private void refreshAprExcStatuses() => PagedGrid.ShowStatuses(parametersExceptionStatus, parametersApprovalStatus, dpExcAprStatusWarning, ref allExceptionStatusRecords, ref allApprovalStatusRecords, GetExceptionStatusOnlyUnmatchedRecords, GetApprovalStatusValuesOnlyUnmatchedRecords);
 
@@ -133,14 +234,20 @@ namespace RegressionTool.Components
         private void BtnRefreshMetrics_MouseLeftButtonDown(object sender, MouseButtonEventArgs e) => refreshAprExcStatuses();
 
         /// <summary>
+        /// Counts the commented records from every comment of the comparison.
+        /// </summary>
+        private void refreshCommentMetrics() => refreshCommentMetrics(StatusMetrics.CommentedRecords(GetAllCommentValues(out _, out _), leftParser.RecordCount));
+
+        private void BtnRefreshCommentMetrics_MouseLeftButtonDown(object sender, MouseButtonEventArgs e) => refreshCommentMetrics();
+
+        private void Hyperlink_Click(object sender, RoutedEventArgs e) => PagedGrid.CommentLinkClick(sender, paramsDataGrid);
+
+        /// <summary>
         /// A comment edited in the single-row view makes the comment statistics outdated.
         /// </summary>
         public void updateCommentStatus(ListItem itm, HeaderItem header) => PagedGrid.MarkCommentsOutdated(ref isOutdated, dpCommentStatusWarning);
 
-        /// <summary>
-        /// When the check-out expires its records are checked in.
-        /// </summary>
-        private void OnTimedEvent(object source, System.Timers.ElapsedEventArgs e) => LiveWorksheetCheckOut.Expired(checkOutTimer, expression, CheckInRecords);
+        private void OnTimedEvent(object source, System.Timers.ElapsedEventArgs e) => LiveWorksheetCheckOut.Expired(checkOutTimer, expression, сheckoutExpirationTime, сheckoutConfirmationTime, startCheckOutTimer, CheckInRecords);
 
         private void startCheckOutTimer() => LiveWorksheetCheckOut.StartTimer(checkOutTimer, out сheckoutExpirationTime, out сheckoutConfirmationTime);
 

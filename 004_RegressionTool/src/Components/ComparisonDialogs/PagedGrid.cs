@@ -5,6 +5,10 @@ using System.ComponentModel;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Media;
+using System.Windows.Documents;
+using System.Windows.Controls.Primitives;
 using Newtonsoft.Json.Linq;
 using RegressionTool.Components.Helpers;
 using RegressionTool.Components.View;
@@ -150,6 +154,62 @@ namespace RegressionTool.Components.ComparisonDialogs
         }
 
         /// <summary>
+        /// Keeps a filter picked in the grid among the filters across all pages. A filter on a new
+        /// column narrows the records already filtered; one replacing its column's earlier filter
+        /// makes every filter run again, because the old one has already removed records.
+        /// </summary>
+        public static void AddAndApplyFilter(MultiColumnFilter filters, ColumnFilter filter, Action<ColumnFilter> applyFilter, Action reapplyAllFilters)
+        {
+            bool replace = filters.ContainsFilter(filter.ColumnName);
+            filters.AddFilter(filter, replace);
+            if (replace)
+            {
+                reapplyAllFilters();
+            }
+            else
+            {
+                applyFilter(filter);
+            }
+        }
+
+        /// <summary>
+        /// The records whose value in the filter's column passes it: a right record by its right
+        /// line, a left-only record by its left line (values hold the value, left and right line).
+        /// </summary>
+        public static void FilterRecords(IEnumerable<Tuple<string, int?, int?>> values, ColumnFilter filter, out SortedSet<int> rightRecordIDs, out SortedSet<int> leftOnlyRecordIDs)
+        {
+            var passed = values.Where(x => filter.IsFiltered(x.Item1)).ToList();
+            rightRecordIDs = new SortedSet<int>(passed.Where(x => x.Item3.HasValue).Select(x => x.Item3.Value - 1));
+            leftOnlyRecordIDs = new SortedSet<int>(passed.Where(x => !x.Item3.HasValue && x.Item2.HasValue).Select(x => x.Item2.Value - 1));
+        }
+
+        /// <summary>
+        /// Offers every value of the column across all pages, checked when the column's filter
+        /// keeps it or the column has none.
+        /// </summary>
+        public static void ShowAllValues(MultiColumnFilter filters, ColumnFilterModel model, IEnumerable<Tuple<string, int?, int?>> values)
+        {
+            ColumnFilter filter = filters.GetColumnFilter(model.GetColumnHeader());
+            foreach (string value in values?.Select(x => x.Item1).Distinct() ?? Enumerable.Empty<string>())
+            {
+                model.AddFilterItem(value, filter == null || filter.FilteredValues.Contains(value), false);
+            }
+        }
+
+        /// <summary>
+        /// Shows only the records that need review, through a Status filter across all pages.
+        /// </summary>
+        public static void SetDefaultFilter(DataGridView grid, MultiColumnFilter filters, Action<ColumnFilter> applyFilter)
+        {
+            var onlyMismatches = new ColumnFilter(new[] { "Duplicate", "Non-unique join", "Left only", "Right only", "Unmatched", "Matched within tolerance" }, "Status");
+            filters.ClearFilters();
+            grid.PreparationForFiltering();
+            grid.ColumnsWithFilters["Status"] = FilterType.AcrossAllPages;
+            filters.AddFilter(onlyMismatches);
+            applyFilter(onlyMismatches);
+        }
+
+        /// <summary>
         /// Drops the column's filter across all pages once all its values are checked. When the
         /// saved filter already accepts every checked value only the filter goes; otherwise the
         /// records are computed again through clearFilter.
@@ -195,6 +255,201 @@ namespace RegressionTool.Components.ComparisonDialogs
         {
             isOutdated = true;
             warning.Visibility = Visibility.Visible;
+        }
+
+        /// <summary>
+        /// Shows the given page after the page's own filters are cleared; a page before the first
+        /// or past the last is only reported.
+        /// </summary>
+        public static void GoToPage(DataGridView grid, int pageNumber, int pagesCount, Action<int> buildViewForPage)
+        {
+            if (pageNumber < 0 || pageNumber >= pagesCount)
+            {
+                DialogService.ShowInfo(pageNumber < 0 ? "First page reached" : "Last page reached");
+                return;
+            }
+            grid.ClearFiltersForCurrentPage(false);
+            buildViewForPage(pageNumber);
+        }
+
+        /// <summary>
+        /// Asks for a number in the page chooser: a page (1-based, up to maximum) in the
+        /// "PageNumber" mode, the records per page in the "PerPage" mode.
+        /// </summary>
+        public static void ChooseNumber(int currentNumber, int maximum, string mode, Action<int> chosen)
+        {
+            var control = new GoToPageControl(currentNumber, maximum, mode);
+            control.PageWasSelected += (s, arg) => chosen(arg.ChooseNumber);
+            SolmeNex.Core.PopupGlobalChildWindow.Show(GlobalConfigs.mainWindow, new SolmeNex.Core.PopupShowConfig
+            {
+                caption = mode == "PerPage" ? "Change Number of Records per Page" : "Go to Page",
+                content = control,
+                isResizable = false,
+                isMovable = false,
+                isAlwaysInCenter = true,
+                isWithScroller = false,
+                initialHeight = 170,
+                initialWidth = 320,
+            });
+        }
+
+        /// <summary>
+        /// "Copy Comment across Column" of a comment cell: its comment goes to the same column of
+        /// every other record on the page that differs there (every record that is a duplicate or
+        /// a non-unique join); an empty comment clears theirs.
+        /// </summary>
+        public static void CopyCommentAcrossColumn(object menuItem, DataGridView grid)
+        {
+            var cell = (((FrameworkElement)menuItem).TemplatedParent as ContextMenu)?.TemplatedParent as DataGridCell;
+            var header = cell?.Column.GetValue(DataGridHelper.Tag) as HeaderItem;
+            if (!(cell?.DataContext is ListItem clickedItem) || header == null || !clickedItem.Items.ContainsKey(header))
+            {
+                return;
+            }
+            string comment = cell.Content is TextBox editor ? editor.Text : clickedItem.Items[header].GetTrimText(clickedItem.Items[header].DisplayComment);
+            foreach (ListItem item in grid.parametersDataGrid.Items.OfType<ListItem>().Where(x => x != clickedItem && x.Items.ContainsKey(header)))
+            {
+                var field = item.Items[header];
+                if (field.State == DelimitedComparisonMultiRowDialog.PartState.REGULAR && !item.IsDuplicate && !item.IsNonUniqueJoin)
+                {
+                    continue;
+                }
+                field.DisplayComment = string.IsNullOrEmpty(comment) ? string.Empty : string.Join(":", DateTime.Now.ToString("M/d/yyyy", System.Globalization.CultureInfo.InvariantCulture), comment, SolmeNex.Core.ZenraRel.GetUser());
+                grid.updateCommentStatistic(item, header);
+            }
+        }
+
+        /// <summary>
+        /// A comment link of the consolidated comments column closes the menu or popup that holds
+        /// it and scrolls the grid to the linked field of its record.
+        /// </summary>
+        public static void CommentLinkClick(object sender, DataGridView paramsDataGrid)
+        {
+            Hyperlink link = sender as Hyperlink;
+            if (link == null) return;
+            var tag = link.Tag as HeaderItem;
+            ContentPresenter parent = link.TemplatedParent as ContentPresenter;
+            DependencyObject target = parent;
+
+            // Walks up to the ItemsPresenter of the row whose DataContext is a ListItem, then up
+            // again to its popup or context menu so it can be closed before scrolling.
+            while (target != null && VisualTreeHelper.GetParent(target) != null)
+            {
+                target = VisualTreeHelper.GetParent(target);
+                if (target is ItemsPresenter && (target as ItemsPresenter).DataContext is ListItem)
+                {
+                    break;
+                }
+            }
+
+            ItemsPresenter itemsPresenter = target as ItemsPresenter;
+
+            if (itemsPresenter == null) return;
+
+            DependencyObject contentPresenter = itemsPresenter.Parent as Border;
+
+            while (contentPresenter != null && VisualTreeHelper.GetParent(contentPresenter) != null)
+            {
+                contentPresenter = VisualTreeHelper.GetParent(contentPresenter);
+
+                if (contentPresenter is ContentPresenter || contentPresenter is System.Windows.Controls.ContextMenu)
+                {
+                    break;
+                }
+            }
+
+            if (contentPresenter is System.Windows.Controls.ContextMenu)
+            {
+                (contentPresenter as System.Windows.Controls.ContextMenu).IsOpen = false;
+            }
+            else
+            {
+                ContentPresenter current = contentPresenter as ContentPresenter;
+                if (current != null)
+                {
+                    Popup popup = current.Parent as Popup;
+                    if (popup != null)
+                    {
+                        // The presenter is hidden while the popup closes and then shown again.
+                        itemsPresenter.Visibility = Visibility.Hidden;
+                        popup.IsOpen = false;
+                    }
+                }
+
+                itemsPresenter.Visibility = Visibility.Visible;
+            }
+
+            // Last() throws if no column carries the clicked tag. When duplicate tags exist, the last
+            // matching column is used.
+            paramsDataGrid.parametersDataGrid.ScrollIntoView(itemsPresenter.DataContext as ListItem, paramsDataGrid.parametersDataGrid.Columns.Where(x => x.GetValue(DataGridHelper.Tag) as HeaderItem == tag).Last());
+        }
+
+        /// <summary>
+        /// A left double-click on a cell opens the single-row view of its record, unless the cell
+        /// is being edited, is in the consolidated comments column or the grid selects full rows.
+        /// </summary>
+        public static void OpenSingleRowView(object sender, MouseButtonEventArgs e, DataGridView grid, Action<ListItem> openSingleRow)
+        {
+            var cell = sender as DataGridCell;
+            if (cell.IsEditing || cell.Column.Header.Equals("Consolidated Comments") || grid.parametersDataGrid.SelectionUnit == DataGridSelectionUnit.FullRow) return;
+
+            if (e.ChangedButton != MouseButton.Left) return;
+
+            if (!(sender is DataGridCell item)) return;
+            // The event is marked handled so the grid does not also process the double click.
+            e.Handled = true;
+
+            // not empty cell was clicked...
+            if (!(item.DataContext is ListItem clickedItem))
+                return;
+            openSingleRow(clickedItem);
+        }
+
+        /// <summary>
+        /// Shows the record in the single-row view, a popup whose Apply, comment edits and
+        /// check-outs go to the paged dialog.
+        /// </summary>
+        public static void OpenSingleRow(ListItem clickedItem, string comparisonID, DataGridView grid, MismatchesProfileParser.MismatchesProfile currentProfile, Action<bool> onApplyClicked, Action<ListItem, HeaderItem> updateCommentStatus, Action<ListItem, DataGrid> checkOutRecord)
+        {
+            try
+            {
+                // The dialog is given the grid's current items, so it can reach the other rows.
+                var singleRowDialog = new DelimitedComparisonSingleRowDialog(comparisonID, clickedItem, grid.parametersDataGrid.Items, currentProfile);
+                singleRowDialog.onApplyPressed += (targetFileID, reportSuccess) => { onApplyClicked(reportSuccess); };
+                singleRowDialog.onChangedComment += (listItem, headerItem) => { updateCommentStatus(listItem, headerItem); };
+                // Check-outs made in the popup run against the popup's own data grid.
+                singleRowDialog.onCheckedOut += (listItem) => { checkOutRecord(listItem, ((ComparisonResultsDialog)singleRowDialog).FindDataGridView().parametersDataGrid); };
+                ResourceDictionary resources = (ResourceDictionary)Application.LoadComponent(new Uri("/RegressionTool;component/Themes/WindowsStyle.xaml", UriKind.Relative));
+                Window popup = new Window()
+                {
+                    Title = "Single Row View",
+                    Content = singleRowDialog,
+                    Height = SolmeNex.Core.Utils.ActiveWindow.ActualHeight * 0.7,
+                    Width = SolmeNex.Core.Utils.ActiveWindow.ActualWidth * 0.9,
+                    MinHeight = 150,
+                    MinWidth = 250,
+                    Owner = SolmeNex.Core.Utils.ActiveWindow,
+                    WindowStartupLocation = WindowStartupLocation.CenterOwner,
+                    Style = (Style)resources["PopupWindowStyle"]
+                };
+                // The close command is bound explicitly because the window uses a custom style.
+                popup.CommandBindings.Add(new CommandBinding(SystemCommands.CloseWindowCommand, CloseSingleRow));
+                popup.ShowDialog();
+            }
+            catch (Exception e)
+            {
+                // Any failure while opening the view is reported and not rethrown.
+                SolmeNex.Core.Utils.ReportException("Failed to open single-row view. Reason: " + e.Message);
+            }
+        }
+
+        public static void CloseSingleRow(object target, ExecutedRoutedEventArgs e)
+        {
+            var window = target as Window;
+            SystemCommands.CloseWindow(window);
+            var singleview = window.Content as DelimitedComparisonSingleRowDialog;
+            if (singleview != null)
+                FillHandleAdorner.ClearAdorner(singleview.paramsDataGrid.parametersDataGrid);
         }
 
         /// <summary>
