@@ -227,8 +227,8 @@ namespace RegressionTool.Components.Scheduler {
     #endregion
 
     /// <summary>
-    /// The model must not be null. The test plans must not be null either, because line 225
-    /// enumerates them.
+    /// The model must not be null. The test plans are null while they are still loading: the plan
+    /// is then left unselected and the schedule keeps its test plan name.
     /// </summary>
     public Schedule_VM(Scheduler.Schedule model, IEnumerable<TestSuiteModel> testPlans) {
       if (model == null)
@@ -244,7 +244,8 @@ namespace RegressionTool.Components.Scheduler {
         NotifyPropertyChanged(e.PropertyName);
       };
       AvailableTestPlans = testPlans;
-      TestPlan = AvailableTestPlans.FirstOrDefault(x => x.CurrentName == TestPlanName);
+      if (AvailableTestPlans != null)
+        TestPlan = AvailableTestPlans.FirstOrDefault(x => x.CurrentName == TestPlanName);
       // Swaps the stored run profile for the instance from the selected plan, matched by Path;
       // with no match it becomes null.
       if (Model.RunProfile != null) RunProfile = TestPlan?.RunProfiles?.FirstOrDefault(x => x.Path == Model.RunProfile.Path);

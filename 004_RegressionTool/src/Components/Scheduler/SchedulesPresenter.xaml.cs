@@ -298,6 +298,14 @@ namespace RegressionTool.Components.Scheduler
                         JObject jsonObj = JObject.Parse(sFileName);
                         try
                         {
+                            // A test plan with no schedules yet is listed too, for its first schedule.
+                            if ((string) jsonObj["class"] == "TestPlan")
+                            {
+                                var testPlan = new TestSuiteModel(jsonObj);
+
+                                testPlans.Add(testPlan);
+                            }
+
                             if (jsonObj["schedules"] == null)
                             {
                                 continue;
@@ -317,15 +325,6 @@ namespace RegressionTool.Components.Scheduler
                                 // Schedules with no scheduleInstance add a null entry, which never
                                 // matches a DB row.
                                 instances.Add((string)schedule["scheduleInstance"]);
-                            }
-
-                            // Only files with a schedules array reach this point. Test plans
-                            // without one are left out of availableTestPlans.
-                            if ((string) jsonObj["class"] == "TestPlan")
-                            {
-                                var testPlan = new TestSuiteModel(jsonObj);
-
-                                testPlans.Add(testPlan);
                             }
                         }
                         catch
