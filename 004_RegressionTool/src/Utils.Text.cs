@@ -20,10 +20,9 @@ namespace RegressionTool
                 return;
 
             //New format: ISO 8601 datetime " + ":" + {user-defined message} + " + ":" + <user info>
-            // The colons of the time stand between digits, so the date ends at the first colon
-            // that does not.
-            Match dateEnd = Regex.Match(originalMessage, @"(?<!\d):|:(?!\d)");
-            int firstIndexOfColon = dateEnd.Success ? dateEnd.Index : -1;
+            // An ISO 8601 time holds colons of its own, so the date ends at the first colon after
+            // it; the M/d/yyyy date the grids write ends at the first colon.
+            int firstIndexOfColon = originalMessage.IndexOf(':', Regex.Match(originalMessage, @"^\d{4}-\d{2}-\d{2}T\d{2}:\d{2}(:\d{2}(\.\d+)?)?(Z|[+-]\d{2}:\d{2})?").Length);
             int lastIndexOfColon = originalMessage.LastIndexOf(':');
             // With no colon or only one colon, the whole text is the message, and date and
             // commenter stay null.

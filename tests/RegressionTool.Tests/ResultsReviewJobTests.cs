@@ -66,12 +66,15 @@ namespace RegressionTool.Tests
             Assert.Equal(new Dictionary<int, bool> { { 1, false }, { 2, true }, { 13, true } }, StatusMetrics.CommentedRecords(comments, 10));
         }
 
+        // A comment is "date:message:user", the date an ISO time or the M/d/yyyy the grids write.
         [Fact]
-        public void CommentMessageSplitsAfterTheIsoTime()
+        public void CommentMessageSplitsAfterTheDate()
         {
             Utils.splitCommentMessage("2023-04-24T18:15:14.517Z: Some message: John Doe", out string date, out string message, out string commenter);
-
             Assert.Equal(new[] { "2023-04-24T18:15:14.517Z", " Some message", " John Doe" }, new[] { date, message, commenter });
+
+            Utils.splitCommentMessage("4/24/2023:5 rows late:jdoe", out date, out message, out commenter);
+            Assert.Equal(new[] { "4/24/2023", "5 rows late", "jdoe" }, new[] { date, message, commenter });
         }
     }
 }
