@@ -199,7 +199,7 @@ namespace RegressionTool.Tests
             string error;
             Assert.Equal("/eis/profiles/wf.ejmspf", Parameters(MonitoringRequestDefinitions.GenerateDownloadRequestText("/eis/profiles/", "wf.ejmspf"))["FileName"]);
             Assert.Equal("<EagleDBMLRequest/>", Parameters(MonitoringRequestDefinitions.GenerateWSDBRequest("<EagleDBMLRequest/>"))["DBRequest"]);
-            Assert.Equal("/welrilor-2-0_workflows/", Parameters(MonitoringRequestDefinitions.GenerateListFilesRequestText("/welrilor-2-0_workflows/", out error, "", true))["Folder"]);
+            Assert.Equal("/welrilor-2-0_workflows/", Parameters(MonitoringRequestDefinitions.GenerateListFilesRequestText("/welrilor-2-0_workflows/", out error, "", true))["FileName"]);
             Assert.Equal("", error);
         }
 

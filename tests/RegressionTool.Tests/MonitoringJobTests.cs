@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Linq;
 using System.Text;
-using System.Xml.Linq;
 using Ionic.Zlib;
 using MonitoringControls.Communications;
 using MonitoringControls.Data;
@@ -102,22 +104,49 @@ namespace RegressionTool.Tests
         }
 
         [Fact]
-        public void RunNowOfAWorkflow_AsksTheWorkflowStreamToExecuteIt()
+        public void RunNowOfAWorkflow_IsRecordedByTheRegion_AndMonitoringListsItInTheTreesData()
         {
-            // As RunWithTagsWindow's Workflow action builds it: the form's parameters, the profile, the workflow name.
-            var pars = new Dictionary<string, string> { { "Region", "EU" }, { "ProfileName", "daily.profile" } };
-            string error;
+            // The stand-in region server on a copy of its folder, since the run is written there.
+            string source = RegionServer.Program.DefaultFolder, folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            foreach (string f in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(folder + f.Substring(source.Length)));
+                File.Copy(f, folder + f.Substring(source.Length));
+            }
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            string host = "127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            var server = new RegionServer.Server("http://" + host + "/", folder, null);
+            server.Start();
+            try
+            {
+                SolmeNexTests.SignIn(host);
+                // As RunWithTagsWindow's Workflow action builds it and its Run Now sends it.
+                var pars = new Dictionary<string, string> { { "Region", "EU" }, { "ProfileName", "daily.profile" } };
+                string error;
+                string request = MonitoringRequestDefinitions.GenerateRunRequest(pars, out error, "welrilor-2-0_default_cm_control_message", "wf_load", false);
+                Assert.Contains("<name>StreamName</name><dataType>S</dataType><value>" + WSWelriLor.ExecWorkflowStream + "</value>", request);
 
-            string request = MonitoringRequestDefinitions.GenerateRunRequest(pars, out error, "welrilor-2-0_default_cm_control_message", "wf_load", false);
+                string correlationId = RequestManager.ReadAnswer(request, "workflow", "base64Binary", null, out error);
 
-            XNamespace ns = "http://www.eagleinvsys.com/2011/WelriLor-2-0";
-            var values = XDocument.Parse(request).Descendants(ns + "taskParameter").ToDictionary(p => (string)p.Element(ns + "name"), p => (string)p.Element(ns + "value"));
-            Assert.Equal("", error);
-            Assert.Equal(WSWelriLor.ExecWorkflowStream, values["StreamName"]);
-            Assert.Equal("EXECUTE", values["ActionType"]);
-            Assert.Equal("wf_load", values["WorkflowName"]);
-            Assert.Equal("daily.profile", values["ProfileName"]);
-            Assert.Equal("EU", values["Region"]);
+                Assert.Equal("", error);
+                var storage = new DataStorage();
+                storage.SetRequestManager(new ReadingRequestManager());
+                var results = new List<ResultEventArg>();
+                storage.DataUpdateCompleted += (s, e) => results.Add(e);
+                storage.DoRequest("GetEJMTasks~u~2026-01-01~2026-12-31~0000~2359");
+                Assert.True(results.Single().Success, results.Single().Message);
+                var rows = storage.OrchestrationDetails.Rows.Cast<System.Data.DataRow>().ToDictionary(r => (string)r["CorrelationId"]);
+                Assert.Equal("wf_load", rows[correlationId]["WorkflowName"]);
+                Assert.Equal("SUCCESS", rows[correlationId]["Status"]);
+                Assert.Equal("welrilor_regression_workflow", rows["5b7e0c1a-2f4d-4c3b-9e61-0a8d7c5f3e21"]["WorkflowName"]);
+            }
+            finally
+            {
+                server.Stop();
+                Directory.Delete(folder, true);
+            }
         }
     }
 }

@@ -53,12 +53,13 @@ namespace MonitoringControls.Data
         }
 
         /// <summary>
-        /// Lists the files of a folder, one name a line. An empty folder is refused through error.
+        /// Lists the files of a folder of the user's files (where GenerateDownloadRequestText reads them,
+        /// as 002's WSListFiles names it), one name a line. An empty folder is refused through error.
         /// </summary>
         public static string GenerateListFilesRequestText(string folder, out string error, string ns, bool synchronous)
         {
             error = string.IsNullOrEmpty(folder) ? "No folder given." : "";
-            return GenerateRunTaskRequest(string.IsNullOrEmpty(ns) ? ControlMessageService : ns, "LIST_FILES", new[] { Par("ActionType", "LISTFILES"), Par("Folder", folder) }, synchronous);
+            return GenerateRunTaskRequest(string.IsNullOrEmpty(ns) ? ControlMessageService : ns, "LIST_FILES", new[] { Par("ActionType", "LISTFILES"), Par("FileName", folder) }, synchronous);
         }
 
         /// <summary>
