@@ -80,6 +80,7 @@ namespace RegressionTool.Tests
         [InlineData("<string>a.profile\nb.profile</string>", "string", "a.profile\nb.profile")]
         [InlineData("<string>a.profile\nb.profile</string>", "base64Binary", "a.profile\nb.profile")]
         [InlineData("", "base64Binary", "")]
+        [InlineData("<string></string>", "string", "")]
         public void ListFilesAndCancelAnswers_GiveWhatTheirStringElementHolds(string body, string baseType, string expected)
         {
             Serve(Envelope("SUCCESS", body));

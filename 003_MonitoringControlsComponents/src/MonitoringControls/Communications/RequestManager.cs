@@ -213,13 +213,14 @@ namespace MonitoringControls.Communications
       /// Sends request to the service at servicePath (WSWelriLor's when null) and reads the data of
       /// its answer: text the server sent in a "string" element as it came, data sent in a
       /// "base64Binary" element as baseType asks; "dbResponse" reads either as a dbResponse. An answer
-      /// with a status and no data gives "". A failed or refused request throws with its message.
+      /// with a status and no data, or an empty data element, gives "". A failed or refused request
+      /// throws with its message.
       /// </summary>
       public static string ReadAnswer(string request, string parameters, string baseType, string servicePath, out string error)
       {
          WSWelriLorAnsw answer = WSWelriLor.WSRequest(null, request, "base64Binary", 600000, false, servicePath, 1, parameters, "", true).GetAwaiter().GetResult();
          error = "";
-         if (answer.dataNodeName == null && answer.status != "")
+         if ((answer.dataNodeName == null || answer.message == "") && answer.status != "")
             return "";
          return MonitoringRequestParser.ParseRequest(answer.message, out error, baseType == "dbResponse" ? baseType : answer.dataNodeName ?? baseType);
       }
