@@ -316,10 +316,12 @@ namespace MonitoringControls.Components
         }
 
         /// <summary>
-        /// Shows again the i2i setup button that its Cancel hides.
+        /// Shows the tab buttons kept hidden: the Dimensions tab, and the i2i setup button that its
+        /// Cancel hides.
         /// </summary>
         private void OfflineBtnHotKey()
         {
+            DimensionsBtn.Visibility = Visibility.Visible;
             i2iSetupBtn.Visibility = Visibility.Visible;
         }
 
