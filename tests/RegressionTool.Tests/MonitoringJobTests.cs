@@ -54,6 +54,18 @@ namespace RegressionTool.Tests
             return host;
         }
 
+        /// <summary>The tree's data after the monitoring screen's request, which must succeed.</summary>
+        static List<System.Data.DataRow> Monitor(string apiRequest)
+        {
+            var storage = new DataStorage();
+            storage.SetRequestManager(new ReadingRequestManager());
+            var results = new List<ResultEventArg>();
+            storage.DataUpdateCompleted += (s, e) => results.Add(e);
+            storage.DoRequest(apiRequest);
+            Assert.True(results.Single().Success, results.Single().Message);
+            return storage.OrchestrationDetails.Rows.Cast<System.Data.DataRow>().ToList();
+        }
+
         [Theory]
         [InlineData("zlib")]
         [InlineData("bom")]
@@ -65,15 +77,10 @@ namespace RegressionTool.Tests
                 "</OrchestrationDetails></EJMTasks>";
             byte[] data = packing == "zlib" ? ZlibStream.CompressString(tasks) : new UTF8Encoding(true).GetPreamble().Concat(Encoding.UTF8.GetBytes(tasks)).ToArray();
             Serve(Envelope("SUCCESS", "<base64Binary>" + Convert.ToBase64String(data) + "</base64Binary>"));
-            var storage = new DataStorage();
-            storage.SetRequestManager(new ReadingRequestManager());
-            var results = new List<ResultEventArg>();
-            storage.DataUpdateCompleted += (s, e) => results.Add(e);
 
-            storage.DoRequest("GetEJMTasks~jdoe~2026-12-01~2026-12-02~0000~2359");
+            var rows = Monitor("GetEJMTasks~jdoe~2026-12-01~2026-12-02~0000~2359");
 
-            Assert.True(results.Single().Success, results.Single().Message);
-            Assert.Equal(new[] { "SUCCESS", "ACK" }, storage.OrchestrationDetails.Rows.Cast<System.Data.DataRow>().Select(r => (string)r["Status"]));
+            Assert.Equal(new[] { "SUCCESS", "ACK" }, rows.Select(r => (string)r["Status"]));
         }
 
         [Theory]
@@ -132,13 +139,7 @@ namespace RegressionTool.Tests
                 string correlationId = RequestManager.ReadAnswer(request, "workflow", "base64Binary", null, out error);
 
                 Assert.Equal("", error);
-                var storage = new DataStorage();
-                storage.SetRequestManager(new ReadingRequestManager());
-                var results = new List<ResultEventArg>();
-                storage.DataUpdateCompleted += (s, e) => results.Add(e);
-                storage.DoRequest("GetEJMTasks~u~2026-01-01~2026-12-31~0000~2359");
-                Assert.True(results.Single().Success, results.Single().Message);
-                var rows = storage.OrchestrationDetails.Rows.Cast<System.Data.DataRow>().ToDictionary(r => (string)r["CorrelationId"]);
+                var rows = Monitor("GetEJMTasks~u~2026-01-01~2026-12-31~0000~2359").ToDictionary(r => (string)r["CorrelationId"]);
                 Assert.Equal("wf_load", rows[correlationId]["WorkflowName"]);
                 Assert.Equal("SUCCESS", rows[correlationId]["Status"]);
                 Assert.Equal("welrilor_regression_workflow", rows["5b7e0c1a-2f4d-4c3b-9e61-0a8d7c5f3e21"]["WorkflowName"]);
