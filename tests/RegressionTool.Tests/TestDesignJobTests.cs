@@ -2,11 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using CanvasLib;
 using Newtonsoft.Json.Linq;
 using RegressionTool.Components.Parsers;
 using RegressionTool.Components.Workbench;
 using RegressionTool.Editors.Workflows;
+using SolmeNex.Core.Managers;
+using SolmeNex.DataExchange;
 using SolmeNex.Serialization;
 using Xunit;
 
@@ -19,17 +23,38 @@ namespace RegressionTool.Tests
         public void Dispose() => folder.Delete(true);
 
         [Fact]
-        public void OpenTestCase_ListsEachCaseWithTheFolderTheOpenHandlerReadsItsDefinitionFrom()
+        public void OpenTestCase_ListsTheRegionsCasesAndExportsTheFolderHoldingTheirDefinition()
         {
-            // As TestCaseSummary and the test case editors write an info file.
-            File.WriteAllText(Path.Combine(folder.FullName, "Case1.cfg"), new JObject { { "name", "Case1" }, { "testCaseDefinitionFile", "/Case1/definition/testcase_definition.cfg" } }.ToString());
-            File.WriteAllText(Path.Combine(folder.FullName, "broken.cfg"), "{");
+            // The stand-in region server serving its shipped folder, signed in to as the program's start does.
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            string address = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            var server = new RegionServer.Server(address + "/", RegionServer.Program.DefaultFolder, null);
+            server.Start();
+            try
+            {
+                IWSLoginManager.SignIn("region", address, "admin", "secret").Wait();
 
-            var items = Utils.ReadInfoFilesItems(folder, true);
+                // Utils.LoadTestCasesInfoFiles downloads the info files (its folder export runs the same request on the WPF dispatcher).
+                var infos = new DirectoryInfo(Path.Combine(folder.FullName, "testcaseinfo"));
+                Tester.ExportFromRegion("auto_tester/testcaseinfo/", infos.FullName);
+                File.WriteAllText(Path.Combine(infos.FullName, "broken.cfg"), "{");
 
-            // OpenLegacyTestCaseFromRegion exports the folder and hands the editor the part after "auto_tester".
-            Assert.Equal("auto_tester/Case1/", Assert.Single(items, x => x.Key == "Case1").Value);
-            Assert.Equal("/Case1/definition/testcase_definition.cfg", items["Case1"].Substring("auto_tester".Length) + "definition/testcase_definition.cfg");
+                var items = Utils.ReadInfoFilesItems(infos, true);
+
+                // OpenLegacyTestCaseFromRegion exports that folder, reads the .cfg of its "definition" folder and opens it by its type.
+                Assert.Equal("auto_tester/Sample_TC/", Assert.Single(items).Value);
+                string testCase = Path.Combine(folder.FullName, "Sample_TC");
+                Tester.ExportFromRegion(items["Sample_TC"], testCase);
+                var definition = JObject.Parse(File.ReadAllText(Directory.GetFiles(Path.Combine(testCase, "definition"), "*.cfg").Single()));
+                Assert.Equal("advancedTemplated", (string)definition["testCaseType"]);
+                Assert.Equal("/Sample_TC/", items["Sample_TC"].Substring("auto_tester".Length));
+            }
+            finally
+            {
+                server.Stop();
+            }
         }
 
         [Fact]
