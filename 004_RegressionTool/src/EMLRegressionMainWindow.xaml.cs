@@ -579,6 +579,7 @@ namespace RegressionTool
 				}
 				else
 				{
+					GlobalConfigs.toolbarInfo.IsMainEnabled = true;
 					// A failed login surfaces as an exception raised inside the login-ended
 					// callback.
 					throw new SimpleException(message);

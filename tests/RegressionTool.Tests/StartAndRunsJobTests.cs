@@ -118,6 +118,7 @@ namespace RegressionTool.Tests
         public void RefusedSignInClosesTheSessionSoTheStartStillSignsIn()
         {
             ZenraRel.Reset();
+            string before = ZenraRel.SSID, beforeHost = ZenraRel.GetHost();
             string host = Serve(new List<KeyValuePair<string, string>>
             {
                 new KeyValuePair<string, string>("EAGLE_AUTH_GET_TIME_ZONE", "<WelriLor><status>FAILED</status><errorMessage>wrong password</errorMessage></WelriLor>"),
@@ -128,6 +129,9 @@ namespace RegressionTool.Tests
             Assert.Contains("wrong password", failure.GetOriginalException().Message);
             Assert.True(IWSLoginManager.SignInNeeded);
             Assert.Null(ZenraRel.GetSesssion("start"));
+            // The session active before (a region already signed in to) is the active one again.
+            Assert.Equal(before, ZenraRel.SSID);
+            Assert.Equal(beforeHost, ZenraRel.GetHost());
         }
 
         [Fact]
@@ -137,7 +141,8 @@ namespace RegressionTool.Tests
             SignIn(Serve(new List<KeyValuePair<string, string>>
             {
                 RunFiles("progress_statuses.xml", "<progressStatuses><status>IN_PROGRESS</status></progressStatuses>", "run-log.log", "started\n"),
-                RunFiles("progress_statuses.xml", "<progressStatuses><status>SUCCESS</status></progressStatuses>", "run-log.log", "started\nfinished\n"),
+                RunFiles("progress_statuses.xml", "<progressStatuses><status>SUCCESS</status></progressStatuses>", "run-log.log", "started\nfinished\n",
+                    "comparisons/I-to-O_results.xml", "<results/>"),
             }, bodies));
 
             Utils.GetInitialFilesForRunAndSave("corr-1", folder, out string message, out string details, out int? code, throwException: true);
@@ -146,25 +151,10 @@ namespace RegressionTool.Tests
 
             Assert.Contains("SUCCESS", File.ReadAllText(Path.Combine(folder, "progress_statuses.xml")));
             Assert.Equal(new[] { "started", "finished" }, File.ReadAllLines(Path.Combine(folder, "run-log.log")));
+            Assert.Equal("<results/>", File.ReadAllText(Path.Combine(folder, "comparisons", "I-to-O_results.xml")));
             Assert.Equal(2, bodies.Count);
             Assert.All(bodies, b => Assert.Contains("GET_INITIAL_FILES_FOR_RUN", b));
             Assert.All(bodies, b => Assert.Contains("corr-1", b));
-        }
-
-        [Fact]
-        public void OpeningADownloadedResultFindsItsFilesInTheFolderGiven()
-        {
-            SignIn(Serve(new List<KeyValuePair<string, string>>
-            {
-                RunFiles("progress_statuses.xml", "<progressStatuses/>", "comparisons/I-to-O_results.xml", "<results/>"),
-            }, new List<string>()));
-            string resultFolder = Path.Combine(folder, "downloaded_results", "corr-2");
-            Directory.CreateDirectory(resultFolder);
-
-            Utils.GetInitialFilesForRunAndSave("corr-2", resultFolder, out string message, out string details, out int? code, throwException: true);
-
-            Assert.True(File.Exists(Path.Combine(resultFolder, "progress_statuses.xml")));
-            Assert.Equal("<results/>", File.ReadAllText(Path.Combine(resultFolder, "comparisons", "I-to-O_results.xml")));
         }
     }
 }

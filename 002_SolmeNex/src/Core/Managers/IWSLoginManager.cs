@@ -44,10 +44,12 @@ namespace SolmeNex.Core.Managers
 
         /// <summary>
         /// Opens session sessionID on server (protocol://host) with the credentials and reads the
-        /// server's settings; the task fails, with the session closed, when the server refuses.
+        /// server's settings; the task fails, with the session closed and the one active before active
+        /// again, when the server refuses.
         /// </summary>
         public static Task SignIn(string sessionID, string server, string user, string password)
         {
+            string previous = ZenraRel.SSID;
             int sep = server.IndexOf("://");
             ZenraRel.SetProtocol(sep < 0 ? "http" : server.Substring(0, sep), sessionID);
             ZenraRel.SetHost(sep < 0 ? server : server.Substring(sep + 3), sessionID);
@@ -57,7 +59,7 @@ namespace SolmeNex.Core.Managers
             return Task.Run(() =>
             {
                 try { ReadServerSettings(); }
-                catch { ZenraRel.CloseSession(sessionID); throw; }
+                catch { ZenraRel.CloseSession(sessionID); ZenraRel.ActivateSession(previous); throw; }
             });
         }
 
