@@ -775,9 +775,10 @@ namespace RegressionTool
 		{
 			if (GlobalConfigs.toolbarInfo.CurrentRegionDialog != null)
 			{
-				// The run tab runs the test open in the editor, as Run does.
+				// The run tab runs the test open in the editor, as Run does: a test case as one, a test plan by its name.
 				Editors.IEditorWindow editor = GlobalConfigs.toolbarInfo.CurrentEditorDialog;
-				GlobalConfigs.toolbarInfo.CurrentRegionDialog.OpenRunTab(editor == null ? null : new TestNameWithType(editor.CurrentName));
+				GlobalConfigs.toolbarInfo.CurrentRegionDialog.OpenRunTab(editor == null ? null
+					: new TestNameWithType(editor.CurrentName, editor is Editors.IEditorTestCaseWindow ? TestType.TEST_CASE : TestType.NONE));
 			}
 			e.Handled = true;
 		}
