@@ -813,10 +813,9 @@ namespace CanvasLib.CanvasObject
 
 					if (myws.mainDataStore != null)
 						tmp_worksheet_object.mainDataStore = new Dictionary<string, string>(myws.mainDataStore);
-				}
 
-				if (myws != null)
 					tmp_worksheet_object.Warnings = myws.Warnings;
+				}
 			}
 			catch (Exception ex)
 			{

@@ -358,7 +358,7 @@ namespace CanvasLib.CanvasObject
                                     // are kept; only the target changes. The worksheet is
                                     // validated after this inbound reconnect.
                                     OnManualConnect(conn.fromObj, shapes[i], conn.conn.fromIDX, idx);
-                                    GetWorksheet().Validate();
+                                    GetWorksheet()?.Validate();
 
                                     tmpHighLightedDO = shapes[i];
                                     SavedIdxIn = idx;
