@@ -81,6 +81,16 @@ namespace RegionServer
                     answer = Encoding.UTF8.GetBytes(tasks.Answer(body, User(request), out what));
                     ctx.Response.ContentType = "text/xml; charset=utf-8";
                 }
+                else if (request.HttpMethod == "GET" && path == "/web_rp/PanelProcessor" && request.QueryString["updatefile"] != null)
+                {
+                    // A schema update (updatefile=name&updatefiledata=Base64 definitions): the definitions go into the
+                    // region's schema file of that name, before its end; the answer is "ok".
+                    string file = "dynamic/welrilor/schema/" + Path.GetFileName(request.QueryString["updatefile"]);
+                    string schema = Encoding.UTF8.GetString(Region.Read(file));
+                    string added = Encoding.UTF8.GetString(Convert.FromBase64String(request.QueryString["updatefiledata"].Replace(' ', '+')));
+                    Region.Write(file, Encoding.UTF8.GetBytes(schema.Insert(schema.LastIndexOf("</xsd:schema>"), added)));
+                    answer = Encoding.UTF8.GetBytes("ok");
+                }
                 else if (request.HttpMethod == "GET" && path == "/web_rp/PanelProcessor")
                 {
                     // The panel processor's answer for the type asked (gettype=namespace:Name) is the file Name.xml.
