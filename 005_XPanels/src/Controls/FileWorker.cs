@@ -15,8 +15,10 @@ namespace XPanels.Controls
             try
             {
                 FileManager fm = new FileManager { CustomErrorPopupOwner = Utils.SubActiveWindow };
-                if (string.IsNullOrEmpty(fm.GetListFiles(path, true))) return "";
-                FileManager.FileInfo fi = fm.GetDataFromFile(new FileManager.FileInfo { FileName = path });
+                // Read from the region's dynamic folder, where the import writes these files.
+                const string folder = "EXPR#GetDirRoot()+'dynamic/'";
+                if (string.IsNullOrEmpty(fm.GetListFiles(path, true, folder))) return "";
+                FileManager.FileInfo fi = fm.GetDataFromFile(new FileManager.FileInfo { FileName = path, FileFolder = folder });
                 return fi.isNegative ? "[ERROR]: " + fi.message : fi.FileData ?? "";
             }
             catch (Exception ex)
