@@ -100,13 +100,15 @@ namespace RegionServer
         public XElement Monitor()
         {
             Func<JObject, string> time = r => DateTime.ParseExact((string)r["startDate"], Stamp, null).ToString("yyyy-MM-dd HH:mm:ss");
+            // The monitoring screen knows the task statuses ACK (running), SUCCESS and FAILED.
+            Func<JObject, string> status = r => (string)r["runStatus"] == "COMPLETED" ? "SUCCESS" : (string)r["runStatus"] == "IN_PROGRESS" ? "ACK" : "FAILED";
             var runs = All().Select(r => r.Value).ToList();
             return new XElement("EJMTasks",
                 new XElement("Orchestration", runs.Select(r => new XElement("row",
-                    new XElement("correlation_id", (string)r["correlationID"]), new XElement("status", (string)r["runStatus"])))),
+                    new XElement("correlation_id", (string)r["correlationID"]), new XElement("status", status(r))))),
                 new XElement("OrchestrationDetails", runs.Select(r => new XElement("row",
                     new XElement("CorrelationId", (string)r["correlationID"]), new XElement("WorkflowName", (string)r["workflowName"]),
-                    new XElement("BusinessTaskId", (string)r["testPlanName"]), new XElement("Status", (string)r["runStatus"]),
+                    new XElement("BusinessTaskId", (string)r["testPlanName"]), new XElement("Status", status(r)),
                     new XElement("StartTime", time(r)), new XElement("EndTime", time(r)), new XElement("ActionType", "EXECUTE")))));
         }
 
