@@ -9,6 +9,7 @@ using System.Net;
 using System.Reflection;
 using System.Text;
 using System.Threading;
+using System.Xml.Linq;
 
 namespace RegionServer
 {
@@ -28,7 +29,8 @@ namespace RegionServer
 
     /// <summary>
     /// The HTTP side: POST /WelriLorWebService20 carries WelriLor task messages (Tasks answers them);
-    /// GET of /eagle/v2/swagger.json and of /web_rp/PanelProcessor/?GetRequest&amp;... serve files of the folder.
+    /// GET of /eagle/v2/swagger.json and of /web_rp/PanelProcessor/?GetRequest&amp;... serve files of the folder
+    /// (a panel processor request with updatefile updates a schema file of the folder).
     /// </summary>
     public class Server
     {
@@ -81,6 +83,21 @@ namespace RegionServer
                     answer = Encoding.UTF8.GetBytes(tasks.Answer(body, User(request), out what));
                     ctx.Response.ContentType = "text/xml; charset=utf-8";
                 }
+                else if (request.HttpMethod == "GET" && path == "/web_rp/PanelProcessor" && request.QueryString["updatefile"] != null)
+                {
+                    // A schema update: the declarations sent (base64, read from the raw query, where '+' is no space) replace
+                    // those of the same kind and name in the schema file named, or are added to it; the answer is "ok".
+                    string query = request.Url.Query, data = query.Substring(query.IndexOf("updatefiledata=") + "updatefiledata=".Length);
+                    string schema = "dynamic/welrilor/schema/" + Path.GetFileName(request.QueryString["updatefile"]);
+                    XDocument doc = XDocument.Parse(Encoding.UTF8.GetString(Region.Read(schema)));
+                    foreach (XElement e in XElement.Parse("<x xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\">" + Encoding.UTF8.GetString(Convert.FromBase64String(Uri.UnescapeDataString(data))) + "</x>").Elements())
+                    {
+                        doc.Root.Elements().Where(o => o.Name == e.Name && (string)o.Attribute("name") == (string)e.Attribute("name")).Remove();
+                        doc.Root.Add(e);
+                    }
+                    Region.Write(schema, Encoding.UTF8.GetBytes(doc.ToString()));
+                    answer = Encoding.UTF8.GetBytes("ok");
+                }
                 else if (request.HttpMethod == "GET" && path == "/web_rp/PanelProcessor")
                 {
                     // The panel processor's answer for the type asked (gettype=namespace:Name) is the file Name.xml.
@@ -92,9 +109,9 @@ namespace RegionServer
                 else
                     throw new FileNotFoundException("No such service: " + path);
             }
-            catch (Exception e) when (e is FileNotFoundException || e is DirectoryNotFoundException)
+            catch (Exception e)
             {
-                ctx.Response.StatusCode = 404;
+                ctx.Response.StatusCode = e is FileNotFoundException || e is DirectoryNotFoundException ? 404 : 500;
                 answer = Encoding.UTF8.GetBytes(e.Message);
             }
             log.WriteLine("{0:HH:mm:ss} {1} {2}{3} -> {4}", DateTime.Now, request.HttpMethod, request.Url.PathAndQuery, what == "" ? "" : " " + what, ctx.Response.StatusCode);
