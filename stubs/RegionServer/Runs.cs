@@ -53,7 +53,7 @@ namespace RegionServer
         {
             DateTime now = DateTime.Now;
             string folder = Results + "/" + correlationId + "_" + test + "_" + type + "_" + now.ToString(Stamp);
-            region.Copy(Prepared + "/" + (Directory.Exists(region.Full(Prepared + "/" + test)) ? test : "nothing_compared"), folder, false);
+            region.Copy(Prepared + "/" + (test != "" && Directory.Exists(region.Full(Prepared + "/" + test)) ? test : "nothing_compared"), folder, false);
             var run = new JObject
             {
                 { "correlationID", correlationId }, { "testPlanName", test }, { "testType", type }, { "workflowName", workflow }, { "username", user },

@@ -31,6 +31,8 @@ namespace RegionServer
         {
             public string Element = "string", Text = "";
             public static Payload Of(string text) => new Payload { Text = text ?? "" };
+            /// <summary>The answer of a task that returns nothing: "ok", as XPanels' uploads and the monitoring screen's cancel read it.</summary>
+            public static Payload Done => Of("ok");
             public static Payload Base64(string base64) => new Payload { Element = "base64Binary", Text = base64 };
             public static Payload Z64(byte[] data) => Base64(Region.Z64(data));
             public static Payload Z64(string text) => Base64(Region.Z64(text));
@@ -95,19 +97,19 @@ namespace RegionServer
                     return Payload.Z64(string.Join("\n", List(Get(p, "FilesList")).SelectMany(f => region.Files(f))));
                 case "DELETEFILES":
                     foreach (string f in List(Get(p, "FilesList"))) region.Delete(f);
-                    return Payload.Of("");
+                    return Payload.Done;
                 case "DELETEFOLDER":
                     region.Delete(Get(p, "Path"));
-                    return Payload.Of("");
+                    return Payload.Done;
                 case "SAVEFILES":
                     // An archive put on the region is unpacked and removed; its entries are "estar/tpe/" and the path.
                     region.Unzip(region.Read(Get(p, "FileName")), "estar/tpe/");
                     region.Delete(Get(p, "FileName"));
-                    return Payload.Of("");
+                    return Payload.Done;
                 case "FS_BATCH_FILE_OPERATION":
                     foreach (JObject o in JArray.Parse(Get(p, "Operations")))
                         region.Copy((string)o["source"], (string)o["target"], (string)o["operation"] == "MOVE");
-                    return Payload.Of("");
+                    return Payload.Done;
                 case "FILE_OPERATIONS":
                     return FileOperation(p);
                 case "LISTRUNS":
@@ -125,13 +127,13 @@ namespace RegionServer
                     return Payload.Z64(region.Read(Target()));
                 case "UPLOAD":
                     region.Write(Target(), Region.FromZ64(Get(p, "Data")));
-                    return Payload.Of("");
+                    return Payload.Done;
                 case "DELETE":
                     region.Delete(Target());
-                    return Payload.Of("");
+                    return Payload.Done;
                 case "RENAME":
                     region.Copy(Target(), Target("NewFileName"), true);
-                    return Payload.Of("");
+                    return Payload.Done;
                 case "LISTFILES":
                     return Payload.Of(string.Join("\n", region.Names(Target())));
                 case "DOWNLOADFOLDER":
@@ -156,7 +158,7 @@ namespace RegionServer
                     break;
                 case "CANCEL":
                     runs.Cancel(Get(p, "CancelCorrelationId"), Get(p, "CancelWorkflowName"));
-                    return Payload.Of("");
+                    return Payload.Done;
                 case "MONITOR":
                     return Payload.Base64(Convert.ToBase64String(Encoding.UTF8.GetBytes(runs.Monitor().ToString())));
             }
@@ -182,10 +184,10 @@ namespace RegionServer
                     return Payload.Z64(region.Zip(wanted.Where(files.ContainsKey).Select(w => new KeyValuePair<string, string>(w, files[w]))));
                 case "DELETE_RUNS_RESULTS":
                     foreach (string run in List(id)) runs.Delete(run);
-                    return Payload.Of("");
+                    return Payload.Done;
                 case "CANCEL_RUN":
                     runs.Cancel(id, null);
-                    return Payload.Of("");
+                    return Payload.Done;
             }
             throw new NotSupportedException("The stand-in region server does not do the file operation " + Get(p, "FileOperation") + ".");
         }
