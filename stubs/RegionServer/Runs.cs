@@ -53,7 +53,7 @@ namespace RegionServer
         {
             DateTime now = DateTime.Now;
             string folder = Results + "/" + correlationId + "_" + test + "_" + type + "_" + now.ToString(Stamp);
-            region.Copy(Prepared + "/" + (Directory.Exists(region.Full(Prepared + "/" + test)) ? test : "nothing_compared"), folder, false);
+            region.Copy(Prepared + "/" + (test != "" && Directory.Exists(region.Full(Prepared + "/" + test)) ? test : "nothing_compared"), folder, false);
             var run = new JObject
             {
                 { "correlationID", correlationId }, { "testPlanName", test }, { "testType", type }, { "workflowName", workflow }, { "username", user },
@@ -96,11 +96,12 @@ namespace RegionServer
                 .Select(day => new JObject { { "runDate", day.Key }, { "runs", new JArray(day) } }));
         }
 
-        /// <summary>MONITOR: the runs as the monitoring screen's orchestration tables, in its statuses (a completed run SUCCESS, a cancelled one FAILED).</summary>
+        /// <summary>MONITOR: the runs as the monitoring screen's orchestration tables.</summary>
         public XElement Monitor()
         {
             Func<JObject, string> time = r => DateTime.ParseExact((string)r["startDate"], Stamp, null).ToString("yyyy-MM-dd HH:mm:ss");
-            Func<JObject, string> status = r => (string)r["runStatus"] == "COMPLETED" ? "SUCCESS" : (string)r["runStatus"] == "CANCELLED" ? "FAILED" : (string)r["runStatus"];
+            // The monitoring screen knows the task statuses ACK (running), SUCCESS and FAILED.
+            Func<JObject, string> status = r => (string)r["runStatus"] == "COMPLETED" ? "SUCCESS" : (string)r["runStatus"] == "IN_PROGRESS" ? "ACK" : "FAILED";
             var runs = All().Select(r => r.Value).ToList();
             return new XElement("EJMTasks",
                 new XElement("Orchestration", runs.Select(r => new XElement("row",
