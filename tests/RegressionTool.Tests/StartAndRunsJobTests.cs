@@ -77,14 +77,6 @@ namespace RegressionTool.Tests
                 Convert.ToBase64String(SolmeNex.Core.Utils.ZipFromBytes(zip.ToArray())) + "</base64Binary></WelriLor>");
         }
 
-        static void SignIn(string host)
-        {
-            ZenraRel.SetHost(host, "run");
-            ZenraRel.SetUser("u", "run");
-            ZenraRel.SetPwd("p", "run");
-            ZenraRel.ActivateSession("run");
-        }
-
         [Fact]
         public void StartSignsInWhileNoUserIsSignedInAndReadsTheServersSettings()
         {
@@ -138,7 +130,7 @@ namespace RegressionTool.Tests
         public void FollowingARunDownloadsItsFilesAgainIntoTheSameFolderAtEachPoll()
         {
             var bodies = new List<string>();
-            SignIn(Serve(new List<KeyValuePair<string, string>>
+            SolmeNexTests.SignIn(Serve(new List<KeyValuePair<string, string>>
             {
                 RunFiles("progress_statuses.xml", "<progressStatuses><status>IN_PROGRESS</status></progressStatuses>", "run-log.log", "started\n"),
                 RunFiles("progress_statuses.xml", "<progressStatuses><status>SUCCESS</status></progressStatuses>", "run-log.log", "started\nfinished\n",
