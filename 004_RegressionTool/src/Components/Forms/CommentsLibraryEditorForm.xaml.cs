@@ -118,11 +118,8 @@ namespace RegressionTool.Components.Forms
             dc.DataGridComments.Columns.Clear();
             getColumnsAsView();
             paramsDataGrid.parametersDataGrid.SelectionUnit = DataGridSelectionUnit.FullRow;
-            // The cells' menu is the grid's ScheduleContextMenuTemplate, whose "Delete Comments"
-            // deletes the selected rows.
-            var cellStyle = new Style(typeof(DataGridCell), paramsDataGrid.parametersDataGrid.CellStyle);
-            cellStyle.Setters.Add(new Setter(ContextMenuProperty, new ContextMenu { Template = (ControlTemplate)paramsDataGrid.FindResource("ScheduleContextMenuTemplate") }));
-            paramsDataGrid.parametersDataGrid.CellStyle = cellStyle;
+            // The cells' menu holds "Delete Comments", which deletes the selected rows.
+            paramsDataGrid.UseScheduleContextMenu();
             DataGridBehavior.SetDisplayRowNumber(paramsDataGrid.parametersDataGrid, true);
         }
 

@@ -62,6 +62,8 @@ namespace RegressionTool.Components.Scheduler
             paramsDataGrid.parametersDataGrid.CanUserAddRows = true;
             // The grid's own add-row button style raises DG_AddNewRow_Click.
             AddNewScheduleButton.Style = (Style)paramsDataGrid.parametersDataGrid.FindResource("AddNewRowButtonStyle");
+            // A schedule cell opens the schedule menu (Edit, Export) instead of the comparison-cell menu.
+            paramsDataGrid.UseScheduleContextMenu();
 
             RegionConfigs = regionConfigs;
 
@@ -1187,16 +1189,6 @@ namespace RegressionTool.Components.Scheduler
             view.RequireLoading = false;
 
             viewModel.RefreshAvailableRecords();
-        }
-
-        /// <summary>A schedule cell opens the schedule menu (Edit, Export) instead of the comparison-cell menu.</summary>
-        private void paramsDataGrid_DG_PreviewMouseRightButtonUp(object sender, MouseButtonEventArgs e)
-        {
-            var cell = sender as DataGridCell;
-            if (cell?.ContextMenu != null && cell.DataContext is Schedule)
-            {
-                cell.ContextMenu.Template = (ControlTemplate)cell.FindResource("ScheduleContextMenuTemplate");
-            }
         }
 
         private void paramsDataGrid_DG_PART_SelectAllHeaderButton_PreviewMouseLeftButtonUp(object sender, RoutedEventArgs e)

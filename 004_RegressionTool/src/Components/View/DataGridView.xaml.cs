@@ -2321,6 +2321,17 @@ namespace RegressionTool.Components.View
             }
         }
 
+        /// <summary>
+        /// The cells take ScheduleContextMenuTemplate as their menu (Edit, Export and Delete items), in
+        /// place of the comparison-cell menu: the schedules and comments library grids use it.
+        /// </summary>
+        public void UseScheduleContextMenu()
+        {
+            var cellStyle = new Style(typeof(DataGridCell), parametersDataGrid.CellStyle);
+            cellStyle.Setters.Add(new Setter(ContextMenuProperty, new ContextMenu { Template = (ControlTemplate)FindResource("ScheduleContextMenuTemplate") }));
+            parametersDataGrid.CellStyle = cellStyle;
+        }
+
         public void PreparationForFiltering()
         {
             parametersDataGrid.CommitEdit();
