@@ -36,8 +36,8 @@ namespace RegressionTool
 
         /// <summary>
         /// Downloads the run's files into folder: through GET_INITIAL_FILES_FOR_RUN where the region has
-        /// the file operations API, otherwise from the run's folder (resultsName) under the region's
-        /// results storage location.
+        /// the file operations API, otherwise the run's folder (resultsName) under the region's results
+        /// storage location with its subfolders.
         /// </summary>
         public static void Download(Configs configs, string resultsName, string correlationId, string folder)
         {
@@ -46,8 +46,7 @@ namespace RegressionTool
                 Utils.GetInitialFilesForRunAndSave(correlationId, folder, out string message, out string details, out int? code, throwException: true);
                 return;
             }
-            string remoteFolder = configs.GetResultsURL(resultsName + "/", false);
-            Utils.DownloadAndSaveFiles(remoteFolder, SolmeNex.DataExchange.Tester.GetFilesList(remoteFolder, "EXPR#GetDirRoot()").ToDictionary(f => f, f => Path.Combine(folder, f)));
+            SolmeNex.DataExchange.Tester.ExportFromRegion(configs.GetResultsURL(resultsName, false), folder, "EXPR#GetDirRoot()");
         }
 
         /// <summary>

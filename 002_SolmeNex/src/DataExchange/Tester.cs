@@ -34,10 +34,10 @@ namespace SolmeNex.DataExchange
             return Check(WSWelriLor.WSListFiles(path, folder).Result).message.Split(new[] { '\n', '\r' }, StringSplitOptions.RemoveEmptyEntries).ToList();
         }
 
-        /// <summary>Copies the server folder remotePath (under RegionRoot) with its subfolders into localPath.</summary>
-        public static void ExportFromRegion(string remotePath, string localPath)
+        /// <summary>Copies the server folder remotePath (under root, by default RegionRoot) with its subfolders into localPath.</summary>
+        public static void ExportFromRegion(string remotePath, string localPath, string root = RegionRoot)
         {
-            WSWelriLorAnsw answer = Check(WSWelriLor.WSDownloadFolder(remotePath, RegionRoot, "All").Result);
+            WSWelriLorAnsw answer = Check(WSWelriLor.WSDownloadFolder(remotePath, root, "All").Result);
             // The entries are named by the folder asked and the path below it.
             string folder = remotePath.TrimEnd('/') + "/";
             using (var zip = Ionic.Zip.ZipFile.Read(new MemoryStream(Utils.UnzipToBytes(Convert.FromBase64String(answer.message)))))
