@@ -20,7 +20,7 @@ namespace RegressionTool
 
         private readonly Configs configs;
         private TestNameWithType test;
-        private readonly string resultsName;
+        private string resultsName;
         private string runProfilePath;
         private string correlationId;
         private RunResults results;
@@ -65,6 +65,7 @@ namespace RegressionTool
                 if (this.test == null)
                     throw new WarningException("Open the test case or test plan to run first.");
                 correlationId = Guid.NewGuid().ToString();
+                resultsName = null;
                 var parameters = new Dictionary<string, string> { { "TestName", this.test.Name }, { "TestType", this.test.Type.ToString() } };
                 if (!string.IsNullOrEmpty(runProfilePath))
                     parameters["RunProfilePath"] = runProfilePath;
@@ -93,14 +94,15 @@ namespace RegressionTool
             string folder = Path.Combine(GlobalConfigs.DownloadFolder, correlationId);
             try
             {
+                string name = resultsName ?? RunResults.NameOf(configs, correlationId);
                 do
                 {
-                    RunResults.Download(configs, resultsName ?? correlationId, correlationId, folder);
+                    RunResults.Download(configs, name, correlationId, folder);
                     Dispatcher.Invoke(() =>
                     {
                         if (poller != self)
                             return;
-                        results = results ?? new RunResults(configs, folder, correlationId, correlationId);
+                        results = results ?? new RunResults(configs, folder, name, correlationId);
                         results.Show(resultsTable, plansTable, TabControl, true);
                         string logFile = Utils.AddExtendedLengthPathPrefix(Path.Combine(folder, GlobalConfigs.LOG_FILE_NAME));
                         string[] lines = File.Exists(logFile) ? File.ReadAllLines(logFile) : new string[0];

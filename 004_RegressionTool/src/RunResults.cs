@@ -35,6 +35,18 @@ namespace RegressionTool
         }
 
         /// <summary>
+        /// The name the region gives the run's results, as the results tree shows it: the last part of the
+        /// run's results folder where the region lists runs, else the entry of the results storage location
+        /// named with the correlation id (plan_id_user_time), without its extension.
+        /// </summary>
+        public static string NameOf(Configs configs, string correlationId)
+        {
+            if (configs.IsVersionSupportsGetListingRuns())
+                return Path.GetFileName((string)Utils.GetListOfRuns(new[] { correlationId }).SelectMany(day => day["runs"]).First(run => (string)run["correlationID"] == correlationId)["resultFolderPath"]);
+            return Path.GetFileNameWithoutExtension(SolmeNex.DataExchange.Tester.GetFilesList(configs.resultsStorageLocation, "EXPR#GetDirRoot()").First(f => f.Contains("_" + correlationId + "_")));
+        }
+
+        /// <summary>
         /// Downloads the run's files into folder: through GET_INITIAL_FILES_FOR_RUN where the region has
         /// the file operations API, otherwise the run's folder (resultsName) under the region's results
         /// storage location with its subfolders.
