@@ -2,6 +2,7 @@
 // the envelope the programs' WSWelriLor.ReadAnswer reads: status, the payload in "string" or "base64Binary"
 // ("z64" payloads are base64 of zlib data), errors in errorMessage. File operations work on the folder;
 // database requests are answered from the files db/MSG_TYPE.SUB_MSG_TYPE.* or db/SUB_MSG_TYPE.* of the folder.
+// Extract requests (EXTRACT) are answered with the records of the folder's file extract/FEEDTYPE.xml.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -161,6 +162,8 @@ namespace RegionServer
                     return Payload.Done;
                 case "MONITOR":
                     return Payload.Base64(Convert.ToBase64String(Encoding.UTF8.GetBytes(runs.Monitor().ToString())));
+                case "EXTRACT":
+                    return Payload.Of(Extract(p));
             }
             throw new NotSupportedException("The stand-in region server does not do " + (action + " " + actionType).Trim() + ".");
         }
@@ -190,6 +193,18 @@ namespace RegionServer
                     return Payload.Done;
             }
             throw new NotSupportedException("The stand-in region server does not do the file operation " + Get(p, "FileOperation") + ".");
+        }
+
+        /// <summary>
+        /// EXTRACT, the Export Data tab's request: the feed type's extract (extract/FEEDTYPE.xml, a WelriLor message with one
+        /// element a record) with the records whose elements named by the request's other parameters hold the values given.
+        /// </summary>
+        string Extract(Dictionary<string, string> p)
+        {
+            XDocument extract = XDocument.Parse(Encoding.UTF8.GetString(region.Read("extract/" + Get(p, "FeedType") + ".xml")));
+            var filters = p.Where(f => !new[] { "ActionType", "StreamName", "FeedType", "OutputFormat" }.Contains(f.Key)).ToList();
+            extract.Root.Elements().Where(r => filters.Any(f => (string)r.Element(r.Name.Namespace + f.Key) != f.Value)).Remove();
+            return extract.ToString();
         }
 
         /// <summary>
