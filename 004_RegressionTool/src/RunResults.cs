@@ -35,9 +35,21 @@ namespace RegressionTool
         }
 
         /// <summary>
+        /// The name the region gives the run's results, as the results tree shows it: the last part of the
+        /// run's results folder where the region lists runs, else the entry of the results storage location
+        /// named with the correlation id (plan_id_user_time), without its extension.
+        /// </summary>
+        public static string NameOf(Configs configs, string correlationId)
+        {
+            if (configs.IsVersionSupportsGetListingRuns())
+                return Path.GetFileName((string)Utils.GetListOfRuns(new[] { correlationId }).SelectMany(day => day["runs"]).First(run => (string)run["correlationID"] == correlationId)["resultFolderPath"]);
+            return Path.GetFileNameWithoutExtension(SolmeNex.DataExchange.Tester.GetFilesList(configs.resultsStorageLocation, "EXPR#GetDirRoot()").First(f => f.Contains("_" + correlationId + "_")));
+        }
+
+        /// <summary>
         /// Downloads the run's files into folder: through GET_INITIAL_FILES_FOR_RUN where the region has
-        /// the file operations API, otherwise from the run's folder (resultsName) under the region's
-        /// results storage location.
+        /// the file operations API, otherwise the run's folder (resultsName) under the region's results
+        /// storage location with its subfolders.
         /// </summary>
         public static void Download(Configs configs, string resultsName, string correlationId, string folder)
         {
@@ -46,8 +58,7 @@ namespace RegressionTool
                 Utils.GetInitialFilesForRunAndSave(correlationId, folder, out string message, out string details, out int? code, throwException: true);
                 return;
             }
-            string remoteFolder = configs.GetResultsURL(resultsName + "/", false);
-            Utils.DownloadAndSaveFiles(remoteFolder, SolmeNex.DataExchange.Tester.GetFilesList(remoteFolder, "EXPR#GetDirRoot()").ToDictionary(f => f, f => Path.Combine(folder, f)));
+            SolmeNex.DataExchange.Tester.ExportFromRegion(configs.GetResultsURL(resultsName, false), folder, "EXPR#GetDirRoot()");
         }
 
         /// <summary>
