@@ -973,7 +973,9 @@ namespace MonitoringControls.Components
         private void Button_Click(object sender, RoutedEventArgs e)
         {
             HideDashboard();
-            // Clear removes only the status filter that a pie click added.
+            // Clear removes only the status filter that a pie click added, and the status it set in the
+            // form, so a refresh does not put the filter back.
+            filterForm.TaskStatusBox.SelectedIndex = 0;
             ClearFilter1(EJMProcessGridControl.FilterBy.TaskStatus);
             CountStatistic();
         }
