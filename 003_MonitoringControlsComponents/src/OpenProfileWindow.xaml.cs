@@ -41,7 +41,7 @@ namespace MonitoringControls.Components
                 };
                 try
                 {
-                    FilesInfo = fManager.ReadByList(FilesInfo, FileManager.ProcessMode.MANUAL_LOCAL_MODE, false, false);
+                    FilesInfo = fManager.ReadByList(FilesInfo, FileManager.ProcessMode.AUTO, false, false);
 
                     if (FilesInfo[0].FileName == profileFilePath)
                     {
@@ -104,7 +104,7 @@ namespace MonitoringControls.Components
                 profileName = ".profile";
             }
 
-            BrowseFileFolderWindow FileSaver = new BrowseFileFolderWindow(new Dictionary<string, string>() { { ".*", "All Files" } }, isFile: true, locationMode: BrowseFileFolderWindow.ItemsLocations.Local, processLocation: BrowseFileFolderWindow.ItemsLocations.Local, defaultDirectory: "/profile/workflows/", windowWidth: -1, windowHeight: -1, browserMode: BrowseFileFolderWindow.BrowserMode.Saver, defaultFileName: profileName,processMode:BrowseFileFolderWindow.ProcessMode.Overall);
+            BrowseFileFolderWindow FileSaver = new BrowseFileFolderWindow(new Dictionary<string, string>() { { ".*", "All Files" } }, isFile: true, locationMode: BrowseFileFolderWindow.ItemsLocations.Server, processLocation: BrowseFileFolderWindow.ItemsLocations.Server, defaultDirectory: "/profile/workflows/", windowWidth: -1, windowHeight: -1, browserMode: BrowseFileFolderWindow.BrowserMode.Saver, defaultFileName: profileName,processMode:BrowseFileFolderWindow.ProcessMode.Overall);
             // Saving happens in UploadProfileValue when the browser raises this event, not after
             // ShowDialog returns.
             FileSaver.ItemReadyToUpload += UploadProfileValue;
@@ -192,7 +192,7 @@ namespace MonitoringControls.Components
                 }
 
             FileManager fm = new FileManager();
-            fm.SaveByList(fileList, FileManager.ProcessMode.MANUAL_LOCAL_MODE);
+            fm.SaveByList(fileList, FileManager.ProcessMode.AUTO);
 
             // Remembers the stored name, with its ".profile" ending, as the current profile.
             if (!string.IsNullOrEmpty(filesName[0])) profileFilePath = filesName[0];
