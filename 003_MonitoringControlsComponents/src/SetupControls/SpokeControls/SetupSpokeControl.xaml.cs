@@ -253,12 +253,43 @@ namespace MonitoringControls.Components.SetupControls.SpokeControls
 
         private void SpokeTab_Initialized(object sender, EventArgs e)
         {
+            LoadSpokeInfo();
         }
 
         private void RefreshHubStatus_Click(object sender, RoutedEventArgs e)
         {
             RefreshHubStatus.IsEnabled = false;
             SpokeStatus.Text = "Loading...";
+            LoadSpokeInfo();
+            RefreshHubStatus.IsEnabled = true;
+        }
+
+        /// <summary>
+        /// Shows the spoke status and fills the security alias and source map forms from the config
+        /// include, so saving writes back what the region holds. A missing include leaves them empty.
+        /// </summary>
+        public void LoadSpokeInfo()
+        {
+            try
+            {
+                var files = new FileManager().ReadByList(new List<FileManager.FileInfo> { new FileManager.FileInfo { FileName = "/welrilor-2-0_custom_cm/w_config_custom.inc" } }, FileManager.ProcessMode.AUTO, false, true);
+                string data = files[0].FileData ?? "";
+                SpokeStatus.Text = IsSpoke(data) ? "This env is setup as Spoke" : "This env is not setup as Spoke";
+                var usaxv = DeserializationUseSecurityAliasAsXREFInfo(data) ?? new UseSecurityAliasAsXREFContainer.UseSecurityAliasAsXREFConrolValues();
+                useSecurityAliasAsXREFItem.UseSecAliasAsXREF_ChB.IsChecked = usaxv.UseSecAliasAsXREF;
+                useSecurityAliasAsXREFItem.secAliasXREFType_add.Text = usaxv.secAliasXREFType;
+                useSecurityAliasAsXREFItem.battingOrder_add.Text = usaxv.battingOrder;
+                useSecurityAliasAsXREFItem.securityResolutionOption_add.Text = usaxv.securityResolutionOption;
+                loadInHistoryTable_ChB.IsChecked = DeserializationHistoryFlag(data);
+                SourceMappingItemsContainer.Children.Clear();
+                foreach (SourceMapValues sourceMap in DeserializationSourceMaps(data) ?? new List<SourceMapValues>())
+                    SourceMappingItemsContainer.Children.Add(new SourceMappingItem(sourceMap));
+            }
+            catch (Exception exp)
+            {
+                SpokeStatus.Text = "Fail";
+                ErrorsManager.ReportException(exp);
+            }
         }
 
         UseSecurityAliasAsXREFContainer.UseSecurityAliasAsXREFConrolValues DeserializationUseSecurityAliasAsXREFInfo(string data)
@@ -635,7 +666,7 @@ namespace MonitoringControls.Components.SetupControls.SpokeControls
                              FileData = UpdateSourceMapInfo(customIncFile.FileData,sourceMaps)
                          }
                     };
-                    
+                    inst.SaveByList(fileInfotForWrite, FileManager.ProcessMode.AUTO);
 
                     SpokeStatus.Text = "This env is setup as Spoke";
                 }
