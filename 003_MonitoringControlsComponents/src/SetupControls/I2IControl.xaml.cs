@@ -40,13 +40,14 @@ namespace MonitoringControls.Components.SetupControls
 
         /// <summary>
         /// Shows whether the config include marks this environment as hub or spoke (the markers the
-        /// hub and spoke setups write).
+        /// hub and spoke setups write); a region without the include is neither. The read is silent,
+        /// so a missing include comes back as an entry without data.
         /// </summary>
         public void RefreshStatus()
         {
             try
             {
-                var files = new FileManager().ReadByList(new List<FileManager.FileInfo> { new FileManager.FileInfo { FileName = "/welrilor-2-0_custom_cm/w_config_custom.inc" } });
+                var files = new FileManager().ReadByList(new List<FileManager.FileInfo> { new FileManager.FileInfo { FileName = "/welrilor-2-0_custom_cm/w_config_custom.inc" } }, FileManager.ProcessMode.AUTO, false, true);
                 string data = files[0].FileData ?? "";
                 HubStatus.Text = data.Contains("<COL TAG=\"W_I2I_IS_HUB\" EXPRESSION=\"'YES'\"/>") ? "This env is setup as Hub"
                     : data.Contains("<COL TAG=\"W_I2I_IS_SPOKE\" EXPRESSION=\"'YES'\"/>") ? "This env is setup as Spoke" : "This env is not setup as Hub or Spoke";
