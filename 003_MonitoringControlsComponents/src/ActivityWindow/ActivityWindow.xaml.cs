@@ -66,6 +66,8 @@ namespace MonitoringControls.Components.ActivityWindow
             }
             ProfilePreviewControl preview = new ProfilePreviewControl { Owner = Window.GetWindow(this) };
             preview.SetProfile(item.Name);
+            // The profile's "PROFILEFOLDER:folder" record, which the preview writes back on save.
+            preview.SetProfileFolder(content.Split('!').Select(r => r.Split(':')).Where(p => p.Length == 2 && p[0] == "PROFILEFOLDER").Select(p => p[1]).FirstOrDefault() ?? "");
             preview.sv_form.setParams(new Dictionary<string, string>(SolmeNex.Core.Utils.ParseTagValueParams(content)));
             preview.OnProfileUpdated += (s, args) => InitData();
             preview.ShowDialog();
