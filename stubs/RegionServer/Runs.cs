@@ -1,7 +1,8 @@
 // Stand-in for the region server's workflow runs: a run is recorded, not executed. It gets a folder under the
 // results named by its correlation id, test, type and start time, holding run.json (what LISTRUNS and MONITOR
 // answer) and the progress and results files prepared for its test (else those of a run that finished with
-// nothing compared). Mismatches profiles and live worksheet check-outs are kept as files in the run's folder.
+// nothing compared). A run is in progress while its progress file says so; MONITOR gives it the steps of its
+// workflow's file. Mismatches profiles and live worksheet check-outs are kept as files in the run's folder.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -18,6 +19,8 @@ namespace RegionServer
         /// <summary>The files prepared for the runs of a test, one folder a test; nothing_compared for the others.</summary>
         public const string Prepared = "data/msgcenter/auto_tester/prepared";
         const string Stamp = "yyyy-MM-dd-HH-mm-ss";
+        /// <summary>The workflows' files, as ExportWorkflow.Make writes them: one step element a step.</summary>
+        const string Workflows = "dynamic/msgcenter/welrilor-2-0_workflows";
 
         readonly Region region;
 
@@ -32,8 +35,23 @@ namespace RegionServer
             string results = region.Full(Results);
             if (!Directory.Exists(results)) return new KeyValuePair<string, JObject>[0];
             return Directory.GetDirectories(results).Where(d => File.Exists(Path.Combine(d, "run.json"))).OrderBy(d => d)
-                .Select(d => new KeyValuePair<string, JObject>(Results + "/" + Path.GetFileName(d), JObject.Parse(File.ReadAllText(Path.Combine(d, "run.json")))))
+                .Select(d => new KeyValuePair<string, JObject>(Results + "/" + Path.GetFileName(d), Follow(d, JObject.Parse(File.ReadAllText(Path.Combine(d, "run.json"))))))
                 .ToList();
+        }
+
+        /// <summary>
+        /// The run, IN_PROGRESS while its progress file says so, as the results reader takes it: fewer test cases
+        /// started than counted, or a status IN_PROGRESS. A cancelled run stays cancelled.
+        /// </summary>
+        static JObject Follow(string folder, JObject run)
+        {
+            string path = Path.Combine(folder, "progress_statuses.xml");
+            if ((string)run["runStatus"] != "COMPLETED" || !File.Exists(path)) return run;
+            XElement progress = XElement.Load(path);
+            if (progress.Descendants("status").Any(s => s.Value == "IN_PROGRESS")
+                || int.TryParse((string)progress.Descendants("testCasesCount").FirstOrDefault(), out int count) && progress.Descendants("progressStatus").Count() < count)
+                run["runStatus"] = "IN_PROGRESS";
+            return run;
         }
 
         KeyValuePair<string, JObject> Find(string correlationId)
@@ -109,7 +127,28 @@ namespace RegionServer
                 new XElement("OrchestrationDetails", runs.Select(r => new XElement("row",
                     new XElement("CorrelationId", (string)r["correlationID"]), new XElement("WorkflowName", (string)r["workflowName"]),
                     new XElement("BusinessTaskId", (string)r["testPlanName"]), new XElement("Status", status(r)),
-                    new XElement("StartTime", time(r)), new XElement("EndTime", time(r)), new XElement("ActionType", "EXECUTE")))));
+                    new XElement("StartTime", time(r)), new XElement("EndTime", time(r)), new XElement("ActionType", "EXECUTE")))),
+                new XElement("SubTasksData", Steps(runs, time, status)));
+        }
+
+        /// <summary>
+        /// SubTasksData: the steps of each run, one a task of its workflow's file (its steps after the first, the
+        /// begin shape), with the run's status and times (a workflow without a file gives none); msg_stat_id numbers them all.
+        /// </summary>
+        List<XElement> Steps(List<JObject> runs, Func<JObject, string> time, Func<JObject, string> status)
+        {
+            var rows = new List<XElement>();
+            foreach (JObject r in runs)
+            {
+                string wrf = region.Full(Workflows + "/" + (string)r["workflowName"] + ".wrf");
+                if (!File.Exists(wrf)) continue;
+                foreach (XElement step in XElement.Load(wrf).Elements("step").Skip(1))
+                    rows.Add(new XElement("row",
+                        new XElement("correlation_id", (string)r["correlationID"]), new XElement("msg_stat_id", rows.Count + 1),
+                        new XElement("msg_stream_title", (string)step.Attribute("name")), new XElement("processing_status", status(r)),
+                        new XElement("start_processing_time", time(r)), new XElement("end_processing_time", time(r))));
+            }
+            return rows;
         }
 
         /// <summary>MISMATCHES_PROFILES_OPERATIONS: revisions 1, 2, ... of a comparison's profile, kept as files.</summary>

@@ -57,13 +57,18 @@ namespace RegressionTool.Tests
         /// <summary>The tree's data after the monitoring screen's request, which must succeed.</summary>
         static List<System.Data.DataRow> Monitor(string apiRequest)
         {
+            return Load(apiRequest).OrchestrationDetails.Rows.Cast<System.Data.DataRow>().ToList();
+        }
+
+        static DataStorage Load(string apiRequest)
+        {
             var storage = new DataStorage();
             storage.SetRequestManager(new ReadingRequestManager());
             var results = new List<ResultEventArg>();
             storage.DataUpdateCompleted += (s, e) => results.Add(e);
             storage.DoRequest(apiRequest);
             Assert.True(results.Single().Success, results.Single().Message);
-            return storage.OrchestrationDetails.Rows.Cast<System.Data.DataRow>().ToList();
+            return storage;
         }
 
         [Theory]
@@ -143,6 +148,19 @@ namespace RegressionTool.Tests
                 Assert.Equal("wf_load", rows[correlationId]["WorkflowName"]);
                 Assert.Equal("SUCCESS", rows[correlationId]["Status"]);
                 Assert.Equal("welrilor_regression_workflow", rows["5b7e0c1a-2f4d-4c3b-9e61-0a8d7c5f3e21"]["WorkflowName"]);
+
+                // The recorded run runs while its progress file says so; its steps are its workflow's tasks; Stop Process ends it.
+                string run = "5b7e0c1a-2f4d-4c3b-9e61-0a8d7c5f3e21", progress = Directory.GetFiles(folder, "progress_statuses.xml", SearchOption.AllDirectories).Single(f => f.Contains(run));
+                File.WriteAllText(progress, File.ReadAllText(progress).Replace("</progressStatus>", "<status>IN_PROGRESS</status></progressStatus>"));
+                var storage = Load("GetEJMTasks~u~2026-01-01~2026-12-31~0000~2359");
+                var steps = storage.SubTasksData.Select("correlation_id = '" + run + "'");
+                Assert.Equal(new[] { "Load", "Extract", "Compare" }, steps.Select(r => (string)r["msg_stream_title"]));
+                Assert.Equal(new[] { "ACK", "ACK", "ACK" }, steps.Select(r => (string)r["processing_status"]));
+                Assert.Equal("ACK", storage.OrchestrationDetails.Select("CorrelationId = '" + run + "'").Single()["Status"]);
+                new ReadingRequestManager().WSRequest((string)MonitoringRequestDefinitions.GenerateCancelRequest("welrilor_regression_workflow", new Dictionary<string, string>(), out error, run, true),
+                    "welrilor_regression_workflow", "cancelling", out error);
+                Assert.Equal("", error);
+                Assert.Equal("FAILED", Monitor("GetEJMTasks~u~2026-01-01~2026-12-31~0000~2359").Single(r => (string)r["CorrelationId"] == run)["Status"]);
             }
             finally
             {
