@@ -1,7 +1,8 @@
 // Stand-in for the region server's task services: answers a WelriLor RunTaskRequest (its taskParameters) in
 // the envelope the programs' WSWelriLor.ReadAnswer reads: status, the payload in "string" or "base64Binary"
 // ("z64" payloads are base64 of zlib data), errors in errorMessage. File operations work on the folder;
-// database requests are answered from the files db/MSG_TYPE.SUB_MSG_TYPE.* or db/SUB_MSG_TYPE.* of the folder.
+// database requests are answered from the files db/MSG_TYPE.SUB_MSG_TYPE.* or db/SUB_MSG_TYPE.* of the folder;
+// the deploy workflow unpacks an imported package into the folder.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -150,6 +151,8 @@ namespace RegionServer
                         return Payload.Of(DBAnswer(Get(p, "DBRequest")));
                     if (Get(p, "StreamName") == "GetDBProcedures")
                         return Payload.Of(EmptyCursor);
+                    if (Get(p, "WorkflowName") == "eagle_wrf_deploy")
+                        return Deploy(Get(p, "ArtifactName"), correlationId);
                     if (p.ContainsKey("WorkflowName"))
                     {
                         runs.Record(correlationId, Get(p, "WorkflowName"), Get(p, "TestName"), Get(p, "TestType"), Get(p, "RunProfilePath"), user);
@@ -163,6 +166,18 @@ namespace RegionServer
                     return Payload.Base64(Convert.ToBase64String(Encoding.UTF8.GetBytes(runs.Monitor().ToString())));
             }
             throw new NotSupportedException("The stand-in region server does not do " + (action + " " + actionType).Trim() + ".");
+        }
+
+        /// <summary>
+        /// The deploy workflow: the package put under data/msgcenter/cmw/in is unpacked into the folder as SAVEFILES
+        /// archives are (its test files below "estar/tpe/") and removed; no run is recorded.
+        /// </summary>
+        Payload Deploy(string artifact, string correlationId)
+        {
+            string package = "data/msgcenter/cmw/in/" + artifact;
+            region.Unzip(region.Read(package), "estar/tpe/");
+            region.Delete(package);
+            return Payload.Of(correlationId);
         }
 
         /// <summary>The run's files: FILE_OPERATIONS of the programs' run and results code.</summary>
