@@ -117,7 +117,7 @@ namespace RegressionTool.Components.Workbench
                 (FormatIndex == 0 ? DelimitedDataset : FormatIndex == 1 ? TagvalueDataset : (DatasetFormBase)XMLDataset).ReadElementsFromSample();
         }
 
-        /// <summary>Puts the elements back in the order they were read in.</summary>
+        /// <summary>Puts the elements back in the order they were read in, dropping a sort chosen on the grid.</summary>
         public void RestoreFileOrder()
         {
             var elements = (ObservableCollection<ElementInfo>)ElementsList;
@@ -125,6 +125,7 @@ namespace RegressionTool.Components.Workbench
             elements.Clear();
             foreach (ElementInfo element in ordered)
                 elements.Add(element);
+            (FormatIndex == 4 ? null : FormatIndex == 0 ? DelimitedDataset : FormatIndex == 1 ? TagvalueDataset : FormatIndex == 2 ? XMLDataset : (DatasetFormBase)WelriLorDatasetPreview)?.ClearSort();
         }
 
         /// <summary>

@@ -111,13 +111,16 @@ namespace RegressionTool.Components.Workbench
             }
         }
 
-        /// <summary>Puts the columns back in the order they were read in.</summary>
+        /// <summary>Puts the columns back in the order they were read in, dropping a sort chosen on the grid.</summary>
         public void RestoreFileOrder()
         {
             List<MatchingColumn> ordered = Columns.OrderBy(x => x.Order).ToList();
             Columns.Clear();
             foreach (MatchingColumn column in ordered)
                 Columns.Add(column);
+            ColumnsGrid.Items.SortDescriptions.Clear();
+            foreach (DataGridColumn column in ColumnsGrid.Columns)
+                column.SortDirection = null;
         }
 
         /// <summary>Both datasets and a key are required; a matching that compares nothing only warns.</summary>
