@@ -860,7 +860,8 @@ namespace RegressionTool.Components.Scheduler
 
 
                     // curTestPlanDefinitions is never filled here, so the path is always taken
-                    // from the testplandefs folder, with testsuitesinfo as the fallback.
+                    // from the testsuitesinfo folder, which the schedules are listed from and
+                    // saved to, with testplandefs as the fallback.
                     if (curTestPlanDefinitions != null && curTestPlanDefinitions.ContainsKey(currentSchedule.TestPlanName))
                     {
                         file = fileManager.GetDataFromFile(new FileManager.FileInfo { FileName = curTestPlanDefinitions[currentSchedule.TestPlanName] });
@@ -868,12 +869,12 @@ namespace RegressionTool.Components.Scheduler
                     }
                     else
                     {
-                        file = fileManager.GetDataFromFile(new FileManager.FileInfo { FileName = "/auto_tester/testplandefs/" + currentSchedule.TestPlanName + ".cfg" });
-                        path = "/auto_tester/testplandefs/" + currentSchedule.TestPlanName + ".cfg";
+                        file = fileManager.GetDataFromFile(new FileManager.FileInfo { FileName = "/auto_tester/testsuitesinfo/" + currentSchedule.TestPlanName + ".cfg" });
+                        path = "/auto_tester/testsuitesinfo/" + currentSchedule.TestPlanName + ".cfg";
                         if (file.FileData == null) 
                         {
-                            file = fileManager.GetDataFromFile(new FileManager.FileInfo { FileName = "/auto_tester/testsuitesinfo/" + currentSchedule.TestPlanName + ".cfg" });
-                            path = "/auto_tester/testsuitesinfo/" + currentSchedule.TestPlanName + ".cfg";
+                            file = fileManager.GetDataFromFile(new FileManager.FileInfo { FileName = "/auto_tester/testplandefs/" + currentSchedule.TestPlanName + ".cfg" });
+                            path = "/auto_tester/testplandefs/" + currentSchedule.TestPlanName + ".cfg";
                         }
                     }
 
