@@ -5,8 +5,9 @@ using RegressionTool.Components.Helpers;
 namespace RegressionTool.Components.JenkinsScheduler
 {
     /// <summary>
-    /// A Jenkins schedule "minute hour * * days": a time of day and the days of the week it runs
-    /// on (0 is Sunday; 7 and the names SUN..SAT are read too).
+    /// A Jenkins schedule "minute hour day-of-month month days": a time of day and the days of the
+    /// week it runs on (0 is Sunday; 7 and the names SUN..SAT are read too); day of month and month
+    /// are kept as read.
     /// </summary>
     public class CronExpression : NotifyPropertyChangedHelper, ICloneable
     {
@@ -18,6 +19,10 @@ namespace RegressionTool.Components.JenkinsScheduler
         // its text and written back unchanged until a number is set.
         private string minuteText;
         private string hourText;
+        // So is a days field read as something other than days (H, */2 ...), until a day is set.
+        private string daysText;
+        private string dayOfMonth = "*";
+        private string month = "*";
 
         public int Minute { get { return minute; } set { minute = value; minuteText = null; NotifyPropertyChanged(nameof(Minute)); } }
         public int Hour { get { return hour; } set { hour = value; hourText = null; NotifyPropertyChanged(nameof(Hour)); } }
@@ -47,7 +52,7 @@ namespace RegressionTool.Components.JenkinsScheduler
         {
         }
 
-        /// <summary>Reads "minute hour * * days", where days is "*" or a list of days and ranges such as "1-5,SUN".</summary>
+        /// <summary>Reads "minute hour day-of-month month days", where days is "*" or a list of days and ranges such as "1-5,SUN".</summary>
         public CronExpression(string cron)
         {
             string[] parts = (cron ?? string.Empty).Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
@@ -57,8 +62,15 @@ namespace RegressionTool.Components.JenkinsScheduler
                 minuteText = parts[0];
             if (!int.TryParse(parts[1], out hour))
                 hourText = parts[1];
+            dayOfMonth = parts[2];
+            month = parts[3];
             if (parts[4] == "*")
                 return;
+            if (!parts[4].Split(',', '-').All(x => Array.IndexOf(DayNames, x.ToUpperInvariant()) >= 0 || int.TryParse(x, out _)))
+            {
+                daysText = parts[4];
+                return;
+            }
             for (int i = 0; i < 7; i++)
                 days[i] = false;
             foreach (string item in parts[4].Split(','))
@@ -80,14 +92,15 @@ namespace RegressionTool.Components.JenkinsScheduler
         private void SetDay(int day, bool value)
         {
             days[day] = value;
+            daysText = null;
             NotifyPropertyChanged(Enum.GetName(typeof(DayOfWeek), day));
             NotifyPropertyChanged(nameof(IsAllDays));
         }
 
         public string BuildCronString()
         {
-            string dayList = IsAllDays == true ? "*" : string.Join(",", Enumerable.Range(0, 7).Where(x => days[x]));
-            return $"{minuteText ?? Minute.ToString()} {hourText ?? Hour.ToString()} * * {dayList}";
+            string dayList = daysText ?? (IsAllDays == true ? "*" : string.Join(",", Enumerable.Range(0, 7).Where(x => days[x])));
+            return $"{minuteText ?? Minute.ToString()} {hourText ?? Hour.ToString()} {dayOfMonth} {month} {dayList}";
         }
 
         /// <summary>The cron string, as the schedule list shows it.</summary>
@@ -98,7 +111,7 @@ namespace RegressionTool.Components.JenkinsScheduler
 
         public object Clone()
         {
-            var clone = new CronExpression { minute = minute, hour = hour, minuteText = minuteText, hourText = hourText };
+            var clone = new CronExpression { minute = minute, hour = hour, minuteText = minuteText, hourText = hourText, daysText = daysText, dayOfMonth = dayOfMonth, month = month };
             days.CopyTo(clone.days, 0);
             return clone;
         }
