@@ -6,8 +6,10 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Xml.Linq;
 
@@ -30,7 +32,8 @@ namespace RegionServer
     /// <summary>
     /// The HTTP side: POST /WelriLorWebService20 carries WelriLor task messages (Tasks answers them);
     /// GET of /eagle/v2/swagger.json and of /web_rp/PanelProcessor/?GetRequest&amp;... serve files of the folder
-    /// (a panel processor request with updatefile updates a schema file of the folder).
+    /// (a panel processor request with updatefile updates a schema file of the folder); a DB connection validation
+    /// (tperequest.dll with UiCommand=validate_db_connection) tries a TCP connection to the host and port it names.
     /// </summary>
     public class Server
     {
@@ -83,6 +86,11 @@ namespace RegionServer
                     answer = Encoding.UTF8.GetBytes(tasks.Answer(body, User(request), out what));
                     ctx.Response.ContentType = "text/xml; charset=utf-8";
                 }
+                else if (request.HttpMethod == "POST" && path == "/tpe/ext/request/tperequest.dll" && request.QueryString["UiCommand"] == "validate_db_connection")
+                {
+                    answer = Encoding.UTF8.GetBytes(ValidateDbConnection(new StreamReader(request.InputStream, Encoding.UTF8).ReadToEnd()));
+                    ctx.Response.ContentType = "text/xml; charset=utf-8";
+                }
                 else if (request.HttpMethod == "GET" && path == "/web_rp/PanelProcessor" && request.QueryString["updatefile"] != null)
                 {
                     // A schema update: the declarations sent (base64, read from the raw query, where '+' is no space) replace
@@ -122,6 +130,35 @@ namespace RegionServer
                 ctx.Response.Close();
             }
             catch (Exception) { }
+        }
+
+        /// <summary>
+        /// The answer to a DB connection validation, in the View message form the dialog reads: Green when a TCP
+        /// connection opens to the host and port its connection string names ("(...(HOST=h)(PORT=p)...)", "h:p/service"
+        /// or "h,p"), Red with the reason otherwise.
+        /// </summary>
+        static string ValidateDbConnection(string body)
+        {
+            string tns = (string)XElement.Parse(body).Element("DbConnection")?.Element("DbConnectionString") ?? "";
+            Match m = Regex.Match(tns, @"HOST\s*=\s*([^)\s]+).*?PORT\s*=\s*(\d+)", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+            if (!m.Success) m = Regex.Match(tns, @"^(?://)?([^:,/;\s]+)\s*[:,]\s*(\d+)");
+            string category = "Red", message;
+            if (!m.Success)
+                message = "The connection string names no host and port: " + tns;
+            else
+                try
+                {
+                    using (var client = new TcpClient())
+                        if (!client.ConnectAsync(m.Groups[1].Value, int.Parse(m.Groups[2].Value)).Wait(10000))
+                            throw new TimeoutException("no answer in 10 seconds");
+                    category = "Green";
+                    message = "Connected to " + m.Groups[1].Value + ":" + m.Groups[2].Value + ".";
+                }
+                catch (Exception e)
+                {
+                    message = "Cannot connect to " + m.Groups[1].Value + ":" + m.Groups[2].Value + ": " + e.GetBaseException().Message;
+                }
+            return new XElement("View", new XElement("Messages", new XElement("Message", new XElement("Category", category), new XElement("Msg", message)))).ToString();
         }
 
         /// <summary>The user signed in by Basic authorization; any user and password are taken.</summary>
