@@ -3,11 +3,16 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
+using System.Xml.Serialization;
+using Eagle.Core.Communication;
 using Newtonsoft.Json.Linq;
 using RegressionTool.Components.Helpers;
 using RegressionTool.Components.JenkinsScheduler;
+using RegressionTool.Components.Model.Responses;
 using RegressionTool.Components.NotificationProfilesForms.Models;
 using RegressionTool.Components.Scheduler;
+using SolmeNex.Core.Managers;
 using Xunit;
 
 namespace RegressionTool.Tests
@@ -15,20 +20,60 @@ namespace RegressionTool.Tests
     public class ToolsJobTests
     {
         [Fact]
-        public void JenkinsScheduleList_WithHAndStepMinutesIsReadAndWrittenBackUnchanged()
+        public void JenkinsScheduleList_FieldsItCannotReadAreOpenedAndSavedUnchanged()
         {
             var server = ComponentsTests.ServeOnce(HttpStatusCode.OK,
                 "[{schName:'S1',tpName:'Plan',jiraItem:'P-1',cron:'H 6 * * 1-5',regions:['r1']}," +
-                "{schName:'S2',tpName:'Plan',jiraItem:'P-1',cron:'*/15 H * * *',regions:['r1']}]");
+                "{schName:'S2',tpName:'Plan',jiraItem:'P-1',cron:'*/15 H * * *',regions:['r1']}," +
+                "{schName:'S3',tpName:'Plan',jiraItem:'P-1',cron:'0 12 1 * H',regions:['r1']}]");
             var scheduler = new JenkinsScheduler(new JenkinsUser(server.url, "u", "p", server.url));
 
             var schedules = scheduler.LoadSchedules().ToList();
 
             Assert.Equal("/ci-api/allSchedules", server.request.Result.path);
-            Assert.Equal(new[] { "H 6 * * 1,2,3,4,5", "*/15 H * * *" }, schedules.Select(x => (string)x.BuildScheduleObj()["cron"]));
-            // A number typed into the editor replaces the kept text.
+            // The editor works on a clone, which Apply saves.
+            Assert.Equal(new[] { "H 6 * * 1,2,3,4,5", "*/15 H * * *", "0 12 1 * H" }, schedules.Select(x => (string)((JenkinsSchedulerItem)x.Clone()).BuildScheduleObj()["cron"]));
+            // A number typed into the editor replaces the kept text, and so does a day chosen.
             schedules[1].Cron.Minute = 5;
             Assert.Equal("5 H * * *", schedules[1].Cron.BuildCronString());
+            schedules[2].Cron.Sunday = false;
+            Assert.Equal("0 12 1 * 1,2,3,4,5,6", schedules[2].Cron.BuildCronString());
+        }
+
+        [Fact]
+        public void AddDbConnection_IsGreenOnlyWhenTheHostAndPortItNamesAnswer()
+        {
+            Func<int> freePort = () => { var probe = new TcpListener(IPAddress.Loopback, 0); probe.Start(); int port = ((IPEndPoint)probe.LocalEndpoint).Port; probe.Stop(); return port; };
+            string address = "http://127.0.0.1:" + freePort();
+            int closedPort = freePort();
+            var database = new TcpListener(IPAddress.Loopback, 0);
+            database.Start();
+            var server = new RegionServer.Server(address + "/", RegionServer.Program.DefaultFolder, null);
+            server.Start();
+            try
+            {
+                IWSLoginManager.SignIn("region", address, "admin", "secret").Wait();
+                // AddNewRemoteDBConnection.ValidateDBConnection's request, and its reading of the answer.
+                Func<string, DBConnectionsMessageModel.Message> validate = tns =>
+                {
+                    var request = new RequestParamsTPERequest("tperequest.dll?ProcessRequest&1960&100&name=UI_SET_DB_CONNECTIONS&PluginID=plugin_ui&UiCommand=validate_db_connection&action=validate");
+                    request.SetPostDataString(Utils.GetRawXMLSerilizationString(new DBConnectionsModel.DbConnections { DbConnection = new List<DBConnectionsModel.DbConnection>
+                        { new DBConnectionsModel.DbConnection { Name = "db", DbServer = "ORACLE", DbConnectionString = tns, DbUser = "u", DbPassword = "p" } } }));
+                    InternetRequest result = InternetRequestExecutor.Execute(request);
+                    Assert.Equal(InternetRequestError.None, result.Error);
+                    return ((DBConnectionsMessageModel.View)new XmlSerializer(typeof(DBConnectionsMessageModel.View)).Deserialize(new StringReader(result.ResponseText))).Messages.Message.First();
+                };
+
+                Assert.Equal("Green", validate("(DESCRIPTION=(ADDRESS=(PROTOCOL=TCP)(HOST=127.0.0.1)(PORT=" + ((IPEndPoint)database.LocalEndpoint).Port + "))(CONNECT_DATA=(SERVICE_NAME=X)))").Category);
+                var refused = validate("127.0.0.1:" + closedPort + "/X");
+                Assert.Equal("Red", refused.Category);
+                Assert.StartsWith("Cannot connect to 127.0.0.1:" + closedPort, refused.Msg);
+            }
+            finally
+            {
+                server.Stop();
+                database.Stop();
+            }
         }
 
         [Fact]
