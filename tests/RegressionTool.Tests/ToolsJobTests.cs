@@ -15,20 +15,24 @@ namespace RegressionTool.Tests
     public class ToolsJobTests
     {
         [Fact]
-        public void JenkinsScheduleList_WithHAndStepMinutesIsReadAndWrittenBackUnchanged()
+        public void JenkinsScheduleList_FieldsItCannotReadAreOpenedAndSavedUnchanged()
         {
             var server = ComponentsTests.ServeOnce(HttpStatusCode.OK,
                 "[{schName:'S1',tpName:'Plan',jiraItem:'P-1',cron:'H 6 * * 1-5',regions:['r1']}," +
-                "{schName:'S2',tpName:'Plan',jiraItem:'P-1',cron:'*/15 H * * *',regions:['r1']}]");
+                "{schName:'S2',tpName:'Plan',jiraItem:'P-1',cron:'*/15 H * * *',regions:['r1']}," +
+                "{schName:'S3',tpName:'Plan',jiraItem:'P-1',cron:'0 12 1 * H',regions:['r1']}]");
             var scheduler = new JenkinsScheduler(new JenkinsUser(server.url, "u", "p", server.url));
 
             var schedules = scheduler.LoadSchedules().ToList();
 
             Assert.Equal("/ci-api/allSchedules", server.request.Result.path);
-            Assert.Equal(new[] { "H 6 * * 1,2,3,4,5", "*/15 H * * *" }, schedules.Select(x => (string)x.BuildScheduleObj()["cron"]));
-            // A number typed into the editor replaces the kept text.
+            // The editor works on a clone, which Apply saves.
+            Assert.Equal(new[] { "H 6 * * 1,2,3,4,5", "*/15 H * * *", "0 12 1 * H" }, schedules.Select(x => (string)((JenkinsSchedulerItem)x.Clone()).BuildScheduleObj()["cron"]));
+            // A number typed into the editor replaces the kept text, and so does a day chosen.
             schedules[1].Cron.Minute = 5;
             Assert.Equal("5 H * * *", schedules[1].Cron.BuildCronString());
+            schedules[2].Cron.Sunday = false;
+            Assert.Equal("0 12 1 * 1,2,3,4,5,6", schedules[2].Cron.BuildCronString());
         }
 
         [Fact]
