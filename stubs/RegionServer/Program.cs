@@ -3,6 +3,7 @@
 //   RegionServer.exe [address] [folder]   (default http://127.0.0.1:8085/ and the shipped stubs/RegionServer/region)
 // It logs one line a request.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -100,9 +101,10 @@ namespace RegionServer
                 }
                 else if (request.HttpMethod == "GET" && path == "/web_rp/PanelProcessor")
                 {
-                    // The panel processor's answer for the type asked (gettype=namespace:Name) is the file Name.xml.
+                    // The panel processor's answer for the type asked (gettype=namespace:Name) is what a save put into the
+                    // schema files for it, else the file Name.xml.
                     string type = (request.QueryString["gettype"] ?? "").Split(':').Last();
-                    answer = File.ReadAllBytes(Region.Full("web_rp/PanelProcessor/" + type + ".xml"));
+                    answer = SavedType(type) ?? File.ReadAllBytes(Region.Full("web_rp/PanelProcessor/" + type + ".xml"));
                 }
                 else if (request.HttpMethod == "GET")
                     answer = File.ReadAllBytes(Region.Full(path));
@@ -122,6 +124,29 @@ namespace RegionServer
                 ctx.Response.Close();
             }
             catch (Exception) { }
+        }
+
+        /// <summary>
+        /// A type declared in the schema files of dynamic/welrilor/schema (where a save puts an extension): its
+        /// declarations with those they name (type, ref, base) that the files hold, as a schema; null when none is.
+        /// </summary>
+        byte[] SavedType(string type)
+        {
+            XNamespace xsd = "http://www.w3.org/2001/XMLSchema";
+            List<XElement> declared = Directory.GetFiles(Region.Full("dynamic/welrilor/schema"), "*.xsd").SelectMany(f => XDocument.Load(f).Root.Elements()).ToList();
+            var found = new List<XElement>();
+            var names = new Queue<string>(new[] { type });
+            while (names.Count > 0)
+            {
+                string name = names.Dequeue();
+                foreach (XElement e in declared.Where(d => (string)d.Attribute("name") == name && !found.Contains(d)).ToList())
+                {
+                    found.Add(e);
+                    foreach (XAttribute a in e.DescendantsAndSelf().Attributes().Where(a => a.Name == "type" || a.Name == "ref" || a.Name == "base"))
+                        names.Enqueue(a.Value.Split(':').Last());
+                }
+            }
+            return found.Count == 0 ? null : Encoding.UTF8.GetBytes(new XElement(xsd + "schema", new XAttribute(XNamespace.Xmlns + "xsd", xsd), found).ToString());
         }
 
         /// <summary>The user signed in by Basic authorization; any user and password are taken.</summary>

@@ -1,6 +1,16 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Xml.Linq;
 using Newtonsoft.Json.Linq;
+using SolmeNex.Core.Managers;
+using SolmeNex.DataExchange;
+using XPanels;
+using XPanels.Controls.Export_And_Import.Extensions.Controls;
 using XSpreadSheet.Tests;
 using Xunit;
 
@@ -34,6 +44,65 @@ namespace RegressionTool.Tests
             // A panel schema without a type of the panel's name shows no other type's rows.
             string xsd = "<xsd:schema xmlns:xsd='http://www.w3.org/2001/XMLSchema'><xsd:complexType name='Base'><xsd:sequence><xsd:element name='id' type='xsd:string'/></xsd:sequence></xsd:complexType></xsd:schema>";
             Assert.Empty(new XMLPanel().getPanel(xsd, "", XMLPanel.PanelDataTypes.COMPLEX, false, false, "Bond"));
+        }
+
+        /// <summary>A model of fields mapped to a table's columns, in the rows an extension grid gives Imports.</summary>
+        static List<List<DataCell>> Fields(string table, params string[] names) => new[] { new List<DataCell> { new DataCell { Text = "grp", Deep = 1 }, new DataCell(), new DataCell() } }
+            .Concat(names.Select(n => new List<DataCell> { new DataCell { Text = n, Deep = 2, Tag = "string" }, new DataCell { Text = table + "." + n.ToUpper() }, new DataCell { Text = table + "." + n.ToUpper() } })).ToList();
+
+        [Fact]
+        public void SavedExtension_IsReadBackFromTheRegion()
+        {
+            // The stand-in region server on a copy of its folder, since the save writes there, signed in to as the start does.
+            string source = RegionServer.Program.DefaultFolder, folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            foreach (string f in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(folder + f.Substring(source.Length)));
+                File.Copy(f, folder + f.Substring(source.Length));
+            }
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            string address = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            var server = new RegionServer.Server(address + "/", folder, null);
+            server.Start();
+            try
+            {
+                IWSLoginManager.SignIn("region", address, "admin", "secret").Wait();
+                // The schema update as the import sends it (a panel save sends the same declarations).
+                string declarations = Imports.GetXSDContent(Fields("BND", "isin", "rate"), "bond", "ReferenceTransaction", "Bond");
+                Assert.Equal("ok", WSWelriLor.WSWelriLorRequest("&schema=WelriLor-2-0&updatefile=" + Config.EXTENSION_FILENAME + "&updatefiledata=" + Convert.ToBase64String(Encoding.UTF8.GetBytes(declarations)), true).Result.message);
+
+                // Asked back as opening the extension and exporting it ask for it (XPanel.GetExtensionContent).
+                WSWelriLorAnsw answer = WSWelriLor.WSWelriLorRequest("&schema=WelriLor-2-0&mode=editor&gettype=http://www.elderen.com/2011/WelriLor-2-0:BondCustomExtension", true).Result;
+
+                Assert.False(answer.isNegative, answer.message);
+                List<List<DataCell>> rows = new XMLPanel().getXSDPanel("bond", answer.message, "", XMLPanel.PanelDataTypes.xml_welrilorxsd);
+                Assert.Equal(new[] { "grp", "isin", "rate" }, rows.Select(r => r[0].Text));
+                Assert.Equal(new[] { "", "BND.ISIN", "BND.RATE" }, rows.Select(r => r[2].Text));
+            }
+            finally
+            {
+                server.Stop();
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
+        public void ImportedWarehouseExtensions_AreMergedIntoThePanelsStylesheet()
+        {
+            // Two extensions imported into one panel, then the first again with another table: each import
+            // merges into what the one before wrote.
+            string xsl = "";
+            foreach (var ext in new[] { new[] { "first", "POS" }, new[] { "second", "TRD" }, new[] { "first", "LOT" } })
+                xsl = Imports.BuildXSLcontent(xsl, Imports.GetExtContent(Fields(ext[1], "px"), ext[0], "WarehouseTransaction", "WarehousePosition"), ext[0], "WarehousePosition");
+
+            var templates = XDocument.Parse(xsl).Root.Elements(XName.Get("template", "http://www.w3.org/1999/XSL/Transform"))
+                .ToDictionary(t => (string)t.Attribute("match"));
+            Assert.Equal(new[] { "welrilor:secondExt", "welrilor:firstExt" }, templates.Keys);
+            Assert.All(templates.Values, t => Assert.Equal("warehousePosition_EXT", (string)t.Attribute("mode")));
+            Assert.Equal("LOT", templates["welrilor:firstExt"].Element("REQUEST").Element("SUB_MSG_TYPE").Value);
+            Assert.Equal("TRD", templates["welrilor:secondExt"].Element("REQUEST").Element("SUB_MSG_TYPE").Value);
         }
     }
 }

@@ -510,6 +510,8 @@ namespace XPanels.Controls.Export_And_Import.Extensions
                                 // When a key is already present, the first content for it is kept.
                                 if (!pkgFiles.ContainsKey(key))
                                     pkgFiles.Add(key, chExt.Content ?? XPanel.GetExtensionContent(chExt.ExtName));
+                                // An extension the region does not give stops the export before the package is written; its error is shown.
+                                if (pkgFiles[key].StartsWith("[ERROR]")) throw new Exception(pkgFiles[key]);
                             }
                         }
                     }
@@ -786,7 +788,7 @@ namespace XPanels.Controls.Export_And_Import.Extensions
                 {
                     FileFolder = "EXPR#GetDirRoot()+'dynamic/'",
                     FileName = Config.PATH_TO_BOX_EXT + editPanelName + ".xsl",
-                    FileData = Imports.BuildXSLcontent(strGroupItem),
+                    FileData = Imports.BuildXSLcontent(FileWorker.GetFileData(Config.PATH_TO_BOX_EXT + editPanelName + ".xsl"), strGroupItem, extName, modPanelName),
                 };
 
                 if(!string.IsNullOrEmpty(customBoxExtFile.FileData)) 

@@ -27,6 +27,23 @@ namespace XPanels.Controls.Export_And_Import.Extensions.Controls
         }
 
         /// <summary>
+        /// The panel's stylesheet (fileContent, "" when there is none yet) with the extension's template (its
+        /// requests, in the form the panel save writes) in place of the one it had, the other extensions' templates kept.
+        /// </summary>
+        static public string BuildXSLcontent(string fileContent, string data, string extName, string baseElementName)
+        {
+            string templateName = baseElementName[0].ToString().ToLower() + baseElementName.Substring(1) + "_EXT";
+            string template = string.Format("<xsl:template match=\"welrilor:{0}Ext\" mode=\"{1}\" >", extName, templateName) + data + "</xsl:template>";
+            // As in BuildXSLContent: no file gets a new stylesheet, an error is returned as it is.
+            if (string.IsNullOrEmpty(fileContent)) return BuildXSLcontent(template);
+            if (fileContent.StartsWith("[ERROR]")) return fileContent;
+            XDocument xDoc = XDocument.Parse(fileContent);
+            xDoc.Root.Elements().Where(x => (string)x.Attribute("match") == "welrilor:" + extName + "Ext" && (string)x.Attribute("mode") == templateName).Remove();
+            xDoc.Root.Add(XDocument.Parse(BuildXSLcontent(template)).Root.Elements().Last());
+            return xDoc.ToString();
+        }
+
+        /// <summary>
         /// Create new file content
         /// </summary>
         /// <param name="extName"></param>
