@@ -607,6 +607,8 @@ namespace XPanels
 				}
 				else
                     panelName.Text = XMLPanel.makeCaption(name);
+				// The caption has no profile part now, which Save As needs.
+				ParentControl.rBtnSaveAsPanel.IsEnabled = false;
 
 			}));
 
