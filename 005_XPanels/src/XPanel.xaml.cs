@@ -160,7 +160,7 @@ namespace XPanels
                     items = xp.getXSDBasePanel(name, data, "", XMLPanel.PanelDataTypes.COMPLEX);
                 else
                     items = xp.getXSDPanel(name, data, "", XMLPanel.PanelDataTypes.COMPLEX);
-                xGrid.SpreadSheet.FetchXSDPanel(items, false);
+                xGrid.SpreadSheet.FetchXSDPanel(items, this.spreadSheet.SpreadSheet.IsProfileTabSelected);
             }
             else
             {

@@ -35,7 +35,22 @@ namespace XSpreadSheet.Grid
             clearRows();
             MetricCols.Limit = 4;
             MetricCols.EnableXMLMode(0);
-            addXSDRows(items, 0, !isProfile);
+            addXSDRows(items.Select(r => xsdRow(r, isProfile)).ToList(), 0, !isProfile);
+        }
+
+        /// <summary>
+        /// An extension row (name, DB, DB, description) in the sheet's columns; in a profile the field
+        /// column is left for the check box and the description column carries the DB mapping, as in
+        /// the panel's own profile rows.
+        /// </summary>
+        static List<DataCell> xsdRow(List<DataCell> r, bool isProfile)
+        {
+            var row = new DataCell[4];
+            row[XMLPanel.COL_HEADERS] = r[0];
+            row[XMLPanel.COL_FIELDS] = isProfile ? null : r[1];
+            row[XMLPanel.COL_DB] = r[2];
+            row[XMLPanel.COL_DESCRIPTION] = isProfile ? r[2] : r[3];
+            return row.ToList();
         }
 
         /// <summary>
