@@ -671,7 +671,7 @@ namespace CanvasLib.CanvasObject
                     else
                     {
                         TaskDialogSimpleResult result = TaskDialogInterop.TaskDialog.ShowMessage(
-                            SolutionManager.GetCurrentWindow() != null ? SolutionManager.GetCurrentWindow() : SolmeNex.Core.Utils.ActiveWindow
+                            SolutionManager?.GetCurrentWindow() ?? SolmeNex.Core.Utils.ActiveWindow
                             , ErrorInfo.getInstance().GetErrorMessage(66),
                             "Remove objects", TaskDialogCommonButtons.Close, VistaTaskDialogIcon.Warning);
                     }
@@ -687,7 +687,7 @@ namespace CanvasLib.CanvasObject
                     if (item.IsReadOnly == false)
                     {
                         TaskDialogSimpleResult result = TaskDialogInterop.TaskDialog.ShowMessage(
-                            SolutionManager.GetCurrentWindow() != null ? SolutionManager.GetCurrentWindow() : SolmeNex.Core.Utils.ActiveWindow
+                            SolutionManager?.GetCurrentWindow() ?? SolmeNex.Core.Utils.ActiveWindow
                             , ErrorInfo.getInstance().GetErrorMessage(67),
                             "Remove objects", TaskDialogCommonButtons.YesNo, VistaTaskDialogIcon.Information);
 
@@ -701,7 +701,7 @@ namespace CanvasLib.CanvasObject
                     else
                     {
                         TaskDialogSimpleResult result = TaskDialogInterop.TaskDialog.ShowMessage(
-                            SolutionManager.GetCurrentWindow() != null ? SolutionManager.GetCurrentWindow() : SolmeNex.Core.Utils.ActiveWindow
+                            SolutionManager?.GetCurrentWindow() ?? SolmeNex.Core.Utils.ActiveWindow
                             , ErrorInfo.getInstance().GetErrorMessage(68),
                             "Remove objects", TaskDialogCommonButtons.Close, VistaTaskDialogIcon.Warning);
                     }

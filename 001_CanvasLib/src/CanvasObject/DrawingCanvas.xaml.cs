@@ -560,7 +560,7 @@ namespace CanvasLib.CanvasObject
             }
             else
             {
-                var mbResult = TaskDialog.ShowMessage((SolutionManager.GetCurrentWindow() != null) ? SolutionManager.GetCurrentWindow() : Utils.ActiveWindow, $"{ErrorInfo.getInstance().GetErrorMessage(66)}", "Remove objects", TaskDialogCommonButtons.Close, VistaTaskDialogIcon.Warning);
+                var mbResult = TaskDialog.ShowMessage(SolutionManager?.GetCurrentWindow() ?? Utils.ActiveWindow, $"{ErrorInfo.getInstance().GetErrorMessage(66)}", "Remove objects", TaskDialogCommonButtons.Close, VistaTaskDialogIcon.Warning);
             }
         }
 
