@@ -21,6 +21,7 @@ namespace CanvasLib
             : base(ctx, info)
         {
             CreateSlots();
+            EnableConditionSlot();
         }
 
         public ShapeExpression(Canvas ctx, double x, double y)
