@@ -797,6 +797,15 @@ namespace RegressionTool
                                        }
                                    }
 
+                                   // The file's mismatches profile is read from the test plan's
+                                   // profile its results name, before its first comparison opens.
+                                   string profileFileName = testFileRow.TestFileName;
+                                   if (!mismatchesProfiles.ContainsKey(profileFileName))
+                                   {
+                                       setMismatchesProfile(profileFileName, !testFileToMismatchesProfilePath.ContainsKey(profileFileName) ? new MismatchesProfile() :
+                                           Utils.ApplyLatestProfile(new MismatchesProfile(), new MismatchesProfile(), "EXPR#GetDirRoot()", testFileToMismatchesProfilePath[profileFileName], runCorrelationId, routeName, profileFileName, false, false));
+                                   }
+
                                    if (resultsObjectType == Utils.ObjectType.XML || resultsObjectType == Utils.ObjectType.XMLDBAPI)
                                    {
                                        XmlDocument results = null;
@@ -814,10 +823,7 @@ namespace RegressionTool
                                        {
                                            results = Utils.applyComparisonResultsToExtract(testFileRow.TestFileName, comparisonResults, comparisonResultsDoc);
                                        }
-                                       // The first profile in each dictionary is used, so this
-                                       // assumes at least one profile was set. First() throws on
-                                       // an empty dictionary.
-                                       comparisonDialog = new RegressionTool.Components.TwoSidedXmlComparisonDialog(testFileRow.TestFileName, new Uri(uri).LocalPath, comparisonResultsDoc, mismatchesProfiles.Values.First(), newMismatchesProfiles.Values.First(),
+                                       comparisonDialog = new RegressionTool.Components.TwoSidedXmlComparisonDialog(testFileRow.TestFileName, new Uri(uri).LocalPath, comparisonResultsDoc, mismatchesProfiles[profileFileName], newMismatchesProfiles[profileFileName],
                                            true, GlobalConfigs.toolbarInfo.IsMismatchesOnly, resultsObjectType);
                                    }
                                    else if (resultsObjectType == Utils.ObjectType.DELIMITED)
@@ -866,7 +872,7 @@ namespace RegressionTool
                                        }
                                        comparisonDialog = new RegressionTool.Components.DelimitedComparisonMultiRowDialog(runCorrelationId, routeName, testFileRow.TestFileName, comparisonFileInfo.FullName, fileInfo.FullName,
                                            System.IO.Path.Combine(Path.GetDirectoryName(fileInfo.FullName), "testplan-results-summary.json"), null, null, null,
-                                           comparisonStatusElement, mismatchesProfiles.Values.First(), newMismatchesProfiles.Values.First(),
+                                           comparisonStatusElement, mismatchesProfiles[profileFileName], newMismatchesProfiles[profileFileName],
                                            GlobalConfigs.toolbarInfo.IsMismatchesOnly, configs.canUserApprove);
                                    }
                                    else
@@ -894,7 +900,7 @@ namespace RegressionTool
                                        {
                                            var testPlanMismatchesProfilePath = testFileToMismatchesProfilePath[testFileName];
 
-                                           var testFilesProfile = newMismatchesProfiles.Values.First();
+                                           var testFilesProfile = newMismatchesProfiles[profileFileName];
                                            Utils.MergeAndUploadProfile(testFilesProfile, "EXPR#GetDirRoot()", testPlanMismatchesProfilePath, null, null, null, false, reportSuccess);
                                            // The merged entry is removed from the session profile,
                                            // so the next Apply does not upload it again.
@@ -917,7 +923,7 @@ namespace RegressionTool
                                            {
                                                try
                                                {
-                                                   File.WriteAllText(saveFileDialog.FileName, newMismatchesProfiles.Values.First().ToString());
+                                                   File.WriteAllText(saveFileDialog.FileName, newMismatchesProfiles[profileFileName].ToString());
                                                }
                                                catch (Exception ex)
                                                {

@@ -937,6 +937,14 @@ namespace RegressionTool
                     }
                 }
 
+                // The test case's mismatches profile is read from the path its results name (the
+                // latest revision of this comparison) before its first comparison opens.
+                if (!MismatchesProfiles.ContainsKey(testCaseName))
+                {
+                    setMismatchesProfile(testCaseName, !TestCaseToMismatchesProfilePath.ContainsKey(testCaseName) ? new MismatchesProfile() :
+                        Utils.ApplyLatestProfile(new MismatchesProfile(), new MismatchesProfile(), Configs.GetResultsURL("", true), TestCaseToMismatchesProfilePath[testCaseName], RunCorrelationId, testCaseName, сomparisonID, true, false));
+                }
+
                 bool hasLeftDuplicateRecords = false;
                 FileInfo fileToCompare = null;
                 // The extension of the details file selects the workflow: XML details take this
@@ -1049,8 +1057,6 @@ namespace RegressionTool
                         }
                     }
 
-                    // MismatchesProfiles and NewMismatchesProfiles must both hold an entry for the
-                    // test case; the indexer throws otherwise and the outer catch reports it.
                     if (objectType == Utils.ObjectType.XML || objectType == Utils.ObjectType.XMLDBAPI)
                     {
                         if (isItoO)
