@@ -809,6 +809,7 @@ namespace RegressionTool
                                    if (resultsObjectType == Utils.ObjectType.XML || resultsObjectType == Utils.ObjectType.XMLDBAPI)
                                    {
                                        XmlDocument results = null;
+                                       string reportingFilePath = new Uri(uri).LocalPath;
                                        if (comparisonStatusRow.LinkAddress.EndsWith(".html"))
                                        {
                                            // HTML results hold escaped markup. Unescaping it makes
@@ -818,12 +819,15 @@ namespace RegressionTool
                                            var comparisonDoc = new XmlDocument();
                                            comparisonDoc.LoadXml(comparisonResults);
                                            results = Utils.transformHTMLToXML(comparisonDoc);
+                                           // The dialog reads the comparison read back from the
+                                           // page, kept beside it, not the page's own markup.
+                                           results.Save(reportingFilePath += ".xml");
                                        }
                                        else
                                        {
                                            results = Utils.applyComparisonResultsToExtract(testFileRow.TestFileName, comparisonResults, comparisonResultsDoc);
                                        }
-                                       comparisonDialog = new RegressionTool.Components.TwoSidedXmlComparisonDialog(testFileRow.TestFileName, new Uri(uri).LocalPath, comparisonResultsDoc, mismatchesProfiles[profileFileName], newMismatchesProfiles[profileFileName],
+                                       comparisonDialog = new RegressionTool.Components.TwoSidedXmlComparisonDialog(testFileRow.TestFileName, reportingFilePath, comparisonResultsDoc, mismatchesProfiles[profileFileName], newMismatchesProfiles[profileFileName],
                                            true, GlobalConfigs.toolbarInfo.IsMismatchesOnly, resultsObjectType);
                                    }
                                    else if (resultsObjectType == Utils.ObjectType.DELIMITED)

@@ -220,9 +220,10 @@ namespace RegressionTool
         }
 
         /// <summary>
-        /// A shallow copy whose text and attribute values hold '&amp;', '&lt;', '&gt;' and '"' as
-        /// character references, so the written HTML stays well-formed; the readers only turn
-        /// "&amp;lt;" and "&amp;gt;" of the escaped data tags back.
+        /// A shallow copy whose text, comment and attribute values hold '&amp;', '&lt;', '&gt;' and
+        /// '"' as character references, so the written HTML stays well-formed (a comment is then
+        /// one tag to the escaping of the data tags); the readers only turn "&amp;lt;" and
+        /// "&amp;gt;" of the escaped data tags back.
         /// </summary>
         private static XmlNode importEscaped(XmlDocument htmlDoc, XmlNode node)
         {
@@ -230,6 +231,10 @@ namespace RegressionTool
             if (node.NodeType == XmlNodeType.Text)
             {
                 return htmlDoc.CreateTextNode(escape(node.Value));
+            }
+            if (node.NodeType == XmlNodeType.Comment)
+            {
+                return htmlDoc.CreateComment(escape(node.Value));
             }
             XmlNode importedNode = htmlDoc.ImportNode(node, false);
             if (importedNode.Attributes != null)

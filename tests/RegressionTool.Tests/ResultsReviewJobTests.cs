@@ -12,21 +12,26 @@ namespace RegressionTool.Tests
     {
         // The two-sided dialog opens an .html result by reading the HTML report back as
         // FileBasedTreeGridWriter does: the escaped data tags are turned back, then the HTML
-        // wrappers dropped.
+        // wrappers dropped. The page itself is well-formed, a diff comment holding data shown
+        // whole as text.
         [Fact]
         public void XmlDiffTurnedIntoHtmlIsReadBackWithItsDataAndATrailingComment()
         {
             var doc = new XmlDocument();
-            doc.LoadXml("<trades><trade name=\"A&amp;B\"><!--Node is different: price--><price>5 &lt; 6 &amp; 7</price></trade><!--Missed: trade 2--></trades>");
+            doc.LoadXml("<trades><trade name=\"A&amp;B\"><!--Node is different. Value in incoming is (4 & <5)--><price>5 &lt; 6 &amp; 7</price></trade><!--Missed: trade 2--></trades>");
 
             string html = Utils.transformXMLToHTML(doc, "Comparison results");
+            var page = new XmlDocument();
+            page.LoadXml(html);
             var htmlDoc = new XmlDocument();
             htmlDoc.LoadXml(html.Replace("&lt;", "<").Replace("&gt;", ">"));
             XmlDocument results = Utils.transformHTMLToXML(htmlDoc);
 
+            Assert.Contains("<!--Node is different. Value in incoming is (4 & <5)-->", page.DocumentElement.InnerText);
             Assert.Equal("A&B", results.SelectSingleNode("/trades/trade/@name").Value);
             Assert.Equal("5 < 6 & 7", results.SelectSingleNode("/trades/trade/price").InnerText);
-            Assert.Equal(new[] { "Node is different: price", "Missed: trade 2" }, results.SelectNodes("//comment()").Cast<XmlNode>().Select(x => x.Value));
+            Assert.Equal("Missed: trade 2", results.SelectNodes("//comment()").Cast<XmlNode>().Last().Value);
+            Assert.Equal(2, results.SelectNodes("//comment()").Count);
         }
 
         // Delimited, JSON and XML keep a filter picked in the grid; removing it applies the
