@@ -57,6 +57,24 @@ namespace RegressionTool.Tests
             Assert.True(filters.IsEmpty);
         }
 
+        // A column filtered across all pages offers its values with the other filters applied but
+        // not its own, so what its filter hides can be checked again; the records stay filtered by all.
+        [Fact]
+        public void AFilteredColumnOffersTheValuesItsOwnFilterHides()
+        {
+            var records = new[] { Tuple.Create("Unmatched", "1"), Tuple.Create("Matched", "1"), Tuple.Create("Left only", "2") };
+            var shown = records.ToList();
+            var filters = new MultiColumnFilter();
+            Action<ColumnFilter> apply = filter => shown = shown.Where(r => filter.IsFiltered(filter.ColumnName == "Status" ? r.Item1 : r.Item2)).ToList();
+            PagedGrid.AddAndApplyFilter(filters, new ColumnFilter(new[] { "Unmatched" }, "Status"), apply, () => { });
+            PagedGrid.AddAndApplyFilter(filters, new ColumnFilter(new[] { "1" }, "PK_id"), apply, () => { });
+
+            var offered = PagedGrid.ValuesToOffer(filters, "Status", () => shown.Select(r => Tuple.Create(r.Item1, (int?)null, (int?)null)), () => shown = records.ToList(), apply);
+
+            Assert.Equal(new[] { new KeyValuePair<string, bool>("Unmatched", true), new KeyValuePair<string, bool>("Matched", false) }, offered);
+            Assert.Equal(new[] { records[0] }, shown);
+        }
+
         // The comment statistics of the paged dialogs: a record counts as commented only when
         // every comment of it is filled in; a right-only record is numbered after the left file.
         [Fact]

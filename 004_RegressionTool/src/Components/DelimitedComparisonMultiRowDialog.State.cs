@@ -220,7 +220,7 @@ namespace RegressionTool.Components
 
         private void AddAndApplyFilterAcrossAllPages(ColumnFilter filter) => PagedGrid.AddAndApplyFilter(FilterAcrossAllPages, filter, ApplyFilterAcrossAllPages, ReapplyAllFilters);
 
-        private void ShowAllValues(ColumnFilterModel model) => PagedGrid.ShowAllValues(FilterAcrossAllPages, model, GetColumnValues(model.GetColumnHeader(), model.GetHeaderItem()));
+        private void ShowAllValues(ColumnFilterModel model) => PagedGrid.ShowAllValues(FilterAcrossAllPages, model, () => GetColumnValues(model.GetColumnHeader(), model.GetHeaderItem()), ResetFilteredRecords, NewApplyFilter);
 
         private void SetDefaultFilter() => PagedGrid.SetDefaultFilter(paramsDataGrid, FilterAcrossAllPages, ApplyFilterAcrossAllPages);
 

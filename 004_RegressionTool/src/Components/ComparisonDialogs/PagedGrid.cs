@@ -187,13 +187,47 @@ namespace RegressionTool.Components.ComparisonDialogs
         /// Offers every value of the column across all pages, checked when the column's filter
         /// keeps it or the column has none.
         /// </summary>
-        public static void ShowAllValues(MultiColumnFilter filters, ColumnFilterModel model, IEnumerable<Tuple<string, int?, int?>> values)
+        public static void ShowAllValues(MultiColumnFilter filters, ColumnFilterModel model, Func<IEnumerable<Tuple<string, int?, int?>>> values, Action resetFilteredRecords, Action<ColumnFilter> applyFilter)
         {
-            ColumnFilter filter = filters.GetColumnFilter(model.GetColumnHeader());
-            foreach (string value in values?.Select(x => x.Item1).Distinct() ?? Enumerable.Empty<string>())
+            foreach (var value in ValuesToOffer(filters, model.GetColumnHeader(), values, resetFilteredRecords, applyFilter))
             {
-                model.AddFilterItem(value, filter == null || filter.FilteredValues.Contains(value), false);
+                model.AddFilterItem(value.Key, value.Value, false);
             }
+        }
+
+        /// <summary>
+        /// The column's values across all pages and whether each is checked. A filtered column
+        /// lists them with every other filter applied but not its own, so values its filter hides
+        /// can be checked again; the records are then filtered by all filters again.
+        /// </summary>
+        public static List<KeyValuePair<string, bool>> ValuesToOffer(MultiColumnFilter filters, string columnName, Func<IEnumerable<Tuple<string, int?, int?>>> values, Action resetFilteredRecords, Action<ColumnFilter> applyFilter)
+        {
+            ColumnFilter filter = filters.GetColumnFilter(columnName);
+            if (filter != null)
+            {
+                resetFilteredRecords();
+                foreach (ColumnFilter other in filters.Filters.Where(x => x != filter))
+                {
+                    applyFilter(other);
+                }
+            }
+            var offered = new List<KeyValuePair<string, bool>>();
+            foreach (var record in values() ?? Enumerable.Empty<Tuple<string, int?, int?>>())
+            {
+                if (!offered.Exists(x => x.Key == record.Item1))
+                {
+                    offered.Add(new KeyValuePair<string, bool>(record.Item1, filter == null || filter.FilteredValues.Contains(record.Item1)));
+                }
+            }
+            if (filter != null)
+            {
+                resetFilteredRecords();
+                foreach (ColumnFilter other in filters.Filters)
+                {
+                    applyFilter(other);
+                }
+            }
+            return offered;
         }
 
         /// <summary>
