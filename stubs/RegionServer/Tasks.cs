@@ -174,7 +174,7 @@ namespace RegionServer
                 case "LIST_FILES":
                     return Payload.Z64(new JArray(runs.Files(id, Get(p, "Recursive") == "Y").Select(f => f.Key)).ToString());
                 case "GET_INITIAL_FILES_FOR_RUN":
-                    return Payload.Z64(region.Zip(runs.Files(id, false)));
+                    return Payload.Z64(region.Zip(runs.Files(id, true)));
                 case "GET_FILES_FOR_RUN_BY_LIST":
                     var files = runs.Files(id, true).ToDictionary(f => f.Key, f => f.Value);
                     var wanted = JArray.Parse(Get(p, "FilesToList")).Select(t => (string)t).ToList();
