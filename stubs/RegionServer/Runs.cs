@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Xml.Linq;
 using Newtonsoft.Json.Linq;
 
@@ -136,9 +137,9 @@ namespace RegionServer
         }
 
         /// <summary>
-        /// LIVE_WORKSHEET_OPERATIONS: the check-outs of a comparison (user and expression) kept in a file; a
-        /// check-out while another user holds one fails with reason 1. Expressions are kept, not evaluated, so
-        /// no records are named.
+        /// LIVE_WORKSHEET_OPERATIONS: the check-outs of a comparison (user, expression and the records it asks
+        /// for) kept in a file. A check-out holds its records and fails with reason 1, naming them, only where
+        /// another user holds one of them.
         /// </summary>
         public JObject WorksheetOperation(string operation, string correlationId, string testCase, string comparison, string expression, string user)
         {
@@ -149,20 +150,39 @@ namespace RegionServer
             {
                 { "statusItem", new JObject { { "status", s }, { "reasonCode", code }, { "reasonDescription", reason } } }, { "additionalData", data }
             };
+            // The answers name a record's key columns by reference to keyIdentifiers (a key column named alike on both sides).
+            var asked = Records(expression);
+            var names = asked.SelectMany(r => r.Properties().Select(k => k.Name)).Distinct().ToList();
+            var keyIdentifiers = new JArray(names.Select((n, i) => new JObject { { "id", i }, { "key", new JObject { { "l", n }, { "r", n } } } }));
+            Func<IEnumerable<JObject>, JArray> named = records => new JArray(records.Select(r => new JArray(r.Properties().Select(k => new JObject { { "keyRef", names.IndexOf(k.Name) }, { "value", k.Value } }))));
             if (operation == "CHECKOUT")
             {
-                if (others.Count > 0)
+                var held = others.Select(o => new { o, records = ((JArray)o["records"]).Cast<JObject>().Where(r => asked.Any(a => JToken.DeepEquals(a, r))).ToList() })
+                    .Where(h => h.records.Count > 0).ToList();
+                if (held.Count > 0)
                     return status("FAILED", 1, "The records are checked out by another user", new JObject
                     {
-                        { "intersections", new JArray(others.Select(o => new JObject { { "expression", o["expression"] }, { "user", o["user"] }, { "records", new JArray() } })) },
-                        { "keyIdentifiers", new JArray() }
+                        { "intersections", new JArray(held.Select(h => new JObject { { "expression", h.o["expression"] }, { "user", h.o["user"] }, { "records", named(h.records) } })) },
+                        { "keyIdentifiers", keyIdentifiers }
                     });
-                others.Add(new JObject { { "user", user }, { "expression", expression } });
+                others.Add(new JObject { { "user", user }, { "expression", expression }, { "records", new JArray(asked) } });
             }
             else if (operation != "CHECKIN")
                 throw new NotSupportedException("The stand-in region server does not do the live worksheet operation " + operation + ".");
             region.Write(path, Encoding.UTF8.GetBytes(new JArray(others).ToString()));
-            return status("SUCCESS", 0, "", new JObject { { "keyIdentifiers", new JArray() }, { "records", new JArray() } });
+            return status("SUCCESS", 0, "", new JObject { { "keyIdentifiers", keyIdentifiers }, { "records", named(asked) } });
+        }
+
+        /// <summary>
+        /// The records an expression asks for, each its key columns and values: the groups joined by OR whose
+        /// conditions, joined by AND, all read "PK_column" = "value" (as the grids write them); other groups name none.
+        /// </summary>
+        static List<JObject> Records(string expression)
+        {
+            return (expression ?? "").Split(new[] { " OR " }, StringSplitOptions.RemoveEmptyEntries)
+                .Select(group => group.Split(new[] { " AND " }, StringSplitOptions.None).Select(c => Regex.Match(c.Trim(), "^\"PK_(.+?)\" = \"(.*)\"$")).ToList())
+                .Where(conditions => conditions.All(m => m.Success))
+                .Select(conditions => new JObject(conditions.Select(m => new JProperty(m.Groups[1].Value, m.Groups[2].Value)))).ToList();
         }
     }
 }
