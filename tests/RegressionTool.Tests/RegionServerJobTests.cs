@@ -1,6 +1,8 @@
 using System;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Xml;
 using Newtonsoft.Json.Linq;
 using SolmeNex.Core;
 using SolmeNex.Core.Managers;
@@ -51,6 +53,33 @@ namespace RegressionTool.Tests
             Assert.Equal("Sample_TP", (string)run["testPlanName"]);
             Assert.Equal("COMPLETED", (string)run["runStatus"]);
             Assert.Equal("2026-01-01-10-00-00", (string)run["startDate"]);
+        }
+
+        // The results tree opens the shipped result as the viewer downloads it: the run's files, the compared
+        // file in its subfolder, read as the results table and the delimited comparison read them.
+        [Fact]
+        public void TheSampleResultDownloadsWithItsComparedFileAndOneMismatch()
+        {
+            IWSLoginManager.SignIn("region", address, "admin", "secret").Wait();
+            string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            try
+            {
+                Utils.GetInitialFilesForRunAndSave("5b7e0c1a-2f4d-4c3b-9e61-0a8d7c5f3e21", folder, out _, out _, out _, throwException: true);
+
+                var progress = new XmlDocument();
+                progress.Load(Path.Combine(folder, GlobalConfigs.PROGRESS_STATUSES_FILE_NAME));
+                Assert.True(ProgressStatus.containsElementForStatusType(ProgressStatus.StatusType.COMPARISON, (XmlElement)progress.GetElementsByTagName("progressStatus")[0], out XmlElement comparison));
+                Assert.Equal(1, new ProgressStatus(comparison).CurrentRunDetailedComparisonStatisticalData["amounts"].NotReviewed);
+                JObject summary = Utils.getSummaryObjectForComparison(JObject.Parse(File.ReadAllText(Path.Combine(folder, GlobalConfigs.SUMMARY_NAME))), "Sample_TC", "amounts", null, null);
+                Assert.Equal("delimited", (string)summary["format"]);
+                Assert.All(new[] { (string)summary["planDetailsFileName"], (string)summary["reportingFileName"], summary["leftDatasetName"] + ".json", summary["matchingDefinition"] + ".json" },
+                    name => Assert.True(File.Exists(Path.Combine(folder, name)), name));
+                Assert.Equal(new[] { "ID,AMOUNT", "1,100", "2,200" }, File.ReadAllLines(Path.Combine(folder, "baseline", "Sample_TC", (string)summary["originalFileName"])));
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
         }
     }
 }
