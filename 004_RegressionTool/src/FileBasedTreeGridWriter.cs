@@ -797,9 +797,19 @@ namespace RegressionTool
                                        }
                                    }
 
+                                   // The file's mismatches profile is read from the test plan's
+                                   // profile its results name, before its first comparison opens.
+                                   string profileFileName = testFileRow.TestFileName;
+                                   if (!mismatchesProfiles.ContainsKey(profileFileName))
+                                   {
+                                       setMismatchesProfile(profileFileName, !testFileToMismatchesProfilePath.ContainsKey(profileFileName) ? new MismatchesProfile() :
+                                           Utils.ApplyLatestProfile(new MismatchesProfile(), new MismatchesProfile(), "EXPR#GetDirRoot()", testFileToMismatchesProfilePath[profileFileName], runCorrelationId, routeName, profileFileName, false, false));
+                                   }
+
                                    if (resultsObjectType == Utils.ObjectType.XML || resultsObjectType == Utils.ObjectType.XMLDBAPI)
                                    {
                                        XmlDocument results = null;
+                                       string reportingFilePath = new Uri(uri).LocalPath;
                                        if (comparisonStatusRow.LinkAddress.EndsWith(".html"))
                                        {
                                            // HTML results hold escaped markup. Unescaping it makes
@@ -809,15 +819,15 @@ namespace RegressionTool
                                            var comparisonDoc = new XmlDocument();
                                            comparisonDoc.LoadXml(comparisonResults);
                                            results = Utils.transformHTMLToXML(comparisonDoc);
+                                           // The dialog reads the comparison read back from the
+                                           // page, kept beside it, not the page's own markup.
+                                           results.Save(reportingFilePath += ".xml");
                                        }
                                        else
                                        {
                                            results = Utils.applyComparisonResultsToExtract(testFileRow.TestFileName, comparisonResults, comparisonResultsDoc);
                                        }
-                                       // The first profile in each dictionary is used, so this
-                                       // assumes at least one profile was set. First() throws on
-                                       // an empty dictionary.
-                                       comparisonDialog = new RegressionTool.Components.TwoSidedXmlComparisonDialog(testFileRow.TestFileName, new Uri(uri).LocalPath, comparisonResultsDoc, mismatchesProfiles.Values.First(), newMismatchesProfiles.Values.First(),
+                                       comparisonDialog = new RegressionTool.Components.TwoSidedXmlComparisonDialog(testFileRow.TestFileName, reportingFilePath, comparisonResultsDoc, mismatchesProfiles[profileFileName], newMismatchesProfiles[profileFileName],
                                            true, GlobalConfigs.toolbarInfo.IsMismatchesOnly, resultsObjectType);
                                    }
                                    else if (resultsObjectType == Utils.ObjectType.DELIMITED)
@@ -866,7 +876,7 @@ namespace RegressionTool
                                        }
                                        comparisonDialog = new RegressionTool.Components.DelimitedComparisonMultiRowDialog(runCorrelationId, routeName, testFileRow.TestFileName, comparisonFileInfo.FullName, fileInfo.FullName,
                                            System.IO.Path.Combine(Path.GetDirectoryName(fileInfo.FullName), "testplan-results-summary.json"), null, null, null,
-                                           comparisonStatusElement, mismatchesProfiles.Values.First(), newMismatchesProfiles.Values.First(),
+                                           comparisonStatusElement, mismatchesProfiles[profileFileName], newMismatchesProfiles[profileFileName],
                                            GlobalConfigs.toolbarInfo.IsMismatchesOnly, configs.canUserApprove);
                                    }
                                    else
@@ -894,7 +904,7 @@ namespace RegressionTool
                                        {
                                            var testPlanMismatchesProfilePath = testFileToMismatchesProfilePath[testFileName];
 
-                                           var testFilesProfile = newMismatchesProfiles.Values.First();
+                                           var testFilesProfile = newMismatchesProfiles[profileFileName];
                                            Utils.MergeAndUploadProfile(testFilesProfile, "EXPR#GetDirRoot()", testPlanMismatchesProfilePath, null, null, null, false, reportSuccess);
                                            // The merged entry is removed from the session profile,
                                            // so the next Apply does not upload it again.
@@ -917,7 +927,7 @@ namespace RegressionTool
                                            {
                                                try
                                                {
-                                                   File.WriteAllText(saveFileDialog.FileName, newMismatchesProfiles.Values.First().ToString());
+                                                   File.WriteAllText(saveFileDialog.FileName, newMismatchesProfiles[profileFileName].ToString());
                                                }
                                                catch (Exception ex)
                                                {
