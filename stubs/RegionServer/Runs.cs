@@ -1,8 +1,9 @@
 // Stand-in for the region server's workflow runs: a run is recorded, not executed. It gets a folder under the
 // results named by its correlation id, test, type and start time, holding run.json (what LISTRUNS and MONITOR
 // answer) and the progress and results files prepared for its test (else those of a run that finished with
-// nothing compared). A run is in progress while its progress file says so; MONITOR gives it the steps of its
-// workflow's file. Mismatches profiles and live worksheet check-outs are kept as files in the run's folder.
+// nothing compared). A run is in progress while its progress file says so (cancelling it marks it FAILED there);
+// MONITOR gives it the steps of its workflow's file. Mismatches profiles and live worksheet check-outs are kept as
+// files in the run's folder.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -89,6 +90,8 @@ namespace RegionServer
             foreach (var run in runs)
             {
                 run.Value["runStatus"] = "CANCELLED";
+                string progress = region.Full(run.Key + "/progress_statuses.xml");
+                if (File.Exists(progress)) File.WriteAllText(progress, File.ReadAllText(progress).Replace("<status>IN_PROGRESS</status>", "<status>FAILED</status>"));
                 Save(run.Key, run.Value, "Cancelled.");
             }
         }

@@ -149,9 +149,10 @@ namespace RegressionTool.Tests
                 Assert.Equal("SUCCESS", rows[correlationId]["Status"]);
                 Assert.Equal("welrilor_regression_workflow", rows["5b7e0c1a-2f4d-4c3b-9e61-0a8d7c5f3e21"]["WorkflowName"]);
 
-                // The recorded run runs while its progress file says so; its steps are its workflow's tasks; Stop Process ends it.
-                string run = "5b7e0c1a-2f4d-4c3b-9e61-0a8d7c5f3e21", progress = Directory.GetFiles(folder, "progress_statuses.xml", SearchOption.AllDirectories).Single(f => f.Contains(run));
-                File.WriteAllText(progress, File.ReadAllText(progress).Replace("</progressStatus>", "<status>IN_PROGRESS</status></progressStatus>"));
+                // A run of the test case started as the run tab starts it runs while its progress file says so; its steps are
+                // its workflow's tasks; Stop Process ends it.
+                string run = Guid.NewGuid().ToString();
+                Assert.False(WSWelriLor.WSRunWorkflow(GlobalConfigs.BACK_END_WORKFLOW_NAME, new Dictionary<string, string> { { "TestName", "Sample_TC" }, { "TestType", "TEST_CASE" } }, guid: run).Result.isNegative);
                 var storage = Load("GetEJMTasks~u~2026-01-01~2026-12-31~0000~2359");
                 var steps = storage.SubTasksData.Select("correlation_id = '" + run + "'");
                 Assert.Equal(new[] { "Load", "Extract", "Compare" }, steps.Select(r => (string)r["msg_stream_title"]));
