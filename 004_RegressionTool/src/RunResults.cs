@@ -35,14 +35,17 @@ namespace RegressionTool
         }
 
         /// <summary>
-        /// The name the region gives the run's results, as the results tree shows it: the last part of the
-        /// run's results folder where the region lists runs, else the entry of the results storage location
-        /// named with the correlation id (plan_id_user_time), without its extension.
+        /// The name the results tree gives the run's results (plan_id_user_time): made of the run's listing
+        /// where the region lists runs, else the entry of the results storage location named with the
+        /// correlation id, without its extension.
         /// </summary>
         public static string NameOf(Configs configs, string correlationId)
         {
             if (configs.IsVersionSupportsGetListingRuns())
-                return Path.GetFileName((string)Utils.GetListOfRuns(new[] { correlationId }).SelectMany(day => day["runs"]).First(run => (string)run["correlationID"] == correlationId)["resultFolderPath"]);
+            {
+                var run = Utils.GetListOfRuns(new[] { correlationId }).SelectMany(day => day["runs"]).First(r => (string)r["correlationID"] == correlationId);
+                return (string)run["testPlanName"] + "_" + correlationId + "_" + (string)run["username"] + "_" + (string)run["startDate"];
+            }
             return Path.GetFileNameWithoutExtension(SolmeNex.DataExchange.Tester.GetFilesList(configs.resultsStorageLocation, "EXPR#GetDirRoot()").First(f => f.Contains("_" + correlationId + "_")));
         }
 
