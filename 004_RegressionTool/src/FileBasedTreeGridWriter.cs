@@ -819,8 +819,15 @@ namespace RegressionTool
                                            var comparisonDoc = new XmlDocument();
                                            comparisonDoc.LoadXml(comparisonResults);
                                            results = Utils.transformHTMLToXML(comparisonDoc);
-                                           // The dialog reads the comparison read back from the
-                                           // page, kept beside it, not the page's own markup.
+                                           // The dialog reads the extract read back from the page,
+                                           // kept beside it: without the page's diff comments and
+                                           // the missing elements after theirs, as it adds those.
+                                           foreach (XmlComment comment in results.SelectNodes("//comment()").Cast<XmlComment>().Where(c => System.Text.RegularExpressions.Regex.IsMatch(c.Value, "^(Node is different|Appeared|Missed|Ignored|Triage)")).ToList())
+                                           {
+                                               if (System.Text.RegularExpressions.Regex.IsMatch(comment.Value, "^(Missed|Ignored missing|Triage missing)") && comment.NextSibling != null)
+                                                   comment.ParentNode.RemoveChild(comment.NextSibling);
+                                               comment.ParentNode.RemoveChild(comment);
+                                           }
                                            results.Save(reportingFilePath += ".xml");
                                        }
                                        else
