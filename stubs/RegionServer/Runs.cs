@@ -11,6 +11,7 @@ using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Xml.Linq;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace RegionServer
@@ -155,7 +156,7 @@ namespace RegionServer
             return rows;
         }
 
-        /// <summary>MISMATCHES_PROFILES_OPERATIONS: revisions 1, 2, ... of a comparison's profile, kept as files.</summary>
+        /// <summary>MISMATCHES_PROFILES_OPERATIONS: revisions 1, 2, ... of a comparison's profile, kept as files, each the one before merged with the updates sent.</summary>
         public JObject ProfileOperation(string operation, string correlationId, string testCase, string comparison, Dictionary<string, string> p)
         {
             string folder = Find(correlationId).Key + "/profiles/" + testCase + "/" + comparison;
@@ -173,9 +174,57 @@ namespace RegionServer
                 return reply;
             }
             if (operation != "CREATE_REVISION") throw new NotSupportedException("The stand-in region server does not do the profile operation " + operation + ".");
-            var saved = new JObject { { "profile", p["Profile"] }, { "currentComments", p["CurrentComments"] }, { "priorComments", p["PriorComments"] } };
+            var saved = Merge(revisions.Count == 0 ? new JObject() : JObject.Parse(Encoding.UTF8.GetString(region.Read(folder + "/" + revisions.Last() + ".json"))), p, comparison);
             region.Write(folder + "/" + (revisions.LastOrDefault() + 1) + ".json", Encoding.UTF8.GetBytes(saved.ToString()));
-            return new JObject { { "requestCorrelationId", Guid.NewGuid().ToString() }, { "requestStatus", "COMPLETED" }, { "estimatedTimeout", 0 } };
+            // Done at once: the region answers a request id only for a request it runs later.
+            return new JObject { { "requestStatus", "COMPLETED" }, { "estimatedTimeout", 0 } };
+        }
+
+        /// <summary>
+        /// A new revision as the region merges it (MismatchesProfile.MergeProfiles of the updates into the previous
+        /// revision, for the comparison only): the comments libraries merged by message, the updates' comment ids
+        /// renumbered to the merged library's; an entry sent replaces the one of the same identity (ProfileEntry.Equals:
+        /// target, comparison, key values and, for a cell, its comment's mismatch type, name-path type and node; a
+        /// comparison configuration by its target).
+        /// </summary>
+        static JObject Merge(JObject previous, Dictionary<string, string> p, string comparison)
+        {
+            Func<string, JToken> read = text => JsonConvert.DeserializeObject<JToken>(text, new JsonSerializerSettings { DateParseHandling = DateParseHandling.None });
+            var merged = new JObject();
+            var ids = new Dictionary<string, Dictionary<int, int>>();
+            foreach (string kind in new[] { "Current", "Prior" })
+            {
+                var library = ((JArray)read((string)previous[kind.ToLower() + "Comments"] ?? "[]")).Cast<JObject>().ToList();
+                JObject entry = library.FirstOrDefault(e => (string)e["leftFileID"] == comparison);
+                if (entry == null) library.Add(entry = new JObject { { "leftFileID", comparison }, { "comments", new JArray() } });
+                var comments = (JArray)entry["comments"];
+                var renumbered = ids[kind.ToLower() + "CommentID"] = new Dictionary<int, int>();
+                foreach (JObject sent in read(p[kind + "Comments"]).Where(e => (string)e["leftFileID"] == comparison).SelectMany(e => e["comments"]))
+                {
+                    JObject same = comments.Cast<JObject>().FirstOrDefault(c => (string)c["message"] == (string)sent["message"]);
+                    if (same == null)
+                        comments.Add(same = new JObject { { "id", Enumerable.Range(1, comments.Count + 1).First(n => comments.All(c => (int)c["id"] != n)) }, { "message", sent["message"] } });
+                    renumbered[(int)sent["id"]] = (int)same["id"];
+                }
+                entry["comments"] = new JArray(comments.OrderBy(c => (int)c["id"]));
+                merged[kind.ToLower() + "Comments"] = new JArray(library).ToString(Formatting.None);
+            }
+            Func<string, IEnumerable<JObject>> lines = text => (text ?? "").Split('\r', '\n').Where(l => l.Trim().StartsWith("{")).Select(l => (JObject)read(l));
+            Func<JObject, string> identity = e => e["target"] + "|" + e["testCaseName"] + "|" + ((string)e["entryType"] == "comparisonConfiguration" ? ""
+                : e["keyValues"].ToString(Formatting.None) + ((string)e["target"] == "cell" ? "|" + e["mismatchType"] + "|" + e["namePathType"] + "|" + e["node"] : ""));
+            var profile = new Dictionary<string, JObject>();
+            foreach (JObject e in lines((string)previous["profile"])) profile[identity(e)] = e;
+            foreach (JObject e in lines(p["Profile"]).Where(e => (string)e["testCaseName"] == comparison))
+            {
+                foreach (JObject c in (e["comments"] ?? new JArray()).Append(e))
+                    foreach (var renumbered in ids)
+                        if (c[renumbered.Key] != null && renumbered.Value.TryGetValue((int)c[renumbered.Key], out int id)) c[renumbered.Key] = id;
+                profile[identity(e)] = e;
+            }
+            // As MismatchesProfile.ToString writes it: a ";comparison" line before each comparison's entries.
+            merged["profile"] = string.Concat(profile.Values.GroupBy(e => (string)e["testCaseName"]).OrderBy(g => g.Key)
+                .Select(g => ";" + g.Key + Environment.NewLine + string.Concat(g.Select(e => e.ToString(Formatting.None) + Environment.NewLine))));
+            return merged;
         }
 
         /// <summary>
