@@ -1,7 +1,11 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Xml;
+using SolmeNex.Core.Managers;
 using RegressionTool.Components.ComparisonDialogs;
 using RegressionTool.Components.Helpers;
 using Xunit;
@@ -87,6 +91,50 @@ namespace RegressionTool.Tests
             };
 
             Assert.Equal(new Dictionary<int, bool> { { 1, false }, { 2, true }, { 13, true } }, StatusMetrics.CommentedRecords(comments, 10));
+        }
+
+        // Two Applies on the sample's comparison, each sending only its updates with a comments library numbered
+        // afresh (as after the first Apply's upload), are done at once; the latest revision read holds both comments.
+        [Fact]
+        public void CommentsOfTwoAppliesBothStandInTheLatestProfileRevision()
+        {
+            string source = RegionServer.Program.DefaultFolder, folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            foreach (string f in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(folder + f.Substring(source.Length)));
+                File.Copy(f, folder + f.Substring(source.Length));
+            }
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            string address = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            var server = new RegionServer.Server(address + "/", folder, null);
+            server.Start();
+            try
+            {
+                IWSLoginManager.SignIn("region", address, "admin", "secret").Wait();
+                const string run = "5b7e0c1a-2f4d-4c3b-9e61-0a8d7c5f3e21";
+                foreach (var record in new[] { Tuple.Create("1", "rounding"), Tuple.Create("2", "late fee") })
+                {
+                    var updates = new MismatchesProfileParser.MismatchesProfile();
+                    var entry = new MismatchesProfileParser.ProfileEntry(MismatchesProfileParser.EntryType.KNOWN_ISSUE, MismatchesProfileParser.TargetType.ROW, "amounts", new SortedDictionary<string, string> { { "ID", record.Item1 } });
+                    entry.AddComment(new MismatchesProfileParser.Comment(updates.GetOrAddCurrentCommentsLibraryEntry("amounts"), updates.GetOrAddPriorCommentsLibraryEntry("amounts"),
+                        MismatchesProfileParser.NamePathType.NAME, MismatchesProfileParser.MismatchType.DIFF, "AMOUNT", record.Item2, null, "100", "150"));
+                    updates.AddEntry(entry, false);
+                    Utils.CreateMismatchesProfileRevisionBackground(run, "Sample_TC", "amounts", updates, out string requestId, out _, out _, 120000, 1, false, null, null);
+                    Assert.Null(requestId);
+                }
+
+                var latest = Utils.GetMismatchesProfileRevisionBackground(run, "Sample_TC", "amounts", "", out _, out _, out int? revision);
+
+                Assert.Equal(2, revision);
+                Assert.Equal(new[] { "1 rounding", "2 late fee" }, latest.ProfileEntries.Keys.Select(e => e.KeyValues["ID"] + " " + e.Comments.Single().Value.CurrentCommentMessage).OrderBy(s => s));
+            }
+            finally
+            {
+                server.Stop();
+                Directory.Delete(folder, true);
+            }
         }
 
         // A comment is "date:message:user", the date an ISO time or the M/d/yyyy the grids write.
