@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Linq;
 using System.Text;
 using Ionic.Zlib;
@@ -120,18 +118,8 @@ namespace RegressionTool.Tests
         public void RunNowOfAWorkflow_IsRecordedByTheRegion_AndMonitoringListsItInTheTreesData()
         {
             // The stand-in region server on a copy of its folder, since the run is written there.
-            string source = RegionServer.Program.DefaultFolder, folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-            foreach (string f in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
-            {
-                Directory.CreateDirectory(Path.GetDirectoryName(folder + f.Substring(source.Length)));
-                File.Copy(f, folder + f.Substring(source.Length));
-            }
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            string host = "127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            var server = new RegionServer.Server("http://" + host + "/", folder, null);
-            server.Start();
+            var server = RegionServerJobTests.ServeCopy(out string address, out string folder);
+            string host = address.Substring("http://".Length);
             try
             {
                 SolmeNexTests.SignIn(host);

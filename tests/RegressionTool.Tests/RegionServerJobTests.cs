@@ -34,6 +34,28 @@ namespace RegressionTool.Tests
             server.Stop();
         }
 
+        /// <summary>
+        /// The stand-in started on a free 127.0.0.1 port and serving a copy of its shipped folder, for a job that writes
+        /// there; address has no closing slash.
+        /// </summary>
+        internal static RegionServer.Server ServeCopy(out string address, out string folder)
+        {
+            string source = RegionServer.Program.DefaultFolder;
+            folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            foreach (string f in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(folder + f.Substring(source.Length)));
+                File.Copy(f, folder + f.Substring(source.Length));
+            }
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            address = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            var server = new RegionServer.Server(address + "/", folder, null);
+            server.Start();
+            return server;
+        }
+
         [Fact]
         public void SignInReadsTheRegionsSettingsAndTheRegionDialogListsItsRuns()
         {

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Xml;
 using SolmeNex.Core.Managers;
 using RegressionTool.Components.ComparisonDialogs;
@@ -98,18 +96,7 @@ namespace RegressionTool.Tests
         [Fact]
         public void CommentsOfTwoAppliesBothStandInTheLatestProfileRevision()
         {
-            string source = RegionServer.Program.DefaultFolder, folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
-            foreach (string f in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
-            {
-                Directory.CreateDirectory(Path.GetDirectoryName(folder + f.Substring(source.Length)));
-                File.Copy(f, folder + f.Substring(source.Length));
-            }
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            string address = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            var server = new RegionServer.Server(address + "/", folder, null);
-            server.Start();
+            var server = RegionServerJobTests.ServeCopy(out string address, out string folder);
             try
             {
                 IWSLoginManager.SignIn("region", address, "admin", "secret").Wait();
