@@ -212,9 +212,10 @@ namespace RegressionTool.Components.ComparisonDialogs
                 }
             }
             var offered = new List<KeyValuePair<string, bool>>();
+            var seen = new HashSet<string>();
             foreach (var record in values() ?? Enumerable.Empty<Tuple<string, int?, int?>>())
             {
-                if (!offered.Exists(x => x.Key == record.Item1))
+                if (seen.Add(record.Item1))
                 {
                     offered.Add(new KeyValuePair<string, bool>(record.Item1, filter == null || filter.FilteredValues.Contains(record.Item1)));
                 }
