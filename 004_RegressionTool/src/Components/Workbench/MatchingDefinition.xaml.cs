@@ -118,9 +118,7 @@ namespace RegressionTool.Components.Workbench
             Columns.Clear();
             foreach (MatchingColumn column in ordered)
                 Columns.Add(column);
-            ColumnsGrid.Items.SortDescriptions.Clear();
-            foreach (DataGridColumn column in ColumnsGrid.Columns)
-                column.SortDirection = null;
+            DatasetFormBase.ClearSort(ColumnsGrid);
         }
 
         /// <summary>Both datasets and a key are required; a matching that compares nothing only warns.</summary>
