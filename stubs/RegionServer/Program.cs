@@ -170,8 +170,9 @@ namespace RegionServer
         byte[] SavedType(string type)
         {
             XNamespace xsd = "http://www.w3.org/2001/XMLSchema";
-            if (!Directory.Exists(Region.Full("dynamic/welrilor/schema"))) return null;
-            List<XElement> declared = Directory.GetFiles(Region.Full("dynamic/welrilor/schema"), "*.xsd").SelectMany(f => XDocument.Load(f).Root.Elements()).ToList();
+            string schemas = Region.Full("dynamic/welrilor/schema");
+            if (!Directory.Exists(schemas)) return null;
+            List<XElement> declared = Directory.GetFiles(schemas, "*.xsd").SelectMany(f => XDocument.Load(f).Root.Elements()).ToList();
             var found = new List<XElement>();
             var names = new Queue<string>(new[] { type });
             while (names.Count > 0)

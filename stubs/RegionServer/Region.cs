@@ -128,6 +128,13 @@ namespace RegionServer
             return memory.ToArray();
         }
 
+        /// <summary>Unpacks the archive put at path (entries "estar/tpe/" and the path) over what is there, and removes it.</summary>
+        public void Unpack(string path)
+        {
+            Unzip(Read(path), "estar/tpe/");
+            Delete(path);
+        }
+
         /// <summary>Writes the entries of a zip archive, named by their paths after prefix, over what is there.</summary>
         public void Unzip(byte[] archive, string prefix)
         {

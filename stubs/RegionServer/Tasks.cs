@@ -105,8 +105,7 @@ namespace RegionServer
                     return Payload.Done;
                 case "SAVEFILES":
                     // An archive put on the region is unpacked and removed; its entries are "estar/tpe/" and the path.
-                    region.Unzip(region.Read(Get(p, "FileName")), "estar/tpe/");
-                    region.Delete(Get(p, "FileName"));
+                    region.Unpack(Get(p, "FileName"));
                     return Payload.Done;
                 case "FS_BATCH_FILE_OPERATION":
                     foreach (JObject o in JArray.Parse(Get(p, "Operations")))
@@ -177,9 +176,7 @@ namespace RegionServer
         /// </summary>
         Payload Deploy(string artifact, string correlationId)
         {
-            string package = "data/msgcenter/cmw/in/" + artifact;
-            region.Unzip(region.Read(package), "estar/tpe/");
-            region.Delete(package);
+            region.Unpack("data/msgcenter/cmw/in/" + artifact);
             return Payload.Of(correlationId);
         }
 
