@@ -110,9 +110,9 @@ namespace RegionServer
                 else if (request.HttpMethod == "GET" && path == "/web_rp/PanelProcessor")
                 {
                     // The panel processor's answer for the type asked (gettype=namespace:Name) is what a save put into the
-                    // schema files for it, else the file Name.xml.
+                    // schema files for it, else the file Name.xml with the extensions saved for the type.
                     string type = (request.QueryString["gettype"] ?? "").Split(':').Last();
-                    answer = SavedType(type) ?? File.ReadAllBytes(Region.Full("web_rp/PanelProcessor/" + type + ".xml"));
+                    answer = SavedType(type) ?? PanelType(type);
                 }
                 else if (request.HttpMethod == "GET")
                     answer = File.ReadAllBytes(Region.Full(path));
@@ -186,6 +186,28 @@ namespace RegionServer
                 }
             }
             return found.Count == 0 ? null : Encoding.UTF8.GetBytes(new XElement(xsd + "schema", new XAttribute(XNamespace.Xmlns + "xsd", xsd), found).ToString());
+        }
+
+        /// <summary>
+        /// The file web_rp/PanelProcessor/Name.xml with the extensions of the type Name in its customExtensions choice:
+        /// the elements of the schema files whose type extends Name, as a save declares an extension of the panel.
+        /// </summary>
+        byte[] PanelType(string type)
+        {
+            XNamespace xsd = "http://www.w3.org/2001/XMLSchema";
+            XDocument panel = XDocument.Load(Region.Full("web_rp/PanelProcessor/" + type + ".xml"));
+            XElement choice = panel.Descendants(xsd + "element").Where(e => (string)e.Attribute("name") == "customExtensions").Descendants(xsd + "choice").FirstOrDefault();
+            string schemas = Region.Full("dynamic/welrilor/schema");
+            if (choice != null && Directory.Exists(schemas))
+            {
+                List<XElement> declared = Directory.GetFiles(schemas, "*.xsd").SelectMany(f => XDocument.Load(f).Root.Elements()).ToList();
+                var extending = new HashSet<string>(declared.Where(d => d.Name == xsd + "complexType"
+                    && d.Descendants(xsd + "extension").Any(x => ((string)x.Attribute("base")).Split(':').Last() == type)).Select(d => (string)d.Attribute("name")));
+                foreach (XElement e in declared.Where(d => d.Name == xsd + "element" && extending.Contains(((string)d.Attribute("type") ?? "").Split(':').Last())))
+                    if (!choice.Elements().Any(c => (string)c.Attribute("ref") == (string)e.Attribute("name")))
+                        choice.Add(new XElement(xsd + "element", new XAttribute("ref", (string)e.Attribute("name"))));
+            }
+            return Encoding.UTF8.GetBytes(panel.ToString());
         }
 
         /// <summary>The user signed in by Basic authorization; any user and password are taken.</summary>

@@ -85,10 +85,10 @@ namespace RegionServer
             Save(folder, run, "Recorded the run of " + test + " by " + user + ": the stand-in region server does not execute it.");
         }
 
-        /// <summary>Marks the run cancelled, or every run of the workflow when no id is given.</summary>
+        /// <summary>Marks the run cancelled, or every run of the workflow still in progress when no id is given.</summary>
         public void Cancel(string correlationId, string workflow)
         {
-            var runs = string.IsNullOrEmpty(correlationId) ? All().Where(r => (string)r.Value["workflowName"] == workflow).ToList() : new List<KeyValuePair<string, JObject>> { Find(correlationId) };
+            var runs = string.IsNullOrEmpty(correlationId) ? All().Where(r => (string)r.Value["workflowName"] == workflow && (string)r.Value["runStatus"] == "IN_PROGRESS").ToList() : new List<KeyValuePair<string, JObject>> { Find(correlationId) };
             foreach (var run in runs)
             {
                 run.Value["runStatus"] = "CANCELLED";

@@ -150,6 +150,14 @@ namespace RegressionTool.Tests
                     "welrilor_regression_workflow", "cancelling", out error);
                 Assert.Equal("", error);
                 Assert.Equal("FAILED", Monitor("GetEJMTasks~u~2026-01-01~2026-12-31~0000~2359").Single(r => (string)r["CorrelationId"] == run)["Status"]);
+
+                // Stop All Instances (no correlation id) ends the runs in progress and leaves the finished ones.
+                string other = Guid.NewGuid().ToString();
+                Assert.False(WSWelriLor.WSRunWorkflow(GlobalConfigs.BACK_END_WORKFLOW_NAME, new Dictionary<string, string> { { "TestName", "Sample_TC" }, { "TestType", "TEST_CASE" } }, guid: other).Result.isNegative);
+                new ReadingRequestManager().WSRequest((string)MonitoringRequestDefinitions.GenerateCancelRequest("welrilor_regression_workflow", new Dictionary<string, string>(), out error, "", true),
+                    "welrilor_regression_workflow", "cancelling all", out error);
+                rows = Monitor("GetEJMTasks~u~2026-01-01~2026-12-31~0000~2359").ToDictionary(r => (string)r["CorrelationId"]);
+                Assert.Equal(new[] { "FAILED", "SUCCESS" }, new[] { other, "5b7e0c1a-2f4d-4c3b-9e61-0a8d7c5f3e21" }.Select(id => (string)rows[id]["Status"]));
             }
             finally
             {

@@ -57,7 +57,7 @@ namespace RegressionTool.Tests
             {
                 IWSLoginManager.SignIn("region", address, "admin", "secret").Wait();
                 // The schema update as the import sends it (a panel save sends the same declarations).
-                string declarations = Imports.GetXSDContent(Fields("BND", "isin", "rate"), "bond", "ReferenceTransaction", "Bond");
+                string declarations = Imports.GetXSDContent(Fields("BND", "isin", "rate"), "bond", "ReferenceTransaction", "EntityList");
                 Assert.Equal("ok", WSWelriLor.WSWelriLorRequest("&schema=WelriLor-2-0&updatefile=" + Config.EXTENSION_FILENAME + "&updatefiledata=" + Convert.ToBase64String(Encoding.UTF8.GetBytes(declarations)), true).Result.message);
 
                 // Asked back as opening the extension and exporting it ask for it (XPanel.GetExtensionContent).
@@ -67,6 +67,14 @@ namespace RegressionTool.Tests
                 List<List<DataCell>> rows = new XMLPanel().getXSDPanel("bond", answer.message, "", XMLPanel.PanelDataTypes.xml_welrilorxsd);
                 Assert.Equal(new[] { "grp", "isin", "rate" }, rows.Select(r => r[0].Text));
                 Assert.Equal(new[] { "", "BND.ISIN", "BND.RATE" }, rows.Select(r => r[2].Text));
+
+                // The panel's own type, asked for as loading the panel asks (PanelWorker.LoadData), offers the extension in the
+                // choice its extension tabs are built from (XPanel._x_setPanel).
+                string panel = WSWelriLor.WSWelriLorRequest("&schema=WelriLor-2-0&mode=editor&gettype=http://www.elderen.com/2011/WelriLor-2-0:EntityList", true).Result.message;
+                var read = new XMLPanel();
+                read.getPanel(panel, "", XMLPanel.PanelDataTypes.COMPLEX, false, false, "EntityList");
+                XElement extensions = XmlTools.getXElements(XmlTools.getBaseComplexTypeFromLookedUp(panel, "WelriLor-2-0:EntityList", null, "", read.getRootElement().label)).Single(e => (string)e.Attribute("name") == "customExtensions");
+                Assert.Equal(new[] { "sample", "bond" }, XmlTools.getXElements(extensions.Element(XMLPanel.ns + "complexType")).Select(e => (string)e.Attribute("ref")));
             }
             finally
             {
