@@ -14,6 +14,9 @@ using SolmeNex.DataExchange;
 
 using TaskDialogInterop;
 
+using XPanels.Controls;
+using XPanels.Controls.Export_And_Import.Extensions.Controls;
+
 namespace XPanels
 {
     public partial class XPanel : UserControl , IWindowCanPopupGlobalChildWindow
@@ -328,12 +331,17 @@ namespace XPanels
             // fileDataToUpdate is always added to the result.
             if (includeAlreadyAdded == false)
             {
+                // fileDataToUpdate replaces the extension's template in the panel's stylesheet, the other
+                // extensions' templates kept, as the import merges it; a file that cannot be read stops the save.
+                string panelFileData = Imports.MergeXSLtemplate(FileWorker.GetFileData(PATH_TO_PANEL_SAVE_WAREHOUSE + warehouseFile), fileDataToUpdate);
+                if (panelFileData.StartsWith("[ERROR]")) throw new Exception(panelFileData);
+
                 // creates a warehouse template 
                 fileInfoList.Add(new FileManager.FileInfo()
                 {
                     FileFolder = "EXPR#GetDirRoot()+'dynamic/'",
                     FileName = PATH_TO_PANEL_SAVE_WAREHOUSE + warehouseFile,
-                    FileData = WrapFileDataForWareHouse(fileDataToUpdate)
+                    FileData = panelFileData
                 });
             }
 

@@ -33,13 +33,22 @@ namespace XPanels.Controls.Export_And_Import.Extensions.Controls
         static public string BuildXSLcontent(string fileContent, string data, string extName, string baseElementName)
         {
             string templateName = baseElementName[0].ToString().ToLower() + baseElementName.Substring(1) + "_EXT";
-            string template = string.Format("<xsl:template match=\"welrilor:{0}Ext\" mode=\"{1}\" >", extName, templateName) + data + "</xsl:template>";
+            return MergeXSLtemplate(fileContent, string.Format("<xsl:template match=\"welrilor:{0}Ext\" mode=\"{1}\" >", extName, templateName) + data + "</xsl:template>");
+        }
+
+        /// <summary>
+        /// The panel's stylesheet (fileContent, "" when there is none yet) with the template in place of the one
+        /// of its match and mode, the others kept; the panel save gives its template whole.
+        /// </summary>
+        static public string MergeXSLtemplate(string fileContent, string template)
+        {
             // As in BuildXSLContent: no file gets a new stylesheet, an error is returned as it is.
             if (string.IsNullOrEmpty(fileContent)) return BuildXSLcontent(template);
             if (fileContent.StartsWith("[ERROR]")) return fileContent;
             XDocument xDoc = XDocument.Parse(fileContent);
-            xDoc.Root.Elements().Where(x => (string)x.Attribute("match") == "welrilor:" + extName + "Ext" && (string)x.Attribute("mode") == templateName).Remove();
-            xDoc.Root.Add(XDocument.Parse(BuildXSLcontent(template)).Root.Elements().Last());
+            XElement newTemplate = XDocument.Parse(BuildXSLcontent(template)).Root.Elements().Last();
+            xDoc.Root.Elements().Where(x => (string)x.Attribute("match") == (string)newTemplate.Attribute("match") && (string)x.Attribute("mode") == (string)newTemplate.Attribute("mode")).Remove();
+            xDoc.Root.Add(newTemplate);
             return xDoc.ToString();
         }
 
