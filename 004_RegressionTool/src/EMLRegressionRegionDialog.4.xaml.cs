@@ -492,16 +492,16 @@ namespace RegressionTool
 
             SolmeNex.Windows.BrowseFileFolderWindow browseFileFolderDialog = new BrowseFileFolderWindow(
                 new Dictionary<string, string> { { ";", "Folder" } }, false, BrowseFileFolderWindow.ItemsLocations.RemoteRegion,
-                BrowseFileFolderWindow.ItemsLocations.RemoteRegion, "auto_tester/", processMode: BrowseFileFolderWindow.ProcessMode.PublishTestCase,
+                BrowseFileFolderWindow.ItemsLocations.RemoteRegion, "/auto_tester/", processMode: BrowseFileFolderWindow.ProcessMode.PublishTestCase,
                 browserMode: BrowseFileFolderWindow.BrowserMode.FoldersOnly);
             browseFileFolderDialog.ItemWasSelected += (s, arg) =>
             {
                 if (!Utils.ExecuteActionInBackground(
                     action: () =>
                     {
-                        // Keeps everything after the first 11 characters of the selected path; a
-                        // shorter path throws before anything is saved.
-                        string path = arg.FullPath.Substring(11);
+                        // The folder is chosen in the user files ("/auto_tester/NAME"); the region path
+                        // is what follows "auto_tester" ("/NAME"). A shorter path throws before anything is saved.
+                        string path = arg.FullPath.TrimStart('/').Substring(11);
                         editorWindow.SavePathInRegion = path;
                         success = PublishFunc(editorWindow, path,
                             arg.NameItem, false, allRelevantFiles, forceCopyProfile);
