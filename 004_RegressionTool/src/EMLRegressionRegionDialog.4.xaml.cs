@@ -500,8 +500,10 @@ namespace RegressionTool
                     action: () =>
                     {
                         // The folder is chosen in the user files ("/auto_tester/NAME"); the region path
-                        // is what follows "auto_tester" ("/NAME"). A shorter path throws before anything is saved.
+                        // is what follows "auto_tester" ("/NAME"). auto_tester itself (OK with nothing chosen)
+                        // or a shorter path throws before anything is saved.
                         string path = arg.FullPath.TrimStart('/').Substring(11);
+                        if (path.Length == 0) { throw new WarningException("Choose the test case's folder in auto_tester."); }
                         editorWindow.SavePathInRegion = path;
                         success = PublishFunc(editorWindow, path,
                             arg.NameItem, false, allRelevantFiles, forceCopyProfile);
