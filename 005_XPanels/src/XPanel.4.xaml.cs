@@ -153,8 +153,8 @@ namespace XPanels
                                 {
                                     #region add with params
 
-                                    List<XElement> templateWithParamList = customExt.Elements().Where(x => x.Name == xsl_ns + "template"
-                                                                       && ((string)x.Attribute("name") == "populateXmlExtensionModel")).ToList();
+                                    List<XElement> templateWithParamList = customExt.Elements().Where(x => x.Name == xsl_ns + "param"
+                                                                       && ((string)x.Attribute("name") == "varXrefSection")).ToList();
                                     List<XElement> applyTemplatesWithParamList = customExt.Elements().Where(x => x.Name == xsl_ns + "apply-templates"
                                                                        && (((string)x.Attribute("select")) == "welrilor:" + extensionName + "Ext")
                                                                        && (((string)x.Attribute("mode")) == whTemplateName)).ToList();
