@@ -112,7 +112,8 @@ namespace RegionServer
                     // The panel processor's answer for the type asked (gettype=namespace:Name) is what a save put into the
                     // schema files for it, else the file Name.xml with the extensions saved for the type.
                     string type = (request.QueryString["gettype"] ?? "").Split(':').Last();
-                    answer = SavedType(type) ?? PanelType(type);
+                    List<XElement> declared = Declared();
+                    answer = SavedType(type, declared) ?? PanelType(type, declared);
                 }
                 else if (request.HttpMethod == "GET")
                     answer = File.ReadAllBytes(Region.Full(path));
@@ -163,16 +164,20 @@ namespace RegionServer
             return new XElement("View", new XElement("Messages", new XElement("Message", new XElement("Category", category), new XElement("Msg", message)))).ToString();
         }
 
+        /// <summary>The declarations of the schema files in dynamic/welrilor/schema, where a save puts an extension; none without the folder.</summary>
+        List<XElement> Declared()
+        {
+            string schemas = Region.Full("dynamic/welrilor/schema");
+            return Directory.Exists(schemas) ? Directory.GetFiles(schemas, "*.xsd").SelectMany(f => XDocument.Load(f).Root.Elements()).ToList() : new List<XElement>();
+        }
+
         /// <summary>
         /// A type declared in the schema files of dynamic/welrilor/schema (where a save puts an extension): its
         /// declarations with those they name (type, ref, base) that the files hold, as a schema; null when none is.
         /// </summary>
-        byte[] SavedType(string type)
+        byte[] SavedType(string type, List<XElement> declared)
         {
             XNamespace xsd = "http://www.w3.org/2001/XMLSchema";
-            string schemas = Region.Full("dynamic/welrilor/schema");
-            if (!Directory.Exists(schemas)) return null;
-            List<XElement> declared = Directory.GetFiles(schemas, "*.xsd").SelectMany(f => XDocument.Load(f).Root.Elements()).ToList();
             var found = new List<XElement>();
             var names = new Queue<string>(new[] { type });
             while (names.Count > 0)
@@ -192,15 +197,13 @@ namespace RegionServer
         /// The file web_rp/PanelProcessor/Name.xml with the extensions of the type Name in its customExtensions choice:
         /// the elements of the schema files whose type extends Name, as a save declares an extension of the panel.
         /// </summary>
-        byte[] PanelType(string type)
+        byte[] PanelType(string type, List<XElement> declared)
         {
             XNamespace xsd = "http://www.w3.org/2001/XMLSchema";
             XDocument panel = XDocument.Load(Region.Full("web_rp/PanelProcessor/" + type + ".xml"));
             XElement choice = panel.Descendants(xsd + "element").Where(e => (string)e.Attribute("name") == "customExtensions").Descendants(xsd + "choice").FirstOrDefault();
-            string schemas = Region.Full("dynamic/welrilor/schema");
-            if (choice != null && Directory.Exists(schemas))
+            if (choice != null)
             {
-                List<XElement> declared = Directory.GetFiles(schemas, "*.xsd").SelectMany(f => XDocument.Load(f).Root.Elements()).ToList();
                 var extending = new HashSet<string>(declared.Where(d => d.Name == xsd + "complexType"
                     && d.Descendants(xsd + "extension").Any(x => ((string)x.Attribute("base")).Split(':').Last() == type)).Select(d => (string)d.Attribute("name")));
                 foreach (XElement e in declared.Where(d => d.Name == xsd + "element" && extending.Contains(((string)d.Attribute("type") ?? "").Split(':').Last())))
