@@ -73,7 +73,7 @@ namespace RegionServer
         public void Record(string correlationId, string workflow, string test, string type, string runProfilePath, string user)
         {
             DateTime now = DateTime.Now;
-            string folder = Results + "/" + correlationId + "_" + test + "_" + type + "_" + now.ToString(Stamp);
+            string folder = Results + "/" + test + "_" + correlationId + "_" + user + "_" + now.ToString(Stamp);
             region.Copy(Prepared + "/" + (test != "" && Directory.Exists(region.Full(Prepared + "/" + test)) ? test : "nothing_compared"), folder, false);
             var run = new JObject
             {

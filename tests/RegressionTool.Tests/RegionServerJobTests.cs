@@ -100,7 +100,7 @@ namespace RegressionTool.Tests
 
                 // A region without the file operations API: the run's folder under the results storage location, brought down whole (RunResults.Download).
                 string older = Path.Combine(folder, "older");
-                SolmeNex.DataExchange.Tester.ExportFromRegion("data/msgcenter/auto_tester/results/5b7e0c1a-2f4d-4c3b-9e61-0a8d7c5f3e21_Sample_TP_TEST_SUITE_2026-01-01-10-00-00", older, "EXPR#GetDirRoot()");
+                SolmeNex.DataExchange.Tester.ExportFromRegion("data/msgcenter/auto_tester/results/Sample_TP_5b7e0c1a-2f4d-4c3b-9e61-0a8d7c5f3e21_admin_2026-01-01-10-00-00", older, "EXPR#GetDirRoot()");
                 Assert.True(File.Exists(Path.Combine(older, GlobalConfigs.PROGRESS_STATUSES_FILE_NAME)));
                 Assert.Equal(new[] { "ID,AMOUNT", "1,100", "2,200" }, File.ReadAllLines(Path.Combine(older, "baseline", "Sample_TC", (string)summary["originalFileName"])));
             }

@@ -742,6 +742,10 @@ namespace XPanels.Controls.Export_And_Import.Extensions
                     {
                         string tmpString = fn + " has been successfully updated.";
                         successFiles.Add(tmpString);
+                        // Kept in the session's file cache as FileManager's save keeps what it writes,
+                        // so a later read answers with what was uploaded.
+                        if (ZenraRel.isCacheEnable)
+                            FileCache.Instance.SetFile(fileInfo.FileName, fileInfo.FileData, null);
                     }
                 }
             }
