@@ -98,9 +98,11 @@ namespace RegressionTool.Tests
                     name => Assert.True(File.Exists(Path.Combine(folder, name)), name));
                 Assert.Equal(new[] { "ID,AMOUNT", "1,100", "2,200" }, File.ReadAllLines(Path.Combine(folder, "baseline", "Sample_TC", (string)summary["originalFileName"])));
 
-                // A region without the file operations API: the run's folder under the results storage location, brought down whole (RunResults.Download).
+                // A region without run listing or the file operations API: the run's folder is found in the results storage
+                // location by its id, as RunResults.NameOf finds it, and brought down whole (RunResults.Download).
                 string older = Path.Combine(folder, "older");
-                SolmeNex.DataExchange.Tester.ExportFromRegion("data/msgcenter/auto_tester/results/Sample_TP_5b7e0c1a-2f4d-4c3b-9e61-0a8d7c5f3e21_admin_2026-01-01-10-00-00", older, "EXPR#GetDirRoot()");
+                string name = Assert.Single(SolmeNex.DataExchange.Tester.GetFilesList("data/msgcenter/auto_tester/results/", "EXPR#GetDirRoot()"), f => f.Contains("_5b7e0c1a-2f4d-4c3b-9e61-0a8d7c5f3e21_"));
+                SolmeNex.DataExchange.Tester.ExportFromRegion("data/msgcenter/auto_tester/results/" + Path.GetFileNameWithoutExtension(name), older, "EXPR#GetDirRoot()");
                 Assert.True(File.Exists(Path.Combine(older, GlobalConfigs.PROGRESS_STATUSES_FILE_NAME)));
                 Assert.Equal(new[] { "ID,AMOUNT", "1,100", "2,200" }, File.ReadAllLines(Path.Combine(older, "baseline", "Sample_TC", (string)summary["originalFileName"])));
             }
