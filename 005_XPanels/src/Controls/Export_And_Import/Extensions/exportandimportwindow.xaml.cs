@@ -799,10 +799,11 @@ namespace XPanels.Controls.Export_And_Import.Extensions
                     listfi.Add(customBoxExtFile);
             }
 
+            // Named as the panel's save and its readers name it (no folder; the same file), so the file cache
+            // keeps it where they read it.
             FileManager.FileInfo extFile = new FileManager.FileInfo()
             {
-                FileFolder = "EXPR#GetDirRoot()+'dynamic/'",
-                FileName = Config.PATH_TO_BOX_EXT + editPanelName + ".ext",
+                FileName = XPanel.PATH_TO_BOX_EXT + editPanelName + ".ext",
                 FileData = Imports.UpdateExtFile(Config.PATH_TO_BOX_EXT + editPanelName + ".ext", extName, cellDefs)
             };
 
