@@ -110,6 +110,12 @@ namespace RegionServer
             return region.Files(folder, !recursive).Select(f => new KeyValuePair<string, string>(f.Substring(folder.Length + 1), f)).ToList();
         }
 
+        /// <summary>The running marks of the regions before run listing, &lt;id&gt;.trigger beside the runs' folders: one a run in progress.</summary>
+        public IEnumerable<string> Triggers()
+        {
+            return All().Where(r => (string)r.Value["runStatus"] == "IN_PROGRESS").Select(r => (string)r.Value["correlationID"] + ".trigger").ToList();
+        }
+
         /// <summary>LISTRUNS: the runs (those of the ids when given) by day, oldest first, as the region dialog reads them.</summary>
         public JArray List(IEnumerable<string> correlationIds)
         {

@@ -136,7 +136,8 @@ namespace RegionServer
                     region.Copy(Target(), Target("NewFileName"), true);
                     return Payload.Done;
                 case "LISTFILES":
-                    return Payload.Of(string.Join("\n", region.Names(Target())));
+                    // The results folder also names its runs in progress by their running marks, as the results tree reads them.
+                    return Payload.Of(string.Join("\n", region.Names(Target()).Concat(Target() == Runs.Results ? runs.Triggers() : new string[0])));
                 case "DOWNLOADFOLDER":
                     // Entries are named by the folder as asked and the path below it; "FilesOnly" leaves its subfolders out.
                     string folder = Region.Rel(Get(p, "Root"), Get(p, "FileName"));
