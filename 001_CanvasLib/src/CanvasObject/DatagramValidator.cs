@@ -107,9 +107,8 @@ namespace CanvasLib.CanvasObject
                         else if (item is ShapeCode)
                         {
                             // Code shapes match the whole token against each output slot label,
-                            // not a "title.slot" form. The break below leaves only the slot loop,
-                            // so the shape scan goes on; a later shape can then record the same
-                            // token again in need.
+                            // not a "title.slot" form. A matching label ends the shape scan.
+                            bool codeFound = false;
                             foreach (DrawSlotArea d in item.outSlotAreas)
                             {
                                 if (find_var == d.label)
@@ -117,9 +116,12 @@ namespace CanvasLib.CanvasObject
                                     need.Add(new ExpressionRefInfo() { obj = item, idx = d.idx });
                                     if (vars.Count > i)
                                         vars.RemoveAt(i);
+                                    codeFound = true;
                                     break;
                                 }
                             }
+                            if (codeFound)
+                                break;
                         }
                         else if (item is ShapeGridLookup)
                         {
