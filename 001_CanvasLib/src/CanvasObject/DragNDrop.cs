@@ -123,6 +123,7 @@ namespace CanvasLib.CanvasObject
 			if (!_dragging) return;
 
 			_dragging = false;
+			ExitDropSpot();
 			_popup.ReleaseMouseCapture();
 			_popup.IsOpen = false;
 			var dropSpot = mouseEvent.GetPosition(null).FindElementBelow<IThumbnailDropSpot>();
@@ -192,6 +193,7 @@ namespace CanvasLib.CanvasObject
 
 		private void Cancel()
 		{
+			if (_dragging) return;
 			_dragging = false;
 			_dragOrigin = null;
 			_popup.Cursor = Cursors.Arrow;
