@@ -483,9 +483,8 @@ namespace CanvasLib.CanvasObject
 						if (!string.IsNullOrEmpty(keys_str))
 							if (shapes.Any(s => s.type == EShapeTypes.SubType.xReceiver && s is ShapeGrid))
 							{
-								// The key substitution reads the first receiver grid in the list,
-								// which may not be the receiver chosen above.
-								var grid = (ShapeGrid)shapes.First(s => s.type == EShapeTypes.SubType.xReceiver && s is ShapeGrid);
+								// The key substitution reads the receiver chosen above.
+								var grid = receiver_shape;
 
 								// Each row maps the name in column 0 to the name in column 1. When
 								// column 1 is empty, the name is removed from the key string
@@ -493,9 +492,9 @@ namespace CanvasLib.CanvasObject
 								foreach (var tmp_cells in grid.GetSpreadSheetCtrl().GetCellsMatrix(0))
 								{
 									if (!string.IsNullOrEmpty(tmp_cells[1].Text))
-										keys_str = Regex.Replace(keys_str, @"(?<=\s|\+)*" + tmp_cells[0].Text + @"(?=\s|\+)*", tmp_cells[1].Text);
+										keys_str = Regex.Replace(keys_str, @"(?<=^|\s|\+)" + tmp_cells[0].Text + @"(?=$|\s|\+)", tmp_cells[1].Text);
 									else
-										keys_str = Regex.Replace(keys_str, @"(\s|\+)*" + tmp_cells[0].Text + @"(\s|\+)*", "");
+										keys_str = Regex.Replace(keys_str, @"(\s|\+)*(?<=^|\s|\+)" + tmp_cells[0].Text + @"(?=$|\s|\+)(\s|\+)*", "");
 								}
 
 								// The slot expressions are filled only when some key text survives
