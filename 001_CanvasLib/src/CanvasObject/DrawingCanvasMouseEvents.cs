@@ -202,6 +202,7 @@ namespace CanvasLib.CanvasObject
                                 dragoffx = mx - sh_t.x;
                                 dragoffy = my - sh_t.y;
                                 Shape_OnHead(sh_t);
+                                return;
                             }
                         }
                     }
