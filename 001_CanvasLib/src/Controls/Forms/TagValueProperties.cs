@@ -102,7 +102,7 @@ using System.Windows.Media;
                 string[] names = val.Split(',');
                 foreach (var name in names) //그리드를 위해.
                 {
-                    pairs.Add(name,"");
+                    pairs[name] = "";
                 }
 
             }
