@@ -56,6 +56,7 @@ namespace CanvasLib.Controls.Forms
 
         bool _status = true;
         bool _isLoaded = false;
+        bool _listHandlersAttached = false;
 
         public TorraViaStreamProperties(string str, List<string> tmp = null)
         {
@@ -237,6 +238,9 @@ namespace CanvasLib.Controls.Forms
                 listV.Height = 256;
 
 
+                if (!_listHandlersAttached)
+                {
+                _listHandlersAttached = true;
                 listV.MouseLeftButtonUp += (sender, e) =>
                 {
                     // SetText must run first, because SetFilterByPaceType reads Value.
@@ -268,6 +272,7 @@ namespace CanvasLib.Controls.Forms
                             ReadyToClose(this, new RoutedEventArgs());
                     }
                 };
+                }
 
                 Grid.SetRow(listV, 1);
                 Grid.SetColumn(listV, 0);
@@ -533,7 +538,8 @@ namespace CanvasLib.Controls.Forms
                 gc.Children.Remove(listV);
                 Grid.SetRow(pb, 1);
                 Grid.SetColumn(pb, 0);
-                gc.Children.Add(pb);
+                if (!gc.Children.Contains(pb))
+                    gc.Children.Add(pb);
                 GetData();
                 // The request is asynchronous, so this filters whatever is cached now.
                 // ProcessAnswer filters again once the new data arrives.
@@ -760,6 +766,10 @@ namespace CanvasLib.Controls.Forms
 
                 ChangeView(listStreamsSR);
                 FilterView(tbox.Text);
+                _status = false;
+            }
+            else
+            {
                 _status = false;
             }
         }
