@@ -463,7 +463,7 @@ namespace CanvasLib.Controls.ScriptBar
 					{
 						int caretIndex = TextField.CaretIndex;
 						TextField.Text = TextField.Text.Insert(caretIndex, Environment.NewLine);
-						TextField.CaretIndex = caretIndex + 1;
+						TextField.CaretIndex = caretIndex + Environment.NewLine.Length;
 					}
 					else
 					{
@@ -575,7 +575,7 @@ namespace CanvasLib.Controls.ScriptBar
 		public void DiscardChanges()
 		{
 			TextBox tb = TextField;
-			// Restores the text loaded by SetGasket and puts the caret at the start.
+			// Restores the text last loaded or applied and puts the caret at the start.
 			tb.Text = initialTextValue;
 			tb.Select(0, 0);
 		}
@@ -604,10 +604,13 @@ namespace CanvasLib.Controls.ScriptBar
 
 		public void ApplyChanges()
 		{
-			// The gasket is written only when the text differs from the value loaded by SetGasket.
+			// The gasket is written only when the text differs from the last loaded or applied value.
 			// Logical focus in the scope is cleared as well as keyboard focus.
 			if (TextField.Text != initialTextValue)
+			{
 				m_Gasket.ScriptValue = TextField.Text;
+				initialTextValue = TextField.Text;
+			}
 			var scope = FocusManager.GetFocusScope(TextField);
 			FocusManager.SetFocusedElement(scope, null);
 
@@ -672,6 +675,7 @@ namespace CanvasLib.Controls.ScriptBar
 			if (m_Gasket != null)
 			{
 				m_Gasket.ScriptValue = value;
+				initialTextValue = value;
 				setScriptText(value);
 			}
 		}
@@ -719,6 +723,7 @@ namespace CanvasLib.Controls.ScriptBar
 
 			TextField.FxExtensionList = gasket.GetFxExtensions();
 
+			bool wasEditProgress = IsEditProgress;
 			TextField.IsEnabled = false;
 			IsEditProgress = false;
 
@@ -728,7 +733,7 @@ namespace CanvasLib.Controls.ScriptBar
 			// ValidationType must be set before setScriptText, because SetFormattedForTextField
 			// chooses the decoration scheme from it.
 			ValidationType = gasket.validationType;
-			if (m_Gasket.owner != null && IsEditProgress)
+			if (m_Gasket.owner != null && wasEditProgress)
 				ApplyChanges();
 			// m_Gasket must be replaced before setScriptText. The text change starts the debounce
 			// timer, and Validate then reads slot, column and owner from m_Gasket.
