@@ -293,7 +293,7 @@ namespace CanvasLib.DrawingCanvasPlugins {
                 var deep = dataLines[i][0].Deep;
                 var typeAttr = dataLines[i][0].Text;
                 var descAttr = dataLines[i][1].Text;
-                var dataAttr = dataLines[i][2].Text;
+                var dataAttr = dataLines[i].Count > 2 ? dataLines[i][2].Text : "";
                 if (i == 0) continue;
                     if (typeAttr != "Choice" && typeAttr != "ChoiceLeg" && typeAttr != "Group")
                     if (!string.IsNullOrEmpty(typeAttr)) {
@@ -324,7 +324,7 @@ namespace CanvasLib.DrawingCanvasPlugins {
                         res.Add(new DataCell() { Text = shg.title + ":" + dataLines[i][0].Text });
                         res.Add(new DataCell()); // Source
                         res.Add(new DataCell() { Text = WorksheetSerializer.SerializeObject(sett2) }); // Hidden settings with datasource
-                        if (datatype == "XML" && !string.IsNullOrEmpty(dataLines[i][3].Text)) {
+                        if (datatype == "XML" && dataLines[i].Count > 3 && !string.IsNullOrEmpty(dataLines[i][3].Text)) {
                             // Pipe characters are removed from the join value.
                             res.Add(new DataCell() { Text = dataLines[i][3].Text.Replace("|","") });
                         } else  res.Add(new DataCell()); // Join
