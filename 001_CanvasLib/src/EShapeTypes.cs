@@ -30,8 +30,9 @@ public static partial class EShapeTypes
 
                 System.Drawing.Image iconIMG;
                 using (var ms = new MemoryStream(iconBase64, 0, iconBase64.Length))
+                using (var srcIMG = System.Drawing.Image.FromStream(ms))
                 {
-                    iconIMG = System.Drawing.Image.FromStream(ms);
+                    iconIMG = new System.Drawing.Bitmap(srcIMG);
 
                 }
 
@@ -46,8 +47,9 @@ public static partial class EShapeTypes
                     BitmapImage stencilBitmapImage = new BitmapImage();
                     System.Drawing.Image extraIconIMG;
                     using (var ms = new MemoryStream(extraIconBase64, 0, extraIconBase64.Length))
+                    using (var srcIMG = System.Drawing.Image.FromStream(ms))
                     {
-                        extraIconIMG = System.Drawing.Image.FromStream(ms);
+                        extraIconIMG = new System.Drawing.Bitmap(srcIMG);
                     }
 
                     //выполняем рисование на холсте icon.png 
