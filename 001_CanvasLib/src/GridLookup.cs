@@ -414,10 +414,10 @@ namespace CanvasLib
             {
                 // The validation cache is keyed by row number as a string; clearing a cell drops
                 // that row's warning and recomputes the shape's error summary.
-                if (ParentShape.ValidationCache.ContainsKey(e.Cell.row.ToString()))
+                if (obj == g_in && ParentShape.ValidationCache.ContainsKey(e.Cell.row.ToString()))
                 {
-                    // Warnings always live on the input table's Expression column, whichever table
-                    // raised the delete.
+                    // Warnings live on the input table's Expression column, so only a delete in
+                    // the input table clears them.
                     g_in.SpreadSheet.GetCellFromMatrix(1, e.Cell.row).Settings.Warning_show = false;
                     g_in.SpreadSheet.GetCellFromMatrix(1, e.Cell.row).Settings.Warning_tooltip = "";
                     ParentShape.ValidationCache.Remove(e.Cell.row.ToString());
@@ -536,6 +536,7 @@ namespace CanvasLib
                             dc.destroyConnection(o, ParentShape);
                         }
                     }
+                    ParentShape.outSlots.Clear();
                 }
 
                 if (savedOutConn != null)
