@@ -124,6 +124,8 @@ namespace CanvasLib
             frameTimer.Interval = new TimeSpan(0, 0, 0, 0, 20);
             frameTimer.Tick += new EventHandler(frameTimer_Tick);
             frameTimer.Start();
+            this.Loaded += (s, e) => frameTimer.Start();
+            this.Unloaded += (s, e) => frameTimer.Stop();
 
             scrollviewer.Content = new StackPanel();
 
