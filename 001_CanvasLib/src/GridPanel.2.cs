@@ -272,9 +272,9 @@ namespace CanvasLib
                 
                 if (ParentShape.type == EShapeTypes.SubType.xSource || ParentShape.type == EShapeTypes.SubType.xReceiver || ParentShape.type == EShapeTypes.SubType.xXSLTSource || ParentShape.type == EShapeTypes.SubType.xXSLTReceiver || ParentShape.type == EShapeTypes.SubType.xReciverFxMsgExchangeDB)
                 {
-                    // This reads the cell one row below the edited one, and its settings are
+                    // This reads the edited cell, and its settings are
                     // reused for the rewritten extension cell.
-                    CellInfo cellInfo = spreadSheetCtrl.SpreadSheet.GetCellFromMatrix(e.Point.column, e.Point.row + 1);
+                    CellInfo cellInfo = spreadSheetCtrl.SpreadSheet.GetCellFromMatrix(e.Point.column, e.Point.row);
                     // Name edits strictly inside an extension block (between rowPos and
                     // rowPos+Count) are checked against the extension. A duplicate or blank name
                     // reverts to the old value. Otherwise surrounding spaces are trimmed and inner
