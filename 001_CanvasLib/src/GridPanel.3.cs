@@ -436,7 +436,7 @@ namespace CanvasLib
                     ParentShape.inSlots.Clear();
                     for (int i = 0; i <= (Content as XSpreadSheetCtrl).SpreadSheet.MaxCell.row; i++)
                     {
-                        string? expression = (Content as XSpreadSheetCtrl).SpreadSheet.GetCellFromMatrix(1, i).Text;
+                        string? expression = (Content as XSpreadSheetCtrl).SpreadSheet.GetCellFromMatrix(1, i)?.Text;
                         if (!String.IsNullOrEmpty(expression))                            
                             ParentShape.GetDrawingCanvas().SetGridConnectionsByExpression(ParentShape as ShapeGrid, expression, i);
                     }
@@ -576,10 +576,11 @@ namespace CanvasLib
                 }
                 if (matchRow)
                 {
-                    // An unmatched main row is inserted at its own index, so new rows land near
+                    // An unmatched main row is inserted at its own index, or appended when that
+                    // index is past the end, so new rows land near
                     // their place in the main order. Later indices in matrix2 shift by one for
                     // each insert.
-                    matrix2.Insert(i, row1);
+                    matrix2.Insert(Math.Min(i, matrix2.Count), row1);
                 }
             }
             return matrix2;
@@ -645,7 +646,7 @@ namespace CanvasLib
                         // changes the cell in matrix1 itself.
                         if(i > 0 && matrix1[i-1][0].xsdType== NodeElement.NodeType.XSD_ELEMENT && matrix1[i][0].Deep > matrix1[i - 1][0].Deep && matrix1[i - 1][0].xsdUsed == NodeElement.NodeUsed.NO)
                         {
-                            matrix1[i][0].xsdUsed = NodeElement.NodeUsed.PARENT;
+                            matrix1[i - 1][0].xsdUsed = NodeElement.NodeUsed.PARENT;
                         }
                         updatedMtrix.Add(matrix1[i]);
                     }
