@@ -130,10 +130,10 @@ namespace CanvasLib
                     else if (CellList.All(i => i[0].xsdType != NodeElement.NodeType.templateParameterNode || i[0].Text != param.Item1))
                     {
                         var row = new List<DataCell>();
-                        // The loop starts at 1, so the row gets maxColumnsCount - 1 cells. The
+                        // The loop starts at 0, so the row gets maxColumnsCount cells. The
                         // Expression and Description indexes must fall inside that range, or
                         // indexing the new row fails.
-                        for (int i = 1; i < maxColumnsCount; i++) row.Add(new DataCell());
+                        for (int i = 0; i < maxColumnsCount; i++) row.Add(new DataCell());
                         row[nameColIdx].xsdType = NodeElement.NodeType.templateParameterNode;
                         row[nameColIdx].Text = param.Item1;
                         row[nameColIdx].IsParameter = true;
