@@ -122,9 +122,9 @@ namespace CanvasLib
                 else if (ParentShape != null && ParentShape.type == EShapeTypes.SubType.xInParams)
                 {
                     // Input parameter aliases are built from the caption and never stored;
-                    // GetAliases and GetRowByAlias derive them the same way. This needs a caption
-                    // in column 0.
-                    retVal = ":param_" + row[0] + ":";
+                    // GetAliases and GetRowByAlias derive them the same way. A row without a
+                    // caption in column 0 gets no alias.
+                    if (row.ContainsKey(0)) retVal = ":param_" + row[0] + ":";
                 }
                 else
                 {
@@ -233,10 +233,9 @@ namespace CanvasLib
         internal int GetRowByAlias(string p)
         {
             if (p == null) return -1;
-            // ":x:" is turned into "|x|" so both spellings find the same stored alias. Every colon
-            // is replaced, so a ":param_" value loses its prefix and never reaches the branch
-            // below.
-            if (p.StartsWith(":") && p.EndsWith(":")) p = p.Replace(':', '|');
+            // ":x:" is turned into "|x|" so both spellings find the same stored alias. Input
+            // parameter panels keep the colon form, which their aliases use.
+            if (p.StartsWith(":") && p.EndsWith(":") && !(ParentShape != null && ParentShape.type == EShapeTypes.SubType.xInParams)) p = p.Replace(':', '|');
 
             if (ParentShape != null && ParentShape.type == EShapeTypes.SubType.xInParams && p.StartsWith(":param_"))
             {
@@ -418,8 +417,8 @@ namespace CanvasLib
             for (int i = 0; i < panelMatrix.Count; i++)
             {
                 // Only the first extension root is collected, along with the rows after it that
-                // are deeper. Removal uses indices of the snapshot while the grid shrinks, so with
-                // doRemove the grid indices shift after each delete.
+                // are deeper. With doRemove each collected row is deleted at the root's index,
+                // since the grid shrinks after each delete.
                 if (panelMatrix[i][0].Text == ext_node_name)
                 {
                     retVal.Add(panelMatrix[i]);
@@ -431,7 +430,7 @@ namespace CanvasLib
                         if (ccnt < row[0].Deep)
                         {
                             retVal.Add(row);
-                            if (doRemove) (Content as XSpreadSheetCtrl).SpreadSheet.RemoveRow(j);
+                            if (doRemove) (Content as XSpreadSheetCtrl).SpreadSheet.RemoveRow(i);
                         }
                         else { break; }
                     }
@@ -723,9 +722,10 @@ namespace CanvasLib
                     }
                     catch (Exception e)
                     {
-                        // If starting the request throws, the flag is never reset, which blocks
-                        // any further expands.
+                        // If starting the request throws, the flag is reset so later expands
+                        // still work.
                         Utils.ReportException(e);
+                        this.IsInExpandProcess = false;
                     }
 
                 }
