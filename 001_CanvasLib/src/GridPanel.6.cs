@@ -56,6 +56,11 @@ namespace CanvasLib
                     break;
             }
             SetAndUpdateMatrix(true);
+            // SetAndUpdateMatrix fetches the grid anew, which drops sort locks, so they are set after it.
+            if (GetTypeWorkSheet() == WorkSheetRestriction.OVERLAY)
+            {
+                for (int c = 0; c < GetCurrentMatrix()[0].Count; c++) (Content as XSpreadSheetCtrl).SpreadSheet.DisableSort(c);
+            }
         }
 		private void SetFilterTabs()
         {
