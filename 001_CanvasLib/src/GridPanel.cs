@@ -97,8 +97,9 @@ namespace CanvasLib
 			{
 				// IOT receiver worksheets show only ExecuteOn and a narrow "Condition" column
 				// among the IN-only columns. Keys "6".."10" only exist for IN direction, so this
-				// block throws on a receiver panel with another direction.
-				if (ParentShape.ctx != null && ParentShape.type == EShapeTypes.SubType.xReceiver &&
+				// block applies to IN panels only.
+				if (direction == ShapeGrid.x_content_direction.IN &&
+					ParentShape.ctx != null && ParentShape.type == EShapeTypes.SubType.xReceiver &&
                     (ParentShape.ctx as IDrawingCanvas).GetWorksheet() != null &&
                     (ParentShape.ctx as IDrawingCanvas).GetWorksheet().xtype == SolmeNex.Interfaces.WorkSheetType.IOTReceiver)
                 {
