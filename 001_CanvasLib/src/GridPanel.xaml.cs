@@ -256,12 +256,14 @@ namespace CanvasLib
                 return;
             }
 
+            if (vm.cellSettings.XSD_settings.Path.LastIndexOf('[') < 0) return;
+
             IsInExpandProcess = true;
 
             XSpreadSheetCtrl spreadSheet = (Content as XSpreadSheetCtrl);
 
             // _subXpath is the path up to its last '[', e.g. "/a/b[2]/c[3]" gives "/a/b[2]/c"; a
-            // path with no '[' makes LastIndexOf return -1 and Substring throw.
+            // path with no '[' is turned away above, before the flag is set.
             string _subXpath = vm.cellSettings.XSD_settings.Path.Substring(0, vm.cellSettings.XSD_settings.Path.LastIndexOf('['));
             int targetIdx = 1;
             // Matches only the index of the last step, so "/a/c[4]" yields "4" for _subXpath
@@ -347,6 +349,7 @@ namespace CanvasLib
                 while (ssMatrix.Count > (vm.Point.row + expandedChildrenCount + 1) && ssMatrix[vm.Point.row + expandedChildrenCount + 1][0].xsdPath.StartsWith(vm.cellSettings.XSD_settings.Path)) {
                     expandedChildrenCount++;
                     spreadSheet.SpreadSheet.InsertRow(last_node_idx + expandedChildrenCount, null);
+                    ParentShape.InsertSlotBefore(last_node_idx + expandedChildrenCount, direction == 0 ? DrawSlotArea.slot_direction_e.INPUT : DrawSlotArea.slot_direction_e.OUTPUT);
 
                     for (int c = 0; c < ssMatrix[vm.Point.row + expandedChildrenCount].Count; c++) {
                         CellInfo _cellItem = (CellInfo)spreadSheet.SpreadSheet[c, vm.Point.row + expandedChildrenCount].Clone();
@@ -369,7 +372,7 @@ namespace CanvasLib
                 if (expandedChildrenCount > 0) {
                     // Walks from bottom to top so closing a node, which removes the rows under it,
                     // does not shift rows not yet visited.
-                    for (int k = last_node_idx + expandedChildrenCount; k > vm.Point.row; k--) {
+                    for (int k = last_node_idx + expandedChildrenCount; k > last_node_idx; k--) {
                         CellInfo _rowInfo = spreadSheet.SpreadSheet[0, k];
                         if(_rowInfo.Settings.XSD_settings.Min == 0 && _rowInfo.Settings.XSD_settings.Used == 1)
                             closeNode(new CellEditEventArgs() { Point = new SPoint(0, k), oldValue = _rowInfo.Text, cellSettings = _rowInfo.Settings });
@@ -406,6 +409,7 @@ namespace CanvasLib
                 }
                 catch (Exception e) {
                     Utils.ReportException(e);
+                    IsInExpandProcess = false;
                 }
             }
 
@@ -445,7 +449,7 @@ namespace CanvasLib
             #region find max clone idx
             // If a later row is a sibling clone of the same origPath but not part of this subtree,
             // this node is not the last clone.
-            for (int i = vm.Point.row + 1; i < spreadSheet.SpreadSheet.MaxCell.row; i++) {
+            for (int i = vm.Point.row + 1; i <= spreadSheet.SpreadSheet.MaxCell.row; i++) {
                 if (!spreadSheet.SpreadSheet[0, i].Settings.XSD_settings.Path.StartsWith(vm.cellSettings.XSD_settings.Path)
                     && Regex.IsMatch(spreadSheet.SpreadSheet[0, i].Settings.XSD_settings.Path, @"^" + Regex.Escape(origPath) + @"\[\d+\]")) {
                     isMaxClone = false;
@@ -494,6 +498,7 @@ namespace CanvasLib
                                 closeNode(vm);
                             else {
                                 spreadSheet.SpreadSheet.RemoveRow(i);
+                                ParentShape.RemoveSlotArea(i, direction == 0 ? DrawSlotArea.slot_direction_e.INPUT : DrawSlotArea.slot_direction_e.OUTPUT);
                                 // After RemoveRow the next row moves into index i, so i is stepped
                                 // back.
                                 i--;
