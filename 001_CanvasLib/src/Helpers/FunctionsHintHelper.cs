@@ -362,7 +362,6 @@ namespace CanvasLib.Helpers
         /// <returns></returns>
         public static TextBlock GetFunctionTooltip(string name)
         {
-            MessageBox.Show("TEST");
             FunctionDescription desc = GetFunctionDescription(name);
 
             TextBlock tip = new TextBlock()
