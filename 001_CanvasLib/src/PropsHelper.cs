@@ -229,9 +229,9 @@ namespace CanvasLib
                 var spl = line.Split(':');
                 if (spl.Length == 4)
                 {
-                    // The duplicate test is a substring search on the text built so far, not a
-                    // comparison of whole items.
-                    if (!result.Contains(spl[1]))
+                    // The duplicate test compares whole items of the text built so far. Empty
+                    // names are never added.
+                    if (spl[1].Length > 0 && !result.Split(',').Contains(spl[1]))
                     {
                         // No separator goes before the first item, so the result never starts with
                         // a comma. If no entry qualifies, the result is the empty string.
@@ -655,12 +655,13 @@ namespace CanvasLib
                     foreach (var folder in allfolders)
                     {
                         // Leading folders shared with the root are stripped from both paths.
-                        if (folder.Length > 0 && rtp.StartsWith(folder))
+                        if (folder.Length > 0 && rtp.StartsWith(folder + "/") && fullPath.StartsWith(folder + "/"))
                         {
                             // The +1 also removes the '/' that follows the folder.
                             fullPath = fullPath.Substring(folder.Length + 1, fullPath.Length - folder.Length - 1);
                             rtp = rtp.Substring(folder.Length + 1, rtp.Length - folder.Length - 1);
                         }
+                        else break;
                     }
                     // If the remaining root is a prefix of the path, the remainder is used.
                     // Otherwise every root segment becomes "..". Example: root "proj/cfg/" with
@@ -679,6 +680,7 @@ namespace CanvasLib
                     WindowStartupLocation = WindowStartupLocation.CenterScreen
                 };
                 win.ShowDialog();
+                win.Content = null;
             };
             Grid.SetColumn(b, 1);
             Grid g = new Grid();
@@ -806,7 +808,8 @@ namespace CanvasLib
                 FontFamily = new FontFamily("Consolas"), 
                 HorizontalScrollBarVisibility = ScrollBarVisibility.Hidden,
                 VerticalScrollBarVisibility = ScrollBarVisibility.Disabled,
-                EjmMode = workflowType == WorksheetPatterns.ScaleDaq
+                EjmMode = workflowType == WorksheetPatterns.ScaleDaq,
+                IsEnabled = !ZenraRel.isReadOnlyModeEnabled
             }; 
             
             if (vars != null) tb.ExtensionList = vars;
@@ -1116,13 +1119,13 @@ namespace CanvasLib
             tb.VerticalAlignment = VerticalAlignment.Center;
             tb.FontFamily = new FontFamily("&quot;Lucida Sans&quot;,&quot;Lucida Grande&quot;,Arial,Helvetica,sans-serif");
             tb.BorderThickness = new Thickness(0);
-            if (value != null) tb.SelectedItem = value;
             tb.IsEnabled = !ZenraRel.isReadOnlyModeEnabled;
 
             if (availableValues != null)
             {
                 tb.ItemsSource = availableValues;
             }
+            if (value != null) tb.SelectedItem = value;
             return new List<FrameworkElement>() { GetSimpleText(label), tb, btn };
         }
 

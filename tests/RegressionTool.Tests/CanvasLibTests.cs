@@ -65,7 +65,7 @@ namespace RegressionTool.Tests
         [Theory]
         [InlineData("a:X:b:c!d:Y:e:f!bad", "X,Y")]
         [InlineData("", "")]
-        [InlineData("a:XY:b:c!d:X:e:f", "XY")]
+        [InlineData("a:XY:b:c!d:X:e:f", "XY,X")]
         public void TagValueToCsvListsTheTagsOfFourPartEntriesOnce(string tagValue, string csv)
         {
             Assert.Equal(csv, PropsHelper.TagValueToCsv(tagValue));
