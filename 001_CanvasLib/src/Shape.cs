@@ -1781,12 +1781,18 @@ namespace CanvasLib
 
 		#region File export
 		/// <summary>
-		/// Quotes and angle brackets in Expression are replaced with entities so the value fits
-		/// inside the attribute.
+		/// Ampersands, quotes and angle brackets in the title and Expression are replaced with
+		/// entities so the values fit inside the attributes.
 		/// </summary>
 		public override string getExportData()
 		{
-			return "<COL TAG=\"" + this.title + "\" EXPRESSION=\"" + this.Expression.Replace("\"", "&quot;").Replace(">", "&gt;").Replace("<", "&lt;") + "\"/>\n";
+			return "<COL TAG=\"" + EscapeAttr(this.title) + "\" EXPRESSION=\"" + EscapeAttr(this.Expression) + "\"/>\n";
+		}
+
+		private static string EscapeAttr(string s)
+		{
+			if (s == null) return s;
+			return s.Replace("&", "&amp;").Replace("\"", "&quot;").Replace(">", "&gt;").Replace("<", "&lt;");
 		}
 
 		#endregion
@@ -1895,7 +1901,7 @@ namespace CanvasLib
 					break;
 				case StorageTypes.DATASTORE:
 					bool was_change = false;
-					if (!dataStore.ContainsKey(name) || !dataStore[name].Equals(value))
+					if (!dataStore.ContainsKey(name) || !object.Equals(dataStore[name], value))
 					{
 						was_change = true;
 					}
