@@ -202,9 +202,9 @@ namespace CanvasLib
                     _cachedBase64String = iconString;
                     icon = new System.Windows.Controls.Image();
 
-                    byte[] iconBytes = Convert.FromBase64String(iconString);
                     if (!string.IsNullOrEmpty(iconString))
                     {
+                        byte[] iconBytes = Convert.FromBase64String(iconString);
                         using (MemoryStream ms = new MemoryStream(iconBytes, 0, iconBytes.Length))
                         {
                             System.Windows.Media.Imaging.BitmapImage bmp = new System.Windows.Media.Imaging.BitmapImage();
@@ -414,18 +414,18 @@ namespace CanvasLib
             // Mask, exact-name and workflow property editors appear only for data shapes.
             if (type == EShapeTypes.SubType.xWFA_Data)
             {
-                // Read through the getter, so for a shape with inputs this may already carry added
-                // wildcards. The comparison below also uses the getter, so both sides are
-                // formatted the same way.
-                var datamask_before = this.DataMask;
-                e = PropsHelper.GetEditablePropMuliLine("FileMask", this.DataMask);
+                // Read from the raw stored mask, so the editor never shows added wildcards. The
+                // comparison below also uses the raw mask, so both sides are formatted the same
+                // way.
+                var datamask_before = this._dataMask;
+                e = PropsHelper.GetEditablePropMuliLine("FileMask", this._dataMask);
                 ((TextBox)e[1]).TextChanged += (sender, e1) =>
                 {
                     this.DataMask = ((TextBox)sender).Text;
                 };
                 ((TextBox)e[1]).LostKeyboardFocus += (sender, e1) =>
                 {
-                    if (this.DataMask != datamask_before)
+                    if (this._dataMask != datamask_before)
                     {
                         (ctx as IDrawingCanvas).SaveState();
                         (ctx as IDrawingCanvas).Refresh();
