@@ -37,6 +37,7 @@ namespace CanvasLib
                 // expanded.
                 if (_isFixedLayout)
                 {
+                    if (_visibility == Visibility.Visible) return;
                     _visibility = Visibility.Visible;
                     Expand();
                     return;
@@ -246,7 +247,7 @@ namespace CanvasLib
             else
             {
                 if (mx > x + width - 25 && mx < x + width)
-                    if (my > (y + height) / 2 + 37 - 25 && my < (y + height) / 2 + 37 + 25) return true;
+                    if (my > y + height / 2 + 37 - 25 && my < y + height / 2 + 37 + 25) return true;
             }
 
             return false;
