@@ -308,7 +308,7 @@ namespace CanvasLib
           ds_copy = ds_copy.Replace("<XRWRoot", "<" + panelT).Replace("</XRWRoot", "</" + panelT);
         }
 
-        if (!ds_copy.IndexOf("XRWObjectType=\"ReferenceTransactionMessage\"").Equals(1))
+        if (ds_copy.IndexOf("XRWObjectType=\"ReferenceTransactionMessage\"").Equals(-1))
         {
           ds_copy = ds_copy.Replace("<XRWRoot", "<WelriLor").Replace("</XRWRoot", "</WelriLor");
         }

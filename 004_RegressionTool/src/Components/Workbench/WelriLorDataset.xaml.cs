@@ -626,9 +626,9 @@ namespace RegressionTool.Components.Workbench
                                .Replace("</XRWRoot", "</" + loadingType);
                 }
 
-                // This compares with 1, not -1, so the first branch runs unless the marker starts
-                // exactly at index 1.
-                if (data.IndexOf("XRWObjectType=\"ReferenceTransactionMessage\"") != 1)
+                // Without the reference transaction marker the root becomes WelriLor; with it, the
+                // panel root.
+                if (data.IndexOf("XRWObjectType=\"ReferenceTransactionMessage\"") == -1)
                 {
                     formData = data.Replace("<XRWRoot", "<WelriLor")
                                    .Replace("</XRWRoot", "</WelriLor");

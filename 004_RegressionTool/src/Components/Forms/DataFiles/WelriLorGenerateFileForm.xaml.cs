@@ -477,9 +477,9 @@ namespace RegressionTool.Components.Forms.DataFiles
                 {
                     data = data.Replace("<XRWRoot", "<" + loadingType).Replace("</XRWRoot", "</" + loadingType);
                 }
-                // This compares the index with 1, not -1, so the first branch runs in nearly all
-                // cases and renames the remaining XRWRoot to WelriLor.
-                if (data.IndexOf("XRWObjectType=\"ReferenceTransactionMessage\"") != 1)
+                // Without the reference transaction marker the root becomes WelriLor; with it, the
+                // panel root.
+                if (data.IndexOf("XRWObjectType=\"ReferenceTransactionMessage\"") == -1)
                 {
                     formData = data.Replace("<XRWRoot", "<WelriLor").Replace("</XRWRoot", "</WelriLor");
                 }
