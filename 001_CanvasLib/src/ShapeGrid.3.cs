@@ -172,13 +172,15 @@ namespace CanvasLib
                                         if (pathParts.ContainsKey(j))
                                         {
                                             int k = 1;
-                                            while (pathes.Contains(curPath + "[" + k + "]"))
+                                            while (pathes.Contains(curPath + "/" + pathParts[j] + "[" + k + "]"))
                                                 k++;
+                                            if (j < row[0].Deep && k > 1)
+                                                k--;
                                             curPath += "/" + pathParts[j] + "[" + k + "]";
                                         }
 
                                     row[0].xsdPath = curPath;
-                                    if (!curPath.Contains(curPath))
+                                    if (!pathes.Contains(curPath))
                                         pathes.Add(curPath);
                                 }
                                 if (row.Count > expressionColIdx && !string.IsNullOrEmpty(row[expressionColIdx].Text)
@@ -471,6 +473,7 @@ namespace CanvasLib
                                 // check nonFound Codes .. (due to arrays standards)
                                 if (nativeCodes.Count > 0 && !string.IsNullOrEmpty(panelNameOld) && panelNameOld == panelNameNew)
                                 {
+                                    dc = content.GetBaseData(-1, doExpandNodes: true);
                                     Dictionary<string, Tuple<List<DataCell>, string, string>> tmp = nativeCodes.ToDictionary(x => x.Key, x => x.Value);
                                     List<string> removeProcessedNodes = new List<string>();
                                     foreach (KeyValuePair<string, Tuple<List<DataCell>, string, string>> pair in nativeCodes)
@@ -715,8 +718,7 @@ namespace CanvasLib
 
                     dc[startIndex][1].Text = "";
                     newDC.Add(dc[startIndex]);
-                    // The scan does not stop at the first shallower row. Any deeper row later in
-                    // the grid is also taken.
+                    // The scan stops at the first row after the start row that is not deeper.
                     for (int i = startIndex; i < dc.Count; i++)
                     {
                         List<DataCell> cells = dc[i];
@@ -725,6 +727,8 @@ namespace CanvasLib
                             cells[1].Text = "";
                             newDC.Add(cells);
                         }
+                        else if (i > startIndex)
+                            break;
                     }
 
                     dc = newDC;
