@@ -178,10 +178,10 @@ namespace CanvasLib
 
                     if (!string.IsNullOrEmpty(exp))
                     {
-                        // In the expression, quotes are replaced first and then > and <, so the
-                        // output of one replacement is never matched by a later one.
-                        r += "<COL TAG=\"" + tag
-                               + "\" EXPRESSION=\"" + exp.Replace("\"", "&quot;").Replace(">", "&gt;").Replace("<", "&lt;")
+                        // In the tag and the expression, ampersands are replaced first, then quotes,
+                        // > and <, so the output of one replacement is never matched by a later one.
+                        r += "<COL TAG=\"" + (tag ?? "").Replace("&", "&amp;").Replace("\"", "&quot;").Replace(">", "&gt;").Replace("<", "&lt;")
+                               + "\" EXPRESSION=\"" + exp.Replace("&", "&amp;").Replace("\"", "&quot;").Replace(">", "&gt;").Replace("<", "&lt;")
                                + "\"/>\n";
                     }
                 }
