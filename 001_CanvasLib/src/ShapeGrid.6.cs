@@ -155,7 +155,7 @@ namespace CanvasLib
                             // Sorting works on the full cell matrix, so the "default_all" tab is
                             // selected first. This lets the reloaded grid show every row rather
                             // than a filtered tab.
-                            if (GetSpreadSheetCtrl().GridTabPanel.SelectedItem.Uid != "default_all")
+                            if (GetSpreadSheetCtrl().GridTabPanel != null && GetSpreadSheetCtrl().GridTabPanel.SelectedItem.Uid != "default_all")
                                 GetSpreadSheetCtrl().GridTabPanel.SelectByUid("default_all");
 
                             var grid = GetSpreadSheetCtrl().GetCellsMatrix().ToList();                            
