@@ -155,13 +155,14 @@ namespace CanvasLib
                     // current name is replaced by the grid's current overlay, and all other
                     // overlays are kept unchanged.
                     info.Add("base_data", content.GetBase());
-                    if (overlayList.ContainsKey(GetOverlayName()))
+                    var overlayNameToSave = string.IsNullOrEmpty(GetOverlayName()) ? "UNDEFINED" : GetOverlayName();
+                    if (overlayList.ContainsKey(overlayNameToSave))
                     {
-                        overlayList.Remove(GetOverlayName());
-                        overlayList.Add(GetOverlayName(), content.GetOverlay());
+                        overlayList.Remove(overlayNameToSave);
+                        overlayList.Add(overlayNameToSave, content.GetOverlay());
                     }
                     else // no existing
-                        overlayList.Add(GetOverlayName(), content.GetOverlay());
+                        overlayList.Add(overlayNameToSave, content.GetOverlay());
 
                     info.Add("overlay_list", overlayList);
                 }
@@ -340,6 +341,16 @@ namespace CanvasLib
                     if (base_data is List<List<DataCell>>)
                     {
                         List<List<DataCell>> data = base_data as List<List<DataCell>>;
+                        // For each saved column no longer in the current layout, the cell at that
+                        // position is removed from every row, last position first. Example: saved [A, B, C] and current
+                        // [A, C] drop index 1 from each row.
+                        for (var i = gridColumnsSettings.Count - 1; i >= 0; i--)
+                            if (!newCols.Contains(gridColumnsSettings.Cast<DictionaryEntry>().ElementAt(i).Key.ToString()))
+                            {
+                                foreach (var row in data)
+                                    row.RemoveAt(i);
+                            }
+
                         // Brings saved rows in line with the current column layout: for each
                         // current column missing from the saved settings, an empty cell is
                         // inserted at that position in every row. Example: saved [A, C] and
@@ -349,16 +360,6 @@ namespace CanvasLib
                             {
                                 foreach (var row in data)
                                     row.Insert(i, new DataCell());
-                            }
-
-                        // For each saved column no longer in the current layout, the cell at that
-                        // position is removed from every row. Example: saved [A, B, C] and current
-                        // [A, C] drop index 1 from each row.
-                        for (var i = 0; i < gridColumnsSettings.Count; i++)
-                            if (!newCols.Contains(gridColumnsSettings.Cast<DictionaryEntry>().ElementAt(i).Key.ToString()))
-                            {
-                                foreach (var row in data)
-                                    row.RemoveAt(i);
                             }
 
                         // After alignment the current layout replaces the saved one, so later
@@ -398,7 +399,7 @@ namespace CanvasLib
                     {
                         object overlays = info.GetObject<Dictionary<string, List<List<DataCell>>>>("overlay_list");
                         // An empty overlay name is looked up under "UNDEFINED". On save,
-                        // GetObjectData uses GetOverlayName() directly.
+                        // GetObjectData applies the same mapping.
                         var overlayNameToApply = string.IsNullOrEmpty(GetOverlayName()) ? "UNDEFINED" : GetOverlayName();
                         
                         // With no saved overlay list, the base rows become the overlay for the
