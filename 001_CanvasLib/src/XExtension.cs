@@ -142,10 +142,12 @@ namespace CanvasLib
                     req.Append( KeyColumn);
                     req.AppendFormat("\"Fields\":[{0}", Environment.NewLine);
                     req.Append(str);                 
-                    // Required fields end with "}," and the user fields follow straight after. The
-                    // trailing comma is dropped only when the user rows stop at a "[New item]"
-                    // row.
+                    // Required fields end with "}," and the user fields follow straight after. A
+                    // trailing comma left after the last field is dropped before the closing
+                    // bracket.
                     req.Append(GetAPIFields());
+                    if (req.Length > 0 && req[req.Length - 1] == ',')
+                        req.Length--;
                     req.AppendFormat("]{0}", Environment.NewLine);      
                     req.AppendLine("}");
 
@@ -290,7 +292,7 @@ namespace CanvasLib
                     {
                         strRes.Add("ISSUER_ID");
                     }
-                    else if (recordName == "issuerelationship")
+                    else if (recordName == "issuerrelationship")
                     {
                         strRes.Add("FROM_ISSUER_ALIAS");
                         strRes.Add("TO_ISSUER_ALIAS");
@@ -382,12 +384,11 @@ namespace CanvasLib
                     strRes.Append(CreateField("UPDATE_DATE", "3", "UPDATE_DATE"));
                     strRes.Append(CreateField("UPDATE_SOURCE", "-1", "UPDATE_SOURCE"));
                     KeyColumn.Clear();
-                    // recordName is lower-cased, so these mixed-case literals are compared against
-                    // a lower-case string.
-                    if (recordName == "genericIssueAnalytic" || recordName == "rating" || recordName == "timeSeries")
+                    // recordName is lower-cased, so these literals are lower-case as well.
+                    if (recordName == "genericissueanalytic" || recordName == "rating" || recordName == "timeseries")
                     {
                         KeyColumn.Append(CreateKeyColumn("SECURITY_ALIAS", "SECURITY", "SECURITY_MASTER"));
-                        strRes.Append(CreateField("SECURITY_ALIAS", "SECURITY", "SECURITY_MASTER"));
+                        strRes.Append(CreateField("SECURITY_ALIAS", "0", "SECURITY_ALIAS"));
                         strRes.Append(CreateField("EFFECTIVE_DATE", "3", "EFFECTIVE_DATE"));
                         strRes.Append(CreateField("SRC_INTFC_INST", "0", "SRC_INTFC_INST"));
                     }
@@ -397,7 +398,7 @@ namespace CanvasLib
                         strRes.Append(CreateField("ISSUER_ID", "-1", "ISSUER_ID"));
 
                     }
-                    else if (recordName == "issuerelationship")
+                    else if (recordName == "issuerrelationship")
                     {
                         strRes.Append(CreateField("FROM_ISSUER_ALIAS", "0", "FROM_ISSUER_ALIAS"));
                         strRes.Append(CreateField("TO_ISSUER_ALIAS", "0", "TO_ISSUER_ALIAS"));
