@@ -192,7 +192,7 @@ namespace SolmeNex.Controls
                         {
                             // Convert.ToInt32 throws on a stored value that is not an integer. An
                             // empty stored value becomes 0.
-                            inTPItem.Value = Convert.ToInt32(rowVal);
+                            inTPItem.Value = string.IsNullOrEmpty(rowVal) ? 0 : Convert.ToInt32(rowVal);
                         }
                         else if ((key.Contains("impact") && !string.IsNullOrEmpty(key)) || 
                             (key.Contains("urgency") && !string.IsNullOrEmpty(key)))
@@ -241,13 +241,12 @@ namespace SolmeNex.Controls
                 }
                 sb.Append(keyItem + "|" + temp2+"|");
             }
-            // alertTime starts as "00:00" and changes only when a real time is found. If only one
-            // time is set, the other is appended as the literal "00:00" with no key, for example
-            // "...alerttime|09:00|00:00".
+            // alertTime starts as "00:00" and changes only when a real time is found. Only a time
+            // that is set is appended, with its key.
             if (alertTime != "00:00" || errorTime != "00:00")
             {
-                sb.Append(alertTime);
-                sb.Append(errorTime);
+                if (alertTime != "00:00") sb.Append(alertTime);
+                if (errorTime != "00:00") sb.Append(errorTime);
             }
             Value = sb.ToString();
 
@@ -353,8 +352,8 @@ namespace SolmeNex.Controls
             }
             if (alertTime != "00:00" || errorTime != "00:00")
             {
-                result += alertTime;
-                result += errorTime;
+                if (alertTime != "00:00") result += alertTime;
+                if (errorTime != "00:00") result += errorTime;
             }
             Value = result;
             return result;
