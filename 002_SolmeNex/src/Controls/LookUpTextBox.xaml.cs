@@ -172,7 +172,9 @@ namespace SolmeNex.Controls
                 ComboBoxItem item = (ComboBoxItem)comboBox.SelectedItem;
                 textBox.Text = item.Content.ToString();
                 //so that popped-up listbox closes after setting Text
+                insertText = true;
                 TextChanged();
+                insertText = false;
             }
         }
 
@@ -344,7 +346,7 @@ namespace SolmeNex.Controls
         {
             textBox.Arrange(new Rect(arrangeSize));
             comboBox.Arrange(new Rect(arrangeSize));
-            button.Arrange(new Rect(arrangeSize.Width - this.Height, 0, Height, Height));
+            button.Arrange(new Rect(arrangeSize.Width - arrangeSize.Height, 0, arrangeSize.Height, arrangeSize.Height));
             return base.ArrangeOverride(arrangeSize);
         }
 
