@@ -54,10 +54,11 @@ namespace SolmeNex.Core {
 					newIndex++;
 				}
 			}
+			int addedIndex = this.Count;
 			base.AddRange(collection);
 			if(ListChanged != null) {
 				foreach(T item in collection)
-					ListChanged(this, new ListChangedEventArgs(ListChangedType.ItemAdded, this.IndexOf(item)));
+					ListChanged(this, new ListChangedEventArgs(ListChangedType.ItemAdded, addedIndex++));
 			}
 		}
 		public void InsertRange(int index, IEnumerable<T> collection) {
@@ -70,8 +71,9 @@ namespace SolmeNex.Core {
 			}
 			base.InsertRange(index, collection);
 			if(ListChanged != null) {
+				int addedIndex = index;
 				foreach(T item in collection)
-					ListChanged(this, new ListChangedEventArgs(ListChangedType.ItemAdded, this.IndexOf(item)));
+					ListChanged(this, new ListChangedEventArgs(ListChangedType.ItemAdded, addedIndex++));
 			}
 		}
 		public void Clear() {
@@ -89,10 +91,9 @@ namespace SolmeNex.Core {
 			if(BeforeListChanged != null)
 				BeforeListChanged(this, new ListChangedEventArgs(ListChangedType.ItemMoved, newIndex, oldIndex));
 			T item = this.ElementAt(oldIndex);
-			// Removes the first equal item, not necessarily the one at oldIndex when duplicates
-			// exist. newIndex applies to the list after that removal, e.g. moving index 1 to 3 in
-			// five items puts it in the fourth place.
-			base.Remove(item);
+			// Removes the item at oldIndex. newIndex applies to the list after that removal, e.g.
+			// moving index 1 to 3 in five items puts it in the fourth place.
+			base.RemoveAt(oldIndex);
 			base.Insert(newIndex, item);
 			if(ListChanged != null)
 				ListChanged(this, new ListChangedEventArgs(ListChangedType.ItemMoved, newIndex, oldIndex));
