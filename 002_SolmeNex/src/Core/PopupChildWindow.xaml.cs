@@ -414,10 +414,9 @@ namespace SolmeNex.Core
                 localPopupChildWindow.Height = MinChildPopupHeight;
             }
 
-            // Writes into the current SizeByParent object. The -1 defaults leave it unset, so a
+            // Stores a new SizeByParent object for this instance. The -1 defaults leave it unset, so a
             // plain Show turns percent sizing off.
-            SizeByParent.PercentWidth = widthByParentPercent;
-            SizeByParent.PercentHeight = heightByParentPercent;
+            SetValue(SizeByParentProperty, new SizeByParentClass(widthByParentPercent, heightByParentPercent));
 
             // Percent sizing wins over the arguments: the window becomes fixed, centred and not
             // movable.
