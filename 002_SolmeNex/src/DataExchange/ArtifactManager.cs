@@ -119,10 +119,10 @@ namespace SolmeNex.DataExchange
                                 // Exact match, ignoring case, against the other mask's text
                                 // between its first and last '*'. A mask with a single '*' gives
                                 // an empty core.
-                                bool b1 = x.FileName.Contains("*") ? x.FileName.ToLower().Substring(x.FileName.IndexOf("*") + 1, x.FileName.LastIndexOf("*") - x.FileName.IndexOf("*") - 1).Equals(maskF.ToLower()) && !x.ProcessWorkflowName.Equals(processWorkflowName) : x.FileName.ToLower().Equals(maskF.ToLower());
+                                bool b1 = x.FileName.Contains("*") ? x.FileName.ToLower().Substring(x.FileName.IndexOf("*") + 1, x.FileName.LastIndexOf("*") - x.FileName.IndexOf("*") - 1).Equals(maskF.ToLower()) && !string.Equals(x.ProcessWorkflowName, processWorkflowName) : x.FileName.ToLower().Equals(maskF.ToLower());
                                 if (b1)
                                 {
-                                    return !x.ProcessWorkflowName.Equals(processWorkflowName);
+                                    return !string.Equals(x.ProcessWorkflowName, processWorkflowName);
                                 }
                             }
                             return false;
@@ -137,7 +137,7 @@ namespace SolmeNex.DataExchange
                                 bool b1 = x.FileName.Contains("*") ? !x.FileName.ToLower().Substring(x.FileName.IndexOf("*") + 1, x.FileName.LastIndexOf("*") - x.FileName.IndexOf("*") - 1).Equals(maskF.ToLower()) && maskF.ToLower().Contains(x.FileName.ToLower().Substring(x.FileName.IndexOf("*") + 1, x.FileName.LastIndexOf("*") - x.FileName.IndexOf("*") - 1)) : !x.FileName.ToLower().Equals(maskF.ToLower()) && maskF.ToLower().Contains(x.FileName.ToLower());
                                 if (b1)
                                 {
-                                    return !x.ProcessWorkflowName.Equals(processWorkflowName);
+                                    return !string.Equals(x.ProcessWorkflowName, processWorkflowName);
                                 }
                             }
                             return false;
@@ -151,7 +151,7 @@ namespace SolmeNex.DataExchange
                                 bool b1 = x.FileName.Contains("*") ? !x.FileName.ToLower().Substring(x.FileName.IndexOf("*") + 1, x.FileName.LastIndexOf("*") - x.FileName.IndexOf("*") - 1).Equals(maskF.ToLower()) && x.FileName.ToLower().Substring(x.FileName.IndexOf("*") + 1, x.FileName.LastIndexOf("*") - x.FileName.IndexOf("*") - 1).Contains(maskF.ToLower()) : !x.FileName.ToLower().Equals(maskF.ToLower()) && x.FileName.ToLower().Contains(maskF.ToLower());
                                 if (b1)
                                 {
-                                    return !x.ProcessWorkflowName.Equals(processWorkflowName);
+                                    return !string.Equals(x.ProcessWorkflowName, processWorkflowName);
                                 }
                             }
                             return false;
