@@ -332,10 +332,12 @@ namespace SolmeNex.DataExchange
 
             WSWelriLorAnsw answ = new WSWelriLorAnsw();
             answ.isNegative = true;
-            tsc.SetResult(answ);
 
             if (!IsEnabled)
+            {
+                tsc.SetResult(answ);
                 return tsc.Task;
+            }
 
             try
             {
@@ -373,7 +375,7 @@ namespace SolmeNex.DataExchange
                 try
                 {
                     string cacheFolder = RootDir + CacheFolder.Replace("/", "\\");
-                    Core.Utils.UnzipFoldersFromBytes(fileTable[0].BinaryFileData, cacheFolder, "");
+                    Core.Utils.UnzipFoldersFromBytes(fileTable[i].BinaryFileData, cacheFolder, "");
                     IsSolutionCacheLoaded = true;
                 }
                 catch
@@ -513,7 +515,7 @@ namespace SolmeNex.DataExchange
                                     {
                                         try
                                         {
-                                            File.Move(RootDir + CacheFolder + "\\" + Path.GetFileName(path), RootDir + CacheFolder + "\\ejmwfi\\" + Path.GetFileName(path));
+                                            File.Move(RootDir + CacheFolder + "\\" + Path.GetFileName(path), RootDir + CacheFolder + "\\ejmwrfi\\" + Path.GetFileName(path));
                                         }
                                         catch { }
                                     }
@@ -562,9 +564,9 @@ namespace SolmeNex.DataExchange
                 for (int i = fileTable.Count - 1; i >= 0; i--)
                 {
                     if (string.IsNullOrEmpty(path))
-                        Core.Utils.UnzipFoldersFromBytes(fileTable[0].BinaryFileData, SolutionFolder, "");
+                        Core.Utils.UnzipFoldersFromBytes(fileTable[i].BinaryFileData, SolutionFolder, "");
                     else
-                        Core.Utils.UnzipFoldersFromBytes(fileTable[0].BinaryFileData, path, "");
+                        Core.Utils.UnzipFoldersFromBytes(fileTable[i].BinaryFileData, path, "");
                 }
 
                 ParseAndFillSolutions();
@@ -648,9 +650,9 @@ namespace SolmeNex.DataExchange
                 for (int i = fileTable.Count - 1; i >= 0; i--)
                 {
                     if (String.IsNullOrEmpty(path))
-                        Core.Utils.UnzipFoldersFromBytes(fileTable[0].BinaryFileData, RootDir + CacheFolder, "/ejmsln/");
+                        Core.Utils.UnzipFoldersFromBytes(fileTable[i].BinaryFileData, RootDir + CacheFolder, "/ejmsln/");
                     else
-                        Core.Utils.UnzipFoldersFromBytes(fileTable[0].BinaryFileData, path, "");
+                        Core.Utils.UnzipFoldersFromBytes(fileTable[i].BinaryFileData, path, "");
                 }
 
                 IsSolutionsCacheLoaded = true;
