@@ -148,20 +148,20 @@ namespace SolmeNex.DataExchange
         {
             await SaveByListAsyncMethod(dataList, processMode);
 
-            // Both branches throw when any error text was gathered, whether or not the run reached
+            // Both branches report any gathered error text, whether or not the run reached
             // completion.
             if (!_save_IsDataSaveCompleted)
             {                
                 if (!String.IsNullOrEmpty(_save_exceptionText))
                 {
-                    throw new RemoteServerException(_save_exceptionText);
+                    ErrorsManager.ReportException(new RemoteServerException(_save_exceptionText), null);
                 }
             }
             else
             {
                 if (!String.IsNullOrEmpty(_save_exceptionText))
                 {
-                    throw new RemoteServerException(_save_exceptionText);
+                    ErrorsManager.ReportException(new RemoteServerException(_save_exceptionText), null);
                 }
             }
         }
@@ -506,8 +506,14 @@ namespace SolmeNex.DataExchange
                 StringBuilder sb = new StringBuilder();
                 sb.AppendLine(completedFilesStr);
 
-                // This loop enumerates the live list, unlike SaveInfo, which enumerates a copy.
-                foreach (FileInfo item in _open_dataSet)
+                // The copy is taken under the lock the workers add with, so their adds do not
+                // break this enumeration.
+                List<FileInfo> completed;
+                lock (sync)
+                {
+                    completed = _open_dataSet.ToList();
+                }
+                foreach (FileInfo item in completed)
                 {
                     sb.AppendLine(item.FileName.Replace('\\', '/'));
                 }
@@ -939,11 +945,13 @@ namespace SolmeNex.DataExchange
         //Read single file sync call (withd diaogs from async readbylist fn)
         public FileInfo ReadFile(FileInfo file, ProcessMode processMode = ProcessMode.AUTO, bool isReportErrors = false, string mainInstruction = null)
         {
-            return ReadByList(new List<FileInfo>{ file }, processMode, isReportErrors, false, false, false, mainInstruction)[0];
+            List<FileInfo> readResult = ReadByList(new List<FileInfo>{ file }, processMode, isReportErrors, false, false, false, mainInstruction);
+            return readResult.Count > 0 ? readResult[0] : new FileInfo() { FileName = file.FileName, isNegative = true, message = _open_exceptionText };
         }
         public FileInfo ReadFile(string path, ProcessMode processMode = ProcessMode.AUTO, bool isReportErrors = false, string mainInstruction = null)
         {
-            return ReadByList(new List<string> { path }, processMode, isReportErrors, false, false, false, mainInstruction)[0];
+            List<FileInfo> readResult = ReadByList(new List<string> { path }, processMode, isReportErrors, false, false, false, mainInstruction);
+            return readResult.Count > 0 ? readResult[0] : new FileInfo() { FileName = path, isNegative = true, message = _open_exceptionText };
         }
 
         /// <summary>
@@ -1335,13 +1343,21 @@ namespace SolmeNex.DataExchange
             _open_exceptionText = "";
 
             // Execute EagleAPI
+            ManualResetEventSlim workDone = new ManualResetEventSlim(false);
             BackgroundWorker bw = new BackgroundWorker();
 
             DoWorkEventHandler handler = null;
             handler = (object o, DoWorkEventArgs args) =>
             {
                 bw.DoWork -= handler;
-                ReadSolutionCacheBackground(cmd);
+                try
+                {
+                    ReadSolutionCacheBackground(cmd);
+                }
+                finally
+                {
+                    workDone.Set();
+                }
             };
             bw.DoWork += handler;
 
@@ -1363,14 +1379,16 @@ namespace SolmeNex.DataExchange
                 throw e;
             }
 
-            // Unhooking and disposing right after the start does not wait for the worker; the flag
-            // below is read whatever state the worker is in.
+            // The worker is awaited before unhooking and disposing, so the flag below reflects
+            // the finished run.
+            workDone.Wait();
+            workDone.Dispose();
             bw.RunWorkerCompleted -= bwCompletedHandler;
             bw.DoWork -= handler;
             bw.Dispose();
 
             // Check Result
-            if (!_open_IsDataReadCompleted)
+            if (!_open_IsDataReadCompleted || !String.IsNullOrEmpty(_open_exceptionText))
             {
                 if (!String.IsNullOrEmpty(_open_exceptionText))
                     throw new RemoteServerException(_open_exceptionText);
@@ -1432,13 +1450,21 @@ namespace SolmeNex.DataExchange
         {
             _open_IsDataReadCompleted = false;
             _open_exceptionText = "";
+            ManualResetEventSlim workDone = new ManualResetEventSlim(false);
             BackgroundWorker bw = new BackgroundWorker();
 
             DoWorkEventHandler handler = null;
             handler = (object o, DoWorkEventArgs args) =>
             {
                 bw.DoWork -= handler;
-                ReadCacheBackground(paths, mode, rootPath, copyMode, compressionLevel, useOldLogic, showLog);
+                try
+                {
+                    ReadCacheBackground(paths, mode, rootPath, copyMode, compressionLevel, useOldLogic, showLog);
+                }
+                finally
+                {
+                    workDone.Set();
+                }
             };
 
             bw.DoWork += handler;
@@ -1461,11 +1487,13 @@ namespace SolmeNex.DataExchange
                 throw e;
             }
 
+            workDone.Wait();
+            workDone.Dispose();
             bw.RunWorkerCompleted -= bwCompletedHandler;
             bw.DoWork -= handler;
             bw.Dispose();
 
-            if (!_open_IsDataReadCompleted)
+            if (!_open_IsDataReadCompleted || !String.IsNullOrEmpty(_open_exceptionText))
             {
                 if (!String.IsNullOrEmpty(_open_exceptionText))
                 {
@@ -1726,6 +1754,7 @@ namespace SolmeNex.DataExchange
             if (ZenraRel.isOfflineModeEnabled) return false;
             // The workflow, CM and DB calls share _IsDataReadCompleted, _resultText and
             // _exceptionText, so only one of them can run at a time per instance.
+            _IsDataReadCompleted = false;
             _resultText = "";
             _exceptionText = "";
 
@@ -1825,6 +1854,7 @@ namespace SolmeNex.DataExchange
         public bool RunWorkflowSync(string wrfName, Dictionary<string, String> dict, string profileName = "", bool isIgnoreErrors = false, string guid = "")
         {
             if (ZenraRel.isOfflineModeEnabled) return false;
+            _IsDataReadCompleted = false;
             _resultText = "";
             _exceptionText = "";
 
@@ -1918,6 +1948,7 @@ namespace SolmeNex.DataExchange
         public bool ExecuteCMSync(string cm, string name)
         {
             if (ZenraRel.isOfflineModeEnabled) return false;
+            _IsDataReadCompleted = false;
             _resultText = "";
             _exceptionText = "";
             
@@ -2037,6 +2068,7 @@ namespace SolmeNex.DataExchange
                 EnableCallbackTimer = true,
                 Callback = PublishInfo
             };
+            _export_IsDataSaveCompleted = false;
 
             BackgroundWorker bw = new BackgroundWorker();
 
@@ -2139,6 +2171,7 @@ namespace SolmeNex.DataExchange
             };
             if (mode.Equals("export")) opt.Callback = ExportInfo;
             if (mode.Equals("publish")) opt.Callback = PublishInfo;
+            _export_IsDataSaveCompleted = false;
 
             BackgroundWorker bw = new BackgroundWorker();
 
@@ -2341,12 +2374,11 @@ namespace SolmeNex.DataExchange
                 {
                     if (_jsonRequest == null)
                     {
-                        client.GetRequest(CancellationToken.None).ContinueWith((t) =>
+                        bool getDone = client.GetRequest(CancellationToken.None).ContinueWith((t) =>
                         {
-                            // IsCompleted is also true for faulted and cancelled tasks, so this
-                            // first branch takes every outcome. Reading t.Result of a faulted task
-                            // throws inside the continuation.
-                            if (t.IsCompleted)
+                            // Only a task that ran to completion carries a result; faulted and
+                            // cancelled tasks are handled by the branches below.
+                            if (t.Status == TaskStatus.RanToCompletion)
                             {
                                 FileInfo fileInfoResult = new FileInfo()
                                 {
@@ -2366,12 +2398,13 @@ namespace SolmeNex.DataExchange
                             }
 
                         }).Wait(new TimeSpan(0, 0, 30)); 
+                        if (!getDone) _request_exceptionText += "Request timed out" + Environment.NewLine;
                     }
                     else
                     {
-                        client.SendDataAsync(JObject.Parse(_jsonRequest)).ContinueWith((t) =>
+                        bool sendDone = client.SendDataAsync(JObject.Parse(_jsonRequest)).ContinueWith((t) =>
                         {
-                            if (t.IsCompleted)
+                            if (t.Status == TaskStatus.RanToCompletion)
                             {
                                 FileInfo fileInfoResult = new FileInfo()
                                 {
@@ -2391,6 +2424,7 @@ namespace SolmeNex.DataExchange
                             }
 
                         }).Wait(new TimeSpan(0, 0, 30));
+                        if (!sendDone) _request_exceptionText += "Request timed out" + Environment.NewLine;
                     }
                 }
                 catch (Exception e)
@@ -2470,6 +2504,7 @@ namespace SolmeNex.DataExchange
         /// <returns></returns>
         public FileInfo sendWebRequest(string url, string method = "GET", string data = null, int timeout = 120000, string login = null, string password = null)
         {
+            _request_IsDataReadCompleted = false;
 
             TaskDialogOptions opt = new TaskDialogOptions
             {
@@ -2568,6 +2603,7 @@ namespace SolmeNex.DataExchange
         /// <returns></returns>
         public FileInfo sendFullWebRequest(string linkParams, bool isExt)
         {
+            _request_IsDataReadCompleted = false;
             TaskDialogOptions opt = new TaskDialogOptions
             {
                 Owner = Utils.ActiveWindow,
@@ -2640,6 +2676,7 @@ namespace SolmeNex.DataExchange
         /// <returns></returns>
         public FileInfo SendJsonRequestToAPI(string _jsonRequest)
         {
+            _request_IsDataReadCompleted = false;
             TaskDialogOptions opt = new TaskDialogOptions
             {
                 Owner = Utils.ActiveWindow,
@@ -2772,6 +2809,7 @@ namespace SolmeNex.DataExchange
         public string SendDBRequest(string dbRequest, ref string errorMsg)
         {
             if (ZenraRel.isOfflineModeEnabled) return null;
+            _IsDataReadCompleted = false;
             _resultText = "";
             _exceptionText = "";
 
