@@ -65,6 +65,7 @@ namespace SolmeNex.DataExchange
         public static void ListFilesAsync(string path, Action<WSWelriLorAnsw, string> action)
         {
             string temp_path = path;
+            bool released = false;
             mutex.WaitOne();
             WSWelriLorAnsw answer = new WSWelriLorAnsw();
             try
@@ -102,6 +103,7 @@ namespace SolmeNex.DataExchange
                 // calls back into LocalFS therefore does not wait on a mutex this thread still
                 // holds.
                 mutex.ReleaseMutex();
+                released = true;
 
                 RequestManager.Instance.AddRequest(
                     new RequestManager.RequestItem
@@ -118,6 +120,10 @@ namespace SolmeNex.DataExchange
             }
             catch (Exception ex)
             {
+                if (released)
+                {
+                    throw;
+                }
                 answer.code = -1;
                 answer.isNegative = true;
                 answer.message = ex.Message;
@@ -208,6 +214,7 @@ namespace SolmeNex.DataExchange
         /// </summary>
         public static void DownloadFileAsync(string path, Action<WSWelriLorAnsw, string> action)
         {
+            bool released = false;
             mutex.WaitOne();
             WSWelriLorAnsw answer = new WSWelriLorAnsw();            
             try
@@ -224,10 +231,15 @@ namespace SolmeNex.DataExchange
                 answer.code = 0;
                 
                 mutex.ReleaseMutex();
+                released = true;
                 action(answer, path);
             }
             catch (Exception ex)
             {
+                if (released)
+                {
+                    throw;
+                }
                 answer.code = -1;
                 answer.isNegative = true;
                 answer.message = ex.Message;
