@@ -573,7 +573,7 @@ public class BaseRestRepository : IDisposable
         protected async Task<N> SaveAndReturnAsync<T, N>(string ResourceUrl, T objectToCreate, CancellationToken cancellationToken) where N : new()
         {
             var response = await SaveAsyncImpl<T>(String.Format("{0}{1}", RestRepositorySettings.Current().BaseURL, ResourceUrl), objectToCreate, cancellationToken).ConfigureAwait(false);
-            if (response.Content != null)
+            if (response.IsSuccessStatusCode && response.Content != null)
             {
                 var content = response.Content;
                 if (content != null)
@@ -644,8 +644,12 @@ public class BaseRestRepository : IDisposable
         public bool CheckConnection()
         {
             var resourceUrl = "/core/connectioncheck/CheckConnection";
-            var task = GetItemAsync<bool>(resourceUrl);
-            return task.Result;
+            var response = HttpClientInstance.GetAsync(String.Format("{0}{1}", RestRepositorySettings.Current().BaseURL, resourceUrl)).Result;
+            if (!response.IsSuccessStatusCode)
+            {
+                return false;
+            }
+            return response.Content.ReadAsAsync<bool>(new[] { JsonFormatterInstance }).Result;
         }
 
         #region IDisposable Members
