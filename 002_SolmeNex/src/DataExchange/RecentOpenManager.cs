@@ -58,6 +58,12 @@ namespace SolmeNex.DataExchange
         /// </summary>
         private static event EventHandler recentOpenFileIsRead;
 
+        /// <summary>
+        /// Text last written by a save or remove handler, handed on to the next handler of the
+        /// same read.
+        /// </summary>
+        private static String lastSavedFileData = null;
+
         #endregion
 
         #region Class Events
@@ -168,6 +174,7 @@ namespace SolmeNex.DataExchange
                 RecentOpenData = openedHosts; // Store recentOpen data for later use
 
                 String data = SerialiseFileData(openedHosts);
+                lastSavedFileData = data;
 
                 List<FileManager.FileInfo> saveFilesList = new List<FileManager.FileInfo>();
                 saveFilesList.Add(new FileManager.FileInfo
@@ -229,6 +236,7 @@ namespace SolmeNex.DataExchange
                 }
 
                 String data = SerialiseFileData(openedHosts);
+                lastSavedFileData = data;
 
                 List<FileManager.FileInfo> saveFilesList = new List<FileManager.FileInfo>();
                 saveFilesList.Add(new FileManager.FileInfo
@@ -332,14 +340,31 @@ namespace SolmeNex.DataExchange
             {
                 if (recentOpenFileIsRead != null)
                 {
-                    recentOpenFileIsRead(FAIL_LOADING_MARK, new EventArgs());
+                    raiseRecentOpenFileIsRead(FAIL_LOADING_MARK);
                 }
             }
             else
             {
                 if (recentOpenFileIsRead != null)
                 {
-                    recentOpenFileIsRead(res.message, new EventArgs());
+                    raiseRecentOpenFileIsRead(res.message);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Handlers queued on the same read run in turn, each seeing the text written by the one
+        /// before it.
+        /// </summary>
+        private static void raiseRecentOpenFileIsRead(String fileData)
+        {
+            foreach (EventHandler handler in recentOpenFileIsRead.GetInvocationList())
+            {
+                lastSavedFileData = null;
+                handler(fileData, new EventArgs());
+                if (lastSavedFileData != null)
+                {
+                    fileData = lastSavedFileData;
                 }
             }
         }
