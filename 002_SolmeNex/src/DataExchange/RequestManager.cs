@@ -249,7 +249,9 @@ namespace SolmeNex.DataExchange {
     public RequestItem GetRequest(string id) {
       // Returns null for an unknown id. SingleOrDefault throws if two items share an id, which
       // AddRequest prevents.
-      return requests.SingleOrDefault(i => i.id == id);
+      lock (this) {
+        return requests.SingleOrDefault(i => i.id == id);
+      }
     }
 
     /// <summary>
@@ -258,7 +260,9 @@ namespace SolmeNex.DataExchange {
     /// <returns></returns>
     public List<RequestItem> GetRequests() {
       // The caller gets a copy, so changing the returned list does not change the history.
-      return requests.ToList();
+      lock (this) {
+        return requests.ToList();
+      }
     }
 
     /// <summary>
@@ -331,7 +335,9 @@ namespace SolmeNex.DataExchange {
 
     public void  ResetCache() {
       // This empties the history but leaves the request counter as it is.
-      requests.Clear();
+      lock (this) {
+        requests.Clear();
+      }
     }
 
     #endregion
