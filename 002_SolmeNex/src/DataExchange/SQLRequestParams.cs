@@ -44,8 +44,7 @@ namespace SolmeNex.DataExchange
         }
 
         /// <summary>
-        /// The SQL is inserted as raw text without XML escaping, so '&lt;' or '&amp;' in it changes
-        /// the document structure.
+        /// The SQL is XML-escaped before it is inserted, so '&lt;' or '&amp;' in it stays as text.
         /// </summary>
         private String BuildXmlRequest(String sql, SQLResultFormatType resultFormat)
         {
@@ -57,7 +56,7 @@ namespace SolmeNex.DataExchange
             sb.Append(" <EagleDBMLRequest version=\"2\">");
             sb.AppendFormat("<RESULTFORMAT>{0}</RESULTFORMAT>", resultFormat.ToString());
             sb.Append(" <REQUEST>");
-            sb.Append(" <SQL_STATEMENT>" + sql + "</SQL_STATEMENT>");
+            sb.Append(" <SQL_STATEMENT>" + System.Security.SecurityElement.Escape(sql) + "</SQL_STATEMENT>");
             sb.Append(" </REQUEST>");
             sb.Append(" </EagleDBMLRequest>");
             sb.Append("</DBRequest>");
