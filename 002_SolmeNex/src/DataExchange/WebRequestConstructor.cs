@@ -231,9 +231,9 @@ namespace SolmeNex.DataExchange
             RequestParamsDirManager dirParams = new RequestParamsDirManager();
             dirParams.AppendFile(EagleRoots.rtRoot, fileFolder, fileName, false);
 
-            // Disposing the StreamWriter also closes PostStream; the seek back to 0 happens before
+            // The StreamWriter leaves PostStream open when disposed; the seek back to 0 happens before
             // the using block ends.
-            using (StreamWriter sw = new StreamWriter(dirParams.PostStream, Encoding.UTF8))
+            using (StreamWriter sw = new StreamWriter(dirParams.PostStream, Encoding.UTF8, 1024, true))
             {
                 sw.Write(fileContent);
                 sw.Flush();
