@@ -28,13 +28,25 @@ namespace SolmeNex.DataExchange
         /// false after the dialog closes means the user cancelled.
         /// </summary>
         private static Boolean _request_IsDataReadCompleted = false;
+        /// <summary>
+        /// Guards the shared fields; a worker writes them only while its generation is current.
+        /// </summary>
+        private static readonly object _request_lock = new object();
+        private static int _request_generation = 0;
+        [ThreadStatic]
+        private static int _request_worker_generation;
 
         private void WSRequestBackground(RequestParams reqParams, string actionType, bool allowCache, string sessionUID)
         {
             try
             {
+                var generation = _request_worker_generation;
                 reqParams.AllowCache = allowCache;
-                _request_exceptionText = "";
+                lock (_request_lock)
+                {
+                    if (generation == _request_generation)
+                        _request_exceptionText = "";
+                }
 
                 InternetRequest request = null;
                 var session = ZenraRel.GetSesssion(sessionUID);
@@ -43,6 +55,10 @@ namespace SolmeNex.DataExchange
                 else
                     request = Eagle.Core.Communication.InternetRequestExecutor.Execute(reqParams, session);
 
+                lock (_request_lock)
+                {
+                if (generation != _request_generation)
+                    return;
                 // Transport failures append so an earlier message is kept; server-side failures
                 // below replace the text instead.
                 if (request.WebExceptionStatus != System.Net.WebExceptionStatus.Success)
@@ -66,12 +82,19 @@ namespace SolmeNex.DataExchange
                 // Must be set last, after result or error text is stored, because the dialog
                 // closes as soon as it sees true.
                 _request_IsDataReadCompleted = true;
+                }
             }
             catch (Exception ex)
             {
-                // Set even on failure so the dialog closes instead of waiting for a cancel.
-                _request_IsDataReadCompleted = true;
-                _request_exceptionText += ex.Message;
+                lock (_request_lock)
+                {
+                    if (_request_worker_generation == _request_generation)
+                    {
+                        // Set even on failure so the dialog closes instead of waiting for a cancel.
+                        _request_IsDataReadCompleted = true;
+                        _request_exceptionText += ex.Message;
+                    }
+                }
             }
         }
 
@@ -82,9 +105,14 @@ namespace SolmeNex.DataExchange
 
             // Reset before starting the worker so a flag left true by the previous call does not
             // close the dialog at once.
-            _request_IsDataReadCompleted = false;
-            _request_exceptionText = "";
-            _request_result = "";
+            int generation;
+            lock (_request_lock)
+            {
+                generation = ++_request_generation;
+                _request_IsDataReadCompleted = false;
+                _request_exceptionText = "";
+                _request_result = "";
+            }
 
             var options = new TaskDialogInterop.TaskDialogOptions
             {
@@ -106,6 +134,7 @@ namespace SolmeNex.DataExchange
             doWorkHandler = (object o, DoWorkEventArgs args) =>  {
 
                 bw.DoWork -= doWorkHandler;
+                _request_worker_generation = generation;
                 WSRequestBackground(reqParams, actionType, allowCache, sessionUID);
             };
 
@@ -130,7 +159,7 @@ namespace SolmeNex.DataExchange
             }
 
             // Blocks until ReadInfo returns true or the user presses Cancel; the worker is not
-            // stopped on cancel and keeps writing the shared fields.
+            // stopped on cancel and keeps writing the shared fields until the next call starts.
             var result = TaskDialogInterop.TaskDialog.Show(options);
 
             bw.DoWork -= doWorkHandler;
