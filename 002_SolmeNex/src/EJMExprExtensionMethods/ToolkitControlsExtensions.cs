@@ -128,8 +128,8 @@ namespace EJMExprExtensionMethods
             }
             else
             {
-                // The value is written as given, not decoded.
-                cbox.Text = value;
+                // The value is decoded before it is written.
+                cbox.Text = DecoreCharacters(value);
             }
         }
 
@@ -192,7 +192,7 @@ namespace EJMExprExtensionMethods
             }
             else if (textbox != null)
             {
-                textbox.Text = value;
+                textbox.Text = DecoreCharacters(value);
             }
         }
 
@@ -356,15 +356,14 @@ namespace EJMExprExtensionMethods
                         }
                     });
                     element.Loaded += loadedHandler;
-                    // Plain text is escaped here, not decoded, so a round trip through GetText
-                    // escapes it again.
-                    element.Text = isExpression ? Expression2Text(value) : EncodeCharacters(value);
+                    // Plain text is decoded here, so a round trip through GetText restores it.
+                    element.Text = isExpression ? Expression2Text(value) : DecoreCharacters(value);
                     return;
                 }
                 else if (IsExpressionBtn != null)
                 {
                     IsExpressionBtn.IsChecked = isExpression;
-                    element.Text = isExpression ? Expression2Text(value) : EncodeCharacters(value);
+                    element.Text = isExpression ? Expression2Text(value) : DecoreCharacters(value);
                     return;
                 }
             }
