@@ -157,9 +157,9 @@ namespace SolmeNex.Export
                                 if (pkgType.Equals("package"))
                                 {
                                     XElement node = new XElement("package");
-                                    // A "package" element without a name attribute throws here.
-                                    // The catch then skips BuildPackage, so package stays null.
-                                    node.Value = el.Attribute("name").Value;
+                                    // A "package" element without a name attribute contributes
+                                    // its text, as in the include entries this builder writes.
+                                    node.Value = (string)el.Attribute("name") ?? el.Value;
                                     nodes.Add(node);
                                 }
                                 else
@@ -208,7 +208,7 @@ namespace SolmeNex.Export
                                 if (pkgType.Equals("package"))
                                 {
                                     XElement node = new XElement("package");
-                                    node.Value = el.Attribute("name").Value;
+                                    node.Value = (string)el.Attribute("name") ?? el.Value;
                                     nodes.Add(node);
                                 }
                                 else
@@ -263,7 +263,7 @@ namespace SolmeNex.Export
                                 if (pkgType.Equals("package"))
                                 {
                                     XElement node = new XElement("package");
-                                    node.Value = el.Attribute("name").Value;
+                                    node.Value = (string)el.Attribute("name") ?? el.Value;
                                     nodes.Add(node);
                                 }
                                 else
@@ -510,7 +510,7 @@ namespace SolmeNex.Export
                     }
                     else if (parameter.Equals("Stream Parameters"))
                     {
-                        strParams.Append(parameterValue.Value + ",");
+                        strParams.Append(CsvField(parameterValue.Value) + ",");
                         // The replacement runs over the whole row built so far, not just this
                         // value.
                         strParams.Replace("<", "@lt");
@@ -518,7 +518,7 @@ namespace SolmeNex.Export
                     }
                     else
                     {
-                        strParams.Append(parameterValue.Value + ",");
+                        strParams.Append(CsvField(parameterValue.Value) + ",");
                     }
                 }
                 // The description column follows the parameter columns and is trimmed. It stays
@@ -526,7 +526,7 @@ namespace SolmeNex.Export
                 var desc = doc.Descendants("description").FirstOrDefault();
                 if (desc != null)
                 {
-                    strParams.Append(desc.Value.Trim() + ",");
+                    strParams.Append(CsvField(desc.Value.Trim()) + ",");
                 }
                 else
                 {
@@ -538,7 +538,7 @@ namespace SolmeNex.Export
                 var isPACE = elements.Where(x => x.Attribute("name") != null && x.Attribute("name").Value.Equals("Create PACE Event")).FirstOrDefault();
                 if (isPACE != null)
                 {
-                    strParams.Append(isPACE.Value);
+                    strParams.Append(CsvField(isPACE.Value));
                 }
                 else
                 {
@@ -548,6 +548,13 @@ namespace SolmeNex.Export
                 csv.AppendLine(strParams.ToString());
             }
             return csv.ToString();
+        }
+
+        private static string CsvField(string value)
+        {
+            if (value.IndexOfAny(new[] { ',', '"', '\r', '\n' }) < 0)
+                return value;
+            return "\"" + value.Replace("\"", "\"\"") + "\"";
         }
     }
 }
