@@ -852,10 +852,16 @@ namespace SolmeNex.Export
 							missedFilesList.Add("/brilelin" + xe);
 							continue;
 						}
+
+						if (String.IsNullOrEmpty(fileData))
+						{
+							missedFilesList.Add("/brilelin" + xe);
+							continue;
+						}
 					}
 
-					// When the FileManager read returns nothing, fileData stays "" and Parse
-					// throws. That ends the pass through the outer catch.
+					// When the FileManager read returns nothing, the task is reported as missing
+					// and skipped.
 					XDocument taskXml = XDocument.Parse(fileData);
 					XElement taskFiles = taskXml.Descendants("files").SingleOrDefault();
 					if (taskFiles != null)
@@ -1276,7 +1282,7 @@ namespace SolmeNex.Export
 						{
 							// Only shapes of type 15 that carry a shape_datastore dictionary are
 							// examined. A shape with no type defaults to -1 and is skipped.
-							var dataShapes = wb.shapes.Where(s => (long) s.GetDefaultedValue<string, object>("type", -1) == 15L && s.GetDefaultedValue<string, object>("shape_datastore", null) is Dictionary<string, string>);
+							var dataShapes = wb.shapes.Where(s => (long) s.GetDefaultedValue<string, object>("type", -1L) == 15L && s.GetDefaultedValue<string, object>("shape_datastore", null) is Dictionary<string, string>);
 							foreach (var dataShape in dataShapes)
 							{
 								string properties = ((Dictionary<string, string>) dataShape["shape_datastore"]).GetDefaultedValue<string, string>("wsProperties", null);
@@ -1742,10 +1748,10 @@ namespace SolmeNex.Export
 													{
 														var tempCachePath = "";
 														var py_path = SolutionManager.CurrentSolutionDef.PythonModule == "core" ? Constants.PY_CORE_RULES_PATH : Constants.PY_CUSTOM_RULES_PATH;
-														// The custom rules path is always added first. If
+														// The rules path of the chosen module is added first. If
 														// the result does not start with "tpe/", the module
 														// path chosen below is put in front of it.
-														tempCachePath += $"tpe/{Constants.PY_CUSTOM_RULES_PATH}";
+														tempCachePath += $"tpe/{py_path}";
 														
 														if (!String.IsNullOrEmpty(SolutionManager.CurrentSolutionDef.PythonPackage))
 														{
