@@ -424,6 +424,10 @@ namespace SolmeNex.Profile
                     {
                         profile.artifacts.Remove(i);
                     }
+                    if (artifacts != null)
+                    {
+                        artifacts.ChildItems.RemoveAll(c => (c as ActivityGridItemWrkf)?.UID == itemUid);
+                    }
                     break;
             }
             // update() then resyncs the profile from the trees.
