@@ -12,9 +12,41 @@ namespace SolmeNex.Serialization {
     public class WorksheetSerializer {
         private const string DictionaryEndMessage = "Unexpected end when reading IDictionary<string, object>";
         
+        private sealed class WorksheetTypeBinder : DefaultSerializationBinder {
+            public override Type BindToType(string assemblyName, string typeName) {
+                Type type = base.BindToType(assemblyName, typeName);
+                if (!IsAllowedType(type)) {
+                    throw new JsonSerializationException("Type is not allowed: " + typeName);
+                }
+                return type;
+            }
+            
+            private static bool IsAllowedType(Type type) {
+                if (type.IsArray) {
+                    return IsAllowedType(type.GetElementType());
+                }
+                if (type.IsGenericType) {
+                    Type definition = type.GetGenericTypeDefinition();
+                    if (definition.Namespace != "System.Collections.Generic" && definition != typeof(Nullable<>) && !IsAppType(definition)) {
+                        return false;
+                    }
+                    return type.GetGenericArguments().All(IsAllowedType);
+                }
+                return type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(decimal) || type == typeof(DateTime) || type == typeof(Guid) || type == typeof(object) || type == typeof(Rect) || type == typeof(Size) || type == typeof(Point) || type == typeof(System.Collections.Specialized.OrderedDictionary) || IsAppType(type);
+            }
+            
+            // The namespaces of the program's own parts, whose types worksheets store (shapes, grid cells, column settings).
+            private static readonly string[] AppNamespaces = { "SolmeNex", "CanvasLib", "XSpreadSheet", "XPanels", "MonitoringControls", "RegressionTool" };
+            
+            private static bool IsAppType(Type type) {
+                return type.Namespace != null && AppNamespaces.Any(n => type.Namespace == n || type.Namespace.StartsWith(n + ".", StringComparison.Ordinal));
+            }
+        }
+        
         private static JsonSerializerSettings getJSONSettings(bool serialize = true) {
             JsonSerializerSettings settings = new JsonSerializerSettings();
             settings.TypeNameHandling = TypeNameHandling.Auto;
+            settings.Binder = new WorksheetTypeBinder();
             settings.NullValueHandling = NullValueHandling.Ignore;
             settings.DefaultValueHandling = DefaultValueHandling.Include;
             settings.ReferenceLoopHandling = ReferenceLoopHandling.Ignore;
