@@ -251,7 +251,7 @@ WHERE
                     if (arr.Length == 3)
                     {
                         dbUserName = arr[0];
-                        packageName = arr[1];
+                        packageName = (arr[1] == "dbo" && ZenraRel.DbVersion.ToUpper().Contains("MICROSOFT SQL SERVER")) ? "- NO PACKAGE -" : arr[1];
                         procName = arr[2];
                     }
 
