@@ -148,9 +148,12 @@ namespace SolmeNex.Windows
                     }
                     // A missing or empty type falls back to "S".
                     field_type = !rowFromMatrix.ContainsKey(1) ? "S" : string.IsNullOrEmpty(rowFromMatrix[1]) ? "S" : rowFromMatrix[1];
-                    // Add throws on a duplicate name; the catch below then drops the remaining
-                    // rows, leaving only those read so far.
-                    vars[cursorName].Add(field_name, field_type);
+                    // A repeated name keeps the type of its first row; the rows after it are
+                    // still read.
+                    if (!vars[cursorName].ContainsKey(field_name))
+                    {
+                        vars[cursorName].Add(field_name, field_type);
+                    }
                     rowFromMatrix = this.resVars.SpreadSheet.GetRowFromMatrix(num1);
                     ++num1;
                 }
