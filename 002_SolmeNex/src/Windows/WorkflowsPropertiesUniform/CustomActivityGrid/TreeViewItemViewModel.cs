@@ -57,18 +57,24 @@ namespace SolmeNex.Windows.WorkflowsPropertiesUniform.CustomActivityGrid
 
             public new void RemoveAt(int index)
             {
+                T item = this.origin[index];
                 this.origin.RemoveAt(index);
-                base.RemoveAt(index);
+                base.Remove(item);
             }
 
             public new void Insert(int index, T item)
             {
                 this.origin.Insert(index, item);
 
+                int visibleIndex = 0;
+                for (int i = 0; i < index; i++)
+                    if (this._filter == null || this._filter(this.origin[i]))
+                        visibleIndex++;
+
                 if (this._filter == null)
-                    base.Insert(index, item);
+                    base.Insert(visibleIndex, item);
                 else if (this._filter(item))
-                    base.Insert(index, item);
+                    base.Insert(visibleIndex, item);
             }
 
             public Predicate<object> Filter
