@@ -34,8 +34,8 @@ namespace SolmeNex.Windows.WorkflowsPropertiesUniform
 
 
         /// <summary>
-        /// The default collection is created once and shared by every ParametersForm that never
-        /// sets Parameters, so rows added in one such form appear in all of them.
+        /// The default collection in the metadata is replaced in each instance by its own
+        /// collection, so forms that never set Parameters do not share rows.
         /// </summary>
         public static readonly DependencyProperty ParametersProperty = DependencyProperty.Register("Parameters",
             typeof(ObservableCollection<WorkflowParameter>), typeof(ParametersForm), new UIPropertyMetadata(new ObservableCollection<WorkflowParameter> { new WorkflowParameter() }));
@@ -67,6 +67,7 @@ namespace SolmeNex.Windows.WorkflowsPropertiesUniform
 
         void initControls()
         {
+            this.Parameters = new ObservableCollection<WorkflowParameter> { new WorkflowParameter() };
             initParametersTable();
         }
 
@@ -298,7 +299,7 @@ namespace SolmeNex.Windows.WorkflowsPropertiesUniform
                             this._AddRow();
                         }
                         {
-                            this.parametersDataGrid.SelectedIndex++;
+                            this.parametersDataGrid.SelectedIndex = selectedItemIdx + 1;
                             this.parametersDataGrid.CurrentItem = this.parametersDataGrid.SelectedItem;
                             Row nextRow = this.parametersDataGrid.GetContainerFromItem(this.parametersDataGrid.CurrentItem) as Row;
                             if (nextRow != null)
