@@ -492,7 +492,7 @@ namespace MonitoringControls.Components {
                 item.TextMode = ItemTextMode.Override;
                 item.Value = datePicker.SelectedDate.Value.ToString("yyyy/MM/dd");
             } else if (!string.IsNullOrEmpty(item2.Value) && !item2.Value.Equals(datePicker.SelectedDate.Value.ToString("yyyy/MM/dd"))) {
-                item.Value = item2.Value;
+                item.Value = value;
 
                 item.BrushSet = System.Windows.Media.Brushes.White;
                 item.BrushBorder = new BrushConverter().ConvertFromString("#FFDADCDD") as Brush;
@@ -523,7 +523,7 @@ namespace MonitoringControls.Components {
                 item.TextMode = ItemTextMode.Override;
                 item.Value = datePicker.SelectedDate.Value.ToString("yyyy/MM/dd");
             } else if (!string.IsNullOrEmpty(item2.Value) && !item2.Value.Equals(datePicker.SelectedDate.Value.ToString("yyyy/MM/dd"))) {
-                item.Value = item2.Value;
+                item.Value = value;
 
                 item.BrushSet = System.Windows.Media.Brushes.White;
                 item.BrushBorder = new BrushConverter().ConvertFromString("#FFDADCDD") as Brush;
