@@ -27,8 +27,8 @@ namespace MonitoringControls.Components
 
             var _tMode = _OriginalSource.TextMode;
             _value = _OriginalSource.BoolValue;
-            // A direct cast, so a null or non-bool binding value throws.
-            var textValue = (bool)values[1];
+            // A null or non-bool binding value is treated as false.
+            var textValue = values[1] is bool && (bool)values[1];
             var originalSOurce = values[2] as CheckBox;
             if (originalSOurce == null) return _value;
 
