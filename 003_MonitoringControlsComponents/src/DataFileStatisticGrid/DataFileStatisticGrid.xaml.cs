@@ -321,12 +321,12 @@ namespace MonitoringControls.Components.DataFileStatisticGrid
             res.AppendLine("<PAR><TAG>order_by</TAG><VAL>1</VAL></PAR>");
             // The filter is entered in the displayed zone, so the offset is subtracted to get
             // server time. ParseData adds it back for display. Example: with an offset of +2:00, a
-            // From time of 10:00 is sent as 0800. Date and time are shifted independently of each
-            // other.
+            // From time of 10:00 is sent as 0800. The date is shifted together with its time, so
+            // it changes only when the shift crosses midnight.
             res.AppendLine("<PAR><TAG>from_start_date</TAG><VAL>" + DatePickerDateTimeConverter.DateTimeToString("yyyy-MM-dd",
-                filterFormControl.fromdate.SelectedDate.Value.AddHours(-timeOffset.Hours).AddMinutes(-timeOffset.Minutes)) + "</VAL></PAR>");
+                filterFormControl.fromdate.SelectedDate.Value.Date.Add(filterFormControl.fromtime.Value.Value.TimeOfDay).AddHours(-timeOffset.Hours).AddMinutes(-timeOffset.Minutes)) + "</VAL></PAR>");
             res.AppendLine("<PAR><TAG>to_start_date</TAG><VAL>" + DatePickerDateTimeConverter.DateTimeToString("yyyy-MM-dd",
-                filterFormControl.todate.SelectedDate.Value.AddHours(-timeOffset.Hours).AddMinutes(-timeOffset.Minutes)) + "</VAL></PAR>");
+                filterFormControl.todate.SelectedDate.Value.Date.Add(filterFormControl.totime.Value.Value.TimeOfDay).AddHours(-timeOffset.Hours).AddMinutes(-timeOffset.Minutes)) + "</VAL></PAR>");
             res.AppendLine("<PAR><TAG>tag10000</TAG><VAL>1</VAL></PAR>");
             res.AppendLine("<PAR><TAG>from_start_time</TAG><VAL>" + DatePickerDateTimeConverter.DateTimeToString("HHmm",
                 filterFormControl.fromtime.Value.Value.AddHours(-timeOffset.Hours).AddMinutes(-timeOffset.Minutes)) + "</VAL></PAR>");
@@ -755,6 +755,7 @@ namespace MonitoringControls.Components.DataFileStatisticGrid
                     string data = res.message;
                     if (string.IsNullOrEmpty(data))
                     {
+                        if (!download) isLocateInProgress = false;
                         return;
                     }
                     var dbAnswerXMLDoc = XDocument.Parse(data);
@@ -799,11 +800,11 @@ namespace MonitoringControls.Components.DataFileStatisticGrid
                 var res = result.Split(':').ToList();
                 // The value is the token right after the marker once the text is split on ':'.
                 // Example: "x:cmOriginatingCorrId:AB12DATA:remoteFileName:..." gives "AB12DATA".
-                if (res.Count > res.IndexOf("cmOriginatingCorrId") + 1)
+                if (res.IndexOf("cmOriginatingCorrId") >= 0 && res.Count > res.IndexOf("cmOriginatingCorrId") + 1)
                 {
                     origCorrId = res[res.IndexOf("cmOriginatingCorrId") + 1];
                 }
-                if (res.Count > (res.IndexOf("remoteFileName") + 1))
+                if (res.IndexOf("remoteFileName") >= 0 && res.Count > (res.IndexOf("remoteFileName") + 1))
                 {
                     remoteFileName = res[res.IndexOf("remoteFileName") + 1];
                 }
@@ -842,6 +843,7 @@ namespace MonitoringControls.Components.DataFileStatisticGrid
                         CustomButtons = new string[] { "&OK" },
                         AllowDialogCancellation = false
                     });
+                    DataFileName = "";
                     isLocateInProgress = false;
                 }
             }

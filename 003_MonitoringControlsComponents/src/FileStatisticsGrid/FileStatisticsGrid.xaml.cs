@@ -1087,6 +1087,7 @@ namespace MonitoringControls.Components.FileStatisticsGrid
                         CustomButtons = new string[] { "&OK" },
                         AllowDialogCancellation = false
                     });
+                    DataFileName = "";
                     isLocateInProgress = false;
                 }
             }
