@@ -58,9 +58,9 @@ namespace MonitoringControls.Components
             }
 
             // Text equal to the picked date, formatted as yyyy/MM/dd, or an empty picker, marks
-            // the row as overridden and grey. SelectedDate.Value is read whenever the text is
-            // non-empty, so a picker with no selection throws here.
-            if (!string.IsNullOrEmpty(textValue) && (textValue.Equals(datePickerValue.SelectedDate.Value.ToString("yyyy/MM/dd")) || string.IsNullOrEmpty(datePickerValue.Text)))
+            // the row as overridden and grey. SelectedDate.Value is read here only when a date
+            // is selected.
+            if (!string.IsNullOrEmpty(textValue) && ((datePickerValue.SelectedDate.HasValue && textValue.Equals(datePickerValue.SelectedDate.Value.ToString("yyyy/MM/dd"))) || string.IsNullOrEmpty(datePickerValue.Text)))
             {
                 (_OriginalSource as RowItemBase).BrushSet = new BrushConverter().ConvertFromString("#FFEFEFEF") as Brush;
                 (_OriginalSource as RowItemBase).BrushBorder = new BrushConverter().ConvertFromString("#FFEFEFEF") as Brush;
