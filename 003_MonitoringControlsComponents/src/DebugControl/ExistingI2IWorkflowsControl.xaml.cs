@@ -552,7 +552,9 @@ namespace MonitoringControls.Components.DebugControl
         {
             // Case-insensitive substring match against the box text. It applies on top of
             // wrfFilter, which has already shaped _tempColl.
-            var ss = _tempColl.Where(i => i.ToUpper().Contains(((TextBox)sender).Text.ToUpper()));
+            var filterText = ((TextBox)sender).Text.ToUpper();
+            var ss = System.Windows.Data.CollectionViewSource.GetDefaultView(_tempColl);
+            ss.Filter = i => ((string)i).ToUpper().Contains(filterText);
             lv.ItemsSource = ss;
 
         }
