@@ -343,13 +343,14 @@ namespace MonitoringControls.Components.DebugControl
             }
             else
             {
-                // An empty successful response leaves the current list unchanged; only the loader
-                // is hidden.
+                // An empty successful response clears the list; the loader is hidden either way.
                 if (res.Length > 0)
                 {
                     string[] strArr = res.Split('\n');
                     FillDebugWindow(strArr);
                 }
+                else
+                    FillDebugWindow(new string[0]);
                 LoaderVisibility = Visibility.Collapsed;
             }
         }

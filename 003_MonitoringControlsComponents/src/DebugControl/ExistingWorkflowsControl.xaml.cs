@@ -500,13 +500,14 @@ namespace MonitoringControls.Components.DebugControl
             }
             else
             {
-                // An empty success message leaves the current list and any progress bar as they
-                // are.
+                // An empty success message clears the list and removes the progress bar.
                 if (res.message.Length > 0)
                 {
                     string[] tmpString = (res.message.Split('\n'));
                     FillDebugWindow(tmpString);
                 }
+                else
+                    FillDebugWindow(new string[0]);
             }
         }
         /// <summary>
