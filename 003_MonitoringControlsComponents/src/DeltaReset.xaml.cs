@@ -215,6 +215,8 @@ namespace MonitoringControls.Components
                 // refreshed here.
                 if (string.IsNullOrEmpty(errorMessage))
                     DeltaModeInfo();
+                else
+                    MessageBox.Show(this, errorMessage);
             }
         }
 
