@@ -32,7 +32,10 @@ namespace MonitoringControls.Components.EJMComponents
       WebBrowser wb = d as WebBrowser;
       // Ignored on any element that is not a WebBrowser; each new value reloads the whole page.
       if (wb != null)
-        wb.NavigateToString(e.NewValue as string);
+      {
+        string html = e.NewValue as string;
+        wb.NavigateToString(string.IsNullOrEmpty(html) ? "<html></html>" : html);
+      }
     }
   }
 }
