@@ -88,6 +88,7 @@ namespace MonitoringControls.Components.EJMComponents
         }
 
         private TimeSpan timeOffset;
+        private string pendingSelection;
 
         private void ShowError(string error)
         {
@@ -102,6 +103,7 @@ namespace MonitoringControls.Components.EJMComponents
 
         public void ShowDetails(EJMProcessGridItem selectedItem, EventType type, TimeSpan ts)
         {
+            pendingSelection = null;
             // Index 0 of tabControl is Steps and index 1 of tabDetails is Job Run Details. Other
             // event types skip Clear, so earlier data stays until the new responses arrive.
             if (type == EventType.PACESTEP)
@@ -116,7 +118,7 @@ namespace MonitoringControls.Components.EJMComponents
                 Clear();
                 tabDetails.SelectedIndex = 1;
                 tabControl.SelectedIndex = 0;
-                SetSelected(selectedItem.EventName);
+                pendingSelection = selectedItem.EventName;
             }
             // The grids are bound to long-lived collections that are cleared and refilled in
             // place, never replaced.
@@ -473,6 +475,8 @@ namespace MonitoringControls.Components.EJMComponents
                     if (!string.IsNullOrEmpty(itemParent.parent_qid) && itemParent.parent_qid.Equals("0"))
                         SetJobRunDetails(itemParent);
                 }
+                if (pendingSelection != null)
+                    SetSelected(pendingSelection);
                 // ItemsLoaded is raised only after a parse that did not throw. A parse error is
                 // reported and no event fires.
                 if (ItemsLoaded != null)
