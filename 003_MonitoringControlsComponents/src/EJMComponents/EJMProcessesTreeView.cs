@@ -584,9 +584,9 @@ namespace MonitoringControls.Components.EJMComponents
                 }
             }
 
-            // If every root was hidden, the root filter is assigned again. This re-evaluates the
+            // While any filter is set, the root filter is assigned again. This re-evaluates the
             // roots using the Filtered flags that ApplyFilter has just set on their children.
-            if (this.Items.Count == 0 && FilterObjects.Count>0 && collection!=null && collection.Count>0)
+            if (FilterObjects.Count>0 && collection!=null && collection.Count>0)
             {
                 ICollectionView mikeView = CollectionViewSource.GetDefaultView(collection);
                 mikeView.Filter = FilterFunction;
