@@ -752,6 +752,8 @@ namespace MonitoringControls.Components.EJMComponents
     protected EJMProcessGridItem FindStateByUID(EJMProcessGridItem rootItem, string UID)
     {
       EJMProcessGridItem retsubitem = null;
+      if (rootItem.ChildItems == null)
+        return retsubitem;
       foreach (var subproc in rootItem.ChildItems)
       {
         var instanceguid = "";
