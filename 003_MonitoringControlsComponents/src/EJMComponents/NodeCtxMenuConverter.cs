@@ -22,8 +22,8 @@ namespace MonitoringControls.Components.EJMComponents
 {
     /// <summary>
     /// One shared instance serves every binding, because ProvideValue hands back the same
-    /// converter. Each Convert call overwrites RequestManager and EJMDataStorage, so click handlers
-    /// use the values from the most recent Convert, not the one that built their menu.
+    /// converter. Convert on it builds each menu through a fresh instance, so click handlers use
+    /// the RequestManager and EJMDataStorage of the Convert that built their menu.
     /// </summary>
     public class NodeCtxMenuConverter : MarkupExtension, IMultiValueConverter
     {
@@ -39,6 +39,8 @@ namespace MonitoringControls.Components.EJMComponents
         /// </summary>
         public object Convert(object[] value, Type targetType, object parameter, CultureInfo culture)
         {
+            if (this == _instance)
+                return new NodeCtxMenuConverter().Convert(value, targetType, parameter, culture);
 
             EJMDataStorage = value[2] as DataStorage;
             RequestManager = value[1] as IRequestManager;
@@ -302,8 +304,8 @@ namespace MonitoringControls.Components.EJMComponents
 
         public override object ProvideValue(IServiceProvider serviceProvider)
         {
-            // Every XAML use gets this single instance. That is why the per-call state in the
-            // properties is shared across all menus.
+            // Every XAML use gets this single instance. Convert keeps the per-call state of each
+            // menu in a fresh instance.
             return _instance ?? (_instance = new NodeCtxMenuConverter());
         }
 
@@ -963,7 +965,7 @@ namespace MonitoringControls.Components.EJMComponents
                 try
                 {
                     string err_ = "";
-                    // Downloads use the RequestManager captured by the last Convert. The manager
+                    // Downloads use the RequestManager captured by the Convert that built the menu. The manager
                     // argument is only handed on to the dialog.
                     String defp = RequestManager.WSRequest(MonitoringRequestDefinitions.GenerateDownloadRequestText("/welrilor-2-0_workflows/", wrfName + ".ovrd"), 
                         "/welrilor-2-0_workflows/" + wrfName + ".ovrd", "downloading override file", out err_) as String;
