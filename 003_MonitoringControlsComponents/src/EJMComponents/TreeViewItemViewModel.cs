@@ -64,7 +64,7 @@ namespace MonitoringControls.Components.EJMComponents
 
             new public void RemoveAt(int index)
             {
-                origin.RemoveAt(index);
+                origin.Remove(this[index]);
                 base.RemoveAt(index);
             }
 
@@ -77,8 +77,19 @@ namespace MonitoringControls.Components.EJMComponents
                 else
                 {
                     if (_filter(item))
-                        base.Insert(index, item);
+                        base.Insert(VisibleIndex(index), item);
                 }
+            }
+
+            private int VisibleIndex(int originIndex)
+            {
+                int pos = 0;
+                for (int i = 0; i < originIndex; i++)
+                {
+                    if (_filter(origin[i]))
+                        pos++;
+                }
+                return pos;
             }
 
 
