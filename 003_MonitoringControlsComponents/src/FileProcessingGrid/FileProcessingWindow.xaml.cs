@@ -146,6 +146,8 @@ namespace MonitoringControls.Components.FileProcessingGrid
         void worker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             ProgressBarVisibility = Visibility.Collapsed;
+            if (e.Error != null)
+                ShowError(e.Error.GetBaseException().Message);
         }
 
         /// <summary>
@@ -244,7 +246,7 @@ namespace MonitoringControls.Components.FileProcessingGrid
                 try
                 {
                     var nameToCompare = System.IO.Path.GetFileNameWithoutExtension(itn.Node.file_name);
-                    var tmpList = items.Where(i => nameToCompare.Contains(System.IO.Path.GetFileNameWithoutExtension(i.Node.file_name)) && !nameToCompare.Equals(System.IO.Path.GetFileNameWithoutExtension(i.Node.file_name))).ToList();
+                    var tmpList = items.Where(i => i.Node.file_name != null && nameToCompare.Contains(System.IO.Path.GetFileNameWithoutExtension(i.Node.file_name)) && !nameToCompare.Equals(System.IO.Path.GetFileNameWithoutExtension(i.Node.file_name))).ToList();
                     if (tmpList.Count > 0)
                     {
 
