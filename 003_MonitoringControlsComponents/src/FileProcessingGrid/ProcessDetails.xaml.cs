@@ -41,6 +41,7 @@ namespace MonitoringControls.Components.FileProcessingGrid
         
         public ProcessDetails()
         {
+            SetValue(GridItemsProperty, new ObservableCollection<ProcDetailsItemModel>());
             InitializeComponent();
         }
 
