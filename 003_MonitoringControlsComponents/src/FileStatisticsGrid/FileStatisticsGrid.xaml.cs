@@ -410,10 +410,11 @@ namespace MonitoringControls.Components.FileStatisticsGrid
             filtersAsText += "    ShowTimeAs='" + filterFormControl.TimeZonePicker.SelectionBoxItem.ToString() + "';";
             filtersAsText += " ServerTime='" + filterFormControl.timer_dateTime.ToString("yyyy-MM-dd HH:mm") + "';";
 
-            // maxrecord must hold an integer, because Convert.ToInt32 throws on empty or
-            // non-numeric text. The limit notice is shown when more than 500 records are asked for
-            // or 500 rows came back.
-            if ((Convert.ToInt32(filters.maxrecord.Text) > 500
+            // Empty or non-numeric maxrecord text counts as 0. The limit notice is shown when
+            // more than 500 records are asked for or 500 rows came back.
+            int maxRecords;
+            int.TryParse(filters.maxrecord.Text, out maxRecords);
+            if ((maxRecords > 500
                || gridItems.Count >= 500)
                && !filtersAsText.EndsWith("The number of records returned by the SQL query is limited by 500."))
             {
@@ -491,9 +492,9 @@ namespace MonitoringControls.Components.FileStatisticsGrid
                 // pickers must hold a value, because .Value on an empty one throws
                 // InvalidOperationException.
                 request.AppendLine("<PAR><TAG>from_start_date</TAG><VAL>" +
-                   DatePickerDateTimeConverter.DateTimeToString("yyyy-MM-dd", filterFormControl.fromdate.SelectedDate.Value.AddHours(-timeOffset.Hours).AddMinutes(-timeOffset.Minutes)) + "</VAL></PAR>");
+                   DatePickerDateTimeConverter.DateTimeToString("yyyy-MM-dd", filterFormControl.fromdate.SelectedDate.Value.Date.Add(filterFormControl.fromtime.Value.Value.TimeOfDay).AddHours(-timeOffset.Hours).AddMinutes(-timeOffset.Minutes)) + "</VAL></PAR>");
                 request.AppendLine("<PAR><TAG>to_start_date</TAG><VAL>" +
-                    DatePickerDateTimeConverter.DateTimeToString("yyyy-MM-dd", filterFormControl.todate.SelectedDate.Value.AddHours(-timeOffset.Hours).AddMinutes(-timeOffset.Minutes)) + "</VAL></PAR>");
+                    DatePickerDateTimeConverter.DateTimeToString("yyyy-MM-dd", filterFormControl.todate.SelectedDate.Value.Date.Add(filterFormControl.totime.Value.Value.TimeOfDay).AddHours(-timeOffset.Hours).AddMinutes(-timeOffset.Minutes)) + "</VAL></PAR>");
                 request.AppendLine("<PAR><TAG>from_start_time</TAG><VAL>" +
                    DatePickerDateTimeConverter.DateTimeToString("HHmm", filterFormControl.fromtime.Value.Value.AddHours(-timeOffset.Hours).AddMinutes(-timeOffset.Minutes)) + "</VAL></PAR>");
                 request.AppendLine("<PAR><TAG>to_start_time</TAG><VAL>" +
@@ -840,7 +841,9 @@ namespace MonitoringControls.Components.FileStatisticsGrid
                 var filters = filterFormControl;
                 string filtersAsText = filters.headerText.Text;
                 // This repeats SetHeader's limit check against the freshly loaded row count.
-                if ((Convert.ToInt32(filters.maxrecord.Text) > 500
+                int maxRecords;
+                int.TryParse(filters.maxrecord.Text, out maxRecords);
+                if ((maxRecords > 500
                     || gridItems.Count >= 500)
                     && !filtersAsText.EndsWith("The number of records returned by the SQL query is limited by 500."))
                 {
@@ -991,6 +994,8 @@ namespace MonitoringControls.Components.FileStatisticsGrid
                     var data = res.message;
                     if (string.IsNullOrEmpty(data))
                     {
+                        if (!download)
+                            isLocateInProgress = false;
                         return;
                     }
                     // Parsing here first makes a malformed reply end in the catch below, not in
@@ -1042,11 +1047,11 @@ namespace MonitoringControls.Components.FileStatisticsGrid
                 // after its key token. For example, "...:cmOriginatingCorrId:ABC123DATA:..."
                 // yields "ABC123DATA".
                 var array = str.Split(':').ToList();
-                if (array.Count > array.IndexOf("cmOriginatingCorrId") + 1)
+                if (array.IndexOf("cmOriginatingCorrId") >= 0 && array.Count > array.IndexOf("cmOriginatingCorrId") + 1)
                 {
                     correlationIdForFileName = array[array.IndexOf("cmOriginatingCorrId") + 1];
                 }
-                if (array.Count > array.IndexOf("remoteFileName") + 1)
+                if (array.IndexOf("remoteFileName") >= 0 && array.Count > array.IndexOf("remoteFileName") + 1)
                 {
                     correlationIdForFileName_2 = array[array.IndexOf("remoteFileName") + 1];
                 }
