@@ -231,7 +231,7 @@ namespace MonitoringControls.Components.FilterForm
                 else
                 {
                     fromtime.Value = sFrom;
-                    totime.Value = DateTime.Parse("23:59");
+                    totime.Value = sFrom.Date.AddHours(23).AddMinutes(59);
                 }
                 // The date pickers follow the time values, since the shift may have crossed
                 // midnight.
