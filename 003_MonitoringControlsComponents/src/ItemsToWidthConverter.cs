@@ -41,11 +41,8 @@ namespace MonitoringControls.Components
                                     object parameter,
                                     System.Globalization.CultureInfo culture)
         {
-            return ((IMultiValueConverter)_instance).ConvertBack(
-                                                         value,
-                                                         targetTypes,
-                                                         parameter,
-                                                         culture);
+            // Width is only computed from the items; there is no conversion back to the sources.
+            return null;
         }
     }
 }
