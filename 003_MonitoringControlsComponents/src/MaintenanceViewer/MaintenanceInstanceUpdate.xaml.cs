@@ -201,11 +201,13 @@ namespace MonitoringControls.Components.MaintenanceViewer
             paramValue = EscapeSql(paramValue);
             string where = @"DELETE PACE_MASTER.DBO.ORCH_REQUEST_PARAMS
                                                     WHERE 
-                                                    PARAMETER_NAME = '" + paramName + @"'
+                                                    ORCH_INSTANCE = " + Instance + @"
+                                                    and  PARAMETER_NAME = '" + paramName + @"'
                                                     and  PARAMETER_VALUE = '" + paramValue + @"'";
             string whereOracle = @"DELETE PACE_MASTERDBO.ORCH_REQUEST_PARAMS 
                                                     WHERE 
-                                                    PARAMETER_NAME = '" + paramName + @"'
+                                                    ORCH_INSTANCE = " + Instance + @"
+                                                    and  PARAMETER_NAME = '" + paramName + @"'
                                                     and  PARAMETER_VALUE = '" + paramValue + @"'";
             string errorMessage = "";
             string xml = _manager.SendDBRequest(SolmeNex.DataExchange.WSWelriLor.GenerateSqlRequestText(whereOracle, where, "EAGLEDBML"),
@@ -263,7 +265,7 @@ namespace MonitoringControls.Components.MaintenanceViewer
                     name = name.Replace("_INSTANCE", "");
                 }
                 list.Add(new Items() { Name = name, Value = this.PropValueTextBox.Text });
-                UpdateInstance(Instance, this.PropNameTextBox.Text + "_INSTANCE", this.PropValueTextBox.Text);
+                UpdateInstance(Instance, name + "_INSTANCE", this.PropValueTextBox.Text);
             }
 
         }
@@ -297,7 +299,7 @@ namespace MonitoringControls.Components.MaintenanceViewer
 	            {
                     list.Add(new Items() { Name = paramName, Value = this.PropValueTextBox.Text });
                 }
-                UpdateInstance(Instance, this.PropNameTextBox.Text + "_INSTANCE", this.PropValueTextBox.Text);
+                UpdateInstance(Instance, paramName + "_INSTANCE", this.PropValueTextBox.Text);
             }
         }
 
