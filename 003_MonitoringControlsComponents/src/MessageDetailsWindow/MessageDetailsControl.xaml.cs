@@ -26,7 +26,10 @@ namespace MonitoringControls.Components.MessageDetailsWindow
         private void messageDetailsGrid_SelectionChanged(object sender, MessageDetailsGrid.MsgDetailsGridEventArgs e)
         {
             // Clears the previous row's log and message content before loading the new one.
-            ClearView();
+            messageLogView.outMsgItems.Clear();
+            messageLogView.logItems.Clear();
+            messageLogView.IncomingMsg.Document = null;
+            messageLogView.OutgoingMsg.Document = null;
             messageLogView.ShowDetails(e.SelectedItem.msg_detail_id.ToString(),e.SelectedItem.reference_no,messageDetailsGrid.TimeOffset, e);
         }
 
