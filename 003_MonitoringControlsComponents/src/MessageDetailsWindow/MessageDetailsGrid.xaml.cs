@@ -92,9 +92,10 @@ namespace MonitoringControls.Components.MessageDetailsWindow
 
         /// <summary>
         /// The message stat id of the last paged request. The Prev/Next buttons re-issue
-        /// ShowDetails with it.
+        /// ShowDetails or ShowFaild with it.
         /// </summary>
         public String msg_stat_id_pub = null;
+        private bool showingFailed = false;
 
         #region Dependency properties
         public event PropertyChangedEventHandler PropertyChanged;
@@ -330,6 +331,7 @@ namespace MonitoringControls.Components.MessageDetailsWindow
             timeOffset = ts;
 
             msg_stat_id_pub = msg_stat_id;
+            showingFailed = false;
 
             LoaderVisibility = Visibility.Visible;
             var cb = new Action<WSWelriLorAnsw, string>(ShowAsyncCompleted);
@@ -395,6 +397,7 @@ namespace MonitoringControls.Components.MessageDetailsWindow
             HideError();
 
             msg_stat_id_pub = msg_stat_id;
+            showingFailed = true;
 
             LoaderVisibility = Visibility.Visible;
             var cb = new Action<WSWelriLorAnsw, string>(ShowAsyncCompleted);
@@ -581,7 +584,10 @@ namespace MonitoringControls.Components.MessageDetailsWindow
             {
                 currentPage--;
                 PagingCountText = GetPageText(totalRecords);
-                ShowDetails(msg_stat_id_pub, EJMDataStorage, TimeOffset, false, 500 * (currentPage - 1) + 1);
+                if (showingFailed)
+                    ShowFaild(msg_stat_id_pub, EJMDataStorage, TimeOffset, false, 500 * (currentPage - 1) + 1);
+                else
+                    ShowDetails(msg_stat_id_pub, EJMDataStorage, TimeOffset, false, 500 * (currentPage - 1) + 1);
             }
         }
         private void btnNext_Click(object sender, RoutedEventArgs e)
@@ -592,7 +598,10 @@ namespace MonitoringControls.Components.MessageDetailsWindow
             {
                 currentPage++;
                 PagingCountText = GetPageText(totalRecords);
-                ShowDetails(msg_stat_id_pub, EJMDataStorage, TimeOffset, false, 500 * (currentPage - 1) + 1);
+                if (showingFailed)
+                    ShowFaild(msg_stat_id_pub, EJMDataStorage, TimeOffset, false, 500 * (currentPage - 1) + 1);
+                else
+                    ShowDetails(msg_stat_id_pub, EJMDataStorage, TimeOffset, false, 500 * (currentPage - 1) + 1);
             }
         }
         #endregion
