@@ -551,7 +551,11 @@ namespace MonitoringControls.Components.MessageDetailsWindow
 
             if (orchDataRows == null || orchDataRows.Length == 0)
             {
-                orchDataTaskParams = await GetTaskParamsByCorrIdAsync(corr_id);
+                try
+                {
+                    orchDataTaskParams = await GetTaskParamsByCorrIdAsync(corr_id);
+                }
+                catch { }
 
                 this.ParseInOutStreaming(orchDataTaskParams);
             }
