@@ -889,7 +889,7 @@ namespace MonitoringControls.Components
 
             int originalCount = activityGrid.gridItems.Count;
             Dictionary<EJMProcessGridControl.FilterBy, string> filterBy = new Dictionary<EJMProcessGridControl.FilterBy, string>();
-            if (!string.IsNullOrEmpty(filterForm.busIdBox.Text))
+            if (!string.IsNullOrEmpty(process))
             {
                 filterBy.Add(EJMProcessGridControl.FilterBy.ProcessName, process);
             }
