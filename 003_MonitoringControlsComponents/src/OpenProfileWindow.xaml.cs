@@ -164,10 +164,11 @@ namespace MonitoringControls.Components
                 
             if (!profileFilePath.EndsWith(".profile"))
             {
-                // Everything from the first '.' on is dropped, so "a.b.txt" becomes "a.profile"; a
-                // dot in a folder name would cut the path there too.
-                string[] nameParts = profileFilePath.Split(new char[] { '.' });
-                string profileFilePath_temp = nameParts[0] + ".profile";
+                // Everything from the first '.' of the file name on is dropped, so "a.b.txt"
+                // becomes "a.profile"; a dot in a folder name is kept.
+                int nameStart = profileFilePath.LastIndexOf('/') + 1;
+                int firstDot = profileFilePath.IndexOf('.', nameStart);
+                string profileFilePath_temp = (firstDot >= 0 ? profileFilePath.Substring(0, firstDot) : profileFilePath) + ".profile";
                 if (profileFilePath_temp.EndsWith("/")) profileFilePath_temp = profileFilePath_temp.Substring(0, profileFilePath_temp.Length - 1);
 
                 filesName.Add(profileFilePath_temp);

@@ -127,10 +127,11 @@ namespace MonitoringControls.Components.ProfileControl
 
             if (!this.ProfilePath.EndsWith(".profile"))
             {
-                // Only the text before the first dot is kept, so "/profile/workflows/x.v2.txt"
+                // Only the text before the first dot of the file name is kept, so "/profile/workflows/x.v2.txt"
                 // becomes "/profile/workflows/x.profile".
-                string[] splited_parth = this.ProfilePath.Split('.');
-                string parth_to_save = splited_parth[0] + ".profile";
+                int name_start = this.ProfilePath.LastIndexOf('/') + 1;
+                int first_dot = this.ProfilePath.IndexOf('.', name_start);
+                string parth_to_save = (first_dot >= 0 ? this.ProfilePath.Substring(0, first_dot) : this.ProfilePath) + ".profile";
                 if (parth_to_save.EndsWith("/")) parth_to_save=parth_to_save.Substring(0, parth_to_save.Length-1);
                 profile_file_path_list.Add(parth_to_save);
                 
@@ -167,11 +168,14 @@ namespace MonitoringControls.Components.ProfileControl
             try
             {
                 // "Save" overwrites the current profile path; any exception from saving or from
-                // listeners is swallowed.
+                // listeners is shown to the user.
                 ProfilePath = ProfileName;
                 Upload();
             }
-            catch { }
+            catch (Exception ex)
+            {
+                System.Windows.MessageBox.Show(ex.Message);
+            }
         }
 
         private void Button_Click(object sender, RoutedEventArgs e)
