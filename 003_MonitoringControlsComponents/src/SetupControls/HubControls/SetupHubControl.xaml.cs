@@ -504,14 +504,15 @@ namespace MonitoringControls.Components.SetupControls.HubControls
                 spokeItem.PasswordToSpokeenv = ParseValue(str, "varSpokeEnvPass");
                 spokeItem.IsPasswordEncrypted = "NO";
                 lst.Add(spokeItem);
+                int schemeEnd = spokeItem.SpokeEnvURL.IndexOf("://");
                 if (ZenraRel.AuthCache.ContainsKey(spokeItem.SID))
                 {
                     ZenraRel.AuthCache[spokeItem.SID].Credentials = new ZenraRel.WSAuthInfo
                     {
                         user = spokeItem.LoginToSpokeenv,
                         password = spokeItem.PasswordToSpokeenv,
-                        host = spokeItem.SpokeEnvURL.Substring(spokeItem.SpokeEnvURL.IndexOf("://") + 3),
-                        protocol = spokeItem.SpokeEnvURL.Substring(0, spokeItem.SpokeEnvURL.IndexOf("://"))
+                        host = schemeEnd > -1 ? spokeItem.SpokeEnvURL.Substring(schemeEnd + 3) : spokeItem.SpokeEnvURL,
+                        protocol = schemeEnd > -1 ? spokeItem.SpokeEnvURL.Substring(0, schemeEnd) : "http"
                     };
                 }
                 else
@@ -523,8 +524,8 @@ namespace MonitoringControls.Components.SetupControls.HubControls
                             {
                                 user = spokeItem.LoginToSpokeenv,
                                 password = spokeItem.PasswordToSpokeenv,
-                                host = spokeItem.SpokeEnvURL.Substring(spokeItem.SpokeEnvURL.IndexOf("://") + 3),
-                                protocol = spokeItem.SpokeEnvURL.Substring(0, spokeItem.SpokeEnvURL.IndexOf("://"))
+                                host = schemeEnd > -1 ? spokeItem.SpokeEnvURL.Substring(schemeEnd + 3) : spokeItem.SpokeEnvURL,
+                                protocol = schemeEnd > -1 ? spokeItem.SpokeEnvURL.Substring(0, schemeEnd) : "http"
                             }
                         });
                 }
@@ -796,12 +797,16 @@ namespace MonitoringControls.Components.SetupControls.HubControls
                     }
                     catch (Exception ex)
                     {
-                        // Only a UserCancelException is reported and fails the result. Any other
-                        // exception from the import leaves result true, so ProcessSave still
-                        // clears the edited flags.
+                        // Any exception from the import is reported and fails the result, so
+                        // ProcessSave keeps the edited flags.
                         if (ex is UserCancelException)
                         {
                             Utils.ReportException(ex, null);
+                            result = false;
+                        }
+                        else
+                        {
+                            SolmeNex.Core.ErrorsManager.ReportException(ex, null);
                             result = false;
                         }
                     }
@@ -898,12 +903,13 @@ namespace MonitoringControls.Components.SetupControls.HubControls
         #region Init
 
         /// <summary>
-        /// Reloads from the file each time the control gets focus, with the effects described on
-        /// LoadSpokeInfo.
+        /// Reloads from the file each time the control itself gets focus (not when focus bubbles
+        /// from a child control), with the effects described on LoadSpokeInfo.
         /// </summary>
         private void UserControl_GotFocus(object sender, RoutedEventArgs e)
         {
-            LoadSpokeInfo();
+            if (e.OriginalSource == sender)
+                LoadSpokeInfo();
         }
 
         #endregion
