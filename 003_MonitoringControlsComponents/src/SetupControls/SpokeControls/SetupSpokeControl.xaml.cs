@@ -459,13 +459,13 @@ namespace MonitoringControls.Components.SetupControls.SpokeControls
 
                 // Only the prefix up to the old value is matched, so the old value's tail and its
                 // closing quote stay in place. Every matching occurrence in the file is changed.
-                FileData = FileData.Replace("<COL TAG=\"W_SEC_ALIAS_XREF_TYPE\" EXPRESSION=\"'" + usaxvTmp.secAliasXREFType, "<COL TAG=\"W_SEC_ALIAS_XREF_TYPE\" EXPRESSION=\"'" + usaxv.secAliasXREFType);
+                FileData = FileData.Replace("<COL TAG=\"W_SEC_ALIAS_XREF_TYPE\" EXPRESSION=\"'" + ReplaceCharsToSpecialXMLSym(usaxvTmp.secAliasXREFType), "<COL TAG=\"W_SEC_ALIAS_XREF_TYPE\" EXPRESSION=\"'" + ReplaceCharsToSpecialXMLSym(usaxv.secAliasXREFType));
 
                 if (!string.IsNullOrEmpty(usaxvTmp.battingOrder))
                 {
                     if (!string.IsNullOrEmpty(usaxv.battingOrder))
                     {
-                        FileData = FileData.Replace("CreateVariable('CONFIG_BATTING_ORDER','" + usaxvTmp.battingOrder, "CreateVariable('CONFIG_BATTING_ORDER','" + usaxv.battingOrder);
+                        FileData = FileData.Replace("CreateVariable('CONFIG_BATTING_ORDER','" + ReplaceCharsToSpecialXMLSym(usaxvTmp.battingOrder), "CreateVariable('CONFIG_BATTING_ORDER','" + ReplaceCharsToSpecialXMLSym(usaxv.battingOrder));
                     }
                     else
                     {
@@ -489,7 +489,7 @@ namespace MonitoringControls.Components.SetupControls.SpokeControls
                 if (!string.IsNullOrEmpty(usaxvTmp.securityResolutionOption))
                 {
                     if (!string.IsNullOrEmpty(usaxv.securityResolutionOption))
-                        FileData = FileData.Replace("CreateVariable('CONFIG_SEC_RES_OPTION','" + usaxvTmp.securityResolutionOption, "CreateVariable('CONFIG_SEC_RES_OPTION','" + usaxv.securityResolutionOption);
+                        FileData = FileData.Replace("CreateVariable('CONFIG_SEC_RES_OPTION','" + ReplaceCharsToSpecialXMLSym(usaxvTmp.securityResolutionOption), "CreateVariable('CONFIG_SEC_RES_OPTION','" + ReplaceCharsToSpecialXMLSym(usaxv.securityResolutionOption));
                     else
                     {
                         posStart = FileData.IndexOf("<COL TAG=\"W_USE_SEC_ALIAS_AS_XREF\" EXPRESSION=\"'YES'\"/>");
@@ -582,8 +582,9 @@ namespace MonitoringControls.Components.SetupControls.SpokeControls
         {
             SpokeStatus.Text = "Loading...";
             ProcessSaveUseSecurityAliasAsXREF();
-            // This status text replaces whatever the save set, including "Fail".
-            SpokeStatus.Text = "This env is setup as Spoke";
+            // This status text replaces whatever the save set, except "Fail".
+            if (SpokeStatus.Text != "Fail")
+                SpokeStatus.Text = "This env is setup as Spoke";
         }
 
         /// <summary>
@@ -614,7 +615,8 @@ namespace MonitoringControls.Components.SetupControls.SpokeControls
         {
             SpokeStatus.Text = "Loading...";
             ProcessSaveSaveSourceMap();
-            SpokeStatus.Text = "This env is setup as Spoke";
+            if (SpokeStatus.Text != "Fail")
+                SpokeStatus.Text = "This env is setup as Spoke";
         }
 
         public void ProcessSaveSaveSourceMap()
@@ -729,10 +731,10 @@ namespace MonitoringControls.Components.SetupControls.SpokeControls
 
             List<string> array = new List<string>();
 
-            // \W matches the '|' separator, and [^|]+ stops at the next one.
+            // \W matches the '|' separator, and [^|]* stops at the next one.
             // "|FROMSOURCENAME|A|TOSOURCENAME|B|FORHISTORYONLY|Y|" therefore yields
             // "FROMSOURCENAME|A" and so on.
-            List<string> patterns = new List<string> { "(FROMSOURCENAME\\W[^\\|]+)", "(TOSOURCENAME\\W[^\\|]+)", "(FORHISTORYONLY\\W[^\\|]+)" };
+            List<string> patterns = new List<string> { "(FROMSOURCENAME\\W[^\\|]*)", "(TOSOURCENAME\\W[^\\|]*)", "(FORHISTORYONLY\\W[^\\|]*)" };
 
             foreach (string pattern in patterns)
             {
@@ -743,8 +745,8 @@ namespace MonitoringControls.Components.SetupControls.SpokeControls
                 }
             }
 
-            // The indexes assume each field matched exactly once. An empty name matches nothing,
-            // which makes the list shorter and the indexing throws.
+            // The indexes assume each field matched exactly once. An empty name still matches,
+            // giving an empty value.
             result.extractSourseName = array[0].Split('|')[1];
             result.loadSourceName = array[1].Split('|')[1];
             // Only "Y" means true; any other text gives false.
@@ -764,7 +766,7 @@ namespace MonitoringControls.Components.SetupControls.SpokeControls
                 result += "|FROMSOURCENAME|" + ReplaceCharsToSpecialXMLSym(sourceMaps[i].extractSourseName);
                 result += "|TOSOURCENAME|" + ReplaceCharsToSpecialXMLSym(sourceMaps[i].loadSourceName);
                 // Each item ends with "|" so that the FORHISTORYONLY value is bounded for the
-                // [^|]+ pattern.
+                // [^|]* pattern.
                 result += "|FORHISTORYONLY|" + ((sourceMaps[i].loadInHistory) ? "Y|" : "N|");
 
                 // There is no separator after the last item, so splitting gives exactly one
