@@ -521,9 +521,9 @@ namespace MonitoringControls.Components
                                         }
                                         catch
                                         {
-                                            // An unparseable date is shown as the default
-                                            // DateTime, 0001/01/01, not as the text that was read.
-                                            eObj.Value = dt.ToString("yyyy/MM/dd");
+                                            // An unparseable date is kept as the text that was
+                                            // read.
+                                            eObj.Value = tempArr[i + 1];
                                         }
                                     }
                                     else eObj.Value = tempArr[i + 1];
