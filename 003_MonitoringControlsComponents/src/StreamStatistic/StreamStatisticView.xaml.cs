@@ -241,13 +241,13 @@ namespace MonitoringControls.Components.StreamStatistic
 
             if ((filterFormControl.querybasedon.SelectedValue as ComboBoxItem).Content.ToString() == "Date")
             {
-                // Date and time are shifted independently and only the formatted part of each is
-                // kept. A date picked at midnight with a +2:00 offset moves to the previous day,
-                // while a time of 01:00 becomes "2300" without its date changing. fromdate,
+                // Each date is joined with its time before shifting, so the date moves to the
+                // previous day only when the shifted time crosses midnight, as when a time of
+                // 01:00 with a +2:00 offset becomes "2300". fromdate,
                 // todate, fromtime and totime must all hold values, because .Value on an empty
                 // Nullable throws InvalidOperationException.
-                sb.AppendLine("<PAR><TAG>start_date</TAG><VAL>" + DatePickerDateFormat.DatePickerDateTimeConverter.DateTimeToString("yyyy-MM-dd", filterFormControl.fromdate.SelectedDate.Value.AddHours(-timeOffset.Hours).AddMinutes(-timeOffset.Minutes)) + "</VAL></PAR>");
-                sb.AppendLine("<PAR><TAG>end_date</TAG><VAL>" + DatePickerDateFormat.DatePickerDateTimeConverter.DateTimeToString("yyyy-MM-dd", filterFormControl.todate.SelectedDate.Value.AddHours(-timeOffset.Hours).AddMinutes(-timeOffset.Minutes)) + "</VAL></PAR>");
+                sb.AppendLine("<PAR><TAG>start_date</TAG><VAL>" + DatePickerDateFormat.DatePickerDateTimeConverter.DateTimeToString("yyyy-MM-dd", ToServerTime(filterFormControl.fromdate.SelectedDate.Value, filterFormControl.fromtime.Value.Value)) + "</VAL></PAR>");
+                sb.AppendLine("<PAR><TAG>end_date</TAG><VAL>" + DatePickerDateFormat.DatePickerDateTimeConverter.DateTimeToString("yyyy-MM-dd", ToServerTime(filterFormControl.todate.SelectedDate.Value, filterFormControl.totime.Value.Value)) + "</VAL></PAR>");
                 sb.AppendLine("<PAR><TAG>start_time</TAG><VAL>" + DatePickerDateFormat.DatePickerDateTimeConverter.DateTimeToString("HHmm", filterFormControl.fromtime.Value.Value.AddHours(-timeOffset.Hours).AddMinutes(-timeOffset.Minutes)) + "</VAL></PAR>");
                 sb.AppendLine("<PAR><TAG>end_time</TAG><VAL>" + DatePickerDateFormat.DatePickerDateTimeConverter.DateTimeToString("HHmm", filterFormControl.totime.Value.Value.AddHours(-timeOffset.Hours).AddMinutes(-timeOffset.Minutes)) + "</VAL></PAR>");
                 // tag10000 tells the request which window follows: 1 goes with the explicit
@@ -275,8 +275,8 @@ namespace MonitoringControls.Components.StreamStatistic
         internal string GetRequestForWorkflow()
         {
             string tf = "yyyy-MM-dd";
-            string fd = DatePickerDateFormat.DatePickerDateTimeConverter.DateTimeToString(tf, filterFormControl.fromdate.SelectedDate.Value.AddHours(-timeOffset.Hours).AddMinutes(-timeOffset.Minutes));
-            string td = DatePickerDateFormat.DatePickerDateTimeConverter.DateTimeToString(tf, filterFormControl.todate.SelectedDate.Value.AddHours(-timeOffset.Hours).AddMinutes(-timeOffset.Minutes));
+            string fd = DatePickerDateFormat.DatePickerDateTimeConverter.DateTimeToString(tf, ToServerTime(filterFormControl.fromdate.SelectedDate.Value, filterFormControl.fromtime.Value.Value));
+            string td = DatePickerDateFormat.DatePickerDateTimeConverter.DateTimeToString(tf, ToServerTime(filterFormControl.todate.SelectedDate.Value, filterFormControl.totime.Value.Value));
             string ft = DatePickerDateFormat.DatePickerDateTimeConverter.DateTimeToString("HHmm", filterFormControl.fromtime.Value.Value.AddHours(-timeOffset.Hours).AddMinutes(-timeOffset.Minutes));
             string tt = DatePickerDateFormat.DatePickerDateTimeConverter.DateTimeToString("HHmm", filterFormControl.totime.Value.Value.AddHours(-timeOffset.Hours).AddMinutes(-timeOffset.Minutes));
             string ftd = DatePickerDateFormat.DatePickerDateTimeConverter.DateTimeToString("HH:mm:ss", filterFormControl.fromtime.Value.Value.AddHours(-timeOffset.Hours).AddMinutes(-timeOffset.Minutes));
@@ -888,11 +888,16 @@ namespace MonitoringControls.Components.StreamStatistic
             public string profile = null;
         }
 
+        private DateTime ToServerTime(DateTime date, DateTime time)
+        {
+            return date.Date.Add(time.TimeOfDay).AddHours(-timeOffset.Hours).AddMinutes(-timeOffset.Minutes);
+        }
+
         public void ShowMessages(string streamid, string instanceid)
         {
             string tf = "yyyy-MM-dd";
-            string start_d = DatePickerDateFormat.DatePickerDateTimeConverter.DateTimeToString(tf, filterFormControl.fromdate.SelectedDate.Value.AddHours(-timeOffset.Hours).AddMinutes(-timeOffset.Minutes));
-            string end_d = DatePickerDateFormat.DatePickerDateTimeConverter.DateTimeToString(tf, filterFormControl.todate.SelectedDate.Value.AddHours(-timeOffset.Hours).AddMinutes(-timeOffset.Minutes));
+            string start_d = DatePickerDateFormat.DatePickerDateTimeConverter.DateTimeToString(tf, ToServerTime(filterFormControl.fromdate.SelectedDate.Value, filterFormControl.fromtime.Value.Value));
+            string end_d = DatePickerDateFormat.DatePickerDateTimeConverter.DateTimeToString(tf, ToServerTime(filterFormControl.todate.SelectedDate.Value, filterFormControl.totime.Value.Value));
             string start_t = DatePickerDateFormat.DatePickerDateTimeConverter.DateTimeToString("HHmm", filterFormControl.fromtime.Value.Value.AddHours(-timeOffset.Hours).AddMinutes(-timeOffset.Minutes));
             string end_t = DatePickerDateFormat.DatePickerDateTimeConverter.DateTimeToString("HHmm", filterFormControl.totime.Value.Value.AddHours(-timeOffset.Hours).AddMinutes(-timeOffset.Minutes));
             // The window is formatted exactly as in GetRequest, so the message list covers the
@@ -903,8 +908,8 @@ namespace MonitoringControls.Components.StreamStatistic
         public void ShowFailedMessages(string streamid, string instanceid)
         {
             string tf = "yyyy-MM-dd";
-            string start_d = DatePickerDateFormat.DatePickerDateTimeConverter.DateTimeToString(tf, filterFormControl.fromdate.SelectedDate.Value.AddHours(-timeOffset.Hours).AddMinutes(-timeOffset.Minutes));
-            string end_d = DatePickerDateFormat.DatePickerDateTimeConverter.DateTimeToString(tf, filterFormControl.todate.SelectedDate.Value.AddHours(-timeOffset.Hours).AddMinutes(-timeOffset.Minutes));
+            string start_d = DatePickerDateFormat.DatePickerDateTimeConverter.DateTimeToString(tf, ToServerTime(filterFormControl.fromdate.SelectedDate.Value, filterFormControl.fromtime.Value.Value));
+            string end_d = DatePickerDateFormat.DatePickerDateTimeConverter.DateTimeToString(tf, ToServerTime(filterFormControl.todate.SelectedDate.Value, filterFormControl.totime.Value.Value));
             string start_t = DatePickerDateFormat.DatePickerDateTimeConverter.DateTimeToString("HHmm", filterFormControl.fromtime.Value.Value.AddHours(-timeOffset.Hours).AddMinutes(-timeOffset.Minutes));
             string end_t = DatePickerDateFormat.DatePickerDateTimeConverter.DateTimeToString("HHmm", filterFormControl.totime.Value.Value.AddHours(-timeOffset.Hours).AddMinutes(-timeOffset.Minutes));
             // Same window as ShowMessages, with show_faild set so the receiver limits the list to
@@ -914,8 +919,8 @@ namespace MonitoringControls.Components.StreamStatistic
         }
         public void ShowProcessesByName(string workflow)
         {
-            DateTime start_d = filterFormControl.fromdate.SelectedDate.Value.AddHours(-timeOffset.Hours).AddMinutes(-timeOffset.Minutes);
-            DateTime end_d = filterFormControl.todate.SelectedDate.Value.AddHours(-timeOffset.Hours).AddMinutes(-timeOffset.Minutes);
+            DateTime start_d = ToServerTime(filterFormControl.fromdate.SelectedDate.Value, filterFormControl.fromtime.Value.Value);
+            DateTime end_d = ToServerTime(filterFormControl.todate.SelectedDate.Value, filterFormControl.totime.Value.Value);
             DateTime start_t = filterFormControl.fromtime.Value.Value.AddHours(-timeOffset.Hours).AddMinutes(-timeOffset.Minutes);
             DateTime end_t = filterFormControl.totime.Value.Value.AddHours(-timeOffset.Hours).AddMinutes(-timeOffset.Minutes);
             // The DateTimes are already shifted to server time, so handlers must not apply the
@@ -925,8 +930,8 @@ namespace MonitoringControls.Components.StreamStatistic
         }
         public void ShowProcessesByProfile(string profile)
         {
-            DateTime start_d = filterFormControl.fromdate.SelectedDate.Value.AddHours(-timeOffset.Hours).AddMinutes(-timeOffset.Minutes);
-            DateTime end_d = filterFormControl.todate.SelectedDate.Value.AddHours(-timeOffset.Hours).AddMinutes(-timeOffset.Minutes);
+            DateTime start_d = ToServerTime(filterFormControl.fromdate.SelectedDate.Value, filterFormControl.fromtime.Value.Value);
+            DateTime end_d = ToServerTime(filterFormControl.todate.SelectedDate.Value, filterFormControl.totime.Value.Value);
             DateTime start_t = filterFormControl.fromtime.Value.Value.AddHours(-timeOffset.Hours).AddMinutes(-timeOffset.Minutes);
             DateTime end_t = filterFormControl.totime.Value.Value.AddHours(-timeOffset.Hours).AddMinutes(-timeOffset.Minutes);
             var StatisticsEventArgs = new ShowProcessessEventArgs() { RoutedEvent = StreamStatisticView.ShowProcessesEvent, profile = profile, fromd = start_d, tod = end_d, tot = end_t, fromt = start_t };
