@@ -118,7 +118,8 @@ namespace MonitoringControls.Components.TabControl
             {
                 // A modal tab disables every tab already open before it is added; CloseItem
                 // re-enables them when a modal tab closes.
-                if ((addingItem is UniversalTabItem) && (((UniversalTabItem)addingItem).IsModal))
+                if ((addingItem is UniversalTabItem) && (((UniversalTabItem)addingItem).IsModal)
+                    && !string.IsNullOrEmpty(((UniversalTabItem)addingItem).Uid) && CheckUID(((UniversalTabItem)addingItem).Uid))
                 {
                     foreach (System.Windows.Controls.TabItem tabItem in tc.Items)
                         tabItem.IsEnabled = false;
@@ -127,7 +128,7 @@ namespace MonitoringControls.Components.TabControl
                 System.Windows.Controls.TabItem temp = addingItem as System.Windows.Controls.TabItem;
 
                 // A null or empty Uid, or a duplicate Uid, is rejected. The modal disabling above
-                // has already happened even in that case.
+                // is skipped in that case.
                 if ((temp.Uid != null) && (temp.Uid.Length) > 0 && (CheckUID(temp.Uid)))
                 {
                     this.tc.Items.Add(temp);
@@ -331,9 +332,10 @@ namespace MonitoringControls.Components.TabControl
                     if (tempObj is System.Windows.Controls.TabItem)
                     {
                         // PresentationSource.FromVisual returns null for a visual that is not
-                        // connected to a source, so reading Handle then throws.
+                        // connected to a source, in which case IntPtr.Zero is returned.
                         System.Windows.Interop.HwndSource source = (System.Windows.Interop.HwndSource)PresentationSource.FromVisual((System.Windows.Controls.TabItem)tempObj);
-                        ptr = source.Handle;
+                        if (source != null)
+                            ptr = source.Handle;
                     }
                 }
             }
@@ -355,7 +357,8 @@ namespace MonitoringControls.Components.TabControl
                 if (addedItem is System.Windows.Controls.TabItem)
                 {
                     System.Windows.Interop.HwndSource source = (System.Windows.Interop.HwndSource)PresentationSource.FromVisual((System.Windows.Controls.TabItem)addedItem);
-                    ptr = source.Handle;
+                    if (source != null)
+                        ptr = source.Handle;
                 }
             }
 

@@ -215,7 +215,8 @@ namespace XPanels.Controls.TabControl
 
         /// <summary>
         /// The handle is that of the HwndSource presenting the tab, which is the hosting window, so
-        /// all open tabs give the same handle. Returns IntPtr.Zero when no tab has the id.
+        /// all open tabs give the same handle. Returns IntPtr.Zero when no tab has the id or the
+        /// tab is not yet connected to a presentation source.
         /// </summary>
         public IntPtr GetPtrToItem(string UID)
         {
@@ -229,7 +230,8 @@ namespace XPanels.Controls.TabControl
                     {
                         System.Windows.Interop.HwndSource source =
                           (System.Windows.Interop.HwndSource)PresentationSource.FromVisual(addedItem as TabItem);
-                        ptr = source.Handle;
+                        if (source != null)
+                            ptr = source.Handle;
                     }
                 }
             }
@@ -245,7 +247,8 @@ namespace XPanels.Controls.TabControl
                 {
                     System.Windows.Interop.HwndSource source =
                           (System.Windows.Interop.HwndSource)PresentationSource.FromVisual(addedItem as TabItem);
-                    ptr = source.Handle;
+                    if (source != null)
+                        ptr = source.Handle;
                 }
             }
             return ptr;
