@@ -351,7 +351,7 @@ namespace RegressionTool
                     while ((zipEntry = zipInputStream.GetNextEntry()) != null)
                     {
                         // we only take XML files and TXT entries
-                        if ((!zipEntry.IsDirectory && !zipEntry.IsText && zipEntry.FileName.EndsWith(".xml")) ||
+                        if ((!zipEntry.IsDirectory && zipEntry.FileName.EndsWith(".xml")) ||
                             zipEntry.FileName.EndsWith(".txt"))
                         {
                             // Entries are added with this ZIP node as their parent, so checking
