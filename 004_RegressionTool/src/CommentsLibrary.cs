@@ -412,7 +412,7 @@ namespace RegressionTool
                         if (cycleCount == 0) additionalChange = null;
                         leftLibraryEntry.ChangeCommentID(currentEntry.Key, currentEntry.Value);
                         leftToRightDictionary.Remove(currentEntry.Key);
-                        if (transferReferenceLinks)
+                        if (transferReferenceLinks && !(additionalChange.HasValue && additionalChange.Value.Key == currentEntry.Value))
                         {
                             var refByComment = leftLibraryEntry.GetReferencesByCommentID(currentEntry.Value);
                             if (refByComment != null)
