@@ -287,7 +287,7 @@ namespace RegressionTool.Components
                 // and unmatched records. Matched and within-tolerance records are skipped, even
                 // when the filter above let them through. In old-way mode unmatchedRecord is
                 // always false, so paired mismatches are skipped too.
-                if (!(!isDuplicate && !isNonUniqueJoin && (!isLeftRecord || isRightRecord))
+                if ((!isDuplicate && !isNonUniqueJoin && (!isLeftRecord || isRightRecord))
                     && !(!isLeftRecord && isRightRecord)
                     && !unmatchedRecord)
                 {
@@ -510,7 +510,7 @@ namespace RegressionTool.Components
 
                 // Keeps only non-matched records, exactly as the exception variant does, so both
                 // dictionaries end up with the same keys.
-                if (!(!isDuplicate && !isNonUniqueJoin && (!isLeftRecord || isRightRecord))
+                if ((!isDuplicate && !isNonUniqueJoin && (!isLeftRecord || isRightRecord))
                     && !(!isLeftRecord && isRightRecord)
                     && !unmatchedRecord)
                 {
