@@ -13,9 +13,9 @@ namespace RegressionTool.Components.Controls.CustomDataGrid
         ItemsPresenter presenter;
 
         /// <summary>
-        /// The owner type given here is CustomDataGrid, not this presenter class.
+        /// The owner type given here is this presenter class.
         /// </summary>
-        public static readonly DependencyProperty DataGridProperty = DependencyProperty.Register("DataGrid", typeof(CustomDataGrid), typeof(CustomDataGrid), new PropertyMetadata(null));
+        public static readonly DependencyProperty DataGridProperty = DependencyProperty.Register("DataGrid", typeof(CustomDataGrid), typeof(CustomDataGridColumnHeaderPresenter), new PropertyMetadata(null));
 
         static CustomDataGridColumnHeaderPresenter()
         {
