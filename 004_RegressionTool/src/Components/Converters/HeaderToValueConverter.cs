@@ -70,7 +70,7 @@ namespace RegressionTool.Components.Converters
             if (targetType == typeof(string))
             {
                 var item = dictionary[valueForItemTag];
-                switch (extColumnType)
+                switch (tempHeader.StartsWith("DISPLAY_LEFT") ? "DISPLAY_LEFT" : extColumnType)
                 {
                     case "DIFF": return item.DiffMessage;
                     case "Comment": return !string.IsNullOrEmpty(item.DisplayComment) ? item.DisplayComment : string.Empty;
@@ -84,12 +84,12 @@ namespace RegressionTool.Components.Converters
             else if (targetType == typeof(Brush))
             {
                 // Key and display columns are never coloured.
-                var isPk = extColumnType.Equals("PK") || extColumnType.StartsWith("DISPLAY_LEFT") || extColumnType.StartsWith("DISPLAY_RIGHT");
+                var isPk = extColumnType.Equals("PK") || tempHeader.StartsWith("DISPLAY_LEFT") || tempHeader.StartsWith("DISPLAY_RIGHT");
                 return isPk ? new SolidColorBrush(Colors.Transparent) : dictionary[valueForItemTag].ReportingContentColor;
             }
             else if (targetType == typeof(Visibility))
             {
-                var isReportingValuePresent = extColumnType.Equals("PK") || extColumnType.StartsWith("DISPLAY_LEFT") || extColumnType.StartsWith("DISPLAY_RIGHT") ? new SolidColorBrush(Colors.Transparent) : dictionary[valueForItemTag].ReportingContentColor;
+                var isReportingValuePresent = extColumnType.Equals("PK") || tempHeader.StartsWith("DISPLAY_LEFT") || tempHeader.StartsWith("DISPLAY_RIGHT") ? new SolidColorBrush(Colors.Transparent) : dictionary[valueForItemTag].ReportingContentColor;
                 // A null or transparent colour hides the cell content, and any other colour shows
                 // it.
                 if (Colors.Transparent.Equals(isReportingValuePresent?.Color ?? Colors.Transparent))
