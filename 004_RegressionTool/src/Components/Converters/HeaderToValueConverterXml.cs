@@ -27,7 +27,7 @@ namespace RegressionTool.Components.Converters
             var colName = (value as DataGridCell).Column.Header as string;
             // A header without an underscore gives a one-element array, so reading name[1] would
             // throw.
-            string[] name = colName.Split('_');
+            string[] name = SplitHeader(colName);
             string column = name[0];
             // Only the first entry "[0]" of a key is ever read, e.g. key "Price" becomes
             // "Price[0]".
@@ -80,6 +80,19 @@ namespace RegressionTool.Components.Converters
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// The display kinds keep their own underscore, e.g. "DISPLAY_RIGHT_Price" gives
+        /// "DISPLAY_RIGHT" and "Price".
+        /// </summary>
+        internal static string[] SplitHeader(string colName)
+        {
+            foreach (var kind in new[] { "DISPLAY_LEFT", "DISPLAY_RIGHT" })
+            {
+                if (colName.StartsWith(kind + "_")) return new[] { kind, colName.Substring(kind.Length + 1) };
+            }
+            return colName.Split('_');
+        }
+
     }
 
     /// <summary>
@@ -96,7 +109,7 @@ namespace RegressionTool.Components.Converters
             if (cellText == null) return null;
             var linkItem = cellText.Items;
             var colName = (value as DataGridCell).Column.Header as string;
-            string[] name = colName.Split('_');
+            string[] name = HeaderToValueConverterXml.SplitHeader(colName);
             string column = name[0];
             string rows = name[1] + "[" + 0 + "]";
             if (linkItem == null || rows == null)
