@@ -24,7 +24,10 @@ namespace RegressionTool.Components.Converters
 
         public object Convert(object[] values, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
-            // Any value that is not a bool throws, and a null value throws a
+            // A source that has not resolved yet gives no result.
+            if (values.Any(x => x == DependencyProperty.UnsetValue)) { return DependencyProperty.UnsetValue; }
+
+            // Any other value that is not a bool throws, and a null value throws a
             // NullReferenceException.
             if (values.Any(x => x.GetType() != typeof(bool))) { throw new Exception("MultiBoolToVisibilityConverter accept only boolean values"); }
 
