@@ -22,6 +22,7 @@ namespace RegressionTool.Components.Converters
 
         public object Convert(object[] values, Type targetType, object parameter, System.Globalization.CultureInfo culture)
         {
+            if (values.Any(x => x == DependencyProperty.UnsetValue)) { return DependencyProperty.UnsetValue; }
             if (values.Any(x => x.GetType() != typeof(bool))) { throw new Exception("MultiBoolToVisibilityConverter accept only boolean values"); }
 
             // With no values at all, Any is false, so the result is Collapsed.
