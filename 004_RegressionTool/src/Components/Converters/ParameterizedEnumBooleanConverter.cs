@@ -40,9 +40,12 @@ namespace RegressionTool.Components.Converters
             
             var toBool = (bool)value;
 
-            // An unchecked box or a missing parameter maps to the enum's zero value, or unset if
-            // the target can't parse "0".
-            if (str == null || !toBool)
+            // An unchecked box leaves the source as it is.
+            if (!toBool) return Binding.DoNothing;
+
+            // A missing parameter maps to the enum's zero value, or unset if the target can't
+            // parse "0".
+            if (str == null)
             {
                 try
                 {
