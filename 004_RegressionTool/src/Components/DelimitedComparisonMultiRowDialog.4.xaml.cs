@@ -392,6 +392,13 @@ namespace RegressionTool.Components
          {
             hideFullyMatchedColumns();
          }
+         else
+         {
+            foreach (var item in paramsDataGrid.parametersDataGrid.Columns)
+            {
+               item.Visibility = Visibility.Visible;
+            }
+         }
       }
 
       private void paramsDataGrid_DG_RootContextMenu_Closed(object sender, RoutedEventArgs e)

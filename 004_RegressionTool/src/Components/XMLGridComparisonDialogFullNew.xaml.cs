@@ -645,6 +645,13 @@ namespace RegressionTool.Components
 			{
 				hideFullyMatchedColumns(this.paramsDataGrid.parametersDataGrid.ItemsSource as IEnumerable<ComparisonDialogHelper.ListItem>);
 			}
+			else if (sender is CheckBox)
+			{
+				foreach (DataGridColumn column in this.paramsDataGrid.parametersDataGrid.Columns)
+				{
+					column.Visibility = Visibility.Visible;
+				}
+			}
 		}
 
 		private void PrevMismatchRowClick(object sender, RoutedEventArgs e)
