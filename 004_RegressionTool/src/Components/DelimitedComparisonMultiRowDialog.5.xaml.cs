@@ -314,7 +314,7 @@ namespace RegressionTool.Components
                 // The IDs are 0-based while RightRecordNumber is 1-based.
                 var listitem = dc.DataGridMultiRowModel.ListItems.Where(x => x.RightRecordNumber == (recordId + 1)).FirstOrDefault();
                 paramsDataGrid.parametersDataGrid.ScrollIntoView(listitem, dgColumn);
-                paramsDataGrid.parametersDataGrid.ScrollIntoView(paramsDataGrid.parametersDataGrid.Items[0], this.paramsDataGrid.GetDataGridColumnByHeaderItemFirst(headerKey));
+                paramsDataGrid.parametersDataGrid.ScrollIntoView(listitem, this.paramsDataGrid.GetDataGridColumnByHeaderItemFirst(headerKey));
             }
         }
 
