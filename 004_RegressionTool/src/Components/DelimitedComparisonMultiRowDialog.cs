@@ -630,13 +630,14 @@ namespace RegressionTool.Components
 
                     rowNumber++;
                     // The consolidated row is followed by one row per column without mismatches.
-                    // These rows have only six values and no precision-diff columns, so their
-                    // values shift left relative to the header row.
+                    // These rows carry the same eight values as the header row, in the same
+                    // column order.
                     if (sumItem.ColumnHeader == "Consolidated matches")
                     {
                         foreach (SumColumnsParameter sumItemInOtherColumns in sumItem.SumColumnsParameterWithoutMismatch)
                         {
-                            List<string> lineItemsToWrite = new List<string>() { sumItemInOtherColumns.ColumnHeader, sumItemInOtherColumns.Match.ToString(), sumItemInOtherColumns.MatchWithTolerance.ToString(), sumItemInOtherColumns.Unmatched.ToString(),
+                            List<string> lineItemsToWrite = new List<string>() { sumItemInOtherColumns.ColumnHeader, sumItemInOtherColumns.Match.ToString(), sumItemInOtherColumns.MatchPrecisionDiff.ToString(), sumItemInOtherColumns.MatchWithTolerance.ToString(),
+                        sumItemInOtherColumns.MatchWithTolerancePrecisionDiff.ToString(), sumItemInOtherColumns.Unmatched.ToString(),
                         sumItemInOtherColumns.Total.ToString(), sumItemInOtherColumns.PercentMatched.ToString()};
 
                             attributesRowComparisonSummaryResults = new List<DocumentFormat.OpenXml.OpenXmlAttribute>();

@@ -601,7 +601,7 @@ namespace RegressionTool.Components
 							List<OpenXmlAttribute> consolidatedRowAttributes = new List<OpenXmlAttribute>();
 							consolidatedRowAttributes.Add(new OpenXmlAttribute("r", null, currentRow.ToString()));
 							aggregrateSheetWriter.WriteStartElement(new Row(), consolidatedRowAttributes);
-							string[] otherColumns = new string[] { item1.ColumnHeader, item1.Match.ToString(), item1.MatchWithTolerance.ToString(), item1.Unmatched.ToString(), item1.Total.ToString(), item1.PercentMatched.ToString() };
+							string[] otherColumns = new string[] { item1.ColumnHeader, item1.Match.ToString(), item1.MatchPrecisionDiff.ToString(), item1.MatchWithTolerance.ToString(), item1.MatchWithTolerancePrecisionDiff.ToString(), item1.Unmatched.ToString(), item1.Total.ToString(), item1.PercentMatched.ToString() };
 							for (int i = 1; i <= otherColumns.Length; i++)
 							{
 								List<OpenXmlAttribute> cellcolumnRowAttributesSummaryStatusValues = new List<OpenXmlAttribute>();

@@ -839,9 +839,8 @@ namespace RegressionTool.Components
                     }
                     writerUniOne.WriteEndElement();
                     localRecord++;
-                    // The "Consolidated matches" row is followed by its breakdown rows, which have
-                    // six values and no precision-diff columns. Their columns do not line up with
-                    // the headers above.
+                    // The "Consolidated matches" row is followed by its breakdown rows, with the
+                    // same eight values as the headers above.
                     if (item1.ColumnHeader == "Consolidated matches")
                     {
                         foreach (var resultItem in item1.SumColumnsParameterWithoutMismatch)
@@ -849,8 +848,8 @@ namespace RegressionTool.Components
                             attributesLocal = new List<OpenXmlAttribute>();
                             attributesLocal.Add(new OpenXmlAttribute("r", null, localRecord.ToString()));
                             writerUniOne.WriteStartElement(new Row(), attributesLocal);
-                            var subRowValues = new string[] { resultItem.ColumnHeader, resultItem.Match.ToString(), resultItem.MatchWithTolerance.ToString(),
-                             resultItem.Unmatched.ToString(), resultItem.Total.ToString(), resultItem.PercentMatched.ToString() };
+                            var subRowValues = new string[] { resultItem.ColumnHeader, resultItem.Match.ToString(), resultItem.MatchPrecisionDiff.ToString(), resultItem.MatchWithTolerance.ToString(),
+                             resultItem.MatchWithTolerancePrecisionDiff.ToString(), resultItem.Unmatched.ToString(), resultItem.Total.ToString(), resultItem.PercentMatched.ToString() };
                             for (int i = 1; i <= subRowValues.Length; i++)
                             {
                                 attributesCellLocal = new List<OpenXmlAttribute>();
