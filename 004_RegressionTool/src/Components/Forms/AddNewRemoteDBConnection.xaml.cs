@@ -24,6 +24,7 @@ namespace RegressionTool.Components.Forms {
     /// </summary>
     public partial class AddNewRemoteDBConnection : UserControl, INotifyPropertyChanged {
         DBConnectionsModel.DbConnection currentConnection;
+        readonly Dictionary<string, string> escapedFields = new Dictionary<string, string>();
         public delegate void AddNewRemoteDBConnectionHandler(string NewRemoteDBConnectionName);
         public event AddNewRemoteDBConnectionHandler ConnectionAddedEvent;
 
@@ -41,6 +42,15 @@ namespace RegressionTool.Components.Forms {
         public AddNewRemoteDBConnection(DBConnectionsModel.DbConnection connectionModel) {
             InitializeComponent();
             CurrentConnection = connectionModel;
+        }
+
+        string EscapeField(string field, string value) {
+            string escaped;
+            if (escapedFields.TryGetValue(field, out escaped) && escaped == value)
+                return value;
+            escaped = SecurityElement.Escape(value);
+            escapedFields[field] = escaped;
+            return escaped;
         }
 
         /// <summary>
@@ -93,11 +103,11 @@ namespace RegressionTool.Components.Forms {
             // Escaping rewrites the bound properties in place, so the duplicate check, the saved
             // file and the name passed to ConnectionAddedEvent all use the escaped text, for
             // example "A&B" becomes "A&amp;B".
-            CurrentConnection.Name = SecurityElement.Escape(CurrentConnection.Name);
-            CurrentConnection.DbServer = SecurityElement.Escape(CurrentConnection.DbServer);
-            CurrentConnection.DbPassword = SecurityElement.Escape(CurrentConnection.DbPassword);
-            CurrentConnection.DbConnectionString = SecurityElement.Escape(CurrentConnection.DbConnectionString);
-            CurrentConnection.DbUser = SecurityElement.Escape(CurrentConnection.DbUser);
+            CurrentConnection.Name = EscapeField("Name", CurrentConnection.Name);
+            CurrentConnection.DbServer = EscapeField("DbServer", CurrentConnection.DbServer);
+            CurrentConnection.DbPassword = EscapeField("DbPassword", CurrentConnection.DbPassword);
+            CurrentConnection.DbConnectionString = EscapeField("DbConnectionString", CurrentConnection.DbConnectionString);
+            CurrentConnection.DbUser = EscapeField("DbUser", CurrentConnection.DbUser);
             // The current user is sent as UpdateSource with every validation request.
             CurrentConnection.UpdateSource = ZenraRel.GetUser();
 
