@@ -219,10 +219,10 @@ namespace RegressionTool.Components.Workbench
                 data["xpathRoot"] = "//WelriLor";
                 // If there is no type, the record name comes from the panel name with its first
                 // letter lowered, for example "ReferenceObject" gives "//WelriLor/referenceObject".
-                // Names of one character or fewer produce no xpathRecord at all.
+                // Names of one character or fewer, or no name, produce no xpathRecord at all.
                 if (!string.IsNullOrEmpty(this.loadingType)) // template has root tag from schema (root = panel name -> has no type)
                     data["xpathRecord"] = "//WelriLor/" + this.loadingType;
-                else if (this.loadingPanel.Length > 1)
+                else if (this.loadingPanel?.Length > 1)
                     data["xpathRecord"] = "//WelriLor/" + char.ToLowerInvariant(this.loadingPanel[0]) + this.loadingPanel.Substring(1);
                 if (IsXslt) data["messageModeCheck"] = true.ToString(); else
                 {

@@ -186,10 +186,10 @@ namespace RegressionTool.Components.Forms.DataFiles
             data["xpathRoot"] = "//WelriLor";
             // The record path comes from loadingType when present, otherwise from loadingPanel
             // with its first letter lowered, e.g. "Issuer" gives "//WelriLor/issuer". A one-letter
-            // or null loadingPanel writes no xpathRecord, and a null loadingPanel throws here.
+            // or null loadingPanel writes no xpathRecord.
             if (!string.IsNullOrEmpty(loadingType))
                 data["xpathRecord"] = "//WelriLor/" + loadingType;
-            else if (loadingPanel.Length > 1)
+            else if (loadingPanel?.Length > 1)
                 data["xpathRecord"] = "//WelriLor/" + char.ToLowerInvariant(loadingPanel[0]) + loadingPanel.Substring(1);
             if (IsXslt)
                 data["messageModeCheck"] = bool.TrueString;
