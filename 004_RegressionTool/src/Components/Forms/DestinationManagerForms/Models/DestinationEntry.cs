@@ -175,12 +175,13 @@ namespace RegressionTool.Components.Forms.DestinationManagerForms.Models {
         }
 
         /// <summary>
-        /// Server is not copied here. Subclasses may override this to copy their own fields.
+        /// Server is copied along with the other base fields. Subclasses may override this to copy their own fields.
         /// </summary>
         public virtual void CopyValues(DestinationEntry entry) {
             Type = entry.Type;
             Id = entry.Id;
             UserDescription = entry.UserDescription;
+            Server = entry.Server;
         }
 
         /// <summary>
