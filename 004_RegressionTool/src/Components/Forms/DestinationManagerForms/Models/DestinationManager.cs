@@ -304,7 +304,13 @@ namespace RegressionTool.Components.Forms.DestinationManagerForms.Models {
 
                 // Build document, by default it will point to custom config
                 // so all add/edit/remove operations will be targeted at the custom config
-                return XDocument.Parse(resultConfig);
+                XDocument document = XDocument.Parse(resultConfig);
+                // Elements that came from the base file are marked so they are not written to the custom file
+                int baseCount = XElement.Parse("<root>" + wConfig + "</root>").Elements().Count();
+                foreach (var element in document.Root.Elements().Take(baseCount).ToList()) {
+                    element.AddAnnotation(WCONFIG_PATH);
+                }
+                return document;
             } catch (Exception ex) {
                 throw new Exception("Failed to read configuration file from region. Reasons: " + Environment.NewLine + ex.Message);
             }
@@ -313,7 +319,7 @@ namespace RegressionTool.Components.Forms.DestinationManagerForms.Models {
         public static void WriteConfig(XDocument config) {
             try {
                 // Build final config
-                string resultConfig = string.Join(Environment.NewLine, config.Root.Elements().Select(x => x.ToString()));
+                string resultConfig = string.Join(Environment.NewLine, config.Root.Elements().Where(x => x.Annotation<string>() != WCONFIG_PATH).Select(x => x.ToString()));
 
                 Exception exceptionBuffer = null;
 
