@@ -107,8 +107,8 @@ namespace RegressionTool.Components.Forms.DestinationManagerForms.Models
             else
             {
                 // The path is normalized for the URL. For example, "out\\daily" becomes
-                // "/out/daily". A null Directory throws here.
-                var directory = Directory.Replace("\\", "/");
+                // "/out/daily". A null Directory is treated as empty.
+                var directory = (Directory ?? string.Empty).Replace("\\", "/");
 
                 if (!directory.StartsWith("/"))
                 {
