@@ -70,7 +70,7 @@ namespace RegressionTool.Components.Forms.JIRAForms
             set
             {
                 _Project = value;
-                NotifyPropertyChanged("Project");
+                NotifyPropertyChanged("ProjectKey");
             }
         }
         private RegressionTool.Components.Helpers.JiraComponent _Component;
