@@ -31,7 +31,7 @@ namespace RegressionTool.Components.Forms.ParametersOverrideForms
             ChangeEmptyValuesToDefault();
         }
 
-        IEnumerable<LaunchParameter> _Parameters;
+        IEnumerable<LaunchParameter> _Parameters = new List<LaunchParameter>();
         public IEnumerable<LaunchParameter> Parameters
         {
             get { return _Parameters; }
