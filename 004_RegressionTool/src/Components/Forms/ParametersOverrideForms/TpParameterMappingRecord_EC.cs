@@ -26,8 +26,8 @@ namespace RegressionTool.Components.Forms.ParametersOverrideForms
 
         public int GetHashCode(TpParameterMappingRecord_VM obj)
         {
-            // Unlike Equals, this dereferences TestCase and Parameter without a null check.
-            return obj.TestCase.ID.GetHashCode() ^ obj.Parameter.Name.GetHashCode();
+            // Like Equals, a null TestCase or Parameter is tolerated.
+            return (obj.TestCase?.ID.GetHashCode() ?? 0) ^ (obj.Parameter?.Name.GetHashCode() ?? 0);
         }
     }
 }
