@@ -374,6 +374,19 @@ namespace RegressionTool.Components.Forms.PublishConfigurationsForms.GitManipula
             }
             catch
             {
+                // Try to return to the starting branch; a failure here must not hide the original
+                // exception.
+                if (changeBranch && _Model.Head != startBranch)
+                {
+                    try
+                    {
+                        _Model.Checkout(startBranch);
+                    }
+                    catch
+                    {
+                    }
+                }
+
                 // The stash is restored only if we are back on the starting branch, so it is never
                 // applied onto the target branch after a failed checkout back.
                 if (hadStashedChanges && _Model.Head == startBranch)
