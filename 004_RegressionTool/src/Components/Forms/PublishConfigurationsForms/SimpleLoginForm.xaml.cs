@@ -323,12 +323,18 @@ namespace RegressionTool.Components.Forms.PublishConfigurationsForms
 			// SuccessfulLogin from inside it; detached afterwards so repeated calls don't stack
 			// handlers.
 			SuccessfulLogin += f;
+			Action<JenkinsUser> fj = usr =>
+			{
+				result = true;
+			};
+			SuccessfulLoginJenkins += fj;
 
 			double height = Type == ServerType.Jenkins ? (MinHeight + 83) : (MinHeight + 30);
 
 			this.BuildWindow();
 
 			SuccessfulLogin -= f;
+			SuccessfulLoginJenkins -= fj;
 
 			return result;
 		}
