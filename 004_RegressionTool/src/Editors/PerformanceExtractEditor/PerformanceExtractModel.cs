@@ -149,8 +149,8 @@ namespace RegressionTool.Editors.PerformanceExtractEditor
         public XDocument BuildJMeterDefinition()
         {
             PerformanceTestCase.PerformanceTestCaseModel.GetRegionAddress(out string host, out string port, out string authorization);
-            string restPath = Uri.EscapeUriString("/eagle/v2" + GlobalConfigs.toolbarInfo.Swagger?.GetRESTResourceForFeedType(FeedType) + "?"
-                + string.Join("&", Extract.Parameters.Select(x => x.Key + "=" + x.Value)));
+            string restPath = Uri.EscapeUriString("/eagle/v2" + GlobalConfigs.toolbarInfo.Swagger?.GetRESTResourceForFeedType(FeedType)) + "?"
+                + string.Join("&", Extract.Parameters.Select(x => x.Key + "=" + Uri.EscapeDataString(x.Value ?? string.Empty)));
             string soapPayload = WSWelriLor.GenerateWelriLorRequestText(RequestNamespace, GetRequestParameters(), out string messageId);
             XDocument jmx = Utils.GenerateJMeterPerformanceExtractMultiDefinition(ZenraRel.GetProtocol(), host, port, authorization, restPath, soapPayload, CurrentName, Extract.ConnectTimeout, Extract.ReadTimeout);
             foreach (XElement property in jmx.Descendants("stringProp"))

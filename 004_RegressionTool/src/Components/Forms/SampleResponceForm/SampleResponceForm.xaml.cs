@@ -406,10 +406,10 @@ namespace RegressionTool.Components.Forms.SampleResponceForm
         /// </summary>
         private string GenerateRestRequest()
         {
-            string filters = string.Join("&", _ExtractParameters.Select(filter => filter.Key + "=" + filter.Value));
-            // EscapeUriString escapes spaces and similar characters but leaves & and = alone, so
-            // the query separators survive.
-            return Uri.EscapeUriString($"{"/eagle/v2"}{RestResource}?{filters}");
+            string filters = string.Join("&", _ExtractParameters.Select(filter => filter.Key + "=" + Uri.EscapeDataString(filter.Value ?? string.Empty)));
+            // Each value is escaped on its own, so & and = inside a value cannot split the query.
+            // EscapeUriString is applied to the path only.
+            return Uri.EscapeUriString($"{"/eagle/v2"}{RestResource}") + "?" + filters;
         }
 
         /// <summary>
