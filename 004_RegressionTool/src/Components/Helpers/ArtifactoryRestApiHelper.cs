@@ -51,7 +51,11 @@ namespace RegressionTool.Components.Helpers
                     cookies, null,
                     ct);
                 if (result != null && result.StatusCode != HttpStatusCode.OK)
-                    throw new Exception(result.StatusCode.ToString());
+                {
+                    var status = result.StatusCode;
+                    result.Close();
+                    throw new Exception(status.ToString());
+                }
                 return result;
             }
             catch (Exception e)
