@@ -274,7 +274,7 @@ namespace RegressionTool.Components.Helpers
         public static Dictionary<string, string> GetListOfIssuesWithEpic(string url, string auth, CookieContainer cookies, IEnumerable<string> issueIds)
         {
             var issuesList = new Dictionary<string, string>();
-            var issueIdString = string.Join("+OR+", issueIds);
+            var issueIdString = string.Join("+OR+key=", issueIds);
             string requestUrl = $"key={issueIdString}&fields=key,customfield_10004&maxResults=-1";
             string finalParametersString = "";
 
