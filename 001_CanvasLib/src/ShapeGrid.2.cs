@@ -193,10 +193,10 @@ namespace CanvasLib
     private string GetWSData(string data)
     {
       int i = data.LastIndexOf("<eisdata>");
-      if (i > 0)
+      if (i >= 0)
       {
         // Skipping Length + 2 steps past both "<" and ">" of the opening tag. Only the last
-        // eisdata block is decoded, and a tag at position 0 leaves the data returned as is.
+        // eisdata block is decoded; without one the data is returned as is.
         string str = data.Substring(i + "eisdata".Length + 2);
         str = Utils.CDATADecode(str.Substring(0, str.IndexOf("</eisdata>")));
         return str;

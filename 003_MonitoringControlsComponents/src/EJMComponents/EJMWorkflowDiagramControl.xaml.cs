@@ -427,12 +427,12 @@ namespace MonitoringControls.Components.EJMComponents
         return "";
       else
       {
-        // LastIndexOf takes the final data tag. The test is > 0, so a tag at the very start of the
-        // string returns the data unchanged. For "<r><eisdata>abc</eisdata></r>", the start is 3,
+        // LastIndexOf takes the final data tag; without one the data is returned unchanged. A tag at
+        // the very start is found too. For "<r><eisdata>abc</eisdata></r>", the start is 3,
         // the substring begins at 3 + 7 + 2 = 12, and the cut before the closing tag leaves "abc"
         // for CDATA decoding.
         var eisdata_start = data.LastIndexOf("<" + dataTag + ">");
-        if (eisdata_start > 0)
+        if (eisdata_start >= 0)
         {
           var interest = data.Substring(eisdata_start + dataTag.Length + 2);
           interest = Utils.CDATADecode(interest.Substring(0, interest.IndexOf("</" + dataTag + ">")));

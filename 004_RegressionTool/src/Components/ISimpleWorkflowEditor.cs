@@ -235,7 +235,7 @@ namespace RegressionTool.Components
 
             // LastIndexOf means the last opening tag wins when more than one is present.
             int dataLocation = data.LastIndexOf("<" + dataTag + ">");
-            if (dataLocation > 0)
+            if (dataLocation >= 0)
             {
                 // Skips the "<" and ">" around the tag, which is why 2 is added. For "eisdata" (7
                 // characters), the text starts 9 characters after the match.

@@ -85,7 +85,7 @@ namespace SolmeNex.Forms.Export
         {
             if (string.IsNullOrEmpty(dataTag)) return "";
             int start = data.LastIndexOf("<" + dataTag + ">");
-            if (start <= 0) return data;
+            if (start < 0) return data;
             string rest = data.Substring(start + dataTag.Length + 2);
             return Utils.CDATADecode(rest.Substring(0, rest.IndexOf("</" + dataTag + ">")));
         }
