@@ -305,10 +305,9 @@ namespace RegressionTool.Components.JIRAJenkinsDashboard
         /// <returns>List of all builds in the Jenkins server for the selected job.</returns>
         public List<string> GetAvailableBuilds()
         {
-            // The job path is resolved against the server root, so any path part of Server is
-            // dropped. GetAvailableBuilds in GetBuildTestStatuses uses string concatenation
-            // instead and keeps it.
-            HttpWebRequest httpRequest = (HttpWebRequest) WebRequest.Create(new Uri(new Uri(CurrentUser.Server), $"/job/{CurrentJob}/api/json"));
+            // The job path is appended to Server by string concatenation, as in
+            // GetBuildTestStatuses, so any path part of Server is kept.
+            HttpWebRequest httpRequest = (HttpWebRequest) WebRequest.Create(new Uri($"{CurrentUser.Server}/job/{CurrentJob}/api/json"));
             httpRequest.Headers["Authorization"] = CurrentUser.Authorization;
 
             HttpWebResponse httpResponse = (HttpWebResponse) httpRequest.GetResponse();
