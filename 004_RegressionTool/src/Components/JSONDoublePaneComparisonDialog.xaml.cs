@@ -105,6 +105,38 @@ namespace RegressionTool.Components
                                              .Select(xPathPart => string.IsNullOrEmpty(xPathPart) ? xPathPart : xPathPart.Substring(0, xPathPart.LastIndexOf('['))));
             }
 
+            /// <summary>
+            /// Orders paths segment by segment, comparing names first and then the "[n]" index as a
+            /// number, so "[2]" comes before "[10]". A path sorts before its descendants.
+            /// </summary>
+            private static int compareXPaths(string left, string right) {
+                var leftDirs = left.Split('/');
+                var rightDirs = right.Split('/');
+                for (var i = 0; i < leftDirs.Length && i < rightDirs.Length; i++) {
+                    var leftBracket = leftDirs[i].LastIndexOf('[');
+                    var rightBracket = rightDirs[i].LastIndexOf('[');
+                    long leftIndex, rightIndex;
+                    int result;
+                    if (leftBracket >= 0 && rightBracket >= 0 &&
+                        long.TryParse(leftDirs[i].Substring(leftBracket + 1).TrimEnd(']'), out leftIndex) &&
+                        long.TryParse(rightDirs[i].Substring(rightBracket + 1).TrimEnd(']'), out rightIndex)) {
+                        result = string.Compare(leftDirs[i].Substring(0, leftBracket), rightDirs[i].Substring(0, rightBracket));
+                        if (result == 0) {
+                            result = leftIndex.CompareTo(rightIndex);
+                        }
+                    } else {
+                        result = string.Compare(leftDirs[i], rightDirs[i]);
+                    }
+                    if (result == 0) {
+                        result = string.CompareOrdinal(leftDirs[i], rightDirs[i]);
+                    }
+                    if (result != 0) {
+                        return result;
+                    }
+                }
+                return leftDirs.Length.CompareTo(rightDirs.Length);
+            }
+
             public enum ElementType {
                 ARRAY, OBJECT, LITERAL
             }
@@ -211,7 +243,7 @@ namespace RegressionTool.Components
                 // order.
                 var xPathsLeft = leftRootRecord.Keys.Where(leftXPath => !rightRootRecord.Keys.Any(rightXPath => leftXPath != rightXPath && rightXPath.StartsWith(leftXPath)));
                 var xPathsRight = rightRootRecord.Keys.Where(rightXPath => !leftRootRecord.Keys.Any(leftXPath => leftXPath != rightXPath && leftXPath.StartsWith(rightXPath)));
-                var xPaths = new SortedSet<string>(xPathsLeft.Union(xPathsRight));
+                var xPaths = new SortedSet<string>(xPathsLeft.Union(xPathsRight), Comparer<string>.Create(compareXPaths));
 
                 var elementTypesByPaths = new Dictionary<string, ElementType>();
                 // Derives each container's type from the names of its children. Any child named
@@ -1036,7 +1068,7 @@ namespace RegressionTool.Components
                 // Otherwise it starts from the original box.
                 var contentBox = items[i].ReportingContentBox?.SelectionLength == 0 ? j == 0 ? items[i].OriginalContentBox : items[i].ReportingContentBox : items[i].ReportingContentBox;
 
-                var content = item.ReportingContentBox?.SelectionLength == 0 ? j == 0 ? item.OriginalContentText.ToLower() : item.ReportingContentText.ToLower() : item.ReportingContentText.ToLower();
+                var content = (item.ReportingContentBox?.SelectionLength ?? 0) == 0 ? j == 0 ? item.OriginalContentText.ToLower() : item.ReportingContentText.ToLower() : item.ReportingContentText.ToLower();
                 if (item.ReportingContentBox != null &&
                     item.ReportingContentBox.SelectionLength != 0) {
                     j = 1;
@@ -1067,9 +1099,9 @@ namespace RegressionTool.Components
                         // - 3 = 5.
                         requiredIndex = isForwardDirection ? requiredIndex : contentLength - requiredIndex - textToSearch.Length;
                         contentBox.Select(requiredIndex, textToSearch.Length);
-
-                        return;
                     }
+
+                    return;
                 } else {
                     if (contentBox != null) {
                         // Clears a stale selection so the next pass through this row starts from

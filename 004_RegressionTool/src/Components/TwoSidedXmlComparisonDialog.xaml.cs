@@ -1413,10 +1413,10 @@ namespace RegressionTool.Components
                     ListItem curItem = curItems[i];
 
                     // ReportingContentBox is null until its row's template is created. With a
-                    // virtualised list, off-screen rows can have null boxes, and a hit there only
-                    // selects the row.
+                    // virtualised list, off-screen rows can have null boxes; both texts are still
+                    // searched, and a hit there selects the row and ends the search.
                     TextBox textBox = (curItem.ReportingContentBox?.SelectionLength == 0) ? (j == 0 ? curItem.OriginalContentBox : curItem.ReportingContentBox) : curItem.ReportingContentBox;
-                    string currentStr = (curItem.ReportingContentBox?.SelectionLength == 0) ? (j == 0 ? curItem.OriginalContentText.ToLower() : curItem.ReportingContentText.ToLower()) :curItem.ReportingContentText.ToLower();
+                    string currentStr = ((curItem.ReportingContentBox?.SelectionLength ?? 0) == 0) ? (j == 0 ? curItem.OriginalContentText.ToLower() : curItem.ReportingContentText.ToLower()) :curItem.ReportingContentText.ToLower();
                     if (curItem.ReportingContentBox != null && curItem.ReportingContentBox.SelectionLength != 0)
                         j = 1;
                     currentStr = isForwardDirection ? currentStr : new string(currentStr.Reverse().ToArray());
@@ -1446,8 +1446,8 @@ namespace RegressionTool.Components
                             // the selection starts at 10 - 2 - 3 = 5.
                             foundIndex = isForwardDirection ? foundIndex : strLen - foundIndex - textToSearch.Length;
                             textBox.Select(foundIndex, textToSearch.Length);
-                            return;
                         }
+                        return;
                     }
                     else
                     {
