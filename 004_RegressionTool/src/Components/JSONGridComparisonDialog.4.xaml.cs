@@ -287,6 +287,7 @@ namespace RegressionTool.Components
         private void Hyperlink_Click_Metrics(object sender, RoutedEventArgs e)
         {
             int? linkedRecordNumber;
+            int? linkedRightRecordNumber = null;
             Hyperlink hyperLink = sender as Hyperlink;
             if (hyperLink == null)
             {
@@ -316,6 +317,7 @@ namespace RegressionTool.Components
                     if (filteredLeftRecordIDs.Contains(leftRecordId)) //check if record is visible
                     {
                         linkedRecordNumber = leftRecordId;
+                        linkedRightRecordNumber = resordId;
                         break;
                     }
                 }
@@ -363,10 +365,10 @@ namespace RegressionTool.Components
                 return;
             }
             this.ComparisonResult.IsChecked = true;
-            // RightRecordNumber is 1-based, while linkedRecordNumber is a 0-based left record id.
-            var matchedRow = (dc.DataGridMultiRowModel.ListItems.Where(x => x.RightRecordNumber == linkedRecordNumber + 1)).FirstOrDefault();
+            // RightRecordNumber is 1-based, while linkedRightRecordNumber is a 0-based right record id.
+            var matchedRow = (dc.DataGridMultiRowModel.ListItems.Where(x => x.RightRecordNumber == linkedRightRecordNumber + 1)).FirstOrDefault();
             paramsDataGrid.parametersDataGrid.ScrollIntoView(matchedRow, targetColumn);
-            paramsDataGrid.parametersDataGrid.ScrollIntoView(this.paramsDataGrid.parametersDataGrid.Items[0], paramsDataGrid.GetDataGridColumnByHeaderItemFirst(headerItem));
+            paramsDataGrid.parametersDataGrid.ScrollIntoView(matchedRow, paramsDataGrid.GetDataGridColumnByHeaderItemFirst(headerItem));
         }
 
         private void OpenSingleRow(ListItem clickedItem)

@@ -93,6 +93,7 @@ namespace RegressionTool.Components
 
             DataGridColumn column = null;
             int? leftRecordNumber = null;
+            int? rightRecordNumber = null;
             System.Action displayWarning = () =>
             {
 
@@ -118,6 +119,7 @@ namespace RegressionTool.Components
                     if (filteredLeftRecordIDs.Contains(leftRecordID))
                     {
                         leftRecordNumber = leftRecordID;
+                        rightRecordNumber = rightRecordId;
                         break;
                     }
                 }
@@ -172,11 +174,8 @@ namespace RegressionTool.Components
                 }else
                 {
                     ComparisonResult.IsChecked = true;
-                    // The record number is raised by one before the lookup because list items keep
-                    // RightRecordNumber one higher than the record IDs stored in the mapping.
-                    leftRecordNumber++;
-
-                    ListItem matchedListItem = dc.DataGridMultiRowModel.ListItems.Where(x => x.RightRecordNumber == leftRecordNumber).FirstOrDefault();
+                    // List items keep RightRecordNumber one higher than the right record ID.
+                    ListItem matchedListItem = dc.DataGridMultiRowModel.ListItems.Where(x => x.RightRecordNumber == rightRecordNumber + 1).FirstOrDefault();
 
                     // Scrolling to the first column of this header on the top row first brings the
                     // whole column group into view, and the second scroll then moves to the
