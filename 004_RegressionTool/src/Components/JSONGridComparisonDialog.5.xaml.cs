@@ -812,7 +812,7 @@ namespace RegressionTool.Components {
 							consolidatedRowAttributes.Add(new OpenXmlAttribute("r", null, rowId.ToString()));
 							writer.WriteStartElement(new Row(), consolidatedRowAttributes);
 
-							string[] cellValues1 = new string[] { tempDataWithoutMismatch.ColumnHeader, tempDataWithoutMismatch.Match.ToString(), tempDataWithoutMismatch.MatchWithTolerance.ToString(), tempDataWithoutMismatch.Unmatched.ToString(), tempDataWithoutMismatch.Total.ToString(), tempDataWithoutMismatch.PercentMatched.ToString() };
+							string[] cellValues1 = new string[] { tempDataWithoutMismatch.ColumnHeader, tempDataWithoutMismatch.Match.ToString(), tempDataWithoutMismatch.MatchPrecisionDiff.ToString(), tempDataWithoutMismatch.MatchWithTolerance.ToString(), tempDataWithoutMismatch.MatchWithTolerancePrecisionDiff.ToString(), tempDataWithoutMismatch.Unmatched.ToString(), tempDataWithoutMismatch.Total.ToString(), tempDataWithoutMismatch.PercentMatched.ToString() };
 							for ( int i = 1; i <= cellValues1.Length; i++ ) {
 								List<OpenXmlAttribute> attributes = new List<OpenXmlAttribute>();
 
