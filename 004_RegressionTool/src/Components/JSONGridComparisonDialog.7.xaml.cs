@@ -46,12 +46,11 @@ namespace RegressionTool.Components
 
                 if (record.RowType != rowTypeOfIdentifier)
                 {
-                    // The row header text names the row in the mismatch warning. This assumes the
-                    // row container has been generated, which may not hold for virtualized rows
-                    // that are off screen.
+                    // The row header text names the row in the mismatch warning. Virtualized rows
+                    // that are off screen have no container, so their display index is used.
                     rowIdentifiersWithTypeMismatch.Add(
-                        (dataGridView.ItemContainerGenerator.ContainerFromItem(record) as DataGridRow).Header
-                            .ToString());
+                        (dataGridView.ItemContainerGenerator.ContainerFromItem(record) as DataGridRow)?.Header
+                            ?.ToString() ?? record.DisplayIndex.ToString());
                     continue;
                 }
 

@@ -274,7 +274,7 @@ namespace RegressionTool.Components.View
                 }
                 if (anItem.RowType != TypeOfRow)
                 {
-                    sameRowTypeNames.Add(((DataGridRow)parametersDataGrid.ItemContainerGenerator.ContainerFromItem(anItem)).Header.ToString());
+                    sameRowTypeNames.Add(((DataGridRow)parametersDataGrid.ItemContainerGenerator.ContainerFromItem(anItem))?.Header?.ToString() ?? anItem.DisplayIndex.ToString());
                     continue;
                 }
 
@@ -968,7 +968,7 @@ namespace RegressionTool.Components.View
                     {
                         continue;
                     }
-                    string outStr = ((DataGridRow)dg.ItemContainerGenerator.ContainerFromItem(item)).Header.ToString();
+                    string outStr = ((DataGridRow)dg.ItemContainerGenerator.ContainerFromItem(item))?.Header?.ToString() ?? (item as ComparisonDialogHelper.ListItem).DisplayIndex.ToString();
                     // The source row is never listed as its own target.
                     if (outStr != (NumberOfRowToBeCopied + 1).ToString())
                     {
