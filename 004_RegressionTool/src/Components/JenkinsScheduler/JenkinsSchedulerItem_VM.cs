@@ -327,7 +327,7 @@ namespace RegressionTool.Components.JenkinsScheduler
                     // then. Both comparisons ignore case.
                     if (AvailableRegions == null)
                     {
-                        isSelected = Regions.Any(x => x.Equals(item.Name, StringComparison.OrdinalIgnoreCase));
+                        isSelected = Regions != null && Regions.Any(x => x.Equals(item.Name, StringComparison.OrdinalIgnoreCase));
                     }
                     else
                     {
