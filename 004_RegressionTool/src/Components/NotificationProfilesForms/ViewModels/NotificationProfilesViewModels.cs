@@ -369,6 +369,8 @@ namespace RegressionTool.Components.NotificationProfilesForms.ViewModels
             GlobalConfigs.toolbarInfo.Details.DestinationManager_Changed += (manager) =>
             {
                 AvailableDestinations = manager.Entries.OrderBy(x => x.Description);
+                if (Destination == null && !string.IsNullOrEmpty(Model.DestinationId))
+                    Destination = AvailableDestinations?.FirstOrDefault(x => x.Id == Model.DestinationId);
             };
 
             // A stored DestinationId is turned back into a Destination only when it matches an
