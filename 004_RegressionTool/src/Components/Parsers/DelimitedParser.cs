@@ -308,9 +308,8 @@ namespace RegressionTool.Components.Parsers
                         {
                             break;
                         }
-                        // Trims the last chunk so no bytes past endPosition are written; with an
-                        // end of 0 the whole read is kept.
-                        long writeLength = endPosition > 0 && readBytes + readLength > endPosition - startPosition
+                        // Trims the last chunk so no bytes past endPosition are written.
+                        long writeLength = readBytes + readLength > endPosition - startPosition
                                             ? endPosition - startPosition - readBytes
                                             : readLength;
                         ms.Write(readBuffer, 0, (int)writeLength);
