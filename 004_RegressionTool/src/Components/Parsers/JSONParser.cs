@@ -628,7 +628,7 @@ namespace RegressionTool.Components.Parsers
                     if (recordFound)
                     {
                         // We found whole record
-                        recordsInfo.Add(dataRecordsCounter, new JSONDataRecordInfo(initialPosition - 1, initialPosition + readBytes));
+                        recordsInfo.Add(dataRecordsCounter, new JSONDataRecordInfo(isSimpleValue ? initialPosition - currentToken.TokenByteLength : initialPosition - 1, initialPosition + readBytes));
                         dataRecordsCounter++;
                     }
                 }
