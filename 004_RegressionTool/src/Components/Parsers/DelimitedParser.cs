@@ -172,8 +172,8 @@ namespace RegressionTool.Components.Parsers
                 else
                 {
                     fieldStart = false;
-                    // Partial matching of a multi-character separator resets to 0 on a mismatch
-                    // without re-checking the byte against the first separator character.
+                    // A mismatch after a partial match of a multi-character separator falls back
+                    // to the longest matched prefix that the byte still extends.
                     if (c == columnSeparator[columnSeparatorPosition])
                     {
                         columnSeparatorPosition++;
@@ -185,7 +185,7 @@ namespace RegressionTool.Components.Parsers
                     }
                     else
                     {
-                        columnSeparatorPosition = 0;
+                        columnSeparatorPosition = fallbackPosition(columnSeparator, columnSeparatorPosition, c);
                     }
                     if (c == recordSeparator[recordSeparatorPosition])
                     {
@@ -199,13 +199,30 @@ namespace RegressionTool.Components.Parsers
                     }
                     else
                     {
-                        recordSeparatorPosition = 0;
+                        recordSeparatorPosition = fallbackPosition(recordSeparator, recordSeparatorPosition, c);
                     }
                     currentBufferPosition++;
                     readBytes++;
                 }
             }
             return new DelimitedRecordState(readBytes, isEOF);
+        }
+
+        /// <summary>
+        /// The new partial match length when c does not continue the first matched characters of
+        /// separator: the longest matched suffix that is also a prefix and that c extends, so
+        /// "\r\r\n" still ends with the separator "\r\n".
+        /// </summary>
+        private static int fallbackPosition(char[] separator, int matched, char c)
+        {
+            for (int k = matched - 1; k >= 0; k--)
+            {
+                if (separator[k] == c && new string(separator, 0, k) == new string(separator, matched - k, k))
+                {
+                    return k + 1;
+                }
+            }
+            return 0;
         }
         #endregion
 
@@ -397,7 +414,7 @@ namespace RegressionTool.Components.Parsers
                     }
                     else
                     {
-                        columnSeparatorPosition = 0;
+                        columnSeparatorPosition = fallbackPosition(columnSeparator, columnSeparatorPosition, c);
                     }
                     position++;
                 }

@@ -117,9 +117,9 @@ namespace RegressionTool.Components.Parsers
 
         /// <summary>
         /// Consumes bytes up to the last character of the sequence, but not including it. The
-        /// returned count therefore stops one byte short of the end of the match. A mismatch resets
-        /// the match without re-checking the current byte, so overlapping prefixes such as "aab"
-        /// searched for "ab" still match, but "aab" searched for "aab" after "aaab" can be missed.
+        /// returned count therefore stops one byte short of the end of the match. A mismatch falls
+        /// back to the longest matched prefix that can still begin the sequence and re-checks the
+        /// current byte, so a sequence such as "aab" is found inside "aaab".
         /// </summary>
         private long readToNextCharacterSequence(Stream stream, char[] characterSequence)
         {
@@ -140,14 +140,34 @@ namespace RegressionTool.Components.Parsers
                     currentBufferPosition++;
                     readBytes++;
                 }
+                else if (characterSequenceIndex > 0)
+                {
+                    characterSequenceIndex = longestBorder(characterSequence, characterSequenceIndex);
+                }
                 else
                 {
-                    characterSequenceIndex = 0;
                     currentBufferPosition++;
                     readBytes++;
                 }
             }
             return readBytes;
+        }
+
+        private static int longestBorder(char[] sequence, int length)
+        {
+            for (int border = length - 1; border > 0; border--)
+            {
+                bool matches = true;
+                for (int i = 0; i < border && matches; i++)
+                {
+                    matches = sequence[i] == sequence[length - border + i];
+                }
+                if (matches)
+                {
+                    return border;
+                }
+            }
+            return 0;
         }
 
 
@@ -257,9 +277,8 @@ namespace RegressionTool.Components.Parsers
                             break;
                         }
                         // The last block is trimmed so the copy stops exactly at endPosition. An
-                        // empty record has zero length, but it still copies one whole buffer read
-                        // when its endPosition is above 0.
-                        long bytesToWrite = (endingPosition > 0) && (readBytes + bytesInBuffer > endingPosition - readingPosition) ? endingPosition - readingPosition - readBytes : bytesInBuffer;
+                        // empty record has zero length and copies nothing.
+                        long bytesToWrite = (readBytes + bytesInBuffer > endingPosition - readingPosition) ? endingPosition - readingPosition - readBytes : bytesInBuffer;
                         ms.Write(buffer, 0, (int)bytesToWrite);
                         readBytes += bytesInBuffer;
                         if (readBytes >= endingPosition - readingPosition)
