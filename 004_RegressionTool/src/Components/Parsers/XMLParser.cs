@@ -119,20 +119,44 @@ namespace RegressionTool.Components.Parsers
                 }
                 else
                 {
-                    // A mismatch restarts the match but consumes the current character rather than
-                    // retrying it as a new first character, so overlapping prefixes can be missed.
-                    // For example, "--->" is not matched by "-->" starting at the first '-'.
+                    // A mismatch after a partial match falls back to the longest matched prefix
+                    // that is also a suffix of what was matched, and the current character is
+                    // retried. With no partial match the current character is consumed.
+                    if (characterIndex > 0)
+                    {
+                        characterIndex = fallbackIndex(characterSequence, characterIndex);
+                        continue;
+                    }
                     characterIndex = 0;
                     char currentChar = currentBuffer[currentBufferPosition];
                     currentBufferPosition++;
                     // Offsets are counted in UTF-8 bytes so that they can later be used with
                     // FileStream.Seek. A character outside the BMP arrives as two surrogate chars,
-                    // and each is counted on its own here.
-                    readCharacters += Encoding.UTF8.GetByteCount(new char[] { currentChar });
+                    // and each half is counted as 2 bytes here.
+                    readCharacters += char.IsSurrogate(currentChar) ? 2 : Encoding.UTF8.GetByteCount(new char[] { currentChar });
                 }
             }
             while (true);
             return readCharacters;
+        }
+
+        private static int fallbackIndex(char[] sequence, int matched)
+        {
+            for (int k = matched - 1; k > 0; k--)
+            {
+                bool isMatch = true;
+                for (int j = 0; j < k; j++)
+                {
+                    if (sequence[j] != sequence[matched - k + j])
+                    {
+                        isMatch = false;
+                        break;
+                    }
+                }
+                if (isMatch)
+                    return k;
+            }
+            return 0;
         }
 
         /// <summary>
@@ -216,7 +240,7 @@ namespace RegressionTool.Components.Parsers
                 readCharacters += readToNextCharacter(sr, false, false);
                 char currentChar = currentBuffer[currentBufferPosition];
                 currentBufferPosition++;
-                readCharacters += Encoding.UTF8.GetByteCount(new char[] { currentChar });
+                readCharacters += char.IsSurrogate(currentChar) ? 2 : Encoding.UTF8.GetByteCount(new char[] { currentChar });
                 // A '/' directly followed by '>' is a self-closing tag, reported as CLOSE. The
                 // OPEN event for that element was returned earlier when its name was read, and the
                 // scan resumes inside its attributes.
@@ -335,6 +359,12 @@ namespace RegressionTool.Components.Parsers
             using (FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.Read))
             using (StreamReader sr = new StreamReader(fs))
             {
+                byte[] bom = new byte[3];
+                if (fs.Read(bom, 0, bom.Length) == 3 && bom[0] == 0xEF && bom[1] == 0xBB && bom[2] == 0xBF)
+                {
+                    fileIndex = 3;
+                }
+                fs.Seek(0, SeekOrigin.Begin);
                 do
                 {
                     try
