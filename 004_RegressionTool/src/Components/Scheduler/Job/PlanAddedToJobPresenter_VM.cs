@@ -2,6 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Linq;
 using System.Collections.ObjectModel;
+using System.Collections.Specialized;
 using System.Collections.Generic;
 using System.IO;
 using Newtonsoft.Json.Linq;
@@ -21,6 +22,8 @@ namespace RegressionTool.Components.Scheduler.Job
 		public PlanAddedToJobPresenter_VM() : this(new PlanAddedToJobPresenter()) { }
 
 		ObservableCollection<PlanAddedToJob_VM> _AvailableRecords = null;
+		INotifyCollectionChanged _recordsSource = null;
+		NotifyCollectionChangedEventHandler _recordsHandler = null;
 
 		public PlanAddedToJobPresenter_VM(PlanAddedToJobPresenter model)
 		{
@@ -56,17 +59,19 @@ namespace RegressionTool.Components.Scheduler.Job
 		public void UpdateRecords()
 		{
 			AvailableRecords = new ObservableCollection<PlanAddedToJob_VM>(Model.AvailableRecords.Select(x => BuildRecord(x)));
-			// Each call subscribes another handler to the model collection without removing the
-			// old one, so after N rebuilds one added item produces N additions. Only single-item
-			// adds and removes are mirrored; a Reset or a multi-item change leaves this list out
-			// of step until the next rebuild.
-			Model.AvailableRecords.CollectionChanged += (s, a) =>
+			// Each call removes the previous handler before subscribing a new one to the model
+			// collection. Only single-item adds and removes are mirrored; a Reset or a multi-item
+			// change leaves this list out of step until the next rebuild.
+			if (_recordsSource != null) _recordsSource.CollectionChanged -= _recordsHandler;
+			_recordsSource = Model.AvailableRecords;
+			_recordsHandler = (s, a) =>
 			{
 				if(a.NewItems?.Count == 1) { var r = BuildRecord(a.NewItems[0] as PlanAddedToJobRecord); AvailableRecords.Add(r); }
 				// First throws if no wrapper holds that model record, so a removal can only be
 				// mirrored if the record was added through this list.
 				if(a.OldItems?.Count == 1) AvailableRecords.Remove(AvailableRecords.First(x => x.Model == a.OldItems[0]));
 			};
+			_recordsSource.CollectionChanged += _recordsHandler;
 		}
 
 		PlanAddedToJob_VM BuildRecord(PlanAddedToJobRecord record)
