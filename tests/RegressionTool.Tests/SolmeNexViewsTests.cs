@@ -75,6 +75,19 @@ namespace RegressionTool.Tests
         }
 
         [Fact]
+        public void ParseFromDataStringsMergesAPackageThisBuilderWrote()
+        {
+            var first = new PackageBuilder("Main_Package", false);
+            first.ParseFromDataStrings(new System.Collections.Generic.Dictionary<string, string> { { "a.pkg", "<package name='a'><rules><rule>r1</rule></rules></package>" } }, false);
+            var again = new PackageBuilder("Top", false);
+            again.ParseFromDataStrings(new System.Collections.Generic.Dictionary<string, string> { { "Main_Package.pkg", first.package.ToString() } }, false);
+
+            Assert.NotNull(again.package);
+            Assert.Equal(new[] { "r1" }, again.package.Root.Element("rules").Elements("rule").Select(r => r.Value));
+            Assert.Contains("a", again.package.Root.Descendants("package").Select(p => p.Value));
+        }
+
+        [Fact]
         public void Packages2CSVWritesOneRowAPackageInParameterOrder()
         {
             string csv = PackageBuilder.Packages2CSV(new[]
