@@ -261,5 +261,19 @@ namespace RegressionTool.Tests
             Assert.Equal("B", repeated.workflow);
             Assert.Null(repeated.correlationid);
         }
+
+        [Fact]
+        public void FiltrableCollection_RemoveAtAndInsertUnderAFilter_KeepOriginAndTheVisibleListInStep()
+        {
+            var items = new MonitoringControls.Components.EJMComponents.TreeViewItemViewModel.FiltrableObservableCollection<string>(new[] { "a1", "b1", "a2", "b2" });
+            items.Filter = o => ((string)o).StartsWith("b");
+
+            items.RemoveAt(0);
+            items.Insert(2, "b3");
+            Assert.Equal(new[] { "b3", "b2" }, items);
+
+            items.ClearFilter();
+            Assert.Equal(new[] { "a1", "a2", "b3", "b2" }, items);
+        }
     }
 }
