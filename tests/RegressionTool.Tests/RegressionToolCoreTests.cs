@@ -175,6 +175,25 @@ namespace RegressionTool.Tests
                 merged.CurrentCommentsLibrary.ToString());
         }
 
+        // Left numbers "a" 1 and "b" 2, right numbers them the other way round: the IDs form a
+        // cycle, and each comment must still read its own text from the merged library.
+        [Fact]
+        public void MismatchesProfile_Merge_KeepsEachCommentWhenTheRightNumberingSwapsTheLeftOne()
+        {
+            Func<string, string, MismatchesProfileParser.MismatchesProfile> parse = (first, second) =>
+            {
+                var parser = new MismatchesProfileParser();
+                parser.Parse(";tc1\r\n" + CellLine.Replace("COMMENT", first) + "\r\n" +
+                    CellLine.Replace("\"7\"", "\"8\"").Replace("COMMENT", second) + "\r\n", null, null);
+                return parser.Profile;
+            };
+
+            var merged = MismatchesProfileParser.MismatchesProfile.MergeProfiles(parse("a", "b"), parse("b", "a"), true, null);
+
+            Assert.Equal(new[] { "a", "b" }, merged.ProfileEntries.Values.SelectMany(x => x.Comments.Values)
+                .Select(x => x.CurrentCommentMessage).OrderBy(x => x));
+        }
+
         private static System.Xml.XmlElement Xml(string text)
         {
             var doc = new System.Xml.XmlDocument();
