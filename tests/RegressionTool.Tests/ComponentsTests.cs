@@ -235,6 +235,38 @@ namespace RegressionTool.Tests
             Assert.Equal("true", second["sub[0]/v[0]"]);
         }
 
+        [Fact]
+        public void DelimitedParser_KeepsAnEmptyFirstRecordAndFindsASeparatorAfterACarriageReturn()
+        {
+            var parser = new DelimitedParser(WriteTempFile("\r\na,b\r\r\nc,d"), "\r\n", ",");
+            parser.CreateRecordsMarkup();
+
+            Assert.Equal(3, parser.RecordCount);
+            Assert.Equal(new[] { "" }, parser.GetRecord(0));
+            Assert.Equal(new[] { "c", "d" }, parser.GetRecord(2));
+        }
+
+        [Fact]
+        public void TagvalueParser_KeepsAnEmptyFirstRecordAndFindsASeparatorAfterACarriageReturn()
+        {
+            var parser = new TagvalueParser(WriteTempFile("\r\nid=1\r\r\nid=2"), "\r\n", "|", "=");
+            parser.CreateRecordsMarkup();
+
+            Assert.Equal(3, parser.RecordCount);
+            Assert.Empty(parser.GetRecord(0));
+            Assert.Equal("2", parser.GetRecord(2)["id"]);
+        }
+
+        [Fact]
+        public void JSONParser_GivesScalarRecordsWhole()
+        {
+            var parser = new JSONParser(WriteTempFile("{\"items\":[\"abc\",42]}"), "/items/");
+            parser.CreatePagesMarkup();
+
+            Assert.Equal("abc", parser.GetParsedRecord(0)[""]);
+            Assert.Equal("42", parser.GetParsedRecord(1)[""]);
+        }
+
         [Theory]
         [InlineData("", "https://g/r/src/dev/a/b/estar/tpe/dynamic/msgcenter/auto_tester/testcaseinfo/TC1.cfg")]
         [InlineData("release", "https://g/r/src/release/a/b/estar/tpe/dynamic/msgcenter/auto_tester/testcaseinfo/TC1.cfg")]
