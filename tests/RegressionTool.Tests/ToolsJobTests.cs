@@ -4,6 +4,8 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using Newtonsoft.Json.Linq;
+using RegressionTool.Components.Forms.DestinationManagerForms.Models;
+using RegressionTool.Components.Forms.DestinationManagerForms.ViewModels;
 using RegressionTool.Components.Helpers;
 using RegressionTool.Components.JenkinsScheduler;
 using RegressionTool.Components.NotificationProfilesForms.Models;
@@ -60,6 +62,20 @@ namespace RegressionTool.Tests
 
             Assert.Equal("ALL", (string)entry.BuildjObj()["mode"]);
             Assert.Equal("ALWAYS", (string)entry.BuildjObj()["condition"]);
+        }
+
+        [Fact]
+        public void Destination_NewEntryTurnedToFtpKeepsTheServerTypedAndNeedsNoDirectory()
+        {
+            // Add starts every destination as an email entry; the user picks FTP and leaves the directory blank.
+            var vm = new DestinationEntry_VM(new EmailDestinationEntry()) { Type = DestinationType.FTP, UserDescription = "Reports", Server = "host" };
+            vm.FtpEntry.Model.User = "admin";
+            vm.GetPassword += () => "secret";
+
+            var entry = vm.GetModel();
+
+            Assert.Equal("", entry.IsValid());
+            Assert.Equal("Reports (ftp://admin@host/)", entry.Description);
         }
 
         [Fact]
