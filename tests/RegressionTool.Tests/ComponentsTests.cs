@@ -267,6 +267,21 @@ namespace RegressionTool.Tests
             Assert.Equal("42", parser.GetParsedRecord(1)[""]);
         }
 
+        [Fact]
+        public void XMLParser_GivesRecordsWholeFromAFileWithAByteOrderMark()
+        {
+            string path = WriteTempFile("");
+            File.WriteAllText(path, "<records><record><a>\U0001F600<![CDATA[x]]]></a></record><record><a>2</a></record></records>", new UTF8Encoding(true));
+            // XMLParser is internal to the program's assembly.
+            var type = typeof(DelimitedParser).Assembly.GetType("RegressionTool.Components.Parsers.XMLParser");
+            var parser = Activator.CreateInstance(type, path, "record", false);
+            type.GetMethod("CreatePagesMarkup").Invoke(parser, null);
+
+            Assert.Equal(2, type.GetProperty("RecordCount").GetValue(parser));
+            Assert.Equal("<record><a>\U0001F600<![CDATA[x]]]></a></record>", type.GetMethod("GetRecordContent").Invoke(parser, new object[] { 0 }));
+            Assert.Equal("<record><a>2</a></record>", type.GetMethod("GetRecordContent").Invoke(parser, new object[] { 1 }));
+        }
+
         [Theory]
         [InlineData("", "https://g/r/src/dev/a/b/estar/tpe/dynamic/msgcenter/auto_tester/testcaseinfo/TC1.cfg")]
         [InlineData("release", "https://g/r/src/release/a/b/estar/tpe/dynamic/msgcenter/auto_tester/testcaseinfo/TC1.cfg")]
