@@ -235,6 +235,53 @@ namespace RegressionTool.Tests
             Assert.Equal("true", second["sub[0]/v[0]"]);
         }
 
+        [Fact]
+        public void DelimitedParser_KeepsAnEmptyFirstRecordAndFindsASeparatorAfterACarriageReturn()
+        {
+            var parser = new DelimitedParser(WriteTempFile("\r\na,b\r\r\nc,d"), "\r\n", ",");
+            parser.CreateRecordsMarkup();
+
+            Assert.Equal(3, parser.RecordCount);
+            Assert.Equal(new[] { "" }, parser.GetRecord(0));
+            Assert.Equal(new[] { "c", "d" }, parser.GetRecord(2));
+        }
+
+        [Fact]
+        public void TagvalueParser_KeepsAnEmptyFirstRecordAndFindsASeparatorAfterACarriageReturn()
+        {
+            var parser = new TagvalueParser(WriteTempFile("\r\nid=1\r\r\nid=2"), "\r\n", "|", "=");
+            parser.CreateRecordsMarkup();
+
+            Assert.Equal(3, parser.RecordCount);
+            Assert.Empty(parser.GetRecord(0));
+            Assert.Equal("2", parser.GetRecord(2)["id"]);
+        }
+
+        [Fact]
+        public void JSONParser_GivesScalarRecordsWhole()
+        {
+            var parser = new JSONParser(WriteTempFile("{\"items\":[\"abc\",42]}"), "/items/");
+            parser.CreatePagesMarkup();
+
+            Assert.Equal("abc", parser.GetParsedRecord(0)[""]);
+            Assert.Equal("42", parser.GetParsedRecord(1)[""]);
+        }
+
+        [Fact]
+        public void XMLParser_GivesRecordsWholeFromAFileWithAByteOrderMark()
+        {
+            string path = WriteTempFile("");
+            File.WriteAllText(path, "<records><record><a>\U0001F600<![CDATA[x]]]></a></record><record><a>2</a></record></records>", new UTF8Encoding(true));
+            // XMLParser is internal to the program's assembly.
+            var type = typeof(DelimitedParser).Assembly.GetType("RegressionTool.Components.Parsers.XMLParser");
+            var parser = Activator.CreateInstance(type, path, "record", false);
+            type.GetMethod("CreatePagesMarkup").Invoke(parser, null);
+
+            Assert.Equal(2, type.GetProperty("RecordCount").GetValue(parser));
+            Assert.Equal("<record><a>\U0001F600<![CDATA[x]]]></a></record>", type.GetMethod("GetRecordContent").Invoke(parser, new object[] { 0 }));
+            Assert.Equal("<record><a>2</a></record>", type.GetMethod("GetRecordContent").Invoke(parser, new object[] { 1 }));
+        }
+
         [Theory]
         [InlineData("", "https://g/r/src/dev/a/b/estar/tpe/dynamic/msgcenter/auto_tester/testcaseinfo/TC1.cfg")]
         [InlineData("release", "https://g/r/src/release/a/b/estar/tpe/dynamic/msgcenter/auto_tester/testcaseinfo/TC1.cfg")]

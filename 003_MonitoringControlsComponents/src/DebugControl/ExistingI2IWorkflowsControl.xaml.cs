@@ -343,13 +343,14 @@ namespace MonitoringControls.Components.DebugControl
             }
             else
             {
-                // An empty successful response leaves the current list unchanged; only the loader
-                // is hidden.
+                // An empty successful response clears the list; the loader is hidden either way.
                 if (res.Length > 0)
                 {
                     string[] strArr = res.Split('\n');
                     FillDebugWindow(strArr);
                 }
+                else
+                    FillDebugWindow(new string[0]);
                 LoaderVisibility = Visibility.Collapsed;
             }
         }
@@ -552,7 +553,9 @@ namespace MonitoringControls.Components.DebugControl
         {
             // Case-insensitive substring match against the box text. It applies on top of
             // wrfFilter, which has already shaped _tempColl.
-            var ss = _tempColl.Where(i => i.ToUpper().Contains(((TextBox)sender).Text.ToUpper()));
+            var filterText = ((TextBox)sender).Text.ToUpper();
+            var ss = System.Windows.Data.CollectionViewSource.GetDefaultView(_tempColl);
+            ss.Filter = i => ((string)i).ToUpper().Contains(filterText);
             lv.ItemsSource = ss;
 
         }
