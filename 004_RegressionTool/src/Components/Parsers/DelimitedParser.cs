@@ -215,14 +215,12 @@ namespace RegressionTool.Components.Parsers
         /// </summary>
         private static int fallbackPosition(char[] separator, int matched, char c)
         {
-            for (int k = matched - 1; k >= 0; k--)
+            do
             {
-                if (separator[k] == c && new string(separator, 0, k) == new string(separator, matched - k, k))
-                {
-                    return k + 1;
-                }
+                matched = TagvalueParser.longestBorder(separator, matched);
             }
-            return 0;
+            while (matched > 0 && separator[matched] != c);
+            return separator[matched] == c ? matched + 1 : 0;
         }
         #endregion
 

@@ -153,7 +153,11 @@ namespace RegressionTool.Components.Parsers
             return readBytes;
         }
 
-        private static int longestBorder(char[] sequence, int length)
+        /// <summary>
+        /// The length of the longest proper prefix of the first length characters of sequence
+        /// that is also their suffix: where a partial match goes on after a mismatch.
+        /// </summary>
+        internal static int longestBorder(char[] sequence, int length)
         {
             for (int border = length - 1; border > 0; border--)
             {

@@ -124,7 +124,7 @@ namespace RegressionTool.Components.Parsers
                     // retried. With no partial match the current character is consumed.
                     if (characterIndex > 0)
                     {
-                        characterIndex = fallbackIndex(characterSequence, characterIndex);
+                        characterIndex = TagvalueParser.longestBorder(characterSequence, characterIndex);
                         continue;
                     }
                     characterIndex = 0;
@@ -138,25 +138,6 @@ namespace RegressionTool.Components.Parsers
             }
             while (true);
             return readCharacters;
-        }
-
-        private static int fallbackIndex(char[] sequence, int matched)
-        {
-            for (int k = matched - 1; k > 0; k--)
-            {
-                bool isMatch = true;
-                for (int j = 0; j < k; j++)
-                {
-                    if (sequence[j] != sequence[matched - k + j])
-                    {
-                        isMatch = false;
-                        break;
-                    }
-                }
-                if (isMatch)
-                    return k;
-            }
-            return 0;
         }
 
         /// <summary>
