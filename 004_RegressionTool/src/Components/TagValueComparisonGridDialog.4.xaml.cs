@@ -181,7 +181,7 @@ namespace RegressionTool.Components
                                     isPresent = PartState.DIFFERENCE;
                                     // Every difference type except EXTRA also shows the left
                                     // value, looked up by the left header.
-                                    leftValue = leftRated[item.LeftHeader];
+                                    leftValue = leftRated != null && item.LeftHeader != null ? leftRated[item.LeftHeader] : "";
                                     break;
                             }
 
@@ -231,7 +231,7 @@ namespace RegressionTool.Components
                             var path = differenceDescriptionWithPath.Key;
                             var item = new HeaderItem(path, GetMappedElement(path, leftToRightMappings, rightMappedElements), leftElementsOrder, rightElementsOrder);
                             var diff = differenceDescriptionWithPath.Value;
-                            var leftValue = leftRated[path];
+                            var leftValue = leftRated != null ? leftRated[path] : "";
 
                             var isPresent = PartState.MISSING;
                             var specialState = PartSpecialState.NONE;
