@@ -52,8 +52,10 @@ namespace RegressionTool.Components
                 {
                     if (run.Text == text)
                     {
+                        TextChanged -= OnTokenTextChanged;
                         p.Inlines.Remove(run);
                         p.Inlines.Add(newtext);
+                        TextChanged += OnTokenTextChanged;
                     }
                 }
             }
@@ -76,7 +78,7 @@ namespace RegressionTool.Components
                 // rewritten.
                 arr = arr.Distinct().ToArray();
 
-                ReplaceText(match, match.EndsWith(",") ? string.Join(",", arr) : string.Join(",", arr) + ",");
+                ReplaceText(match, string.Join(",", arr));
             }
             foreach (string item in arr)
             {
@@ -98,7 +100,7 @@ namespace RegressionTool.Components
         }
 
         /// <summary>
-        /// Puts a token before the first run ending with the given text; any text after the match
+        /// Puts a token before the first run ending with the given text; any text before the match
         /// stays as a new run.
         /// </summary>
         public void AddNewToken(string text, string lookupText)
@@ -135,9 +137,9 @@ namespace RegressionTool.Components
                             else
                             {
                                 //adds the rest of the words in the group back in
-                                int indexOfSeparator = run.Text.IndexOf(text) + text.Length;
-                                Run r = new Run(run.Text.Substring(indexOfSeparator));
-                                para.Inlines.InsertAfter(run, r);
+                                int indexOfSeparator = run.Text.Length - text.Length;
+                                Run r = new Run(run.Text.Substring(0, indexOfSeparator));
+                                para.Inlines.InsertBefore(uiContainer, r);
                                 para.Inlines.Remove(run);
                             }
                         }
@@ -179,9 +181,9 @@ namespace RegressionTool.Components
                     else
                     {
                         //adds the rest of the words in the group back in
-                        int indexOfSeparator = run.Text.IndexOf(inputText) + inputText.Length;
-                        Run r = new Run(run.Text.Substring(indexOfSeparator));
-                        para.Inlines.InsertAfter(run, r);
+                        int indexOfSeparator = run.Text.Length - inputText.Length;
+                        Run r = new Run(run.Text.Substring(0, indexOfSeparator));
+                        para.Inlines.InsertBefore(uiContainer, r);
                         para.Inlines.Remove(run);
                     }
                 }
@@ -190,7 +192,7 @@ namespace RegressionTool.Components
 
         /// <summary>
         /// Matches with Contains rather than EndsWith, so the entry may sit in the middle of a run;
-        /// the text after it is kept as a new run.
+        /// the text before and after it is kept as new runs.
         /// </summary>
         private void ReplaceTextWithToken(string inputText, object token)
         {
@@ -222,6 +224,8 @@ namespace RegressionTool.Components
                         int indexOfSeparator = run.Text.IndexOf(inputText) + inputText.Length;
                         Run r = new Run(run.Text.Substring(indexOfSeparator));
                         para.Inlines.InsertAfter(run, r);
+                        if (indexOfSeparator > inputText.Length)
+                            para.Inlines.InsertBefore(uiContainer, new Run(run.Text.Substring(0, indexOfSeparator - inputText.Length)));
                         para.Inlines.Remove(run);
                     }
                 }
