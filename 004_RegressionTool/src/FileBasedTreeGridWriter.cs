@@ -783,7 +783,7 @@ namespace RegressionTool
                                            // With no single format element, the file is sniffed:
                                            // only these two root element names switch the type to
                                            // XMLDBAPI.
-                                           using (var inputFileStream = new FileStream(fileInfo.FullName, FileMode.Open))
+                                           using (var inputFileStream = new FileStream(fileInfo.FullName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                                            using (var xmlReader = System.Xml.XmlReader.Create(inputFileStream))
                                            {
                                                if (xmlReader.IsStartElement())

@@ -731,7 +731,7 @@ namespace RegressionTool.Components
                 countByDepth.Add(0, new Dictionary<string, int>());
 
                 Utils.DifferenceDescription curDiff = null;
-                using (FileStream reportingFileStream = new FileStream(reportingFilePath, FileMode.Open))
+                using (FileStream reportingFileStream = new FileStream(reportingFilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                 {
                     using (XmlReader reader = XmlReader.Create(reportingFileStream))
                     {
