@@ -261,7 +261,7 @@ namespace RegressionTool.Components.View
             DataGrid dg = parametersDataGrid;
             var sameRowTypeNames = new List<string>();
             //А теперь копируем с НашейСтроки автокомменты на Выделенные Строки.
-            var itemOfThirdConfirmation = parametersDataGrid.ItemContainerGenerator.Items.Where(x => (x as ComparisonDialogHelper.ListItem).DisplayIndex == NumberOfRowToBeCopied + 1).FirstOrDefault() as ComparisonDialogHelper.ListItem;
+            var itemOfThirdConfirmation = parametersDataGrid.ItemContainerGenerator.Items.Where(x => (x as ComparisonDialogHelper.ListItem)?.DisplayIndex == NumberOfRowToBeCopied + 1).FirstOrDefault() as ComparisonDialogHelper.ListItem;
             if (itemOfThirdConfirmation is null) return;
             ComparisonDialogHelper.ListItem.RowTypeEnum TypeOfRow = itemOfThirdConfirmation.RowType;
             //Идем по лварям.
@@ -964,7 +964,7 @@ namespace RegressionTool.Components.View
                 {
                     // Hidden rows and rows not locked for editing by this user cannot receive
                     // comments, so they are never added to the list.
-                    if ((item as ComparisonDialogHelper.ListItem).RecordVisibility == Visibility.Collapsed || !(item as ComparisonDialogHelper.ListItem).IsLockRecordForEditing)
+                    if (item is ComparisonDialogHelper.ListItem listItemToCheck && (listItemToCheck.RecordVisibility == Visibility.Collapsed || !listItemToCheck.IsLockRecordForEditing))
                     {
                         continue;
                     }
@@ -991,7 +991,7 @@ namespace RegressionTool.Components.View
                 }
                 // The source row is added back to the selection once, with InSelect as a guard, so
                 // it stays highlighted while targets change.
-                var itemOfThirdConfirmation = parametersDataGrid.ItemContainerGenerator.Items.Where(x => (x as ComparisonDialogHelper.ListItem).DisplayIndex == NumberOfRowToBeCopied + 1).FirstOrDefault() as ComparisonDialogHelper.ListItem;
+                var itemOfThirdConfirmation = parametersDataGrid.ItemContainerGenerator.Items.Where(x => (x as ComparisonDialogHelper.ListItem)?.DisplayIndex == NumberOfRowToBeCopied + 1).FirstOrDefault() as ComparisonDialogHelper.ListItem;
 
                 if (itemOfThirdConfirmation != null && !itemOfThirdConfirmation.InSelect)
                 {
@@ -1345,6 +1345,7 @@ namespace RegressionTool.Components.View
 
                     foreach (ComparisonDialogHelper.ListItem row in SelectedDatagridCells)
                     {
+                        if (!row.IsLockRecordForEditing) continue;
                         foreach (var delimitedItem in row.Items.Values)
                         {
                             delimitedItem.DisplayComment = string.Empty;
@@ -1467,6 +1468,7 @@ namespace RegressionTool.Components.View
                 }
                 var filter = new ColumnFilter(selectedValues, currColFilterColumnName, headerItem);
                 PreparationForFiltering(FilterType.AcrossDataset, ceilcontent.Column);
+                ColumnsWithFilters[currColFilterColumnName] = FilterType.AcrossDataset;
                 var itemSource = parametersDataGrid.ItemsSource;
                 // ItemsSource is detached while the filter changes item visibility and attached
                 // again afterwards, so the grid rebuilds its rows from the filtered state.
@@ -2097,6 +2099,7 @@ namespace RegressionTool.Components.View
             // Reset every time the menu opens. It is then locked to the existing filter kind, so a
             // column filter cannot switch between page scope and all-pages scope.
             acrossAllPagesCheckBox.IsChecked = false;
+            acrossAllPagesCheckBox.IsEnabled = true;
 
             parametersDataGrid.CommitEdit();
 
