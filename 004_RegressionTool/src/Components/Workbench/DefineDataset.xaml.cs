@@ -282,6 +282,7 @@ namespace RegressionTool.Components.Workbench
         /// </summary>
         public DefineDataset(string delimeter, string rowSeparator, string format, string rawdata, string datasetName, int countOfHeaderRows = 0, int countOfFooterRows = 0, int headerLinePosition = 0, string tagvalueSeparator = null) : this()
         {
+            DatasetName = datasetName;
             if (format.Equals("DELIMITED"))
             {
                 this.FormatIndex = 0;
