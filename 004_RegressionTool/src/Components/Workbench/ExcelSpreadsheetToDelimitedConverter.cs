@@ -24,7 +24,7 @@ namespace RegressionTool.Components.Workbench
                 // Null when the workbook has no shared strings. That is fine as long as no cell is
                 // of SharedString type.
                 var sharedStringTable = doc.WorkbookPart.SharedStringTablePart?.SharedStringTable;
-                var worksheetPart = doc.WorkbookPart.WorksheetParts.ElementAt(spreadsheetIndex);
+                var worksheetPart = doc.WorkbookPart.Workbook.Sheets.Elements<DocumentFormat.OpenXml.Spreadsheet.Sheet>().Select(x => doc.WorkbookPart.GetPartById(x.Id.Value)).OfType<WorksheetPart>().ElementAt(spreadsheetIndex);
                 int currentRecord = 0;
                 bool beforeFirstRecord = true;
                 using (OpenXmlPartReader worksheetReader = new OpenXmlPartReader(worksheetPart))
@@ -40,8 +40,8 @@ namespace RegressionTool.Components.Workbench
                                     continue;
                                 // Rows are counted one-based. For example, startFromRecord 2 and
                                 // recordsToRead 3 write physical rows 3, 4 and 5. Empty rows
-                                // missing from the XML are not counted, and gaps between cells are
-                                // not filled either.
+                                // missing from the XML are not counted; gaps between cells are
+                                // filled with empty fields.
                                 if (recordsToRead >= 0 && currentRecord > (startFromRecord + recordsToRead))
                                     break;
                                 if (!beforeFirstRecord)
@@ -51,6 +51,7 @@ namespace RegressionTool.Components.Workbench
                                 }
                                 beforeFirstRecord = false;
                                 bool beforeFirstCell = true;
+                                int currentColumn = 0;
                                 if (worksheetReader.ReadFirstChild())
                                 {
                                     do
@@ -58,14 +59,23 @@ namespace RegressionTool.Components.Workbench
                                         if (worksheetReader.ElementType == typeof(DocumentFormat.OpenXml.Spreadsheet.Cell))
                                         {
                                             DocumentFormat.OpenXml.Spreadsheet.Cell cell = (DocumentFormat.OpenXml.Spreadsheet.Cell)worksheetReader.LoadCurrentElement();
+                                            int cellColumn = cell.CellReference != null ? getColumnNumber(cell.CellReference.Value) : currentColumn + 1;
+                                            while (currentColumn + 1 < cellColumn)
+                                            {
+                                                byte[] emptyFieldBytes = Encoding.UTF8.GetBytes(!beforeFirstCell ? columnSeparator : String.Empty);
+                                                delimitedDatasetOutputStream.Write(emptyFieldBytes, 0, emptyFieldBytes.Length);
+                                                beforeFirstCell = false;
+                                                currentColumn++;
+                                            }
+                                            currentColumn = cellColumn;
                                             string cellValue;
                                             if (cell.DataType != null && cell.DataType.Value == DocumentFormat.OpenXml.Spreadsheet.CellValues.SharedString)
                                             {
                                                 // The lookup walks the shared string table linearly
-                                                // for each cell. Rich-text items with no plain Text
-                                                // element are not handled.
+                                                // for each cell. Rich-text items are read as the
+                                                // joined text of their runs.
                                                 var sharedStringItem = sharedStringTable.Elements<DocumentFormat.OpenXml.Spreadsheet.SharedStringItem>().ElementAt(int.Parse(cell.CellValue.InnerText));
-                                                cellValue = sharedStringItem.Text.Text;
+                                                cellValue = sharedStringItem.Text?.Text ?? string.Concat(sharedStringItem.Elements<DocumentFormat.OpenXml.Spreadsheet.Run>().Select(r => r.Text?.Text));
                                             }
                                             else
                                             {
@@ -98,6 +108,17 @@ namespace RegressionTool.Components.Workbench
                     }
                 }
             }
+        }
+        private static int getColumnNumber(string cellReference)
+        {
+            int column = 0;
+            foreach (char c in cellReference)
+            {
+                if (!char.IsLetter(c))
+                    break;
+                column = column * 26 + (char.ToUpperInvariant(c) - 'A' + 1);
+            }
+            return column;
         }
         private static void convertXLSSpreadsheetToDelimitedDataset(string excelWorkbookPath, Stream delimitedDatasetOutputStream, int spreadsheetIndex = 0,
             int startFromRecord = 0, int recordsToRead = -1, string recordSeparator = "\n", string columnSeparator = "|")
@@ -185,9 +206,9 @@ namespace RegressionTool.Components.Workbench
         public static void ConvertExcelSpreadsheetToDelimitedDataset(string excelWorkbookPath, Stream delimitedDatasetOutputStream, int spreadsheetIndex = 0,
             int startFromRecord = 0, int recordsToRead = -1, string recordSeparator = "\n", string columnSeparator = "|")
         {
-            // The check is case-sensitive, so ".XLS" and any other extension take the OpenXML
+            // The check ignores case, so any other extension takes the OpenXML
             // path.
-            if (excelWorkbookPath.EndsWith(".xls"))
+            if (excelWorkbookPath.EndsWith(".xls", StringComparison.OrdinalIgnoreCase))
             {
                 // Converts zero-based arguments to the one-based indices Excel interop expects.
                 convertXLSSpreadsheetToDelimitedDataset(excelWorkbookPath, delimitedDatasetOutputStream, spreadsheetIndex + 1, startFromRecord + 1, recordsToRead, recordSeparator, columnSeparator);
