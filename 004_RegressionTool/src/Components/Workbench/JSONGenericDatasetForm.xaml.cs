@@ -99,12 +99,11 @@ namespace RegressionTool.Components.Workbench {
 
             var result = new Dictionary<string, string>();
 
-            // The parse is a check only: if the current text and record path cannot be parsed, an
-            // empty dictionary is returned and nothing else is saved.
+            // The parse is a check only: if the current text and record path cannot be parsed, the
+            // form is still saved as it stands.
             try {
                 GetHeadersWithValues();
             } catch {
-                return result;
             }
 
             result["xpathRecord"] = jsonRecordPath.Text;
@@ -113,7 +112,7 @@ namespace RegressionTool.Components.Workbench {
 
 
             JArray array = new JArray();
-            foreach ( var element in Elements ) {
+            foreach ( var element in dataTypes.Values ) {
                 JObject obj = new JObject();
                 obj.Add( "header", element.Header );
                 obj.Add( "value", element.Value );
