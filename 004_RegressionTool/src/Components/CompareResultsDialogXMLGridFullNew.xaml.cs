@@ -178,17 +178,17 @@ namespace RegressionTool.Components
                     // The left header wins when it exists. The right header is used only when the
                     // key column has no left side and the row has a right partner. Otherwise the
                     // value stays empty.
-                    if (!string.IsNullOrEmpty(item.LeftHeader))
+                    if (!string.IsNullOrEmpty(item.LeftPhysicalHeader))
                     {
                         // When the column is missing from the record, TryGetValue sets value to
                         // null, and that null is what gets stored for the key.
-                        leftRecord.TryGetValue(item.LeftHeader, out value);
+                        leftRecord.TryGetValue(item.LeftPhysicalHeader, out value);
                     }
-                    else if (!string.IsNullOrEmpty(item.RightHeader))
+                    else if (!string.IsNullOrEmpty(item.RightPhysicalHeader))
                     {
                         if (rightRecordInd != -1)
                         {
-                            rightRecord.TryGetValue(item.RightHeader, out value);
+                            rightRecord.TryGetValue(item.RightPhysicalHeader, out value);
                         }
                     }
                     headerWithPKValues.Add(item, value);
@@ -221,11 +221,11 @@ namespace RegressionTool.Components
                 foreach (HeaderItem item in pkHeaders)
                 {
                     value = string.Empty;
-                    if (!string.IsNullOrEmpty(item.RightHeader))
+                    if (!string.IsNullOrEmpty(item.RightPhysicalHeader))
                     {
                         if (recordIndex != -1)
                         {
-                            rightRecord.TryGetValue(item.RightHeader, out value);
+                            rightRecord.TryGetValue(item.RightPhysicalHeader, out value);
                         }
                     }
                     headerWithPKValues.Add(item, value);
@@ -303,15 +303,15 @@ namespace RegressionTool.Components
                 foreach (HeaderItem item in pkHeaders)
                 {
                     value = string.Empty;
-                    if (!string.IsNullOrEmpty(item.LeftHeader))
+                    if (!string.IsNullOrEmpty(item.LeftPhysicalHeader))
                     {
-                        leftRecord.TryGetValue(item.LeftHeader, out value);
+                        leftRecord.TryGetValue(item.LeftPhysicalHeader, out value);
                     }
-                    else if (!string.IsNullOrEmpty(item.RightHeader))
+                    else if (!string.IsNullOrEmpty(item.RightPhysicalHeader))
                     {
                         if (rightRecordInd != -1)
                         {
-                            rightRecord.TryGetValue(item.RightHeader, out value);
+                            rightRecord.TryGetValue(item.RightPhysicalHeader, out value);
                         }
                     }
                     headerWithPKValues.Add(item, value);
@@ -348,11 +348,11 @@ namespace RegressionTool.Components
                 foreach (HeaderItem item in pkHeaders)
                 {
                     value = string.Empty;
-                    if (!string.IsNullOrEmpty(item.RightHeader))
+                    if (!string.IsNullOrEmpty(item.RightPhysicalHeader))
                     {
                         if (rightOnlyRecordInd != -1)
                         {
-                            rightRecord.TryGetValue(item.RightHeader, out value);
+                            rightRecord.TryGetValue(item.RightPhysicalHeader, out value);
                         }
                     }
                     headerWithPKValues.Add(item, value);
@@ -420,15 +420,15 @@ namespace RegressionTool.Components
                 foreach (HeaderItem item in pkHeaders)
                 {
                     value = string.Empty;
-                    if (!string.IsNullOrEmpty(item.LeftHeader))
+                    if (!string.IsNullOrEmpty(item.LeftPhysicalHeader))
                     {
-                        leftRecord.TryGetValue(item.LeftHeader, out value);
+                        leftRecord.TryGetValue(item.LeftPhysicalHeader, out value);
                     }
-                    else if (!string.IsNullOrEmpty(item.RightHeader))
+                    else if (!string.IsNullOrEmpty(item.RightPhysicalHeader))
                     {
                         if (rightRecordInd != -1)
                         {
-                            rightRecord.TryGetValue(item.RightHeader, out value);
+                            rightRecord.TryGetValue(item.RightPhysicalHeader, out value);
                         }
                     }
                     headerWithPKValues.Add(item, value);
@@ -449,11 +449,11 @@ namespace RegressionTool.Components
                 foreach (HeaderItem item in pkHeaders)
                 {
                     value = string.Empty;
-                    if (!string.IsNullOrEmpty(item.RightHeader))
+                    if (!string.IsNullOrEmpty(item.RightPhysicalHeader))
                     {
                         if (recordIndex != -1)
                         {
-                            rightRecord.TryGetValue(item.RightHeader, out value);
+                            rightRecord.TryGetValue(item.RightPhysicalHeader, out value);
                         }
                     }
                     headerWithPKValues.Add(item, value);
@@ -526,15 +526,15 @@ namespace RegressionTool.Components
                 foreach (HeaderItem item in pkHeaders)
                 {
                     value = string.Empty;
-                    if (!string.IsNullOrEmpty(item.LeftHeader))
+                    if (!string.IsNullOrEmpty(item.LeftPhysicalHeader))
                     {
-                        leftRecord.TryGetValue(item.LeftHeader, out value);
+                        leftRecord.TryGetValue(item.LeftPhysicalHeader, out value);
                     }
-                    else if (!string.IsNullOrEmpty(item.RightHeader))
+                    else if (!string.IsNullOrEmpty(item.RightPhysicalHeader))
                     {
                         if (rightRecordInd != -1)
                         {
-                            rightRecord.TryGetValue(item.RightHeader, out value);
+                            rightRecord.TryGetValue(item.RightPhysicalHeader, out value);
                         }
                     }
                     headerWithPKValues.Add(item, value);
@@ -570,11 +570,11 @@ namespace RegressionTool.Components
                 foreach (HeaderItem item in pkHeaders)
                 {
                     value = string.Empty;
-                    if (!string.IsNullOrEmpty(item.RightHeader))
+                    if (!string.IsNullOrEmpty(item.RightPhysicalHeader))
                     {
                         if (rightOnlyRecordInd != -1)
                         {
-                            rightRecord.TryGetValue(item.RightHeader, out value);
+                            rightRecord.TryGetValue(item.RightPhysicalHeader, out value);
                         }
                     }
                     headerWithPKValues.Add(item, value);

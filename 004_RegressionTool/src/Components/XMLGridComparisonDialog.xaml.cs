@@ -330,15 +330,15 @@ namespace RegressionTool.Components
                 foreach (var pkHeader in pkHeaders)
                 {
                     pkValue = string.Empty;
-                    // For key columns the logical header is used as the dictionary key, unlike the
-                    // physical headers used for the compared column.
-                    if (!string.IsNullOrEmpty(pkHeader.LeftHeader))
+                    // For key columns the physical header is used as the dictionary key, as for
+                    // the compared column.
+                    if (!string.IsNullOrEmpty(pkHeader.LeftPhysicalHeader))
                     {
-                        leftRecord.TryGetValue(pkHeader.LeftHeader, out pkValue);
+                        leftRecord.TryGetValue(pkHeader.LeftPhysicalHeader, out pkValue);
                     }
-                    else if (!string.IsNullOrEmpty(pkHeader.RightHeader) && rightRecordID != -1)
+                    else if (!string.IsNullOrEmpty(pkHeader.RightPhysicalHeader) && rightRecordID != -1)
                     {
-                        rightRecord.TryGetValue(pkHeader.RightHeader, out pkValue);
+                        rightRecord.TryGetValue(pkHeader.RightPhysicalHeader, out pkValue);
                     }
                     // A missing key value is stored as an empty string, and the dictionary is
                     // cleared per row so keys from an earlier row never carry over.
@@ -422,14 +422,14 @@ namespace RegressionTool.Components
                     pkValue = string.Empty;
                     // Only the right record exists here, so key values come from right headers
                     // alone.
-                    if (!string.IsNullOrEmpty(pkHeader.RightHeader) && rightRecordID != -1)
+                    if (!string.IsNullOrEmpty(pkHeader.RightPhysicalHeader) && rightRecordID != -1)
                     {
-                        rightRecord.TryGetValue(pkHeader.RightHeader, out pkValue);
+                        rightRecord.TryGetValue(pkHeader.RightPhysicalHeader, out pkValue);
                     }
                     pkValues.Add(pkHeader, pkValue ?? string.Empty);
                 }
 
-                rightValue = null;
+                leftValue = rightValue = null;
 
                 if (!string.IsNullOrEmpty(headerItem.RightPhysicalHeader))
                 {

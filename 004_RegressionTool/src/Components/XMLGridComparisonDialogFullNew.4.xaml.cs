@@ -76,15 +76,15 @@ namespace RegressionTool.Components
                     // The primary key value comes from the left record when the header has a left
                     // name. The right record is used only for headers that exist on the right side
                     // alone.
-                    if (!string.IsNullOrEmpty(header.LeftHeader))
+                    if (!string.IsNullOrEmpty(header.LeftPhysicalHeader))
                     {
-                         leftDict.TryGetValue(header.LeftHeader, out rightPKValue);
+                         leftDict.TryGetValue(header.LeftPhysicalHeader, out rightPKValue);
                     }
-                    else if (!string.IsNullOrEmpty(header.RightHeader))
+                    else if (!string.IsNullOrEmpty(header.RightPhysicalHeader))
                     {
                         if (rightRecordPosition != -1)
                         {
-                            rightDict.TryGetValue(header.RightHeader, out rightPKValue);
+                            rightDict.TryGetValue(header.RightPhysicalHeader, out rightPKValue);
                         }
                        
                     }
@@ -219,11 +219,11 @@ namespace RegressionTool.Components
                 {
                     rightPKValue = String.Empty;
 
-                    if (!string.IsNullOrEmpty(header.RightHeader))
+                    if (!string.IsNullOrEmpty(header.RightPhysicalHeader))
                     {
                         if (rightRecordNumber != -1)
                         {
-                            rightDict.TryGetValue(header.RightHeader, out rightPKValue);
+                            rightDict.TryGetValue(header.RightPhysicalHeader, out rightPKValue);
                         }
 
                     }
@@ -231,9 +231,9 @@ namespace RegressionTool.Components
                     pkValuesDictionary.Add(header, rightPKValue ?? string.Empty);
                 }
 
-                // Reset once per record, before the column loop. left_comment is not reset in this
-                // loop, so it keeps whatever value the last left record left in it.
-                right_comment = null;
+                // Reset once per record, before the column loop. These records have no left side,
+                // so left_comment stays null.
+                left_comment = right_comment = null;
 
                 foreach (var column in this.paramsDataGrid.parametersDataGrid.Columns)
                 {
