@@ -542,6 +542,8 @@ namespace RegressionTool.Components
             HeaderItem headerItem = model.GetHeaderItem();
             SortedSet<int> oldleft = this.filteredLeftRecordIDs;
             SortedSet<int> oldright = this.filteredRightOnlyRecordIDs;
+            List<int> oldleftList = this.filteredLeftRecordIDsList;
+            List<int> oldrightList = this.filteredRightOnlyRecordIDsList;
 
             // The value list for a filtered column is built with every other filter applied but
             // not its own. This lets the user see values that this column's filter currently
@@ -585,10 +587,12 @@ namespace RegressionTool.Components
                 }
             }
             
-            // The filtered sets are put back to what they were before this method ran, so the grid
-            // is unchanged. The list copies are not restored here.
+            // The filtered sets and their list copies are put back to what they were before this
+            // method ran, so the grid is unchanged.
             this.filteredLeftRecordIDs =  oldleft;
             this.filteredRightOnlyRecordIDs = oldright;
+            this.filteredLeftRecordIDsList = oldleftList;
+            this.filteredRightOnlyRecordIDsList = oldrightList;
             CalculateNumberOfPages();
         }
 

@@ -446,6 +446,8 @@ namespace RegressionTool.Components
             // is put back at the end, so opening the dropdown does not change what the grid shows.
             SortedSet<int> leftRecordIDs = filteredLeftRecordIDs;
             SortedSet<int> rightOnlyRecordIDs = filteredRightOnlyRecordIDs;
+            var leftRecordIDsList = filteredLeftRecordIDsList;
+            var rightOnlyRecordIDsList = filteredRightOnlyRecordIDsList;
 
 
 
@@ -494,11 +496,12 @@ namespace RegressionTool.Components
 
             
 
-            // Restores the saved sets. filteredLeftRecordIDsList and
-            // filteredRightOnlyRecordIDsList are not restored, so they still reflect the
-            // recomputation above.
+            // Restores the saved sets together with filteredLeftRecordIDsList and
+            // filteredRightOnlyRecordIDsList, so paging uses the saved filter result.
             filteredLeftRecordIDs = leftRecordIDs;
             filteredRightOnlyRecordIDs = rightOnlyRecordIDs;
+            filteredLeftRecordIDsList = leftRecordIDsList;
+            filteredRightOnlyRecordIDsList = rightOnlyRecordIDsList;
             CalculateNumberOfPages();
         }
 
