@@ -225,12 +225,13 @@ namespace RegressionTool.Components
                 {
                     paramsDataGrid.parametersDataGrid.SelectedItem = item;
                     paramsDataGrid.parametersDataGrid.ScrollIntoView(item);
+                    paramsDataGrid.parametersDataGrid.UpdateLayout();
 
                     contentBox = item.OriginalContentBox;
                     if (contentBox == null)
                     {
-                        // The cell's text box has not been created yet (for example, the row is
-                        // virtualized and off screen), so it cannot be selected. The search moves
+                        // The cell's text box was still not created when the row was brought
+                        // into view and laid out above, so it cannot be selected. The search moves
                         // on to the next row.
                         continue;
                     }
@@ -492,6 +493,7 @@ namespace RegressionTool.Components
                 excel.Cells[1, 3].Value = "Left value";
                 excel.Cells[1, 4].Value = "Right value";
                 excel.Cells[1, 5].Value = "Comment";
+                excel.Cells[1, 6].Value = "Diff";
 
                 int i = 2;
                 foreach (GridElement item in paramsDataGrid.parametersDataGrid.ItemsSource as IEnumerable<GridElement>)
@@ -510,7 +512,7 @@ namespace RegressionTool.Components
                     excel.Cells[i, 2].Value = item.NodeName;
                     excel.Cells[i, 3].Value = item.OriginalContentText;
                     excel.Cells[i, 4].Value = item.ReportingContentText;
-                    excel.Cells[i, 5].Value = item.DiffMessage;
+                    excel.Cells[i, 6].Value = item.DiffMessage;
                     // White rows keep no fill. Any other background is copied to columns 3 to 6 so
                     // the coloring matches the grid.
                     if (item.OriginalContentColor.Color != Colors.White)
