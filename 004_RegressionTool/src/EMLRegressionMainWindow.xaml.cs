@@ -743,8 +743,8 @@ namespace RegressionTool
 			TabItem tabItemSource = e.Data.GetData(typeof(TabItem)) as TabItem;
 
 			// Drops are only accepted between tabs of the same TabControl, so a tab is never moved
-			// into another control.
-			if (!tabItemTarget.Parent.Equals(tabItemSource.Parent))
+			// into another control; a payload that is not a tab is ignored.
+			if (tabItemSource == null || !tabItemTarget.Parent.Equals(tabItemSource.Parent))
 				return;
 
 

@@ -515,10 +515,10 @@ namespace RegressionTool
 			{
 				return;
 			}
-			// GetData returns null when the drag payload is not a TabItem; the Parent comparison
-			// on the next line relies on it being one.
+			// GetData returns null when the drag payload is not a TabItem; such drops are
+			// ignored.
 			TabItem draggedTabItem = (e.Data.GetData(typeof(TabItem)) as TabItem);
-			if (targetTabItem.Parent != draggedTabItem.Parent)
+			if (draggedTabItem == null || targetTabItem.Parent != draggedTabItem.Parent)
 			{
 				return;
 			}
