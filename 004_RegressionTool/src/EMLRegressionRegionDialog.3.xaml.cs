@@ -557,7 +557,7 @@ namespace RegressionTool
                     // allRelevantFiles is a ref parameter, so the caller receives the same set
                     // used to filter this upload and can reuse it for stale-file deletion.
                     allRelevantFiles = editorWindow.GetRelevantFiles();
-                    filesList = ListFiles(localFolder, localFolder.FullName, posixPath, allRelevantFiles);
+                    filesList.AddRange(ListFiles(localFolder, localFolder.FullName, posixPath, allRelevantFiles));
 
                 }
 
