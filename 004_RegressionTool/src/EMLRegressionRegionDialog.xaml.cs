@@ -397,6 +397,10 @@ namespace RegressionTool
                             testSetEditorTab.Header = tabHeader + (!string.IsNullOrEmpty(curName) ? " - " + curName : "");
                             Action<string> name = (newTestSetName) => testSetEditorTab.Header = tabHeader + (!string.IsNullOrEmpty(newTestSetName) ? " - " + newTestSetName : "");
                             advancedTestSetEditor.TestNameChanged += name;
+                            TestSetEditor selectedEditor = advancedTestSetEditor;
+                            selectedEditor.RunRequested += () => this.Run(
+                                    selectedEditor.CurrentName
+                                    );
                             TabControl.Items.Add(testSetEditorTab);
                             TabControl.SelectedItem = testSetEditorTab;
                         }
@@ -408,10 +412,11 @@ namespace RegressionTool
                     // The selector passes the chosen plan name as arg.TestPlanName.
                     testPlanSelector.ItemWasSelected += (sender, arg) => open(arg.TestPlanName);
                     PopupGlobalChildWindow.Show(GlobalConfigs.mainWindow, sizeForm);
+                    return;
                     
                 }
-                // In the selector branch the editor is assigned only inside the selection
-                // callback. When it is still null here, no run handler is attached.
+                // The selector branch attaches its run handler inside the selection callback and
+                // returns before this point. When the editor is still null here, no run handler is attached.
                 if (advancedTestSetEditor == null)
                 {
                     return;
