@@ -155,9 +155,10 @@ namespace RegressionTool.Editors.DISTestCase
                         }
                     }
                 }
-                catch
+                catch (Exception ex)
                 {
-
+                    MessageBox.Show("The selected file could not be read as a baseline: " + ex.Message, "Choose File", MessageBoxButton.OK, MessageBoxImage.Error);
+                    return;
                 }
 
                 // Snapshot the current rows before clearing, so tolerances set earlier can still
