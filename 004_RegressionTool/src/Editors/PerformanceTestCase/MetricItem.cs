@@ -88,7 +88,7 @@ namespace RegressionTool.Editors.PerformanceTestCase
             _Items.Add(item);
             // The full name is set only when the item is attached, so a subtree built before it is
             // added still gets its whole path of prefixes here.
-            item.UpdateFullName(Name);
+            item.UpdateFullName(FullName);
         }
         #endregion
 
@@ -103,14 +103,15 @@ namespace RegressionTool.Editors.PerformanceTestCase
         public MetricItem Clone()
         {
             // MemberwiseClone shares the list, the event delegate and the tolerance with the
-            // source; the children are rebuilt below, but the same tolerance instance stays
-            // shared.
+            // source; the delegate is dropped and the children are rebuilt below, but the same
+            // tolerance instance stays shared.
             var item = (MetricItem)MemberwiseClone();
+            item.IsChecked_Changed = null;
             if (item._Items != null && item.HasItems)
             {
-                // Clearing here empties the shared list, so the source's items are read from its
+                // The copy gets a list of its own, so the source's items are read from its
                 // own field while the copies are added.
-                item._Items.Clear();
+                item._Items = new List<MetricItem>();
                 foreach (var subItem in _Items)
                 {
                     item.AddItem(subItem.Clone());
