@@ -338,6 +338,12 @@ namespace RegressionTool.Editors.PerformanceTestCase
                 // The editor is still created after a failure. Values assigned before the
                 // exception stay in place and the rest keep their defaults.
                 DialogService.ReportException("Failed to open performance test case", ex);
+                if (_Model == null)
+                {
+                    _Model = new PerformanceTestCaseModel();
+                    this._Model.TestCaseName_Changed += name => { TestNameChanged?.Invoke(name); };
+                    this.DataContext = _Model;
+                }
             }
 
             // Runs even after a failed load, so the loaded (or partial) values become the clean
