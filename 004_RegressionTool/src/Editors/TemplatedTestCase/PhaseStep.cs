@@ -79,7 +79,7 @@ namespace RegressionTool.Editors.TemplatedTestCase
                         {
                             result = "This field can't be empty";
                         }
-                        else if (!FeedTypesList.Any(x => x == ObjectName) && ObjectName != "N/A")
+                        else if (ObjectName != "N/A" && !FeedTypesList.Any(x => x == ObjectName))
                         {
                             result = "This is unavailable Feed Type";
                         }
