@@ -7,8 +7,8 @@ namespace RegressionTool.Editors.TemplatedTestCase
   public partial class SimplePhaseDefinitionForm
   {
     /// <summary>
-    /// The default ExistingPhaseStep in the metadata is one object, shared by every form that never
-    /// sets this property.
+    /// The default ExistingPhaseStep in the metadata is one object; each form gives itself its own
+    /// empty ExistingPhaseStep when constructed.
     /// </summary>
     public static readonly DependencyProperty ExistingWorkflowDefinitionProperty =
         DependencyProperty.Register(nameof(ExistingWorkflowDefinition),
@@ -26,6 +26,7 @@ namespace RegressionTool.Editors.TemplatedTestCase
 
     public SimplePhaseDefinitionForm()
     {
+      SetCurrentValue(ExistingWorkflowDefinitionProperty, new ExistingPhaseStep());
       InitializeComponent();
     }
     private void RefreshWorkflows_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
