@@ -14,6 +14,7 @@ using RegressionTool.Editors.TestSuites;
 using RegressionTool.Editors.TestCaseTemplates.EBS_Holdings;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 
@@ -1048,9 +1049,9 @@ namespace RegressionTool.Editors
                             double tolerance_double;
 
                             // A tolerance that does not parse as a double still keeps its
-                            // parameter, just without a tolerance. Parsing uses the current
+                            // parameter, just without a tolerance. Parsing uses the invariant
                             // culture.
-                            var baselineParameter = double.TryParse((string)tolerance, out tolerance_double) ? new BaselineParameter(name, tolerance_double) : new BaselineParameter(name);
+                            var baselineParameter = double.TryParse((string)tolerance, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out tolerance_double) ? new BaselineParameter(name, tolerance_double) : new BaselineParameter(name);
                             baselineParameters.Add(baselineParameter);
                         }
 
