@@ -171,34 +171,34 @@ namespace RegressionTool
             {
                 // When isAscendingSorting is true, this comparer puts row2 before row1, so the
                 // visible direction is the reverse of what the flag name suggests. The same holds
-                // for every column below. CompareTo throws if the left-hand value is null.
+                // for every column below. A null value sorts before any non-null value.
                 comparison = (row1, row2) => 
-                    isAscendingSorting ? row2.TestFileName.CompareTo(row1.TestFileName) : row1.TestFileName.CompareTo(row2.TestFileName);
+                    isAscendingSorting ? string.Compare(row2.TestFileName, row1.TestFileName) : string.Compare(row1.TestFileName, row2.TestFileName);
             }
             else if (columnName.Equals("Test Object Type"))
             {
                 comparison = (row1, row2) =>
-                    isAscendingSorting ? row2.TestObjectType.CompareTo(row1.TestObjectType) : row1.TestObjectType.CompareTo(row2.TestObjectType);
+                    isAscendingSorting ? string.Compare(row2.TestObjectType, row1.TestObjectType) : string.Compare(row1.TestObjectType, row2.TestObjectType);
             }
             else if (columnName.Equals("Workflow Status"))
             {
                 comparison = (row1, row2) =>
-                    isAscendingSorting ? row2.WorkflowStatus.CompareTo(row1.WorkflowStatus) : row1.WorkflowStatus.CompareTo(row2.WorkflowStatus);
+                    isAscendingSorting ? string.Compare(row2.WorkflowStatus, row1.WorkflowStatus) : string.Compare(row1.WorkflowStatus, row2.WorkflowStatus);
             }
             else if (columnName.Equals("Error Message"))
             {
                 comparison = (row1, row2) =>
-                    isAscendingSorting ? row2.ErrorMessage.CompareTo(row1.ErrorMessage) : row1.ErrorMessage.CompareTo(row2.ErrorMessage);
+                    isAscendingSorting ? string.Compare(row2.ErrorMessage, row1.ErrorMessage) : string.Compare(row1.ErrorMessage, row2.ErrorMessage);
             }
             else if (columnName.Equals("Comparison Details"))
             {
                 comparison = (row1, row2) =>
-                    isAscendingSorting ? row2.ComparisonDetails.CompareTo(row1.ComparisonDetails) : row1.ComparisonDetails.CompareTo(row2.ComparisonDetails);
+                    isAscendingSorting ? string.Compare(row2.ComparisonDetails, row1.ComparisonDetails) : string.Compare(row1.ComparisonDetails, row2.ComparisonDetails);
             }
             else if (columnName.Equals("Comment"))
             {
                 comparison = (row1, row2) =>
-                    isAscendingSorting ? row2.CommentText.CompareTo(row1.CommentText) : row1.CommentText.CompareTo(row2.CommentText);
+                    isAscendingSorting ? string.Compare(row2.CommentText, row1.CommentText) : string.Compare(row1.CommentText, row2.CommentText);
             }
 
             // The header is not sortable, so the previous sort state is kept.
@@ -730,9 +730,9 @@ namespace RegressionTool
                                        needToReparse = false;
                                    }
                                    // resultsObjectType is still XML at this point, so a missing
-                                   // file is fetched only when the toolbar's mismatches-only mode
-                                   // is off.
-                                   if (!fileInfo.Exists && (!(resultsObjectType == Utils.ObjectType.XML || resultsObjectType == Utils.ObjectType.XMLDBAPI) || !GlobalConfigs.toolbarInfo.IsMismatchesOnly))
+                                   // file is fetched when the toolbar's mismatches-only mode
+                                   // is off or when live monitoring.
+                                   if (!fileInfo.Exists && (!(resultsObjectType == Utils.ObjectType.XML || resultsObjectType == Utils.ObjectType.XMLDBAPI) || !GlobalConfigs.toolbarInfo.IsMismatchesOnly || isForLiveMonitoring))
                                    {
                                        fileInfo.Directory.Create();
                                        if (isForLiveMonitoring)
