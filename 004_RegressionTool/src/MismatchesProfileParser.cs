@@ -485,7 +485,7 @@ namespace RegressionTool
           entry.Add("keys", keysArray);
         }
 
-        if (this.TargetType == TargetType.CELL)
+        if (this.TargetType == TargetType.CELL && this.EntryType != EntryType.COMPARISON_CONFIGURATION)
         {
           Comment comment = this.Comments.Single().Value;
           entry.Add("namePathType", comment.NamePathType.ToString().ToLower());
@@ -496,7 +496,7 @@ namespace RegressionTool
           entry.Add("comment", comment.CurrentCommentMessage);
           entry.Add("currentCommentID", comment.CurrentCommentMessageID != null ? comment.CurrentCommentMessageID :  -1);
         }
-        else
+        else if (this.EntryType != EntryType.COMPARISON_CONFIGURATION)
         {
           JArray commentsArray = new JArray();
           foreach (Comment comment in this.Comments.Values)
