@@ -262,11 +262,11 @@ namespace RegressionTool
 			// Parse message
 			message = string.Empty;
 			XmlElement messageElement = progressStatusTypeElement.GetElementsByTagName("message")[0] as XmlElement;
-			// Only the first child is read as the message, and it is expected to be a CDATA
-			// section.
+			// When the first child is a CDATA section it is read as the message. Otherwise the
+			// element's text is used.
 			if (messageElement.HasChildNodes) {
 				XmlCDataSection messageSection = messageElement.FirstChild as XmlCDataSection;
-				message = messageSection.Data;
+				message = messageSection != null ? messageSection.Data : messageElement.InnerText;
 			}
 
 			// Parse file names			
