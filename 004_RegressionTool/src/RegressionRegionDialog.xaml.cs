@@ -592,7 +592,7 @@ namespace RegressionTool
 
                     string name = String.Join("_", tests, 0, last - 3);
 
-                    DateTime dateTime = DateTime.ParseExact(tests[last - 1], "yyyy-MM-dd-HH-mm-ss", null);
+                    DateTime dateTime = DateTime.ParseExact(tests[last - 1], new[] { "yyyy-MM-dd-HH-mm-ss", "yyyy-MM-dd" }, CultureInfo.InvariantCulture, DateTimeStyles.None);
 
                     KeyValuePair<DateTime, RunStatus> testComputeTimeAndStatus;
                     string elapsed; string status;
@@ -682,6 +682,11 @@ namespace RegressionTool
                 {
                     Configs.ReadRegionConfig();
                     getRunResultsLegacy(rootRow);
+                    if (rootRow.ChildRows.Count == 0)
+                    {
+                        refreshTreeThread = null;
+                        return;
+                    }
                 }
                 else
                 {
