@@ -433,7 +433,7 @@ namespace RegressionTool {
                     );
             text = omitTimestamp ? text : ("[" + serverTime.ToString("yyyy-MM-dd HH-mm-ss") + "]: " + text);
             try {
-                textBox.Dispatcher.Invoke(() => { //dispatch to the main thread UI to update the text box
+                textBox.Dispatcher.InvokeAsync(() => { //dispatch to the main thread UI to update the text box
                     if (text.EndsWith(Environment.NewLine)) {
                         //strip the trailing line break and add the text as its own paragraph so that paragraph has one line only
                         text = text.Substring(0, text.LastIndexOf(Environment.NewLine));
