@@ -73,9 +73,9 @@ namespace RegressionTool
                     }
                 }
             }
-            // This assumes the first child of the document is the root element. If a declaration
-            // or comment comes first, the cast yields null.
-            XmlElement documentElement = progressDocument.FirstChild as XmlElement;
+            // The root element is used even when a declaration or comment comes first in the
+            // document.
+            XmlElement documentElement = progressDocument.DocumentElement;
             // GetElementsByTagName searches all descendants, so nested progressStatus elements are
             // counted and shown as rows as well.
             XmlNodeList testExecutions = documentElement.GetElementsByTagName("progressStatus");
@@ -1219,7 +1219,7 @@ namespace RegressionTool
                             getStatusByComparisonResults(getComparisonStatusForComparisonID(null, testName, diffDoc), true, out statuses, out colors, out statusFilesPath);
                             tU.updateState(testGroupId, i, new string[] { (i + 1).ToString(), testName, objectType, null,
                                 null, null, statuses[0], statuses[1],
-                                "<a href=\"file:///" + resultsFolder + testCasesAndComparisonsMessages[testName] + "\"></a>", statuses[2]},
+                                "<a href=\"file:///" + resultsFolder + (testCasesAndComparisonsMessages.TryGetValue(testName, out string comparisonMessage) ? comparisonMessage : string.Empty) + "\"></a>", statuses[2]},
                                 new System.Windows.Media.Color?[] { System.Windows.Media.Colors.Transparent, System.Windows.Media.Colors.Transparent, System.Windows.Media.Colors.Transparent,
                                 null, null, null, colors[0], colors[0], colors[1], colors[2]});
                             tableWriter.setMismatchesProfilePath(testName, statusFilesPath);
@@ -1295,7 +1295,7 @@ namespace RegressionTool
                             (tableMessageForTest.CurrentRunSummaryComparisonStatisticalData == null ? tableMessageForTest.Status.ToString() :
                             (tableMessageForTest.CurrentRunSummaryComparisonStatisticalData.Duplicates > 0 ? "DUPLICATE" :
                             (tableMessageForTest.CurrentRunSummaryComparisonStatisticalData.CriticalIssues > 0 ? "CRITICAL ISSUE" :
-                            (tableMessageForTest.PriorRunSummaryComparisonStatisticalData != null && (tableMessageForTest.CurrentRunSummaryComparisonStatisticalData.NotReviewed - tableMessageForTest.PriorRunSummaryComparisonStatisticalData.NotReviewed) > 0 ? "NEW NOT REVIEWED" :
+                            (tableMessageForTest.PriorRunSummaryComparisonStatisticalData != null && tableMessageForTest.PriorRunSummaryComparisonStatisticalData.NotReviewed != -1 && (tableMessageForTest.CurrentRunSummaryComparisonStatisticalData.NotReviewed - tableMessageForTest.PriorRunSummaryComparisonStatisticalData.NotReviewed) > 0 ? "NEW NOT REVIEWED" :
                             (tableMessageForTest.CurrentRunSummaryComparisonStatisticalData.NotReviewed > 0 ? "NOT REVIEWED" :
                             (tableMessageForTest.CurrentRunSummaryComparisonStatisticalData.Triages > 0 ? "TRIAGE" :
                             (tableMessageForTest.CurrentRunSummaryComparisonStatisticalData.KnownIssues > 0 ? "KNOWN ISSUE" :
@@ -1325,7 +1325,7 @@ namespace RegressionTool
                                     // result is lime green.
                                     messageColor = tableMessageForTest.CurrentRunSummaryComparisonStatisticalData == null ? System.Windows.Media.Colors.LimeGreen :
                                         (tableMessageForTest.CurrentRunSummaryComparisonStatisticalData.CriticalIssues > 0 || tableMessageForTest.CurrentRunSummaryComparisonStatisticalData.Duplicates > 0 ? System.Windows.Media.Colors.Red :
-                                            (tableMessageForTest.PriorRunSummaryComparisonStatisticalData != null && (tableMessageForTest.CurrentRunSummaryComparisonStatisticalData.NotReviewed - tableMessageForTest.PriorRunSummaryComparisonStatisticalData.NotReviewed) > 0 ? System.Windows.Media.Colors.Red :
+                                            (tableMessageForTest.PriorRunSummaryComparisonStatisticalData != null && tableMessageForTest.PriorRunSummaryComparisonStatisticalData.NotReviewed != -1 && (tableMessageForTest.CurrentRunSummaryComparisonStatisticalData.NotReviewed - tableMessageForTest.PriorRunSummaryComparisonStatisticalData.NotReviewed) > 0 ? System.Windows.Media.Colors.Red :
                                             (tableMessageForTest.CurrentRunSummaryComparisonStatisticalData.NotReviewed > 0 ? System.Windows.Media.Colors.Firebrick :
                                                 (tableMessageForTest.CurrentRunSummaryComparisonStatisticalData.Triages > 0 ? System.Windows.Media.Colors.Yellow :
                                                 (tableMessageForTest.CurrentRunSummaryComparisonStatisticalData.KnownIssues > 0 ? System.Windows.Media.Colors.Green :System.Windows.Media.Colors.LimeGreen)))));

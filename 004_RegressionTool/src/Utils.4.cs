@@ -422,7 +422,7 @@ namespace RegressionTool
                 // The status checks run in fixed priority: DUPLICATE, CRITICAL ISSUE, NEW NOT
                 // REVIEWED, NOT REVIEWED, TRIAGE, KNOWN ISSUE, RESOLVED, SUCCESS. Without current
                 // statistics, only the not-reviewed count is used.
-                string status = statistics.Key == null ? (notReviewed > 0 ? "ERROR" : "SUCCESS") : (statistics.Key.Duplicates > 0 ? "DUPLICATE" : (statistics.Key.CriticalIssues > 0 ? "CRITICAL ISSUE" : (statistics.Value != null && statistics.Key.NotReviewed - statistics.Value.NotReviewed > 0 ? "NEW NOT REVIEWED" : (statistics.Key.NotReviewed > 0 ? "NOT REVIEWED" : (statistics.Key.Triages > 0 ? "TRIAGE" : (statistics.Key.KnownIssues > 0 ? "KNOWN ISSUE" : (statistics.Key.Resolved > 0 ? "RESOLVED" : "SUCCESS")))))));
+                string status = statistics.Key == null ? (notReviewed > 0 ? "ERROR" : "SUCCESS") : (statistics.Key.Duplicates > 0 ? "DUPLICATE" : (statistics.Key.CriticalIssues > 0 ? "CRITICAL ISSUE" : (statistics.Value != null && statistics.Value.NotReviewed != -1 && statistics.Key.NotReviewed - statistics.Value.NotReviewed > 0 ? "NEW NOT REVIEWED" : (statistics.Key.NotReviewed > 0 ? "NOT REVIEWED" : (statistics.Key.Triages > 0 ? "TRIAGE" : (statistics.Key.KnownIssues > 0 ? "KNOWN ISSUE" : (statistics.Key.Resolved > 0 ? "RESOLVED" : "SUCCESS")))))));
                 if (!advancedStatus)
                 {
                     status = allDiffs + allMissed + allExtra == 0 ? "SUCCESS" : "WARNING";
@@ -470,7 +470,7 @@ namespace RegressionTool
                 // issues, duplicates, or newly unreviewed items. Darker red marks older unreviewed
                 // items, yellow triage, and dark green known issues. Lime green covers everything
                 // else, resolved included.
-                Color testCaseColor = statistics.Key == null ? (notReviewed > 0 ? Color.FromRgb(255, 0, 0) : Color.FromRgb(50, 205, 50)) : (statistics.Key.CriticalIssues > 0 || statistics.Key.Duplicates > 0 ? Color.FromRgb(255, 0, 0) : (statistics.Value != null && statistics.Key.NotReviewed - statistics.Value.NotReviewed > 0 ? Color.FromRgb(255, 0, 0) : (statistics.Key.NotReviewed > 0 ? Color.FromRgb(178, 34, 34) : (statistics.Key.Triages > 0 ? Color.FromRgb(255, 255, 0) : (statistics.Key.KnownIssues > 0 ? Color.FromRgb(0, 128, 0) : Color.FromRgb(50, 205, 50))))));
+                Color testCaseColor = statistics.Key == null ? (notReviewed > 0 ? Color.FromRgb(255, 0, 0) : Color.FromRgb(50, 205, 50)) : (statistics.Key.CriticalIssues > 0 || statistics.Key.Duplicates > 0 ? Color.FromRgb(255, 0, 0) : (statistics.Value != null && statistics.Value.NotReviewed != -1 && statistics.Key.NotReviewed - statistics.Value.NotReviewed > 0 ? Color.FromRgb(255, 0, 0) : (statistics.Key.NotReviewed > 0 ? Color.FromRgb(178, 34, 34) : (statistics.Key.Triages > 0 ? Color.FromRgb(255, 255, 0) : (statistics.Key.KnownIssues > 0 ? Color.FromRgb(0, 128, 0) : Color.FromRgb(50, 205, 50))))));
                 if (!advancedStatus)
                 {
                     testCaseColor = allDiffs + allMissed + allExtra == 0 ? Color.FromRgb(50, 205, 50) : Color.FromRgb(255, 255, 0);
