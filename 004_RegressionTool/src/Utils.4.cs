@@ -563,7 +563,7 @@ namespace RegressionTool
             originalFilesByComparisonType = new Dictionary<string, HashSet<string>>();
             mismatchesProfilePath = null;
 
-            using (FileStream stream = new FileStream(comparisonResultPath, FileMode.Open))
+            using (FileStream stream = new FileStream(comparisonResultPath, FileMode.Open, FileAccess.Read, FileShare.Read))
             {
                 using (XmlReader xReader = XmlReader.Create(stream))
                 {

@@ -610,7 +610,7 @@ namespace RegressionTool
         public static bool isComparisonResultPresentsForTestName(string testFileName, string comparisonResultPath)
         {
             bool found = false;
-            using (FileStream fs = new FileStream(comparisonResultPath, FileMode.Open))
+            using (FileStream fs = new FileStream(comparisonResultPath, FileMode.Open, FileAccess.Read, FileShare.Read))
             {
                 using (XmlReader reader = XmlReader.Create(fs))
                 {
@@ -658,7 +658,7 @@ namespace RegressionTool
         {
             // Works like the name search above, but matches on testGroupId.
             bool found = false;
-            using (FileStream fs = new FileStream(comparisonResultPath, FileMode.Open))
+            using (FileStream fs = new FileStream(comparisonResultPath, FileMode.Open, FileAccess.Read, FileShare.Read))
             {
                 using (XmlReader reader = XmlReader.Create(fs))
                 {
