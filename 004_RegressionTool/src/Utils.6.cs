@@ -237,11 +237,11 @@ namespace RegressionTool
 						var tmpPath = path;
 						if (tmpPath.EndsWith("/"))
 						{
-							tmpPath = tmpPath + tmpPath + "*";
+							tmpPath = tmpPath + "*";
 						}
 						else
 						{
-							tmpPath = tmpPath + tmpPath + "/*";
+							tmpPath = tmpPath + "/*";
 						}
 						fileTypesList.Add(tmpPath);
 						pathsList.Add(path);
