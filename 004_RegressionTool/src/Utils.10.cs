@@ -869,8 +869,8 @@ namespace RegressionTool {
 			new XElement("collectionProp",
 				new XAttribute("name", "metricConnections"), string.Empty)));
 			httpHashTree.Add(new XElement("hashTree"));
-			// The file name prefix is empty. With auto numbering and the suffix both skipped, each
-			// save goes to the same name instead of getting its own number or suffix.
+			// The file name prefix is empty and the suffix is skipped. Auto numbering gives each
+			// save its own name.
 			httpHashTree.Add(new XElement("ResultSaver",
 				new XAttribute("guiclass", "ResultSaverGui"),
 				new XAttribute("testclass", "ResultSaver"), new XAttribute("testname", "HTTPSamplerResponseSaver"),
@@ -880,7 +880,7 @@ namespace RegressionTool {
 			new XElement("boolProp",
 				new XAttribute("name", "FileSaver.errorsonly"), "false"),
 			new XElement("boolProp",
-				new XAttribute("name", "FileSaver.skipautonumber"), "true"),
+				new XAttribute("name", "FileSaver.skipautonumber"), "false"),
 			new XElement("boolProp",
 				new XAttribute("name", "FileSaver.skipsuffix"), "true"),
 			new XElement("boolProp",
@@ -1077,7 +1077,7 @@ namespace RegressionTool {
 			new XElement("boolProp",
 				new XAttribute("name", "FileSaver.errorsonly"), "false"),
 			new XElement("boolProp",
-				new XAttribute("name", "FileSaver.skipautonumber"), "true"),
+				new XAttribute("name", "FileSaver.skipautonumber"), "false"),
 			new XElement("boolProp",
 				new XAttribute("name", "FileSaver.skipsuffix"), "true"),
 			new XElement("boolProp",
