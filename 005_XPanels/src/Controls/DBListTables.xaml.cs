@@ -71,7 +71,7 @@ namespace XPanels.Controls
                                                                 a.owner,
                                                                 a.CONSTRAINT_NAME
                                                         FROM ALL_TAB_COLUMNS A1  
-                                                        LEFT OUTER JOIN  ALL_CONS_COLUMNS A
+                                                        LEFT OUTER JOIN  (SELECT cc.owner, cc.table_name, cc.column_name, MIN(cc.position) position, MIN(cc.CONSTRAINT_NAME) KEEP (DENSE_RANK FIRST ORDER BY cx.CONSTRAINT_TYPE) CONSTRAINT_NAME FROM ALL_CONS_COLUMNS cc JOIN ALL_CONSTRAINTS cx ON (cc.CONSTRAINT_NAME = cx.CONSTRAINT_NAME and cc.owner = cx.owner) WHERE cx.CONSTRAINT_TYPE IN ('R','P') GROUP BY cc.owner, cc.table_name, cc.column_name) A
                                                         ON (a1.column_name= a.column_name and a1.table_name = a.table_name and a1.owner= a.owner )
                                                         WHERE 
                                                         A1.TABLE_NAME = '_TBLNAME_' 
@@ -87,11 +87,11 @@ namespace XPanels.Controls
         /// </summary>
         protected static String req_ListBase =  "select name as BASES from sys.databases order by name";
 
-        protected static String req_ListFields =  @"SELECT QUOTENAME(t.COLUMN_NAME) + ':' + QUOTENAME(t.DATA_TYPE) + ':' + QUOTENAME(ISNULL(t.CHARACTER_MAXIMUM_LENGTH,'')) + ':' + QUOTENAME(ISNULL(t.NUMERIC_PRECISION,'')) + ':' + QUOTENAME(t.is_nullable) + ':' + QUOTENAME(t.is_nullable) + ':' + QUOTENAME(t.is_nullable) as FLD_RESULT
-                                                    FROM (SELECT DISTINCT c.COLUMN_NAME, c.DATA_TYPE , c.CHARACTER_MAXIMUM_LENGTH , c.NUMERIC_PRECISION , c.is_nullable
+        protected static String req_ListFields =  @"SELECT QUOTENAME(t.COLUMN_NAME) + ':' + QUOTENAME(t.DATA_TYPE) + ':' + QUOTENAME(ISNULL(t.CHARACTER_MAXIMUM_LENGTH,'')) + ':' + QUOTENAME(ISNULL(t.NUMERIC_PRECISION,'')) + ':' + QUOTENAME(t.is_nullable) + ':' + t.key_status + ':' + t.key_status as FLD_RESULT
+                                                    FROM (SELECT DISTINCT c.COLUMN_NAME, c.DATA_TYPE , c.CHARACTER_MAXIMUM_LENGTH , c.NUMERIC_PRECISION , c.is_nullable, CASE WHEN k.COLUMN_NAME IS NULL THEN '' ELSE 'ENABLED' END AS key_status
                                                     FROM _TBLOWNER_.INFORMATION_SCHEMA.COLUMNS c 
                                                     LEFT OUTER join _TBLOWNER_.INFORMATION_SCHEMA.KEY_COLUMN_USAGE k
-                                                        ON c.TABLE_CATALOG = k.CONSTRAINT_CATALOG AND c.TABLE_NAME = k.TABLE_NAME
+                                                        ON c.TABLE_CATALOG = k.CONSTRAINT_CATALOG AND c.TABLE_NAME = k.TABLE_NAME AND c.COLUMN_NAME = k.COLUMN_NAME
                                                     WHERE c.TABLE_NAME = '_TBLNAME_') t";
 
         public DBListTables()
