@@ -74,9 +74,11 @@ namespace XPanels.Controls
         {
             var sortedItemsList = sortedItems.ToList();
 
-            foreach (var item in sortedItemsList)
+            for (int i = 0; i < sortedItemsList.Count; i++)
             {
-                Move(IndexOf(item), sortedItemsList.IndexOf(item));
+                int j = i;
+                while (!EqualityComparer<T>.Default.Equals(this[j], sortedItemsList[i])) j++;
+                Move(j, i);
             }
         }
         #endregion Private Methods
