@@ -42,6 +42,7 @@ namespace XPanels.Controls
 
         private void textField_TextChanged(object sender, TextChangedEventArgs e)
         {
+            string textBefore = this.textField.Text;
             // Outside extract mode the first letter is lowered, so "Hello" becomes "hello".
             // Setting Text raises this handler again, and that pass then changes nothing.
             if (!string.IsNullOrEmpty(this.textField.Text) && char.IsUpper(this.textField.Text[0]) && !IsExtractTabActive)
@@ -56,8 +57,9 @@ namespace XPanels.Controls
             {
                 this.textField.Text = this.textField.Text.Replace(" ", "");
             }
-            // Assigning Text resets the caret, so it is moved back to the end.
-            this.textField.SelectionStart = this.textField.Text.Length;
+            // Assigning Text resets the caret, so after a rewrite it is moved back to the end.
+            if (this.textField.Text != textBefore)
+                this.textField.SelectionStart = this.textField.Text.Length;
         }
     }
 }
