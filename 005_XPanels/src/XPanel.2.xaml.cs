@@ -479,7 +479,7 @@ namespace XPanels
 			//go back to last unempty row
 			for (int k = row; k > 0; k--)
 			{
-				Dictionary<int, CellInfo> r = xsheet.GetRow(row);
+				Dictionary<int, CellInfo> r = xsheet.GetRow(k);
 
 				foreach (int key in r.Keys)
 				{
