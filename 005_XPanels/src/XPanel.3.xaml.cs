@@ -161,6 +161,8 @@ namespace XPanels
             bool isModifiedXSDfiles = false;
             if(xsdVersion < 1.24)
             {
+                if(xelementList == null)
+                    xelementList = new List<XElement>();
                 isModifiedXSDfiles = fixXSDElements(ref xelementList);
             }
             // The regenerated schema is stamped with the application's schema version, written
@@ -285,8 +287,7 @@ namespace XPanels
         /// <summary>
         /// Parses the current extension file and, until the schema has been fixed once per process,
         /// runs the repair and merges the names it recovers from older files. arGetExtensions stays
-        /// null when the file is absent, which fixXSDfiles accepts because appendXSDElements
-        /// replaces a null list.
+        /// null when the file is absent, which fixXSDfiles accepts by starting from an empty list.
         /// </summary>
         private static Dictionary<string, List<string>> parseXSDfiles(List<FileInfo> xsdFiles)
         {
