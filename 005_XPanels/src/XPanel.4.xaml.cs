@@ -56,7 +56,8 @@ namespace XPanels
 
             try
             {
-                // A read failure is treated the same as a missing file.
+                // A file that does not exist yet counts as empty; a read failure of an existing one
+                // is passed on to the caller.
                 whFileContents = fileManager.ReadByList(
                                          new List<FileManager.FileInfo>()
                                          {
@@ -73,6 +74,7 @@ namespace XPanels
             catch
             {
                 whFileContents = new List<FileManager.FileInfo>();
+                if (!string.IsNullOrEmpty(fileManager.GetListFiles(whFilePath, true, "EXPR#GetDirRoot()+'dynamic/'"))) throw;
             }
             
             bool hasWHContent = false;
@@ -110,13 +112,11 @@ namespace XPanels
                         // function to remove all old templates 
                         if (whXDoc.Root.Elements().Where
                             (xe => xe.Name == xsl_ns + "template" &&
-                                   ((string)xe.Attribute("match")).Contains("*")).Count() > 0)
+                                   ((string)xe.Attribute("match") ?? "").Contains("*")).Count() > 0)
                         {
                             // This removes every top-level xsl:template whose match contains "*".
-                            // A top-level template with no match attribute makes Contains throw.
-                            // The catch below then clears the data, and the stylesheet is rebuilt
-                            // from scratch.
-                            whXDoc.Root.Elements().Where(xe => xe.Name == xsl_ns + "template" && ((string)xe.Attribute("match")).Contains("*")).Remove();
+                            // A top-level template with no match attribute is kept as it is.
+                            whXDoc.Root.Elements().Where(xe => xe.Name == xsl_ns + "template" && ((string)xe.Attribute("match") ?? "").Contains("*")).Remove();
                         }
 
                         #region "CUSTOM_EXT" logic
@@ -268,8 +268,10 @@ namespace XPanels
                         whAllFileData = whXDoc.ToString();
 
                         // The include is added by plain text replacement on the closing tag. It is
-                        // added only if the serialized root is written as "xsl:stylesheet".
-                        whAllFileData = whAllFileData.Replace("</xsl:stylesheet>", "<xsl:include href=\"" + warehouseFile + "\" />" + Environment.NewLine + "</xsl:stylesheet>");
+                        // added only if the serialized root is written as "xsl:stylesheet" and no
+                        // include for this file exists yet.
+                        if (!whXDoc.Root.Elements(xsl_ns + "include").Any(x => (string)x.Attribute("href") == warehouseFile))
+                            whAllFileData = whAllFileData.Replace("</xsl:stylesheet>", "<xsl:include href=\"" + warehouseFile + "\" />" + Environment.NewLine + "</xsl:stylesheet>");
 
                         #endregion get data
                     }
@@ -295,7 +297,7 @@ namespace XPanels
                 }
             }
 
-            // This covers a missing file, a failed read, empty content, an empty basePanelName, or
+            // This covers a missing file, empty content, an empty basePanelName, or
             // a failed edit. A minimal extensions stylesheet is built from the start, with the
             // same CUSTOM_EXT template, empty match template and include.
             if (hasWHContent == false)
@@ -382,7 +384,10 @@ namespace XPanels
             }
             catch
             {
+                // A file that does not exist yet counts as empty; a read failure of an existing one
+                // is passed on to the caller.
                 fileContents = new List<FileManager.FileInfo>();
+                if (!string.IsNullOrEmpty(fileManager.GetListFiles(fileNames[0], true))) throw;
             }
 
             // With no existing file, the whole content is the new mapping plus a newline.

@@ -319,6 +319,8 @@ namespace XPanels.Controls.Export_And_Import.Extensions.Controls
 
             // With no existing file, the result is just the new mapping line plus a newline.
             if (string.IsNullOrEmpty(currentFileContent)) return newData + Environment.NewLine;
+            // A file that cannot be read is returned as its error, so it is not saved over.
+            if (currentFileContent.StartsWith("[ERROR]")) return currentFileContent;
 
             // Blank lines are dropped by the split, so the rewritten file never contains empty
             // lines.
