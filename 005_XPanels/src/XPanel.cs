@@ -210,13 +210,13 @@ namespace XPanels
 				}
 
 				FileManager.FileInfo ext = filesToRead.SingleOrDefault(x => x.FileName == PATH_TO_BOX_EXT + fileNameExt);
-				if (FileManager.FileInfoCheck(ext) == 0)
+				if (FileManager.FileInfoCheck(ext) == 0 && !string.IsNullOrEmpty(ext.FileData))
 				{
 					string extFileData = ext.FileData;
 					if (string.IsNullOrEmpty(extFileData) || string.IsNullOrEmpty(extensionName)) return true;
-					// Only "\n" is a separator; a trailing "\r" from CRLF text stays in the line
-					// and is written back with Environment.NewLine added.
-					string[] lines = extFileData.Split(new string[] { "\n" }, StringSplitOptions.None);
+					// Both "\r\n" and "\n" are separators; each kept line is written back with
+					// Environment.NewLine added.
+					string[] lines = extFileData.Split(new string[] { "\r\n", "\n" }, StringSplitOptions.None);
 					string newExtFileData = "";
 					for (int i = 0; i < lines.Length; i++)
 					{
