@@ -434,7 +434,7 @@ namespace XSpreadSheet.Controls {
             int curIndex = -1;
             for (int i = 0; i < enumDataGrid.Items.Count; i++) {
                 DataGridRow row = GetRowItem(i);
-                if (GetMouseTargetRow(row, pos)) {
+                if (row != null && GetMouseTargetRow(row, pos)) {
                     curIndex = i;
                     break;
                 }
