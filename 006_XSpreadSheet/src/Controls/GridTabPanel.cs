@@ -168,9 +168,11 @@ namespace XSpreadSheet.Controls
             foreach (TabItem tab in Children)
                 if (tab.Uid == Uid)
                 {
-                    // Assigns the element Name property; the header text built in AddTab stays
-                    // unchanged.
-                    tab.Name = name;
+                    // Updates the header text built in AddTab and the Tag that stores the name.
+                    var header = tab.Header as StackPanel;
+                    if (header != null && header.Children.Count > 0 && header.Children[0] is TextBlock)
+                        ((TextBlock)header.Children[0]).Text = name;
+                    tab.Tag = name;
                     return;
                 }
         }
