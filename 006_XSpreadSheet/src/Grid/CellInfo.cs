@@ -187,9 +187,10 @@ namespace XSpreadSheet.Grid {
                 // shifted right by the same amount.
                 int rightsubtract = (Settings.Warning_show || Settings.Gear_show) ? 18 : 0;
 
-                // Both limits are clamped at 0 because FormattedText rejects negative maximums,
+                // The width limit is clamped at 0 and the height limit kept above 0 because
+                // FormattedText rejects a negative width and a height that is not positive,
                 // which tiny or collapsed cells would otherwise produce.
-                _formattedText.MaxTextHeight = Math.Max(0, rectangle.Height - 2);
+                _formattedText.MaxTextHeight = Math.Max(double.Epsilon, rectangle.Height - 2);
                 _formattedText.MaxTextWidth = Math.Max(0, rectangle.Width - Settings.MarginLeft - rightsubtract);
                 _formattedText.SetForegroundBrush(Settings.Forecolor);
 
