@@ -433,12 +433,11 @@ namespace XSpreadSheet.Grid
                         if (_sortColumnsInfo.ContainsKey(colIdx) && _sortColumnsInfo[colIdx] == SortColumnState.DESC)
                         {
                             // The later Initial check sees ASC after these two calls and does
-                            // nothing. A column not yet in _sortColumnsInfo matches none of the
-                            // checks here, so an ASC request leaves it unchanged.
+                            // nothing. A column not yet in _sortColumnsInfo is treated as Initial.
                             SortColumn(colIdx, SortColumnState.Initial);
                             SortColumn(colIdx, SortColumnState.ASC);
                         }
-                        if (_sortColumnsInfo.ContainsKey(colIdx) && _sortColumnsInfo[colIdx] == SortColumnState.Initial)
+                        if (!_sortColumnsInfo.ContainsKey(colIdx) || _sortColumnsInfo[colIdx] == SortColumnState.Initial)
                         {
                             MakeASCSortColumn(colIdx);
                             if (!_sortColumnsInfo.ContainsKey(colIdx))
@@ -453,10 +452,9 @@ namespace XSpreadSheet.Grid
                             break;
                         }
                         //2) если колонка по умолчанию, то отсоритировать сразу два раза (ASC в DESC), чтобы юзер сразу увидел отсортиованные данные
-                        if (_sortColumnsInfo.ContainsKey(colIdx) && _sortColumnsInfo[colIdx] == SortColumnState.Initial)
+                        if (!_sortColumnsInfo.ContainsKey(colIdx) || _sortColumnsInfo[colIdx] == SortColumnState.Initial)
                         {
-                            // A column missing from _sortColumnsInfo matches no branch, so a DESC
-                            // request leaves it unchanged.
+                            // A column missing from _sortColumnsInfo is treated as Initial.
                             SortColumn(colIdx, SortColumnState.ASC);
                             SortColumn(colIdx, SortColumnState.DESC);
                         }
@@ -505,6 +503,18 @@ namespace XSpreadSheet.Grid
             Dictionary<int/*column id*/, Dictionary<int/*row id*/, TValue> /*cell value*/>
                 _columnsCashTemp = new Dictionary<int, Dictionary<int, TValue>>();
 
+            int newRowsBase = _columnsCash.Values.SelectMany(c => c.Values).OfType<CellInfo>()
+                .Select(c => c.BeforeSortRowInd).DefaultIfEmpty(-1).Max() + 1;
+            // A row takes the original row that one of its cells remembers. Rows where no cell
+            // does (typed while sorted) go after all known rows, in their present order.
+            Dictionary<int/*row id*/, int/*row id before sort*/> rowsBeforeSort = new Dictionary<int, int>();
+            foreach (var row in _rowsCash.OrderBy(x => x.Key))
+            {
+                int known = row.Value.Values.OfType<CellInfo>().Select(c => c.BeforeSortRowInd).DefaultIfEmpty(-1).Max();
+                if (known == -1 && row.Value.Values.OfType<CellInfo>().Any()) known = newRowsBase++;
+                rowsBeforeSort.Add(row.Key, known);
+            }
+
             foreach (var column in _columnsCash)
             {
                 Dictionary<int/*row id*/, TValue /*cell value*/> 
@@ -515,13 +525,12 @@ namespace XSpreadSheet.Grid
                     //записываем значения, зная, где они были раньше до сортировки
                     if (el.Value is CellInfo)
                     {
-                        // Each CellInfo remembers the row it came from. Cells in other columns
-                        // that are still at -1 borrow the original row of the cell in the sorted
-                        // column at the same position.
+                        // Each CellInfo remembers the row it came from. Cells that are still at
+                        // -1 take the original row of their row, found above.
                         int ind = (el.Value as CellInfo).BeforeSortRowInd;
                         if (ind == -1)
-                            ind = (_columnsCash[colIdx].GetDefaultedValue<int, TValue>(el.Key, default(TValue)) as CellInfo).BeforeSortRowInd;
-                        // Cells with no known original row are dropped from the restored matrix.
+                            ind = rowsBeforeSort.GetDefaultedValue<int, int>(el.Key, -1);
+                        // Cells with a known original row are added to the restored matrix.
                         if (ind != -1)
                             columnTemp.Add(ind, _columnsCash[column.Key].GetDefaultedValue<int, TValue>(el.Key, default(TValue)));
                     }
@@ -542,6 +551,14 @@ namespace XSpreadSheet.Grid
             _colsCachBeforeSort = null;
             // Clearing the snapshots lets the next ASC or DESC sort take a fresh one.
             _rowsCachBeforeSort = null;
+        }
+
+        private void AddRowsWithoutValue(List<KeyValuePair<int, TValue>> colList, int colIdx)
+        {
+            Dictionary<int, TValue> col = GetColumn(colIdx);
+            foreach (var r in _rowsCash.OrderBy(x => x.Key))
+                if (r.Value.Count != 0 && !col.ContainsKey(r.Key))
+                    colList.Add(new KeyValuePair<int, TValue>(r.Key, default(TValue)));
         }
 
         protected void MakeASCSortColumn(int colIdx)
@@ -572,8 +589,8 @@ namespace XSpreadSheet.Grid
             {
                 // Values are compared by their ToString text, ordinal by culture and not numeric.
                 // For example, "10" sorts before "9".
-                string first = firstPair.Value.ToString();
-                string next = nextPair.Value.ToString();
+                string first = firstPair.Value == null ? "" : firstPair.Value.ToString();
+                string next = nextPair.Value == null ? "" : nextPair.Value.ToString();
                 //для вычислений в конце ячейки
                 if (!string.IsNullOrEmpty(first) && !string.IsNullOrEmpty(next))
                 {
@@ -590,6 +607,7 @@ namespace XSpreadSheet.Grid
                 }
                 return first.CompareTo(next);
             });
+            AddRowsWithoutValue(colList, colIdx);
 
             //формируем для каждой колонки новый список, согласно порядку отсортированных значений в колонке колонка
             Dictionary<int /*ID колонки*/, Dictionary<int /*ID строки */, TValue /* Значение в этой ячейке */>> 
@@ -604,8 +622,8 @@ namespace XSpreadSheet.Grid
                 int index = 0;
 
                 // Every column is rebuilt in the sort column's order, and rows are packed to 0, 1,
-                // 2 and so on. Rows that have no cell in the sort column are dropped from every
-                // column.
+                // 2 and so on. Rows that have no cell in the sort column come after the sorted
+                // ones.
                 foreach (var el in colList)
                 {
                     //если для данного индекса не существует в этой строке значения, то его не устанавливаем
@@ -613,8 +631,8 @@ namespace XSpreadSheet.Grid
                     {
                         //следующие операции нужны для того, чтобы в случае перезагрузки приложения закэши не восстанавливались некорректно, откуда следует
                         //что нужно залезать туда, откуда производилась загрузка данных
-                        if (el.Value is CellInfo)
-                            (el.Value as CellInfo).BeforeSortRowInd = el.Key;
+                        if (_columnsCash[column.Key][el.Key] is CellInfo)
+                            (_columnsCash[column.Key][el.Key] as CellInfo).BeforeSortRowInd = el.Key;
 
                         //назначаем для колонки новый список
                         columnTemp.Add(index, _columnsCash[column.Key].GetDefaultedValue<int, TValue>(el.Key, default(TValue)));
@@ -666,8 +684,8 @@ namespace XSpreadSheet.Grid
             {
                 // The text comparison is reversed compared with ASC, but values starting with '/'
                 // still come first here, unlike ASC where they go last.
-                string first = firstPair.Value.ToString();
-                string next = nextPair.Value.ToString();
+                string first = firstPair.Value == null ? "" : firstPair.Value.ToString();
+                string next = nextPair.Value == null ? "" : nextPair.Value.ToString();
                 //для вычислений в конце ячейки
                 if (!string.IsNullOrEmpty(first) && !string.IsNullOrEmpty(next))
                 {
@@ -682,6 +700,7 @@ namespace XSpreadSheet.Grid
                 }
                 return next.CompareTo(first);
             });
+            AddRowsWithoutValue(colList, colIdx);
 
             //формируем для каждой колонки новый список, согласно порядку отсортированных значений в колонке колонка
             Dictionary<int /*ID колонки*/, Dictionary<int /*ID строки */, TValue /* Значение в этой ячейке */>>
