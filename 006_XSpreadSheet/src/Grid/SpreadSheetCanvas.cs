@@ -1271,9 +1271,9 @@ namespace XSpreadSheet.Grid {
 							// A section end is set where the next row in the same column is
 							// shallower. The end count is the number of levels closed; the last
 							// row counts as closing to depth 0. Example: depth 3 followed by depth
-							// 1 gives sectionEndCount = 2. This indexes lst[rn + 1][cn] directly,
-							// so the next row must be at least as long.
-							if (rn + 1 == rowCount) next_deep = 0; else next_deep = lst[rn + 1][cn].Deep;
+							// 1 gives sectionEndCount = 2. A next row too short to reach this
+							// column counts as depth 0.
+							if (rn + 1 == rowCount || lst[rn + 1].Count <= cn) next_deep = 0; else next_deep = lst[rn + 1][cn].Deep;
 							if (next_deep < cell.Deep) {
 								col_settings.XML_sectionEnd = true;
 								col_settings.XML_sectionEndCount = cell.Deep - next_deep;
@@ -2663,6 +2663,7 @@ namespace XSpreadSheet.Grid {
 				}
 
 				XElement colXml = doc.Element("c");
+				if (colXml == null) return;
 
 				foreach (XElement cell in colXml.Elements("r")) {
 					XAttribute cellIdxAttr = cell.Attribute("idx");
@@ -2682,6 +2683,7 @@ namespace XSpreadSheet.Grid {
 				}
 			} else if (clipboardText.StartsWith("{")) {
 				VisualSuspend();
+				try {
 				JObject col_data = (JObject)JsonConvert.DeserializeObject(clipboardText);
 				JEnumerable<JProperty> allNodes = col_data.Children<JProperty>();
 				JProperty colName = allNodes.FirstOrDefault(x => x.Name == "n");
@@ -2700,7 +2702,9 @@ namespace XSpreadSheet.Grid {
 				HashSet<Tuple<int, int>> updated_cells = new HashSet<Tuple<int, int>>();
 				SetColumnFromJSON(col_data, ref updated_cells);
 
-				VisualRelease();
+				} finally {
+					VisualRelease();
+				}
 			}
 
 			this.InvalidateVisual();
@@ -2736,8 +2740,8 @@ namespace XSpreadSheet.Grid {
 		/// <summary>
 		/// This builds the JSON by hand: {"i":col,"n":caption,"r":[...]}. With nonemptyonly, rows
 		/// carry explicit "i" indices. Otherwise every row from 0 to the last is written in order
-		/// without indices, and the reader rebuilds them by counting. Values are XML-escaped, not
-		/// JSON-escaped, and the caption is written as it is.
+		/// without indices, and the reader rebuilds them by counting. Values are JSON-escaped,
+		/// and the caption is written as it is.
 		/// </summary>
 		public String CopyColumnToJSON(int col, Boolean nonemptyonly = true) {
 			Dictionary<int, CellInfo> column = matrix.GetColumn(col);
@@ -2749,7 +2753,7 @@ namespace XSpreadSheet.Grid {
 				if (nonemptyonly) {
 					foreach (KeyValuePair<int, CellInfo> cell in column)
 						txt.Append(String.Format("{0}" + fk + "\"v\":\"{2}\"{3}{4}{5}{6}{7},",
-							"{", cell.Key, SecurityElement.Escape(cell.Value.Text),
+							"{", cell.Key, JsonEscape(cell.Value.Text),
 							cell.Value.Settings.XML_complex ? ",\"isComplex\":true" : String.Empty,
 							cell.Value.Settings.XML_isparameter ? ",\"isParameter\":true" : String.Empty,
 							cell.Value.Settings.XML_deep > 0 ? ",\"deep\":" + cell.Value.Settings.XML_deep : String.Empty,
@@ -2763,7 +2767,7 @@ namespace XSpreadSheet.Grid {
 						CellInfo cell;
 						if (column.TryGetValue(row, out cell)) {
 							txt.Append(String.Format("{0}" + fk + "\"v\":\"{2}\"{3}{4}{5}{6}{7},",
-								"{", "", SecurityElement.Escape(cell.Text),
+								"{", "", JsonEscape(cell.Text),
 								cell.Settings.XML_complex ? ",\"isComplex\":true" : String.Empty,
 								cell.Settings.XML_isparameter ? ",\"isParameter\":true" : String.Empty,
 								cell.Settings.XML_deep > 0 ? ",\"deep\":" + cell.Settings.XML_deep : String.Empty,
@@ -2779,6 +2783,11 @@ namespace XSpreadSheet.Grid {
 			String fullTextCell = txt.ToString().TrimEnd(',');
 
 			return String.Join("", fullTextCell, "]}");
+		}
+
+		private static String JsonEscape(String s) {
+			String quoted = JsonConvert.ToString(s ?? String.Empty);
+			return quoted.Substring(1, quoted.Length - 2);
 		}
 
 
