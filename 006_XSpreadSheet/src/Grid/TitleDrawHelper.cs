@@ -49,9 +49,9 @@ namespace XSpreadSheet.Grid {
             // calculate position of text
             double width = ftext.Width;
             double height = ftext.Height;
-            // Keeps two pixels of padding top and bottom; the Max stops a negative height when the
-            // rectangle is shorter than 4.
-            ftext.MaxTextHeight = Math.Max(0, rectangle.Height - 4);
+            // Keeps two pixels of padding top and bottom; the height is left unlimited when the
+            // rectangle is 4 or shorter, since it must be greater than zero.
+            if (rectangle.Height > 4) ftext.MaxTextHeight = rectangle.Height - 4;
             Point pos = rectangle.TopLeft;
             // Centring uses the unclipped text size measured before MaxTextHeight is set; e.g. a
             // 30-high rectangle and 13-high text puts the top at Ceiling(8.5)+2 = 11 below
