@@ -838,14 +838,13 @@ namespace XSpreadSheet.Grid
 
         public static int ToCellIndex(int rowInx, int colInx)
         {
-            // Packs row and column into one key with the 17/23 hash pattern. Int32.GetHashCode
-            // returns the value itself, so (2,3) gives (17*23+2)*23+3 = 9043. Different pairs can
-            // produce the same key: (0,23) and (1,0) both give 8993, and large indexes wrap around
-            // int without an exception.
-            int hash = 17;
-            hash = hash * 23 + rowInx.GetHashCode();
-            hash = hash * 23 + colInx.GetHashCode();
-            return hash;
+            // Packs row and column into one key with an elegant pairing, so each pair of
+            // non-negative indexes below 46341 gets its own key. Larger indexes wrap around int
+            // without an exception.
+            long r = rowInx;
+            long c = colInx;
+            long hash = r >= c ? r * r + r + c : c * c + r;
+            return unchecked((int)hash);
         }
 
         #region static implementation
