@@ -105,19 +105,22 @@ namespace XSpreadSheet.Tests
                         this.xsdPath = (String)info.GetValue("xsd_path", typeof(String));
                         this.xsdElementSchema = (String)info.GetValue("xsd_element_schema", typeof(String));
                         if (xsd_element == null) xsd_element = new NodeElement();
-                        this.xsd_element.Min = (int)info.GetValue("xsd_min", typeof(int));
-                        this.xsd_element.Used = (int)info.GetValue("xsd_used", typeof(int));
+                        this.xsdMin = (int)info.GetValue("xsd_min", typeof(int));
+                        this.xsdUsed = (int)info.GetValue("xsd_used", typeof(int));
+                        this.xsd_element.Min = this.xsdMin;
+                        this.xsd_element.Used = this.xsdUsed;
                         xsd_element.Type = (NodeElement.NodeType)info.GetValue("xsd_type", typeof(NodeElement.NodeType));
                         this.xsd_element.ElementSchema = this.xsdElementSchema;
                         this.xsd_element.Path = this.xsdPath;
-                        // xsdMin, xsdMax and xsdUsed are not restored here, only copied into
-                        // xsd_element, so after loading they stay 0.
+                        // xsdMin and xsdUsed are restored here and copied into xsd_element;
+                        // xsdMax is restored in the "xsd_max" branch.
                         this.xsdType = (NodeElement.NodeType)info.GetValue("xsd_type", typeof(NodeElement.NodeType));
 
                         break;
                     case "xsd_max":
                         if (xsd_element == null) xsd_element = new NodeElement();
-                        this.xsd_element.Max = (int)info.GetValue("xsd_max", typeof(int));
+                        this.xsdMax = (int)info.GetValue("xsd_max", typeof(int));
+                        this.xsd_element.Max = this.xsdMax;
                         break;
                 }
             }
