@@ -15,7 +15,8 @@ namespace XSpreadSheet.Tests
     /// Node of the schema tree behind the grid; only Min, Max, Used, Type and the fields written by
     /// ToJSON survive a save.
     /// </summary>
-    public class NodeElement
+    [Serializable]
+    public class NodeElement : ISerializable
     {
         public String Name { set; get; }
         public String TagId { set; get; }
