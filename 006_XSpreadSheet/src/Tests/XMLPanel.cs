@@ -292,6 +292,7 @@ namespace XSpreadSheet.Tests
 
             int iterator = 1;
             string prevName = "";
+            Dictionary<string, int> nameCounts = new Dictionary<string, int>();
 
             // Attribute rows are added to childS before element children, so they come first under
             // each node.
@@ -399,12 +400,13 @@ namespace XSpreadSheet.Tests
 
                 }
                 name2 = updateNameByNamespace(child, name2);
-                // The position index counts only consecutive same-named siblings: a,a,b,a gives
-                // a[1], a[2], b[1], a[1].
-                if (name2 == prevName)
+                // The position index counts all earlier same-named siblings: a,a,b,a gives
+                // a[1], a[2], b[1], a[3].
+                if (nameCounts.TryGetValue(name2, out iterator))
                     iterator++;
                 else
                     iterator = 1;
+                nameCounts[name2] = iterator;
                 string curPath = path;
                 curPath += "/";
                 curPath += name2 + "[" + iterator + "]";
@@ -423,10 +425,10 @@ namespace XSpreadSheet.Tests
             if (elem.Name.NamespaceName != null && elem.Name.NamespaceName.Length > 0)
             {
                 string _str = elem.ToString();
-                // The name is put into the pattern unescaped, and [A-z] also matches the
+                // The name is put into the pattern escaped, and [A-z] also matches the
                 // characters between Z and a. The first prefixed start tag in the element's text
                 // wins, which could be a descendant's.
-                Regex regex = new Regex(@"(<[A-z0-9]+\:" + result + ")");
+                Regex regex = new Regex(@"(<[A-z0-9]+\:" + Regex.Escape(result) + ")");
                 MatchCollection matches = regex.Matches(_str);
                 if (matches.Count > 0)
                 {
