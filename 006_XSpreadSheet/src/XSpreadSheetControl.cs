@@ -491,7 +491,7 @@ namespace XSpreadSheet
                 // Fill-down needs a row above it, so row 0 returns at once.
                 if (SpreadSheet.FocusPoint.row < 1) return;
 
-                if (!SpreadSheet.IsFocused || string.IsNullOrEmpty(Clipboard.GetText())) return;
+                if (!SpreadSheet.IsFocused) return;
 
                 if (SpreadSheet.MetricCells.GetEditDisabled(SpreadSheet.FocusPoint.row, SpreadSheet.FocusPoint.column) == CellMetric.EditDisabledValues.Disabled) return;
 
