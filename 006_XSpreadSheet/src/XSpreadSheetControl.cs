@@ -950,6 +950,12 @@ namespace XSpreadSheet
                         CellEditComboBox.Visibility = Visibility.Hidden;
                     }
                 }
+                else if (CustomEditorBox.Visibility == Visibility.Visible)
+                {
+                    // Plug-in editor: the cell keeps its value; the editor is closed and reset.
+                    CustomEditorBox.Visibility = Visibility.Hidden;
+                    if (CellEditorPlugin != null && CustomEditorBoxContent.Child != null) CellEditorPlugin.resetEditor(CustomEditorBoxContent.Child);
+                }
                 else
                 {
                     if (SpreadSheet.BeforeCellEditFinish != null) SpreadSheet.BeforeCellEditFinish(this, new CellEditEventArgs() { Point = new SPoint(CellEdit_cell.column, CellEdit_cell.row), oldValue = CellEdit_initial_value, newValue = CellEditBox.Text, result = fireCancelEvent ? CellEditResult.Cancelled : CellEditResult.Confirmed});

@@ -1149,6 +1149,12 @@ namespace XSpreadSheet
 
                     CellEnumBox.Visibility = Visibility.Hidden;
                 }
+                else if (CustomEditorBox.Visibility == Visibility.Visible)
+                {
+                    // Plug-in editor: the cell keeps its value; the editor is closed and reset.
+                    CustomEditorBox.Visibility = Visibility.Hidden;
+                    if (CellEditorPlugin != null && CustomEditorBoxContent.Child != null) CellEditorPlugin.resetEditor(CustomEditorBoxContent.Child);
+                }
                 else
                 {
                     if (spreadSheetCanvas.BeforeCellEditFinish != null)
