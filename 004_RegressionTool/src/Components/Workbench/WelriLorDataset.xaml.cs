@@ -245,7 +245,7 @@ namespace RegressionTool.Components.Workbench
                     data["xpathRecord"] = "//WelriLor/" + this.loadingType;
                     data["panelType"] = this.loadingType;
                 }
-                else if (this.loadingExtRootPanel.Length > 1)
+                else if (this.loadingExtRootPanel?.Length > 1)
                 {
                     data["xpathRecord"] = "//WelriLor/" + char.ToLowerInvariant(this.loadingExtRootPanel[0]) + this.loadingExtRootPanel.Substring(1);
                     data["panelType"] = char.ToLowerInvariant(this.loadingExtRootPanel[0]) + this.loadingExtRootPanel.Substring(1);
