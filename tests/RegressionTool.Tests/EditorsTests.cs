@@ -139,6 +139,24 @@ namespace RegressionTool.Tests
         }
 
         [Fact]
+        public void ExtractStep_ReadsAFractionalToleranceOnACommaDecimalMachine()
+        {
+            var definition = JObject.Parse("{processingWorkflow:{name:'wf',actionType:'Extract',performanceDefinitions:[{name:'e',tolerances:{averageCPU:0.5}}]}}");
+            var culture = System.Threading.Thread.CurrentThread.CurrentCulture;
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                var step = new RegressionTool.Editors.TestCaseStep();
+                RegressionTool.Editors.TestCaseDefinition.ReadProcessingWorkflow(definition, null, step);
+                Assert.Equal(0.5, Assert.Single(Assert.Single(step.ExtractModel.Extracts).BaselineParameters).Tolerance);
+            }
+            finally
+            {
+                System.Threading.Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
         public void TestSuiteEditor_FillsIncludedCasesFromTheRegionAndListsTheRestInNameOrder()
         {
             var model = new RegressionTool.Editors.TestSuites.TestSuiteModel(RegressionTool.Editors.TestSuites.TestSuiteTypeEnum.TestPlan);
