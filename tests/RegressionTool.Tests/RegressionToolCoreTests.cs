@@ -161,6 +161,16 @@ namespace RegressionTool.Tests
         }
 
         [Fact]
+        public void MismatchesProfile_WritesAComparisonConfigurationLineBackAsItWasRead()
+        {
+            const string line = "{\"entryType\":\"comparisonConfiguration\",\"target\":\"cell\",\"testCaseName\":\"tc1\",\"keys\":[\"id\"]}";
+            var parser = new MismatchesProfileParser();
+            parser.Parse(";tc1\r\n" + line + "\r\n", null, null);
+
+            Assert.Equal(";tc1" + Environment.NewLine + line + Environment.NewLine, parser.Profile.ToString());
+        }
+
+        [Fact]
         public void MismatchesProfile_Merge_LetsTheLeftEntryWin_AndKeepsTheRightNumbering()
         {
             var left = ParseProfile("left text").Profile;
