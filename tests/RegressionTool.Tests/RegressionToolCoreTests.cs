@@ -245,6 +245,13 @@ namespace RegressionTool.Tests
         }
 
         [Fact]
+        public void ProgressStatus_ReadsAMessageGivenAsPlainText()
+        {
+            var status = new ProgressStatus(Xml("<load><status>failed</status><updateTimestamp>10-20-30</updateTimestamp><message>file not found</message></load>"));
+            Assert.Equal("file not found", status.Message);
+        }
+
+        [Fact]
         public void ProgressStatus_FindsOnlyDirectChildrenByLowercaseName_AndRejectsUnknownSteps()
         {
             Assert.True(ProgressStatus.containsElementForStatusType(ProgressStatus.StatusType.COMPARISON, Xml("<s><load/><comparison/></s>"), out var element));
