@@ -239,6 +239,15 @@ namespace RegressionTool.Tests
             Assert.Equal(6, moves);
         }
 
+        [Fact]
+        public void SortableObservableCollection_SortsInterleavedEqualItems()
+        {
+            var list = new SortableObservableCollection<int>(new List<int> { 2, 1, 2, 1 });
+
+            list.Sort(x => x);
+            Assert.Equal(new[] { 1, 1, 2, 2 }, list);
+        }
+
         [Theory]
         [InlineData(1.24, "welrilor-custom-2-0.xsd")]
         [InlineData(1.23, "../schema/welrilor-custom-2-0.xsd")]
