@@ -1,5 +1,7 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Runtime.Serialization.Formatters.Binary;
 using Newtonsoft.Json.Linq;
 using XSpreadSheet.Grid;
 using XSpreadSheet.Tests;
@@ -95,6 +97,18 @@ namespace RegressionTool.Tests
             Assert.Same(value, matrix[3, 5]);
             Assert.Empty(matrix[3, 4]);
             Assert.Equal(new SPoint(3, 5), matrix.GetMax());
+        }
+
+        [Fact]
+        public void DataCellLoadedFromASaveKeepsItsSchemaLimits()
+        {
+            var stream = new MemoryStream();
+            new BinaryFormatter().Serialize(stream, new DataCell { Text = "a", xsdMin = 1, xsdMax = 3, xsdUsed = 1, xsdPath = "/a[1]" });
+            stream.Position = 0;
+
+            var back = (DataCell)new BinaryFormatter().Deserialize(stream);
+
+            Assert.Equal(new[] { 1, 3, 1 }, new[] { back.xsdMin, back.xsdMax, back.xsdUsed });
         }
     }
 }
