@@ -110,5 +110,13 @@ namespace RegressionTool.Tests
 
             Assert.Equal(new[] { 1, 3, 1 }, new[] { back.xsdMin, back.xsdMax, back.xsdUsed });
         }
+
+        [Fact]
+        public void GetPanelNumbersSameNamedSiblingsAcrossOtherSiblings()
+        {
+            var rows = new XMLPanel().getPanel("<r><a/><b/><a/></r>", "", XMLPanel.PanelDataTypes.XML);
+
+            Assert.Equal(new[] { "/a[1]", "/b[1]", "/a[2]" }, rows.Skip(1).Select(r => r[0].xsdPath));
+        }
     }
 }
