@@ -161,6 +161,16 @@ namespace RegressionTool.Tests
         }
 
         [Fact]
+        public void MismatchesProfile_WritesAComparisonConfigurationLineBackAsItWasRead()
+        {
+            const string line = "{\"entryType\":\"comparisonConfiguration\",\"target\":\"cell\",\"testCaseName\":\"tc1\",\"keys\":[\"id\"]}";
+            var parser = new MismatchesProfileParser();
+            parser.Parse(";tc1\r\n" + line + "\r\n", null, null);
+
+            Assert.Equal(";tc1" + Environment.NewLine + line + Environment.NewLine, parser.Profile.ToString());
+        }
+
+        [Fact]
         public void MismatchesProfile_Merge_LetsTheLeftEntryWin_AndKeepsTheRightNumbering()
         {
             var left = ParseProfile("left text").Profile;
@@ -232,6 +242,13 @@ namespace RegressionTool.Tests
             Assert.Equal("c1", detailed.Key);
             Assert.Equal(4, detailed.Value.RightOnly);
             Assert.Null(status.PriorRunSummaryComparisonStatisticalData);
+        }
+
+        [Fact]
+        public void ProgressStatus_ReadsAMessageGivenAsPlainText()
+        {
+            var status = new ProgressStatus(Xml("<load><status>failed</status><updateTimestamp>10-20-30</updateTimestamp><message>file not found</message></load>"));
+            Assert.Equal("file not found", status.Message);
         }
 
         [Fact]
