@@ -283,20 +283,26 @@ namespace RegressionTool.Editors.PerformanceTestCase
         public string UserID { get; set; }
         public string DateModified { get; set; }
 
-        public PerformanceTestCaseEditor()
+        /// <summary>
+        /// Sets the editor's model, passes its name changes on and binds the view to it.
+        /// </summary>
+        private void UseModel(PerformanceTestCaseModel model)
         {
-            _Model = new PerformanceTestCaseModel();
+            _Model = model;
             this._Model.TestCaseName_Changed += name => { TestNameChanged?.Invoke(name); };
             this.DataContext = _Model;
+        }
+
+        public PerformanceTestCaseEditor()
+        {
+            UseModel(new PerformanceTestCaseModel());
             InitializeComponent();
         }
         public PerformanceTestCaseEditor(JObject testCaseDefinitionObject, DirectoryInfo testCaseFolder, bool isLegacy, string savePathInRegion = null)
         {
             try
             {
-                _Model = new PerformanceTestCaseModel(testCaseDefinitionObject);
-                this._Model.TestCaseName_Changed += name => { TestNameChanged?.Invoke(name); };
-                this.DataContext = _Model;
+                UseModel(new PerformanceTestCaseModel(testCaseDefinitionObject));
                 // These keys are read again after the model is built from the same object. A
                 // missing key casts to null.
                 this.CurrentName = (string)testCaseDefinitionObject["name"];
@@ -339,11 +345,7 @@ namespace RegressionTool.Editors.PerformanceTestCase
                 // exception stay in place and the rest keep their defaults.
                 DialogService.ReportException("Failed to open performance test case", ex);
                 if (_Model == null)
-                {
-                    _Model = new PerformanceTestCaseModel();
-                    this._Model.TestCaseName_Changed += name => { TestNameChanged?.Invoke(name); };
-                    this.DataContext = _Model;
-                }
+                    UseModel(new PerformanceTestCaseModel());
             }
 
             // Runs even after a failed load, so the loaded (or partial) values become the clean
