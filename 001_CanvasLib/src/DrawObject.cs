@@ -185,8 +185,7 @@ namespace CanvasLib
         {
             // ctx must be a DrawingCanvas, or canvas is null and the Where call throws.
             var canvas = ctx as DrawingCanvas;
-            var outrest = canvas.conns.Where(t => t.fromObj == this).ToList<connection_t>().Count > 0;
-            return outrest;
+            return canvas.conns.Where(t => t.fromObj == this).ToList<connection_t>().Count > 0;
         }
 
         /// <summary>

@@ -544,8 +544,7 @@ namespace CanvasLib
                     }
                 }
             }
-            var retV = matrix == null ? (Content as XSpreadSheetCtrl).GetCellsMatrix() : matrix;
-            return retV;
+            return matrix == null ? (Content as XSpreadSheetCtrl).GetCellsMatrix() : matrix;
         }
 
         public void ToggleNode(int idx, bool async = true)

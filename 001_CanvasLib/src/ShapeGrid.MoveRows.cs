@@ -185,8 +185,7 @@ namespace CanvasLib
                         // distinct prefixes cannot cause.
                         content.collapsedCells = content.collapsedCells.ToDictionary(x =>
                         {
-                            var r = swapPath.Invoke(x.Key);
-                            return r;
+                            return swapPath.Invoke(x.Key);
                         }, x =>
                         {
                             x.Value[0].xsdPath = swapPath.Invoke(x.Value[0].xsdPath);
@@ -317,8 +316,7 @@ namespace CanvasLib
 
                         content.collapsedCells = content.collapsedCells.ToDictionary(x =>
                         {
-                            var r = swapPath.Invoke(x.Key);
-                            return r;
+                            return swapPath.Invoke(x.Key);
                         }, x =>
                         {
                             x.Value[0].xsdPath = swapPath.Invoke(x.Value[0].xsdPath);

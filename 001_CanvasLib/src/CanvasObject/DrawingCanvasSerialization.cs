@@ -93,8 +93,7 @@ namespace CanvasLib.CanvasObject
 				// Every shape type must expose a constructor taking (Canvas,
 				// CustomSerializationInfo). Without one, GetConstructor returns null and the
 				// Invoke call throws.
-				Shape rshape = t.GetConstructor(new Type[] { typeof(Canvas), typeof(CustomSerializationInfo) }).Invoke(new object[] { this, info }) as Shape;
-				return rshape;
+				return t.GetConstructor(new Type[] { typeof(Canvas), typeof(CustomSerializationInfo) }).Invoke(new object[] { this, info }) as Shape;
 
 			}
 			catch (Exception ex)

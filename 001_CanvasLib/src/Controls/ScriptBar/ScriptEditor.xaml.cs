@@ -151,8 +151,7 @@ namespace CanvasLib.Controls.ScriptBar
 		{
 			// Counts '\n'-separated pieces, so empty text gives 1 and "a\nb" gives 2.
 			string[] s = TextField.Text.Split('\n');
-			long n = (long)s.Length;
-			return n;
+			return s.Length;
 		}
 
 		public SolmeNex.Core.ErrorsManager.ValidationTypes ValidationType = SolmeNex.Core.ErrorsManager.ValidationTypes.EagleMC;
