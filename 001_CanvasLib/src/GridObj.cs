@@ -172,7 +172,7 @@ namespace CanvasLib
             {
                 // The plain ScrollViewer path rounds to whole units. Sub-pixel drift such as 10.2
                 // to 10.4 therefore raises no event.
-                double verticalOffset = Math.Round((double)scrollviewer.VerticalOffset );
+                double verticalOffset = Math.Round(scrollviewer.VerticalOffset );
                 if (verticalOffset != lastVerticalOffset)
                 {
                     lastVerticalOffset = verticalOffset;

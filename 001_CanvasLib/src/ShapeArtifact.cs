@@ -739,7 +739,7 @@ namespace CanvasLib
             if (string.IsNullOrEmpty(comment)) comment = this.DataMask;
             if (string.IsNullOrEmpty(comment)) return;
 
-            Point pt = new Point((double)(x + width / 2), (double)y);
+            Point pt = new Point(x + width / 2, y);
 
             TextBlock l_Title = new TextBlock() { Text = comment, FontSize = 10.0, FontFamily = new FontFamily("Segoe UI, sans-serif") };
 
@@ -910,7 +910,7 @@ namespace CanvasLib
                         this.titleFormattedText.MaxTextWidth = base.parent.width + 20;
                         this.titleFormattedText.SetFontWeight(FontWeights.Normal);
                     }
-                    dc.DrawText(this.titleFormattedText, new Point(-10, (double)parent.height));
+                    dc.DrawText(this.titleFormattedText, new Point(-10, parent.height));
 
                     if (parent.InFocus && !parent.GetDrawingCanvas().IsMonitoringMode)
                     {
