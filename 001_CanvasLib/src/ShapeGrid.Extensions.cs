@@ -178,7 +178,7 @@ namespace CanvasLib
             var ci = tp.GetConstructor(new Type[] { typeof(Canvas), typeof(CustomSerializationInfo) });
             // Types without a (Canvas, CustomSerializationInfo) constructor are skipped silently.
             // Any failure shows a message box and returns null, not a partial list.
-            if (ci != null) list.Add(ci.Invoke(new object[] { (ctx as Canvas), csi }) as Shape);
+            if (ci != null) list.Add(ci.Invoke(new object[] { ctx, csi }) as Shape);
           }
         }
         return list;
