@@ -349,8 +349,7 @@ namespace SolmeNex.DataExchange
 
                 fileName = $"{CacheFolder}{(fileName.StartsWith("/") ? fileName : ("/" + fileName))}";
 
-                var action = binaryData == null ? LocalFS.UploadFile(fileName, fileData) : LocalFS.UploadFile(fileName, binaryData);
-                return action;
+                return binaryData == null ? LocalFS.UploadFile(fileName, fileData) : LocalFS.UploadFile(fileName, binaryData);
             }
             catch (Exception ex)
             {

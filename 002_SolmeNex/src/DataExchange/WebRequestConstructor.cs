@@ -63,9 +63,7 @@ namespace SolmeNex.DataExchange
         public static RequestParams GetIWSRoles(String userName)
         {
             // Same as GetCenterRolesRequest with the center code fixed to "IWS".
-            RequestParams iswRolesParams = WebRequestConstructor.GetCenterRolesRequest(userName, "IWS");
-
-            return iswRolesParams;
+            return WebRequestConstructor.GetCenterRolesRequest(userName, "IWS");
         }
 
         public static RequestParams GetReinitCacheRequest()

@@ -291,8 +291,7 @@ namespace SolmeNex.DataExchange
                 else
                     request = Eagle.Core.Communication.InternetRequestExecutor.Execute(reqParams, session);
 
-                var r = ParseResponse(reqParams, request, actionType);
-                return r;
+                return ParseResponse(reqParams, request, actionType);
             }
             catch (Exception ex)
             {

@@ -205,9 +205,7 @@ namespace EJMExprExtensionMethods
         {
             // No ApplyTemplate retry here, so calling this before the template is applied gives
             // null and the GetText and SetText below throw.
-            TextBox textbox = element.Template.FindName("PART_TextBox", element) as TextBox;
-
-            return textbox;
+            return element.Template.FindName("PART_TextBox", element) as TextBox;
         }
 
         /// <summary>

@@ -235,8 +235,7 @@ namespace SolmeNex.ExecuteAndValidateExpression
         {
             // Any variable name resolves, so $anything never fails at this point. Its value is
             // looked up in ArgList at evaluation time.
-            XPathExtensionVariable xpeVar = new XPathExtensionVariable(name);
-            return xpeVar;
+            return new XPathExtensionVariable(name);
         }
 
         public override int CompareDocument(string baseUri, string nextbaseUri)

@@ -139,8 +139,7 @@ namespace SolmeNex.Profile
                     {
                         string paramsStr = props[WorkflowPropsEnum.OVERDETERMINED_PARAMS];
                         // ToDictionary throws ArgumentException if the parsed pairs repeat a key.
-                        var res = Utils.ParseTagValueParams(paramsStr).ToDictionary(t => t.Key, t => t.Value);
-                        return res;
+                        return Utils.ParseTagValueParams(paramsStr).ToDictionary(t => t.Key, t => t.Value);
                     }
                 }
             }

@@ -30,8 +30,7 @@ namespace SolmeNex.DataExchange.REST
             HttpResponseMessage resp = await this.SaveAsync(string.Format("{0}", MetadataRepository._ResourceUrl), mParams).ConfigureAwait(false);
 			if (resp.Content != null)
 			{
-                string ret = await resp.Content.ReadAsStringAsync();
-                return ret;
+                return await resp.Content.ReadAsStringAsync();
 			}
             return null;
         }

@@ -202,8 +202,7 @@ namespace SolmeNex.Windows.WorkflowsPropertiesUniform.CustomActivityGrid
                 Dictionary<string, string> xPar = values[0] as Dictionary<string, string>;
                 if (xPar != null && xPar.ContainsKey(columnHeader))
                 {
-                    string value = xPar[columnHeader];
-                    return value;
+                    return xPar[columnHeader];
                 }
                 else
                 {
@@ -244,8 +243,7 @@ namespace SolmeNex.Windows.WorkflowsPropertiesUniform.CustomActivityGrid
                 // nothing is written.
                 xPar = new Dictionary<string, string>();
             }
-            var result = new object[] { xPar };
-            return result;
+            return new object[] { xPar };
         }
 
         public override object ProvideValue(IServiceProvider serviceProvider)
@@ -372,8 +370,7 @@ namespace SolmeNex.Windows.WorkflowsPropertiesUniform.CustomActivityGrid
             {
                 xPar = new Dictionary<string, string>();
             }
-            var result = new object[] { xPar };
-            return result;
+            return new object[] { xPar };
         }
 
         public override object ProvideValue(IServiceProvider serviceProvider)
@@ -441,8 +438,7 @@ namespace SolmeNex.Windows.WorkflowsPropertiesUniform.CustomActivityGrid
             {
                 xPar = new Dictionary<string, string>();
             }
-            var result = new object[] { xPar };
-            return result;
+            return new object[] { xPar };
         }
 
         public override object ProvideValue(IServiceProvider serviceProvider)
@@ -494,8 +490,7 @@ namespace SolmeNex.Windows.WorkflowsPropertiesUniform.CustomActivityGrid
             {
                 xPar = new Dictionary<string, string>();
             }
-            var result = new object[] { xPar };
-            return result;
+            return new object[] { xPar };
         }
 
         public override object ProvideValue(IServiceProvider serviceProvider)
