@@ -189,7 +189,7 @@ namespace SolmeNex.Windows
             SaveToVars();
             if (this.VarsWereSelected != null)
             {
-                this.VarsWereSelected((object)this, new VarsWereSelectedEventArgs(this.vars));
+                this.VarsWereSelected(this, new VarsWereSelectedEventArgs(this.vars));
             }
 
             CloseMe();

@@ -154,10 +154,10 @@ public class BaseRestRepository : IDisposable
 
             if (!wasShown)
             {
-                Application.Current.Dispatcher.Invoke((Action)(() =>
+                Application.Current.Dispatcher.Invoke(() =>
                 {
                     TaskDialogInterop.TaskDialog.ShowMessage(Utils.ActiveWindow, message, "Error", TaskDialogInterop.TaskDialogCommonButtons.OK, TaskDialogInterop.VistaTaskDialogIcon.Error);
-                }));
+                });
             }
         }
 
