@@ -136,7 +136,7 @@ namespace SolmeNex.Windows
 
                 vars[cursorName].Clear();
                 rowFromMatrix = this.resVars.SpreadSheet.GetRowFromMatrix(0);
-                int num1 = 1;
+                int nextRow = 1;
                 // Rows are read in order until the first one with no name cell, so any rows after
                 // a gap are not saved.
                 while (rowFromMatrix.ContainsKey(0))
@@ -154,8 +154,8 @@ namespace SolmeNex.Windows
                     {
                         vars[cursorName].Add(field_name, field_type);
                     }
-                    rowFromMatrix = this.resVars.SpreadSheet.GetRowFromMatrix(num1);
-                    ++num1;
+                    rowFromMatrix = this.resVars.SpreadSheet.GetRowFromMatrix(nextRow);
+                    ++nextRow;
                 }
             }
             catch { }
