@@ -303,10 +303,8 @@ namespace XSpreadSheet.Tests
             // build attributes as items
             if (isNeedBuildAttributesAsItems && (dataType != PanelDataTypes.XRWRule))
             {
-                foreach (var aaa in (IEnumerable<XAttribute>)n.Attributes)
+                foreach (var attr in (IEnumerable<XAttribute>)n.Attributes)
                 {
-                    var attr = (XAttribute)aaa;
-
                     NodeElement nnn = new NodeElement();
                     nnn.Name = attr.Name.LocalName;
                     nnn.Name = updateNameByNamespace(attr, nnn.Name);
@@ -323,9 +321,8 @@ namespace XSpreadSheet.Tests
             }
             else if (dataType == PanelDataTypes.XRWRule)
             {
-                foreach (var aaa in (IEnumerable<XAttribute>)n.Attributes)
+                foreach (var attr in (IEnumerable<XAttribute>)n.Attributes)
                 {
-                    var attr = (XAttribute)aaa;
                     // XRW-prefixed attributes are rule metadata, not data, and get no row.
                     if (attr.Name.LocalName.IndexOf("XRW") == 0) continue;
                     NodeElement nnn = new NodeElement();
@@ -362,10 +359,8 @@ namespace XSpreadSheet.Tests
             }
             else if (dataType == PanelDataTypes.DBBind)
             {
-                foreach (var aaa in (IEnumerable<XAttribute>)n.Attributes)
+                foreach (var attr in (IEnumerable<XAttribute>)n.Attributes)
                 {
-                    var attr = (XAttribute)aaa;
-
                     NodeElement nnn = new NodeElement();
                     nnn.Name = attr.Name.LocalName;
                     nnn.Name = updateNameByNamespace(attr, nnn.Name);
