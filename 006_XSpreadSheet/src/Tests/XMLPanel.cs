@@ -305,18 +305,18 @@ namespace XSpreadSheet.Tests
             {
                 foreach (var attr in (IEnumerable<XAttribute>)n.Attributes)
                 {
-                    NodeElement nnn = new NodeElement();
-                    nnn.Name = attr.Name.LocalName;
-                    nnn.Name = updateNameByNamespace(attr, nnn.Name);
+                    NodeElement attrNode = new NodeElement();
+                    attrNode.Name = attr.Name.LocalName;
+                    attrNode.Name = updateNameByNamespace(attr, attrNode.Name);
 
-                    nnn.Name = "@" + nnn.Name;
-                    nnn.Type = NodeElement.NodeType.xAttr;
-                    nnn.Value = attr.Value;
+                    attrNode.Name = "@" + attrNode.Name;
+                    attrNode.Type = NodeElement.NodeType.xAttr;
+                    attrNode.Value = attr.Value;
 
-                    nnn.Expression = attr.Value;
-                    nnn.Path = path + "/@" + attr.Name.LocalName;
-                    nnn.children = new List<NodeElement>().ToArray();
-                    childS.Add(nnn);
+                    attrNode.Expression = attr.Value;
+                    attrNode.Path = path + "/@" + attr.Name.LocalName;
+                    attrNode.children = new List<NodeElement>().ToArray();
+                    childS.Add(attrNode);
                 }
             }
             else if (dataType == PanelDataTypes.XRWRule)
@@ -325,7 +325,7 @@ namespace XSpreadSheet.Tests
                 {
                     // XRW-prefixed attributes are rule metadata, not data, and get no row.
                     if (attr.Name.LocalName.IndexOf("XRW") == 0) continue;
-                    NodeElement nnn = new NodeElement();
+                    NodeElement attrNode = new NodeElement();
                     string _name = attr.Name.LocalName;
                     string namespaceNameStr = "";
                     // Names like "At_ns_name" split into three parts: the middle is taken as the
@@ -342,41 +342,41 @@ namespace XSpreadSheet.Tests
                             _name = sarr[2];
                         }
                     }
-                    nnn.Name = _name;
-                    nnn.Name = updateNameByNamespace(attr, nnn.Name);
+                    attrNode.Name = _name;
+                    attrNode.Name = updateNameByNamespace(attr, attrNode.Name);
 
-                    nnn.Name = "@" + nnn.Name;
-                    nnn.Type = NodeElement.NodeType.xAttr;
-                    nnn.Value = attr.Value;
+                    attrNode.Name = "@" + attrNode.Name;
+                    attrNode.Type = NodeElement.NodeType.xAttr;
+                    attrNode.Value = attr.Value;
 
-                    nnn.Expression = attr.Value;
+                    attrNode.Expression = attr.Value;
                     // The path keeps the raw attribute name even when the display name was
                     // shortened.
-                    nnn.Path = path + "/@" + attr.Name.LocalName;
-                    nnn.children = new List<NodeElement>().ToArray();
-                    childS.Add(nnn);
+                    attrNode.Path = path + "/@" + attr.Name.LocalName;
+                    attrNode.children = new List<NodeElement>().ToArray();
+                    childS.Add(attrNode);
                 }
             }
             else if (dataType == PanelDataTypes.DBBind)
             {
                 foreach (var attr in (IEnumerable<XAttribute>)n.Attributes)
                 {
-                    NodeElement nnn = new NodeElement();
-                    nnn.Name = attr.Name.LocalName;
-                    nnn.Name = updateNameByNamespace(attr, nnn.Name);
+                    NodeElement attrNode = new NodeElement();
+                    attrNode.Name = attr.Name.LocalName;
+                    attrNode.Name = updateNameByNamespace(attr, attrNode.Name);
                     // The naming attribute already became the element name, so it gets no row of
                     // its own.
-                    if (string.Equals(nnn.Name, DBBind_AttrName_ind)) continue;
+                    if (string.Equals(attrNode.Name, DBBind_AttrName_ind)) continue;
 
 
-                    nnn.Name = "@" + nnn.Name;
-                    nnn.Type = NodeElement.NodeType.xAttr;
-                    nnn.Value = attr.Value;
+                    attrNode.Name = "@" + attrNode.Name;
+                    attrNode.Type = NodeElement.NodeType.xAttr;
+                    attrNode.Value = attr.Value;
 
-                    nnn.Expression = attr.Value;
-                    nnn.Path = path + "/@" + attr.Name.LocalName;
-                    nnn.children = new List<NodeElement>().ToArray();
-                    childS.Add(nnn);
+                    attrNode.Expression = attr.Value;
+                    attrNode.Path = path + "/@" + attr.Name.LocalName;
+                    attrNode.children = new List<NodeElement>().ToArray();
+                    childS.Add(attrNode);
                 }
             }
 
