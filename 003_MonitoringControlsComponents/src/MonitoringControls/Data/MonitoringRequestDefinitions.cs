@@ -54,7 +54,7 @@ namespace MonitoringControls.Data
 
         /// <summary>
         /// Lists the files of a folder of the user's files (where GenerateDownloadRequestText reads them,
-        /// as 002's WSListFiles names it), one name a line. An empty folder is refused through error.
+        /// as WSWelriLor.WSListFiles names it), one name a line. An empty folder is refused through error.
         /// </summary>
         public static string GenerateListFilesRequestText(string folder, out string error, string ns, bool synchronous)
         {
@@ -77,7 +77,7 @@ namespace MonitoringControls.Data
         /// <summary>
         /// Runs a workflow (or a rule service) at stream with the given parameters; an empty workflow
         /// name leaves WorkflowName to the parameters. A workflow given here is executed by the workflow
-        /// stream, as 002's WSRunWorkflow asks, unless the parameters name their own StreamName and
+        /// stream, as WSWelriLor.WSRunWorkflow asks, unless the parameters name their own StreamName and
         /// ActionType. error is empty when the request could be built.
         /// </summary>
         public static string GenerateRunRequest(Dictionary<string, string> pars, out string error, string stream, string workflow, bool synchronous)
