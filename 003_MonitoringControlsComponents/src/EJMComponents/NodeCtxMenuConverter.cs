@@ -691,7 +691,7 @@ namespace MonitoringControls.Components.EJMComponents
                                 new Dictionary<string, string>(), out err, cId, true) as String;
 
                                 string req_Result_err = "";
-                                string req_cancel_res = RequestManager.WSRequest(req_cancel, wrfName, "cancelling " + wrfName + " workflow", out req_Result_err) as String;
+                                string req_cancel_res = RequestManager.WSRequest(req_cancel, wrfName, "cancelling " + wrfName + " workflow", out req_Result_err);
                                 // Success is judged only by an empty error string. The response
                                 // body is not inspected.
                                 if (String.IsNullOrEmpty(req_Result_err))
@@ -755,7 +755,7 @@ namespace MonitoringControls.Components.EJMComponents
                         new Dictionary<string, string>(), out err, "", true) as String;
 
                         string req_Result_err = "";
-                        string req_cancel_res = RequestManager.WSRequest(req_cancel, wrfName, "cancelling all instances of " + wrfName + " workflow", out req_Result_err) as String;
+                        string req_cancel_res = RequestManager.WSRequest(req_cancel, wrfName, "cancelling all instances of " + wrfName + " workflow", out req_Result_err);
                         if (String.IsNullOrEmpty(req_Result_err))
                         {
                             warninginfo = "All instances of the workflow were cancelled successfully!";
@@ -838,7 +838,7 @@ namespace MonitoringControls.Components.EJMComponents
                                     new Dictionary<string, string>(), out err, cId, true) as String;
 
                                     string req_Result_err = "";
-                                    string req_cancel_res = RequestManager.WSRequest(req_cancel, wrfName, "cancelling " + wrfName + " workflow", out req_Result_err) as String;
+                                    string req_cancel_res = RequestManager.WSRequest(req_cancel, wrfName, "cancelling " + wrfName + " workflow", out req_Result_err);
 
                             }
 
@@ -968,7 +968,7 @@ namespace MonitoringControls.Components.EJMComponents
                     // Downloads use the RequestManager captured by the Convert that built the menu. The manager
                     // argument is only handed on to the dialog.
                     String defp = RequestManager.WSRequest(MonitoringRequestDefinitions.GenerateDownloadRequestText("/welrilor-2-0_workflows/", wrfName + ".ovrd"), 
-                        "/welrilor-2-0_workflows/" + wrfName + ".ovrd", "downloading override file", out err_) as String;
+                        "/welrilor-2-0_workflows/" + wrfName + ".ovrd", "downloading override file", out err_);
 
                     string wrfOverrides = "";
 
@@ -979,7 +979,7 @@ namespace MonitoringControls.Components.EJMComponents
 
                     err_ = "";
                     defp = RequestManager.WSRequest(MonitoringRequestDefinitions.GenerateDownloadRequestText("/eis/profiles/", wrfName + ".ejmspf"),
-                    "/eis/profiles/" + wrfName + ".ejmspf", "downloading alerts list", out err_) as String;
+                    "/eis/profiles/" + wrfName + ".ejmspf", "downloading alerts list", out err_);
 
                     string wrfAlert = "";
                     if (defp != null && string.IsNullOrEmpty(err_))
