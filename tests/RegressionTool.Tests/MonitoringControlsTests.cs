@@ -166,8 +166,8 @@ namespace RegressionTool.Tests
         public void CancelRequest_NamesTheWorkflow_AndTheInstanceOnlyWhenGiven()
         {
             string error;
-            var one = Parameters((string)MonitoringRequestDefinitions.GenerateCancelRequest("wf_load", new Dictionary<string, string>(), out error, "C1", true));
-            var all = Parameters((string)MonitoringRequestDefinitions.GenerateCancelRequest("wf_load", new Dictionary<string, string>(), out error, "", true));
+            var one = Parameters(MonitoringRequestDefinitions.GenerateCancelRequest("wf_load", new Dictionary<string, string>(), out error, "C1", true));
+            var all = Parameters(MonitoringRequestDefinitions.GenerateCancelRequest("wf_load", new Dictionary<string, string>(), out error, "", true));
 
             Assert.Equal("", error);
             Assert.Equal("CANCEL", one["ActionType"]);

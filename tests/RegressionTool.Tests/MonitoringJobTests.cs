@@ -146,7 +146,7 @@ namespace RegressionTool.Tests
                 Assert.Equal(new[] { "Load", "Extract", "Compare" }, steps.Select(r => (string)r["msg_stream_title"]));
                 Assert.Equal(new[] { "ACK", "ACK", "ACK" }, steps.Select(r => (string)r["processing_status"]));
                 Assert.Equal("ACK", storage.OrchestrationDetails.Select("CorrelationId = '" + run + "'").Single()["Status"]);
-                new ReadingRequestManager().WSRequest((string)MonitoringRequestDefinitions.GenerateCancelRequest("welrilor_regression_workflow", new Dictionary<string, string>(), out error, run, true),
+                new ReadingRequestManager().WSRequest(MonitoringRequestDefinitions.GenerateCancelRequest("welrilor_regression_workflow", new Dictionary<string, string>(), out error, run, true),
                     "welrilor_regression_workflow", "cancelling", out error);
                 Assert.Equal("", error);
                 Assert.Equal("FAILED", Monitor("GetEJMTasks~u~2026-01-01~2026-12-31~0000~2359").Single(r => (string)r["CorrelationId"] == run)["Status"]);
@@ -154,7 +154,7 @@ namespace RegressionTool.Tests
                 // Stop All Instances (no correlation id) ends the runs in progress and leaves the finished ones.
                 string other = Guid.NewGuid().ToString();
                 Assert.False(WSWelriLor.WSRunWorkflow(GlobalConfigs.BACK_END_WORKFLOW_NAME, new Dictionary<string, string> { { "TestName", "Sample_TC" }, { "TestType", "TEST_CASE" } }, guid: other).Result.isNegative);
-                new ReadingRequestManager().WSRequest((string)MonitoringRequestDefinitions.GenerateCancelRequest("welrilor_regression_workflow", new Dictionary<string, string>(), out error, "", true),
+                new ReadingRequestManager().WSRequest(MonitoringRequestDefinitions.GenerateCancelRequest("welrilor_regression_workflow", new Dictionary<string, string>(), out error, "", true),
                     "welrilor_regression_workflow", "cancelling all", out error);
                 rows = Monitor("GetEJMTasks~u~2026-01-01~2026-12-31~0000~2359").ToDictionary(r => (string)r["CorrelationId"]);
                 Assert.Equal(new[] { "FAILED", "SUCCESS" }, new[] { other, "5b7e0c1a-2f4d-4c3b-9e61-0a8d7c5f3e21" }.Select(id => (string)rows[id]["Status"]));

@@ -688,7 +688,7 @@ namespace MonitoringControls.Components.EJMComponents
                         {
                             string err = "";
                             string req_cancel = MonitoringRequestDefinitions.GenerateCancelRequest(wrfName, 
-                                new Dictionary<string, string>(), out err, cId, true) as String;
+                                new Dictionary<string, string>(), out err, cId, true);
 
                                 string req_Result_err = "";
                                 string req_cancel_res = RequestManager.WSRequest(req_cancel, wrfName, "cancelling " + wrfName + " workflow", out req_Result_err);
@@ -752,7 +752,7 @@ namespace MonitoringControls.Components.EJMComponents
                 {
                     string err = "";
                     string req_cancel = MonitoringRequestDefinitions.GenerateCancelRequest(wrfName,
-                        new Dictionary<string, string>(), out err, "", true) as String;
+                        new Dictionary<string, string>(), out err, "", true);
 
                         string req_Result_err = "";
                         string req_cancel_res = RequestManager.WSRequest(req_cancel, wrfName, "cancelling all instances of " + wrfName + " workflow", out req_Result_err);
@@ -835,7 +835,7 @@ namespace MonitoringControls.Components.EJMComponents
                                 string err = "";
 
                                 string req_cancel = MonitoringRequestDefinitions.GenerateCancelRequest(wrfName,
-                                    new Dictionary<string, string>(), out err, cId, true) as String;
+                                    new Dictionary<string, string>(), out err, cId, true);
 
                                     string req_Result_err = "";
                                     string req_cancel_res = RequestManager.WSRequest(req_cancel, wrfName, "cancelling " + wrfName + " workflow", out req_Result_err);

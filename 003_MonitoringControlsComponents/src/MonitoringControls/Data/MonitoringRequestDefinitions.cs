@@ -100,7 +100,7 @@ namespace MonitoringControls.Data
         /// <summary>
         /// Cancels the running instance corrId of a workflow, or all of its instances when corrId is empty.
         /// </summary>
-        public static object GenerateCancelRequest(string workflow, Dictionary<string, string> pars, out string error, string corrId, bool synchronous)
+        public static string GenerateCancelRequest(string workflow, Dictionary<string, string> pars, out string error, string corrId, bool synchronous)
         {
             error = string.IsNullOrEmpty(workflow) ? "No workflow given." : "";
             var all = new List<KeyValuePair<string, string>> { Par("ActionType", "CANCEL"), Par("StreamName", ExecWorkflowStream), Par("CancelWorkflowName", workflow), Par("CancelEvents", "1") };
