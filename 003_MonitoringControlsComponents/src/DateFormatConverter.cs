@@ -22,8 +22,7 @@ namespace MonitoringControls.Components
             {
                 try
                 {
-                    var dt = DateTime.Parse(d);
-                    return dt;
+                    return DateTime.Parse(d);
                 }
                 catch
                 {
@@ -44,8 +43,7 @@ namespace MonitoringControls.Components
             var dt = value as DateTime?;
             if (dt != null)
             {
-                var _dt = dt.Value.ToString("yyyy/MM/dd");
-                return _dt;
+                return dt.Value.ToString("yyyy/MM/dd");
             }
             else
                 return "";

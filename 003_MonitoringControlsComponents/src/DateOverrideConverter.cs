@@ -28,8 +28,7 @@ namespace MonitoringControls.Components
             var _OriginalSource = values[0] as RowItemBase;
             if (_OriginalSource == null) {
                 try {
-                    var d0 =  DateTime.Parse(_value) ;
-                    return d0;
+                    return DateTime.Parse(_value);
                 }
                 catch {
                     return _value;
@@ -48,8 +47,7 @@ namespace MonitoringControls.Components
             {
                 try
                 {
-                    var _DateTarget = DateTime.Parse(_value);
-                    return _DateTarget;
+                    return DateTime.Parse(_value);
                 }
                 catch
                 {
@@ -85,8 +83,7 @@ namespace MonitoringControls.Components
                 // as a date.
                 try
                 {
-                    var _DateTarget = datePickerValue.SelectedDate as DateTime?;
-                    return _DateTarget;
+                    return datePickerValue.SelectedDate;
                 }
                 catch
                 {

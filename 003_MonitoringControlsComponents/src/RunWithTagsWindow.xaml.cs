@@ -361,8 +361,7 @@ namespace MonitoringControls.Components
             // throws if the form already supplied a ProfileName key.
             if (!string.IsNullOrEmpty(filename)) pars.Add("ProfileName", filename);
             string newRetVal;
-            string retVal = MonitoringRequestDefinitions.GenerateRunRequest(pars, out newRetVal, streamName, workflowName, false);
-            return retVal;
+            return MonitoringRequestDefinitions.GenerateRunRequest(pars, out newRetVal, streamName, workflowName, false);
         }
 
         private void openProfileBtn_Click(object sender, RoutedEventArgs e)

@@ -618,8 +618,7 @@ namespace XSpreadSheet
             string plEditName = getCellEditorName(row, col);
             if (string.IsNullOrEmpty(plEditName)) return null;
 
-            UIElement result = CellEditorPlugin.getEditor(plEditName);
-            return result;
+            return CellEditorPlugin.getEditor(plEditName);
         }
 
         public CodeBoxControl.Decorations.DecorationScheme getCustomCellDecorationScheme(int row, int col)
@@ -1254,8 +1253,7 @@ namespace XSpreadSheet
         {
             // The row position is measured from the control's top, so the tab panel's height is
             // added to the canvas offset.
-            double offset = TabPanelGrid.ActualHeight + SpreadSheet.GetRowVerticalPositionPx(row);
-            return offset;
+            return TabPanelGrid.ActualHeight + SpreadSheet.GetRowVerticalPositionPx(row);
         }
 
         public List<List<DataCell>> GetCellsMatrix(int columns = 0)

@@ -56,8 +56,7 @@ namespace XSpreadSheet.Tests
             if (dataType >= PanelDataTypes.Schema) setEditorKinds(rootElement);
             //3. Вывод результатов анализа на экран - перечисление сгрупированных элементов для отображения в таблице
 
-            List<List<DataCell>> result = buildPanel();
-            return result;
+            return buildPanel();
         }
 
         /// <summary>
@@ -163,8 +162,7 @@ namespace XSpreadSheet.Tests
         {
             document = doc;
             var header = doc.Elements().FirstOrDefault();
-            NodeElement result = getNodeElement(header, path, dataType, isNeedBuildAttributesAsItems);
-            return result;
+            return getNodeElement(header, path, dataType, isNeedBuildAttributesAsItems);
         }
 
         /// <summary>

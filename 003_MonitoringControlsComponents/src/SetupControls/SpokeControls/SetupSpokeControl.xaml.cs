@@ -39,8 +39,7 @@ namespace MonitoringControls.Components.SetupControls.SpokeControls
                 var results = WSWelriLor.ParseDBAnswerAsCursor(requestResult);
                 if (results != null && results.Count > 0)
                 {
-                    string sid = results[0].FirstOrDefault().Value;
-                    return sid;
+                    return results[0].FirstOrDefault().Value;
                 }
 
             }
