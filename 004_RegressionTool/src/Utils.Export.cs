@@ -847,10 +847,10 @@ namespace RegressionTool
 
                     var isTestCase = editorWindow is Editors.IEditorTestCaseWindow;
 
-                    // Regions from revision 130 on hand out the test's published files in one request (cl.bmm);
+                    // Regions from revision 130 on hand out the test's published files in one request (PublishedFilesExport.Run);
                     // an editor holding the legacy test-set documents exports them as before.
                     var legacyEditor = editorWindow as Editors.ILegacyExportEditor;
-                    Action export = legacyEditor == null ? new cl { isTestCase = isTestCase, testName = testName, workflowsNames = workflowsNames }.bmm : new Action(() =>
+                    Action export = legacyEditor == null ? new PublishedFilesExport { isTestCase = isTestCase, testName = testName, workflowsNames = workflowsNames }.Run : new Action(() =>
                     {
                         var configs = GlobalConfigs.toolbarInfo.CurrentRegionDialog.Configs;
 

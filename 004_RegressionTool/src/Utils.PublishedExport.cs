@@ -15,21 +15,19 @@ namespace RegressionTool
 {
     public static partial class Utils
     {
-        private sealed partial class cl
+        private sealed partial class PublishedFilesExport
         {
             // The values the closure captured: the test's name and kind, and the workflows it exports.
             internal bool isTestCase;
             internal string testName;
             internal IEnumerable<string> workflowsNames;
-            private cl bml => this;
-            private cl bmk => this;
 
             /// <summary>
             /// Collects every remote path needed for the selected test case or suite, fetches them
             /// in one GETFILES request, unpacks the zipped reply into the temporary folder and then
             /// exports the related workflows. Throws when the region answers null or negative.
             /// </summary>
-            internal void bmm()
+            internal void Run()
             {
                 List<string> files = new List<string>();
                 // Related-file and dataset paths from definitions are relative and start with a
@@ -39,17 +37,17 @@ namespace RegressionTool
                 WSWelriLorAnsw answer;
                 if (isTestCase)
                 {
-                    var info = LoadInfoFile(bml.testName, Components.Forms.PublishConfigurationsForms.TestEntityType.TestCase);
+                    var info = LoadInfoFile(testName, Components.Forms.PublishConfigurationsForms.TestEntityType.TestCase);
                     TestCaseSummary summary = new TestCaseSummary(info);
                     files.AddRange(summary.RunProfiles.Select(x => x.Path));
                     var definition = LoadTestCaseDefinitionFromPath(summary.DefinitionFilePath);
                     var relatedFiles = TestCaseDefinition.GetAllRelatedFiles(definition);
                     files.AddRange(relatedFiles.Select(x => autoTesterFolder + x));
-                    files.Add($"{autoTesterFolder}/testcaseinfo/{bml.testName}.cfg");
+                    files.Add($"{autoTesterFolder}/testcaseinfo/{testName}.cfg");
                 }
                 else
                 {
-                    var suiteInfo = LoadInfoFile(bml.testName,
+                    var suiteInfo = LoadInfoFile(testName,
                         Components.Forms.PublishConfigurationsForms.TestEntityType.TestSuite);
                     TestSuiteModel suite = new TestSuiteModel(suiteInfo);
                     files.AddRange(suite.RunProfiles.Select(x => x.Path));
@@ -59,7 +57,7 @@ namespace RegressionTool
                     // gives its definition path, run profiles and info file.
                     testCases = LoadTestCasesInfoData(testCaseIds, false)
                         .Values.ToList();
-                    files.Add($"{autoTesterFolder}/testsuitesinfo/{bml.testName}.cfg");
+                    files.Add($"{autoTesterFolder}/testsuitesinfo/{testName}.cfg");
                     string name;
                     string remotePath;
                     string localPath;
@@ -132,7 +130,7 @@ namespace RegressionTool
                     // finishes, so the workflows folder is complete before it is copied.
                     Application.Current.Dispatcher.Invoke(() =>
                     {
-                        ExportWorkflows(bml.bmk.workflowsNames);
+                        ExportWorkflows(workflowsNames);
                     });
                     DirectoryInfo workflowsFolder = GetDirectoryInfoForLocalFolder(GlobalConfigs.TempWorkflowsFolder);
                     foreach (DirectoryInfo folder in workflowsFolder.EnumerateDirectories())
