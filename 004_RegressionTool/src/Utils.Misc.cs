@@ -199,8 +199,7 @@ namespace RegressionTool
 				SaveTempFile(profilesPath, "EXPR#GetDirRoot() + 'dynamic/msgcenter/'");
 
 				var filenamesList = DownloadFolderListing("EXPR#GetDirRoot() + 'dynamic/msgcenter/'", profilesPath, false);
-				var profilesPaths = filenamesList.Select(x => "/" + testCaseName + "/runprofiles/" + x);
-				return profilesPaths;
+				return filenamesList.Select(x => "/" + testCaseName + "/runprofiles/" + x);
 			}
 			catch (Exception ex)
 			{

@@ -591,8 +591,7 @@ namespace RegressionTool.Editors
                     {
                         var step = (string)x["step"];
                         var parameterName = (string)x["parameterName"];
-                        var paramMappingRecord = new TcParameterMappingRecord(step, parameterName);
-                        return paramMappingRecord;
+                        return new TcParameterMappingRecord(step, parameterName);
                     }));
 
                     //description
@@ -601,8 +600,7 @@ namespace RegressionTool.Editors
                     extParameters.Add(extParam);
                 }
             }
-            var externalInterface = new TcExternalInterface(extParameters);
-            return externalInterface;
+            return new TcExternalInterface(extParameters);
         }
 
         //not related to intial load
@@ -922,8 +920,7 @@ namespace RegressionTool.Editors
                 // When runConfigurations is present, isSync is required; the bool cast throws
                 // otherwise.
                 isSynk = (bool)runConfigsObj["isSync"];
-                var endpoint = (string)runConfigsObj["endpoint"];
-                return endpoint;
+                return (string)runConfigsObj["endpoint"];
             }
             return null;
         }
@@ -1433,8 +1430,7 @@ namespace RegressionTool.Editors
         
         public static JObject BuildAcquireWorkflow(TestCasePhase phase)
         {
-            var obj = BuildAcquireWorkflow(phase.ConfigRecords, phase.Comment);
-            return obj;
+            return BuildAcquireWorkflow(phase.ConfigRecords, phase.Comment);
         }
 
         public static JObject BuildPreprocessingWorkflow(string workflowName,

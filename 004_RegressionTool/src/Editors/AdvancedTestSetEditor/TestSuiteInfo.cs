@@ -81,8 +81,7 @@ namespace RegressionTool.Editors.AdvancedTestSetEditor
                     if (currentPredefinedParamName == "testCasesFailingTestPlan")
                     {
                         var value = predefinedParamObj["value"] as JArray;
-                        IEnumerable<string> testCasesFailingTestPlanIds = value.Select(x => x.ToString());
-                        return testCasesFailingTestPlanIds;
+                        return value.Select(x => x.ToString());
                     }
                 }
             }

@@ -417,8 +417,7 @@ namespace RegressionTool.Editors.DISTestCase
         public ComplexExtract GetExtractModel()
         {
             IEnumerable<SimpleExtract> extracts = GetExtracts();
-            ComplexExtract model = new ComplexExtract(RequestType, IsPerformance, extracts);
-            return model;
+            return new ComplexExtract(RequestType, IsPerformance, extracts);
         }
 
         #endregion

@@ -216,8 +216,7 @@ namespace RegressionTool.Editors.PerformanceTestCase
         /// </summary>
         public Dictionary<DataFile, bool> GetStaticDataFiles(bool getDuplicateFiles)
         {
-            Dictionary<DataFile, bool> result = new Dictionary<DataFile, bool>();
-            return result;
+            return new Dictionary<DataFile, bool>();
         }
         public void ConvertStaticDataFilesToDynamic()
         {

@@ -353,8 +353,7 @@ namespace RegressionTool.Editors.TestCaseTemplates.JMSTemplates
 
         public List<WorkflowItem> GetWorkflowItems()
         {
-            var configurations = new List<WorkflowItem>();
-            return configurations;
+            return new List<WorkflowItem>();
         }
 
         public void Run()
@@ -1154,8 +1153,7 @@ namespace RegressionTool.Editors.TestCaseTemplates.JMSTemplates
 
             // Children are sorted by name, not by their element id, so the tree order is
             // alphabetical.
-            IEnumerable<MetricItem> result = items.OrderBy(x => x.Name);
-            return result;
+            return items.OrderBy(x => x.Name);
         }
 
         private void ReadMetrics(JArray metricsArray)

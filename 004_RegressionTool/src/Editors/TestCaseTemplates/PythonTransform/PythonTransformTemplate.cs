@@ -145,8 +145,7 @@ namespace RegressionTool.Editors.TestCaseTemplates.PythonTransform
                 testCase.Add("mismatchesProfiles", mismatchesProfiles);
             }
 
-            string json = testCase.ToString(Newtonsoft.Json.Formatting.Indented);
-            return json;
+            return testCase.ToString(Newtonsoft.Json.Formatting.Indented);
         }
 
         /// <summary>
@@ -185,8 +184,7 @@ namespace RegressionTool.Editors.TestCaseTemplates.PythonTransform
             JObject externalLinks = TestCaseDefinition.BuildExternalLinksObject(this);
             testCase.Add("externalLinks", externalLinks);
 
-            string json = testCase.ToString(Newtonsoft.Json.Formatting.None);
-            return json;
+            return testCase.ToString(Newtonsoft.Json.Formatting.None);
         }
 
         /// <summary>
@@ -463,8 +461,7 @@ namespace RegressionTool.Editors.TestCaseTemplates.PythonTransform
         /// <returns>Workflow items</returns>
         public List<WorkflowItem> GetWorkflowItems()
         {
-            List<WorkflowItem> items = new List<WorkflowItem>();
-            return items;
+            return new List<WorkflowItem>();
         }
 
 
