@@ -65,10 +65,8 @@ namespace RegressionTool
             return int.TryParse(backEndVersion?.Split('.').Last(), out int current) && current >= revision;
         }
 
-        // Test suites need 1.0.0.166, as the first commit's messages say ("Run of test case unsupported
-        // in RT version before 1.0.0.166"). The first commit states no revision for the other checks
-        // (it compares only Save As with 161 and the run-profile column with 123, neither a check here):
-        // 120, 130, 140, 150, 160 and 161 below have no source there.
+        // Test suites need 1.0.0.166, the version the messages name ("Run of test case unsupported
+        // in RT version before 1.0.0.166"); the messages name no version for the other checks.
         public bool IsVersionSupportingTestSuites() => IsRevisionAtLeast(166);
         public bool IsVersionSupportsFileOperationsAPI() => IsRevisionAtLeast(120);
         public bool IsVersionSupportsGetFoldersListing() => IsRevisionAtLeast(120);
