@@ -201,7 +201,7 @@ namespace RegressionTool
 					// The question is asked only when something in the package collides; declining
 					// skips both the renames and the upload.
 					if (!string.IsNullOrEmpty(warningMessage))
-						Application.Current.Dispatcher.Invoke((System.Action)(() => { taskResult = Components.Helpers.DialogService.YesNoDialogResult($"Do you want to overwrite it on the target region?", "Warning", VistaTaskDialogIcon.Warning, warningMessage); }));
+						Application.Current.Dispatcher.Invoke(() => { taskResult = Components.Helpers.DialogService.YesNoDialogResult($"Do you want to overwrite it on the target region?", "Warning", VistaTaskDialogIcon.Warning, warningMessage); });
 
 					if (taskResult)
 					{

@@ -557,10 +557,10 @@ namespace RegressionTool
 			// agent named in the second part of the result name.
 			if (clickedNodeTag.IsArchivePresents && clickedNodeTag.Extension == "ext")
 			{
-				string[] parts = (resultName.Split(new char[]
+				string[] parts = resultName.Split(new char[]
 				{
 					 '_'
-				}) as string[]);
+				});
 				// Expects a result name with at least four underscore-separated parts; the fourth
 				// part is the run start stamp. The monitoring window opens two hours before that
 				// stamp and spans four hours. Example: a stamp of 2020-01-01-12-00-00 gives a

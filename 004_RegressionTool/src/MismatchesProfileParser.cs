@@ -859,7 +859,7 @@ namespace RegressionTool
       switch (entryType)
       {
         case EntryType.COMPARISON_CONFIGURATION:
-          JArray keyArray = (JArray)(jEntry["keys"] as JArray);
+          JArray keyArray = jEntry["keys"] as JArray;
           SortedDictionary<string, string> keys = new SortedDictionary<string, string>();
           if (keyArray != null)
           {

@@ -60,7 +60,7 @@ namespace RegressionTool {
                 // An empty element gets an empty text child so it compares like a text-valued
                 // element; this also makes ChildNodes[0] exist in the checks below.
                 if (node.ChildNodes.Count == 0) {
-                    node.AppendChild((XmlNode)node.OwnerDocument.CreateTextNode(""));
+                    node.AppendChild(node.OwnerDocument.CreateTextNode(""));
                 }
                 string xFullPath = xPaths.ContainsKey(node) ? xPaths[node] : "";
                 string nodePath;
@@ -82,7 +82,7 @@ namespace RegressionTool {
                     // Same normalisation as for the extract node, so both sides are compared as
                     // single-text-child elements.
                     if (originalNode.NodeType == XmlNodeType.Element && originalNode.ChildNodes.Count == 0) {
-                        originalNode.AppendChild((XmlNode)originalNode.OwnerDocument.CreateTextNode(""));
+                        originalNode.AppendChild(originalNode.OwnerDocument.CreateTextNode(""));
                     }
                     comment = difDescr.classificationType == ClassificationType.TRIAGE ? "Triage difference" : difDescr.classificationType == ClassificationType.IGNORE ? "Ignored difference" : "Node is different";
                     // Both sides holding only text gives the incoming value; if only one side is
@@ -107,7 +107,7 @@ namespace RegressionTool {
                 }
                 // The comment is placed as a preceding sibling, so it sits directly above the
                 // element it describes.
-                node.ParentNode.InsertBefore((XmlNode)extract.CreateComment(comment), node);
+                node.ParentNode.InsertBefore(extract.CreateComment(comment), node);
             };
             // This pass runs before any missing element is inserted, so inserted copies and their
             // comments are never annotated again.
@@ -119,7 +119,7 @@ namespace RegressionTool {
                 differenceDOM.LoadXml(difDescr.originalElement);
                 XmlElement originalNode = differenceDOM.FirstChild as XmlElement;
                 if (originalNode.NodeType == XmlNodeType.Element && originalNode.ChildNodes.Count == 0) {
-                    originalNode.AppendChild((XmlNode)originalNode.OwnerDocument.CreateTextNode(""));
+                    originalNode.AppendChild(originalNode.OwnerDocument.CreateTextNode(""));
                 }
                 // Every segment but the last is treated as a descendant tag name, with an optional
                 // [n] index. For example, a/b[2]/c finds the first a, then the b at index 2 among
@@ -147,7 +147,7 @@ namespace RegressionTool {
                 } else if (!String.IsNullOrEmpty(difDescr.comment)) {
                     comment += " (" + difDescr.comment + ")";
                 }
-                parent.AppendChild((XmlNode)extract.CreateComment(comment));
+                parent.AppendChild(extract.CreateComment(comment));
                 // The missing element is imported from its own document and added as the last
                 // child of the parent, after its comment.
                 parent.AppendChild(extract.ImportNode(originalNode, true));

@@ -796,10 +796,10 @@ namespace RegressionTool
                                 // Invoke blocks until the report has run on the UI thread, and the
                                 // row update still follows.
                                 Application.Current.Dispatcher.Invoke(
-                                (Action)(() =>
+                                () =>
                                 {
                                     SolmeNex.Core.Utils.ReportException(new Exception("Unable to save delete log file for '" + testName + "' to '" + resultsFolder + "'. Reason: " + e.Message));
-                                }));
+                                });
                             }
                             tU.updateState(testGroupId, i, new string[] { (i + 1).ToString(), testName, objectType, "ERROR:" + currentProgressStatus.Message, "-", "-", "-", "-", "" },
                                 new System.Windows.Media.Color?[] { System.Windows.Media.Colors.Transparent, System.Windows.Media.Colors.Transparent, System.Windows.Media.Colors.Transparent,
@@ -846,10 +846,10 @@ namespace RegressionTool
                             catch (Exception e)
                             {
                                 Application.Current.Dispatcher.Invoke(
-                                (Action)(() =>
+                                () =>
                                 {
                                     SolmeNex.Core.Utils.ReportException(new Exception("Unable to save load log file for '" + testName + "' to '" + resultsFolder + "'. Reason: " + e.Message));
-                                }));
+                                });
                             }
                             // The delete column is passed as null here, while the load column
                             // carries the status. Each later stage passes null for the columns

@@ -347,7 +347,7 @@ namespace RegressionTool
         {
             operation.Invoke(node);
 
-            XmlNodeList nodeChildNodes = node.ChildNodes as XmlNodeList;
+            XmlNodeList nodeChildNodes = node.ChildNodes;
             // The child list is copied before recursing, so an operation that adds or removes
             // children does not change which nodes are visited at this level.
             List<XmlNode> crtNodeList = new List<XmlNode>();
@@ -411,7 +411,7 @@ namespace RegressionTool
                     }
                     result.Append(">\n");
 
-                    XmlNodeList nodeChildNodes = node.ChildNodes as XmlNodeList;
+                    XmlNodeList nodeChildNodes = node.ChildNodes;
                     for (int j = 0, _jCount = nodeChildNodes.Count; j < _jCount; ++j)
                     {
                         result.Append(nodeToString(nodeChildNodes.Item(j)) + "\n");
@@ -423,7 +423,7 @@ namespace RegressionTool
             }
             else if (node.NodeType == XmlNodeType.Document)
             {
-                XmlNodeList nodeChildNodes = node.ChildNodes as XmlNodeList;
+                XmlNodeList nodeChildNodes = node.ChildNodes;
                 for (int j = 0, _jCount = nodeChildNodes.Count; j < _jCount; ++j)
                 {
                     result.Append(nodeToString(nodeChildNodes.Item(j)) + "\n");
@@ -488,7 +488,7 @@ namespace RegressionTool
                     crtStrResult.Append(">");
                     result.Add(crtStrResult.ToString());
 
-                    XmlNodeList nodeChildNodes = node.ChildNodes as XmlNodeList;
+                    XmlNodeList nodeChildNodes = node.ChildNodes;
                     for (int j = 0, _jCount = nodeChildNodes.Count; j < _jCount; ++j)
                     {
                         result.AddRange(nodeToList(nodeChildNodes.Item(j)));
@@ -498,7 +498,7 @@ namespace RegressionTool
             }
             else if (node.NodeType == XmlNodeType.Document)
             {
-                XmlNodeList nodeChildNodes = node.ChildNodes as XmlNodeList;
+                XmlNodeList nodeChildNodes = node.ChildNodes;
                 for (int j = 0, _jCount = nodeChildNodes.Count; j < _jCount; ++j)
                 {
                     result.AddRange(nodeToList(nodeChildNodes.Item(j)));

@@ -100,7 +100,7 @@ namespace RegressionTool.Editors
             {
                 var preprocessingWorkflowObject = (JObject)testCaseDefinitionObject[PREPROCESSING_WORKFLOW];
 
-                step.ActionType = (preprocessingWorkflowObject["actionType"] != null) ? (ActionType)ActionTypeConverter.GetActionType((string)preprocessingWorkflowObject["actionType"]) : ActionType.CustomWorkflow;
+                step.ActionType = (preprocessingWorkflowObject["actionType"] != null) ? ActionTypeConverter.GetActionType((string)preprocessingWorkflowObject["actionType"]) : ActionType.CustomWorkflow;
                 step.WorkflowName = (preprocessingWorkflowObject["name"] != null) ? (string)preprocessingWorkflowObject["name"] : string.Empty;
                 step.Comment = (preprocessingWorkflowObject["comment"] != null) ? (string)preprocessingWorkflowObject["comment"] : string.Empty;
 
@@ -190,7 +190,7 @@ namespace RegressionTool.Editors
             {
                 var processingWorkflowObject = (JObject)testCaseDefinitionObject[PROCESSING_WORKFLOW];
 
-                step.ActionType = (processingWorkflowObject["actionType"] != null) ? (ActionType)ActionTypeConverter.GetActionType((string)processingWorkflowObject["actionType"]) : ActionType.CustomWorkflow;
+                step.ActionType = (processingWorkflowObject["actionType"] != null) ? ActionTypeConverter.GetActionType((string)processingWorkflowObject["actionType"]) : ActionType.CustomWorkflow;
                 step.WorkflowName = (processingWorkflowObject["name"] != null) ? (string)processingWorkflowObject["name"] : string.Empty;
                 step.Comment = (processingWorkflowObject["comment"] != null) ? (string)processingWorkflowObject["comment"] : string.Empty;
 
@@ -311,7 +311,7 @@ namespace RegressionTool.Editors
             {
                 var reportingWorkflowObject = (JObject)testCaseDefinitionObject[REPORTING_WORKFLOW];
 
-                step.ActionType = (reportingWorkflowObject["actionType"] != null) ? (ActionType)ActionTypeConverter.GetActionType((string)reportingWorkflowObject["actionType"]) : ActionType.CustomWorkflow;
+                step.ActionType = (reportingWorkflowObject["actionType"] != null) ? ActionTypeConverter.GetActionType((string)reportingWorkflowObject["actionType"]) : ActionType.CustomWorkflow;
                 step.WorkflowName = (reportingWorkflowObject["name"] != null) ? (string)reportingWorkflowObject["name"] : string.Empty;
                 step.Comment = (reportingWorkflowObject["comment"] != null) ? (string)reportingWorkflowObject["comment"] : string.Empty;
 
@@ -424,7 +424,7 @@ namespace RegressionTool.Editors
                 var comparisonWorkflowObject = (JObject)testCaseDefinitionObject[COMPARISON_WORKFLOW];
 
                 // Unlike the other phases, a missing actionType here defaults to Compare.
-                step.ActionType = (comparisonWorkflowObject["actionType"] != null) ? (ActionType)ActionTypeConverter.GetActionType((string)comparisonWorkflowObject["actionType"]) : ActionType.Compare;
+                step.ActionType = (comparisonWorkflowObject["actionType"] != null) ? ActionTypeConverter.GetActionType((string)comparisonWorkflowObject["actionType"]) : ActionType.Compare;
                 step.WorkflowName = (comparisonWorkflowObject["name"] != null) ? (string)comparisonWorkflowObject["name"] : string.Empty;
                 step.Comment = (comparisonWorkflowObject["comment"] != null) ? (string)comparisonWorkflowObject["comment"] : string.Empty;
 

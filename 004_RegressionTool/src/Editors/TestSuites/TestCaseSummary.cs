@@ -405,11 +405,11 @@ namespace RegressionTool.Editors.TestSuites
 			testCaseMeta.Add("dateModified", DateModified);
 			testCaseMeta.Add("testCaseFolder", FolderPathInRegion);
 			JObject externalLinks = TestCaseDefinition.BuildExternalLinksObject(this);
-			testCaseMeta.Add("externalLinks", (JToken)externalLinks);
+			testCaseMeta.Add("externalLinks", externalLinks);
 			var parameters = TestCaseDefinition.BuildExternalInterfaceArray(ExternalInterface);
-			testCaseMeta.Add("overridableParameters", (JToken)parameters);
+			testCaseMeta.Add("overridableParameters", parameters);
 			var profiles = TestCaseInfo.BuildRunProfilesArray(RunProfiles);
-			testCaseMeta.Add("runProfiles", (JToken)profiles);
+			testCaseMeta.Add("runProfiles", profiles);
 			return testCaseMeta;
 		}
 
