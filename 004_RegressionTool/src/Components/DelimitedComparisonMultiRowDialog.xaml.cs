@@ -28,7 +28,7 @@ namespace RegressionTool.Components
         Dictionary<int, string> GetExceptionStatusOnlyUnmatchedRecords()
         {
             var headerItemList = getPKHeadersList();
-            var stuff = new Dictionary<int, string>();
+            var exceptionStatus = new Dictionary<int, string>();
             string tempValue = string.Empty;
             string columnValue;
             //Check LeftOnly
@@ -66,7 +66,7 @@ namespace RegressionTool.Components
                     // Dictionary.Add throws on a duplicate key. Left keys run from 1 to
                     // leftParser.RecordCount, and right keys without a mapping start above that
                     // range, so the two sides only collide through mapped lines.
-                    stuff.Add(recordID + 1, columnValue);
+                    exceptionStatus.Add(recordID + 1, columnValue);
                 }
             }
 
@@ -111,10 +111,10 @@ namespace RegressionTool.Components
                     columnValue = GetExceptionStatus(headerWithPKValues);
                     // A mapped right row is keyed by its left line. If that line is also a
                     // left-only record, Add throws here.
-                    stuff.Add(lineMapping != null ? lineMapping.Value : leftParser.RecordCount + i + 1, columnValue);
+                    exceptionStatus.Add(lineMapping != null ? lineMapping.Value : leftParser.RecordCount + i + 1, columnValue);
                 }
             }
-            return stuff;
+            return exceptionStatus;
         }
 
         /// <summary>
@@ -221,7 +221,7 @@ namespace RegressionTool.Components
         Dictionary<int, string> GetApprovalStatusValuesOnlyUnmatchedRecords()
         {
             var headerItemList = getPKHeadersList();
-            var stuff = new Dictionary<int, string>();
+            var approvalStatus = new Dictionary<int, string>();
             string tempValue = string.Empty;
             string columnValue;
             //LeftOnly
@@ -249,7 +249,7 @@ namespace RegressionTool.Components
                         headerWithPKValues.Add(headerItem, tempValue);
                     }
                     columnValue = GetApprovalStatus(headerWithPKValues);
-                    stuff.Add(recordID + 1, columnValue);
+                    approvalStatus.Add(recordID + 1, columnValue);
                 }
             }
 
@@ -286,10 +286,10 @@ namespace RegressionTool.Components
                     columnValue = GetApprovalStatus(headerWithPKValues);
                     // Add throws if a mapped left line equals a left-only key that is already
                     // present.
-                    stuff.Add(lineMapping != null ? lineMapping.Value : leftParser.RecordCount + i + 1, columnValue);
+                    approvalStatus.Add(lineMapping != null ? lineMapping.Value : leftParser.RecordCount + i + 1, columnValue);
                 }
             }
-            return stuff;
+            return approvalStatus;
         }
 
         /// <summary>
