@@ -345,8 +345,7 @@ namespace RegressionTool.Components
         /// </summary>
         List<Tuple<string, int?, int?>> GetCheckedOutByUserValues()
         {
-            var list = new List<Tuple<string, int?, int?>>();
-            return list;
+            return new List<Tuple<string, int?, int?>>();
         }
 
         /// <summary>

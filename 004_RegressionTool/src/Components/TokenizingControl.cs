@@ -238,8 +238,7 @@ namespace RegressionTool.Components
             ContentPresenter contentPresenter = new ContentPresenter() { Content = token, ContentTemplate = TokenTemplate };
             // The tag holds the upper-cased entry text, comma included; RemoveToken compares
             // against it with the commas stripped.
-            InlineUIContainer uiContainer = new InlineUIContainer(contentPresenter) { BaselineAlignment = BaselineAlignment.TextBottom, Tag = inputText.ToUpper() };
-            return uiContainer;
+            return new InlineUIContainer(contentPresenter) { BaselineAlignment = BaselineAlignment.TextBottom, Tag = inputText.ToUpper() };
         }
 
         /// <summary>

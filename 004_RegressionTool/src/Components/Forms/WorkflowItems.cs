@@ -53,8 +53,7 @@ namespace RegressionTool.Components.Forms
         /// </summary>
         public WorkflowItem Clone()
         {
-            var clone = (WorkflowItem) MemberwiseClone();
-            return clone;
+            return (WorkflowItem) MemberwiseClone();
         }
     }
     public class InfoItem

@@ -497,8 +497,7 @@ namespace RegressionTool.Components.Parsers
         /// <returns></returns>
         public Dictionary<string, string> GetParsedRecord(int recordIndex)
         {
-            Dictionary<string, string> parsedRecord = getValuesFromRecord(recordIndex, null);
-            return parsedRecord;
+            return getValuesFromRecord(recordIndex, null);
         }
         private Dictionary<string, string> getValuesFromRecord(int recordIndex, HashSet<string> keys)
         {

@@ -78,8 +78,7 @@ namespace RegressionTool.Components.View
         /// </summary>
         public DataGridColumn GetDataGridColumnByHeaderItemLast(HeaderItem headerItem)
         {
-            var col = parametersDataGrid.Columns.Where(x => x.GetValue(DataGridHelper.Tag) as HeaderItem == headerItem && x.Visibility == Visibility.Visible).LastOrDefault();
-            return col;
+            return parametersDataGrid.Columns.Where(x => x.GetValue(DataGridHelper.Tag) as HeaderItem == headerItem && x.Visibility == Visibility.Visible).LastOrDefault();
         }
 
         /// <summary>
@@ -88,8 +87,7 @@ namespace RegressionTool.Components.View
         /// </summary>
         public DataGridColumn GetDataGridColumnByHeaderItemFirst(HeaderItem headerItem)
         {
-            var col = parametersDataGrid.Columns.Where(x => x.GetValue(DataGridHelper.Tag) as HeaderItem == headerItem && x.Visibility == Visibility.Visible).FirstOrDefault();
-            return col;
+            return parametersDataGrid.Columns.Where(x => x.GetValue(DataGridHelper.Tag) as HeaderItem == headerItem && x.Visibility == Visibility.Visible).FirstOrDefault();
         }
 
         /// <summary>

@@ -93,8 +93,7 @@ namespace RegressionTool.Components.Forms.ParametersOverrideForms
                 // Service=MessageCenter, RequestType=Trade, OutputFormat=WelriLor,
                 // RequestMode="Sync via JMeter HTTP Sampler", Users=10, Runs=5 gives
                 // "MC_Trade_XML_Sync_Jmeter_10U_5R".
-                var profileName = $"{service}_{requestType}_{outputFormat}_{requestMode}_{users}U_{runs}R";
-                return profileName;
+                return $"{service}_{requestType}_{outputFormat}_{requestMode}_{users}U_{runs}R";
             }
             catch(Exception ex)
             {

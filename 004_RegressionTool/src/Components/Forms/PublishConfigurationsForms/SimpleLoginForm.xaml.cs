@@ -532,8 +532,7 @@ namespace RegressionTool.Components.Forms.PublishConfigurationsForms
 					try
 					{
 						string hjsonBody = File.ReadAllText(recentJiraServersFileInfo.FullName);
-						JArray recentServersJArray = JArray.Parse(hjsonBody);
-						return recentServersJArray;
+						return JArray.Parse(hjsonBody);
 					}
 					catch (Exception ex)
 					{
@@ -554,8 +553,7 @@ namespace RegressionTool.Components.Forms.PublishConfigurationsForms
 					// single default entry.
 					if (_RecentServersJObject[_Properties[Type]] != null)
 					{
-						JArray recentServersJArray = (JArray)_RecentServersJObject[_Properties[Type]];
-						return recentServersJArray;
+						return (JArray)_RecentServersJObject[_Properties[Type]];
 					}
 				}
 				catch (Exception ex)

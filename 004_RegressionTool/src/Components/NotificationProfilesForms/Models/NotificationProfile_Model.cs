@@ -815,8 +815,7 @@ namespace RegressionTool.Components.NotificationProfilesForms.Models
             };
             // Created with one entry that uses default mode and condition. The creator is the
             // current user, and the Id is newly generated.
-            NotificationProfile newProfile = new NotificationProfile(new List<NotificationProfileEntry>() { newEntry });
-            return newProfile;
+            return new NotificationProfile(new List<NotificationProfileEntry>() { newEntry });
         }
 
         #region PRIVATE FIELDS

@@ -120,8 +120,7 @@ namespace RegressionTool.Components.Forms.DestinationManagerForms.Models {
         public static DestinationManager LoadDestinationsManager() {
             XDocument config = ReadConfig();
             var entries = ParseConfigData(config);
-            DestinationManager manager = new DestinationManager(entries);
-            return manager;
+            return new DestinationManager(entries);
         }
 
         private static IEnumerable<DestinationEntry> ParseConfigData(XDocument configData) {
@@ -212,8 +211,7 @@ namespace RegressionTool.Components.Forms.DestinationManagerForms.Models {
                 records.AddRange(defaultRecords);
                 // The result is a deferred OrderBy, so ordering runs when the caller enumerates
                 // it. Any exception from that point escapes this try block.
-                var result = records.OrderBy(x => x.Id);
-                return result;
+                return records.OrderBy(x => x.Id);
             } catch (Exception ex) {
                 throw new Exception("Error on parsing destination entries from configuration file. Reasons: " + Environment.NewLine + ex.Message);
             }
