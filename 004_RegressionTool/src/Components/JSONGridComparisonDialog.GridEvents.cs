@@ -444,7 +444,7 @@ namespace RegressionTool.Components
             {
                 // Checking the box hides the level-1 column rows. Unchecking it shows every row
                 // again.
-                if (lItem.Level == 1) lItem.RecordVisibility = Visibility.Collapsed;
+                if (lItem.Level == Dashboard.Level.TOP) lItem.RecordVisibility = Visibility.Collapsed;
             }
         }
 

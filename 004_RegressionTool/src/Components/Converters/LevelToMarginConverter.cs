@@ -27,13 +27,13 @@ namespace RegressionTool.Components.Converters
                 // Main columns at levels 0–1 show the normal view. Deeper levels and the
                 // "Consolidated matches" column show the WithoutMismatches view.
                 return !isMainColumn ? (isWithoutMismatches ? Visibility.Visible : Visibility.Collapsed)
-                    : level == 0 || level == 1 ?
+                    : level == 0 || level == Dashboard.Level.TOP ?
                           (isWithoutMismatches ? Visibility.Collapsed : Visibility.Visible) :
                           (isWithoutMismatches ? Visibility.Visible : Visibility.Collapsed);
             }
             // Level 3 has no indent. Otherwise, main columns use 15·level+3 and others 10·level+3,
             // so level 2 main gives 33.
-            return new Thickness(level == 3 ? 0 : (isMainColumn ? 15 : 10) * level + 3, 2, 2, 2);
+            return new Thickness(level == Dashboard.Level.TOTAL ? 0 : (isMainColumn ? 15 : 10) * level + 3, 2, 2, 2);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
