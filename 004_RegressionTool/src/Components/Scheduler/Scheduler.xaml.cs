@@ -973,7 +973,7 @@ namespace RegressionTool.Components.Scheduler
 
                 bool isErrorInRequestsExecution = true;
 
-                int loginsl = string.IsNullOrEmpty(ScheduleContext.ScheduleName)
+                int scheduleNameLength = string.IsNullOrEmpty(ScheduleContext.ScheduleName)
                     ? 0
                     : ScheduleContext.ScheduleName.Length;
 
@@ -1000,7 +1000,7 @@ namespace RegressionTool.Components.Scheduler
                 {
                     errorstr = "This Schedule Name already exist. Please change Schedule Name.";
                 }
-                else if (loginsl > 100)
+                else if (scheduleNameLength > 100)
                 {
                     errorstr = "Schedule name length can't be longer than 100 characters";
                 }
@@ -1227,11 +1227,11 @@ namespace RegressionTool.Components.Scheduler
                             JArray schedules = new JArray();
 
                             JObject pp = JObject.Parse(testPlanConfigFile.FileData);
-                            foreach (JToken sccc in pp["schedules"] as JArray)
+                            foreach (JToken scheduleEntry in pp["schedules"] as JArray)
                             {
-                                if (((string)sccc["scheduleName"]) != ScheduleContext.ScheduleName)
+                                if (((string)scheduleEntry["scheduleName"]) != ScheduleContext.ScheduleName)
                                 {
-                                    schedules.Add(sccc);
+                                    schedules.Add(scheduleEntry);
                                 }
                             }
 
@@ -1287,14 +1287,14 @@ namespace RegressionTool.Components.Scheduler
                                 if (newConfigFile["schedules"].ToString(Newtonsoft.Json.Formatting.None).Contains("\"scheduleName\":\"" +
                                                                                    ScheduleNameTextBox.Text + "\""))
                                 {
-                                    JArray itemsc1 = new JArray(newConfigFile["schedules"] as JArray);
+                                    JArray schedulesCopy = new JArray(newConfigFile["schedules"] as JArray);
                                     (newConfigFile["schedules"] as JArray).Clear();
 
-                                    foreach (JToken sccc in itemsc1)
+                                    foreach (JToken scheduleEntry in schedulesCopy)
                                     {
-                                        if (sccc["scheduleName"].ToString() != ScheduleNameTextBox.Text)
+                                        if (scheduleEntry["scheduleName"].ToString() != ScheduleNameTextBox.Text)
                                         {
-                                            (newConfigFile["schedules"] as JArray).Add(sccc);
+                                            (newConfigFile["schedules"] as JArray).Add(scheduleEntry);
                                         }
                                     }
                                 }
@@ -1303,14 +1303,14 @@ namespace RegressionTool.Components.Scheduler
 
                                 if (isRenameSchedule)
                                 {
-                                    JArray itemsc1 = new JArray(newConfigFile["schedules"] as JArray);
+                                    JArray schedulesCopy = new JArray(newConfigFile["schedules"] as JArray);
                                     (newConfigFile["schedules"] as JArray).Clear();
 
-                                    foreach (JToken sccc in itemsc1)
+                                    foreach (JToken scheduleEntry in schedulesCopy)
                                     {
-                                        if (sccc["scheduleName"].ToString() != oldScheduleName)
+                                        if (scheduleEntry["scheduleName"].ToString() != oldScheduleName)
                                         {
-                                            (newConfigFile["schedules"] as JArray).Add(sccc);
+                                            (newConfigFile["schedules"] as JArray).Add(scheduleEntry);
                                         }
                                     }
                                 }
