@@ -167,7 +167,7 @@ namespace RegressionTool.Components.NotificationProfilesForms.ViewModels
                 {
                     LoadAvailableDestinations();
                 }
-                string user = ZenraRel.GetUser((string)null);
+                string user = ZenraRel.GetUser(null);
                 NotificationProfile profile = new NotificationProfile(user);
                 profile.UserDescription = "New notification profile";
 
