@@ -334,7 +334,7 @@ namespace RegressionTool.Components
          var btn = sender as Button;
          if (btn == null) return;
 
-         System.Windows.DependencyObject target = (DependencyObject)btn;
+         System.Windows.DependencyObject target = btn;
 
          // Walks up the visual tree until it reaches the hosting ContextMenu. It stops at the root
          // if no menu is found.

@@ -174,7 +174,7 @@ namespace RegressionTool.Components
                     {
                         mappingOfLinkLocation.Add(headerItem, new KeyValuePair<int, int>(rowId, columnId));
                     }
-                    else if (((int)mappingOfLinkLocation[headerItem].Key >= rowId) && (int)mappingOfLinkLocation[headerItem].Value > columnId)
+                    else if ((mappingOfLinkLocation[headerItem].Key >= rowId) && mappingOfLinkLocation[headerItem].Value > columnId)
                     {
                         mappingOfLinkLocation[headerItem] = new KeyValuePair<int, int>(rowId, columnId);
                     }

@@ -150,11 +150,11 @@ namespace RegressionTool.Components
                 dependencyObject = VisualTreeHelper.GetParent(dependencyObject);
             if (!(dependencyObject is ContextMenu contextmenu))
                 return;
-            var partColumnsMenuItem = contextmenu.Template.FindName("PART_columns_menu_item", (FrameworkElement)contextmenu) as MenuItem;
+            var partColumnsMenuItem = contextmenu.Template.FindName("PART_columns_menu_item", contextmenu) as MenuItem;
             if (!(partColumnsMenuItem.Items[0] is MenuItem container1))
                 return;
             if (!(container1.Template.FindName("PART_ContainMismatch",
-                    (FrameworkElement)container1) is CheckBox name))
+                    container1) is CheckBox name))
                 return;
             contextmenu.IsOpen = false;
         }

@@ -544,7 +544,7 @@ namespace RegressionTool.Components
                     // the target row can be seen.
                     paramsDataGrid.ClearFiltersForCurrentPage(true);
                 }
-                ComparisonDialogHelper.ListItem targetRow = (dc.DataGridMultiRowModel.ListItems.Where(x => ((ComparisonDialogHelper.ListItem)x).DisplayIndex == displayIndex)).FirstOrDefault();
+                ComparisonDialogHelper.ListItem targetRow = (dc.DataGridMultiRowModel.ListItems.Where(x => x.DisplayIndex == displayIndex)).FirstOrDefault();
                 targetRow.InSelect = true;
                 // Scrolls to the Comment column that belongs to the comment's header.
                 paramsDataGrid.parametersDataGrid.ScrollIntoView(targetRow, paramsDataGrid.parametersDataGrid.Columns.Where(x => x.GetValue(DataGridHelper.Tag) as HeaderItem == comment.Item2 && x.Header.ToString().StartsWith("Comment")).First());

@@ -576,12 +576,12 @@ namespace RegressionTool.Components
                     // as null.
                     if (leftRecordNumber == 0)
                     {
-                        leftRecordNumber = (int?)null;
+                        leftRecordNumber = null;
                     }
                     int? rightRecordNumber = new int?(listItem.RightRecordNumber);
                     if (rightRecordNumber == 0)
                     {
-                        rightRecordNumber = (int?)null;
+                        rightRecordNumber = null;
                     }
 
                     tuples.Add(new Tuple<string, HeaderItem, int?, int?>(headerItem.DisplayComment, headerItem.Header, leftRecordNumber, rightRecordNumber));

@@ -1025,7 +1025,7 @@ namespace RegressionTool.Components
             public int NamePathTypeIndex {
                 get
                 {
-                    return (int)namePathTypeIndex;
+                    return namePathTypeIndex;
                 }
                 set
                 {
@@ -1336,7 +1336,7 @@ namespace RegressionTool.Components
                         // Single() assumes each stored profile entry carries exactly one comment.
                         // It throws on zero or several.
                         MismatchesProfileParser.Comment comment1 = correspondingProfileEntry.Comments.Single().Value;
-                        MismatchesProfileParser.NamePathType namePathType = (MismatchesProfileParser.NamePathType)comment1.NamePathType;
+                        MismatchesProfileParser.NamePathType namePathType = comment1.NamePathType;
                         namePathIndex = namePathType == MismatchesProfileParser.NamePathType.NAME ? 0 : 1;
                         comment = comment1.CurrentCommentMessage;
                     }

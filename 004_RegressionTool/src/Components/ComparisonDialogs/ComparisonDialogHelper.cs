@@ -1785,7 +1785,7 @@ namespace RegressionTool.Components.ComparisonDialogs
             {
                 bool hasComments = false;
                 // 2.1. Create a new key and profile entry to add to mismatch profile.
-                var entryType = (MismatchesProfileParser.EntryType)((item.EntryTypeIndex == 0) ? MismatchesProfileParser.EntryType.RESOLVED : (item.EntryTypeIndex == 1) ? MismatchesProfileParser.EntryType.IGNORE : (item.EntryTypeIndex == 2) ? MismatchesProfileParser.EntryType.KNOWN_ISSUE : (item.EntryTypeIndex == 3) ? MismatchesProfileParser.EntryType.TRIAGE : MismatchesProfileParser.EntryType.NOT_REVIEWED);
+                var entryType = (item.EntryTypeIndex == 0) ? MismatchesProfileParser.EntryType.RESOLVED : (item.EntryTypeIndex == 1) ? MismatchesProfileParser.EntryType.IGNORE : (item.EntryTypeIndex == 2) ? MismatchesProfileParser.EntryType.KNOWN_ISSUE : (item.EntryTypeIndex == 3) ? MismatchesProfileParser.EntryType.TRIAGE : MismatchesProfileParser.EntryType.NOT_REVIEWED;
                 var approvalStatus = new MismatchesProfileParser.ApprovalStatus(item.IsApproved, item.IsApproved ? item.Approver : null, item.IsApproved ? item.ApprovalDateTime : null);
 
                 // Only rows needing review are recorded, keyed by display index. Both dictionaries
@@ -1821,7 +1821,7 @@ namespace RegressionTool.Components.ComparisonDialogs
 
                     hasComments = hasComments || !string.IsNullOrEmpty(i.DisplayComment);
 
-                    var mismatchType = (MismatchesProfileParser.MismatchType)((i.State == PartState.DIFFERENCE) ? MismatchesProfileParser.MismatchType.DIFF : (i.State == PartState.EXTRA) ? MismatchesProfileParser.MismatchType.EXTRA : (i.State == PartState.MISSING) ? MismatchesProfileParser.MismatchType.MISSING : (i.State == PartState.DUPLICATE) ? MismatchesProfileParser.MismatchType.DUPLICATE : MismatchesProfileParser.MismatchType.NON_UNIQUE_JOIN);
+                    var mismatchType = (i.State == PartState.DIFFERENCE) ? MismatchesProfileParser.MismatchType.DIFF : (i.State == PartState.EXTRA) ? MismatchesProfileParser.MismatchType.EXTRA : (i.State == PartState.MISSING) ? MismatchesProfileParser.MismatchType.MISSING : (i.State == PartState.DUPLICATE) ? MismatchesProfileParser.MismatchType.DUPLICATE : MismatchesProfileParser.MismatchType.NON_UNIQUE_JOIN;
                     var diffKey = (i.State == PartState.MISSING) ? i.Header.LeftHeader : (i.Header.RightHeader ?? i.Header.LeftHeader);
 
                     // On apply, the edited display comment becomes the current comment and the old

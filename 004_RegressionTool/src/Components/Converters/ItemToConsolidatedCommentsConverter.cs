@@ -32,7 +32,7 @@ namespace RegressionTool.Components.Converters
                 return consolidatedComment.ToString();
             }
             else
-            return (item as ListItem).GetFilteredValue(parameter.ToString(), null);
+            return item.GetFilteredValue(parameter.ToString(), null);
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)

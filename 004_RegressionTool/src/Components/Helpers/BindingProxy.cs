@@ -25,7 +25,7 @@ namespace RegressionTool.Components.Helpers
         /// </summary>
         public object Data
         {
-            get { return (object)GetValue(DataProperty); }
+            get { return GetValue(DataProperty); }
             set { SetValue(DataProperty, value); }
         }
 

@@ -215,7 +215,7 @@ namespace RegressionTool.Components.Helpers
                 var existingIssues = new Dictionary<string, string>();
                 // Only the dictionary keys go into the query. The summaries are used only when
                 // matching results below.
-                var issueIdsString = string.Join(",", (IEnumerable<string>)issueIdToSummaryDict.Keys);
+                var issueIdsString = string.Join(",", issueIdToSummaryDict.Keys);
                 var jqlString = $"key+in+({issueIdsString})&fields=summary,components&validateQuery=false&maxResults=-1";
                 var finalParameterString = "";
 

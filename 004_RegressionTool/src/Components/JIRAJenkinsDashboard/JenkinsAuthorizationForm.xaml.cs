@@ -174,7 +174,7 @@ namespace RegressionTool.Components.JIRAJenkinsDashboard
             // the message shows the status code.
             if (result != HttpStatusCode.OK || JObject.Parse(jsonString).TryGetValue("errorMessages", out jToken))
                 throw new Exception("Failed list linked inward issues. Reason: " + ((jToken == null) ? result.ToString() : jToken.ToString(Formatting.None, Array.Empty<JsonConverter>())));
-            JArray arrayDocument = (JArray)(JObject.Parse(jsonString)["jobs"] as JArray);
+            JArray arrayDocument = JObject.Parse(jsonString)["jobs"] as JArray;
             string textToscreen;
             for (int i = 0; i < arrayDocument.Count; i++)
             {

@@ -1034,7 +1034,7 @@ namespace RegressionTool.Components.View
             if (parametersDataGrid.SelectedCells.Any())
             {
                 // Each record is changed once, however many of its cells are selected.
-                IEnumerable<ComparisonDialogHelper.ListItem>? SelectedDatagridCells = (IEnumerable<ComparisonDialogHelper.ListItem>)parametersDataGrid.SelectedCells.Select(x => x.Item as ComparisonDialogHelper.ListItem).Distinct();
+                IEnumerable<ComparisonDialogHelper.ListItem>? SelectedDatagridCells = parametersDataGrid.SelectedCells.Select(x => x.Item as ComparisonDialogHelper.ListItem).Distinct();
                 foreach (ComparisonDialogHelper.ListItem item in SelectedDatagridCells)
                 {
                     // The header text picks the index: Resolved=0, Ignore=1, Known Issue=2,
@@ -1123,7 +1123,7 @@ namespace RegressionTool.Components.View
 
             bool messageBoxFlag = false;
             // Each record is processed once, however many of its cells are selected.
-            IEnumerable<ComparisonDialogHelper.ListItem>? SelectedDatagridCells = (IEnumerable<ComparisonDialogHelper.ListItem>)parametersDataGrid.SelectedCells.Select(x => x.Item as ComparisonDialogHelper.ListItem).Distinct();
+            IEnumerable<ComparisonDialogHelper.ListItem>? SelectedDatagridCells = parametersDataGrid.SelectedCells.Select(x => x.Item as ComparisonDialogHelper.ListItem).Distinct();
 
             foreach (ComparisonDialogHelper.ListItem item in SelectedDatagridCells)
             {
@@ -1339,7 +1339,7 @@ namespace RegressionTool.Components.View
             {
                 if (parametersDataGrid.SelectedCells.First().Item is ComparisonDialogHelper.ListItem)
                 {
-                    IEnumerable<ComparisonDialogHelper.ListItem>? SelectedDatagridCells = (IEnumerable<ComparisonDialogHelper.ListItem>)parametersDataGrid.SelectedCells.Select(x => x.Item as ComparisonDialogHelper.ListItem).Distinct();
+                    IEnumerable<ComparisonDialogHelper.ListItem>? SelectedDatagridCells = parametersDataGrid.SelectedCells.Select(x => x.Item as ComparisonDialogHelper.ListItem).Distinct();
 
                     foreach (ComparisonDialogHelper.ListItem row in SelectedDatagridCells)
                     {

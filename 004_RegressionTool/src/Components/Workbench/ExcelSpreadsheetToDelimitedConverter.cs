@@ -134,7 +134,7 @@ namespace RegressionTool.Components.Workbench
                 // Excel interop collections are one-based. The public entry point adds 1 to
                 // spreadsheetIndex and startFromRecord.
                 ws = wb.Worksheets[spreadsheetIndex];
-                Range xrng = (Microsoft.Office.Interop.Excel.Range)ws.UsedRange;
+                Range xrng = ws.UsedRange;
                 bool beforeFirstRecord = true;
                 // Indices are relative to UsedRange, which can begin below row 1. endIndex is
                 // exclusive, and Rows.Count + 1 lets the last used row through.

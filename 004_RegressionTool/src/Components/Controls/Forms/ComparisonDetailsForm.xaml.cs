@@ -82,7 +82,7 @@ namespace RegressionTool.Components.Controls.Forms
 
 		private void RemoveComparisonDetail(object sender, System.Windows.Input.MouseButtonEventArgs e)
 		{
-			Object item = (Object)((Image)sender).DataContext;
+			Object item = ((Image)sender).DataContext;
 
 			ComparisonDetail comparisonDetailToRemove = item as ComparisonDetail;
 
