@@ -2,7 +2,7 @@ namespace XPanels {
     
     
     /// <summary>
-    /// The elements that InitializeComponent (xPanel.2.cs) builds by hand.
+    /// The elements that InitializeComponent (XPanel.Layout.cs) builds by hand.
     /// </summary>
     public partial class XPanel : System.Windows.Controls.UserControl, SolmeNex.Core.IWindowCanPopupGlobalChildWindow {
         private bool _contentLoaded;
