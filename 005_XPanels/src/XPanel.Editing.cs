@@ -509,9 +509,9 @@ namespace XPanels
 
 			// Column 4 of the template row carries the description, which is copied only when
 			// present.
-			string xxx = items[0][4].Text;
-			if ((!string.IsNullOrEmpty(xxx)))
-				xsheet.AddToMatrix(XMLPanel.COL_DESCRIPTION, prevRow, new CellInfo(xxx, null));
+			string description = items[0][4].Text;
+			if ((!string.IsNullOrEmpty(description)))
+				xsheet.AddToMatrix(XMLPanel.COL_DESCRIPTION, prevRow, new CellInfo(description, null));
 
 			xsheet.InvalidateVisual();
 			return prevRow;
