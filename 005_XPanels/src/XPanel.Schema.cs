@@ -594,11 +594,11 @@ namespace XPanels
                     try
                     {
                         xdoc = XDocument.Parse(fi.FileData);
-                        var xsochmEl = xdoc.Elements().FirstOrDefault();
+                        var schemaEl = xdoc.Elements().FirstOrDefault();
 
                         // The list is a snapshot, so removing nodes during the loop does not
                         // disturb the iteration.
-                        var extensionElements = xsochmEl.Elements().Where(i => i.NodeType == System.Xml.XmlNodeType.Element).ToList();
+                        var extensionElements = schemaEl.Elements().Where(i => i.NodeType == System.Xml.XmlNodeType.Element).ToList();
                         foreach (var el in extensionElements)
                         {
                             if (el.Name.LocalName == "element")
