@@ -173,7 +173,7 @@ namespace XPanels
             if (InProgress) return;
             currentLink = (sender as TextBlock).Tag as string;
             // IsChecked can be null for a three-state box, so isExpandAll stays nullable.
-            if (OnNext != null) OnNext(sender, new PanelLoadArgs() { link = currentLink, isExpandAll = enpdAll.IsChecked });
+            if (OnNext != null) OnNext(sender, new PanelLoadArgs() { link = currentLink, isExpandAll = expandAll.IsChecked });
         }
 
         //загрузка панели
