@@ -1066,7 +1066,7 @@ namespace XPanels
             {
                 // Preview SQL works on the selected extension tab only. Its header becomes the
                 // extension name, and its cell matrix is the source of the SQL.
-                var item = xPanel.tabControl.GetSelectedItem() as TabItem;
+                var item = xPanel.tabControl.GetSelectedItem();
                 if (item == null || !(item.Content is XSpreadSheetCtrl))
                 {
                     MessageBox.Show("Can't find extension tab!", "Warning", MessageBoxButton.OK, MessageBoxImage.Warning);

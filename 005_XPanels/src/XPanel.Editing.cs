@@ -643,7 +643,7 @@ namespace XPanels
 		//get extension from the current spreadsheet
 		public string getSelectedExtension(string baseElementName, string extName, string baseGroupName, bool isMapping = false, bool isBaseExt = false)
 		{
-			TabItem ti = tabControl.GetSelectedItem() as TabItem;
+			TabItem ti = tabControl.GetSelectedItem();
 			return _getTabExtension(ti, baseElementName, extName, baseGroupName, isMapping, isBaseExt);
 		}
 

@@ -53,10 +53,10 @@ namespace XPanels
 
                 try
                 {
-                    // The selected tab's header is the extension name; if no tab is selected the
-                    // cast yields null and the resulting exception is reported as a wrong
+                    // The selected tab's header is the extension name; if no tab is selected
+                    // GetSelectedItem yields null and the resulting exception is reported as a wrong
                     // extension name.
-                    extension = (this.tabControl.GetSelectedItem() as TabItem).Header.ToString();
+                    extension = this.tabControl.GetSelectedItem().Header.ToString();
                     if (string.IsNullOrEmpty(extension))
                     {
                         return false;
