@@ -208,9 +208,7 @@ namespace XPanels.Controls.TabControl
 
         public ItemCollection GetAllOpenItems()
         {
-            ItemCollection items = null;
-            items = tc.Items;
-            return items;
+            return tc.Items;
         }
 
         /// <summary>
