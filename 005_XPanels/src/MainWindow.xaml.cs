@@ -161,7 +161,7 @@ namespace XPanels
 
         /// <summary>
         /// Loads the chosen panel. The menu popup closes and the wait block shows before the work
-        /// moves to a background thread in fv.
+        /// moves to a background thread in LoadPanelInBackground.
         /// </summary>
         private async void panelMenu_OnNext(object sender, PanelMenu.PanelLoadArgs e)
         {
@@ -182,14 +182,14 @@ namespace XPanels
             }
 
 
-            await Task.Factory.StartNew(fv);
+            await Task.Factory.StartNew(LoadPanelInBackground);
         }
 
         /// <summary>
         /// Runs on a worker thread. setPanel is called off the UI thread, and only the button and
         /// wait-block updates go through Dispatcher.Invoke.
         /// </summary>
-        private void fv()
+        private void LoadPanelInBackground()
         {
             panelWorker.LoadData();
 
