@@ -532,8 +532,8 @@ namespace SolmeNex.DataExchange
                         }
                     }
 
-                    var xxx = Directory.GetFiles(RootDir + CacheFolder);
-                    if (xxx.Count () == 0)
+                    var cachedFiles = Directory.GetFiles(RootDir + CacheFolder);
+                    if (cachedFiles.Count () == 0)
                     {
                         IsSolutionCacheLoaded = true;
                         return true;
