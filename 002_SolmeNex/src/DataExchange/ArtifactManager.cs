@@ -231,11 +231,11 @@ namespace SolmeNex.DataExchange
                 // folders. For any other boxOS value, no request is made and the flag stays set.
                 if (ZenraRel.boxOS.Equals("UNIX"))
                 {
-                    fileManager.ReadSolutionCacheAsync(ProcessAnsw1, @"/../welrilor-2-0_workflows/*.map", "Eispath", "All", "Getfiles", "Y");
+                    fileManager.ReadSolutionCacheAsync(ProcessMapsAnsw, @"/../welrilor-2-0_workflows/*.map", "Eispath", "All", "Getfiles", "Y");
                 }
                 else if (ZenraRel.boxOS.Equals("WIN"))
                 {
-                    fileManager.ReadSolutionCacheAsync(ProcessAnsw1, @"/../welrilor-2-0_workflows", "Eispath", "All", "GetFolders", "N");
+                    fileManager.ReadSolutionCacheAsync(ProcessMapsAnsw, @"/../welrilor-2-0_workflows", "Eispath", "All", "GetFolders", "N");
                 }
             }
             catch (Exception ex)
@@ -249,7 +249,7 @@ namespace SolmeNex.DataExchange
             }
         }
 
-        private void ProcessAnsw1(WSWelriLorAnsw res, string path)
+        private void ProcessMapsAnsw(WSWelriLorAnsw res, string path)
         {
             // The flag is cleared even for a negative answer, so a later refresh can retry.
             _requestInProgress = false;
