@@ -279,7 +279,7 @@ namespace MonitoringControls.Components
 
                     if (filterBy.Count > 0)
                     {
-                        ClearFilter1(EJMProcessGridControl.FilterBy.TaskStatus);
+                        ClearFilter(EJMProcessGridControl.FilterBy.TaskStatus);
                         activityGrid.ApplyFilter(filterBy);
 
                         //update filter combo box
@@ -716,19 +716,19 @@ namespace MonitoringControls.Components
         private void corIdClearFilterImg_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             filterForm.corrIdBox.Text = "";
-            ClearFilter1(EJMProcessGridControl.FilterBy.CorrId);
+            ClearFilter(EJMProcessGridControl.FilterBy.CorrId);
         }
 
         private void busIdClearFilterImg_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             filterForm.busIdBox.Text = "";
-            ClearFilter1(EJMProcessGridControl.FilterBy.BusTaskID);
+            ClearFilter(EJMProcessGridControl.FilterBy.BusTaskID);
         }
 
         private void procNameClearFilterImg_PreviewMouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
             filterForm.procNameBox.Text = "";
-            ClearFilter1(EJMProcessGridControl.FilterBy.ProcessName);
+            ClearFilter(EJMProcessGridControl.FilterBy.ProcessName);
            
         }
 
@@ -736,7 +736,7 @@ namespace MonitoringControls.Components
         {
             // All filters are cleared and rebuilt from the form, so they carry over to freshly
             // loaded data.
-            ClearFilter1();
+            ClearFilter();
             ApplyFilter();
         }
 
@@ -908,10 +908,10 @@ namespace MonitoringControls.Components
 
         private void BtnClean_Click(object sender, RoutedEventArgs e)
         {
-            ClearFilter1();
+            ClearFilter();
         }
 
-        public void ClearFilter1(EJMProcessGridControl.FilterBy filterBy)
+        public void ClearFilter(EJMProcessGridControl.FilterBy filterBy)
         {
             activityGrid.ClearFilter(filterBy);
             int originalCount = activityGrid.gridItems.Count;
@@ -926,7 +926,7 @@ namespace MonitoringControls.Components
             CountStatistic();
         }
 
-        public void ClearFilter1()
+        public void ClearFilter()
         {
             activityGrid.ClearFilter();
             FilterTaskStatus.Visibility = Visibility.Hidden;
@@ -976,7 +976,7 @@ namespace MonitoringControls.Components
             // Clear removes only the status filter that a pie click added, and the status it set in the
             // form, so a refresh does not put the filter back.
             filterForm.TaskStatusBox.SelectedIndex = 0;
-            ClearFilter1(EJMProcessGridControl.FilterBy.TaskStatus);
+            ClearFilter(EJMProcessGridControl.FilterBy.TaskStatus);
             CountStatistic();
         }
 
