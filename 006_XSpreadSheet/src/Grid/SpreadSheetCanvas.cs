@@ -1698,7 +1698,7 @@ namespace XSpreadSheet.Grid {
 		/// This clears the focus without the setter, so no focus event fires, no viewport moves and
 		/// the selection stays.
 		/// </summary>
-		public void ClearGridSelection1() {
+		public void ClearGridSelectionSilently() {
 			_focusPoint = new SPoint(-1, -1);
 			InvalidateVisual();
 		}
