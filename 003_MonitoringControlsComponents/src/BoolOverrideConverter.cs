@@ -36,16 +36,16 @@ namespace MonitoringControls.Components
             // turns false; in that case false is returned.
             if (textValue || _tMode== Components.ItemTextMode.Override)
             {
-                (_OriginalSource as RowItemBase).BrushSet = new BrushConverter().ConvertFromString("#FFEFEFEF") as Brush;
-                (_OriginalSource as RowItemBase).BrushBorder = new BrushConverter().ConvertFromString("#FFEFEFEF") as Brush;
-                (_OriginalSource as RowItemBase).TextMode = Components.ItemTextMode.Override;
+                _OriginalSource.BrushSet = new BrushConverter().ConvertFromString("#FFEFEFEF") as Brush;
+                _OriginalSource.BrushBorder = new BrushConverter().ConvertFromString("#FFEFEFEF") as Brush;
+                _OriginalSource.TextMode = Components.ItemTextMode.Override;
                 return textValue;
             }
             else
             {
-                (_OriginalSource as RowItemBase).BrushBorder = Brushes.Transparent;
-                (_OriginalSource as RowItemBase).BrushSet = Brushes.Transparent;
-                (_OriginalSource as RowItemBase).TextMode = Components.ItemTextMode.Default;
+                _OriginalSource.BrushBorder = Brushes.Transparent;
+                _OriginalSource.BrushSet = Brushes.Transparent;
+                _OriginalSource.TextMode = Components.ItemTextMode.Default;
                 return _value;
             }
         }

@@ -60,21 +60,21 @@ namespace MonitoringControls.Components
             // is selected.
             if (!string.IsNullOrEmpty(textValue) && ((datePickerValue.SelectedDate.HasValue && textValue.Equals(datePickerValue.SelectedDate.Value.ToString("yyyy/MM/dd"))) || string.IsNullOrEmpty(datePickerValue.Text)))
             {
-                (_OriginalSource as RowItemBase).BrushSet = new BrushConverter().ConvertFromString("#FFEFEFEF") as Brush;
-                (_OriginalSource as RowItemBase).BrushBorder = new BrushConverter().ConvertFromString("#FFEFEFEF") as Brush;
-                (_OriginalSource as RowItemBase).TextMode = ItemTextMode.Override;
+                _OriginalSource.BrushSet = new BrushConverter().ConvertFromString("#FFEFEFEF") as Brush;
+                _OriginalSource.BrushBorder = new BrushConverter().ConvertFromString("#FFEFEFEF") as Brush;
+                _OriginalSource.TextMode = ItemTextMode.Override;
             }
             else if (!string.IsNullOrEmpty(textValue) && !textValue.Equals(datePickerValue.SelectedDate.Value.ToString("yyyy/MM/dd")))
             {
                 (values[0] as RowItemBase).Value = datePickerValue.SelectedDate.Value.ToString("yyyy/MM/dd");
-                (_OriginalSource as RowItemBase).BrushSet = Brushes.White;
-                (_OriginalSource as RowItemBase).BrushBorder = new BrushConverter().ConvertFromString("#FFDADCDD") as Brush;
-                (_OriginalSource as RowItemBase).TextMode = ItemTextMode.Custom;
+                _OriginalSource.BrushSet = Brushes.White;
+                _OriginalSource.BrushBorder = new BrushConverter().ConvertFromString("#FFDADCDD") as Brush;
+                _OriginalSource.TextMode = ItemTextMode.Custom;
             }
             else if (!string.IsNullOrEmpty(datePickerValue.Text))
             {
-                (_OriginalSource as RowItemBase).BrushBorder = new BrushConverter().ConvertFromString("#FFDADCDD") as Brush;
-                (_OriginalSource as RowItemBase).BrushSet = Brushes.White;
+                _OriginalSource.BrushBorder = new BrushConverter().ConvertFromString("#FFDADCDD") as Brush;
+                _OriginalSource.BrushSet = Brushes.White;
                 
                 (values[0] as RowItemBase).TextMode = (values[0] as RowItemBase).TextMode;
                 (values[0] as RowItemBase).Value = datePickerValue.SelectedDate.Value.ToString("yyyy/MM/dd");
@@ -92,8 +92,8 @@ namespace MonitoringControls.Components
             }
             else 
             {
-                (_OriginalSource as RowItemBase).BrushBorder = new BrushConverter().ConvertFromString("#FFDADCDD") as Brush;
-                (_OriginalSource as RowItemBase).BrushSet = Brushes.White;
+                _OriginalSource.BrushBorder = new BrushConverter().ConvertFromString("#FFDADCDD") as Brush;
+                _OriginalSource.BrushSet = Brushes.White;
 
                 (values[0] as RowItemBase).TextMode = ItemTextMode.Default;
                 (values[0] as RowItemBase).Value = _value;
