@@ -364,9 +364,9 @@ namespace MonitoringControls.Components.EJMComponents
                             // The name is matched with exact case. Both queries select
                             // REFERENCE_INSTANCE in upper case, so a query edit must keep that
                             // spelling. If several rows come back, the last one wins.
-                            string nodeName = ((XElement)de).Name.LocalName;
+                            string nodeName = de.Name.LocalName;
                             if (nodeName == "REFERENCE_INSTANCE")
-                                reference = ((XElement)de).Value;
+                                reference = de.Value;
                         }
                     }
                     // The group request can only be sent once the workflow reference is known, so
@@ -411,53 +411,53 @@ namespace MonitoringControls.Components.EJMComponents
                         // The name is upper-cased because the OCI query returns upper-case column
                         // names and the OLEDB query returns lower-case aliases. Both map onto the
                         // same branches below.
-                        string nodeName = ((XElement)de).Name.LocalName.ToUpper();
+                        string nodeName = de.Name.LocalName.ToUpper();
                         if (nodeName == "SCHEDULE_COMMENTS")
-                            item.schedule_name = ((XElement)de).Value;
+                            item.schedule_name = de.Value;
                         else if (nodeName == "STATUS")
-                            item.status = ((XElement)de).Value;
+                            item.status = de.Value;
                         else if (nodeName == "UPDATE_SOURCE")
-                            item.update_source = ((XElement)de).Value;
+                            item.update_source = de.Value;
                         else if (nodeName == "ACTUAL_STOP_TIME")
-                            item.end_date = DateTime.Parse(((XElement)de).Value).AddHours(timeOffset.Hours).AddMinutes(timeOffset.Minutes).ToString("yyyy-MM-dd HH:mm:ss");
+                            item.end_date = DateTime.Parse(de.Value).AddHours(timeOffset.Hours).AddMinutes(timeOffset.Minutes).ToString("yyyy-MM-dd HH:mm:ss");
                         else if (nodeName == "ACTUAL_START_TIME")
-                            item.start_date = DateTime.Parse(((XElement)de).Value).AddHours(timeOffset.Hours).AddMinutes(timeOffset.Minutes).ToString("yyyy-MM-dd HH:mm:ss");
+                            item.start_date = DateTime.Parse(de.Value).AddHours(timeOffset.Hours).AddMinutes(timeOffset.Minutes).ToString("yyyy-MM-dd HH:mm:ss");
                         else if (nodeName == "CAPACITY_GROUP")
-                            item.schedule_group = ((XElement)de).Value;
+                            item.schedule_group = de.Value;
                         else if (nodeName == "EFFECTIVE_DATE")
-                            item.effective_date = ((XElement)de).Value;
+                            item.effective_date = de.Value;
                         else if (nodeName == "LOG_FILE_NAME")
-                            item.log_file = ((XElement)de).Value;
+                            item.log_file = de.Value;
                         else if (nodeName == "PARENT_SQ_INSTANCE")
-                            item.parent_qid = ((XElement)de).Value;
+                            item.parent_qid = de.Value;
                         else if (nodeName == "INSTANCE")
-                            item.qid = ((XElement)de).Value;
+                            item.qid = de.Value;
                         else if (nodeName == "USER_DATA")
-                            item.status_info = ((XElement)de).Value;
+                            item.status_info = de.Value;
                         else if (nodeName == "PROCESS_LONG_DESC")
-                            item.event_type = ((XElement)de).Value.Trim();
+                            item.event_type = de.Value.Trim();
 
                         //EVENT - events
                         else if (nodeName == "PARENT_STATUS")
-                            itemParent.status = ((XElement)de).Value;
+                            itemParent.status = de.Value;
                         else if (nodeName == "PARENT_UPDATE_SOURCE")
-                            itemParent.update_source = ((XElement)de).Value;
+                            itemParent.update_source = de.Value;
                         else if (nodeName == "PARENT_STOP_TIME")
-                            itemParent.end_date = DateTime.Parse(((XElement)de).Value).AddHours(timeOffset.Hours).AddMinutes(timeOffset.Minutes).ToString("yyyy-MM-dd HH:mm:ss");
+                            itemParent.end_date = DateTime.Parse(de.Value).AddHours(timeOffset.Hours).AddMinutes(timeOffset.Minutes).ToString("yyyy-MM-dd HH:mm:ss");
                         else if (nodeName == "PARENT_START_TIME")
-                            itemParent.start_date = DateTime.Parse(((XElement)de).Value).AddHours(timeOffset.Hours).AddMinutes(timeOffset.Minutes).ToString("yyyy-MM-dd HH:mm:ss");
+                            itemParent.start_date = DateTime.Parse(de.Value).AddHours(timeOffset.Hours).AddMinutes(timeOffset.Minutes).ToString("yyyy-MM-dd HH:mm:ss");
                         else if (nodeName == "PARENT_CAPACITY_GROUP")
-                            itemParent.schedule_group = ((XElement)de).Value;
+                            itemParent.schedule_group = de.Value;
                         else if (nodeName == "PARENT_EFFECTIVE_DATE")
-                            itemParent.effective_date = ((XElement)de).Value;
+                            itemParent.effective_date = de.Value;
                         else if (nodeName == "PARENT_LOG_FILE_NAME")
-                            itemParent.log_file = ((XElement)de).Value;
+                            itemParent.log_file = de.Value;
                         else if (nodeName == "PARENT_SQ")
-                            itemParent.parent_qid = ((XElement)de).Value;
+                            itemParent.parent_qid = de.Value;
                         else if (nodeName == "PARENT_INSTANCE_SQ")
-                            itemParent.qid = ((XElement)de).Value;
+                            itemParent.qid = de.Value;
                         else if (nodeName == "PARENT_USER_DATA")
-                            itemParent.status_info = ((XElement)de).Value;
+                            itemParent.status_info = de.Value;
                     }
                     // A row without a schedule name adds no step. This happens when the OLEDB LEFT
                     // JOIN finds a run with no children. A row whose parent QID is "0" is the run
