@@ -480,7 +480,7 @@ namespace CanvasLib
                 // The range skips the first three extension rows and stays inside the content
                 // block. This matches the field numbering in AddNewExtField, which counts
                 // Content.Count - 3.
-                if (Extension.rowPos + 2 < rowIdx && Extension.rowPos + (Extension as XExtension).Content.Count > rowIdx)
+                if (Extension.rowPos + 2 < rowIdx && Extension.rowPos + Extension.Content.Count > rowIdx)
                 {
                     Extension.Content.RemoveAt(rowIdx - Extension.rowPos);
                     (this.Content as XSpreadSheetCtrl).SpreadSheet.RemoveRow(rowIdx);
@@ -502,7 +502,7 @@ namespace CanvasLib
                 // Only a drop onto the last extension row, the "[New item]" placeholder, creates a
                 // field. The method returns false for any other row, so the caller treats the
                 // value as an ordinary expression.
-                if (Extension != null && idx == Extension.rowPos + (Extension as XExtension).Content.Count - 1)
+                if (Extension != null && idx == Extension.rowPos + Extension.Content.Count - 1)
                 {
                     int rowIdx = idx;
 
@@ -510,7 +510,7 @@ namespace CanvasLib
                     if (list != null)
                     {
                         int extDeep = Extension.deepRow;
-                        int itemNum = (Extension as XExtension).Content.Count - 3;
+                        int itemNum = Extension.Content.Count - 3;
 
                         string xsdPath = "";
                         string realName = "";
@@ -527,8 +527,8 @@ namespace CanvasLib
                         realName = realName.TrimEnd().TrimStart().Replace(" ", "_");
                         // A duplicate name returns true without adding a row, so the caller still
                         // skips writing the expression.
-                        if ((Extension as XExtension).AlreadyExistsInExtension(realName, -1)) { return true; }
-                        (Extension as XExtension).Content.RemoveAll(f => f[0].Text == "[New item]");
+                        if (Extension.AlreadyExistsInExtension(realName, -1)) { return true; }
+                        Extension.Content.RemoveAll(f => f[0].Text == "[New item]");
                         (this.Content as XSpreadSheetCtrl).SpreadSheet.RemoveRow(rowIdx);
 
                         List<DataCell> newItem = CreateSimpleRow(realName,
@@ -541,7 +541,7 @@ namespace CanvasLib
                                                                 value,
                                                                 type,
                                                                 "");
-                        (Extension as XExtension).Content.Add(newItem);
+                        Extension.Content.Add(newItem);
                         (this.Content as XSpreadSheetCtrl).SpreadSheet.InsertRow(rowIdx, newItem, disabled: false);
                         SetSettingsForExtensionRow(rowIdx);
 
@@ -556,7 +556,7 @@ namespace CanvasLib
                                                                 "",
                                                                 "",
                                                                 "Drop connection from Source into this elemet in order to create new extesion field");
-                        (Extension as XExtension).Content.Add(newItemRowToAdd);
+                        Extension.Content.Add(newItemRowToAdd);
 
                         (this.Content as XSpreadSheetCtrl).SpreadSheet.InsertRow(rowIdx + 1, newItemRowToAdd, disabled: false);
                         SetSettingsForNewItemRow(rowIdx + 1);

@@ -882,7 +882,7 @@ namespace CanvasLib
                                 // The larger ring marks Don't Wait File. It is drawn only while
                                 // the one output still leads to a sub-process, even when the flag
                                 // remains set.
-                                if (toObj is ShapeWorkflow && (toObj as ShapeWorkflow).type == EShapeTypes.SubType.xSubProcess)
+                                if (toObj is ShapeWorkflow && toObj.type == EShapeTypes.SubType.xSubProcess)
                                 {
                                     dc.DrawEllipse(Brushes.WhiteSmoke, pen_border, new Point(5, -2), 11, 11);
                                 }

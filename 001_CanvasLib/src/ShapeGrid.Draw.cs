@@ -270,7 +270,7 @@ namespace CanvasLib
                         var l = new List<FrameworkElement>() { PropsHelper.GetSimpleText("Join Type"),
                                     tCbx, null };
 
-                            ((tCbx as ComboBox)).SelectionChanged += (sender, e) =>
+                            tCbx.SelectionChanged += (sender, e) =>
                             {
                                 // The first added item is taken as the new value. This relies on a
                                 // single-selection combo box always reporting exactly one added
@@ -298,7 +298,7 @@ namespace CanvasLib
                         l = new List<FrameworkElement>() { PropsHelper.GetSimpleText("Output format"),
                                     tCbx, null };
 
-                        ((tCbx as ComboBox)).SelectionChanged += (sender, e) =>
+                        tCbx.SelectionChanged += (sender, e) =>
                         {
                             dataStore["output_format"] = e.AddedItems[0] as string;
                         };

@@ -684,7 +684,7 @@ namespace CanvasLib.CanvasObject
                     is_collapsed = true;
                     item.Expand();
                 }
-                sorted_groups.Add(item, _getOrderedShapeListInternal((item as ShapeContainer).childs));
+                sorted_groups.Add(item, _getOrderedShapeListInternal(item.childs));
                 if (is_collapsed)
                     item.Collapse();
             }
