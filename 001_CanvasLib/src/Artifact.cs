@@ -107,7 +107,7 @@ namespace CanvasLib
                 // it between pivot.Y and pivot.Y + 8.
                 ScaleTransform s = new ScaleTransform();
                 s.ScaleY = -1;
-                img_link.RenderTransform = s as Transform;
+                img_link.RenderTransform = s;
                 Canvas.SetTop(img_link, pivot.Y + 8);
             }
             DrawHelper.AddToCanvas(ctx, img_link);

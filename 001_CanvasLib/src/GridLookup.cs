@@ -715,19 +715,19 @@ namespace CanvasLib
                     addRowElement("DATA", "", "Source data (This data will be saved into Destination file).", in_v);
                     addRowElement("REMOTEFILENAME", "", "Destination file name.", in_v);
                     addRowElement("LOCALFILENAME", "", "Source file name (This file will be copied into Destination file).", in_v);
-                    ((GenericMetrics)g_in.SpreadSheet.MetricRows).Limit = 3;
+                    g_in.SpreadSheet.MetricRows.Limit = 3;
                     break;
                 case EShapeTypes.SubType.xFxMsgExchangeFILE_COPY:
                     addRowElement("REMOTEFILENAME", "", "Destination file name.", in_v);
                     addRowElement("LOCALFILENAME", "", "Source file name (This file will be copied into Destination file).", in_v);
-                    ((GenericMetrics)g_in.SpreadSheet.MetricRows).Limit = 2;
+                    g_in.SpreadSheet.MetricRows.Limit = 2;
                     break;
                 case EShapeTypes.SubType.xFxMsgExchangeFILE_GET:
                 case EShapeTypes.SubType.xFxMsgExchangeFTP_GET:
                 case EShapeTypes.SubType.xFxMsgExchangeFTPS_GET:
                     addRowElement("REMOTEFILENAME", "", "Source file name (The data of this file will be saved to \"LOCALFILENAME\" (Destination file) and \"RESULT_DATA\" parameter).", in_v);
                     addRowElement("LOCALFILENAME", "", "Destination file name.", in_v);
-                    ((GenericMetrics)g_in.SpreadSheet.MetricRows).Limit = 2;
+                    g_in.SpreadSheet.MetricRows.Limit = 2;
                     break;
                 case EShapeTypes.SubType.xFxMsgExchangeEMAIL_POST:
                     addRowElement("DATA", "", "", in_v);
@@ -735,7 +735,7 @@ namespace CanvasLib
                     addRowElement("SENDMAILTO", "", "", in_v);
                     addRowElement("SENDMAILSUBJECT", "", "", in_v);
                     addRowElement("CONTENTTYPE", "", "", in_v);
-                    ((GenericMetrics)g_in.SpreadSheet.MetricRows).Limit = 10;
+                    g_in.SpreadSheet.MetricRows.Limit = 10;
                     break;
                 case EShapeTypes.SubType.xFxMsgExchangeEMAIL_GET:
                     addRowElement("FROM", "", "", in_v);
@@ -744,21 +744,21 @@ namespace CanvasLib
                     addRowElement("POP3PORT", "", "", in_v);
                     addRowElement("SMTPSERVER", "", "", in_v);
                     addRowElement("SMTPPORT", "", "", in_v);
-                    ((GenericMetrics)g_in.SpreadSheet.MetricRows).Limit = 6;
+                    g_in.SpreadSheet.MetricRows.Limit = 6;
                     break;
                 case EShapeTypes.SubType.xTranslatorProcessInStream:
                     addRowElement("STREAMNAME", "", "", in_v);
                     addRowElement("MESSAGEDATA", "", "", in_v);
                     g_in.SpreadSheet.MetricCols.SetWidth(0, 105);
                     g_in.SpreadSheet.MetricCols.SetWidth(1, 105);
-                    ((GenericMetrics)g_in.SpreadSheet.MetricRows).Limit = 2;
+                    g_in.SpreadSheet.MetricRows.Limit = 2;
                     break;
                 case EShapeTypes.SubType.xTranslatorParameter:
                     addRowElement("NAME", "filename", "", in_v);
                     addRowElement("EXPR", "", "", in_v);
                     g_in.SpreadSheet.MetricCols.SetWidth(0, 105);
                     g_in.SpreadSheet.MetricCols.SetWidth(1, 105);
-                    ((GenericMetrics)g_in.SpreadSheet.MetricRows).Limit = 2;
+                    g_in.SpreadSheet.MetricRows.Limit = 2;
                     break;
                 case EShapeTypes.SubType.xTranslatorForEach:
                     addRowElement("DATAEXPRESSION", "", "", in_v);
@@ -780,8 +780,8 @@ namespace CanvasLib
                     g_in.SpreadSheet.MetricCols.SetWidth(0, 120);
                     g_in.SpreadSheet.MetricCols.SetWidth(1, 282);
 
-                    ((GenericMetrics)g_in.SpreadSheet.MetricCols).DisableEdit(0);
-                    ((GenericMetrics)g_in.SpreadSheet.MetricCols).Hide(2);
+                    g_in.SpreadSheet.MetricCols.DisableEdit(0);
+                    g_in.SpreadSheet.MetricCols.Hide(2);
                     // Only cell (1,1), the FORMAT row's expression, gets a fixed, non-editable
                     // list of formats.
                     g_in.SpreadSheet.MetricCells.SetComboBoxEnableToCell(1, 1, CellMetric.ComboBoxEnabledValues_Cell.Always);
@@ -791,7 +791,7 @@ namespace CanvasLib
                     g_in.GetCellComboBox().Items.Add(new ComboBoxItem { Content = "DELIMITED", Focusable = false });
                     g_in.GetCellComboBox().Items.Add(new ComboBoxItem { Content = "TAGVALUE", Focusable = false });
                     g_in.GetCellComboBox().Items.Add(new ComboBoxItem { Content = "FIXED", Focusable = false });
-                    ((GenericMetrics)g_in.SpreadSheet.MetricRows).Limit = 7;
+                    g_in.SpreadSheet.MetricRows.Limit = 7;
                     break;
                 case EShapeTypes.SubType.xTranslatorJoin:
                     addRowElement("DATASET1_DATA", "", "", in_v);
@@ -803,8 +803,8 @@ namespace CanvasLib
                     g_in.SpreadSheet.MetricCols.SetWidth(0, 90);
                     g_in.SpreadSheet.MetricCols.SetWidth(1, 80);
 
-                    ((GenericMetrics)g_in.SpreadSheet.MetricCols).DisableEdit(0);
-                    ((GenericMetrics)g_in.SpreadSheet.MetricRows).Limit = 5;
+                    g_in.SpreadSheet.MetricCols.DisableEdit(0);
+                    g_in.SpreadSheet.MetricRows.Limit = 5;
                     break;
                 case EShapeTypes.SubType.xTranslatorXSDValidation:
                     g_in.SpreadSheet.MetricCols.SetWidth(0, 130);
@@ -961,7 +961,7 @@ namespace CanvasLib
                     addRowElement("STATUS_CODE", "", "", out_v);
                     addRowElement("CHANNEL_STATUS_CODE", "", "", out_v);
                     addRowElement("STATUS_MESSAGE", "", "", out_v);
-                    ((GenericMetrics)g_out.SpreadSheet.MetricCols).Hide(2);
+                    g_out.SpreadSheet.MetricCols.Hide(2);
                     g_out.SpreadSheet.MetricCols.SetWidth(0, 105);
                     break;
                 case EShapeTypes.SubType.xFxMsgExchangeFILE_GET:
@@ -976,7 +976,7 @@ namespace CanvasLib
                     addRowElement("STATUS_MESSAGE", "", "", out_v);
                     g_out.SpreadSheet.MetricCols.SetWidth(0, 105);
                     if (type != EShapeTypes.SubType.xFxMsgExchangeDB && type != EShapeTypes.SubType.xReciverFxMsgExchangeDB)
-                        ((GenericMetrics)g_out.SpreadSheet.MetricCols).Hide(2);
+                        g_out.SpreadSheet.MetricCols.Hide(2);
                     else
                     {
                         g_out.SpreadSheet.MetricCols.SetCaption(2, "DataType");
@@ -997,7 +997,7 @@ namespace CanvasLib
                     addRowElement("STATUS_CODE", "", "", out_v);
                     addRowElement("STATUS_MESSAGE", "", "", out_v);
                     g_out.SpreadSheet.MetricCols.SetWidth(0, 105);
-                    ((GenericMetrics)g_out.SpreadSheet.MetricRows).Limit = 3;
+                    g_out.SpreadSheet.MetricRows.Limit = 3;
 
                     g_out.SpreadSheet.MetricCols.DisableEdit(0);
                     break;
@@ -1010,7 +1010,7 @@ namespace CanvasLib
                     addRowElement("STATUS_CODE", "", "", out_v);
                     addRowElement("CHANNEL_STATUS_CODE", "", "", out_v);
                     addRowElement("STATUS_MESSAGE", "", "", out_v);
-                    ((GenericMetrics)g_out.SpreadSheet.MetricCols).Hide(2);
+                    g_out.SpreadSheet.MetricCols.Hide(2);
                     g_out.SpreadSheet.MetricCols.SetWidth(0, 100);
                     break;
                 case EShapeTypes.SubType.xXSLTDBLookup_SQL:
@@ -1028,8 +1028,8 @@ namespace CanvasLib
             int outLimit = 0;
             while (g_in.SpreadSheet.MetricCols.GetCaption(inLimit, null) != null) inLimit++;
             while (g_out.SpreadSheet.MetricCols.GetCaption(outLimit, null) != null) outLimit++;
-            ((GenericMetrics)g_in.SpreadSheet.MetricCols).Limit = inLimit;
-            ((GenericMetrics)g_out.SpreadSheet.MetricCols).Limit = outLimit;
+            g_in.SpreadSheet.MetricCols.Limit = inLimit;
+            g_out.SpreadSheet.MetricCols.Limit = outLimit;
         }
 
         /// <summary>
@@ -1047,11 +1047,11 @@ namespace CanvasLib
 
         public int getInLimit()
         {
-            return ((GenericMetrics)g_in.SpreadSheet.MetricRows).Limit;
+            return g_in.SpreadSheet.MetricRows.Limit;
         }
         public int getOutLimit()
         {
-            return ((GenericMetrics)g_out.SpreadSheet.MetricRows).Limit;
+            return g_out.SpreadSheet.MetricRows.Limit;
         }
 
 

@@ -172,9 +172,9 @@ namespace CanvasLib
                 {
                     if (matrix[row].Count > 0)
                         if (!string.IsNullOrEmpty(matrix[row][0].xsdPath) && !rowVisibilityCache.ContainsKey(matrix[row][0].xsdPath))
-                            rowVisibilityCache.Add(matrix[row][0].xsdPath, !(((Content as XSpreadSheetCtrl).SpreadSheet.MetricRows as GenericMetrics).IsHidden(row)));
+                            rowVisibilityCache.Add(matrix[row][0].xsdPath, !((Content as XSpreadSheetCtrl).SpreadSheet.MetricRows.IsHidden(row)));
                         else if (!string.IsNullOrEmpty(matrix[row][0].Text) && !rowVisibilityCache.ContainsKey(matrix[row][0].Text))
-                            rowVisibilityCache.Add(matrix[row][0].Text, !(((Content as XSpreadSheetCtrl).SpreadSheet.MetricRows as GenericMetrics).IsHidden(row)));
+                            rowVisibilityCache.Add(matrix[row][0].Text, !((Content as XSpreadSheetCtrl).SpreadSheet.MetricRows.IsHidden(row)));
                 }
             };
             (Content as XSpreadSheetCtrl).SpreadSheet.AfterSort += (sender, e) =>
@@ -189,7 +189,7 @@ namespace CanvasLib
                 {
                     if (matrix[row].Count > 0)
                         if ((!string.IsNullOrEmpty(matrix[row][0].xsdPath) && !rowVisibilityCache.GetDefaultedValue(matrix[row][0].xsdPath, true)) || ((!string.IsNullOrEmpty(matrix[row][0].Text) && !rowVisibilityCache.GetDefaultedValue(matrix[row][0].Text, true))))
-                            (((Content as XSpreadSheetCtrl).SpreadSheet.MetricRows as GenericMetrics)).Hide(row);
+                            (Content as XSpreadSheetCtrl).SpreadSheet.MetricRows.Hide(row);
                 }
             };
             (Content as XSpreadSheetCtrl).ToolBarActionExecuted += (sender, e) =>

@@ -56,8 +56,8 @@ namespace CanvasLib
             // lookups in the handlers find the expected column layout.
             SetColumns(ResolveColumnsSettings());
 
-            ((ComboBox)spreadSheetCtrl.GetCellComboBox()).Items.Add(new ComboBoxItem() { Content = "" });
-            ((ComboBox)spreadSheetCtrl.GetCellComboBox()).Items.Add(new ComboBoxItem() { Content = "Exclude" });
+            spreadSheetCtrl.GetCellComboBox().Items.Add(new ComboBoxItem() { Content = "" });
+            spreadSheetCtrl.GetCellComboBox().Items.Add(new ComboBoxItem() { Content = "Exclude" });
 
             // Row numbering runs against the reading direction. OUT grids number bottom-up and IN
             // grids top-down. Any other direction keeps the control's default.
@@ -321,7 +321,7 @@ namespace CanvasLib
                     }
                 }
             };
-            ((UIElement)spreadSheetCtrl).MouseLeftButtonDown += (sender, e) =>
+            spreadSheetCtrl.MouseLeftButtonDown += (sender, e) =>
             {
 
             };
@@ -336,7 +336,7 @@ namespace CanvasLib
 
                     ParentShape.ValidationCache.Remove(e.Cell.row.ToString());
                     ParentShape.ValidationError = ParentShape.getValidationErrors();
-                    ((UIElement)spreadSheetCtrl.SpreadSheet).InvalidateVisual();
+                    spreadSheetCtrl.SpreadSheet.InvalidateVisual();
                 }
 
                 VisabileXSLTGenParamsRows(sender);
