@@ -91,7 +91,7 @@ namespace RegressionTool.Components.Parsers
         public JSONParser(string filePath, string recordPath)
         {
             this.filePath = filePath;
-            // Split on '/'. V compares each segment with the property name pushed for each nesting
+            // Split on '/'. parseValue compares each segment with the property name pushed for each nesting
             // level. The root value pushes an empty name, so a recordPath such as "/items" gives
             // segments "" and "items" and matches the values of the root's "items" property.
             this.recordPath = recordPath.Split('/');
@@ -105,7 +105,7 @@ namespace RegressionTool.Components.Parsers
             currentBufferSize = stream.Read(currentBuffer, 0, currentBuffer.Length);
             currentBufferPosition = 0;
             // End of stream is signalled with EOFException rather than a return value. Callers
-            // that can legitimately hit the end (S, readNumericValue, the tag/value record reader)
+            // that can legitimately hit the end (parseDocument, readNumericValue, the tag/value record reader)
             // catch it.
             if (currentBufferSize == 0)
             {
@@ -446,19 +446,19 @@ namespace RegressionTool.Components.Parsers
         /// Parses the ':' and the value that follow a property name already held in currentToken.
         /// The name becomes that value's path segment.
         /// </summary>
-        private long P(Stream stream, long initialPosition, string propertyName, Stack<string> path, Stack<string> xPath, HashSet<string> keys, bool storeData, Dictionary<string, string> keyValues)
+        private long parseProperty(Stream stream, long initialPosition, string propertyName, Stack<string> path, Stack<string> xPath, HashSet<string> keys, bool storeData, Dictionary<string, string> keyValues)
         {
             long readBytes = readNextToken(stream, initialPosition);
             if (currentToken.TokenType != Token.TokenTypeEnum.COLON)
             {
                 throw new Exception(string.Concat("Unexpected token at position: ", initialPosition + readBytes - currentToken.TokenByteLength));
             }
-            // The value's first token is read here, before V is called. V expects currentToken to
+            // The value's first token is read here, before parseValue is called. parseValue expects currentToken to
             // already be the value's first token.
             readBytes += readNextToken(stream, initialPosition);
-            // Each P call receives only the offset at which it starts, so V gets initialPosition +
+            // Each parseProperty call receives only the offset at which it starts, so parseValue gets initialPosition +
             // readBytes. Record ranges found inside the value are measured from that offset.
-            readBytes += V(stream, initialPosition + readBytes, path, xPath, keys, storeData, keyValues, 0, propertyName);
+            readBytes += parseValue(stream, initialPosition + readBytes, path, xPath, keys, storeData, keyValues, 0, propertyName);
             return readBytes;
         }
         /// <summary>
@@ -467,7 +467,7 @@ namespace RegressionTool.Components.Parsers
         /// <param name="stream"></param>
         /// <param name="propertyName"></param>
         /// <returns></returns>
-        private long OC(Stream stream, long initialPosition, Stack<string> path, Stack<string> xPath, HashSet<string> keys, bool storeData, Dictionary<string, string> keyValues, out bool isEmpty)
+        private long parseObject(Stream stream, long initialPosition, Stack<string> path, Stack<string> xPath, HashSet<string> keys, bool storeData, Dictionary<string, string> keyValues, out bool isEmpty)
         {
             // Entered with '{' already consumed. Reads properties up to and including the matching
             // '}'. isEmpty is true only for "{}".
@@ -477,7 +477,7 @@ namespace RegressionTool.Components.Parsers
             {
                 isEmpty = false;
                 //it is not empty, first property is property name
-                readBytes += P(stream, initialPosition + readBytes, currentToken.Content, path, xPath, keys, storeData, keyValues);
+                readBytes += parseProperty(stream, initialPosition + readBytes, currentToken.Content, path, xPath, keys, storeData, keyValues);
                 while (true)
                 {
                     // Offsets passed to readNextToken here are only used in error messages, so
@@ -491,7 +491,7 @@ namespace RegressionTool.Components.Parsers
                         {
                             throw new Exception(string.Concat("Unexpected token at position: ", initialPosition + readBytes - currentToken.TokenByteLength));
                         }
-                        readBytes += P(stream, initialPosition + readBytes, currentToken.Content, path, xPath, keys, storeData, keyValues);
+                        readBytes += parseProperty(stream, initialPosition + readBytes, currentToken.Content, path, xPath, keys, storeData, keyValues);
                     }
                     else if (currentToken.TokenType == Token.TokenTypeEnum.CLOSE_CURVE_BRACKET)
                     {
@@ -514,7 +514,7 @@ namespace RegressionTool.Components.Parsers
         /// </summary>
         /// <param name="stream"></param>
         /// <returns></returns>
-        private long AC(Stream stream, long initialPosition, Stack<string> path, Stack<string> xPath, HashSet<string> keys, bool storeData, Dictionary<string, string> keyValues, out bool isEmpty)
+        private long parseArray(Stream stream, long initialPosition, Stack<string> path, Stack<string> xPath, HashSet<string> keys, bool storeData, Dictionary<string, string> keyValues, out bool isEmpty)
         {
             // Entered with '[' already consumed. Each element's zero-based index goes into its
             // xPath segment as name[index].
@@ -530,7 +530,7 @@ namespace RegressionTool.Components.Parsers
                 // Array elements pass no property name, so they share their parent's path segment
                 // only by way of the index. In path (used for record matching) an element shows up
                 // as an empty segment.
-                readBytes += V(stream, initialPosition + readBytes, path, xPath, keys, storeData, keyValues, elementCounter);
+                readBytes += parseValue(stream, initialPosition + readBytes, path, xPath, keys, storeData, keyValues, elementCounter);
                 elementCounter++;
                 while (true)
                 {
@@ -545,7 +545,7 @@ namespace RegressionTool.Components.Parsers
                             (currentToken.TokenType == Token.TokenTypeEnum.BOOLEAN) ||
                             (currentToken.TokenType == Token.TokenTypeEnum.NULL))
                         {
-                            readBytes += V(stream, initialPosition + readBytes, path, xPath, keys, storeData, keyValues, elementCounter);
+                            readBytes += parseValue(stream, initialPosition + readBytes, path, xPath, keys, storeData, keyValues, elementCounter);
                             elementCounter++;
                         }
                         else
@@ -578,7 +578,7 @@ namespace RegressionTool.Components.Parsers
         /// <param name="stream"></param>
         /// <param name="index"></param>
         /// <returns></returns>
-        private long V(Stream stream, long initialPosition, Stack<string> path, Stack<string> xPath, HashSet<string> keys, bool storeData, Dictionary<string, string> keyValues, int elementCounter = 0, string propertyName = "")
+        private long parseValue(Stream stream, long initialPosition, Stack<string> path, Stack<string> xPath, HashSet<string> keys, bool storeData, Dictionary<string, string> keyValues, int elementCounter = 0, string propertyName = "")
         {
             // '/' is the segment separator in both recordPath and the stored keys, so names
             // containing '/' are changed to '\' to keep a segment from being split.
@@ -591,12 +591,12 @@ namespace RegressionTool.Components.Parsers
             long readBytes = 0;
             if (currentToken.TokenType == Token.TokenTypeEnum.OPEN_CURVE_BRACKET)
             {
-                readBytes += OC(stream, initialPosition, path, xPath, keys, storeData, keyValues, out isEmptyObject);
+                readBytes += parseObject(stream, initialPosition, path, xPath, keys, storeData, keyValues, out isEmptyObject);
                 isSimpleValue = false;
             }
             else if (currentToken.TokenType == Token.TokenTypeEnum.OPEN_SQUARE_BRACKET)
             {
-                readBytes += AC(stream, initialPosition, path, xPath, keys, storeData, keyValues, out isEmptyObject);
+                readBytes += parseArray(stream, initialPosition, path, xPath, keys, storeData, keyValues, out isEmptyObject);
                 isSimpleValue = false;
             }
             else if (!((currentToken.TokenType == Token.TokenTypeEnum.STRING) ||
@@ -660,7 +660,7 @@ namespace RegressionTool.Components.Parsers
                 }
             }
             // Pops must mirror the pushes at the top, including on the non-throwing paths. An
-            // exception leaves the stacks unbalanced, but they are local to each S call.
+            // exception leaves the stacks unbalanced, but they are local to each parseDocument call.
             xPath.Pop();
             path.Pop();
             return readBytes;
@@ -672,7 +672,7 @@ namespace RegressionTool.Components.Parsers
         /// </summary>
         /// <param name="stream"></param>
         /// <returns></returns>
-        private long S(Stream stream, HashSet<string> keys, bool storeData, Dictionary<string, string> keyValues)
+        private long parseDocument(Stream stream, HashSet<string> keys, bool storeData, Dictionary<string, string> keyValues)
         {
             long readBytes = 0;
             try
@@ -684,7 +684,7 @@ namespace RegressionTool.Components.Parsers
                 //We reached the EOF, so we can finish the loop
                 return readBytes;
             }
-            readBytes += V(stream, readBytes, new Stack<string>(), new Stack<string>(), keys, storeData, keyValues);
+            readBytes += parseValue(stream, readBytes, new Stack<string>(), new Stack<string>(), keys, storeData, keyValues);
             return readBytes;
         }
 
@@ -697,7 +697,7 @@ namespace RegressionTool.Components.Parsers
             {
                 // Record ranges are added, never cleared, so calling this twice duplicates indexes
                 // and Dictionary.Add throws on the first repeat.
-                S(fs, null, false, null);
+                parseDocument(fs, null, false, null);
             }
         }
 
@@ -754,7 +754,7 @@ namespace RegressionTool.Components.Parsers
                 currentBufferPosition = 0;
                 // The record is parsed as a standalone document, so its keys start below the
                 // record itself and not at the file's root.
-                S(ms, keys, true, parsedRecord);
+                parseDocument(ms, keys, true, parsedRecord);
             }
             return parsedRecord;
         }
