@@ -329,8 +329,8 @@ namespace RegressionTool.Components
 
       private void paramsDataGrid_DG_PART_OkButton_main_Click(object sender, RoutedEventArgs e)
       {
-         // Clearing bck makes the next menu close take the checkbox state as the new setting.
-         bck = false;
+         // Clearing checkBoxStateTaken makes the next menu close take the checkbox state as the new setting.
+         checkBoxStateTaken = false;
          var btn = sender as Button;
          if (btn == null) return;
 
@@ -385,7 +385,7 @@ namespace RegressionTool.Components
 
       private void paramsDataGrid_DG_MenuItem_OnlyMismatches_Changed(object sender, RoutedEventArgs e)
       {
-         bck = false;
+         checkBoxStateTaken = false;
          CheckBox partColumnsMenuItem = sender as CheckBox;
          if (partColumnsMenuItem == null) return;
          else if (partColumnsMenuItem.IsChecked.Value)
@@ -413,10 +413,10 @@ namespace RegressionTool.Components
 
          // The first close after a user action stores the checkbox state. Later closes can only
          // turn the setting off, never on.
-         if (!bck)
+         if (!checkBoxStateTaken)
          {
             this.columnOnlyWithMismatch = mismatchesOnly.IsChecked.Value;
-            bck = true;
+            checkBoxStateTaken = true;
          }
          else
          {

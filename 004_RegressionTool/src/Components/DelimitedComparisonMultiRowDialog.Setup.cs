@@ -97,7 +97,7 @@ namespace RegressionTool.Components
 
         //to determine how comparison status will be calculated in dialog
         private bool calculateStatusInOldWay = true;
-        private Boolean bck = true;
+        private Boolean checkBoxStateTaken = true;
         private Boolean startWithMismatchesOnly = false;
 
         private MultiColumnFilter FilterAcrossAllPages = new MultiColumnFilter();

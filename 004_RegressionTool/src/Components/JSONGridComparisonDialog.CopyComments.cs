@@ -139,7 +139,7 @@ namespace RegressionTool.Components
 
         private void paramsDataGrid_DG_PART_OkButton_main_Click(object sender, RoutedEventArgs e)
         {
-            this.bck = false;
+            this.checkBoxStateTaken = false;
             if (!(sender is Button button))
                 return;
             DependencyObject dependencyObject = button;

@@ -172,10 +172,10 @@ namespace RegressionTool.Components
 
             // The first close of the menu records the checkbox state as is. Later closes can only
             // switch onlyWithMismatch off, never back on.
-            if (!bck)
+            if (!checkBoxStateTaken)
             {
                 onlyWithMismatch = showMismatchesMenuItem.IsChecked.Value;
-                bck = true;
+                checkBoxStateTaken = true;
             }
             else
             {

@@ -27,7 +27,7 @@ namespace RegressionTool.Components
 
         private string runCorrelationID, testCaseId, comparisonID, summaryPath, leftFileName, rightFileName;
         private MismatchesProfile currentProfile, newMismatchesProfile;
-        private bool startWithMismatchesOnly, calculateStatusInOldWay, isOutdated, isDirty, onlyWithMismatch, bck = true;
+        private bool startWithMismatchesOnly, calculateStatusInOldWay, isOutdated, isDirty, onlyWithMismatch, checkBoxStateTaken = true;
         private RTViewModel dc;
 
         private JSONParser leftJSONParser, rightJSONParser;

@@ -195,7 +195,7 @@ namespace RegressionTool.Components
         bool startWithMismatchesOnly = false;
         #endregion
 
-        private bool bck = true;
+        private bool checkBoxStateTaken = true;
         private bool calculateStatusInOldWay = true;
         public TagValueComparisonGridDialog(string runCorrelationID, string testCaseId, string comparisonID,
             string leftFilePath, string rightFilePath, string summaryPath,

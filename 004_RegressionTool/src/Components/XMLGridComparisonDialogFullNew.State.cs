@@ -26,7 +26,7 @@ namespace RegressionTool.Components
 
         private string runCorrelationID, testCaseId, comparisonID, summaryPath, leftFileName, rightFileName;
         private MismatchesProfile currentProfile, newMismatchesProfile;
-        private bool startWithMismatchesOnly, calculateStatusInOldWay, isOutdated, isDirty, hideMatchedColumns, bck = true;
+        private bool startWithMismatchesOnly, calculateStatusInOldWay, isOutdated, isDirty, hideMatchedColumns, checkBoxStateTaken = true;
         private RTViewModel dc;
 
         private XMLParser leftPagedXMLReader, rightPagedXMLReader;

@@ -625,10 +625,10 @@ namespace RegressionTool.Components
 			}
 			// The first close after a checkbox change takes the checkbox state. After that, a
 			// close can only turn hiding off, never on.
-			if (!this.bck)
+			if (!this.checkBoxStateTaken)
 			{
 				this.hideMatchedColumns = checkBox.IsChecked.Value;
-				this.bck = true;
+				this.checkBoxStateTaken = true;
 			}
 			else if (!checkBox.IsChecked.Value)
 			{
@@ -640,7 +640,7 @@ namespace RegressionTool.Components
 		{
 			// Resetting the flag lets the next menu close copy the checkbox state into
 			// hideMatchedColumns.
-			this.bck = false;
+			this.checkBoxStateTaken = false;
 			if (sender is CheckBox checkBox && checkBox.IsChecked.Value)
 			{
 				hideFullyMatchedColumns(this.paramsDataGrid.parametersDataGrid.ItemsSource as IEnumerable<ComparisonDialogHelper.ListItem>);
