@@ -602,11 +602,11 @@ namespace RegressionTool.Components.ComparisonDialogs
             #endregion Methods
 
             #region Properties
-            private Dictionary<HeaderItem, DelimitedItem> itm = new Dictionary<HeaderItem, DelimitedItem>();
+            private Dictionary<HeaderItem, DelimitedItem> items = new Dictionary<HeaderItem, DelimitedItem>();
             public Dictionary<HeaderItem, DelimitedItem> Items { 
-                get =>  itm;
+                get =>  items;
                 set { 
-                    itm = value; 
+                    items = value; 
                     NotifyPropertyChanged("Items");
                 } 
             }
@@ -938,9 +938,9 @@ namespace RegressionTool.Components.ComparisonDialogs
                 this.list = list;
                 // The indexers hold the dictionary present now. Replacing Items later through its
                 // setter leaves them reading the earlier dictionary.
-                this.IndexedItem = new IndexedItemProperty(itm);
-                this.IndexedLeftOnlyItem = new IndexedLeftOnlyItemProperty(itm);
-                this.IndexedRightOnlyItem = new IndexedRightOnlyItemProperty(itm);
+                this.IndexedItem = new IndexedItemProperty(items);
+                this.IndexedLeftOnlyItem = new IndexedLeftOnlyItemProperty(items);
+                this.IndexedRightOnlyItem = new IndexedRightOnlyItemProperty(items);
                 if (leftNumber.HasValue)
                 {
                     this.LeftRecordNumber = (int)leftNumber;
