@@ -39,7 +39,7 @@ namespace XPanels
 
         public XPanels.Controls.PanelWorker panelWorker;
         public SolmeNex.Core.PopupChildWindow subWindow = new SolmeNex.Core.PopupChildWindow(false);
-        public PanelMenu pm = null;
+        public PanelMenu panelMenu = null;
         ExportWindow ew = null;
         public Dictionary<String, ControlsRuleState> SavedControlsRuleStates = new Dictionary<string, ControlsRuleState>();
         public Dictionary<string, object> AvailableRibbonControls = new Dictionary<string, object>();
@@ -147,9 +147,9 @@ namespace XPanels
 
         private void showPanelMenu()
         {
-            pm = new PanelMenu(this.xPanel.spreadSheet.SpreadSheet.IsProfileTabSelected);
-            pm.OnNext += panelMenu_OnNext;
-            subWindow.Show("Select Panel", pm, 300, 250, -1, -1, true, false, true);
+            panelMenu = new PanelMenu(this.xPanel.spreadSheet.SpreadSheet.IsProfileTabSelected);
+            panelMenu.OnNext += panelMenu_OnNext;
+            subWindow.Show("Select Panel", panelMenu, 300, 250, -1, -1, true, false, true);
         }
 
         private void Button_Click(object sender, RoutedEventArgs e)
@@ -173,12 +173,12 @@ namespace XPanels
             // isExpandAll is nullable. .Value throws if the menu supplies no value.
             panelWorker.isExpand = e.isExpandAll.Value;
 
-            if (pm != null)
+            if (panelMenu != null)
             {
                 // Copies the loaded panel's transaction type and base element back to the menu,
                 // which showPanelMenu then replaces with a new menu.
-                pm.baseGroupName = panelWorker.transactionType;
-                pm.baseElement = panelWorker.baseElement;
+                panelMenu.baseGroupName = panelWorker.transactionType;
+                panelMenu.baseElement = panelWorker.baseElement;
             }
 
 

@@ -399,16 +399,16 @@ namespace XPanels
 				string cat = "";
 				string grp = "";
 				string elt = "";
-				// Category, group and element fall back to "" when the parent has no pm or a value
+				// Category, group and element fall back to "" when the parent has no panelMenu or a value
 				// is empty.
-				if (ParentControl.pm != null && !string.IsNullOrEmpty(ParentControl.pm.categoryName))
-					cat = ParentControl.pm.categoryName;
+				if (ParentControl.panelMenu != null && !string.IsNullOrEmpty(ParentControl.panelMenu.categoryName))
+					cat = ParentControl.panelMenu.categoryName;
 
-				if (ParentControl.pm != null && !string.IsNullOrEmpty(ParentControl.pm.baseGroupName))
-					grp = ParentControl.pm.baseGroupName;
+				if (ParentControl.panelMenu != null && !string.IsNullOrEmpty(ParentControl.panelMenu.baseGroupName))
+					grp = ParentControl.panelMenu.baseGroupName;
 
-				if (ParentControl.pm != null && !string.IsNullOrEmpty(ParentControl.pm.baseElement))
-					elt = ParentControl.pm.baseElement;
+				if (ParentControl.panelMenu != null && !string.IsNullOrEmpty(ParentControl.panelMenu.baseElement))
+					elt = ParentControl.panelMenu.baseElement;
 
 				// The list entry and include config are removed only when the delete reports
 				// success.

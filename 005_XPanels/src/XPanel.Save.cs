@@ -30,9 +30,9 @@ namespace XPanels
         /// </summary>
         public bool SaveSelectedExtension()
         {
-            // Saving needs the parent control and its pm object, which supply the base group, base
+            // Saving needs the parent control and its panelMenu object, which supply the base group, base
             // element and category used to build every file name and wrapper below.
-            if (ParentControl == null || ParentControl.pm == null)
+            if (ParentControl == null || ParentControl.panelMenu == null)
             {
                 return false;
             }
@@ -78,23 +78,23 @@ namespace XPanels
 
                 // determine baseGroup
                 string baseGroup = "ReferenceTransaction";
-                if (ParentControl.pm != null && !string.IsNullOrEmpty(ParentControl.pm.baseGroupName))
+                if (ParentControl.panelMenu != null && !string.IsNullOrEmpty(ParentControl.panelMenu.baseGroupName))
                 {
-                    baseGroup = ParentControl.pm.baseGroupName;
+                    baseGroup = ParentControl.panelMenu.baseGroupName;
                 }
 
                 // determine baseElement
                 string baseElement = this.name[0].ToString().ToLower() + this.name.Substring(1);
-                if (ParentControl.pm != null && !string.IsNullOrEmpty(ParentControl.pm.baseElement))
+                if (ParentControl.panelMenu != null && !string.IsNullOrEmpty(ParentControl.panelMenu.baseElement))
                 {
-                    baseElement = ParentControl.pm.baseElement;
+                    baseElement = ParentControl.panelMenu.baseElement;
                 }
 
                 // determine categoryName
                 string categoryName = "";
-                if (ParentControl.pm != null && !string.IsNullOrEmpty(ParentControl.pm.categoryName))
+                if (ParentControl.panelMenu != null && !string.IsNullOrEmpty(ParentControl.panelMenu.categoryName))
                 {
-                    categoryName = ParentControl.pm.categoryName;
+                    categoryName = ParentControl.panelMenu.categoryName;
                 }
 
                 bool includeCategoryName = false;

@@ -350,7 +350,7 @@ namespace XPanels
 				FileManager f = new FileManager() { CustomErrorPopupOwner = Utils.SubActiveWindow };
 				string extName = extensionName[0].ToString().ToUpper() + extensionName.Substring(1);
 				string categoryName = "";
-				if (ParentControl.pm != null && ! string.IsNullOrEmpty(ParentControl.pm.categoryName)) categoryName = ParentControl.pm.categoryName;
+				if (ParentControl.panelMenu != null && ! string.IsNullOrEmpty(ParentControl.panelMenu.categoryName)) categoryName = ParentControl.panelMenu.categoryName;
 				if (!string.IsNullOrEmpty(categoryName))
 				{
 					// A category panel asks for the bare type name. Other panels ask for the name
@@ -381,7 +381,7 @@ namespace XPanels
 
 			string panelName = name;
 			string categoryName = "";
-			if (ParentControl.pm != null && !string.IsNullOrEmpty(ParentControl.pm.categoryName)) categoryName = ParentControl.pm.categoryName;
+			if (ParentControl.panelMenu != null && !string.IsNullOrEmpty(ParentControl.panelMenu.categoryName)) categoryName = ParentControl.panelMenu.categoryName;
 			// A category name takes the place of the panel name as the lookup key.
 			if (!string.IsNullOrEmpty(categoryName)) panelName = categoryName;
 			// The "Reference" category is stored under the key "ReferenceObject".

@@ -154,8 +154,8 @@ namespace XPanels
             if (!String.IsNullOrEmpty(data))
             {
                 var mapping = "";
-                if(ParentControl.pm != null && !String.IsNullOrEmpty(ParentControl.pm.categoryName))
-                    mapping = ParentControl.pm.categoryName;
+                if(ParentControl.panelMenu != null && !String.IsNullOrEmpty(ParentControl.panelMenu.categoryName))
+                    mapping = ParentControl.panelMenu.categoryName;
                 if (!String.IsNullOrEmpty(mapping))
                     items = xp.getXSDBasePanel(name, data, "", XMLPanel.PanelDataTypes.COMPLEX);
                 else
