@@ -1018,7 +1018,7 @@ namespace XPanels
 
                     intersect.Add(currElem.Key, currElem.Value);
                 }
-                this.Dispatcher.BeginInvoke((Action)(() => this._x_setProfileList(intersect)));
+                this.Dispatcher.BeginInvoke(() => this._x_setProfileList(intersect));
             });
         }
 
