@@ -739,7 +739,7 @@ namespace CanvasLib
             if (string.IsNullOrEmpty(comment)) comment = this.DataMask;
             if (string.IsNullOrEmpty(comment)) return;
 
-            Point pt = new Point((double)(x + width / 2), (double)y);
+            Point pt = new Point(x + width / 2, y);
 
             TextBlock l_Title = new TextBlock() { Text = comment, FontSize = 10.0, FontFamily = new FontFamily("Segoe UI, sans-serif") };
 
@@ -882,7 +882,7 @@ namespace CanvasLib
                                 // The larger ring marks Don't Wait File. It is drawn only while
                                 // the one output still leads to a sub-process, even when the flag
                                 // remains set.
-                                if (toObj is ShapeWorkflow && (toObj as ShapeWorkflow).type == EShapeTypes.SubType.xSubProcess)
+                                if (toObj is ShapeWorkflow && toObj.type == EShapeTypes.SubType.xSubProcess)
                                 {
                                     dc.DrawEllipse(Brushes.WhiteSmoke, pen_border, new Point(5, -2), 11, 11);
                                 }
@@ -910,7 +910,7 @@ namespace CanvasLib
                         this.titleFormattedText.MaxTextWidth = base.parent.width + 20;
                         this.titleFormattedText.SetFontWeight(FontWeights.Normal);
                     }
-                    dc.DrawText(this.titleFormattedText, new Point(-10, (double)parent.height));
+                    dc.DrawText(this.titleFormattedText, new Point(-10, parent.height));
 
                     if (parent.InFocus && !parent.GetDrawingCanvas().IsMonitoringMode)
                     {

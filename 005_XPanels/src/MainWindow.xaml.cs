@@ -39,7 +39,7 @@ namespace XPanels
 
         public XPanels.Controls.PanelWorker panelWorker;
         public SolmeNex.Core.PopupChildWindow subWindow = new SolmeNex.Core.PopupChildWindow(false);
-        public PanelMenu pm = null;
+        public PanelMenu panelMenu = null;
         ExportWindow ew = null;
         public Dictionary<String, ControlsRuleState> SavedControlsRuleStates = new Dictionary<string, ControlsRuleState>();
         public Dictionary<string, object> AvailableRibbonControls = new Dictionary<string, object>();
@@ -147,9 +147,9 @@ namespace XPanels
 
         private void showPanelMenu()
         {
-            pm = new PanelMenu(this.xPanel.spreadSheet.SpreadSheet.IsProfileTabSelected);
-            pm.OnNext += panelMenu_OnNext;
-            subWindow.Show("Select Panel", pm, 300, 250, -1, -1, true, false, true);
+            panelMenu = new PanelMenu(this.xPanel.spreadSheet.SpreadSheet.IsProfileTabSelected);
+            panelMenu.OnNext += panelMenu_OnNext;
+            subWindow.Show("Select Panel", panelMenu, 300, 250, -1, -1, true, false, true);
         }
 
         private void Button_Click(object sender, RoutedEventArgs e)
@@ -161,7 +161,7 @@ namespace XPanels
 
         /// <summary>
         /// Loads the chosen panel. The menu popup closes and the wait block shows before the work
-        /// moves to a background thread in fv.
+        /// moves to a background thread in LoadPanelInBackground.
         /// </summary>
         private async void panelMenu_OnNext(object sender, PanelMenu.PanelLoadArgs e)
         {
@@ -173,23 +173,23 @@ namespace XPanels
             // isExpandAll is nullable. .Value throws if the menu supplies no value.
             panelWorker.isExpand = e.isExpandAll.Value;
 
-            if (pm != null)
+            if (panelMenu != null)
             {
                 // Copies the loaded panel's transaction type and base element back to the menu,
                 // which showPanelMenu then replaces with a new menu.
-                pm.baseGroupName = panelWorker.transactionType;
-                pm.baseElement = panelWorker.baseElement;
+                panelMenu.baseGroupName = panelWorker.transactionType;
+                panelMenu.baseElement = panelWorker.baseElement;
             }
 
 
-            await Task.Factory.StartNew(fv);
+            await Task.Factory.StartNew(LoadPanelInBackground);
         }
 
         /// <summary>
         /// Runs on a worker thread. setPanel is called off the UI thread, and only the button and
         /// wait-block updates go through Dispatcher.Invoke.
         /// </summary>
-        private void fv()
+        private void LoadPanelInBackground()
         {
             panelWorker.LoadData();
 
@@ -1066,7 +1066,7 @@ namespace XPanels
             {
                 // Preview SQL works on the selected extension tab only. Its header becomes the
                 // extension name, and its cell matrix is the source of the SQL.
-                var item = xPanel.tabControl.GetSelectedItem() as TabItem;
+                var item = xPanel.tabControl.GetSelectedItem();
                 if (item == null || !(item.Content is XSpreadSheetCtrl))
                 {
                     MessageBox.Show("Can't find extension tab!", "Warning", MessageBoxButton.OK, MessageBoxImage.Warning);

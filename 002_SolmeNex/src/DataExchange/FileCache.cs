@@ -349,8 +349,7 @@ namespace SolmeNex.DataExchange
 
                 fileName = $"{CacheFolder}{(fileName.StartsWith("/") ? fileName : ("/" + fileName))}";
 
-                var action = binaryData == null ? LocalFS.UploadFile(fileName, fileData) : LocalFS.UploadFile(fileName, binaryData);
-                return action;
+                return binaryData == null ? LocalFS.UploadFile(fileName, fileData) : LocalFS.UploadFile(fileName, binaryData);
             }
             catch (Exception ex)
             {
@@ -533,8 +532,8 @@ namespace SolmeNex.DataExchange
                         }
                     }
 
-                    var xxx = Directory.GetFiles(RootDir + CacheFolder);
-                    if (xxx.Count () == 0)
+                    var cachedFiles = Directory.GetFiles(RootDir + CacheFolder);
+                    if (cachedFiles.Count () == 0)
                     {
                         IsSolutionCacheLoaded = true;
                         return true;

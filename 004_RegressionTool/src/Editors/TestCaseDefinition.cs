@@ -100,7 +100,7 @@ namespace RegressionTool.Editors
             {
                 var preprocessingWorkflowObject = (JObject)testCaseDefinitionObject[PREPROCESSING_WORKFLOW];
 
-                step.ActionType = (preprocessingWorkflowObject["actionType"] != null) ? (ActionType)ActionTypeConverter.GetActionType((string)preprocessingWorkflowObject["actionType"]) : ActionType.CustomWorkflow;
+                step.ActionType = (preprocessingWorkflowObject["actionType"] != null) ? ActionTypeConverter.GetActionType((string)preprocessingWorkflowObject["actionType"]) : ActionType.CustomWorkflow;
                 step.WorkflowName = (preprocessingWorkflowObject["name"] != null) ? (string)preprocessingWorkflowObject["name"] : string.Empty;
                 step.Comment = (preprocessingWorkflowObject["comment"] != null) ? (string)preprocessingWorkflowObject["comment"] : string.Empty;
 
@@ -190,7 +190,7 @@ namespace RegressionTool.Editors
             {
                 var processingWorkflowObject = (JObject)testCaseDefinitionObject[PROCESSING_WORKFLOW];
 
-                step.ActionType = (processingWorkflowObject["actionType"] != null) ? (ActionType)ActionTypeConverter.GetActionType((string)processingWorkflowObject["actionType"]) : ActionType.CustomWorkflow;
+                step.ActionType = (processingWorkflowObject["actionType"] != null) ? ActionTypeConverter.GetActionType((string)processingWorkflowObject["actionType"]) : ActionType.CustomWorkflow;
                 step.WorkflowName = (processingWorkflowObject["name"] != null) ? (string)processingWorkflowObject["name"] : string.Empty;
                 step.Comment = (processingWorkflowObject["comment"] != null) ? (string)processingWorkflowObject["comment"] : string.Empty;
 
@@ -311,7 +311,7 @@ namespace RegressionTool.Editors
             {
                 var reportingWorkflowObject = (JObject)testCaseDefinitionObject[REPORTING_WORKFLOW];
 
-                step.ActionType = (reportingWorkflowObject["actionType"] != null) ? (ActionType)ActionTypeConverter.GetActionType((string)reportingWorkflowObject["actionType"]) : ActionType.CustomWorkflow;
+                step.ActionType = (reportingWorkflowObject["actionType"] != null) ? ActionTypeConverter.GetActionType((string)reportingWorkflowObject["actionType"]) : ActionType.CustomWorkflow;
                 step.WorkflowName = (reportingWorkflowObject["name"] != null) ? (string)reportingWorkflowObject["name"] : string.Empty;
                 step.Comment = (reportingWorkflowObject["comment"] != null) ? (string)reportingWorkflowObject["comment"] : string.Empty;
 
@@ -424,7 +424,7 @@ namespace RegressionTool.Editors
                 var comparisonWorkflowObject = (JObject)testCaseDefinitionObject[COMPARISON_WORKFLOW];
 
                 // Unlike the other phases, a missing actionType here defaults to Compare.
-                step.ActionType = (comparisonWorkflowObject["actionType"] != null) ? (ActionType)ActionTypeConverter.GetActionType((string)comparisonWorkflowObject["actionType"]) : ActionType.Compare;
+                step.ActionType = (comparisonWorkflowObject["actionType"] != null) ? ActionTypeConverter.GetActionType((string)comparisonWorkflowObject["actionType"]) : ActionType.Compare;
                 step.WorkflowName = (comparisonWorkflowObject["name"] != null) ? (string)comparisonWorkflowObject["name"] : string.Empty;
                 step.Comment = (comparisonWorkflowObject["comment"] != null) ? (string)comparisonWorkflowObject["comment"] : string.Empty;
 
@@ -591,8 +591,7 @@ namespace RegressionTool.Editors
                     {
                         var step = (string)x["step"];
                         var parameterName = (string)x["parameterName"];
-                        var paramMappingRecord = new TcParameterMappingRecord(step, parameterName);
-                        return paramMappingRecord;
+                        return new TcParameterMappingRecord(step, parameterName);
                     }));
 
                     //description
@@ -601,8 +600,7 @@ namespace RegressionTool.Editors
                     extParameters.Add(extParam);
                 }
             }
-            var externalInterface = new TcExternalInterface(extParameters);
-            return externalInterface;
+            return new TcExternalInterface(extParameters);
         }
 
         //not related to intial load
@@ -922,8 +920,7 @@ namespace RegressionTool.Editors
                 // When runConfigurations is present, isSync is required; the bool cast throws
                 // otherwise.
                 isSynk = (bool)runConfigsObj["isSync"];
-                var endpoint = (string)runConfigsObj["endpoint"];
-                return endpoint;
+                return (string)runConfigsObj["endpoint"];
             }
             return null;
         }
@@ -1433,8 +1430,7 @@ namespace RegressionTool.Editors
         
         public static JObject BuildAcquireWorkflow(TestCasePhase phase)
         {
-            var obj = BuildAcquireWorkflow(phase.ConfigRecords, phase.Comment);
-            return obj;
+            return BuildAcquireWorkflow(phase.ConfigRecords, phase.Comment);
         }
 
         public static JObject BuildPreprocessingWorkflow(string workflowName,

@@ -56,8 +56,7 @@ namespace XSpreadSheet.Tests
             if (dataType >= PanelDataTypes.Schema) setEditorKinds(rootElement);
             //3. Вывод результатов анализа на экран - перечисление сгрупированных элементов для отображения в таблице
 
-            List<List<DataCell>> result = buildPanel();
-            return result;
+            return buildPanel();
         }
 
         /// <summary>
@@ -163,8 +162,7 @@ namespace XSpreadSheet.Tests
         {
             document = doc;
             var header = doc.Elements().FirstOrDefault();
-            NodeElement result = getNodeElement(header, path, dataType, isNeedBuildAttributesAsItems);
-            return result;
+            return getNodeElement(header, path, dataType, isNeedBuildAttributesAsItems);
         }
 
         /// <summary>
@@ -303,32 +301,29 @@ namespace XSpreadSheet.Tests
             // build attributes as items
             if (isNeedBuildAttributesAsItems && (dataType != PanelDataTypes.XRWRule))
             {
-                foreach (var aaa in (IEnumerable<XAttribute>)n.Attributes)
+                foreach (var attr in (IEnumerable<XAttribute>)n.Attributes)
                 {
-                    var attr = (XAttribute)aaa;
+                    NodeElement attrNode = new NodeElement();
+                    attrNode.Name = attr.Name.LocalName;
+                    attrNode.Name = updateNameByNamespace(attr, attrNode.Name);
 
-                    NodeElement nnn = new NodeElement();
-                    nnn.Name = attr.Name.LocalName;
-                    nnn.Name = updateNameByNamespace(attr, nnn.Name);
+                    attrNode.Name = "@" + attrNode.Name;
+                    attrNode.Type = NodeElement.NodeType.xAttr;
+                    attrNode.Value = attr.Value;
 
-                    nnn.Name = "@" + nnn.Name;
-                    nnn.Type = NodeElement.NodeType.xAttr;
-                    nnn.Value = attr.Value;
-
-                    nnn.Expression = attr.Value;
-                    nnn.Path = path + "/@" + attr.Name.LocalName;
-                    nnn.children = new List<NodeElement>().ToArray();
-                    childS.Add(nnn);
+                    attrNode.Expression = attr.Value;
+                    attrNode.Path = path + "/@" + attr.Name.LocalName;
+                    attrNode.children = new List<NodeElement>().ToArray();
+                    childS.Add(attrNode);
                 }
             }
             else if (dataType == PanelDataTypes.XRWRule)
             {
-                foreach (var aaa in (IEnumerable<XAttribute>)n.Attributes)
+                foreach (var attr in (IEnumerable<XAttribute>)n.Attributes)
                 {
-                    var attr = (XAttribute)aaa;
                     // XRW-prefixed attributes are rule metadata, not data, and get no row.
                     if (attr.Name.LocalName.IndexOf("XRW") == 0) continue;
-                    NodeElement nnn = new NodeElement();
+                    NodeElement attrNode = new NodeElement();
                     string _name = attr.Name.LocalName;
                     string namespaceNameStr = "";
                     // Names like "At_ns_name" split into three parts: the middle is taken as the
@@ -345,43 +340,41 @@ namespace XSpreadSheet.Tests
                             _name = sarr[2];
                         }
                     }
-                    nnn.Name = _name;
-                    nnn.Name = updateNameByNamespace(attr, nnn.Name);
+                    attrNode.Name = _name;
+                    attrNode.Name = updateNameByNamespace(attr, attrNode.Name);
 
-                    nnn.Name = "@" + nnn.Name;
-                    nnn.Type = NodeElement.NodeType.xAttr;
-                    nnn.Value = attr.Value;
+                    attrNode.Name = "@" + attrNode.Name;
+                    attrNode.Type = NodeElement.NodeType.xAttr;
+                    attrNode.Value = attr.Value;
 
-                    nnn.Expression = attr.Value;
+                    attrNode.Expression = attr.Value;
                     // The path keeps the raw attribute name even when the display name was
                     // shortened.
-                    nnn.Path = path + "/@" + attr.Name.LocalName;
-                    nnn.children = new List<NodeElement>().ToArray();
-                    childS.Add(nnn);
+                    attrNode.Path = path + "/@" + attr.Name.LocalName;
+                    attrNode.children = new List<NodeElement>().ToArray();
+                    childS.Add(attrNode);
                 }
             }
             else if (dataType == PanelDataTypes.DBBind)
             {
-                foreach (var aaa in (IEnumerable<XAttribute>)n.Attributes)
+                foreach (var attr in (IEnumerable<XAttribute>)n.Attributes)
                 {
-                    var attr = (XAttribute)aaa;
-
-                    NodeElement nnn = new NodeElement();
-                    nnn.Name = attr.Name.LocalName;
-                    nnn.Name = updateNameByNamespace(attr, nnn.Name);
+                    NodeElement attrNode = new NodeElement();
+                    attrNode.Name = attr.Name.LocalName;
+                    attrNode.Name = updateNameByNamespace(attr, attrNode.Name);
                     // The naming attribute already became the element name, so it gets no row of
                     // its own.
-                    if (string.Equals(nnn.Name, DBBind_AttrName_ind)) continue;
+                    if (string.Equals(attrNode.Name, DBBind_AttrName_ind)) continue;
 
 
-                    nnn.Name = "@" + nnn.Name;
-                    nnn.Type = NodeElement.NodeType.xAttr;
-                    nnn.Value = attr.Value;
+                    attrNode.Name = "@" + attrNode.Name;
+                    attrNode.Type = NodeElement.NodeType.xAttr;
+                    attrNode.Value = attr.Value;
 
-                    nnn.Expression = attr.Value;
-                    nnn.Path = path + "/@" + attr.Name.LocalName;
-                    nnn.children = new List<NodeElement>().ToArray();
-                    childS.Add(nnn);
+                    attrNode.Expression = attr.Value;
+                    attrNode.Path = path + "/@" + attr.Name.LocalName;
+                    attrNode.children = new List<NodeElement>().ToArray();
+                    childS.Add(attrNode);
                 }
             }
 

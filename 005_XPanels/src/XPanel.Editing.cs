@@ -399,16 +399,16 @@ namespace XPanels
 				string cat = "";
 				string grp = "";
 				string elt = "";
-				// Category, group and element fall back to "" when the parent has no pm or a value
+				// Category, group and element fall back to "" when the parent has no panelMenu or a value
 				// is empty.
-				if (ParentControl.pm != null && !string.IsNullOrEmpty(ParentControl.pm.categoryName))
-					cat = ParentControl.pm.categoryName;
+				if (ParentControl.panelMenu != null && !string.IsNullOrEmpty(ParentControl.panelMenu.categoryName))
+					cat = ParentControl.panelMenu.categoryName;
 
-				if (ParentControl.pm != null && !string.IsNullOrEmpty(ParentControl.pm.baseGroupName))
-					grp = ParentControl.pm.baseGroupName;
+				if (ParentControl.panelMenu != null && !string.IsNullOrEmpty(ParentControl.panelMenu.baseGroupName))
+					grp = ParentControl.panelMenu.baseGroupName;
 
-				if (ParentControl.pm != null && !string.IsNullOrEmpty(ParentControl.pm.baseElement))
-					elt = ParentControl.pm.baseElement;
+				if (ParentControl.panelMenu != null && !string.IsNullOrEmpty(ParentControl.panelMenu.baseElement))
+					elt = ParentControl.panelMenu.baseElement;
 
 				// The list entry and include config are removed only when the delete reports
 				// success.
@@ -509,9 +509,9 @@ namespace XPanels
 
 			// Column 4 of the template row carries the description, which is copied only when
 			// present.
-			string xxx = items[0][4].Text;
-			if ((!string.IsNullOrEmpty(xxx)))
-				xsheet.AddToMatrix(XMLPanel.COL_DESCRIPTION, prevRow, new CellInfo(xxx, null));
+			string description = items[0][4].Text;
+			if ((!string.IsNullOrEmpty(description)))
+				xsheet.AddToMatrix(XMLPanel.COL_DESCRIPTION, prevRow, new CellInfo(description, null));
 
 			xsheet.InvalidateVisual();
 			return prevRow;
@@ -643,7 +643,7 @@ namespace XPanels
 		//get extension from the current spreadsheet
 		public string getSelectedExtension(string baseElementName, string extName, string baseGroupName, bool isMapping = false, bool isBaseExt = false)
 		{
-			TabItem ti = tabControl.GetSelectedItem() as TabItem;
+			TabItem ti = tabControl.GetSelectedItem();
 			return _getTabExtension(ti, baseElementName, extName, baseGroupName, isMapping, isBaseExt);
 		}
 
