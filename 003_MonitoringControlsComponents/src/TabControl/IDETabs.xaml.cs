@@ -310,9 +310,7 @@ namespace MonitoringControls.Components.TabControl
 
         public ItemCollection GetAllOpenItems()
         {
-            ItemCollection items = tc.Items;
-
-            return items;
+            return tc.Items;
         }
         
         /// <summary>
