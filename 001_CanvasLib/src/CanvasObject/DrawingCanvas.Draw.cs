@@ -416,7 +416,7 @@ namespace CanvasLib.CanvasObject
 
 
                     // A line between two shapes in the same collapsed container is drawn inactive.
-                    if (cr.fromObj != null && (cr.fromObj as Shape).parentContainer != null && (cr.fromObj as Shape).parentContainer == (cr.toObj as Shape).parentContainer)
+                    if (cr.fromObj != null && (cr.fromObj as Shape)?.parentContainer != null && (cr.fromObj as Shape).parentContainer == (cr.toObj as Shape).parentContainer)
                     {
                         if ((cr.fromObj as Shape).parentContainer.IsVisibile == Visibility.Collapsed)
                         {
@@ -451,7 +451,7 @@ namespace CanvasLib.CanvasObject
 
                     if (shapes.IndexOf(cr.fromObj as Shape) > zIndex || shapes.IndexOf(cr.toObj as Shape) > zIndex) continue;
 
-                    if ((cr.fromObj as Shape).parentContainer != null && (cr.fromObj as Shape).parentContainer == (cr.toObj as Shape).parentContainer)
+                    if ((cr.fromObj as Shape).parentContainer != null && (cr.fromObj as Shape).parentContainer == (cr.toObj as Shape)?.parentContainer)
                     {
                         if ((cr.fromObj as Shape).parentContainer.IsVisibile == Visibility.Collapsed)
                         {
