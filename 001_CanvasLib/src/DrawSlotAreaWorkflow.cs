@@ -105,13 +105,11 @@ namespace CanvasLib
             if (txtLabel_PreviewMouseDown_Handler != null)
             {
                 UpGroungRectangleOfSlotName.MouseLeftButtonDown += txtLabel_PreviewMouseDown_Handler;
-                // These one-shot handlers remove themselves on the first press or release. A
-                // double click is forwarded to the canvas, and every release is forwarded once, so
-                // canvas-level handling still sees these mouse events.
+                // The release handler removes itself on the first release. Every double click is
+                // forwarded to the canvas, so canvas-level handling still sees it.
                 MouseButtonEventHandler doubleClickHandler = null;
                 doubleClickHandler = (object s, MouseButtonEventArgs e) =>
                 {
-                    UpGroungRectangleOfSlotName.MouseLeftButtonDown -= doubleClickHandler;
                     if (e.ClickCount > 1)
                         (owner.ctx as CanvasObject.DrawingCanvas).RaiseEvent(e);
                 };
