@@ -105,8 +105,8 @@ namespace CanvasLib
             if (txtLabel_PreviewMouseDown_Handler != null)
             {
                 UpGroungRectangleOfSlotName.MouseLeftButtonDown += txtLabel_PreviewMouseDown_Handler;
-                // The release handler removes itself on the first release. Every double click is
-                // forwarded to the canvas, so canvas-level handling still sees it.
+                // Every double click and every release is forwarded to the canvas, so canvas-level
+                // handling still sees these mouse events.
                 MouseButtonEventHandler doubleClickHandler = null;
                 doubleClickHandler = (object s, MouseButtonEventArgs e) =>
                 {
@@ -117,7 +117,6 @@ namespace CanvasLib
                 MouseButtonEventHandler mouseUpHandler = null;
                 mouseUpHandler = (object s, MouseButtonEventArgs e) =>
                 {
-                    UpGroungRectangleOfSlotName.MouseLeftButtonUp -= mouseUpHandler;
                     (owner.ctx as CanvasObject.DrawingCanvas).RaiseEvent(e);
                 };
                 UpGroungRectangleOfSlotName.MouseLeftButtonUp += mouseUpHandler;
