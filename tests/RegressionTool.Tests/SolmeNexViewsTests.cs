@@ -88,6 +88,15 @@ namespace RegressionTool.Tests
         }
 
         [Fact]
+        public void ParseFromDataStringsSetsTheBuiltPackagesSkipStreamPath()
+        {
+            var builder = new PackageBuilder("Main_Package");
+            builder.ParseFromDataStrings(new System.Collections.Generic.Dictionary<string, string> { { "a.pkg", "<package name='a' skip-stream-path='1'><rules><rule>r1</rule></rules></package>" } }, false);
+
+            Assert.Equal("0", (string)builder.package.Root.Attribute("skip-stream-path"));
+        }
+
+        [Fact]
         public void Packages2CSVWritesOneRowAPackageInParameterOrder()
         {
             string csv = PackageBuilder.Packages2CSV(new[]

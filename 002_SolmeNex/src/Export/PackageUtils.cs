@@ -223,8 +223,8 @@ namespace SolmeNex.Export
                         }
                     }
 
-                    // This writes to the parsed input document after its nodes were copied.
-                    var attrSkipStreamPath = pkg.Root.Attribute("skip-stream-path");
+                    // The flag given here replaces the constructor's on the built package.
+                    var attrSkipStreamPath = _packageNode.Attribute("skip-stream-path");
                     if (attrSkipStreamPath != null)
                     {
                         attrSkipStreamPath.Value = skipStreamPath ? "1" : "0";
