@@ -208,6 +208,19 @@ namespace RegressionTool.Tests
         }
 
         [Fact]
+        public void LoadDataFieldValuesAsksForTheDatabaseAndTableGiven()
+        {
+            string host;
+            var served = ServeOnce("[]", out host);
+            SignIn(host);
+            SolmeNex.DataExchange.REST.RestRepositorySettings.Current().Location = "http://" + host;
+
+            new SolmeNex.DataExchange.REST.MetadataRepository().LoadDataFieldValuesAsync("db", "tbl", true);
+
+            Assert.Equal("/ext/rest/api/core/metadata/db/tbl/1", served.Result[0]);
+        }
+
+        [Fact]
         public void ParseDBAnswerAsCursorReadsRowsByColumnId()
         {
             string answer = "<!DOCTYPE dbResponse SYSTEM 'dbresponse.dtd'><dbResponse><record><cursor><columns><col id='NAME'/><col id='ID'/></columns>" +

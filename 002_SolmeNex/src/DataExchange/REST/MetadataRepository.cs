@@ -66,7 +66,7 @@ namespace SolmeNex.DataExchange.REST
         {
             return Task.Factory.StartNew<List<object>>(() =>
             {
-                var result = this.GetAsync<object>(string.Format("{0}", _ResourceUrl, databaseName, tableName, loadColNameAsDescription ? "1" : "0"), null, true).
+                var result = this.GetAsync<object>(string.Format("{0}{1}/{2}/{3}", _ResourceUrl, databaseName, tableName, loadColNameAsDescription ? "1" : "0"), null, true).
                 ContinueWith((resp) =>
                 {
                     // A missing result yields null rather than an empty list, so callers must
