@@ -219,7 +219,7 @@ namespace MonitoringControls.Components.EJMComponents
         /// </summary>
         internal string GetStarDetailRequest(string name, string startT = "", string endD = "")
         {
-            name = SqlText(name);
+            name = System.Security.SecurityElement.Escape(SqlText(name));
             startT = SqlText(startT);
             endD = SqlText(endD);
             return @"<?xml version=""1.0"" encoding=""UTF-8""?><EagleDBMLRequest version=""2""><EVENT><MSG_TYPE>MTQUERY</MSG_TYPE><SUB_MSG_TYPE>EXEC_CUSTOM_SQL</SUB_MSG_TYPE><IMPL DRIVER=""OCI"" SQLTYPE=""SQL"">SELECT sr.*, s.NAME, s.DATAFILE FROM msgcenter_dbo.SCHEDULE_RUN sr inner join msgcenter_dbo.SCHEDULE s on s.SCHEDULE_ID = sr.SCHEDULE_ID where s.Name = '" + name + "' and sr.STARTING_TIME between '" + startT + "' and '" + endD + "'</IMPL><IMPL DRIVER=\"OLEDB\" SQLTYPE=\"SQL\">SELECT sr.schedule_run_id, sr.sq_instance, sr.entities_completed, sr.run_status, sr.total_no_of_entities, sr.status_data, sr.run_by, sr.exec_status, sr.starting_time,sr.ending_time, sr.enity_list_name, s.name, s.datafile FROM msgcenter.dbo.schedule_run sr inner join msgcenter.dbo.schedule s on s.schedule_id = sr.schedule_id where s.name = '" + name + "' and sr.starting_time between '" + startT + "' and '" + endD + "'</IMPL><INPUT_PAR></INPUT_PAR><RESULT_PAR></RESULT_PAR></EVENT><REQUEST><MSG_TYPE>MTQUERY</MSG_TYPE><SUB_MSG_TYPE>EXEC_CUSTOM_SQL</SUB_MSG_TYPE><INPUT_PAR></INPUT_PAR></REQUEST></EagleDBMLRequest>";
