@@ -271,9 +271,9 @@ namespace MonitoringControls.Components.FileProcessingGrid
                     }
                     else
                     {
-                        // Compares full file names, so a parent already promoted above is not
-                        // added a second time.
-                        if (gridRows.All(x=>!x.Node.file_name.Equals(itn.Node.file_name)))
+                        // Compares the rows themselves, so a parent already promoted above is not
+                        // added a second time, while two rows of one file name both stay.
+                        if (gridRows.All(x=>x.Node != itn.Node))
                             gridRows.Add(new ProcDetailsItemModel(itn.Node, null));
                     }
 
