@@ -59,8 +59,8 @@ namespace MonitoringControls.Components.TSRViewer
         /// <returns>Строка, содержащая вывод преобразования.</returns>
         private string Transform(string xmlInput)
         {
-            // The result is read while the writer is still open; output still buffered in the
-            // XmlWriter at that point would be left out.
+            // The result is read while the writer is still open; Transform flushes the writer
+            // before it returns, so no output is left in its buffer.
             string stringOut = string.Empty;
             using (StringReader stringReader = new StringReader(xmlInput))
             {
