@@ -111,5 +111,15 @@ namespace RegressionTool.Tests
             Assert.Equal("yyyy-MM-dd", elements[2].DateFormat);
             Assert.Contains(nameof(ElementInfo.DataType), changed);
         }
+
+        [Fact]
+        public void ElementInfo_KeepsTheFormatsItIsBuiltWith()
+        {
+            var amount = new ElementInfo(DataTypeEnum.NUMERIC, "amount", "2.50", false, 0, null, null, "0.000");
+            var booked = new ElementInfo(DataTypeEnum.DATE, "booked", "2024-01-15", false, 1, null, "yyyy-MM-dd");
+
+            Assert.Equal(("yyyyMMdd", "0.000"), (amount.DateFormat, amount.NumericFormat));
+            Assert.Equal(("yyyy-MM-dd", "###.##"), (booked.DateFormat, booked.NumericFormat));
+        }
     }
 }

@@ -303,6 +303,8 @@ namespace RegressionTool.Components.Workbench
             DefaultIndex = deafaultIndex;
             // A null tolerance gives 0, so both bounds become 0.
             Tolerance = tolerance.HasValue ? tolerance.Value : TOLERANCE_DEFAULT;
+            // The type is assigned before the formats, since the index setter resets them.
+            DataType = dataType;
 
             // A null or empty format falls back to the default.
             if (!string.IsNullOrEmpty(dateFormat))
@@ -322,9 +324,6 @@ namespace RegressionTool.Components.Workbench
             {
                 NumericFormat = NUMERIC_FORMAT_DEFAULT;
             }
-            // The type is assigned last. If the index changes, the index setter overwrites
-            // NumericFormat, and DateFormat too unless the type is DATE.
-            DataType = dataType;
         }
 
         /// <summary> ctor</summary>
