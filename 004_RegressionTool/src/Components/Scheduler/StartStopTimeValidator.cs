@@ -26,7 +26,7 @@ namespace RegressionTool.Components.Scheduler
       return obj.GetValue(MaxProperty);
     }
 
-    static public void SetMax(DependencyObject obj, int value)
+    static public void SetMax(DependencyObject obj, object value)
     {
       obj.SetValue(MaxProperty, value);
     }
