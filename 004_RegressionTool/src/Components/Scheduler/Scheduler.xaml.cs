@@ -1359,7 +1359,8 @@ namespace RegressionTool.Components.Scheduler
                                     new SQLBindInputParameter("instance", "I", scheduleInstance) });
                         string STOUT2 = "";
                         fm = new FileManager();
-                        string out2 = fm.SendDBRequest(DelteDbRequetForExec, ref STOUT2);
+                        // Only a schedule this save created is deleted; an edited one stays on the region.
+                        string out2 = isNewSchedule ? fm.SendDBRequest(DelteDbRequetForExec, ref STOUT2) : "";
                         return exception.Message;
                     }
                     //Finish sucessfully
