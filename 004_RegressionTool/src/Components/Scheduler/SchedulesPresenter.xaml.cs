@@ -679,6 +679,7 @@ namespace RegressionTool.Components.Scheduler
                 sb.Append("delete from PACE_MASTER.DBO.EGL_SCHED_PROCESS_DEF where PACE_MASTER.DBO.EGL_SCHED_PROCESS_DEF.PROCESS_NAME = ''" + name.Replace("'", "''''") + "''; ");
                 sb.AppendLine("'); ");
                 sb.Append(body);
+                sb.Append("end;");
             }
             else
             {
