@@ -10,10 +10,11 @@ namespace RegressionTool.Components.Forms
     /// </summary>
     public partial class FTPFileEditor
     {
-        private ConfigRecord configRecord;
+        private ConfigRecord configRecord = new ConfigRecord(DataFileType.FTP);
 
         /// <summary>
-        /// Without a record, the fields keep their XAML defaults: empty text and unchecked boxes.
+        /// Without a record, the fields keep their XAML defaults: empty text and unchecked boxes,
+        /// and Apply fills a new FTP record.
         /// </summary>
         public FTPFileEditor(ConfigRecord configRecord = null)
         {
