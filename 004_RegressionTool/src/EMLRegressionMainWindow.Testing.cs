@@ -431,9 +431,10 @@ namespace RegressionTool
                             }
                             catch (Exception ex)
                             {
-                                // Any copy failure is rewrapped with its message. Nothing in this
-                                // handler catches it, so it leaves the click handler.
-                                throw new Exception("Failed to copy profile file. Reason: " + ex.Message, ex);
+                                // Any copy failure is reported with its message, and no success
+                                // is shown.
+                                DialogService.ReportException("Failed to copy profile file", ex);
+                                return;
                             }
                         }
                         // This success message is reached only when the editor saved successfully
