@@ -109,20 +109,20 @@ namespace RegressionTool
                 }
             }
 
-            // Editor state is marked clean and present on the region before the upload is
-            // confirmed; a failed upload below throws after this.
+            // The exception reported by SaveByList is rethrown as it is.
+            if (!Utils.SaveByList(files, out Exception ex))
+            {
+                throw ex;
+            }
+
+            // Editor state is marked clean and present on the region only once the upload is
+            // confirmed; a failed upload above leaves it as it was.
             Application.Current.Dispatcher.Invoke(() =>
             {
                 editorWindow.Dirty = false;
                 editorWindow.PrevName = editorWindow.CurrentName;
                 editorWindow.IsExsistInRegion = true;
             });
-
-            // The exception reported by SaveByList is rethrown as it is.
-            if (!Utils.SaveByList(files, out Exception ex))
-            {
-                throw ex;
-            }
 
             GlobalConfigs.toolbarInfo.IsExportAndImportBtnEnabled = !(editorWindow is DISTestCaseEditor);
 
