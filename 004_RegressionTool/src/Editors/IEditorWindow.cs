@@ -36,6 +36,7 @@ namespace RegressionTool.Editors
         string TestCaseID { get; set; }
         string Category { get; }
         string Description { get; }
+        string UserID { get; set; }
         string DateModified { get; set; }
         string BuildTestCaseInfo();
         List<WorkflowItem> GetWorkflowItems();

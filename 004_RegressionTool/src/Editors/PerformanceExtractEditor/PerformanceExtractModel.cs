@@ -60,6 +60,7 @@ namespace RegressionTool.Editors.PerformanceExtractEditor
                 TestCaseDefinition.ReadExternalLinks(testCaseDefinitionObject, this);
                 ExternalInterface = TestCaseDefinition.ReadExternalInterface(testCaseDefinitionObject);
                 RunProfiles = summary?.RunProfiles ?? Enumerable.Empty<RunProfileRecord>();
+                UserID = summary?.UserID ?? string.Empty;
                 DateModified = summary?.DateModified ?? string.Empty;
 
                 var performanceDefinition = testCaseDefinitionObject["processingWorkflow"]?["performanceDefinitions"]?.FirstOrDefault() as JObject;
@@ -285,6 +286,7 @@ namespace RegressionTool.Editors.PerformanceExtractEditor
         public string TestCaseID { get; set; } = string.Empty;
         public string Category => TestCaseCategory.Performance.ToString();
         public string Description => TestCaseDescription;
+        public string UserID { get; set; } = string.Empty;
         public string DateModified { get; set; } = string.Empty;
 
         /// <summary>Any change since the last save or load; clearing it takes the current name as the saved one.</summary>

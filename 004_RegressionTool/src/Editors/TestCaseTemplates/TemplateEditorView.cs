@@ -25,6 +25,7 @@ namespace RegressionTool.Editors.TestCaseTemplates
         public string TestCaseID { get => Template.TestCaseID; set => Template.TestCaseID = value; }
         public string Category => Template.Category;
         public string Description => Template.Description;
+        public string UserID { get => Template.UserID; set => Template.UserID = value; }
         public string DateModified { get => Template.DateModified; set => Template.DateModified = value; }
 
         public event Action<string> TestNameChanged { add => Template.TestNameChanged += value; remove => Template.TestNameChanged -= value; }

@@ -328,8 +328,7 @@ namespace RegressionTool.Editors.TestSuites
 			FolderPathInRegion = $"/{Name}/";
 			DefinitionFilePath = $"{FolderPathInRegion}definition/testcase_definition.cfg";
 			Description = editor.Description;
-			// UserID is filled from editor.DateModified here, not from a user field.
-			UserID = editor.DateModified;
+			UserID = editor.UserID;
 			DateModified = editor.DateModified;
 			Category = editor.Category;
 
