@@ -105,13 +105,11 @@ namespace CanvasLib
             if (txtLabel_PreviewMouseDown_Handler != null)
             {
                 UpGroungRectangleOfSlotName.MouseLeftButtonDown += txtLabel_PreviewMouseDown_Handler;
-                // These one-shot handlers remove themselves on the first press or release. A
-                // double click is forwarded to the canvas, and every release is forwarded once, so
-                // canvas-level handling still sees these mouse events.
+                // Every double click and every release is forwarded to the canvas, so canvas-level
+                // handling still sees these mouse events.
                 MouseButtonEventHandler doubleClickHandler = null;
                 doubleClickHandler = (object s, MouseButtonEventArgs e) =>
                 {
-                    UpGroungRectangleOfSlotName.MouseLeftButtonDown -= doubleClickHandler;
                     if (e.ClickCount > 1)
                         (owner.ctx as CanvasObject.DrawingCanvas).RaiseEvent(e);
                 };
@@ -119,7 +117,6 @@ namespace CanvasLib
                 MouseButtonEventHandler mouseUpHandler = null;
                 mouseUpHandler = (object s, MouseButtonEventArgs e) =>
                 {
-                    UpGroungRectangleOfSlotName.MouseLeftButtonUp -= mouseUpHandler;
                     (owner.ctx as CanvasObject.DrawingCanvas).RaiseEvent(e);
                 };
                 UpGroungRectangleOfSlotName.MouseLeftButtonUp += mouseUpHandler;
