@@ -107,15 +107,13 @@ namespace CanvasLib
                 UpGroungRectangleOfSlotName.MouseLeftButtonDown += txtLabel_PreviewMouseDown_Handler;
                 // Every double click and every release is forwarded to the canvas, so canvas-level
                 // handling still sees these mouse events.
-                MouseButtonEventHandler doubleClickHandler = null;
-                doubleClickHandler = (object s, MouseButtonEventArgs e) =>
+                MouseButtonEventHandler doubleClickHandler = (object s, MouseButtonEventArgs e) =>
                 {
                     if (e.ClickCount > 1)
                         (owner.ctx as CanvasObject.DrawingCanvas).RaiseEvent(e);
                 };
                 UpGroungRectangleOfSlotName.MouseLeftButtonDown += doubleClickHandler;
-                MouseButtonEventHandler mouseUpHandler = null;
-                mouseUpHandler = (object s, MouseButtonEventArgs e) =>
+                MouseButtonEventHandler mouseUpHandler = (object s, MouseButtonEventArgs e) =>
                 {
                     (owner.ctx as CanvasObject.DrawingCanvas).RaiseEvent(e);
                 };
