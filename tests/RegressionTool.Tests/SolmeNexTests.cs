@@ -70,6 +70,13 @@ namespace RegressionTool.Tests
         }
 
         [Theory]
+        [InlineData("a..b")]
+        public void PanelPathsWithoutLeadingDotsStayAsTheyAre(string real)
+        {
+            Assert.Equal(real, EaglePanelManager.GetVisiblePathToPanel(real));
+        }
+
+        [Theory]
         [InlineData(null, "WarehouseTransaction", true)]
         [InlineData("IssuerOrganization", null, true)]
         [InlineData("WarehousePosition", "EntityTransaction", false)]

@@ -62,9 +62,9 @@ namespace SolmeNex.DataExchange
             {
                 delem = @"\";
             }
-            // Only paths containing ".." are rewritten. The unescaped dots in the pattern match
-            // any two characters.
-            if (!string.IsNullOrEmpty(realPath) && realPath.IndexOf("..") > -1)
+            // Only paths containing ".." and a separator are rewritten. The unescaped dots in the
+            // pattern match any two characters.
+            if (!string.IsNullOrEmpty(delem) && realPath.IndexOf("..") > -1)
             {
                 if (realPath.IndexOf(delem) == 0)
                 {
