@@ -76,6 +76,13 @@ namespace RegressionTool.Tests
             Assert.Equal(real, EaglePanelManager.GetVisiblePathToPanel(real));
         }
 
+        [Fact]
+        public void PanelEndingInAGroupMarkerParses()
+        {
+            Assert.True(EaglePanelManager.ParsePanel("NAME:P\n\nNEWGROUP===", out string xml));
+            Assert.Equal("<P></P>", xml);
+        }
+
         [Theory]
         [InlineData(null, "WarehouseTransaction", true)]
         [InlineData("IssuerOrganization", null, true)]

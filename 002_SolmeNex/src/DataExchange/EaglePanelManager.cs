@@ -228,11 +228,10 @@ namespace SolmeNex.DataExchange
                     }
                     continue;
                 }
-                if (ar[i].IndexOf("NEWGROUP===") == 0)
+                if (ar[i].IndexOf("NEWGROUP===") == 0 && i + 1 < ar.Length)
                 {
-                    // Reads the line after the group marker without a bounds check. When at least
-                    // three tab-separated fields are present, the marker and the next two lines
-                    // are skipped together.
+                    // Reads the line after the group marker. When at least three tab-separated
+                    // fields are present, the marker and the next two lines are skipped together.
                     l = ar[i + 1].Replace("\r", "").Split(new char[] { '\t' });
                     if (l.Length > 2)
                     {
