@@ -83,6 +83,13 @@ namespace RegressionTool.Tests
             Assert.Equal("<P></P>", xml);
         }
 
+        [Fact]
+        public void PanelValueTagIdKeepsApostrophesAndMarkup()
+        {
+            Assert.True(EaglePanelManager.ParsePanel("NAME:P\n\nNEWROW---\nx\tvaluetagid\tO'Brien & <Co>", out string xml));
+            Assert.Equal("O'Brien & <Co>", (string)System.Xml.Linq.XElement.Parse(xml).Element("XRWElement").Attribute("XRWNodename"));
+        }
+
         [Theory]
         [InlineData(null, "WarehouseTransaction", true)]
         [InlineData("IssuerOrganization", null, true)]

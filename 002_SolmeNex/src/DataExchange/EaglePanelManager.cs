@@ -82,8 +82,8 @@ namespace SolmeNex.DataExchange
         public static string XMLEncode(string v)
         {
             // The ampersand is replaced first, so the entities added afterwards are not escaped
-            // again. Apostrophes are left as they are.
-            return v.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;").Replace("\"", "&quot;");
+            // again.
+            return v.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;").Replace("\"", "&quot;").Replace("'", "&apos;");
         }
 
         private static string fixCaption(string s)
