@@ -90,6 +90,13 @@ namespace RegressionTool.Tests
             Assert.Equal("O'Brien & <Co>", (string)System.Xml.Linq.XElement.Parse(xml).Element("XRWElement").Attribute("XRWNodename"));
         }
 
+        [Fact]
+        public void PanelDefaultValueKeepsMarkupCharacters()
+        {
+            Assert.True(EaglePanelManager.ParsePanel("NAME:P\n\nNEWROW---\nx\tvaluetagid\tv\nx\tdefaultvalue\ta<b & c", out string xml));
+            Assert.Equal("a<b & c", System.Xml.Linq.XElement.Parse(xml).Element("XRWElement").Value);
+        }
+
         [Theory]
         [InlineData(null, "WarehouseTransaction", true)]
         [InlineData("IssuerOrganization", null, true)]

@@ -217,9 +217,8 @@ namespace SolmeNex.DataExchange
                         }
                         if (doc != null)
                         {
-                            // The default value is inserted as element text without XMLEncode, so
-                            // markup characters in it only pass if the result still parses.
-                            s1 = s1 + ">" + (doc) + "</XRWElement>";
+                            // The default value is inserted as encoded element text.
+                            s1 = s1 + ">" + XMLEncode(doc) + "</XRWElement>";
                         }
                         else
                         {
