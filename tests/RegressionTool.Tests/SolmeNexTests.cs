@@ -71,6 +71,7 @@ namespace RegressionTool.Tests
 
         [Theory]
         [InlineData("a..b")]
+        [InlineData("ab/../x")]
         public void PanelPathsWithoutLeadingDotsStayAsTheyAre(string real)
         {
             Assert.Equal(real, EaglePanelManager.GetVisiblePathToPanel(real));

@@ -62,17 +62,16 @@ namespace SolmeNex.DataExchange
             {
                 delem = @"\";
             }
-            // Only paths containing ".." and a separator are rewritten. The unescaped dots in the
-            // pattern match any two characters.
+            // Only paths containing ".." and a separator are rewritten.
             if (!string.IsNullOrEmpty(delem) && realPath.IndexOf("..") > -1)
             {
                 if (realPath.IndexOf(delem) == 0)
                 {
-                    visiblePath = new Regex("^" + Regex.Escape(delem) + ".." + Regex.Escape(delem)).Replace(realPath, delem + "tpe" + delem + "dynamic" + delem);
+                    visiblePath = new Regex("^" + Regex.Escape(delem) + @"\.\." + Regex.Escape(delem)).Replace(realPath, delem + "tpe" + delem + "dynamic" + delem);
                 }
                 else
                 {
-                    visiblePath = new Regex("^.." + Regex.Escape(delem)).Replace(realPath, "tpe" + delem + "dynamic" + delem);
+                    visiblePath = new Regex(@"^\.\." + Regex.Escape(delem)).Replace(realPath, "tpe" + delem + "dynamic" + delem);
                 }
             }
             return visiblePath;
