@@ -484,18 +484,18 @@ namespace SolmeNex.Core
         }
 
         /// <summary>
-        /// Only call after Show: the descriptors are assigned there and nulled here, so Close
-        /// without a preceding Show hits null fields.
+        /// The descriptors are assigned in Show and nulled here, so a Close without a preceding
+        /// Show, or a second Close, skips them.
         /// </summary>
         public void Close()
         {
             localPopupChildWindow.Close();
 
-            descriptorLeftProperty.RemoveValueChanged(localPopupChildWindow, leftPropertyChangedListener);
+            descriptorLeftProperty?.RemoveValueChanged(localPopupChildWindow, leftPropertyChangedListener);
             descriptorLeftProperty = null;
             leftPropertyChangedListener = null;
 
-            descriptorTopProperty.RemoveValueChanged(localPopupChildWindow, topPropertyChangedListener);
+            descriptorTopProperty?.RemoveValueChanged(localPopupChildWindow, topPropertyChangedListener);
             descriptorTopProperty = null;
             topPropertyChangedListener = null;
 
