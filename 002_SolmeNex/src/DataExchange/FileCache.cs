@@ -592,7 +592,6 @@ namespace SolmeNex.DataExchange
                                                                                    "Eispath",
                                                                                    "FilesOnly",
                                                                                     "GetFolders", "N");
-                IsSolutionsCacheLoaded = true;
             }
             catch (Exception ex)
             {
@@ -610,6 +609,7 @@ namespace SolmeNex.DataExchange
                 return;
 
             Core.Utils.UnzipFoldersFromBytes(Core.Utils.UnzipToBytes(Convert.FromBase64String(res.message)), SolutionFolder, "");
+            IsSolutionsCacheLoaded = true;
         }
 
         public bool DownloadSolutionsCacheSync(string path = "")
