@@ -1849,7 +1849,7 @@ namespace SolmeNex.DataExchange
 
         /// <summary>
         /// Shows a timer dialog while the workflow runs. Returns false offline, true otherwise, and
-        /// throws only for exceptions raised on the client side.
+        /// throws for exceptions raised on the client side and for a refused run unless its errors are ignored.
         /// </summary>
         public bool RunWorkflowSync(string wrfName, Dictionary<string, String> dict, string profileName = "", bool isIgnoreErrors = false, string guid = "")
         {
@@ -2017,6 +2017,12 @@ namespace SolmeNex.DataExchange
 
                 if (taskResponse.Result != null)
                 {
+                    // A refused CM fails ExecuteCMSync.
+                    if (taskResponse.Result.isNegative)
+                    {
+                        _exceptionText += "Exception on execute CM" + Environment.NewLine;
+                        _exceptionText += taskResponse.Result.message + Environment.NewLine;
+                    }
                     _resultText = taskResponse.Result.message;
                 }
 
