@@ -297,9 +297,9 @@ namespace XPanels.Controls.Export_And_Import.Extensions
                                 ops.CustomButtons = new string[]{"&Overwrite", "&Cancel" };
                                 ops.AllowDialogCancellation = true;
                                 ops.MainIcon = VistaTaskDialogIcon.Warning; TaskDialogResult result = TaskDialog.Show(ops);
-                                // Custom button index 1 is "&Cancel", so only that choice stops
-                                // the export.
-                                if (result.CustomButtonResult.HasValue && result.CustomButtonResult.Value == 1)
+                                // Custom button index 0 is "&Overwrite", so only that choice goes
+                                // on; "&Cancel" or closing the prompt stops the export.
+                                if (result.CustomButtonResult != 0)
                                     IsExportFile = false;
 
                             }
