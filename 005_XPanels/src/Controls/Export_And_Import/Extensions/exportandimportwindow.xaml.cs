@@ -372,6 +372,9 @@ namespace XPanels.Controls.Export_And_Import.Extensions
                     {
                         this.Dispatcher.BeginInvoke(new Action(() =>
                         {
+                            // IsCompleted is also true when ImportProcess threw; the finish page then
+                            // shows the error in place of the status it never set.
+                            if (t.IsFaulted) FinalStatus = "The import stopped with an error: " + t.Exception.GetBaseException().Message;
                             backBtn.Visibility = Visibility.Hidden;
                             cancelBtn.Visibility = Visibility.Hidden;
                             nextBtn.Visibility = Visibility.Visible;
