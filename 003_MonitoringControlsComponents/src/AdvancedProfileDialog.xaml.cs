@@ -92,8 +92,8 @@ namespace MonitoringControls.Components {
         }
 
         /// <summary>
-        /// Override only when the default is also true; otherwise Updated. Either way BoolValue
-        /// ends up true.
+        /// Override only when the default is also true; otherwise Custom, as the value differs
+        /// from the default. Either way BoolValue ends up true.
         /// </summary>
         private void CellBox_OnChecked(object sender, RoutedEventArgs e) {
             var checkBox = sender as CheckBox;
@@ -112,7 +112,7 @@ namespace MonitoringControls.Components {
 
                 item.BrushBorder = System.Windows.Media.Brushes.Transparent;
                 item.BrushSet = System.Windows.Media.Brushes.Transparent;
-                item.TextMode = ItemTextMode.Updated;
+                item.TextMode = ItemTextMode.Custom;
 
 
 
@@ -122,7 +122,7 @@ namespace MonitoringControls.Components {
         }
         /// <summary>
         /// After the branches BoolValue always ends false. The mode is Custom when the default is
-        /// true and Updated when it is not.
+        /// true and Override, equal to the default, when it is not.
         /// </summary>
         private void CellBox_OnUnchecked(object sender, RoutedEventArgs e) {
             var checkBox = sender as CheckBox;
@@ -146,7 +146,7 @@ namespace MonitoringControls.Components {
             } else {
                 item.BrushBorder = System.Windows.Media.Brushes.Transparent;
                 item.BrushSet = System.Windows.Media.Brushes.Transparent;
-                item.TextMode = ItemTextMode.Updated;
+                item.TextMode = ItemTextMode.Override;
                 if (checkBox.IsChecked != null) item.BoolValue = checkBox.IsChecked.Value;
             }
             item.BoolValue = false;
