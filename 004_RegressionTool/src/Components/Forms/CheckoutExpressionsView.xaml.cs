@@ -40,9 +40,9 @@ namespace RegressionTool.Components.Forms
                 ? GlobalConfigs.toolbarInfo.CurrentResultsViewerDialog.TabControl.SelectedContent
                 : GlobalConfigs.toolbarInfo.CurrentRunDialog != null ? GlobalConfigs.toolbarInfo.CurrentRunDialog.TabControl.SelectedContent : null) as IMultiComparisonResultsDialog);
 
-            // Conditions are copied into a new collection so adding or removing rows does not
-            // touch the caller's list until Apply hands back the copy.
-            var conditions = new ObservableCollection<Condition>(expression.Conditions);
+            // Conditions are copied, each row too, so adding, removing or editing rows does not
+            // touch the caller's conditions until Apply hands back the copy.
+            var conditions = new ObservableCollection<Condition>(expression.Conditions.Select(c => new Condition { PropertyName = c.PropertyName, OperatorType = c.OperatorType, ConditionType = c.ConditionType, Value = c.Value, Values = c.Values, LeftParenthesesCount = c.LeftParenthesesCount, RightParenthesesCount = c.RightParenthesesCount }));
 
             // Columns is shared by reference with the source expression, not copied.
             Expression = new Expression() { Columns = expression.Columns, Conditions = conditions, ReadOnlyMode = expression.ReadOnlyMode};
