@@ -12,8 +12,8 @@ using FileInfo = SolmeNex.DataExchange.FileManager.FileInfo;
 namespace RegressionTool.Components.Forms.DestinationManagerForms.Models {
     /// <summary>
     /// Holds the destination list for the UI. Every config change is read fresh from the region,
-    /// written to the custom file, and then the whole list is rebuilt from the document that was
-    /// written.
+    /// written to the custom file (and to the base file when records read from it are removed),
+    /// and then the whole list is rebuilt from the document that was written.
     /// </summary>
     public class DestinationManager : NotifyPropertyChangedHelper {
         public ObservableCollection<DestinationEntry> Entries {
@@ -27,7 +27,8 @@ namespace RegressionTool.Components.Forms.DestinationManagerForms.Models {
         }
         private ObservableCollection<DestinationEntry> _Entries;
         /// <summary>
-        /// Only this custom file is ever written. The base w_config is read but never saved.
+        /// Adds and edits are written to this custom file. The base w_config is saved only when
+        /// records read from it are removed.
         /// </summary>
         private static string WCONFIG_CUSTOM_PATH = "dynamic/msgcenter/welrilor-2-0_custom_cm/w_config_custom.inc";
         private static string WCONFIG_PATH = "dynamic/msgcenter/welrilor-2-0_custom_cm/w_config.inc";
@@ -50,11 +51,12 @@ namespace RegressionTool.Components.Forms.DestinationManagerForms.Models {
 
                 // Find all current records
                 var currentRecords = config.Root.Elements("COL").Where(x => ((string)x.Attribute("TAG"))?.StartsWith($"destination_{entry.Id}_", StringComparison.Ordinal) == true);
+                bool fromBase = currentRecords.Any(x => x.Annotation<string>() == WCONFIG_PATH);
 
                 // Remove existing record data
                 currentRecords.Remove();
 
-                WriteConfig(config);
+                WriteConfig(config, fromBase);
 
                 // Replacing the collection rather than editing it raises the Entries change
                 // notification, so bindings pick up the new list.
@@ -94,6 +96,7 @@ namespace RegressionTool.Components.Forms.DestinationManagerForms.Models {
 
                 // Find all current records
                 var currentRecords = config.Root.Elements("COL").Where(x => ((string)x.Attribute("TAG"))?.StartsWith($"destination_{entry.Id}_", StringComparison.Ordinal) == true);
+                bool fromBase = currentRecords.Any(x => x.Annotation<string>() == WCONFIG_PATH);
 
                 // Remove existing record data
                 currentRecords.Remove();
@@ -104,7 +107,7 @@ namespace RegressionTool.Components.Forms.DestinationManagerForms.Models {
                 // Add new record data
                 config.Root.Add(recordData);
 
-                WriteConfig(config);
+                WriteConfig(config, fromBase);
 
                 Entries = new ObservableCollection<DestinationEntry>(ParseConfigData(config));
             } catch (Exception ex) {
@@ -301,7 +304,7 @@ namespace RegressionTool.Components.Forms.DestinationManagerForms.Models {
                 string resultConfig = "<root>" + wConfig + wConfigCustom + "</root>";
 
                 // Build document, by default it will point to custom config
-                // so all add/edit/remove operations will be targeted at the custom config
+                // so all add/edit operations will be targeted at the custom config
                 XDocument document = XDocument.Parse(resultConfig);
                 // Elements that came from the base file are marked so they are not written to the custom file
                 int baseCount = XElement.Parse("<root>" + wConfig + "</root>").Elements().Count();
@@ -314,7 +317,7 @@ namespace RegressionTool.Components.Forms.DestinationManagerForms.Models {
             }
         }
 
-        public static void WriteConfig(XDocument config) {
+        public static void WriteConfig(XDocument config, bool withBase = false) {
             try {
                 // Build final config
                 string resultConfig = string.Join(Environment.NewLine, config.Root.Elements().Where(x => x.Annotation<string>() != WCONFIG_PATH).Select(x => x.ToString()));
@@ -327,8 +330,14 @@ namespace RegressionTool.Components.Forms.DestinationManagerForms.Models {
                             FileData=resultConfig,
                             FileFolder=WCONFIG_CUSTOM_PATH.Substring(0,WCONFIG_CUSTOM_PATH.LastIndexOf("/")+1),
                             FileName=Path.GetFileName(WCONFIG_CUSTOM_PATH)
+                        },
+                        // The base file is saved too when records read from it were removed
+                        new FileInfo {
+                            FileData=string.Join(Environment.NewLine, config.Root.Elements().Where(x => x.Annotation<string>() == WCONFIG_PATH).Select(x => x.ToString())),
+                            FileFolder=WCONFIG_PATH.Substring(0,WCONFIG_PATH.LastIndexOf("/")+1),
+                            FileName=Path.GetFileName(WCONFIG_PATH)
                         }
-                    }, out exceptionBuffer);
+                    }.Take(withBase ? 2 : 1).ToList(), out exceptionBuffer);
 
                 if (!success) {
                     // SaveByList reports failure through its out parameter, and that exception is
