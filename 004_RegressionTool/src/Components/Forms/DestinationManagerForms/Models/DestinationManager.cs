@@ -286,8 +286,9 @@ namespace RegressionTool.Components.Forms.DestinationManagerForms.Models {
                 string wConfig = string.Empty;
                 string wConfigCustom = string.Empty;
 
-                // A missing or unreadable file counts as empty, so either file alone is enough. If
-                // both fail, the result is an empty root with no entries.
+                // A missing or unreadable base file counts as empty, and so does a missing custom
+                // file, so either file alone is enough; a custom file that is there but cannot be
+                // read fails the read, as a save would otherwise replace it with the change alone.
                 try {
                     // Read base w_config
                     var wConfigData = Utils.ReadFileFromRegion(WCONFIG_PATH);
@@ -298,7 +299,7 @@ namespace RegressionTool.Components.Forms.DestinationManagerForms.Models {
                     // Read custom w_config
                     var wConfigCustomData = Utils.ReadFileFromRegion(WCONFIG_CUSTOM_PATH);
                     wConfigCustom += wConfigCustomData;
-                } catch { }
+                } catch when (!Utils.DownloadFolderListing(Path.GetDirectoryName(WCONFIG_CUSTOM_PATH), false).Contains(Path.GetFileName(WCONFIG_CUSTOM_PATH))) { }
 
                 // Join configs
                 string resultConfig = "<root>" + wConfig + wConfigCustom + "</root>";
