@@ -79,6 +79,30 @@ namespace RegressionTool.Tests
         }
 
         [Fact]
+        public void Destinations_OneInBothTheBaseAndTheCustomConfigStillLoad()
+        {
+            var server = RegionServerJobTests.ServeCopy(out string address, out string folder);
+            try
+            {
+                SolmeNex.Core.Managers.IWSLoginManager.SignIn("region", address, "admin", "secret").Wait();
+                string record = "<COL TAG=\"destination_d1_type\" EXPRESSION=\"'EMAIL'\" USERDESCRIPTION=\"'Reports'\"/>";
+                string dir = Path.Combine(folder, "dynamic/msgcenter/welrilor-2-0_custom_cm");
+                Directory.CreateDirectory(dir);
+                File.WriteAllText(Path.Combine(dir, "w_config.inc"), record);
+                File.WriteAllText(Path.Combine(dir, "w_config_custom.inc"), record.Replace("Reports", "Edited"));
+
+                var entry = Assert.Single(DestinationManager.LoadDestinationsManager().Entries);
+
+                Assert.Equal("Reports", entry.UserDescription);
+            }
+            finally
+            {
+                server.Stop();
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
         public void Schedules_ExportedAndImportedAgainKeepTheirFields()
         {
             string path = Path.Combine(Path.GetTempPath(), "rt-schedules-" + Guid.NewGuid().ToString("N") + ".json");

@@ -162,12 +162,11 @@ namespace RegressionTool.Components.Forms.DestinationManagerForms.Models {
                             buffer.Add(tag, expression);
                         }
 
-                        if (tag == $"destination_{id}_type") {
+                        if (tag == $"destination_{id}_type" && !buffer.ContainsKey($"destination_{id}_description")) {
                             var descRecord = messageRecord.Attribute("USERDESCRIPTION")?.Value;
-                            // This uses Add, not the indexer, so a second type element for the
-                            // same id throws. The whole parse then fails with the wrapping
-                            // message. The description value can be null when the attribute is
-                            // missing.
+                            // As with the other tags, the first type element read for an id gives
+                            // the description. The description value can be null when the
+                            // attribute is missing.
                             buffer.Add($"destination_{id}_description", descRecord);
                         }
                     }
