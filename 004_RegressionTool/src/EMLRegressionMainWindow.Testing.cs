@@ -407,10 +407,13 @@ namespace RegressionTool
                                     FileInfo currentProfileTmpInfo = new FileInfo(currentProfileTmp);
                                     FileInfo priorProfileTmpInfo = new FileInfo(priorProfileTmp);
                                     // The companion files are created only when both are missing;
-                                    // if only one exists, it is left alone.
+                                    // if only one exists, it is left alone. FileInfo keeps the
+                                    // existence it first read, so both are refreshed after creating.
                                     if (!currentProfileTmpInfo.Exists && !priorProfileTmpInfo.Exists)
                                     {
                                         Utils.CreatePriorCurrentProfiles(profileInternalTmp);
+                                        currentProfileTmpInfo.Refresh();
+                                        priorProfileTmpInfo.Refresh();
                                     }
 
                                     // The same self-copy guard applies to the current companion,

@@ -320,10 +320,13 @@ namespace RegressionTool
                                 config.CopyTo(pathToConfigDestination, true);
                             }
                             // Prior/current profiles are generated only when neither exists. If
-                            // one exists, it is kept as it is.
+                            // one exists, it is kept as it is. FileInfo keeps the existence it
+                            // first read, so both are refreshed after generating.
                             if (!current.Exists && !prior.Exists)
                             {
                                 Utils.CreatePriorCurrentProfiles(config);
+                                current.Refresh();
+                                prior.Refresh();
                             }
                             if (!Path.GetFullPath(pathToConfigDestination + "\\" + current.Name).Equals(Path.GetFullPath(FullPathToConfigFile + "\\" + current.Name), StringComparison.OrdinalIgnoreCase) &&
                                 current.Exists)
