@@ -866,9 +866,10 @@ namespace RegressionTool
                     fileToContentType.Add(comparisonDetailsFile, comparisonResultDesc.FullName);
                 }
 
-                // Because objectType is still XML at this point, the description file is only
-                // fetched when mismatches-only mode is off.
-                if (!comparisonDesc.Exists && ((objectType != Utils.ObjectType.XML && objectType != Utils.ObjectType.XMLDBAPI) ||
+                // In mismatches-only mode the description file is fetched here only for JSON
+                // details, whose dialogs all read it; for XML details the format is not known yet,
+                // so it is fetched below once the details have been read.
+                if (!comparisonDesc.Exists && (!comparisonDetailsFile.EndsWith(".xml") ||
                     !GlobalConfigs.toolbarInfo.IsMismatchesOnly) && IsForLiveMonitoring)
                 {
                     fileToContentType.Add(comparisonDesc.Name, comparisonDesc.FullName);
@@ -1054,6 +1055,25 @@ namespace RegressionTool
                                     }
                                 }
                                 break;
+                        }
+                    }
+
+                    // Only the two-sided XML dialog does without the description file in
+                    // mismatches-only mode; for every other dialog it is fetched now.
+                    if (GlobalConfigs.toolbarInfo.IsMismatchesOnly && !comparisonDesc.Exists && ((objectType != Utils.ObjectType.XML && objectType != Utils.ObjectType.XMLDBAPI) || isItoO) && IsForLiveMonitoring)
+                    {
+                        fileToContentType = new Dictionary<string, string>();
+                        fileToContentType.Add(comparisonDesc.Name, comparisonDesc.FullName);
+                        if (Configs.IsVersionSupportsFileOperationsAPI())
+                        {
+                            string locatedFolder;
+                            string errorMessage;
+                            int? fileCount;
+                            Utils.GetFilesForRunByListAndSaveBackground(RunCorrelationId, fileToContentType, true, out locatedFolder, out errorMessage, out fileCount, 600000, 1, true);
+                        }
+                        else
+                        {
+                            Utils.DownloadAndSaveFiles(Configs.resultsStorageLocation + RemoteFolderName + "/", fileToContentType);
                         }
                     }
 
