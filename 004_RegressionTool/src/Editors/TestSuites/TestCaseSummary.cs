@@ -198,7 +198,7 @@ namespace RegressionTool.Editors.TestSuites
 			get { return _Category.GetDescription(); }
 			// Accepts a category name, ignoring case. If the text is not a category but parses as
 			// a module name, the module decides: EBS, performance, performance_extract,
-			// JMS_OUTBOUND and pythonTransform map to PERFORMANCE, any other module to GENERAL. If
+			// JMS_OUTBOUND and pythonTransform map to Performance, any other module to Functional. If
 			// neither parses, new_category keeps the default value TryParse left in it. No change
 			// notification is raised.
 			private set
