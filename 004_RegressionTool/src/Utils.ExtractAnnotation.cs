@@ -23,7 +23,7 @@ namespace RegressionTool {
                 objectType = ObjectType.XML;
             }
             XmlElement testReport = getComparisonStatusForComparisonID(testFileName, testFileName, comparisonResultsDoc);
-            // A difference whose key matches no path built below is never annotated; MISS entries
+            // A difference whose key matches no path built below is never annotated; MISSING entries
             // are handled in the loop after the tree walk.
             Dictionary<string, DifferenceDescription> diffsByPath = getDifferencesFromTestElement(testReport, out Dictionary<string, DifferenceDescription> diffsByPathForIndex, false);
 
