@@ -1120,7 +1120,7 @@ namespace RegressionTool.Components.Scheduler
                     {
                         //Send request for schedule update
                         string UpdateScheduleSqlRequest = UpdateDBSQLRequest(ScheduleContext.Model, stream_id,
-                            this.stream_spd_instance.Value, this.scheduleLogicUsingAC);
+                            this.stream_spd_instance.Key, this.scheduleLogicUsingAC);
                         string UpdateScheduleDBRequestForExec =
                                 (scheduleLogicUsingAC ? SQLRequests.GenerateEventRequest(SubMsgTypeEnum.UPDATE_JOB_SCHED,
                                 UpdateScheduleSqlRequest, MsgTypeEnum.EVENT, new SQLBindInputParameter[] {
@@ -1149,7 +1149,7 @@ namespace RegressionTool.Components.Scheduler
 
                             : SQLRequests.GenerateEventRequest(SubMsgTypeEnum.UPDATE_JOB_SCHED_IF_EPM_35,
                                 UpdateScheduleSqlRequest, MsgTypeEnum.EVENT, new SQLBindInputParameter[] {
-                                new SQLBindInputParameter("stream_name", "S", this.stream_spd_instance.Value),
+                                new SQLBindInputParameter("stream_name", "S", this.stream_spd_instance.Key),
                                 new SQLBindInputParameter("scheduleName", "S", ScheduleContext.Model.ScheduleName),
                                 new SQLBindInputParameter("scheduleInstance", "I", ScheduleContext.Model.Instance),
                                 new SQLBindInputParameter("stream_id", "S", stream_id),
