@@ -70,6 +70,35 @@ namespace RegressionTool.Tests
         }
 
         [Theory]
+        [InlineData("a..b")]
+        [InlineData("ab/../x")]
+        public void PanelPathsWithoutLeadingDotsStayAsTheyAre(string real)
+        {
+            Assert.Equal(real, EaglePanelManager.GetVisiblePathToPanel(real));
+        }
+
+        [Fact]
+        public void PanelEndingInAGroupMarkerParses()
+        {
+            Assert.True(EaglePanelManager.ParsePanel("NAME:P\n\nNEWGROUP===", out string xml));
+            Assert.Equal("<P></P>", xml);
+        }
+
+        [Fact]
+        public void PanelValueTagIdKeepsApostrophesAndMarkup()
+        {
+            Assert.True(EaglePanelManager.ParsePanel("NAME:P\n\nNEWROW---\nx\tvaluetagid\tO'Brien & <Co>", out string xml));
+            Assert.Equal("O'Brien & <Co>", (string)System.Xml.Linq.XElement.Parse(xml).Element("XRWElement").Attribute("XRWNodename"));
+        }
+
+        [Fact]
+        public void PanelDefaultValueKeepsMarkupCharacters()
+        {
+            Assert.True(EaglePanelManager.ParsePanel("NAME:P\n\nNEWROW---\nx\tvaluetagid\tv\nx\tdefaultvalue\ta<b & c", out string xml));
+            Assert.Equal("a<b & c", System.Xml.Linq.XElement.Parse(xml).Element("XRWElement").Value);
+        }
+
+        [Theory]
         [InlineData(null, "WarehouseTransaction", true)]
         [InlineData("IssuerOrganization", null, true)]
         [InlineData("WarehousePosition", "EntityTransaction", false)]

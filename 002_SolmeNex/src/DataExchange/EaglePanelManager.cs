@@ -62,17 +62,16 @@ namespace SolmeNex.DataExchange
             {
                 delem = @"\";
             }
-            // Only paths containing ".." are rewritten. The unescaped dots in the pattern match
-            // any two characters.
-            if (!string.IsNullOrEmpty(realPath) && realPath.IndexOf("..") > -1)
+            // Only paths containing ".." and a separator are rewritten.
+            if (!string.IsNullOrEmpty(delem) && realPath.IndexOf("..") > -1)
             {
                 if (realPath.IndexOf(delem) == 0)
                 {
-                    visiblePath = new Regex("^" + Regex.Escape(delem) + ".." + Regex.Escape(delem)).Replace(realPath, delem + "tpe" + delem + "dynamic" + delem);
+                    visiblePath = new Regex("^" + Regex.Escape(delem) + @"\.\." + Regex.Escape(delem)).Replace(realPath, delem + "tpe" + delem + "dynamic" + delem);
                 }
                 else
                 {
-                    visiblePath = new Regex("^.." + Regex.Escape(delem)).Replace(realPath, "tpe" + delem + "dynamic" + delem);
+                    visiblePath = new Regex(@"^\.\." + Regex.Escape(delem)).Replace(realPath, "tpe" + delem + "dynamic" + delem);
                 }
             }
             return visiblePath;
@@ -82,8 +81,8 @@ namespace SolmeNex.DataExchange
         public static string XMLEncode(string v)
         {
             // The ampersand is replaced first, so the entities added afterwards are not escaped
-            // again. Apostrophes are left as they are.
-            return v.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;").Replace("\"", "&quot;");
+            // again.
+            return v.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;").Replace("\"", "&quot;").Replace("'", "&apos;");
         }
 
         private static string fixCaption(string s)
@@ -217,9 +216,8 @@ namespace SolmeNex.DataExchange
                         }
                         if (doc != null)
                         {
-                            // The default value is inserted as element text without XMLEncode, so
-                            // markup characters in it only pass if the result still parses.
-                            s1 = s1 + ">" + (doc) + "</XRWElement>";
+                            // The default value is inserted as encoded element text.
+                            s1 = s1 + ">" + XMLEncode(doc) + "</XRWElement>";
                         }
                         else
                         {
@@ -228,11 +226,10 @@ namespace SolmeNex.DataExchange
                     }
                     continue;
                 }
-                if (ar[i].IndexOf("NEWGROUP===") == 0)
+                if (ar[i].IndexOf("NEWGROUP===") == 0 && i + 1 < ar.Length)
                 {
-                    // Reads the line after the group marker without a bounds check. When at least
-                    // three tab-separated fields are present, the marker and the next two lines
-                    // are skipped together.
+                    // Reads the line after the group marker. When at least three tab-separated
+                    // fields are present, the marker and the next two lines are skipped together.
                     l = ar[i + 1].Replace("\r", "").Split(new char[] { '\t' });
                     if (l.Length > 2)
                     {

@@ -839,7 +839,7 @@ namespace RegressionTool.Components.Scheduler
                 daysParams = stringWithParamsForSchedule(schedule);
                 MSSQLRequate.Append("declare @l_new_spd_instance int;");
                 MSSQLRequate.AppendLine("begin SELECT @l_new_spd_instance = MAX(def.INSTANCE) FROM  PACE_MASTER.DBO.SCHEDULE_DEF def where def.INSTANCE = " + schedule.Instance + ";");
-				MSSQLRequate.AppendLine("UPDATE PACE_MASTER.DBO.SCHEDULE_DEF SET PACE_MASTER.DBO.SCHEDULE_DEF.upd_user = '" + ZenraRel.GetUser() + "', PACE_MASTER.DBO.SCHEDULE_DEF.START_TIME = CONVERT(DATETIME, '" + schedule.StartTime.Year + "-" + schedule.StartTime.Month.ToString("d2") + "-" + schedule.StartTime.Day.ToString("d2") + " " + schedule.StartTime.Hour.ToString("d2") + ":" + schedule.StartTime.Minute.ToString("d2") + ":" + schedule.StartTime.Second.ToString("d2") + "', 120), PACE_MASTER.DBO.SCHEDULE_DEF.STOP_TIME = CONVERT(DATETIME, '" + schedule.StopTime.Year + "-" + schedule.StopTime.Month.ToString("d2") + "-" + schedule.StopTime.Day.ToString("d2") + " " + schedule.StopTime.Hour.ToString("d2") + ":" + schedule.StopTime.Minute.ToString("d2") + ":" + schedule.StopTime.Second.ToString("d2") + "', 120), PACE_MASTER.DBO.SCHEDULE_DEF.ENABLE = " + enableParam + ", PACE_MASTER.DBO.SCHEDULE_DEF.TIME_FREQ =" + freqInSeconds + ", PACE_MASTER.DBO.SCHEDULE_DEF.custom_proc_name = '" + schedule.ScheduleName + "', PACE_MASTER.DBO.SCHEDULE_DEF.USER_DATA = 'STREAM_ID=" + stream_id + ",PROF=1176~welrilor_autotest_workflow~1166~" + schedule.ScheduleName + ".profile', PACE_MASTER.DBO.SCHEDULE_DEF.USER_DATA = 'STREAM_ID=" + stream_id + ",PROF=1176~welrilor_autotest_workflow~1166~" + schedule.ScheduleName + ".profile', PACE_MASTER.DBO.SCHEDULE_DEF.freq_type =" + (schedule.RunContinuously ? "'C'" : "'D'") + ", PACE_MASTER.DBO.SCHEDULE_DEF.sched_user_data='" + (string.IsNullOrEmpty(daysParams) ? "" : "NR=" + daysParams + "~") + "APP=' + (select APP_ID from MSGCENTER.DBO.MSG_STREAMS where PACE_MASTER.DBO.SCHEDULE_DEF.INSTANCE = " + schedule.Instance + "; ");
+				MSSQLRequate.AppendLine("UPDATE PACE_MASTER.DBO.SCHEDULE_DEF SET PACE_MASTER.DBO.SCHEDULE_DEF.upd_user = '" + ZenraRel.GetUser() + "', PACE_MASTER.DBO.SCHEDULE_DEF.START_TIME = CONVERT(DATETIME, '" + schedule.StartTime.Year + "-" + schedule.StartTime.Month.ToString("d2") + "-" + schedule.StartTime.Day.ToString("d2") + " " + schedule.StartTime.Hour.ToString("d2") + ":" + schedule.StartTime.Minute.ToString("d2") + ":" + schedule.StartTime.Second.ToString("d2") + "', 120), PACE_MASTER.DBO.SCHEDULE_DEF.STOP_TIME = CONVERT(DATETIME, '" + schedule.StopTime.Year + "-" + schedule.StopTime.Month.ToString("d2") + "-" + schedule.StopTime.Day.ToString("d2") + " " + schedule.StopTime.Hour.ToString("d2") + ":" + schedule.StopTime.Minute.ToString("d2") + ":" + schedule.StopTime.Second.ToString("d2") + "', 120), PACE_MASTER.DBO.SCHEDULE_DEF.ENABLE = " + enableParam + ", PACE_MASTER.DBO.SCHEDULE_DEF.TIME_FREQ =" + freqInSeconds + ", PACE_MASTER.DBO.SCHEDULE_DEF.custom_proc_name = '" + schedule.ScheduleName + "', PACE_MASTER.DBO.SCHEDULE_DEF.USER_DATA = 'STREAM_ID=" + stream_id + ",PROF=1176~welrilor_autotest_workflow~1166~" + schedule.ScheduleName + ".profile', PACE_MASTER.DBO.SCHEDULE_DEF.freq_type =" + (schedule.RunContinuously ? "'C'" : "'D'") + ", PACE_MASTER.DBO.SCHEDULE_DEF.sched_user_data='" + (string.IsNullOrEmpty(daysParams) ? "" : "NR=" + daysParams + "~") + "APP=' + (select APP_ID from MSGCENTER.DBO.MSG_STREAMS where MSG_STREAM_TITLE = '" + stream_name + "') where PACE_MASTER.DBO.SCHEDULE_DEF.INSTANCE = " + schedule.Instance + "; ");
                 MSSQLRequate.AppendLine("end;");
             }
             return MSSQLRequate.ToString();
@@ -1120,7 +1120,7 @@ namespace RegressionTool.Components.Scheduler
                     {
                         //Send request for schedule update
                         string UpdateScheduleSqlRequest = UpdateDBSQLRequest(ScheduleContext.Model, stream_id,
-                            this.stream_spd_instance.Value, this.scheduleLogicUsingAC);
+                            this.stream_spd_instance.Key, this.scheduleLogicUsingAC);
                         string UpdateScheduleDBRequestForExec =
                                 (scheduleLogicUsingAC ? SQLRequests.GenerateEventRequest(SubMsgTypeEnum.UPDATE_JOB_SCHED,
                                 UpdateScheduleSqlRequest, MsgTypeEnum.EVENT, new SQLBindInputParameter[] {
@@ -1149,7 +1149,7 @@ namespace RegressionTool.Components.Scheduler
 
                             : SQLRequests.GenerateEventRequest(SubMsgTypeEnum.UPDATE_JOB_SCHED_IF_EPM_35,
                                 UpdateScheduleSqlRequest, MsgTypeEnum.EVENT, new SQLBindInputParameter[] {
-                                new SQLBindInputParameter("stream_name", "S", this.stream_spd_instance.Value),
+                                new SQLBindInputParameter("stream_name", "S", this.stream_spd_instance.Key),
                                 new SQLBindInputParameter("scheduleName", "S", ScheduleContext.Model.ScheduleName),
                                 new SQLBindInputParameter("scheduleInstance", "I", ScheduleContext.Model.Instance),
                                 new SQLBindInputParameter("stream_id", "S", stream_id),

@@ -297,9 +297,9 @@ namespace XPanels.Controls.Export_And_Import.Extensions
                                 ops.CustomButtons = new string[]{"&Overwrite", "&Cancel" };
                                 ops.AllowDialogCancellation = true;
                                 ops.MainIcon = VistaTaskDialogIcon.Warning; TaskDialogResult result = TaskDialog.Show(ops);
-                                // Custom button index 1 is "&Cancel", so only that choice stops
-                                // the export.
-                                if (result.CustomButtonResult.HasValue && result.CustomButtonResult.Value == 1)
+                                // Custom button index 0 is "&Overwrite", so only that choice goes
+                                // on; "&Cancel" or closing the prompt stops the export.
+                                if (result.CustomButtonResult != 0)
                                     IsExportFile = false;
 
                             }
@@ -372,6 +372,9 @@ namespace XPanels.Controls.Export_And_Import.Extensions
                     {
                         this.Dispatcher.BeginInvoke(new Action(() =>
                         {
+                            // IsCompleted is also true when ImportProcess threw; the finish page then
+                            // shows the error in place of the status it never set.
+                            if (t.IsFaulted) FinalStatus = "The import stopped with an error: " + t.Exception.GetBaseException().Message;
                             backBtn.Visibility = Visibility.Hidden;
                             cancelBtn.Visibility = Visibility.Hidden;
                             nextBtn.Visibility = Visibility.Visible;

@@ -12,8 +12,8 @@ using FileInfo = SolmeNex.DataExchange.FileManager.FileInfo;
 namespace RegressionTool.Components.Forms.DestinationManagerForms.Models {
     /// <summary>
     /// Holds the destination list for the UI. Every config change is read fresh from the region,
-    /// written to the custom file, and then the whole list is rebuilt from the document that was
-    /// written.
+    /// written to the custom file (and to the base file when records read from it are removed),
+    /// and then the whole list is rebuilt from the document that was written.
     /// </summary>
     public class DestinationManager : NotifyPropertyChangedHelper {
         public ObservableCollection<DestinationEntry> Entries {
@@ -27,7 +27,8 @@ namespace RegressionTool.Components.Forms.DestinationManagerForms.Models {
         }
         private ObservableCollection<DestinationEntry> _Entries;
         /// <summary>
-        /// Only this custom file is ever written. The base w_config is read but never saved.
+        /// Adds and edits are written to this custom file. The base w_config is saved only when
+        /// records read from it are removed.
         /// </summary>
         private static string WCONFIG_CUSTOM_PATH = "dynamic/msgcenter/welrilor-2-0_custom_cm/w_config_custom.inc";
         private static string WCONFIG_PATH = "dynamic/msgcenter/welrilor-2-0_custom_cm/w_config.inc";
@@ -50,11 +51,12 @@ namespace RegressionTool.Components.Forms.DestinationManagerForms.Models {
 
                 // Find all current records
                 var currentRecords = config.Root.Elements("COL").Where(x => ((string)x.Attribute("TAG"))?.StartsWith($"destination_{entry.Id}_", StringComparison.Ordinal) == true);
+                bool fromBase = currentRecords.Any(x => x.Annotation<string>() == WCONFIG_PATH);
 
                 // Remove existing record data
                 currentRecords.Remove();
 
-                WriteConfig(config);
+                WriteConfig(config, fromBase);
 
                 // Replacing the collection rather than editing it raises the Entries change
                 // notification, so bindings pick up the new list.
@@ -94,6 +96,7 @@ namespace RegressionTool.Components.Forms.DestinationManagerForms.Models {
 
                 // Find all current records
                 var currentRecords = config.Root.Elements("COL").Where(x => ((string)x.Attribute("TAG"))?.StartsWith($"destination_{entry.Id}_", StringComparison.Ordinal) == true);
+                bool fromBase = currentRecords.Any(x => x.Annotation<string>() == WCONFIG_PATH);
 
                 // Remove existing record data
                 currentRecords.Remove();
@@ -104,7 +107,7 @@ namespace RegressionTool.Components.Forms.DestinationManagerForms.Models {
                 // Add new record data
                 config.Root.Add(recordData);
 
-                WriteConfig(config);
+                WriteConfig(config, fromBase);
 
                 Entries = new ObservableCollection<DestinationEntry>(ParseConfigData(config));
             } catch (Exception ex) {
@@ -159,12 +162,11 @@ namespace RegressionTool.Components.Forms.DestinationManagerForms.Models {
                             buffer.Add(tag, expression);
                         }
 
-                        if (tag == $"destination_{id}_type") {
+                        if (tag == $"destination_{id}_type" && !buffer.ContainsKey($"destination_{id}_description")) {
                             var descRecord = messageRecord.Attribute("USERDESCRIPTION")?.Value;
-                            // This uses Add, not the indexer, so a second type element for the
-                            // same id throws. The whole parse then fails with the wrapping
-                            // message. The description value can be null when the attribute is
-                            // missing.
+                            // As with the other tags, the first type element read for an id gives
+                            // the description. The description value can be null when the
+                            // attribute is missing.
                             buffer.Add($"destination_{id}_description", descRecord);
                         }
                     }
@@ -283,8 +285,9 @@ namespace RegressionTool.Components.Forms.DestinationManagerForms.Models {
                 string wConfig = string.Empty;
                 string wConfigCustom = string.Empty;
 
-                // A missing or unreadable file counts as empty, so either file alone is enough. If
-                // both fail, the result is an empty root with no entries.
+                // A missing or unreadable base file counts as empty, and so does a missing custom
+                // file, so either file alone is enough; a custom file that is there but cannot be
+                // read fails the read, as a save would otherwise replace it with the change alone.
                 try {
                     // Read base w_config
                     var wConfigData = Utils.ReadFileFromRegion(WCONFIG_PATH);
@@ -295,13 +298,13 @@ namespace RegressionTool.Components.Forms.DestinationManagerForms.Models {
                     // Read custom w_config
                     var wConfigCustomData = Utils.ReadFileFromRegion(WCONFIG_CUSTOM_PATH);
                     wConfigCustom += wConfigCustomData;
-                } catch { }
+                } catch when (!Utils.DownloadFolderListing(Path.GetDirectoryName(WCONFIG_CUSTOM_PATH), false).Contains(Path.GetFileName(WCONFIG_CUSTOM_PATH))) { }
 
                 // Join configs
                 string resultConfig = "<root>" + wConfig + wConfigCustom + "</root>";
 
                 // Build document, by default it will point to custom config
-                // so all add/edit/remove operations will be targeted at the custom config
+                // so all add/edit operations will be targeted at the custom config
                 XDocument document = XDocument.Parse(resultConfig);
                 // Elements that came from the base file are marked so they are not written to the custom file
                 int baseCount = XElement.Parse("<root>" + wConfig + "</root>").Elements().Count();
@@ -314,7 +317,7 @@ namespace RegressionTool.Components.Forms.DestinationManagerForms.Models {
             }
         }
 
-        public static void WriteConfig(XDocument config) {
+        public static void WriteConfig(XDocument config, bool withBase = false) {
             try {
                 // Build final config
                 string resultConfig = string.Join(Environment.NewLine, config.Root.Elements().Where(x => x.Annotation<string>() != WCONFIG_PATH).Select(x => x.ToString()));
@@ -327,8 +330,14 @@ namespace RegressionTool.Components.Forms.DestinationManagerForms.Models {
                             FileData=resultConfig,
                             FileFolder=WCONFIG_CUSTOM_PATH.Substring(0,WCONFIG_CUSTOM_PATH.LastIndexOf("/")+1),
                             FileName=Path.GetFileName(WCONFIG_CUSTOM_PATH)
+                        },
+                        // The base file is saved too when records read from it were removed
+                        new FileInfo {
+                            FileData=string.Join(Environment.NewLine, config.Root.Elements().Where(x => x.Annotation<string>() == WCONFIG_PATH).Select(x => x.ToString())),
+                            FileFolder=WCONFIG_PATH.Substring(0,WCONFIG_PATH.LastIndexOf("/")+1),
+                            FileName=Path.GetFileName(WCONFIG_PATH)
                         }
-                    }, out exceptionBuffer);
+                    }.Take(withBase ? 2 : 1).ToList(), out exceptionBuffer);
 
                 if (!success) {
                     // SaveByList reports failure through its out parameter, and that exception is
